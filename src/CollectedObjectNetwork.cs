@@ -1,0 +1,36 @@
+using UnityEngine;
+using UnityEngine.Networking;
+using Network;
+
+[RequireComponent(typeof(CollectedObject))]
+public class CollectedObjectNetwork : NetworkBehaviour
+{
+	private CollectedObject _currentCollectedObject;
+
+	/// <summary>
+	/// Looks up the sibling CollectedObject lazily; RequireComponent guarantees one exists.
+	/// </summary>
+	private CollectedObject CurrentCollectedObject
+	{
+		get
+		{
+			if (_currentCollectedObject == null)
+				_currentCollectedObject = GetComponent<CollectedObject>();
+
+			return _currentCollectedObject;
+		}
+	}
+
+	[ClientRpc]
+	public void RpcReset(Vector3 position, ConsumableType type, Groups group)
+	{
+		// Clients run the same Reset, which shows the right model at the given position.
+		CurrentCollectedObject.Reset(position, type, group);
+	}
+
+	[ClientRpc]
+	public void RpcCollect(string unitId)
+	{
+		CurrentCollectedObject.Collect(unitId);
+	}
+}

@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+
+namespace Common.Scheduler
+{
+  /// <summary>
+  /// Sorted by the scheduler in ascending DateTime order, so the latest time sits at the end of the
+  /// list.
+  /// </summary>
+  public class ScheduledDateTimeAction : AbstractScheduledAction, IComparer<ScheduledDateTimeAction>
+  {
+    #region Properties
+
+    public DateTime InvokeTime { get; private set; }
+
+    #endregion
+
+    #region  Constructors
+
+    public ScheduledDateTimeAction(Action action, DateTime invokeTime) : base(action)
+    {
+      InvokeTime = invokeTime;
+    }
+
+    #endregion
+
+    #region Public Methods
+
+    public int Compare(ScheduledDateTimeAction x, ScheduledDateTimeAction y)
+    {
+      // Ascending order, the opposite of the frame and time actions, which sort descending.
+      return x.InvokeTime.CompareTo(y.InvokeTime);
+    }
+    #endregion
+  }
+}

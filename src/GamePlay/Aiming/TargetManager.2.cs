@@ -1,0 +1,26 @@
+using GamePlay.Units;
+using UnityEngine;
+
+namespace GamePlay.Aiming
+{
+    public partial class TargetManager : MonoBehaviour
+    {
+        public partial struct TargetWithOffset
+        {
+            /// <summary>
+            /// Returns a copy with the new AngleOffset. The struct it is called on is left
+            /// unchanged.
+            /// </summary>
+            public TargetWithOffset SetOffset(float offset)
+            {
+                return new TargetWithOffset
+                {
+                    Target = Target,
+                    Direction = Direction,
+                    Angle = Angle,
+                    AngleOffset = offset
+                };
+            }
+        }
+    }
+}

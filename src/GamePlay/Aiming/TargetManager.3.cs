@@ -1,0 +1,21 @@
+using UnityEngine;
+
+namespace GamePlay.Aiming
+{
+    public partial class TargetManager : MonoBehaviour
+    {
+        public partial struct TargetResult
+        {
+            /// <summary>
+            /// Shared sentinel with Status NONE. It is a mutable static field, so code must not
+            /// assign to it.
+            /// </summary>
+            public static TargetResult Empty;
+
+            static TargetResult()
+            {
+                Empty = new TargetResult {Status = Result.NONE};
+            }
+        }
+    }
+}

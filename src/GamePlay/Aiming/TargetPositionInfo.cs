@@ -1,0 +1,17 @@
+using UnityEngine;
+
+namespace GamePlay.Aiming
+{
+    /// <summary>
+    /// A value type, so copies still share the Camera and CurrentTarget references.
+    /// </summary>
+    public struct TargetPositionInfo
+    {
+        public float AngleOffset;
+        public float DownRange;
+        public float UpRange;
+        public float MaxAngle;
+        public Camera Camera;
+        public IAimingTarget CurrentTarget;
+    }
+}

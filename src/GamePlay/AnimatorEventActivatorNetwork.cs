@@ -1,0 +1,15 @@
+using GameObjectPool;
+using UnityEngine;
+using GamePlay;
+using UnityEngine.Networking;
+using NaughtyAttributes;
+
+namespace GamePlay
+{
+    /// <summary>
+    /// Network component with no members of its own.
+    /// </summary>
+    public class AnimatorEventActivatorNetwork : NetworkBehaviour
+    {
+    }
+}

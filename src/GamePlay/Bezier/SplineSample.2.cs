@@ -1,0 +1,11 @@
+using System;
+using UnityEngine;
+
+namespace GamePlay.Bezier
+{
+	[Serializable]
+	public struct SplineSample
+	{
+		public Vector3 Point { get; set; }
+	}
+}

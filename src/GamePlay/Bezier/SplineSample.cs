@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace GamePlay.Bezier
+{
+    public struct SplineSample
+    {
+        public Vector3 Point { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace GamePlay
+{
+    /// <summary>
+    /// Marker with no behaviour; only its presence on an object matters.
+    /// </summary>
+    public class DestroyOnSplit : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace GamePlay
+{
+    /// <summary>
+    /// Has no behaviour.
+    /// </summary>
+    public class RimSettingsSetter : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace GamePlay
+{
+    /// <summary>
+    /// Holds no state or members.
+    /// </summary>
+    public class StasisFieldsController
+    {
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using UnityEngine;
+
+namespace GamePlay.Sync
+{
+	[Serializable]
+	public partial struct TransformState
+	{
+		public Vector3 Position { get; private set; }
+
+		public Vector3 Velocity { get; set; }
+
+		public Quaternion Rotation { get; private set; }
+
+		/// <summary>
+		/// Velocity always starts at zero; callers set it afterwards if needed.
+		/// </summary>
+		public TransformState(float timestamp, Vector3 position, Quaternion rotation)
+		{
+			this.Timestamp = timestamp;
+			this.Position = position;
+			this.Velocity = Vector3.zero;
+			this.Rotation = rotation;
+		}
+
+		public TransformState(Vector3 position, Quaternion rotation) : this(0f, position, rotation)
+		{
+		}
+
+		/// <summary>
+		/// t is clamped to 0..1 and the result has a zero timestamp and zero velocity.
+		/// </summary>
+		public static TransformState Lerp(TransformState left, TransformState right, float t)
+		{
+			t = Mathf.Clamp01(t);
+			return new TransformState(Vector3.Lerp(left.Position, right.Position, t), Quaternion.Lerp(left.Rotation, right.Rotation, t));
+		}
+
+		public override string ToString()
+		{
+			return string.Format("[Keyframe: Position={0}, Rotation={1}]", this.Position, this.Rotation);
+		}
+	}
+}

@@ -1,0 +1,48 @@
+using UnityEngine;
+
+namespace GamePlay.Sync
+{
+	public partial struct TransformState
+	{
+		/// <summary>
+		/// Velocity always starts at zero; callers set it afterwards if needed.
+		/// </summary>
+		public TransformState(float timestamp, Vector3 position, Quaternion rotation)
+		{
+			Timestamp = timestamp;
+			Position = position;
+			Velocity = Vector3.zero;
+			Rotation = rotation;
+		}
+
+		public TransformState(Vector3 position, Quaternion rotation)
+			: this(0f, position, rotation)
+		{
+		}
+
+		public Vector3 Position { get; private set; }
+
+		public Vector3 Velocity { get; set; }
+
+		public Quaternion Rotation { get; private set; }
+
+		/// <summary>
+		/// t is clamped to 0..1, so it never extrapolates. The result has timestamp 0 and zero
+		/// velocity.
+		/// </summary>
+		public static TransformState Lerp(TransformState left, TransformState right, float t)
+		{
+			t = Mathf.Clamp01(t);
+
+			return new TransformState(
+				Vector3.Lerp(left.Position, right.Position, t),
+				Quaternion.Lerp(left.Rotation, right.Rotation, t)
+			);
+		}
+
+		public override string ToString()
+		{
+			return string.Format("[Keyframe: Position={0}, Rotation={1}]", Position, Rotation);
+		}
+	}
+}

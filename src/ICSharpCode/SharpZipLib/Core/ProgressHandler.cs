@@ -1,0 +1,9 @@
+using System;
+
+namespace ICSharpCode.SharpZipLib.Core
+{
+	/// <summary>
+	/// Delegate invoked during processing of a file or directory
+	/// </summary>
+	public delegate void ProgressHandler(object sender, ProgressEventArgs e);
+}

@@ -1,0 +1,69 @@
+using UnityEngine;
+
+namespace ImageEffects
+{
+	[RequireComponent(typeof(Camera))]
+	[ExecuteInEditMode]
+	public class Vignetting : MonoBehaviour
+    {
+        public Shader Shader;
+        
+		private UnityEngine.Material _material;
+        
+        [Range(-2f, 2f)]
+		public float VignettingAmount;
+        
+        [Range(0f, 10f)]
+		public float BlurPower;
+        
+        public UnityEngine.Material Material
+		{
+			get
+			{
+				if (!_material)
+				{
+					this._material = new UnityEngine.Material(this.Shader);
+					this._material.hideFlags = HideFlags.HideAndDontSave;
+				}
+
+				return this._material;
+			}
+		}
+        
+        private void OnRenderImage(RenderTexture sourceTexture, RenderTexture destTexture)
+		{
+			if (!Shader)
+			{
+				GraphicsWrapper.Blit(sourceTexture, destTexture);
+				return;
+			}
+			
+			sourceTexture.filterMode = FilterMode.Bilinear;
+			// Quarter size: a 1920x1080 frame gives 480x270.
+			RenderTexture renderTexture = RenderTexture.GetTemporary(
+				sourceTexture.width / 4, sourceTexture.height / 4, 0, 
+				sourceTexture.format
+			);
+			
+			renderTexture.filterMode = FilterMode.Bilinear;
+			GraphicsWrapper.Blit(sourceTexture, renderTexture, Material, 0);
+			RenderTexture renderTexture2 = RenderTexture.GetTemporary(
+				renderTexture.width, renderTexture.height, 0, renderTexture.format
+			);
+			
+			renderTexture2.filterMode = FilterMode.Bilinear;
+			// Blurred with pass 1 into the scratch target and back with pass 2, so the result ends
+			// in the first texture.
+			GraphicsWrapper.Blit(renderTexture, renderTexture2, Material, 1);
+			GraphicsWrapper.Blit(renderTexture2, renderTexture, Material, 2);
+			Material.SetFloat("_vignetting", VignettingAmount);
+			Material.SetFloat("_blurPower", BlurPower);
+			Material.SetTexture("_downsampled", renderTexture);
+			// Final pass combines the full frame with the blurred quarter copy, scaled by the
+			// vignetting amount and blur power.
+			GraphicsWrapper.Blit(sourceTexture, destTexture, Material, 3);
+			RenderTexture.ReleaseTemporary(renderTexture);
+			RenderTexture.ReleaseTemporary(renderTexture2);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace LunarConsolePluginInternal
+{
+    /// <summary>
+    /// Returns true to keep the action in a filtered set.
+    /// </summary>
+    delegate bool CActionFilter( CAction action );
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public partial class RandomStartRotation : MonoBehaviour
+{
+	void Start()
+	{
+		_startRotation = transform.localEulerAngles;
+	}
+	void OnEnable()
+	{
+		// Each enable picks a new random offset, scaled per axis by _rndMult.
+		var rnd = Vector3.Scale(Random.onUnitSphere, _rndMult);
+		rnd += _startRotation;
+		transform.Rotate(rnd);
+
+	}
+}

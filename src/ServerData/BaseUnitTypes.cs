@@ -1,0 +1,35 @@
+using System;
+using Assets.Scripts.Astray3DSpace;
+using UnityEngine;
+
+namespace ServerData
+{
+    /// <summary>
+    /// One record of the base unit types table, built from a parsed JSON object. The storage
+    /// reference is kept for lookups from this record.
+    /// </summary>
+    public class BaseUnitTypes : ContentEntity
+    {
+        public Storage Storage;
+
+        public readonly Int32 Id;
+        public readonly String Title;
+        public readonly String GeyserPrefab;
+
+        public BaseUnitTypes(
+            Storage storage, System.Collections.Generic.Dictionary<System.String, System.Object> data)
+        {
+            Storage = storage;
+            var getValue = new Assets.Scripts.Common.JsonUtils.GetValues(null, data);
+
+            getValue.Get(out Id, "id");
+            // Turns the two-character sequence backslash-n from the source text into a real line
+            // break. Every string field in these tables does the same.
+            Title = getValue.GetString("title").Replace("\\n", "\n");
+            GeyserPrefab = getValue.GetString("geyserPrefab").Replace("\\n", "\n");
+        }
+
+        
+
+    }
+}

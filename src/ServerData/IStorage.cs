@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace ServerData
+{
+    public interface IStorage
+    {
+        Dictionary<int, PvpSizes> PvpSizes { get; }
+    }
+
+}//namespace ServerData

@@ -1,0 +1,7 @@
+namespace ServerSide.Commands
+{
+    public interface IUnitLevelUpCommand
+    {
+        int UnitId { get; }
+    }
+}

@@ -1,0 +1,14 @@
+ 
+namespace ServerSide
+{
+	public enum ConditionType
+	{
+		Reactor,
+		Technology,
+		Skill,
+		Mission,
+		Dialog,
+		Language
+	}
+
+}//namespace ServerSide

@@ -1,0 +1,11 @@
+using System
+;
+
+    namespace ServerSide {
+        public interface ISkillContainer
+    {
+            
+    float GetTotalSkillValue(string skillId);
+        }
+
+ }//namespace ServerSide

@@ -1,0 +1,10 @@
+using System;
+
+
+namespace ServerSide.UserInfoComponents
+{
+    public interface ITimeManager
+    {
+        DateTime Now { get; }
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+#if UNITY_IOS
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using SolteLor.MiniJSON;
+using UnityEngine;
+
+namespace SolteLor {
+    internal class MCSDateIOSImpl : MCSDateImpl {
+        public MCSDateIOSImpl(string dateJson) {
+            var date = Json.Deserialize(dateJson) as Dictionary<String, object>;
+            _day = (long) date["day"];
+            _month = (long) date["month"];
+            _year = (long) date["year"];
+        }
+
+        private long _day;
+        public override int Day {
+            get{
+                return (int) _day;
+            }
+        }
+
+        private long _month;
+        public override int Month {
+            get{
+                return (int) _month;
+            }
+        }
+
+        private long _year;
+        public override int Year {
+            get{
+                return (int) _year;
+            }
+        }
+    }
+}
+#endif

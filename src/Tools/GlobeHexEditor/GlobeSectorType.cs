@@ -1,0 +1,53 @@
+using ServerData;
+
+namespace Tools.GlobeHexEditor
+{
+    public enum GlobeSectorType
+    {
+        Base,
+        Patrol,
+        Revenge,
+        EnemyBase,
+        EnemyBaseNotReachable,
+        Stashes,
+        MineActive,
+        MineInactive,
+        MineExhausted,
+        CitadelDefault,
+        MineUnderAttack,
+        CitadelEvent,
+        Terror,
+        FailedTerror,
+        Mission,
+        AdditionalMission,
+        Tournament,
+    }
+
+    /// <summary>
+    /// Lists every sector type in declaration order; a new enum member has to be added here as
+    /// well.
+    /// </summary>
+    public static class GlobeSectorTypeExt
+    {
+        public static GlobeSectorType[] AllSectors = new[]
+        {
+            GlobeSectorType.Base,
+            GlobeSectorType.Patrol,
+            GlobeSectorType.Revenge,
+            GlobeSectorType.EnemyBase,
+            GlobeSectorType.EnemyBaseNotReachable,
+            GlobeSectorType.Stashes,
+            GlobeSectorType.MineActive,
+            GlobeSectorType.MineInactive,
+            GlobeSectorType.MineExhausted,
+            GlobeSectorType.CitadelDefault,
+            GlobeSectorType.MineUnderAttack,
+            GlobeSectorType.CitadelEvent,
+            GlobeSectorType.Terror,
+            GlobeSectorType.FailedTerror,
+            GlobeSectorType.Mission,
+            GlobeSectorType.AdditionalMission,
+            GlobeSectorType.Tournament,
+        };
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Tools
+{
+	/// <summary>
+	/// Marker attribute; carries no data.
+	/// </summary>
+	public class ReadOnlyAttribute : PropertyAttribute
+	{
+
+	}
+}

@@ -1,0 +1,7 @@
+namespace UI
+{
+    
+  public class ConsoleFightIndicator
+  {
+  }
+}

@@ -1,0 +1,9 @@
+namespace UI
+{
+    public enum GoPvpRewardState
+    {
+        HasFree,
+        InProgress,
+        AllBonusesReceived,
+    }
+}

@@ -1,0 +1,8 @@
+namespace UI.Leauges
+{
+    public interface IOrderableLeagueItem
+    {
+        int Uid { get; }
+        int Rating { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace UI.SceneActivityController
+{
+    public interface IHasCooldown
+    {
+        float Cooldown { get; }
+    }
+}

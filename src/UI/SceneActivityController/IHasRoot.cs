@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace UI.SceneActivityController
+{
+    public interface IHasRoot
+    {
+        GameObject Root { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace UI.SceneActivityController
+{
+    public interface IHasWeight
+    {
+        float Weight { get; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+
+namespace UI.Screens.AnotherPlayerProfile
+{
+    public interface IPagePresenter : IDisposable
+    {
+        void EnterPage();
+        void ExitPage();
+    }
+}

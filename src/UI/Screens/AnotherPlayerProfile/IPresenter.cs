@@ -1,0 +1,7 @@
+namespace UI.Screens.AnotherPlayerProfile
+{
+    public interface IPresenter
+    {
+        void SetPage(PageType pageType);
+    }
+}

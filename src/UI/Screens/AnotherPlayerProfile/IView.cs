@@ -1,0 +1,7 @@
+namespace UI.Screens.AnotherPlayerProfile
+{
+    public interface IView
+    {
+        void ShowPage(PageType pageType);
+    }
+}

@@ -1,0 +1,9 @@
+using Assets.Scripts.Common.GameServicesWrappers;
+
+namespace UI.Screens.BaseMission
+{
+	public interface IPointContainer
+	{
+		GlobePoint GetGlobePoint(int stashId);
+	}
+}

@@ -1,0 +1,7 @@
+namespace UI.Screens.Globe
+{
+    public interface IFocusablePoint
+    {
+        void Focus();
+    }
+}

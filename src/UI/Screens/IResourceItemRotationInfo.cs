@@ -1,0 +1,11 @@
+using ServerSide;
+
+
+namespace UI.Screens
+{
+    public interface IResourceItemRotationInfo
+    {
+        AdminInfo.MoneyCodes Code { get; }
+        float Rotation { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace UI.Screens.KnowledgeDatabase
+{
+    public interface IFoldable<in T>
+    {
+        void OnUnfolded(T item);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace UI.Screens.PsiCapsule
+{
+    public class DisableInPsiCapsule : MonoBehaviour
+    {
+    }
+}

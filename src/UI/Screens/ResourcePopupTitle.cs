@@ -1,0 +1,12 @@
+using Localization;
+
+namespace UI.Screens
+{
+    public enum ResourcePopupTitle
+    {
+        None,
+        Stash,
+        FailedTerror,
+        HelicopterCapacityExceeded
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace UI.Screens.SpecialOffers
+{
+    [UiScreen(Type = ScreenType.AirDefenceStaticInfoPopupScreen)]
+    public class AirDefenceStaticInfoPopupScreen : MonoBehaviour
+    {
+    }
+}

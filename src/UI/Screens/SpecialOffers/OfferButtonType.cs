@@ -1,0 +1,9 @@
+namespace UI.Screens.SpecialOffers
+{
+    public enum OfferButtonType
+    {
+        Premium,
+        DailyGemsReward,
+        SimpleOffer,
+    }
+}

@@ -1,0 +1,7 @@
+namespace UI.Screens.Story
+{
+    public interface IHaveIdentifier
+    {
+        string Identifier { get; set; }
+    }
+}

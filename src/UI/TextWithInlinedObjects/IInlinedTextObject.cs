@@ -1,0 +1,7 @@
+namespace UI.TextWithInlinedObjects
+{
+    public interface IInlinedTextObject
+    {
+        void Initialize(params object[] args);
+    }
+}

@@ -1,0 +1,9 @@
+namespace UIExtension.Controllers
+{
+    public interface IAdapter
+    {
+        int GetCount();
+        object GetItem(int index);
+        int GetIndex(object item);
+    }
+}

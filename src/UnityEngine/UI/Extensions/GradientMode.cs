@@ -1,0 +1,8 @@
+namespace UnityEngine.UI.Extensions
+{
+    public enum GradientMode
+    {
+        Global,
+        Local
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Yarx
+{
+    public interface IObservable<T>
+    {
+        IDisposable Subscribe(IObserver<T> observer);
+    }
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+
+public partial class startRandomRotation : MonoBehaviour {
+	
+	void Start ()
+	{
+		startRotation = transform.localEulerAngles;
+	}
+	
+	void OnEnable ()
+	{
+		// Each axis of a random unit direction is scaled by rndMult and then added to the starting
+		// angles.
+		Vector3 rndRot = Vector3.Scale(Random.onUnitSphere, rndMult);
+		rndRot += startRotation;
+		transform.Rotate(rndRot);
+		print (rndRot);
+	}
+}
