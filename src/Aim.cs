@@ -7,6 +7,8 @@ using UnityEngine.UI;
 
 public partial class Aim : MonoBehaviour
 {
+    private Vector3 _point;
+
     public const string EVENT_GET_IS_SNIPER_AIMING = "Aim.EventGetIsSniperAiming";
     public const string EVENT_CHANGE_STATE_SNIPER_AIM = "Aim.changeStateSniperAim";
     public const string EVENT_CHANGE_STATE_GRENADE_AIM = "Aim.EventChangeStateGrenadeAim";

@@ -6,7 +6,6 @@ using System.Text;
 using System.Collections;
 using System;
 using System.Runtime.InteropServices;
-using Yarx.Utils;
 
 /// <summary>
 /// Dynamic value for the AMF3-style binary format: one node holds a scalar, a string or an array
@@ -629,6 +628,24 @@ public class Amf
     public int AssocSize()
     {
         return IsArray() ? _value.Dictionary.Count : 0;
+    }
+
+    /// <summary>
+    /// Keys of the keyed part; none for a node that is not an Array.
+    /// </summary>
+    public ICollection<string> Keys
+    {
+        get { return IsArray() ? _value.Dictionary.Keys : (ICollection<string>)new string[0]; }
+    }
+
+    /// <summary>
+    /// A Date node holds milliseconds since 1970 UTC; other nodes give the same moment plus their
+    /// DoubleValue in milliseconds.
+    /// </summary>
+    public DateTime DateValue()
+    {
+        var milliseconds = _type == AmfType.Date ? _value.D : DoubleValue();
+        return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(milliseconds);
     }
         
     // Low level compress/decompress functions

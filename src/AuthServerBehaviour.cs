@@ -3,16 +3,13 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
-using AssetsManager;
 using Common;
-using Controllers;
 using ResourceManagment;
 using ServerData;
 using ServerSide;
 using ServerSide.UserInfoComponents;
 using UI;
 using UI.Screens.SplashScreen;
-using UI.States;
 using Tools.MRGS;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -20,6 +17,7 @@ using Yarx;
 using Yarx.Subjects;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
+using Scene = UnityEngine.SceneManagement.Scene;
 
 /// <summary>
 /// MonoBehaviour that owns the single AuthServer for the client and answers requests for it over

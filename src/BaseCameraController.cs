@@ -10,6 +10,8 @@ using Yarx.Subjects;
 
 internal partial class BaseCameraController : MonoBehaviour
 {
+    private SplineSample[] _samples;
+
     public const string EVENT_SET_BASE_TOUCH = "BaseCameraController.setBaseTouch";
     public const string EVENT_SET_FOCUS = "BaseCameraController.eventFocus";
     

@@ -1,4 +1,3 @@
-using UI.Common;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils = Assets.Scripts.Common.Utils;

@@ -7,7 +7,6 @@ using ServerData;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Network.RMI;
 using ServerSide.Time;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -17,6 +16,8 @@ using Utils = Assets.Scripts.Common.Utils;
 
 public partial class Bullet : AbstractSyncState<BulletSpawnData>, IFreezable, IUpdatable, IHasUpdate
 {
+	private Vector3 _direction;
+
 	/// <summary>
 	/// Rays and the fall-down ground probe never reach past this length; it is also the default
 	/// travel limit.

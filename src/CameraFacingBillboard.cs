@@ -13,6 +13,8 @@ public partial class CameraFacingBillboard : MonoBehaviour
     [SerializeField]
     private float _offset;
 
+    private Vector3 _localPosition;
+
     private void Awake()
     {
         _localPosition = transform.localPosition;

@@ -1,7 +1,5 @@
 using Assets.Scripts.Common;
 using Common;
-using Core.Main;
-using GameLogic;
 using Network;
 using Network.Client.Scores;
 using UI.Screens.Common;

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using ServerSide.Time;
-using ServerSide.Models;
 using ServerData;
 using Network;
 
@@ -13,6 +12,8 @@ using UI;
 [RequireComponent(typeof(Camera))]
 public partial class DamageEffect : MonoBehaviour
 {
+    private Vector3 _meshSize;
+
     /// <summary>
     /// Tints the screen red as health drops. A mesh just past the near plane holds a minimum tint
     /// tied to current health, and an overlay image flashes on sudden losses.

@@ -4,6 +4,9 @@ using ServerSide.Time;
 
 public partial class DamageIndicator : MonoBehaviour
 {
+    private Vector3 _lastHitPoint;
+    private Vector3 _position;
+
     public Transform DamagerTransform;
     public float EffectDuration = 1f;
 

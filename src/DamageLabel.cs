@@ -3,6 +3,8 @@ using UnityEngine.UI;
 
 public partial class DamageLabel : MonoBehaviour
 {
+    private Vector3 _position;
+
     public enum Type
     {
         Default,

@@ -17,6 +17,7 @@ public partial class EvoTrail : MonoBehaviour
 
     private Line               _line;
     private List<TrailPoint>   _points = new List<TrailPoint>();
+    private Vector3            _lastPos;
     public float               PointLifetime = 1.0f;
     public float               SectionLength = 1.0f;
     public float               StartWidth = 1.0f;

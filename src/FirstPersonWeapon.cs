@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Assets.Scripts.Common;
-using Assets.Scripts.Gameplay.Data.Definitions;
 using ServerData;
 using Yarx;
 using Network.Client;

@@ -1,4 +1,3 @@
-using Assets.Scripts.Gameplay.Data.Definitions;
 using ProBuilder2.Common;
 using ServerData;
 using ServerSide.Time;

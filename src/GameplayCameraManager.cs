@@ -8,7 +8,6 @@ using Tools;
 using UI;
 using UnityEngine;
 using Yarx;
-using Yarx.Utils;
 
 public class GameplayCameraManager : MonoBehaviour {
     private const string EVENT_GET_CUT_SCENE_CAMERA = "GameplayCameraManager.getCutSceneCamera";

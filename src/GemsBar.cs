@@ -10,6 +10,6 @@ class GemsBar : MoneyBarBase
         
         this.CountText.text = "0";
         // onlySetCode only sets the code, and the count text starts at "0".
-        this.ChangeCode(((int)ServerData.ServerMoneyType.Gems).ToString(), onlySetCode: true);
+        this.ChangeCode(((int)ServerData.ServerMoneyType.Gems).ToString(), update: false);
     }
 }

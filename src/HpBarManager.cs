@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Network;
-using UI.Screens.Pages.Battle;
 using UnityEngine;
 using UnityEngine.UI;
 using Yarx;

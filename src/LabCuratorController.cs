@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Common;
 using UI.Screens.Mail;
-using UI.Screens.FeedScreen;
 
 public class LabCuratorController : MonoBehaviour {
 	Animator animFly;

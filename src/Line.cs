@@ -7,6 +7,7 @@ public partial class Line : MonoBehaviour
     [System.Serializable]
     public partial class Point
     {
+        public Vector3 Position;
         public Color Color = Color.white;
         public float Width = 1.0f;
         
@@ -26,6 +27,8 @@ public partial class Line : MonoBehaviour
     public Material           Material;
     public Vector2            Tiling = Vector2.one;
     public Vector2            Offset;
+    internal Vector3[]        Vertices;
+    internal Vector3[]        Normals;
     internal Vector2[]        UV;
     internal Color[]          Colors;
     internal int[]            Indices;

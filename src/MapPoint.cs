@@ -8,9 +8,6 @@ using System.Text.RegularExpressions;
 using Assets.Scripts.Common;
 using GamePlay;
 using GamePlay.Bezier;
-using DestructibleEvents = MainEvents.DestructibleEvents;
-using MapPointsEvents = MainEvents.MapPointsEvents;
-using BotEvents = MainEvents.BotEvents;
 using Yarx;
 using Yarx.Subjects;
 

@@ -5,6 +5,8 @@ public partial class PositionConstraint : MonoBehaviour
 	[SerializeField]
 	private GameObject followObject;
 
+	private Vector3 _followObjOffset;
+
 	public GameObject FollowObject
 	{
 		get { return followObject; }

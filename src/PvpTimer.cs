@@ -1,6 +1,5 @@
 using Network;
 using System;
-using UI.Dialog;
 using UnityEngine;
 using UnityEngine.UI;
 using Yarx;

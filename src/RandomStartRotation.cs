@@ -2,6 +2,10 @@ using UnityEngine;
 
 public partial class RandomStartRotation : MonoBehaviour
 {
+	[SerializeField]
+	private Vector3 _rndMult;
+	private Vector3 _startRotation;
+
 	void Start()
 	{
 		_startRotation = transform.localEulerAngles;

@@ -92,7 +92,7 @@ internal class ServerConnectionHttp : ServerConnection2ThreadsBase
     /// </summary>
     public override RSG.Promise WhenConnected()
     {
-        return RSG.Promise.Resolved();
+        return (RSG.Promise) RSG.Promise.Resolved();
     }
 
     private void SendWork()

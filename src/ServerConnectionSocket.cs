@@ -47,7 +47,7 @@ internal class ServerConnectionSocket : ServerConnection2ThreadsBase
                 {
                     onError(exception);
                 }
-            });
+            }) as Promise;
         // Created after the connect chain starts. The receive thread only runs after the
         // main-thread resolve, so it never sees this as null.
         _messageReader = new MessageReader(OnReceivedMessage);

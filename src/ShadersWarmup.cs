@@ -1,6 +1,5 @@
 using ServerData;
 using UI;
-using UniRx;
 using UnityEngine;
 
 /// <summary>

@@ -4,6 +4,8 @@ using Yarx;
 
 public partial class TargetLockEffect : MonoBehaviour
 {
+    private Vector3 _position;
+
     public Unit Target;
 
     private const float Duration = 1f;

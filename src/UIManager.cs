@@ -3,52 +3,15 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
-using Assets.Scripts.UI.Screens.HUD.PremiumStore;
 using JetBrains.Annotations;
 using Network;
 using Newtonsoft.Json;
 using ServerSide;
-using Shop;
-using ShPack;
 using UI;
-using UI.Controls;
-using UI.DailyRewards;
-using UI.Hospital;
-using UI.Labs;
-using UI.MegaDrop;
-using UI.QuestsScreen;
-using UI.InformationPopup;
 using UI.Screens;
-using UI.Screens.AddToCollectionPopup;
-using UI.Screens.Authorization;
-using UI.Screens.BaseConstruct;
-using UI.Screens.BoostersAndSchematics;
-using UI.Screens.BossScreens;
-using UI.Screens.BunkerScreen;
-using UI.Screens.CheatCodes;
-using UI.Screens.Chest;
 using UI.Screens.Common;
-using UI.Screens.DailyQuests;
-using UI.Screens.Dungeons;
-using UI.Screens.Dungeons.NonRefactoring;
-using UI.Screens.Dungeons.NonRefactoring.WaveDungeon;
-using UI.Screens.Home;
-using UI.Screens.LocationLoader;
-using UI.Screens.Loader;
-using UI.Screens.MegaDrop;
-using UI.Screens.Menu;
-using UI.Screens.Notices;
-using UI.Screens.Offer;
-using UI.Screens.PopupsQueue;
 using UI.Screens.Quests;
-using UI.Screens.Rating;
 using UI.Screens.Settings;
-using UI.Screens.Sharing;
-using UI.Screens.Shop;
-using UI.Screens.Sounds;
-using UI.Screens.Stories;
-using UI.Screens.Survivors;
-using UI.Screens.Technologies;
 using UnityEngine;
 using Utils = Assets.Scripts.Common.Utils;
 using UnityEngine.SceneManagement;
@@ -73,6 +36,7 @@ public class UIManager : MonoBehaviour
     public const string EVENT_GET_SCREEN_SIZE = "UIManager.EventGetScreenSize";
     public const string EVENT_IS_FLOW_RUNNING = "UIManager.EventIsFlowRunning";
     public const string EVENT_FLOW_SCREENS_FINISHED = "UIManager.EVENT_FLOW_SCREENS_FINISHED";
+    public const string EVENT_REMOVE_FROM_FLOW = "UIManager.EventRemoveFromFlow";
     
     /// <summary>
     /// One stack entry. HidePrev decides, on close, how far down screens are reactivated.
@@ -191,6 +155,7 @@ public class UIManager : MonoBehaviour
         _subscriptions.Add(CommandsStreams.Main.Subscribe<bool>("TransitionView.FadeInterfaces", OnFadeInterface));
         _subscriptions.Add(CommandsStreams.Main.Subscribe<Action<Vector2>>(EVENT_GET_SCREEN_SIZE, OnEventGetScreenSize));
         _subscriptions.Add(CommandsStreams.Main.Subscribe<Action<bool>>(EVENT_IS_FLOW_RUNNING, IsFlowRunning));
+        _subscriptions.Add(CommandsStreams.Main.Subscribe<ScreenType>(EVENT_REMOVE_FROM_FLOW, OnRemoveFromFlow));
     }
 
     private void OnEventGetScreenSize(Action<Vector2> callback)
@@ -589,13 +554,32 @@ public class UIManager : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Closes the screen and drops its requests still waiting in the flow queue.
+    /// </summary>
+    public static void CloseAndRemoveFromFlow(ScreenType type)
+    {
+        CommandsStreams.Main.OnNext(EVENT_REMOVE_FROM_FLOW, type);
+        CloseScreen(type);
+    }
+
+    private void OnRemoveFromFlow(ScreenType type)
+    {
+        var remaining = _screens.Where(item => item.Type != type).ToList();
+        _screens.Clear();
+        foreach (FlowScreenItem item in remaining)
+        {
+            _screens.Enqueue(item);
+        }
+    }
+
     public static void CloseScreen(ScreenType type)
     {
         CommandsStreams.Main.OnNext(EVENT_CLOSE_SCREEN, type);
         CommandsStreams.Main.OnNext("StoryController.EventRefreshInterfaceMap");
     }
     
-    public static void OpenScreen(ScreenType type, object context = null, bool shouldHidePrevScreen = false)
+    public static void OpenScreen(ScreenType type, object context = null, bool shouldHidePrevScreen = false, bool isPreview = false)
     {
         // A null context goes over the plain open event, which carries no context, so
         // InitWithContext is skipped for it.
@@ -689,11 +673,16 @@ public class UIManager : MonoBehaviour
         return screens;
     }
     
-    public static void FlowScreen(ScreenType screen, object context = null, bool shouldHidePrevScreen = false)
+    public static bool IsGlobeOpened()
+    {
+        return GetOpenedScreens().Contains(ScreenType.GlobeScreen);
+    }
+    
+    public static void FlowScreen(ScreenType screen, object context = null, bool shouldHidePrevScreen = false, Action callback = null)
     {
         var screenItem = new FlowScreenItem(screen, context, shouldHidePrevScreen);
         var list = new List<FlowScreenItem> {screenItem};
-        FlowScreens(list);
+        FlowScreens(list, callback);
     }
     
     public static void FlowScreens(IEnumerable<FlowScreenItem> screens, Action callback = null)

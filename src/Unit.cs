@@ -17,6 +17,7 @@ using ServerData;
 using ServerSide;
 using Yarx;
 using Yarx.Subjects;
+using Grenade = GamePlay.Grenade;
 using Pool = GamePlay.SharedPool;
 using PlayerType = Network.Client.Player.PlayerType;
 using Time = ServerSide.Time.GameTime;
@@ -1485,6 +1486,9 @@ public class Unit : AbstractSpawnable<SpawnUnitData>, IAimingTarget, IMecanimEve
             return;
         }
 
+        Health = Mathf.RoundToInt(data.Health);
+        FullHealth = data.MaxHealth;
+
         var damage = data.Damage;
 
         // A volley's first projectile only records its damage, so its own value is used as is.
@@ -1879,6 +1883,7 @@ public class Unit : AbstractSpawnable<SpawnUnitData>, IAimingTarget, IMecanimEve
         SpawnManager.Create(prefab, go =>
         {
             var grenade = go.GetComponent<Grenade>();
+            Grenade = grenade;
             go.transform.position = position;
             go.layer = gameObject.layer;
 
@@ -2807,6 +2812,67 @@ public class Unit : AbstractSpawnable<SpawnUnitData>, IAimingTarget, IMecanimEve
             CommandsStreams.Main.OnNext(freezed ? EVENT_FREEZED : EVENT_UNFREEZED, gameObject);
         }
         Animator.enabled = !freezed;
+    }
+    #endregion
+    #region Client movement and state
+    private Network.Client.Movement.MovementController _movementController;
+    private UnitEventController _eventController;
+
+    /// <summary>
+    /// Moves the unit on the client by the events the server sends for it.
+    /// </summary>
+    public Network.Client.Movement.MovementController MovementController
+    {
+        get { return _movementController ?? (_movementController = new Network.Client.Movement.MovementController(null)); }
+    }
+
+    public UnitEventController EventController
+    {
+        get { return _eventController ?? (_eventController = new UnitEventController(this)); }
+    }
+
+    public MapPoint.SlotData CurrentSlot
+    {
+        get { return MovementController.Context.CurrentSlot; }
+    }
+
+    /// <summary>
+    /// Health as the last hit on the unit reported it.
+    /// </summary>
+    public int Health { get; private set; }
+
+    public int FullHealth { get; private set; }
+
+    public bool IsAvailForAiming { get; set; }
+
+    /// <summary>
+    /// The last grenade the unit threw.
+    /// </summary>
+    public GamePlay.Grenade Grenade { get; private set; }
+
+    public Vector3 TransformPosition
+    {
+        get { return transform.position; }
+    }
+
+    public Quaternion TransformRotation
+    {
+        get { return transform.rotation; }
+    }
+
+    public void SetTransformPosition(Vector3 position)
+    {
+        transform.position = position;
+    }
+
+    public string GetFullName()
+    {
+        return name;
+    }
+
+    public static Unit GetUnitByNetId(uint netId)
+    {
+        return GetUnit(unit => unit.GetSpawnNetId() == netId);
     }
     #endregion
     #region IAimingTarget Interface

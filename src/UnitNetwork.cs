@@ -3,7 +3,6 @@ using UnityEngine.Networking;
 using GamePlay;
 using GamePlay.Sync;
 using GamePlay.Audio;
-using AI.AIUnits;
 
 /// <summary>
 /// RequireComponent keeps a Unit on this object, so the getter's GetComponent call has something to

@@ -7,6 +7,9 @@ using UnityEngine;
 
 public partial class WeaponRay : MonoBehaviour, IWeaponLaser
 {
+    private Vector3 _endPoint;
+    private Vector3 _startPoint;
+
     public const string EVENT_START_SHAKE_CAMERA = "WeaponRay.startShakeCamera";
     public const string EVENT_END_SHAKE_CAMERA   = "WeaponRay.endShakeCamera";
 

@@ -12,6 +12,7 @@ public partial class WheelRotate : MonoBehaviour
 	private float rotationSpeed = 0f;
 	private float vel = 0f;
 	private bool goForward = false;
+	private Vector3 prevPosition;
 
 	/// <summary>
 	/// Works out the per-frame wheel rotation from how far the target moved.

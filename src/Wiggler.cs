@@ -10,6 +10,12 @@ public partial class Wiggler : MonoBehaviour {
 
     [SerializeField] float _Freq = 10;
     [SerializeField] bool _TrueWiggleOn;
+    [SerializeField] Vector3 _RNDMult;
+    [SerializeField] Vector3 _SinOffset;
+
+    Vector3 startPos;
+    Vector3 rndAmp;
+    Vector3 rndAmpNew;
 
     //Total time the animation takes
     float duration;

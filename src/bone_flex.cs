@@ -8,6 +8,9 @@ public partial class bone_flex : MonoBehaviour
 	private float moveSmoothness = 1f;
 	[SerializeField]
 	private float maxSpeed = 1f;
+
+	private Vector3 localPosition;
+	private Vector3 currentPosition;
 	
 	void Start()
 	{

@@ -1,6 +1,9 @@
 using UnityEngine;
 
 public partial class startRandomRotation : MonoBehaviour {
+
+	public Vector3 rndMult;
+	private Vector3 startRotation;
 	
 	void Start ()
 	{

@@ -1,6 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using NetHelpers;
 using System.Collections.Generic;
 
 namespace AmfData{

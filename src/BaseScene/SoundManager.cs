@@ -2,9 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.Battle;
 using Assets.Scripts.Common;
-using BattleMechanic;
 using GamePlay;
 using GamePlay.Audio;
 using ServerData;
@@ -15,7 +13,6 @@ using Yarx;
 using Yarx.Subjects;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
-using Assets.Scripts.Common.Audio;
 
 namespace BaseScene {
 /// <summary>
@@ -104,6 +101,10 @@ public class SoundManager : MonoBehaviour {
 		BaseSlotUnitUnset,
 		BarrackUnitSelect,
 		GeizerClickEvent,
+		PlatzUnitRemove,
+		PlatzUnitSwitch,
+		PvPHeroStop,
+		PvPHeroOut,
 	}
 	[SerializeField] private AudioMixer _audioMixer;
 	private CompositeDisposable _subscriptions;

@@ -1,7 +1,6 @@
 using System;
 
 using Assets.Scripts.Common;
-using BaseScene.ServerData;
 using ServerSide;
 using ServerSide.UserInfoComponents;
 
@@ -9,6 +8,7 @@ using UnityEngine;
 
 using Yarx;
 using Yarx.Subjects;
+using Technology = ServerData.Technology;
 
 namespace BaseScene
 {

@@ -12,6 +12,7 @@ namespace Common
         /// </summary>
         public static int RUNTIME_PERMISSIONS_MIN_SDK_LEVEL = 23;
         public static int PERMISSION_REQUEST_CODE = 10000;
+        public static int DISPLAY_CUTOUT_MIN_SDK_LEVEL = 28;
         public static string PERMISSION_READ_EXTERNAL_STORAGE = "android.permission.READ_EXTERNAL_STORAGE";
 
         public static int GetSDKLevel()
@@ -62,6 +63,29 @@ namespace Common
             AndroidJavaObject packageUri = new AndroidJavaClass("android.net.Uri").CallStatic<AndroidJavaObject>("fromParts", "package", packageName, null);
             AndroidJavaObject intent = new AndroidJavaObject("android.content.Intent", "android.settings.APPLICATION_DETAILS_SETTINGS", packageUri);
             ac.Call("startActivity", intent);
+        }
+
+        /// <summary>
+        /// Display cutout insets in pixels: left, right, top, bottom. All zero off Android, below
+        /// SDK 28 (no cutout API) or on a screen without a cutout.
+        /// </summary>
+        public static int[] GetSafeInsets()
+        {
+            var insets = new int[4];
+            if (Application.platform != RuntimePlatform.Android || GetSDKLevel() < DISPLAY_CUTOUT_MIN_SDK_LEVEL)
+                return insets;
+
+            AndroidJavaObject rootInsets = GetCurrentActivity().Call<AndroidJavaObject>("getWindow")
+                .Call<AndroidJavaObject>("getDecorView").Call<AndroidJavaObject>("getRootWindowInsets");
+            AndroidJavaObject cutout = rootInsets != null ? rootInsets.Call<AndroidJavaObject>("getDisplayCutout") : null;
+            if (cutout == null)
+                return insets;
+
+            insets[0] = cutout.Call<int>("getSafeInsetLeft");
+            insets[1] = cutout.Call<int>("getSafeInsetRight");
+            insets[2] = cutout.Call<int>("getSafeInsetTop");
+            insets[3] = cutout.Call<int>("getSafeInsetBottom");
+            return insets;
         }
 
         public static bool IsGooglePlayServicesAvailable()

@@ -22,10 +22,12 @@ namespace Common
 
         private void RegisterInternal(IUpdatable updateable)
         {
+            _updateables.Add(updateable);
         }
 
         private void UnRegisterInternal(IUpdatable updateable)
         {
+            _updateables.Remove(updateable);
         }
 
         private void Update()

@@ -1,8 +1,6 @@
-using GameObjectPool;
 using UnityEngine;
 using GamePlay;
 using UnityEngine.Networking;
-using NaughtyAttributes;
 
 namespace GamePlay
 {

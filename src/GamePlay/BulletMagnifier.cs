@@ -4,6 +4,9 @@ namespace GamePlay
 {
     public partial class BulletMagnifier : MonoBehaviour
     {
+        private Vector3 _localScale;
+        private Vector3 _startForward;
+
         [SerializeField]
         private float _minScale = 1f;
 

@@ -1,5 +1,4 @@
 using System;
-using ServerSide.Events;
 using ServerSide.Time;
 using UnityEngine;
 using Yarx;

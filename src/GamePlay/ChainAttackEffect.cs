@@ -8,6 +8,8 @@ namespace GamePlay
     [RequireComponent(typeof(LineRenderer))]
     public partial class ChainAttackEffect : MonoBehaviour
     {
+        private Vector3[] _positions;
+
         [SerializeField]
         private float _duration;
 

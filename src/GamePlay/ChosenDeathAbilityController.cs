@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ClientData;
 using Network;
 using Network.AI;
 using Network.Client;
 using RSG;
-using Server.Hardware;
 using ServerData;
 using UnityEngine;
 using Time = ServerSide.Time.GameTime;

@@ -56,6 +56,8 @@ namespace GamePlay
 
     public partial class BoxColliderScale : ColliderScale
     {
+        private Vector3 _size;
+
         private readonly BoxCollider _collider;
 
         public BoxColliderScale(BoxCollider collider)

@@ -5,7 +5,6 @@ using ServerData;
 using ServerSide;
 using ServerSide.Commands;
 using ServerSide.UserInfoComponents;
-using UI.Controllers;
 using UnityEngine;
 using UnityEngine.UI;
 using Yarx;

@@ -1,6 +1,5 @@
 using Assets.Scripts.Common;
 using Network;
-using ServerClientCommon;
 using UnityEngine;
 using UnityEngine.Networking;
 

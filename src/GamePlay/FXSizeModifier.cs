@@ -13,6 +13,11 @@ namespace GamePlay
     /// </summary>
     public partial class FxSizeModifier : MonoBehaviour
     {
+        [SerializeField]
+        private Vector3 _maxAngle;
+        [SerializeField]
+        private Vector3 _minAngle;
+
         [SerializeField, Range(0.0f, 90.0f)]
         float _startThreshhold = 0;
 

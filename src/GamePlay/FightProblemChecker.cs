@@ -5,7 +5,7 @@ using Network;
 using ServerData;
 using UI.Screens;
 using UI.Screens.Common;
-using UI.Screens.OkWindowPopup;
+using static UI.Screens.OkWindowPopup;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Content = UI.Screens.OkWindowPopup.Content;

@@ -1,6 +1,5 @@
 using System.Linq;
 using Assets.Scripts.Common;
-using Core.GL2.DataObjects.Globe;
 using ServerData;
 using ServerSide;
 using Yarx.Subjects;

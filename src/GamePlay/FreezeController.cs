@@ -4,10 +4,7 @@ using Network.AI;
 using Network.Client;
 using ServerData;
 using UnityEngine;
-using ServerData.Modification;
 using Assets.Scripts.Common;
-using Assets.Scripts.Gameplay.Data;
-using Assets.Scripts.Gameplay.Data.Definitions.Item;
 
 namespace GamePlay
 {

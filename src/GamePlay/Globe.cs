@@ -1,4 +1,4 @@
-using ServerData.GlobePoints;
+using static ServerData.GlobePoints;
 using System.Collections.Generic;
 using UI.Screens.BaseMission;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using System;
 using Network;
-using Network.Client.Player;
+using static Network.Client.Player;
 using UnityEngine;
 using UnityEngine.Networking;
 

@@ -14,6 +14,12 @@ namespace GamePlay
 {
     public partial class IntroCameraController : MonoBehaviour, ICameraController
     {
+        [SerializeField]
+        private Vector3 _middlePointOffset;
+        [SerializeField]
+        private Vector3 _ownerOffset;
+        private Vector3 _position;
+
         /// <summary>
         /// Subscribers send a callback with this event and receive the camera start position
         /// through it.

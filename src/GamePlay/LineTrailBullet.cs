@@ -5,6 +5,8 @@ namespace GamePlay
 
 	public class LineTrailBullet : Bullet
 	{
+		private Vector3 _trailStartPosition;
+
 		[SerializeField]
 		private float _pointsPerMeter = 1;
 

@@ -12,6 +12,8 @@ namespace GamePlay
 {
 	public partial class MovementStickController : MonoBehaviour, IDragHandler, IPointerDownHandler, IPointerUpHandler
 	{
+		private Vector3 _stickPosition;
+
 		public const string EVENT_GET_ACTIVATED = "MovementStickController.EventGetActivated";
 		public const string PREFS_STICK_DELTA = "MovementStickController.PrefStickDelta";
 		public const string EVENT_SET_VISIBLE = "MovementStickController.EventSetVisible";

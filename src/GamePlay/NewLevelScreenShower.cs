@@ -9,7 +9,6 @@ using Common;
 using Common.Facebook;
 using ServerData;
 using ServerSide;
-using UIManager = Assets.Scripts.Battle.Infrastructure.UIManager;
 using Utils = Assets.Scripts.Common.Utils;
 
 namespace GamePlay

@@ -13,6 +13,8 @@ namespace GamePlay
 {
     public partial class PvpIntroCameraController : MonoBehaviour, ICameraController
     {
+        private Vector3 _startPosition;
+
         [SerializeField] private AnimatedCameraDummy _animatedCameraDummy;
         /// <summary>
         /// Duration of the blend from the animation's last camera pose to the camera holder.

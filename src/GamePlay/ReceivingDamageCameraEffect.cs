@@ -10,6 +10,9 @@ namespace GamePlay
 {
     public partial class ReceivingDamageCameraEffect : MonoBehaviour
     {
+        private Vector3 _addedOffset;
+        private Vector3 _totalOffset;
+
         [UsedImplicitly, SerializeField]
         private Transform _cameraTransform;
 

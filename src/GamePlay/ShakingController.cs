@@ -7,6 +7,8 @@ namespace GamePlay
 {
     public partial class ShakingController : System.IDisposable
     {
+        private Vector3 _defaultPosition;
+
         public const string EVENT_GRENADE_EFFECT = "CameraShakingController.GrenadeEffect";
 
         private CompositeDisposable _subscriptions;

@@ -1,11 +1,8 @@
 using Assets.Scripts.Common;
-using Assets.Scripts.GamePlay;
 using Network;
 using Network.Client;
-using ServerClientCommon.Weapons;
 using ServerData;
 using ServerSide.Time;
-using UniRx;
 using UnityEngine;
 
 namespace GamePlay

@@ -1,4 +1,3 @@
-using ServerSide.Events;
 using ServerSide.Time;
 using ServerData;
 using UnityEngine;

@@ -26,6 +26,11 @@ namespace GamePlay
             return _target;
         }
 
+        public Transform[] GetTargets()
+        {
+            return null;
+        }
+
         public object GetOwner()
         {
             return _unit;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Assets.Scripts.Common;
 using Network;
 using Network.Client;
-using Network.Server;
+using static Network.Server;
 using UnityEngine;
 using UnityEngine.Networking;
 using Yarx;

@@ -7,10 +7,7 @@ using Network;
 using Network.AI;
 using Network.Client.Movement;
 using ServerSide.Time;
-using Timer.Interfaces;
 using UnityEngine;
-using Network.Time;
-using Timer;
 using Yarx;
 using Yarx.Subjects;
 
@@ -18,6 +15,9 @@ namespace GamePlay
 {
     public partial class UnitEventController: IDisposable, IUpdatable
     {
+        private Vector3 _dashMeleeEndPoint;
+        private Vector3 _dashMeleeStartPoint;
+
         /// <summary>
         /// Per-unit controller that applies server sync events to the client unit and drives timed
         /// rotate and melee-dash interpolation from UpdateLogic.

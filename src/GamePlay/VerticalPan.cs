@@ -7,6 +7,8 @@ namespace GamePlay
 {
     public partial class VerticalPan : MonoBehaviour
     {
+        private Vector3 _defaultPosition;
+
         [SerializeField]
         private Transform _panObject;
 

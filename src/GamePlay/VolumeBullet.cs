@@ -5,6 +5,8 @@ namespace GamePlay
 {
     public class VolumeBullet : Bullet
     {
+        private Vector3 _startPosition;
+
         [UsedImplicitly]
         public float Radius;
 

@@ -1,7 +1,7 @@
 using Network;
 using ServerData;
 using ServerSide;
-using ServerSide.AdminInfo;
+using static ServerSide.AdminInfo;
 using System;
 using JetBrains.Annotations;
 using UnityEngine;

@@ -5,11 +5,8 @@ using Assets.Scripts.Common;
 using GamePlay.Aiming;
 using GamePlay.Audio;
 using Network;
-using NewHud;
-using ScriptableObjects.Rune;
 using ServerData;
 using ServerSide.Time;
-using Tweaks.Downgrade;
 using UnityEngine;
 
 namespace GamePlay

@@ -1,6 +1,6 @@
 using System;
 using JetBrains.Annotations;
-using UI.BottomConroller;
+using static UI.BottomConroller;
 using UnityEngine;
 using Yarx;
 

@@ -13,6 +13,11 @@ namespace ImageEffects
         private Matrix4x4 _matrix;
         private float _radius;
         private GameObject[] _boundPoints;
+        private Vector3 _shadowCenter;
+        private Vector3 _shadowBoundsSize;
+        private Vector3 _center;
+        private Vector3 _right;
+        private Vector3 _left;
 
         /// <summary>
         /// Calls to this method are removed outside the editor, so the stored values only change in

@@ -53,7 +53,7 @@ namespace ImageEffects
         private void OnGameOver(GameOverData data)
         {
 
-            if (data.CurrentStatus == GameStatus.RedWon)
+            if (data.CurrentStatus == GameOverData.Status.Defeat)
             {
                 SetTimer();
             }

@@ -61,7 +61,7 @@ namespace ImageEffects
         {
             var result = new List<ImageEffect>();
 
-            CommandsStreams.Main.OnNext(EVENT_GET, camera, (effect) =>
+            CommandsStreams.Main.OnNext<Camera, Action<ImageEffect>>(EVENT_GET, camera, (effect) =>
             {
                 result.Add(effect);
             });

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Assets.Scripts.Common;
 using Assets.Scripts.ServerSide.Commands;
 using LocalNotifications.NotificationProviders;
-using MRGS.MRGSNotificationManager;
+using static MRGS.MRGSNotificationManager;
 using ServerData;
 using UnityEngine;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Assets.Scripts.Common;
 using MRGS;
 using ServerData;
-using UI.BottomConroller;
+using static UI.BottomConroller;
 using UnityEngine;
 
 namespace LocalNotifications

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Scripts.Common;
-using Binaries.Marshalling.Messages.Server;
 using UnityEngine;
 using UnityEngine.Networking;
 using System.Reflection;

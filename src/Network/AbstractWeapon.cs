@@ -1,7 +1,6 @@
 using Network.Cheats;
 using ServerData;
 using ServerSide.UserInfoComponents;
-using ServerSide.Weapons;
 using UnityEngine;
 
 namespace Network

@@ -1,6 +1,4 @@
 using Assets.Scripts.Common;
-using GamePlay.GameTypes;
-using GamePlay.Utils;
 using Network.Client;
 using ServerData;
 using System;

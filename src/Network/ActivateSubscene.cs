@@ -1,4 +1,3 @@
-using GamePlay.UI.Minimap;
 using UnityEngine.Networking;
 
 namespace Network

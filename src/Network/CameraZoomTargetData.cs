@@ -1,4 +1,3 @@
-using GamePlay.GameTypes;
 using UnityEngine.Networking;
 
 namespace Network

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using GamePlay;
-using Network.Server;
+using static Network.Server;
 using ServerData;
 
 namespace Network

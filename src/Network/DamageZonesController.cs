@@ -8,6 +8,9 @@ namespace Network
 {
 	public partial class DamageZonesController : IDisposable
 	{
+		private List<ConeDamageZone> _coneZones;
+		private List<DamageZone> _zones;
+
 		public const string EVENT_ADD_DAMAGE_ZONE = "DamageZonesController.addDamageZone";
 		public const string EVENT_ADD_CONE_ZONE = "DamageZonesController.addConeZone";
 		public const string EVENT_REMOVE_DAMAGE_ZONE = "DamageZonesController.removeDamageZone";

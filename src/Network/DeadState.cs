@@ -1,7 +1,6 @@
 using GamePlay;
 using Network;
 using Network.Client;
-using UI.Views.Common;
 using UnityEngine;
 
 namespace Network

@@ -4,7 +4,7 @@ using GamePlay.Sync;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Networking;
-using Network.Client.Player;
+using static Network.Client.Player;
 
 namespace Network
 {
@@ -32,6 +32,8 @@ namespace Network
         public string PlayerId { get; set; } //< Id бросившего бомбу игрока.
         public int Id { get; set; } //< Id гранаты.
         public Grenade.TypeE Type;
+        public Vector3 Origin { get; set; }
+        public Vector3 Target { get; set; }
 
         public byte Data { get; set; }
 

@@ -1,5 +1,4 @@
 using GamePlay;
-using Logic.MechaClick;
 using UnityEngine.Networking;
 
 namespace Network

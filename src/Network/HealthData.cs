@@ -1,4 +1,4 @@
-using Network.Client.Player;
+using static Network.Client.Player;
 using UnityEngine.Networking;
 
 namespace Network

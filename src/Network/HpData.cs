@@ -1,10 +1,8 @@
 using System;
 using GamePlay;
 using GamePlay.Sync;
-using Logic;
 using Network.AI;
-using Network.Client.Player;
-using LorroRia;
+using static Network.Client.Player;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -128,7 +126,7 @@ namespace Network
             return packet;
         }
 
-        public static HpData CreateGrenadeExplosion(Grenade.GrenadeHit hit, int damage, float multiplier, int maxHealth, float health, string targetId, Bot asBot, Vector3 position)
+        public static HpData CreateGrenadeExplosion(GrenadeHit hit, int damage, float multiplier, int maxHealth, float health, string targetId, Bot asBot, Vector3 position)
         {
             // The damage is truncated after scaling: 10 * 1.5 gives 15, and 7 * 1.3 = 9.1 gives 9.
             var packet = CreateExplosion(hit.Id, hit.Position, maxHealth, health, (int)(damage * multiplier), hit.PlayerId, targetId, asBot, position, hit.DamageType, hit.GrenadeType, hit.FriendlyFire);

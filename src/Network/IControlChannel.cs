@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace Network
 {
-    public interface IControlChannel
+    public interface IControlChannel : System.IDisposable
     {
         void Update();
 

@@ -5,8 +5,6 @@ using ServerSide.Commands;
 using Yarx;
 using UI.Screens;
 using UnityEngine;
-using YarxEx;
-using EventBehaviour = Yarx.EventBehaviour;
 
 namespace Network
 {

@@ -1,4 +1,3 @@
-using EmitType = Common.MessageManager.EmitType;
 using UnityEngine.Networking;
 
 namespace Network

@@ -6,6 +6,9 @@ namespace Network
 {
     public partial struct ObjectState
     {
+        private byte _flag;
+        private TransformState? _transformState;
+
         /// <summary>
         /// Builds a delta against main: it keeps this state's transform but flags only the parts
         /// that are missing from main or differ from it.

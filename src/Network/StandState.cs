@@ -1,7 +1,6 @@
 using System;
 using Network.Client;
-using Network.Network;
-using Network.Server;
+using static Network.Server;
 using ServerData;
 using UnityEngine;
 

@@ -1,5 +1,5 @@
 using Network.Client;
-using ServerData.Bot;
+using static ServerData.Bot;
 using UnityEngine.Networking;
 
 namespace Network

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Scripts.Common;
-using Binaries.Marshalling.Messages.Server;
 using UnityEngine;
 using UnityEngine.Networking;
 using Yarx;
@@ -14,6 +13,12 @@ namespace Network
 {
     public partial class UnitState
     {
+        private SyncPositionValue _aimingTarget;
+        private SyncDetonateAiming _detonateAiming;
+        private SyncMeleeAiming _meleeAiming;
+        private SyncPositionValue _psiRayPosition;
+        private SyncUnitPosition _unitPosition;
+
         private uint _netId;
         private SyncUnitStaticState _static;
         private SyncUnitWeaponsState _weapons;

@@ -1,9 +1,7 @@
-using Assets.Common.Analytics;
-using Assets.Prototype.Gameplay.WaveDescription;
+using static Assets.Prototype.Gameplay.WaveDescription;
 using GamePlay;
 using Network.Cheats;
-using Network.Network;
-using Network.Server;
+using static Network.Server;
 using ServerData;
 using ServerSide.UserInfoComponents;
 using UnityEngine;

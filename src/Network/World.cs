@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using GamePlay.Grenade;
+using GamePlay;
 using GamePlay.Sync;
 using UnityEngine;
 

@@ -15,6 +15,8 @@ using Yarx;
 using Yarx.Subjects;
 using ServerSide;
 using Network;
+using FileInfo = System.IO.FileInfo;
+using UserInfoComponents = ServerSide.UserInfoComponents;
 
 namespace ResourceManagment
 {

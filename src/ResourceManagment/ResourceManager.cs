@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Assets.Scripts.Common;
 using Network;
 using ServerData;
-using Tools.Extensions;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
@@ -48,13 +47,13 @@ namespace ResourceManagment
         public void Dispose()
         {
             UnloadAll();
-            Common.Utils.DisposeAndSetNull(ref _subscriptions);
+            Utils.DisposeAndSetNull(ref _subscriptions);
         }
 
         public static GameObject LoadSync(string path)
         {
             GameObject result = null;
-            CommandsStreams.Main.OnNext(EVENT_LOAD, path, prefab => { result = prefab; });
+            CommandsStreams.Main.OnNext<string, Action<GameObject>>(EVENT_LOAD, path, prefab => { result = prefab; });
             return result;
         }
 
@@ -65,7 +64,7 @@ namespace ResourceManagment
 
         private static IEnumerator LoadAsyncInternal(string path, Action<GameObject> callback)
         {
-            var request = Resources.LoadAsync<GameObject>(Common.Utils.GetResourcesPath(path));
+            var request = Resources.LoadAsync<GameObject>(Utils.GetResourcesPath(path));
             yield return request;
             callback(request.asset as GameObject);
         }
@@ -118,7 +117,7 @@ namespace ResourceManagment
 
         public virtual void LoadAsync<T>(string path, Action<T> onSuccess, Action onError) where T : UnityEngine.Object
         {
-            var transform = Resources.Load<T>(Common.Utils.GetResourcesPath(path));
+            var transform = Resources.Load<T>(Utils.GetResourcesPath(path));
             if (transform == null)
             {
                 onError.Invoke();
@@ -152,7 +151,7 @@ namespace ResourceManagment
         {
             if (name.StartsWith("Assets/Resources/"))
             {
-                Register(Resources.Load<GameObject>(Common.Utils.GetResourcesPath(name)), maxCount);
+                Register(Resources.Load<GameObject>(Utils.GetResourcesPath(name)), maxCount);
             }
             else
             {

@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using Facebook.Unity;
 #endif
 using Yarx;
-using Debug = Tools.DebugUtils.Debug;
+using Debug = UnityEngine.Debug;
 
 namespace ResourceManagment
 {
@@ -16,6 +16,14 @@ namespace ResourceManagment
         public static IResourceManager CreateResourceManager(this MonoBehaviour mono)
         {
             return new ResourceManagerManifest(mono);
+        }
+
+        /// <summary>
+        /// Takes a full asset path as well, e.g. "Assets/Resources/Fx/Hit.prefab" loads "Fx/Hit".
+        /// </summary>
+        public static T LoadResource<T>(string path) where T : UnityEngine.Object
+        {
+            return Resources.Load<T>(Utils.GetResourcesPath(path));
         }
     }
 }

@@ -6,9 +6,8 @@ using Assets.Scripts.Common;
 using ServerData;
 using ServerSide;
 using ServerSide.UserInfoComponents;
-using Tools.DebugUtils;
 using UnityEngine;
-using Debug = Tools.DebugUtils.Debug;
+using Debug = UnityEngine.Debug;
 
 namespace ResourceManagment
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Assets.Scripts.Common.JsonUtils;
+using static Assets.Scripts.Common.JsonUtils;
 using UnityEngine;
 
 namespace ServerData
@@ -36,7 +36,7 @@ namespace ServerData
             // Turns the escaped two-character sequence \n from the data into a real line break.
             Title = gv.GetString("title").Replace("\\n", "\n");
             Image = gv.GetString("image").Replace("\\n", "\n");
-            Restrictions = InitArrayRestrictions(storage, Common.JsonUtils.GetList<object>(data, "restrictions"));
+            Restrictions = InitArrayRestrictions(storage, Assets.Scripts.Common.JsonUtils.GetList<object>(data, "restrictions"));
             gv.Get(out AvailOnStart, "availOnStart");
             gv.Get(out Order, "order");
         }

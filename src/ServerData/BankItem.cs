@@ -15,6 +15,9 @@ namespace ServerData
         {
             bank,
             game,
+            top,
+            @event,
+            mining,
             /// <summary>
             /// None sits at int.MaxValue so it cannot clash with a real value. ParseEnum falls back
             /// to it when "location" is absent or unrecognised.
@@ -333,6 +336,15 @@ namespace ServerData
         {
             var found = Bonus.Find(bonus => bonus.DataIsItem());
             return found != null ? found.DataAsItem().Id : null;
+        }
+
+        /// <summary>
+        /// Returns the first free chest opening bonus, or null when the offer holds none.
+        /// </summary>
+        public Bonus.FreeChestOpen FindFreeChestOpenBonus()
+        {
+            var found = Bonus.Find(bonus => bonus.DataIsFreeChestOpen());
+            return found != null ? found.DataAsFreeChestOpen() : null;
         }
 
         private List<Bonus> InitArrayBonus(Storage storage, List<object> data)

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Assets.Scripts.Common;
-using Assets.Scripts.IxtevikUi;
-using Assets.Scripts.Server.ServerSide;
-using Assets.Scripts2.UI.BaseSystem.Scrolls;
+using ServerSide;
 using UnityEngine;
 using Yarx.Subjects;
 
@@ -36,6 +34,7 @@ namespace ServerData
         public readonly int Id; //: "id": 0,
         public readonly string Title; //: "title"
         public readonly int Order; //: "order": 1,
+        public readonly int SquadUnitCnt;
         private int _UnitId; //: "unitId": 1,
         private int _BotId; //: "botId": 28,
         private int _Type;//: "type": 1,
@@ -55,6 +54,7 @@ namespace ServerData
             values.Get(out Id, "id");
             Title = values.GetString("title").Replace("\\n", "\n");
             values.Get(out Order, "order");
+            values.Get(out SquadUnitCnt, "squadUnitCnt");
             values.Get(out _UnitId, "unitId");
             values.Get(out _BotId, "botId");
             values.Get(out _Type, "type");
@@ -321,6 +321,7 @@ namespace ServerData
 
             public readonly string Unit; //: "unit"
             public readonly string Weapon; //: "/images/weapon/48_prf2",
+            public readonly string TableUnit;
 
             /// <summary>
             /// Plats and Placeholders keep the server's order, with each entry cast to a string.
@@ -337,6 +338,7 @@ namespace ServerData
 
                 Unit = values.GetString("unit").Replace("\\n", "\n");
                 Weapon = values.GetString("weapon").Replace("\\n", "\n");
+                TableUnit = values.GetString("tableUnit").Replace("\\n", "\n");
 
                 //---------------------------------------------
                 Plats = InitArrayPlats(storage, data.GetList("plats"));

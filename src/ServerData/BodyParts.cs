@@ -14,6 +14,10 @@ namespace ServerData
 		armor,
 		critical,
 		flesh,
-		mechanical
+		mechanical,
+		organic,
+		body,
+		legs,
+		base_
 	}
 }

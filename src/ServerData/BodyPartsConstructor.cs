@@ -1,4 +1,3 @@
-using Assets.Scripts.Astray3DSpace;
 using UnityEngine;
 
 namespace ServerData
@@ -18,6 +17,7 @@ namespace ServerData
                 case "critical": return BodyParts.critical;
                 case "flesh": return BodyParts.flesh;
                 case "mechanical": return BodyParts.mechanical;
+                case "organic": return BodyParts.organic;
                 default: return BodyParts.None;
             }
         } 

@@ -1,9 +1,8 @@
 using System.Collections.Generic;
-using ClientData;
-using Common = Assets.Scripts.Common;
 
 namespace ServerData
 {
+	using Common = Assets.Scripts.Common;
 	/// <summary>
 	/// One reward entry read from server JSON; the "choice" key selects which typed payload ends up
 	/// in Data, and BonusElementsType records that kind for the DataIs checks.
@@ -165,6 +164,21 @@ namespace ServerData
                 BonusElementsType = BonusElementsE.SetConsumables;
                 return new SetConsumables(storage, data);
             }
+            if (choice == "guard")
+            {
+                BonusElementsType = BonusElementsE.Guard;
+                return new Guard(storage, data);
+            }
+            if (choice == "airDefenseBonus")
+            {
+                BonusElementsType = BonusElementsE.AirDefenseBonus;
+                return new AirDefenseBonus(storage, data);
+            }
+            if (choice == "freeChestOpen")
+            {
+                BonusElementsType = BonusElementsE.FreeChestOpen;
+                return new FreeChestOpen(storage, data);
+            }
 			// An unknown choice string still sets Choice, but BonusElementsType stays at its
 			// default, Money, and Data is null.
 			return null;
@@ -191,6 +205,9 @@ namespace ServerData
 		public virtual bool DataIsTask() { return BonusElementsType == BonusElementsE.Task; }
 	    public virtual bool DataIsHelicopterBonus() { return BonusElementsType == BonusElementsE.HelicopterBonus; }
         public virtual bool DataIsSetConsumables() { return BonusElementsType == BonusElementsE.SetConsumables; }
+        public virtual bool DataIsGuard() { return BonusElementsType == BonusElementsE.Guard; }
+        public virtual bool DataIsAirDefenseBonus() { return BonusElementsType == BonusElementsE.AirDefenseBonus; }
+        public virtual bool DataIsFreeChestOpen() { return BonusElementsType == BonusElementsE.FreeChestOpen; }
 
 		public virtual Money DataAsMoney() { return Data as Money; }
 		public virtual MoneyRandom DataAsMoneyRandom() { return Data as MoneyRandom; }
@@ -209,6 +226,9 @@ namespace ServerData
 		public virtual BonusTask DataAsTask() { return Data as BonusTask; }
         public virtual HelicopterBonus DataAsHelicopterBonus() { return Data as HelicopterBonus; }
         public virtual SetConsumables DataAsSetConsumables() { return Data as SetConsumables; }
+        public virtual Guard DataAsGuard() { return Data as Guard; }
+        public virtual AirDefenseBonus DataAsAirDefenseBonus() { return Data as AirDefenseBonus; }
+        public virtual FreeChestOpen DataAsFreeChestOpen() { return Data as FreeChestOpen; }
 
 		/// <summary>
 		/// A fixed change to one skill, found by its code string; Func says how Value is applied.
@@ -543,6 +563,56 @@ namespace ServerData
         }
 
         /// <summary>
+        /// A shield that guards the player's base; the server sends the duration in whole
+        /// seconds.
+        /// </summary>
+        public class Guard : ContentEntity
+        {
+            public Storage Storage;
+            public readonly System.TimeSpan Duration;
+
+            public Guard(Storage storage, Dictionary<string, object> data)
+            {
+                Storage = storage;
+                Duration = System.TimeSpan.FromSeconds(Common.JsonUtils.JsonGetIntAlways("duration", data, 0));
+            }
+        }
+
+        /// <summary>
+        /// Gives the air defence named by its id.
+        /// </summary>
+        public class AirDefenseBonus : ContentEntity
+        {
+            public Storage Storage;
+            private readonly int _AirDefenseId;
+
+            public AirDefenseBonus(Storage storage, Dictionary<string, object> data)
+            {
+                Storage = storage;
+                var reader = new Common.JsonUtils.GetValues(null, data);
+                reader.Get(out _AirDefenseId, "airDefenseId", 0);
+            }
+
+            public AirDefense AirDefenseId { get { return GetFrom(Storage.AirDefenses, _AirDefenseId, "AirDefenseId"); } }
+        }
+
+        /// <summary>
+        /// Amount extra chests the player may open for free.
+        /// </summary>
+        public class FreeChestOpen : ContentEntity
+        {
+            public Storage Storage;
+            public readonly int Amount;
+
+            public FreeChestOpen(Storage storage, Dictionary<string, object> data)
+            {
+                Storage = storage;
+                var reader = new Common.JsonUtils.GetValues(null, data);
+                reader.Get(out Amount, "amount", 0);
+            }
+        }
+
+        /// <summary>
         /// Carries no fields beyond Storage; its choice kind alone tells what it is.
         /// </summary>
         public class SetConsumables : ContentEntity
@@ -574,7 +644,10 @@ namespace ServerData
 			Letter,
 			Task,
             HelicopterBonus,
-            SetConsumables
+            SetConsumables,
+            Guard,
+            AirDefenseBonus,
+            FreeChestOpen
         }
 
 	}

@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.Server.ServerSide;
 using Assets.Scripts.Common;
 
 namespace ServerData

@@ -1,9 +1,8 @@
-using ClientData;
 using Network;
-using Common = Assets.Scripts.Common;
 
 namespace ServerData
 {
+    using Common = Assets.Scripts.Common;
     /// <summary>
     /// Enemy bot definition read from server JSON; Unit, Weapon and Logic are stored as keys and
     /// resolved from Storage on each access.

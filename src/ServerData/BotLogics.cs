@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.Astray3DSpace;
 using UnityEngine;
 
 namespace ServerData

@@ -1,4 +1,3 @@
-using Assets.Scripts.Astray3DSpace;
 using UnityEngine;
 
 namespace ServerData

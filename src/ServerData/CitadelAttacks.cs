@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Assets.Scripts.Common;
-using Assets.Scripts.Game.Content.Fights.FightsWrappers;
-using Assets.Scripts.Game.Content.Storages;
 using Network;
 using ServerSide;
 using UnityEngine;

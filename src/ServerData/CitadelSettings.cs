@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.Astray3DSpace;
 using UnityEngine;
 
 namespace ServerData
@@ -23,6 +22,8 @@ namespace ServerData
         public Mission Mission { get { return GetFrom(Storage.Missions, _Mission, "Mission"); } }
         private readonly Int32 _Store;
         public Store Store { get { return GetFrom(Storage.Stores, _Store, "Store"); } }
+        private readonly Int32 _GlobeSector;
+        public GlobeSectors GlobeSector { get { return GetFrom(Storage.GlobeSectors, _GlobeSector, "GlobeSector"); } }
         public System.Collections.Generic.List<ReputationsItem> Reputations;
         public readonly Int32 ReputationsForStoreOperations;
         public System.Collections.Generic.List<PopulationsItem> Populations;
@@ -37,6 +38,7 @@ namespace ServerData
             getValue.Get(out _Point, "point");
             getValue.Get(out _Mission, "mission");
             getValue.Get(out _Store, "store");
+            getValue.Get(out _GlobeSector, "globeSector");
             // Each element of the list must be a JSON object. Any other element becomes a null
             // dictionary when it is passed to the row constructor.
             Reputations = InitArrayReputations(storage, Assets.Scripts.Common.JsonUtils.GetList<System.Object>(data, "reputations"));

@@ -18,7 +18,7 @@ namespace ServerData
         /// A key of 0 or below means "no reference" and returns null silently; a positive key not
         /// in dict logs an error and also returns null.
         /// </summary>
-        public T GetFrom<T>(Dictionary<int, T> dict,int key,string info) where T:ContentEntity
+        public T GetFrom<T>(Dictionary<int, T> dict,int key,string info = null) where T:ContentEntity
         {
             
             if (key <= 0)

@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.Astray3DSpace;
 using UnityEngine;
 
 namespace ServerData
@@ -30,6 +29,10 @@ namespace ServerData
         public System.Collections.Generic.List<Int32> StoreSlotItems;
         public readonly Int32 MaxStepSkillUpgrade;
         public readonly Int32 MultiSkillUpgradeDiscount;
+        private readonly Int32 _AdvChestId;
+        private readonly Int32 _CitadelChest;
+        public Chests AdvChestId { get { return GetFrom(Storage.Chests, _AdvChestId, "AdvChestId"); } }
+        public Chests CitadelChest { get { return GetFrom(Storage.Chests, _CitadelChest, "CitadelChest"); } }
 
         public EconomicSettings(
             Storage storage, System.Collections.Generic.Dictionary<System.String, System.Object> data)
@@ -48,6 +51,8 @@ namespace ServerData
             StoreSlotItems = InitArrayStoreSlotItems(storage, Assets.Scripts.Common.JsonUtils.GetList<System.Object>(data, "storeSlotItems"));
             getValue.Get(out MaxStepSkillUpgrade, "maxStepSkillUpgrade");
             getValue.Get(out MultiSkillUpgradeDiscount, "multiSkillUpgradeDiscount");
+            getValue.Get(out _AdvChestId, "advChestId");
+            getValue.Get(out _CitadelChest, "citadelChest");
         }
 
         

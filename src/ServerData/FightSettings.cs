@@ -26,6 +26,9 @@ namespace ServerData
 		public readonly float MedicineMinHP;
 		public readonly float MinHeadBlowDamage;
 		public readonly float MinFollowingDistance;
+		public readonly float AnomalousSituationTime;
+		public readonly float AnomalousSituationCooldown;
+		public readonly float AnomalousSituationLockTime;
 		public readonly float MaxFollowingDistance;
 		public readonly float BotSearchEnemiesGroupRadius;
 		public readonly float NextPointThreshold;
@@ -109,6 +112,9 @@ namespace ServerData
 			values.Get(out MedicineMinHP,"medicineMinHP", 0f);
 			values.Get(out MinHeadBlowDamage,"minHeadBlowDamage", 0f);
 			values.Get(out MinFollowingDistance,"minFollowingDistance", 0f);
+			values.Get(out AnomalousSituationTime,"anomalousSituationTime", 0f);
+			values.Get(out AnomalousSituationCooldown,"anomalousSituationCooldown", 0f);
+			values.Get(out AnomalousSituationLockTime,"anomalousSituationLockTime", 0f);
 			values.Get(out MaxFollowingDistance,"maxFollowingDistance", 0f);
 			values.Get(out BotSearchEnemiesGroupRadius,"botSearchEnemiesGroupRadius", 0f);
 			values.Get(out NextPointThreshold,"nextPointThreshold", 0f);

@@ -31,6 +31,9 @@ namespace ServerData
 		/// is read.
 		/// </summary>
 		private readonly int _CompanionDefault;
+		private readonly int _FuturisUnlockDialog;
+		private readonly int _FuturisSpecialSlot;
+		private readonly List<int> _FuturisRegularSlots = new List<int>();
 		
 		public GameSettings(Storage storage, Dictionary<string, object> data)
 		{
@@ -48,6 +51,9 @@ namespace ServerData
 			values.Get(out MinFovMultiplierAtBase,"minFovMultiplierAtBase", 0f);
 			values.Get(out MaxFovMultiplierAtBase,"maxFovMultiplierAtBase", 0f);
 			values.Get(out _CompanionDefault,"companionDefault", 0);
+			values.Get(out _FuturisUnlockDialog,"futurisUnlockDialog", 0);
+			values.Get(out _FuturisSpecialSlot,"futurisSpecialSlot", 0);
+			foreach (var value in JsonUtils.GetList<object>(data, "futurisRegularSlots")) { _FuturisRegularSlots.Add(JsonUtils.CastToInt(value)); }
 		}
 
 		public Mission EquipMachinegunMission
@@ -73,6 +79,21 @@ namespace ServerData
 		public Item CompanionDefault
 		{
 			get { return GetFrom(Storage.Items, _CompanionDefault, "CompanionDefault"); }
+		}
+
+		public Dialogs FuturisUnlockDialog
+		{
+			get { return GetFrom(Storage.Dialogs, _FuturisUnlockDialog, "FuturisUnlockDialog"); }
+		}
+
+		public Item FuturisSpecialSlot
+		{
+			get { return GetFrom(Storage.Items, _FuturisSpecialSlot, "FuturisSpecialSlot"); }
+		}
+
+		public List<Item> FuturisRegularSlots
+		{
+			get { return _FuturisRegularSlots.ConvertAll(id => GetFrom(Storage.Items, id, "FuturisRegularSlots")); }
 		}
 		
 	}

@@ -9,6 +9,7 @@ namespace ServerData
     public partial class GlobeGrids: ContentEntity
     {
         public Storage Storage; public readonly int Id; public readonly string Name; public readonly string Title; public readonly string Coords; public readonly string Picture;
+        private Vector3? _rotation;
         public GlobeGrids(Storage storage, Dictionary<string, object> data)
         {
             Storage = storage;

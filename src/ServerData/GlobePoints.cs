@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
-using Assets.Scripts.UI._2D;
-using Assets.Scripts.UI.InGame.Globe;
-using Assets.Scripts.UI.InGame.MainMenu;
 using GamePlay;
 using JetBrains.Annotations;
 using ServerSide;
@@ -125,6 +122,9 @@ namespace ServerData
             terrorFailed,
             terrorFake,
             enemyBase,
+            patrol,
+            fake,
+            tournament,
             None = Int32.MaxValue
         }
     }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
 using Assets.Scripts.ServerData;
-using Pathfinding;
 using ServerSide;
 using ServerSide.UserInfoComponents;
 using UI.Screens.Globe;

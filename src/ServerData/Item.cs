@@ -30,6 +30,8 @@ namespace ServerData
 			BotWeapon,
 			QuestItem,
 			Scientific,
+			Piece,
+			HelicopterMod,
 		}
 		
 		public class ItemWeapon : ContentEntity
@@ -261,6 +263,12 @@ namespace ServerData
 			readonly string _Bot;
 			public readonly int Leadership;
 			public readonly float DpsMultiplier;
+			public readonly float AbilityCooldown;
+			public readonly float IconXOffset;
+			public readonly float IconYOffset;
+			public AbilityTypesE AbilityTypesType;
+			public string AbilityChoice;
+			public object AbilityTypes;
 			
 			public Companion(Storage storage, Dictionary<string, object> data)
 			{
@@ -271,6 +279,148 @@ namespace ServerData
 				_.Get(out this._Bot, "bot", "");
 				_.Get(out Leadership, "leadership", 0);
 				_.Get(out DpsMultiplier, "dpsMultiplier", 0);
+				_.Get(out AbilityCooldown, "abilityCooldown", 0);
+				_.Get(out IconXOffset, "iconXOffset", 0);
+				_.Get(out IconYOffset, "iconYOffset", 0);
+				AbilityTypes = CreateAbilityTypes(storage, GetHash(data, "abilityTypes"));
+			}
+
+			public enum AbilityTypesE
+			{
+				None,
+				Shots,
+				Grenades,
+				Effect,
+			}
+
+			/// <summary>
+			/// The "choice" key picks the ability kind; without it, or with an unknown one, the
+			/// companion has no ability and AbilityTypesType stays None.
+			/// </summary>
+			object CreateAbilityTypes(Storage storage, Dictionary<string, object> data)
+			{
+				if (!data.ContainsKey("choice"))
+				{
+					return null;
+				}
+				string abilityChoice = (string)data["choice"];
+				AbilityChoice = abilityChoice;
+				if (abilityChoice == "shots")
+				{
+					AbilityTypesType = AbilityTypesE.Shots;
+					return new AbilityTypesShots(storage, data);
+				}
+				else if (abilityChoice == "grenades")
+				{
+					AbilityTypesType = AbilityTypesE.Grenades;
+					return new AbilityTypesGrenades(storage, data);
+				}
+				else if (abilityChoice == "effect")
+				{
+					AbilityTypesType = AbilityTypesE.Effect;
+					return new AbilityTypesEffect(storage, data);
+				}
+				else
+				{
+					return null;
+				}
+			}
+
+			public virtual AbilityTypesShots AbilityTypeAsShots() { return AbilityTypes as AbilityTypesShots; }
+			public virtual AbilityTypesGrenades AbilityTypeAsGrenades() { return AbilityTypes as AbilityTypesGrenades; }
+			public virtual AbilityTypesEffect AbilityTypeAsEffect() { return AbilityTypes as AbilityTypesEffect; }
+
+			/// <summary>
+			/// A volley of Count bullets, ShotsInterval seconds apart.
+			/// </summary>
+			public class AbilityTypesShots : ContentEntity
+			{
+				public Storage Storage;
+				public readonly int Count;
+				public readonly float ShotsInterval;
+				public readonly float ExitTime;
+				public readonly string Prefab;
+				readonly int _DamageType;
+
+				public AbilityTypesShots(Storage storage, Dictionary<string, object> data)
+				{
+					Storage = storage;
+					var _ = new GetValues(null, data);
+					_.Get(out Count, "count", 0);
+					_.Get(out ShotsInterval, "shotsInterval", 0);
+					_.Get(out ExitTime, "exitTime", 0);
+					Prefab = _.GetString("prefab", "").Replace("\\n", "\n");
+					_.Get(out _DamageType, "damageType", 0);
+				}
+
+				public DamageTypes DamageType
+				{
+					get
+					{
+						return GetFrom(Storage.DamageTypes, _DamageType, nameof(DamageType));
+					}
+				}
+			}
+
+			/// <summary>
+			/// One grenade thrown at the target, scattered by up to Scattering.
+			/// </summary>
+			public class AbilityTypesGrenades : ContentEntity
+			{
+				public Storage Storage;
+				public readonly GrenadeTypes DamageType;
+				public readonly int Damage;
+				public readonly float Height;
+				public readonly float Radius;
+				public readonly float Scattering;
+				public readonly float GrenadeTimer;
+				public readonly float GrenadeFlyTime;
+				public readonly float DamageDuration;
+				public readonly float DamagePeriod;
+				public readonly float ExitTime;
+				public readonly string Prefab;
+
+				public AbilityTypesGrenades(Storage storage, Dictionary<string, object> data)
+				{
+					Storage = storage;
+					var _ = new GetValues(null, data);
+					DamageType = GrenadeTypesConstructor.Create(_.GetString("damageType", ""));
+					_.Get(out Damage, "damage", 0);
+					_.Get(out Height, "height", 0);
+					_.Get(out Radius, "radius", 0);
+					_.Get(out Scattering, "scattering", 0);
+					_.Get(out GrenadeTimer, "grenadeTimer", 0);
+					_.Get(out GrenadeFlyTime, "grenadeFlyTime", 0);
+					_.Get(out DamageDuration, "damageDuration", 0);
+					_.Get(out DamagePeriod, "damagePeriod", 0);
+					_.Get(out ExitTime, "exitTime", 0);
+					Prefab = _.GetString("prefab", "").Replace("\\n", "\n");
+				}
+			}
+
+			/// <summary>
+			/// A timed buff of the companion: fire rate and damage multipliers and one blackboard
+			/// parameter set to ParameterValue.
+			/// </summary>
+			public class AbilityTypesEffect : ContentEntity
+			{
+				public Storage Storage;
+				public readonly float Duration;
+				public readonly float FireRateMult;
+				public readonly float DamageMult;
+				public readonly string ParameterName;
+				public readonly float ParameterValue;
+
+				public AbilityTypesEffect(Storage storage, Dictionary<string, object> data)
+				{
+					Storage = storage;
+					var _ = new GetValues(null, data);
+					_.Get(out Duration, "duration", 0);
+					_.Get(out FireRateMult, "fireRateMult", 0);
+					_.Get(out DamageMult, "damageMult", 0);
+					ParameterName = _.GetString("parameterName", "");
+					_.Get(out ParameterValue, "parameterValue", 0);
+				}
 			}
 			
 			public WeaponsClass Class
@@ -769,6 +919,74 @@ namespace ServerData
 			}
 		}
 
+		/// <summary>
+		/// A piece of a recipe; the "buttonTarget" choice tells where more pieces are obtained.
+		/// </summary>
+		public class PieceItem : ContentEntity
+		{
+			public enum PieceButtonTargetsE
+			{
+				None,
+				PieceCitadel,
+				PieceBox,
+			}
+
+			public Storage Storage;
+			public PieceButtonTargetsE PieceButtonTargetsType;
+			public string ButtonTargetChoice;
+			public object ButtonTarget;
+
+			public PieceItem(Storage storage, Dictionary<string, object> data)
+			{
+				Storage = storage;
+				ButtonTarget = CreateButtonTarget(storage, GetHash(data, "buttonTarget"));
+			}
+
+			object CreateButtonTarget(Storage storage, Dictionary<string, object> data)
+			{
+				if (!data.ContainsKey("choice"))
+				{
+					return null;
+				}
+				string targetChoice = (string)data["choice"];
+				ButtonTargetChoice = targetChoice;
+				if (targetChoice == "pieceCitadel")
+				{
+					PieceButtonTargetsType = PieceButtonTargetsE.PieceCitadel;
+					return new ItemDummy(storage, data);
+				}
+				else if (targetChoice == "pieceBox")
+				{
+					PieceButtonTargetsType = PieceButtonTargetsE.PieceBox;
+					return new PieceBox(storage, data);
+				}
+				return null;
+			}
+
+			public virtual PieceBox ButtonTargetAsPieceBox() { return ButtonTarget as PieceBox; }
+
+			public class PieceBox : ContentEntity
+			{
+				public Storage Storage;
+				readonly int _Box;
+
+				public PieceBox(Storage storage, Dictionary<string, object> data)
+				{
+					Storage = storage;
+					var _ = new GetValues(null, data);
+					_.Get(out _Box, "box", 0);
+				}
+
+				public Chests Box
+				{
+					get
+					{
+						return GetFrom(Storage.Chests, _Box, nameof(Box));
+					}
+				}
+			}
+		}
+
 		public Storage Storage;
 		public readonly int Id;
 		public readonly string Title;
@@ -1162,6 +1380,16 @@ namespace ServerData
 				ItemTypeType = Item.ItemTypeE.Scientific;
 				return new ScientificItem(storage, data);
 			}
+			else if (typeChoice == "piece")
+			{
+				ItemTypeType = Item.ItemTypeE.Piece;
+				return new PieceItem(storage, data);
+			}
+			else if (typeChoice == "helicopterMod")
+			{
+				ItemTypeType = Item.ItemTypeE.HelicopterMod;
+				return new ItemDummy(storage, data);
+			}
 			return null;
 		}
 
@@ -1178,6 +1406,8 @@ namespace ServerData
 		public virtual bool TypeIsBotWeapon() { return ItemTypeType == Item.ItemTypeE.BotWeapon; }
 		public virtual bool TypeIsQuestItem() { return ItemTypeType == Item.ItemTypeE.QuestItem; }
 		public virtual bool TypeIsScientific() { return ItemTypeType == Item.ItemTypeE.Scientific; }
+		public virtual bool TypeIsPiece() { return ItemTypeType == Item.ItemTypeE.Piece; }
+		public virtual bool TypeIsHelicopterMod() { return ItemTypeType == Item.ItemTypeE.HelicopterMod; }
 		public virtual ItemWeapon TypeAsWeapon() { return Type as ItemWeapon; }
 		public virtual ItemDummy TypeAsWeaponPerk() { return Type as Item.ItemDummy; }
 		public virtual Armor TypeAsArmor() { return Type as Armor; }
@@ -1191,6 +1421,7 @@ namespace ServerData
 		public virtual ItemBotWeapon TypeAsBotWeapon() { return Type as ItemBotWeapon; }
 		public virtual QuestItems TypeAsQuestItem() { return Type as QuestItems; }
 		public virtual ScientificItem TypeAsScientific() { return Type as ScientificItem; }
+		public virtual PieceItem TypeAsPiece() { return Type as PieceItem; }
 
 		List<SkillsSkill> InitArraySkills(Storage storage, List<object> data)
 		{
@@ -1496,6 +1727,84 @@ namespace ServerData
 			}
 
 			return null;
+		}
+
+		/// <summary>
+		/// The class the player has this item in, or the item's own class when the player does not
+		/// own it.
+		/// </summary>
+		public WeaponsClass GetActualClass()
+		{
+			return Class();
+		}
+
+		/// <summary>
+		/// The player's info for this weapon, armor or companion; null when the player does not own
+		/// it.
+		/// </summary>
+		public IItemInfo GetItemInfo()
+		{
+			var userInfo = UserInfo.GetUserInfo();
+			IItemInfo info = userInfo.AllWeapons.Find(weapon => weapon.Item == this);
+			if (info != null)
+			{
+				return info;
+			}
+			info = userInfo.Armors.Find(armor => armor.Item == this);
+			if (info != null)
+			{
+				return info;
+			}
+			return userInfo.Companions.Find(companion => companion.Item == this);
+		}
+
+		/// <summary>
+		/// The recipe that produces this item, or null.
+		/// </summary>
+		public ItemRecipes FindRecipe()
+		{
+			return Storage.ItemRecipes.Values.FirstOrDefault(recipe => recipe.OutcomeItem == this);
+		}
+
+		/// <summary>
+		/// True when a recipe collects this item from pieces.
+		/// </summary>
+		public bool HasPieces()
+		{
+			return FindRecipe() != null;
+		}
+
+		/// <summary>
+		/// Pieces the item's own class asks for; 0 for items without a class.
+		/// </summary>
+		public int GetRequredPiecesCountFromGrade()
+		{
+			if (TypeIsWeapon())
+			{
+				return Class().Type.Weapon.PiecesCnt;
+			}
+			if (TypeIsArmor())
+			{
+				return Class().Type.Armor.PiecesCnt;
+			}
+			if (TypeIsCompanion())
+			{
+				return Class().Type.Companion.PiecesCnt;
+			}
+			return 0;
+		}
+
+		/// <summary>
+		/// None for anything but a grenade.
+		/// </summary>
+		public GrenadeTypes GetGrenadeType()
+		{
+			var battle = Type as ItemBattle;
+			if (battle == null || !battle.PropertiesIsGrenade())
+			{
+				return GrenadeTypes.None;
+			}
+			return battle.PropertiesAsGrenade().DamageType;
 		}
 
 		/// <summary>

@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
-using ServerClientCommon;
-using ServerFortFightEnums;
 using ServerSide;
 using ServerSide.UserInfoComponents;
 

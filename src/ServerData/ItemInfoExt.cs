@@ -1,5 +1,5 @@
 using ServerSide;
-using ServerSide.UserInfo;
+using static ServerSide.UserInfo;
 using ServerSide.UserInfoComponents;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,7 +17,7 @@ namespace ServerData
 		/// </summary>
 		public static float GetSkillValue(this IItemInfo item, string name, Dictionary<string, int> SkillLevels = null)
 		{
-			var skill = item.Item.GetItemSkill(name);
+			var skill = item.Item.GetSkill(name);
 			if (skill == null)
 				return 0;
 			return GetItemSkillValue(item, skill, SkillLevels.GetSkillLevel());
@@ -27,9 +27,9 @@ namespace ServerData
 		/// Finds the fight skill whose code matches and whose LevelMax equals targetId. Returns
 		/// null if none matches.
 		/// </summary>
-		public static Item.SkillStruct GetTargetedSkill(this IItemInfo item, string name, int targetId)
+		public static Item.SkillsSkill GetTargetedSkill(this IItemInfo item, string name, int targetId)
 		{
-			foreach (var skill in item.Item.FightSkills)
+			foreach (var skill in item.Item.Skills)
 			{
 				if (skill.Skill.Code == name && skill.LevelMax == targetId)
 				{
@@ -285,7 +285,7 @@ namespace ServerData
 
 			// With no next class this returns true, so the check does not block anything on its
 			// own.
-			return nextClass == null || ServerSide.UserInfo.UserInfo.GetUserInfo().ScientificLevel.CurrentValue >= info.GetEvolutionScientificLevel(nextClass);
+			return nextClass == null || ServerSide.UserInfo.GetUserInfo().ScientificLevel.CurrentValue >= info.GetEvolutionScientificLevel(nextClass);
 		}
 
 		public static bool HasEnoughPiecesToEvolve(this IItemInfo info)
@@ -369,7 +369,7 @@ namespace ServerData
 
 			info.SetCurrentClass(nextGrade);
 
-			UserInfo userInfo = ServerSide.UserInfo.UserInfo.GetUserInfo();
+			UserInfo userInfo = ServerSide.UserInfo.GetUserInfo();
 			// Only the first recipe entry is treated as the evolution piece.
 			KeyValuePair<Item, int> requiredItemInfo = info.GetRecipe().Items.First();
 
@@ -476,7 +476,7 @@ namespace ServerData
 		{
 			if (CurrentItem.Item.IsArmor())
 			{
-				var armorSkill = CurrentItem.Item.GetItemSkill("HP");
+				var armorSkill = CurrentItem.Item.GetSkill("HP");
 				var level = CurrentItem.Level;
 
 				return GetItemSkillValue(CurrentItem, armorSkill, level);
@@ -515,7 +515,7 @@ namespace ServerData
 		{
 			if (CurrentItem.Item.IsArmor())
 			{
-				var armorSkill = CurrentItem.Item.GetItemSkill("HP");
+				var armorSkill = CurrentItem.Item.GetSkill("HP");
 				var level = CurrentItem.Level;
 				var nextGrade = CurrentItem.GetNextClass();
 
@@ -536,7 +536,7 @@ namespace ServerData
 		{
 			if (CurrentItem.Item.IsArmor())
 			{
-				var armorSkill = CurrentItem.Item.GetItemSkill("HP");
+				var armorSkill = CurrentItem.Item.GetSkill("HP");
 				var nextGrade = CurrentItem.GetNextClass();
 
 				return CurrentItem.GetMaxSkillValueOnGrade(armorSkill, nextGrade);

@@ -9,9 +9,6 @@ using UI.Screens.Bank;
 using UI.Screens.Chests;
 using UI.Screens.FightPrepare.Coop.Shop;
 using UI.Screens.PlayerProfile;
-using UI.Screens.PlayerProfile.PlayerProfileComponents;
-using UI.Screens.Pvp;
-using UI.Screens.Pvp.Shop;
 
 namespace ServerData
 {

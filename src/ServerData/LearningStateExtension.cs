@@ -1,4 +1,3 @@
-using ServerClientCommon;
 
 namespace ServerData
 {

@@ -1,6 +1,3 @@
-using ServerClientCommon;
-using ServerClientCommon.Utils;
-using ServerFortFightEnums;
 using ServerSide;
 
 namespace ServerData

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using Assets.Scripts.Common.JsonUtils;
+using static Assets.Scripts.Common.JsonUtils;
 
 
 namespace ServerData

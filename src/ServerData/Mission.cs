@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using Assets.Scripts.Common;
-using Assets.Scripts.Common.JsonUtils;
+using static Assets.Scripts.Common.JsonUtils;
 using ServerSide;
 using Network;
 using UnityEngine;
@@ -93,6 +93,23 @@ namespace ServerData
             get
             {
                 return GetFrom(Storage.GlobePoints, _Point, "Point");
+            }
+        }
+        /// <summary>
+        /// The globe sector that carries this mission; null when no sector names it.
+        /// </summary>
+        public GlobeSectors Sector
+        {
+            get
+            {
+                foreach (var sector in Storage.GlobeSectors.Values)
+                {
+                    if (sector.MissionId == this)
+                    {
+                        return sector;
+                    }
+                }
+                return null;
             }
         }
         public Mission PrevId

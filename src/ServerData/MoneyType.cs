@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using Assets.Scripts.Common.JsonUtils;
+using static Assets.Scripts.Common.JsonUtils;
 
 using ServerSide;
 
@@ -129,6 +129,21 @@ namespace ServerData
         public static float GetCostInGems(MoneyType storageMoneyType, int buyingCount, float delimeter = 1.0f)
         {
             return buyingCount * storageMoneyType.Cost / delimeter;
+        }
+
+        /// <summary>
+        /// Codes of the currencies the client refers to by name.
+        /// </summary>
+        public enum Const
+        {
+            Money = 1,
+            Gems = 2,
+            RespawnEnergy = 3
+        }
+
+        public bool IsBlueprint
+        {
+            get { return Enum.IsDefined(typeof(AdminInfo.BlueprintMoneyCodes), Code); }
         }
 
         public enum BehavioursE

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Assets.Scripts.Common;
 using Assets.Scripts.ServerData;
 using UI.Screens.Bank;
-using UI.Screens.Bank.PackItem;
 using UI.Screens.Chests;
 
 namespace ServerData

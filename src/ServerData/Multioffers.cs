@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.Scripts.Common;
 using Assets.Scripts.ServerData;
-using UI.Screens.Bank.BankComponents.Pack;
-using UI.Screens.Bank.PackItem;
 
 namespace ServerData
 {

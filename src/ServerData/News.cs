@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using Assets.Scripts.Common;
-using Assets.Scripts.Common.JsonUtils;
+using static Assets.Scripts.Common.JsonUtils;
 
 
 namespace ServerData
@@ -43,6 +43,18 @@ namespace ServerData
 
         public readonly bool IsStatic;
 
+        public readonly ShowOnLaunchE ShowOnLaunch;
+
+        /// <summary>
+        /// Whether the post opens by itself when the game starts.
+        /// </summary>
+        public enum ShowOnLaunchE
+        {
+            None,
+            Once,
+            Always
+        }
+
         public News(Storage storage, Dictionary<string, object> data)
         {
             Storage = storage;
@@ -67,6 +79,7 @@ namespace ServerData
             // Storage.Audiofiles.
             jsonData.Get(out _AudioUrl,               "audioUrl", string.Empty);
             jsonData.Get(out IsStatic,                "isStatic", default(bool));
+            ShowOnLaunch = JsonUtils.ParseEnum(data, "showOnLaunch", ShowOnLaunchE.None);
         }
 
         public Audiofiles AudioUrl

@@ -25,6 +25,7 @@ namespace ServerData
         public List<DiscountPaymentTypesChoiceItem> DiscountPaymentTypes;
         public List<Bonus> Bonus;
         public readonly int Order;
+        public readonly bool HideIosPromoPayment;
 
         public List<RestrictionType> Restrictions;
         
@@ -55,6 +56,22 @@ namespace ServerData
             Bonus = InitArrayBonus(storage, JsonUtils.GetList<object>(data, "bonus"));
             get.Get(out Order, "order", 0);
             Restrictions = InitArrayRestrictions(storage, JsonUtils.GetList<object>(data, "restrictions"));
+            get.Get(out HideIosPromoPayment, "hideIosPromoPayment", false);
+        }
+
+        /// <summary>
+        /// The item of the first item bonus, or null when the offer gives no item.
+        /// </summary>
+        public Item GetItemFromBonus()
+        {
+            var itemBonus = Bonus.Find(bonus => bonus.DataIsItem());
+            return itemBonus != null ? itemBonus.DataAsItem().Id : null;
+        }
+
+        public bool IsCompanionBonus()
+        {
+            var item = GetItemFromBonus();
+            return item != null && item.IsCompanion();
         }
         
             /// <summary>

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Assets.Scripts.Common;
-using ServerSide.Offers.OfferTypes;
-using Purchasing;
 
 namespace ServerData
 {

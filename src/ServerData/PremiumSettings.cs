@@ -16,6 +16,7 @@ namespace ServerData
         public readonly string PremimOfferIcon;
         public List<SkillsSkill> Skills;
         public List<Bonus> DailyBonus;
+        public List<ChestBonusStruct> ChestBonus;
 
         public PremiumSettings(Storage storage, Dictionary<string, object> data)
         {
@@ -26,6 +27,7 @@ namespace ServerData
             PremimOfferIcon = get.GetString("premimOfferIcon", string.Empty).Replace("\\n", "\n");
             Skills = InitArraySkills(storage, JsonUtils.GetList<object>(data, "skills"));
             DailyBonus = InitArrayDailyBonus(storage, JsonUtils.GetList<object>(data, "dailyBonus"));
+            ChestBonus = InitArrayChestBonus(storage, JsonUtils.GetList<object>(data, "chestBonus"));
         }
 
         #region Arrays Init
@@ -50,7 +52,41 @@ namespace ServerData
             return list;
         }
 
+        private List<ChestBonusStruct> InitArrayChestBonus(Storage storage, List<object> data)
+        {
+            var list = new List<ChestBonusStruct>();
+
+            foreach (object anonymousData in data)
+                list.Add(new ChestBonusStruct(storage, anonymousData as Dictionary<string, object>));
+
+            return list;
+        }
+
         #endregion
+        /// <summary>
+        /// Extra items a premium player gets from opening the chest.
+        /// </summary>
+        public class ChestBonusStruct : ContentEntity
+        {
+            public Storage Storage;
+            private readonly int _ChestId;
+            public readonly int Count;
+
+            public ChestBonusStruct(Storage storage, Dictionary<string, object> data)
+            {
+                Storage = storage;
+
+                var get = new JsonUtils.GetValues(null, data);
+                get.Get(out _ChestId, "chestId", 0);
+                get.Get(out Count, "count", 0);
+            }
+
+            public Chests ChestId
+            {
+                get { return GetFrom(Storage.Chests, _ChestId, "ChestId"); }
+            }
+        }
+
         /// <summary>
         /// The links to skills and phrases are kept as code strings, not ids, and resolved by a
         /// linear scan.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Assets.Scripts.Common;
-using Assets.Scripts.Common.JsonUtils;
+using static Assets.Scripts.Common.JsonUtils;
 
 namespace ServerData
 {
@@ -27,6 +27,12 @@ namespace ServerData
             // the top level, not from a sub-object.
             Data = new PriceStepStruct(storage, data);
 
+        }
+
+        public int GetPriceForLevel(int level)
+        {
+            // E.g. MoneyMin 100, Step 50, level 3 costs 250.
+            return Data.MoneyMin + level * Data.Step;
         }
 
         /// <summary>

@@ -26,6 +26,7 @@ namespace ServerData
         public readonly float PsiAimingTime;
         public readonly float RaySensitivity;
         public readonly float VerticalVelocity;
+        private readonly int _PsiDeathWhirlpoolItem;
 
         public PsiSettings(Storage storage, Dictionary<string, object> data)
         {
@@ -48,6 +49,7 @@ namespace ServerData
             get.Get(out PsiAimingTime, "psiAimingTime", 0.0f);
             get.Get(out RaySensitivity, "raySensitivity", 0.0f);
             get.Get(out VerticalVelocity, "verticalVelocity", 0.0f);
+            get.Get(out _PsiDeathWhirlpoolItem, "psiDeathWhirlpoolItem", 0);
         }
 
         /// <summary>
@@ -60,6 +62,10 @@ namespace ServerData
         public Item PsiItem
         {
             get { return GetFrom(Storage.Items, _PsiItem, "PsiItem"); }
+        }
+        public Item PsiDeathWhirlpoolItem
+        {
+            get { return GetFrom(Storage.Items, _PsiDeathWhirlpoolItem, "PsiDeathWhirlpoolItem"); }
         }
 
         #region Arrays Init

@@ -29,6 +29,10 @@ namespace ServerData
             returnLetter3,
             returnLetter7,
             returnLetter28,
+            citadelAttacked,
+            duelEvent,
+            patrolinfo,
+            baseAttacked,
             None = Int32.MaxValue,
         }
         public readonly TypeE Type;

@@ -1,6 +1,5 @@
 using Assets.Scripts.Common;
 using UnityEngine;
-using ServerClientCommon.Utils;
 using System.Linq;
 
 namespace ServerData

@@ -1,5 +1,5 @@
 using Assets.Scripts.Common;
-using Assets.Scripts.Common.JsonUtils;
+using static Assets.Scripts.Common.JsonUtils;
 using System.Collections.Generic;
 namespace ServerData
 {

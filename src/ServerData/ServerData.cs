@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using AmfData;
-using Assets.Scripts.Battle.FightMechanics;
-using Assets.Scripts.Battle.Structures;
 using Assets.Scripts.Common;
-using Deviant.Shared.Common;
 using JetBrains.Annotations;
-using ModestTree;
 using Newtonsoft.Json;
 using ServerSide;
 using ServerSide.UserInfoComponents;
@@ -80,6 +76,16 @@ namespace ServerData
 			// prefab path is used.
 			return Utils.IsNonEmpty(PsiCapsulePrefab) ? PsiCapsulePrefab : PrefabPath;
 		}
+
+		public string GetPrefabPath()
+		{
+			return PrefabPath;
+		}
+
+		public string GetWeaponPath()
+		{
+			return WeaponPrefab;
+		}
 	}
 	
 	public class Fight : ContentEntity
@@ -121,6 +127,8 @@ namespace ServerData
 			public readonly PsiEnemiesLimit PsiPotential;
 			public readonly bool ProductionReady;
 			public List<Wave> Waves;
+			public List<Difficulty> CitadelDifficulty;
+			public List<int> Preset;
 
 			public Battle(Storage storage, Dictionary<string, object> data)
 			{
@@ -147,6 +155,13 @@ namespace ServerData
 				PsiPotential = new PsiEnemiesLimit(storage, GetHash(data, "psiPotential"));
 				jsonGetValues.Get(out ProductionReady, "productionReady", default(bool));
 				Waves = InitArrayWaves(storage, JsonUtils.GetList<object>(data, "waves"));
+				CitadelDifficulty = InitArrayCitadelDifficulty(storage, JsonUtils.GetList<object>(data, "citadelDifficulty"));
+				Preset = InitArrayPreset(JsonUtils.GetList<object>(data, "preset"));
+			}
+
+			public string GetSceneKey()
+			{
+				return SceneKey;
 			}
 
 			/// <summary>
@@ -311,6 +326,26 @@ namespace ServerData
 				foreach (var item in data)
 				{
 					list.Add(new WeaponRecomendationItem(storage, item as Dictionary<string, object>));
+				}
+				return list;
+			}
+
+			private List<Difficulty> InitArrayCitadelDifficulty(Storage storage, List<object> data)
+			{
+				var list = new List<Difficulty>();
+				foreach (var item in data)
+				{
+					list.Add(new Difficulty(storage, item as Dictionary<string, object>));
+				}
+				return list;
+			}
+
+			private List<int> InitArrayPreset(List<object> data)
+			{
+				var list = new List<int>();
+				foreach (var item in data)
+				{
+					list.Add(JsonUtils.CastToInt(item));
 				}
 				return list;
 			}
@@ -624,6 +659,87 @@ namespace ServerData
 				}
 			}
 
+			/// <summary>
+			/// One citadel difficulty of a fight: the psi enemy limits and the bot modifiers by
+			/// player level.
+			/// </summary>
+			public class Difficulty : ContentEntity
+			{
+				public Storage Storage;
+
+				public readonly PsiEnemiesLimit PsiPotential;
+				public List<ModifierInfo> Modifiers;
+
+				public Difficulty(Storage storage, Dictionary<string, object> data)
+				{
+					Storage = storage;
+
+					PsiPotential = new PsiEnemiesLimit(storage, GetHash(data, "psiPotential"));
+					Modifiers = new List<ModifierInfo>();
+					foreach (var item in JsonUtils.GetList<object>(data, "modifiers"))
+					{
+						Modifiers.Add(new ModifierInfo(storage, item as Dictionary<string, object>));
+					}
+				}
+
+				/// <summary>
+				/// Hp and damage multipliers that run from Min to Max over the Levels range.
+				/// </summary>
+				public class ModifierInfo : ContentEntity
+				{
+					public Storage Storage;
+
+					public readonly MinMaxInt Levels;
+					public readonly MinMaxFloat Hp;
+					public readonly MinMaxFloat Damage;
+
+					public ModifierInfo(Storage storage, Dictionary<string, object> data)
+					{
+						Storage = storage;
+
+						Levels = new MinMaxInt(storage, GetHash(data, "levels"));
+						Hp = new MinMaxFloat(storage, GetHash(data, "hp"));
+						Damage = new MinMaxFloat(storage, GetHash(data, "damage"));
+					}
+				}
+
+				public class MinMaxInt : ContentEntity
+				{
+					public Storage Storage;
+
+					public readonly int Min;
+					public readonly int Max;
+
+					public MinMaxInt(Storage storage, Dictionary<string, object> data)
+					{
+						Storage = storage;
+
+						var jsonGetValues = new JsonUtils.GetValues(null, data);
+
+						jsonGetValues.Get(out Min, "min", default(int));
+						jsonGetValues.Get(out Max, "max", default(int));
+					}
+				}
+
+				public class MinMaxFloat : ContentEntity
+				{
+					public Storage Storage;
+
+					public readonly float Min;
+					public readonly float Max;
+
+					public MinMaxFloat(Storage storage, Dictionary<string, object> data)
+					{
+						Storage = storage;
+
+						var jsonGetValues = new JsonUtils.GetValues(null, data);
+
+						jsonGetValues.Get(out Min, "min", default(float));
+						jsonGetValues.Get(out Max, "max", default(float));
+					}
+				}
+			}
+
 			public interface IWave
 			{
 				int MaxBots { get; }
@@ -792,6 +908,9 @@ namespace ServerData
 		private readonly int _Fraction;
 		private readonly int _FightId;
 		public readonly int WinRating;
+		public readonly Money HelicopterAttackPrice;
+		public readonly float MinChanceHelicopterAttack;
+		public readonly int RevengeBonus;
 		
 		public BaseDefenseSettings(Storage storage, Dictionary<string, object> data)
 		{
@@ -809,6 +928,9 @@ namespace ServerData
 			jsonGetValues.Get(out _Fraction, "fraction", default(int));
 			jsonGetValues.Get(out _FightId, "fightId", default(int));
 			jsonGetValues.Get(out WinRating, "winRating", default(int));
+			HelicopterAttackPrice = new Money(storage, GetHash(data, "helicopterAttackPrice"));
+			jsonGetValues.Get(out MinChanceHelicopterAttack, "minChanceHelicopterAttack", default(float));
+			jsonGetValues.Get(out RevengeBonus, "revengeBonus", default(int));
 		}
 		
 		public Fractions Fraction

@@ -3,13 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
-using Assets.Scripts.MainScene.Shop;
 using Network;
-using ServerClientCommon;
 using ServerSide;
-using Uniject;
 using UnityEngine;
-using Utils;
 using Random = UnityEngine.Random;
 
 namespace ServerData
@@ -89,6 +85,22 @@ namespace ServerData
         public readonly Dictionary<int, Links> Links = new Dictionary<int, Links>();
         public readonly Dictionary<int, BaseUnitTypes> BaseUnitTypes = new Dictionary<int, BaseUnitTypes>();
         public readonly Dictionary<int, ScientificLevels> ScientificLevels = new Dictionary<int, ScientificLevels>();
+        public readonly Dictionary<int, GlobeSectors> GlobeSectors = new Dictionary<int, GlobeSectors>();
+        public readonly Dictionary<int, Events> Events = new Dictionary<int, Events>();
+        public readonly Dictionary<int, Schedule> Schedules = new Dictionary<int, Schedule>();
+        public readonly Dictionary<int, TournamentTypes> TournamentTypes = new Dictionary<int, TournamentTypes>();
+        public readonly Dictionary<int, ItemRecipes> ItemRecipes = new Dictionary<int, ItemRecipes>();
+        public readonly Dictionary<int, BaseSkins> BaseSkins = new Dictionary<int, BaseSkins>();
+        public readonly Dictionary<int, AirDefense> AirDefenses = new Dictionary<int, AirDefense>();
+        public readonly Dictionary<int, Chests> Chests = new Dictionary<int, Chests>();
+        public readonly Dictionary<int, GlobeGrids> GlobeGrids = new Dictionary<int, GlobeGrids>();
+        public readonly Dictionary<int, Mines> Mines = new Dictionary<int, Mines>();
+        public readonly Dictionary<int, ChestItems> ChestItems = new Dictionary<int, ChestItems>();
+        public readonly Dictionary<int, CitadelAttacks> CitadelAttacks = new Dictionary<int, CitadelAttacks>();
+        public readonly Dictionary<int, WeaponsClassOld> WeaponsClassOlds = new Dictionary<int, WeaponsClassOld>();
+        public readonly Dictionary<int, Multioffers> Multioffers = new Dictionary<int, Multioffers>();
+        public readonly Dictionary<int, MultiofferRewards> MultiofferRewards = new Dictionary<int, MultiofferRewards>();
+        public readonly Dictionary<int, OfferFight> OfferFights = new Dictionary<int, OfferFight>();
         
         public bool IsSpecialContentInitialized;
 
@@ -165,6 +177,22 @@ namespace ServerData
             _types.Add(new TypeInfo {Identifier = "links", Type = typeof (Links), EntityDict = Links});
             _types.Add(new TypeInfo {Identifier = "baseUnitTypes", Type = typeof (BaseUnitTypes), EntityDict = BaseUnitTypes});
             _types.Add(new TypeInfo {Identifier = "scientificLevels", Type = typeof (ScientificLevels), EntityDict = ScientificLevels});
+            _types.Add(new TypeInfo {Identifier = "globeSectors", Type = typeof (GlobeSectors), EntityDict = GlobeSectors});
+            _types.Add(new TypeInfo {Identifier = "events", Type = typeof (Events), EntityDict = Events});
+            _types.Add(new TypeInfo {Identifier = "schedules", Type = typeof (Schedule), EntityDict = Schedules});
+            _types.Add(new TypeInfo {Identifier = "tournamentTypes", Type = typeof (TournamentTypes), EntityDict = TournamentTypes});
+            _types.Add(new TypeInfo {Identifier = "itemRecipes", Type = typeof (ItemRecipes), EntityDict = ItemRecipes});
+            _types.Add(new TypeInfo {Identifier = "baseSkins", Type = typeof (BaseSkins), EntityDict = BaseSkins});
+            _types.Add(new TypeInfo {Identifier = "airDefense", Type = typeof (AirDefense), EntityDict = AirDefenses});
+            _types.Add(new TypeInfo {Identifier = "chests", Type = typeof (Chests), EntityDict = Chests});
+            _types.Add(new TypeInfo {Identifier = "globeGrids", Type = typeof (GlobeGrids), EntityDict = GlobeGrids});
+            _types.Add(new TypeInfo {Identifier = "mines", Type = typeof (Mines), EntityDict = Mines});
+            _types.Add(new TypeInfo {Identifier = "chestItems", Type = typeof (ChestItems), EntityDict = ChestItems});
+            _types.Add(new TypeInfo {Identifier = "citadelAttacks", Type = typeof (CitadelAttacks), EntityDict = CitadelAttacks});
+            _types.Add(new TypeInfo {Identifier = "weaponsClassOld", Type = typeof (WeaponsClassOld), EntityDict = WeaponsClassOlds});
+            _types.Add(new TypeInfo {Identifier = "multioffers", Type = typeof (Multioffers), EntityDict = Multioffers});
+            _types.Add(new TypeInfo {Identifier = "multiofferRewards", Type = typeof (MultiofferRewards), EntityDict = MultiofferRewards});
+            _types.Add(new TypeInfo {Identifier = "offerFights", Type = typeof (OfferFight), EntityDict = OfferFights});
             
             // Settings entries are captured with Entity set to the property's current value, which
             // is null while the constructor runs. AddFileText therefore never reads Entity; it
@@ -194,6 +222,10 @@ namespace ServerData
             _types.Add(new TypeInfo {Identifier = "pvpChallenges", Type = typeof (PvpChallenges), Entity = PvpChallenges});
             _types.Add(new TypeInfo { Identifier = "mineFightsSettings", Type = typeof(MineFightsSettings), Entity = MineFightsSettings});
             _types.Add(new TypeInfo { Identifier = "baseDefenseSettings", Type = typeof(BaseDefenseSettings), Entity = BaseDefenseSettings});
+            _types.Add(new TypeInfo { Identifier = "duelSchedule", Type = typeof(DuelSchedule), Entity = DuelSchedule});
+            _types.Add(new TypeInfo { Identifier = "tournamentSettings", Type = typeof(TournamentSettings), Entity = TournamentSettings});
+            _types.Add(new TypeInfo { Identifier = "citadelAttacksSettings", Type = typeof(CitadelAttacksSettings), Entity = CitadelAttacksSettings});
+            _types.Add(new TypeInfo { Identifier = "productionSettings", Type = typeof(ProductionSettings), Entity = ProductionSettings});
         }
 
         public Settings Settings { get; set; }
@@ -221,6 +253,10 @@ namespace ServerData
         public PvpChallenges PvpChallenges { get; set; }
         public MineFightsSettings MineFightsSettings { get; set; }
         public BaseDefenseSettings BaseDefenseSettings { get; set; }
+        public DuelSchedule DuelSchedule { get; set; }
+        public TournamentSettings TournamentSettings { get; set; }
+        public CitadelAttacksSettings CitadelAttacksSettings { get; set; }
+        public ProductionSettings ProductionSettings { get; set; }
 
         public virtual void AddFileText(string fileName, string fileText)
         {

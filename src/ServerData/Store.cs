@@ -47,6 +47,14 @@ namespace ServerData
         }
 
         /// <summary>
+        /// True for the store the economic settings name as the coop store.
+        /// </summary>
+        public bool IsCoopStore()
+        {
+            return Storage.EconomicSettings.CoopStore == this;
+        }
+
+        /// <summary>
         /// Keeps server order. An empty list gives an empty Categories list.
         /// </summary>
         private List<CategoriesItem> InitArrayCategories(Storage storage, List<object> data)

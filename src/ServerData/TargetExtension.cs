@@ -1,5 +1,5 @@
 using Assets.Scripts.Common;
-using UI.BottomConroller;
+using static UI.BottomConroller;
 
 namespace ServerData
 {

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
-using Model;
 using ServerData;
 using UnityEngine;
-using Utility;
 using Yarx.Subjects;
 using Object = System.Object;
 using Phrase = Assets.Scripts.ServerData.GeneratorUtils;
@@ -369,6 +367,25 @@ namespace ServerData
 					var profit = new Technology.Profit {Type = ProfitType.Technology, Description = benefit};
 					profitsDict[tech.Id].Add(profit);
 				}
+			}
+		}
+		/// <summary>
+		/// Only the visit states have a shown state; every other learning state maps to None.
+		/// </summary>
+		public static ServerSide.UserInfo.ShownState ConvertLearningStateToShownState(LearningStateE learningState)
+		{
+			switch (learningState)
+			{
+				case LearningStateE.Unvisited:
+					return ServerSide.UserInfo.ShownState.Unvisited;
+				case LearningStateE.Visited:
+					return ServerSide.UserInfo.ShownState.Visited;
+				case LearningStateE.VisitedDiscount:
+					return ServerSide.UserInfo.ShownState.VisitedDiscount;
+				case LearningStateE.DiscountComplete:
+					return ServerSide.UserInfo.ShownState.DiscountComplete;
+				default:
+					return ServerSide.UserInfo.ShownState.None;
 			}
 		}
 		public static int CompareTechnologyByOpenTimeAndId(Technology a, Technology b)

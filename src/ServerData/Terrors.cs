@@ -6,7 +6,6 @@ namespace ServerData
 	using System;
 	using System.Collections.Generic;
 	using UnityEngine;
-	using Utility;
 
 	/// <summary>
 	/// A co-op raid encounter made of a list of fights; enemy stats scale with the player's level

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Scripts.Common;
-using ServerSide.Missions;
-using ServerSide.Missions.Tasks;
 
 namespace ServerData
 {

@@ -17,6 +17,10 @@ namespace ServerData
 		public readonly Single DominationBonus;
 		public readonly Single MultDPSForMastery;
 		public readonly Int32 AssaultMinChance;
+		/// <summary>
+		/// How often the terror points reset; read from whole seconds.
+		/// </summary>
+		public readonly TimeSpan Period;
 
 		public TerrorsSettings(Storage storage, Dictionary<string, object> data)
 		{
@@ -35,6 +39,7 @@ namespace ServerData
 			g.Get(out DominationBonus, "dominationBonus", 0f);
 			g.Get(out MultDPSForMastery, "multDPSForMastery", 0f);
 			g.Get(out AssaultMinChance, "assaultMinChance", 0);
+			Period = TimeSpan.FromSeconds(JsonUtils.JsonGetIntAlways("period", data, 0));
 		}
 
 		public UserTask FirstTerrorTask { get { return GetFrom(Storage.UserTasks, _FirstTerrorTask, "FirstTerrorTask"); } }

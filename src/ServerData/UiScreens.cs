@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Assets.Scripts.Common;
-using Assets.Scripts.Common.JsonUtils;
+using static Assets.Scripts.Common.JsonUtils;
 
 namespace ServerData
 {

@@ -20,6 +20,7 @@ namespace ServerData
         public readonly float DpsMax;
         public List<Money> ArmorGeneratePrice;
         public readonly int Order;
+        public readonly TypeStruct Type;
 
         public WeaponsClass(Storage storage, Dictionary<string, object> data)
         {
@@ -36,6 +37,7 @@ namespace ServerData
             // dictionary.
             ArmorGeneratePrice = InitArrayArmorGeneratePrice(storage, JsonUtils.GetList<object>(data, "armorGeneratePrice"));
             values.Get(out Order, "order", Order);
+            Type = new TypeStruct(storage, GetHash(data, "type"));
         }
 
         private List<Money> InitArrayArmorGeneratePrice(Storage storage, List<object> data)
@@ -44,6 +46,59 @@ namespace ServerData
             foreach (var elem in data)
                 rec.Add(new Money(storage, elem as Dictionary<string, object>));
             return rec;
+        }
+
+        /// <summary>
+        /// What this class means for each kind of item that can have it.
+        /// </summary>
+        public class TypeStruct : ContentEntity
+        {
+            public Storage Storage;
+            public readonly GradeStruct Weapon;
+            public readonly GradeStruct Armor;
+            public readonly GradeStruct Companion;
+
+            public TypeStruct(Storage storage, Dictionary<string, object> data)
+            {
+                Storage = storage;
+                Weapon = new GradeStruct(storage, GetHash(data, "weapon"));
+                Armor = new GradeStruct(storage, GetHash(data, "armor"));
+                Companion = new GradeStruct(storage, GetHash(data, "companion"));
+            }
+        }
+
+        /// <summary>
+        /// Stat multipliers at the first and the last level of the class, and what evolving into
+        /// it takes.
+        /// </summary>
+        public class GradeStruct : ContentEntity
+        {
+            public Storage Storage;
+            public readonly float DamageMultStart;
+            public readonly float DamageMultFull;
+            public readonly float HpMultStart;
+            public readonly float HpMultFull;
+            public readonly int EvolutionScientificLevel;
+            public readonly int EvolutionpiecesCnt;
+            public readonly int PiecesCnt;
+            public List<PriceStep> UpgradeCosts;
+
+            public GradeStruct(Storage storage, Dictionary<string, object> data)
+            {
+                Storage = storage;
+
+                var values = new JsonUtils.GetValues(null, data);
+                values.Get(out DamageMultStart, "damageMultStart", DamageMultStart);
+                values.Get(out DamageMultFull, "damageMultFull", DamageMultFull);
+                values.Get(out HpMultStart, "hpMultStart", HpMultStart);
+                values.Get(out HpMultFull, "hpMultFull", HpMultFull);
+                values.Get(out EvolutionScientificLevel, "evolutionScientificLevel", EvolutionScientificLevel);
+                values.Get(out EvolutionpiecesCnt, "evolutionpiecesCnt", EvolutionpiecesCnt);
+                values.Get(out PiecesCnt, "piecesCnt", PiecesCnt);
+                UpgradeCosts = new List<PriceStep>();
+                foreach (var elem in JsonUtils.GetList<object>(data, "upgradeCosts"))
+                    UpgradeCosts.Add(new PriceStep(storage, elem as Dictionary<string, object>));
+            }
         }
     }
 }

@@ -216,7 +216,7 @@ namespace ServerSide
 
     public class CitadelAttackProgress : UserInfo.MissionProgress
     {
-        public CitadelAttackProgress() { }
+        public CitadelAttackProgress() : base(0, 0) { }
 
         public CitadelAttackProgress(int id, int fightIndex) : base(id, fightIndex) { }
     }

@@ -1,4 +1,3 @@
-using Ash.Tools;
 using UnityEngine;
 
 namespace ServerSide

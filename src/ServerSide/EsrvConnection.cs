@@ -220,7 +220,7 @@ namespace ServerSide
             if (!sync)
             {
                 WaitingResponse = command;
-                _sentCommandTime = Time.realtimeSinceStartup;
+                _sentCommandTime = UnityEngine.Time.realtimeSinceStartup;
             }
 
             // With no connection the command still becomes WaitingResponse. It is put back in
@@ -897,7 +897,7 @@ namespace ServerSide
         private void CalculateCommandsLatency()
         {
             _sentCommandCount++;
-            var responseLatency = Time.realtimeSinceStartup - _sentCommandTime;
+            var responseLatency = UnityEngine.Time.realtimeSinceStartup - _sentCommandTime;
             // Running mean, so no history is kept. Example: 0.2 s gives an average of 0.2; then
             // 0.4 s gives 0.2 + (0.4 - 0.2) / 2 = 0.3.
             _averageResponseLatency += (responseLatency - _averageResponseLatency)/_sentCommandCount;

@@ -4,7 +4,6 @@ namespace ServerSide
 
     using Assets.Scripts.Common;
 
-    using ServerClient;
 
     using UnityEngine;
     using UnityEngine.SceneManagement;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Scripts.Common;
-using Assets.Scripts.Platform;
 using ServerData;
 using Tools.MRGS;
 using Yarx.Subjects;

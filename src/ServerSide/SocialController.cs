@@ -239,7 +239,7 @@ namespace ServerSide
             var socialNetIdSerever = PlayerPrefs.GetString(PREFS_LOGOUT_ON_STARTUP, string.Empty);
             // An empty or unknown id is expected to map to None, which skips the logout.
             var socialNet = SocialNetsExt.GetFromServerId(socialNetIdSerever);
-            if (socialNet != SocialNetsE.None)
+            if (socialNet != SocialNetsE.Unknown)
             {
                 Logout(socialNet);
             }

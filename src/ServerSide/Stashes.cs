@@ -14,6 +14,11 @@ namespace ServerSide
             : base(STASHES_KEY)
         {
         }
+
+        public Yarx.Subjects.ReactiveList<StashInfo> StashInfos
+        {
+            get { return Points; }
+        }
     }
 
     /// <summary>
@@ -34,6 +39,11 @@ namespace ServerSide
         public int GlobePointId
         {
             get; private set;
+        }
+
+        public int PointId
+        {
+            get { return GlobePointId; }
         }
 
         public DateTime TimeEnd
@@ -80,6 +90,20 @@ namespace ServerSide
         public bool Update(Dictionary<string, object> data)
         {
             return false;
+        }
+
+        public static bool HasReward(Dictionary<string, object> stashData)
+        {
+            return stashData.ContainsKey("reward") && Assets.Scripts.Common.JsonUtils.JsonGetDict("reward", stashData).Count > 0;
+        }
+
+        /// <summary>
+        /// A stash whose end time has not passed yet.
+        /// </summary>
+        public static bool HasValidTime(Dictionary<string, object> stashData)
+        {
+            var timeEnd = Assets.Scripts.Common.Utils.CreateFromUnixTime(Assets.Scripts.Common.JsonUtils.JsonGetInt("timeEnd", stashData));
+            return timeEnd > UserInfoComponents.TimeManager.Get().Now;
         }
     }
 }

@@ -13,7 +13,7 @@ using ServerSide.Commands;
 using ServerSide.Responces;
 using ServerSide.UserInfoComponents;
 using Tools.MRGS;
-using UI.Screens.OkWindowPopup;
+using static UI.Screens.OkWindowPopup;
 using UI.Screens.SplashScreen;
 using UI.Screens.TechnologiesList;
 using UI.Screens.WeaponProduction.ProductionHud;
@@ -118,6 +118,25 @@ namespace ServerSide
         public UnityBehavior<int> BaseLevel = new UnityBehavior<int>(0);
         public BaseInfo Base = new BaseInfo();
         public BaseUnitsInfo BaseUnits = new BaseUnitsInfo();
+        public readonly TournamentInfo Tournament = new TournamentInfo();
+        public readonly UserEvents Events = new UserEvents();
+        public readonly Patrol Patrol = new Patrol();
+        public readonly PatrollingCount PatrollingCount = new PatrollingCount();
+        public readonly UserChests Chests = new UserChests();
+        public readonly MultiOffers MultiOffers;
+        public readonly FuturisInfo Futuris = new FuturisInfo();
+        public readonly SkinBaseDefenceInfo BaseDefenceSkinsInfo;
+        public readonly ReactiveList<int> OfferFights = new ReactiveList<int>();
+        public UnityBehavior<int> AirDefenceId = new UnityBehavior<int>(-1);
+        public UnityBehavior<int> CitadelAttackCurrentFightIndex = new UnityBehavior<int>(0);
+        public UnityBehavior<int> ShieldEndTime = new UnityBehavior<int>(0);
+        public UnityBehavior<int> ContrabandFinishTime = new UnityBehavior<int>(0);
+        public UnityBehavior<int> CitadelAvailableDifficulty = new UnityBehavior<int>(0);
+        public UnityBehavior<bool> FpsCounterEnabled = new UnityBehavior<bool>(false);
+        public UnityBehavior<bool> ClientLogEnabled = new UnityBehavior<bool>(false);
+        public BonusLogInfo OrdinalBonus { get; private set; }
+        public BonusLogInfo HeroicBonus { get; private set; }
+        public BonusLogInfo DeadlyBonus { get; private set; }
 
         public readonly SplashScreenContext CachedSplashScreenContext =
             new SplashScreenContext { ScreenType = ScreenType.SplashScreen };
@@ -247,6 +266,18 @@ namespace ServerSide
         public const string BASE_UNITS_KEY = "baseUnits";
         public const string BASE_DEFENCE_HISTORY_KEY = "baseDefenseHistory";
         public const string BASE_DEFENCE_LOSS_KEY = "baseDefenseLoss";
+
+        public const string AIR_DEFENCE_KEY = "airDefense";
+        public const string SKILL_AIR_DEFENCE_LEVEL = "AIR_DEFENSE_LEVEL";
+        public const string SKILL_HELICOPTER_LEVEL = "HELICOPTER_LEVEL";
+        public const string OFFER_FIGHTS_KEY = "offerFights";
+        public const string CITADEL_ATTACK_FIGHT_INDEX_KEY = "citadelAttackFightIndex";
+        public const string CITADEL_DIFFICULTY_KEY = "citadelDifficulty";
+        public const string CITADEL_BONUSES_KEY = "citadelBonuses";
+        public const string SHIELD_END_TIME_KEY = "shieldEndTime";
+        public const string CONTRABAND_FINISH_TIME_KEY = "contrabandFinishTime";
+        public const string FPS_COUNTER_KEY = "fpsCounter";
+        public const string CLIENT_LOG_KEY = "clientLog";
         #endregion
 
         /// <summary>
@@ -258,7 +289,21 @@ namespace ServerSide
         {
             MissionsUnlocked = 1 << 0,
             MineResourcesShowed = 1 << 1,
-            FillPsiCapsule = 1 << 2
+            FillPsiCapsule = 1 << 2,
+            FuturisFifthSlot = 1 << 3
+        }
+
+        /// <summary>
+        /// How far the player has looked at a piece of content; sent to the server as its integer
+        /// value and read back from the technology status.
+        /// </summary>
+        public enum ShownState
+        {
+            None = 0,
+            Unvisited = 1,
+            Visited = 2,
+            VisitedDiscount = 3,
+            DiscountComplete = 4
         }
 
         /// <summary>
@@ -274,6 +319,8 @@ namespace ServerSide
             AddEmptyMoneyTypes();
             Bank = new BankPayments(mrgsBankController, RegistrationTime);
             SpecialOffers = new SpecialOffers(mrgsBankController);
+            MultiOffers = new MultiOffers(mrgsBankController);
+            BaseDefenceSkinsInfo = new SkinBaseDefenceInfo(mrgsBankController);
 
             _subscriptions = new CompositeDisposable();
             _skillWatcher = new UserSkillWatcher(this);
@@ -315,6 +362,10 @@ namespace ServerSide
         public UnityBehavior<int> DamageBonusCommon => GetSkill(DAMAGE_BONUS_COMMON_KEY);
         public UnityBehavior<int> ScientificLevel => GetSkill(SKILL_SCIENTIFIC_LEVEL);
         public UnityBehavior<int> ScientificExp => GetSkill(SKILL_SCIENTIFIC_EXP);
+        public UnityBehavior<int> DepthLevel => GetSkill(SKILL_DEPTH_LEVEL_COMMON);
+        public UnityBehavior<int> AirDefenceLevel => GetSkill(SKILL_AIR_DEFENCE_LEVEL);
+        public UnityBehavior<int> HelicopterLevel => GetSkill(SKILL_HELICOPTER_LEVEL);
+        public BaseUnitsInfo BaseSquads => BaseUnits;
 
         public ArmorInfo Armor => Armors.Find(item => item.Id == ArmorId.CurrentValue);
 
@@ -473,6 +524,13 @@ namespace ServerSide
             UpdateValue(data, TIME_ZONE_CHANGE_TIME_KEY, TimeZoneTimeChange);
             UpdateValue(data, TIME_ZONE_OFFSET_KEY, TimeZoneOffset);
             UpdateValue(data, HELICOPTER_KEY, HelicopterId);
+            UpdateValue(data, AIR_DEFENCE_KEY, AirDefenceId);
+            UpdateValue(data, CITADEL_ATTACK_FIGHT_INDEX_KEY, CitadelAttackCurrentFightIndex);
+            UpdateValue(data, CITADEL_DIFFICULTY_KEY, CitadelAvailableDifficulty);
+            UpdateValue(data, SHIELD_END_TIME_KEY, ShieldEndTime);
+            UpdateValue(data, CONTRABAND_FINISH_TIME_KEY, ContrabandFinishTime);
+            UpdateValue(data, FPS_COUNTER_KEY, FpsCounterEnabled);
+            UpdateValue(data, CLIENT_LOG_KEY, ClientLogEnabled);
             UpdateAvatars(storage,data);
             UpdateSkills(storage, data);
             UpdateItems(storage, data);
@@ -519,6 +577,16 @@ namespace ServerSide
             UpdateBaseDefenceLoss(data);
 
             UpdateLastConsumables(data);
+            UpdateOfferFights(data);
+            UpdateCitadelBonuses(data);
+            Tournament.Update(storage, data);
+            Events.UpdateData(data);
+            Chests.UpdateData(data);
+            MultiOffers.UpdateData(data);
+            BaseDefenceSkinsInfo.Update(storage, data);
+            PatrollingCount.Update(data);
+            Patrol.UpdateData(storage, this, data);
+            Futuris.Update(this);
 
             CommandsStreams.Main.OnNext(EVENT_UPDATE_USER_INFO);
         }
@@ -658,6 +726,41 @@ namespace ServerSide
             }
         }
         
+        /// <summary>
+        /// The server list of played offer fights replaces the local one; ids already known keep
+        /// their place.
+        /// </summary>
+        private void UpdateOfferFights(Dictionary<string, object> data)
+        {
+            if (!data.ContainsKey(OFFER_FIGHTS_KEY))
+            {
+                return;
+            }
+
+            List<int> offerFights = JsonUtils.JsonGetHashtable(OFFER_FIGHTS_KEY, data).Values.Select(JsonUtils.CastToInt).ToList();
+            OfferFights.RemoveAll(id => !offerFights.Contains(id));
+            foreach (int id in offerFights)
+            {
+                if (!OfferFights.Contains(id))
+                {
+                    OfferFights.Add(id);
+                }
+            }
+        }
+
+        private void UpdateCitadelBonuses(Dictionary<string, object> data)
+        {
+            if (!data.ContainsKey(CITADEL_BONUSES_KEY))
+            {
+                return;
+            }
+
+            Dictionary<string, object> bonuses = JsonUtils.JsonGetDict(CITADEL_BONUSES_KEY, data);
+            OrdinalBonus = BonusLogInfo.TryGetBonusLogInfo("ordinary", bonuses);
+            HeroicBonus = BonusLogInfo.TryGetBonusLogInfo("heroic", bonuses);
+            DeadlyBonus = BonusLogInfo.TryGetBonusLogInfo("deadly", bonuses);
+        }
+
         private void UpdateBaseLevel(Dictionary<string, object> data)
         {
             if (!data.ContainsKey(BASE_LEVEL_KEY))
@@ -811,8 +914,8 @@ namespace ServerSide
         {
             UpdateCoopInformation(data);
             UpdateTechnologies(storage, data);
-            Quests.Update(storage, data, isAdd: true);
-            Tasks.Update(storage, data, isAdd: true);
+            Quests.Update(storage, data, onlyAdd: true);
+            Tasks.Update(storage, data, onlyAdd: true);
         }
 
         /// <summary>
@@ -1500,6 +1603,8 @@ namespace ServerSide
                 Learning,
                 ReadyForReceive,
                 Learned,
+                None,
+                Locked,
             }
 
             public Technology(ServerData.Technology storageTech)
@@ -1609,6 +1714,31 @@ namespace ServerSide
         /// Same calculation as ExperienceFactor, but over the scientific level table and the
         /// SCIENCE skill.
         /// </summary>
+        /// <summary>
+        /// The exp span of the current scientific level: start is the reached threshold, length
+        /// the distance to the next one (0 at the last level).
+        /// </summary>
+        public RangeInt ScientificExperienceRange()
+        {
+            int exp = ScientificExp.CurrentValue;
+            List<ServerData.ScientificLevels> levels = ServerData.Storage.GetStorage().ScientificLevels.Values.ToList();
+            List<int> reachedExps = levels.FindAll(item => item.Exp <= exp).ConvertAll(level => level.Exp);
+            List<int> nextExps = levels.FindAll(item => item.Exp > exp).ConvertAll(level => level.Exp);
+            int currentLevelExp = reachedExps.Count > 0 ? reachedExps.Max() : 0;
+            int nextLevelExp = nextExps.Count > 0 ? nextExps.Min() : currentLevelExp;
+            return new RangeInt(currentLevelExp, nextLevelExp - currentLevelExp);
+        }
+
+        public UI.Screens.Citadel.CitadelDifficulty GetAvailableCitadelDifficulty()
+        {
+            return (UI.Screens.Citadel.CitadelDifficulty) CitadelAvailableDifficulty.CurrentValue;
+        }
+
+        public DateTime GetContrabandFinishTime()
+        {
+            return ContrabandFinishTime.CurrentValue.CreateFromUnixTime();
+        }
+
         public float ScientificExperienceFactor()
         {
             int exp = ScientificExp.CurrentValue;
@@ -2067,6 +2197,7 @@ namespace ServerSide
             Bank.Dispose();
             UserDepthSkills.Dispose();
             BaseDefenceHistory.Dispose();
+            Chests.Dispose();
         }
 
         public int CalculateMaxHealth()

@@ -53,7 +53,7 @@ namespace ServerSide
                     // removals do not.
                     needUpdate |= oldPoint.Update(mixArray);
                 }
-                else
+                else if (CanAddPoint(mixArray))
                 {
                     var newPoint = new T().Initialize(pointId, mixArray);
                     Points.Add(newPoint);
@@ -68,6 +68,14 @@ namespace ServerSide
             {
                 CommandsStreams.Main.OnNext("MinesServerInformations.Updated");
             }
+        }
+
+        /// <summary>
+        /// Lets a container skip new points by their data; every point is added by default.
+        /// </summary>
+        protected virtual bool CanAddPoint(Dictionary<string, object> pointData)
+        {
+            return true;
         }
 
         /// <summary>

@@ -280,6 +280,40 @@ namespace SolteLor
         }
 
         /// <summary>
+        /// The Game Center calls below have no Java side; only MCSGameCenter uses them, through the
+        /// stub implementation.
+        /// </summary>
+        public override void ShowAchievements(MCSGoogleGamesAchievements.ErrorCallback onError)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override void SetSteps(string achievementId, int steps, MCSGoogleGamesAchievements.ErrorCallback onError)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override void ShowLeaderboards(MCSGoogleGamesLeaderboards.ErrorCallback onError)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override void SubmitScore(string leaderboardId, int score, MCSGoogleGamesLeaderboards.SubmitScoreCallback onSuccess, MCSGoogleGamesLeaderboards.ErrorCallback onError)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override void GetCurrentScore(string leaderboardId, TimeSpan timeScope, CollectionType type, MCSGoogleGamesLeaderboards.GetScoreCallback onSuccess, MCSGoogleGamesLeaderboards.ErrorCallback onError)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override void GetAllPlayersScores(string leaderboardId, TimeSpan timeScope, CollectionType type, MCSGoogleGamesLeaderboards.GetScoreCallback onSuccess, MCSGoogleGamesLeaderboards.ErrorCallback onError)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
         /// Lazily fetches and caches the Java singleton; there is no locking, so the first call
         /// should come from a single thread.
         /// </summary>

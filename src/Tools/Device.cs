@@ -21,10 +21,21 @@ namespace Tools
 #endif
 	        return false;
 	    }
+	    public static Boolean IsStandalone()
+	    {
+#if UNITY_STANDALONE
+            return true;
+#endif
+	        return false;
+	    }
+	    public static Boolean IsEditorOrStandalone()
+	    {
+	        return IsEditor() || IsStandalone();
+	    }
 
 	    public static SocialNetsE Platform
 	    {
-	        get { return IsIos() ? SocialNetsE.App : (IsAndroid() ? SocialNetsE.PlayMarket  : SocialNetsE.Test); }
+	        get { return IsIos() ? SocialNetsE.GameCenter : (IsAndroid() ? SocialNetsE.GooglePlay  : SocialNetsE.Unknown); }
 	    }
 	}
 }

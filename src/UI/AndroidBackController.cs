@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Editor.UI;
 using Assets.Scripts.Common;
 using JetBrains.Annotations;
 using UnityEngine;

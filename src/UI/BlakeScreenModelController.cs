@@ -12,7 +12,6 @@ namespace UI {
     using ServerSide;
     using ServerSide.UserInfoComponents;
     using UI.Screens.CompanionsProfile;
-    using UI.Screens.FightPrepare.Coop.PvP;
     using UnityEngine;
     using static UI.Screens.FightPrepare.Coop.CoopController;
 

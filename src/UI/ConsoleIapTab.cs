@@ -1,6 +1,5 @@
 using System.Linq;
 using Assets.Scripts.Common;
-using Assets.Scripts.Models.Interfaces;
 using JetBrains.Annotations;
 using ServerData;
 using ServerSide;

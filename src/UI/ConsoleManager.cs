@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Assets.ClientLogic;
 using Assets.Scripts.Common;
 using Assets.Scripts.ServerSide.Commands;
 using Assets.Scripts.UI;
-using Assets.Scripts.UI.Common.DropTableLogging;
 using ImageEffects;
 using JetBrains.Annotations;
 using Network;
@@ -23,7 +21,6 @@ using ServerSide.Time;
 using UI.Screens;
 using UI.Screens.Mail;
 using UI.Screens.Story;
-using UI.Screens.TechnologyProject;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
@@ -34,6 +31,7 @@ using Yarx.Subjects;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
 using UI.Screens.FightPrepare;
+using UserInfoComponents = ServerSide.UserInfoComponents;
 
 namespace UI
 {
@@ -101,6 +99,8 @@ namespace UI
 
         public List<TabObject> Tabs = new List<TabObject>();
         public static bool EnableHQVideo = false;
+        public static readonly UnityBehavior<bool> GuiDebugInfoEnabled = new UnityBehavior<bool>(true);
+        public static readonly UnityBehavior<bool> VideoModeEnabled = new UnityBehavior<bool>(false);
 
         [SerializeField] private bool onGuiEnabled = true;
 

@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Yarx;
 using Yarx.Extentions;
+using static Network.HudStateData;
 
 namespace UI
 {

@@ -9,6 +9,7 @@ namespace UI
     public class FightPrepareCharacterView : MonoBehaviour
     {
         public const string EVENT_SET_CAMERA_TARGET = "FightPrepareCharacterView.eventSetCameraTarget";
+        public const string EVENT_RESET_CAMERA_TARGET = "FightPrepareCharacterView.eventResetCameraTarget";
 
         [SerializeField]
         private Camera _camera;

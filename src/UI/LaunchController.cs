@@ -11,7 +11,6 @@ using UnityEngine.Assertions;
 using UnityEngine.UI;
 using System;
 using Assets.Scripts.Common;
-using Authorization;
 using ServerSide;
 using ServerSide.UserInfoComponents;
 

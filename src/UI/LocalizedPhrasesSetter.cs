@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Scripts.Common;
-using Scripts.Common;
 using UnityEngine;
 using UnityEngine.UI;
 using Yarx.Extentions;

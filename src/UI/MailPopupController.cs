@@ -5,7 +5,6 @@ using ServerData;
 using ServerSide;
 using UI.Screens.Mail;
 using UnityEngine;
-using Constants = Scripts.Common.Constants;
 using Random = System.Random;
 
 namespace UI

@@ -25,7 +25,7 @@ namespace UI
             this.UpdateSpriteRect();
         }
 
-        public void SetSprite(Sprite sprite, bool disabled)
+        public void SetSprite(Sprite sprite, bool disabled = false)
         {
             this._image.sprite = sprite;
             // This writes to the Image's material directly, which may be a material shared by

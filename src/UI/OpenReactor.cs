@@ -1,4 +1,3 @@
-using ServerData.UnityTypes;
 using ServerSide;
 using ServerSide.UserInfoComponents;
 using UnityEngine;

@@ -35,7 +35,7 @@ namespace UI
             // invite may be null.
             var context = Utils.WrapToContext(userInfo, storage, pvpMatchingHelper);
             CommandsStreams.Main.OnNext("TransitionWindowsSwitcher.SetState", true);
-            UIManager.OpenScreen(ScreenType.MissionPrepare, context, backNavigation: true);
+            UIManager.OpenScreen(ScreenType.MissionPrepare, context, shouldHidePrevScreen: true);
         }
     }
 }

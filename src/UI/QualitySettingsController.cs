@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using UnityEngine;
 using JetBrains.Annotations;
-using HeavyDutyInspector;
 using Assets.Scripts.Common;
 using ServerSide;
 using Yarx;
@@ -73,7 +72,7 @@ namespace UI
 
             // The reply arrives through the callback during this call, so result is already set
             // when it returns.
-            CommandsStreams.Main.OnNext(EVENT_GET_RESOLUTION, (Action<Vector2> resolution) =>
+            CommandsStreams.Main.OnNext<Action<Vector2>, bool>(EVENT_GET_RESOLUTION, resolution =>
             {
                 result = resolution;
             }, canDownscale);
@@ -90,7 +89,7 @@ namespace UI
         public static bool IsImageEffectActive()
         {
             bool result = true;
-            CommandsStreams.Main.OnNext(EVENT_GET_IMAGE_EFFECT_STATE, (Action<bool> state) => 
+            CommandsStreams.Main.OnNext<Action<bool>>(EVENT_GET_IMAGE_EFFECT_STATE, state => 
             {
                 result = state;
             });
@@ -105,7 +104,7 @@ namespace UI
         public static bool IsBestOultineEnabled()
         {
             bool result = true;
-            CommandsStreams.Main.OnNext(EVENT_GET_OUTLINE_STATE, (Action<bool> state) => 
+            CommandsStreams.Main.OnNext<Action<bool>>(EVENT_GET_OUTLINE_STATE, state => 
             {
                 result = state;
             });
@@ -126,7 +125,7 @@ namespace UI
         public static int GetUltraQualityLevel()
         {
             var ultraQualityLevel = 3;
-            CommandsStreams.Main.OnNext(EVENT_GET_ULTRA_LEVEL, (Action<int> ultraLevel) =>
+            CommandsStreams.Main.OnNext<Action<int>>(EVENT_GET_ULTRA_LEVEL, ultraLevel =>
             {
                 ultraQualityLevel = ultraLevel;
             });
@@ -140,7 +139,7 @@ namespace UI
         public static CustomQualitySetting GetQualitySettings()
         {
             CustomQualitySetting result = null;
-            CommandsStreams.Main.OnNext(EVENT_GET_QUALITY_SETTINGS, (Action<CustomQualitySetting> settings) => 
+            CommandsStreams.Main.OnNext<Action<CustomQualitySetting>>(EVENT_GET_QUALITY_SETTINGS, settings => 
             {
                 result = settings;
             });
@@ -154,7 +153,7 @@ namespace UI
         public static int GetQualityLevel()
         {
             var qualityLevel = QualitySettings.GetQualityLevel();
-            CommandsStreams.Main.OnNext(EVENT_GET_QUALITY_LEVEL, (Action<int> level) => 
+            CommandsStreams.Main.OnNext<Action<int>>(EVENT_GET_QUALITY_LEVEL, level => 
             {
                 qualityLevel = level;
             });

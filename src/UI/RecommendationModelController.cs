@@ -5,7 +5,7 @@ using GamePlay;
 using ServerData;
 using ServerSide;
 using ServerSide.UserInfoComponents;
-using UI.Screens.BaseMission.RecommendationView;
+using static UI.Screens.BaseMission.RecommendationView;
 using UnityEngine;
 using Yarx;
 using Yarx.Subjects;

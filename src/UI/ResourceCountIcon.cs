@@ -4,6 +4,7 @@ using ServerSide;
 using UnityEngine;
 using UnityEngine.UI;
 using Yarx;
+using Assets.Scripts.Common;
 
 namespace UI
 {

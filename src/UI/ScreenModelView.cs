@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Assets.Scripts.Common;
-using Assets.Scripts.UI.Tools.AssetBundles;
 using Common;
 using Common.AnimationUtils;
 using Common.Scheduler;
@@ -60,6 +59,7 @@ namespace UI
         public const string EVENT_GET_CAMERA_TARGET     = "FightPrepareCharacterView.eventGetCameraTarget";
         public const string EVENT_SET_CAMERA_TARGET     = "FightPrepareCharacterView.eventSetCameraTarget";
         public const string EVENT_RESET_CAMERA_TARGET   = "FightPrepareCharacterView.eventResetCameraTarget";
+        public const string EVENT_UNSET_CAMERA_TARGET   = "FightPrepareCharacterView.eventUnsetCameraTarget";
 
         public const string EVENT_SET_ITEM_MODEL        = "FightPrepareCharacterView.eventSetItemModel";
 
@@ -87,6 +87,22 @@ namespace UI
 
         #endregion
 
+        /// <summary>
+        /// Points the model camera at the raw image of the screen.
+        /// </summary>
+        public static void SetCameraTarget(RawImage rawImage, ScreenType screenType)
+        {
+            CommandsStreams.Main.OnNext(EVENT_SET_CAMERA_TARGET, rawImage, screenType);
+        }
+
+        /// <summary>
+        /// Resets the camera target only if it was set for this screen.
+        /// </summary>
+        public static void UnsetCameraTarget(ScreenType screenType)
+        {
+            CommandsStreams.Main.OnNext(EVENT_UNSET_CAMERA_TARGET, screenType);
+        }
+
         #region BehaviorMethods
 
         /// <summary>
@@ -99,6 +115,7 @@ namespace UI
             _subscriptions.Add(CommandsStreams.Main.Subscribe<RawImage, ScreenType>(EVENT_SET_CAMERA_TARGET, OnSetCameraTarget));
             _subscriptions.Add(CommandsStreams.Main.Subscribe<Action<Camera>>(EVENT_GET_CAMERA_TARGET, GetCamera));
             _subscriptions.Add(CommandsStreams.Main.Subscribe(EVENT_RESET_CAMERA_TARGET, ResetCameraTarget));
+            _subscriptions.Add(CommandsStreams.Main.Subscribe<ScreenType>(EVENT_UNSET_CAMERA_TARGET, OnScreenClosed));
 
             _subscriptions.Add(CommandsStreams.Main.Subscribe<ScreenType>("UIManager.screenClosed", OnScreenClosed));
 

@@ -1,6 +1,5 @@
 #region Usings
 
-using Spine.Unity;
 using UnityEngine;
 
 #endregion

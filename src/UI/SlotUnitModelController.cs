@@ -1,4 +1,3 @@
-using UI.Screens.PlatzMenu.PatztMenu.Units;
 using UI.Screens.PsiCapsule;
 
 namespace UI {

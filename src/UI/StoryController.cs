@@ -10,18 +10,14 @@ using ServerSide.Time;
 using Tools;
 using UI.Screens;
 using UI.Screens.Dialog;
-using UI.Screens.Logic;
-using UI.Screens.Production;
 using UI.Screens.Story;
-using UI.Screens.UserSpace;
 using UnityEngine;
 using Yarx;
 using Yarx.Subjects;
 using Network;
-using Network.AI.Blackboard;
+using static Network.AI.Blackboard;
 using Network.Client.Movement;
 using Random = UnityEngine.Random;
-using Assets.Scripts.Controllers;
 using Assets.Scripts.Common;
 
 namespace UI

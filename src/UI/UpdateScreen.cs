@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Assets.Scripts.Common;
 using JetBrains.Annotations;
 using UI.Screens.Common;
-using UI.Screens.Main;
 using UnityEngine;
 
 namespace UI

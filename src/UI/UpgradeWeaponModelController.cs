@@ -1,6 +1,5 @@
 using System;
 using Assets.Scripts.Common;
-using rr.Helicopters;
 using ServerSide.UserInfoComponents;
 using UI.Screens.FightPrepare;
 using UI.Screens.Helicopters;

@@ -1,4 +1,3 @@
-using Gameplay;
 using Network.AI;
 using UnityEngine.Networking;
 

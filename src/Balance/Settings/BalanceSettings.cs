@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Network;
 using ServerData;
-using ServerSide.Inventory;
 using ServerSide.UserInfoComponents;
 using Tools;
 using UnityEngine;

@@ -2,13 +2,15 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
 using ServerSide.Time;
-using ServerData.Item;
+using static ServerData.Item;
 using UnityEngine;
 
 namespace GamePlay.Aiming
 {
     public partial class AimingCone : MonoBehaviour
     {
+        private Vector3 _position;
+
         #region settings
         [SerializeField]
         private float _invisibleDistance = 1f;

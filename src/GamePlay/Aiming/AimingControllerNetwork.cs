@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.Networking;
-using GamePlay.Transforming;
 using GamePlay.Sync;
-using GamePlay.State.DynamicStates;
 
 using UnityEngine.Networking.NetworkSystem;
 

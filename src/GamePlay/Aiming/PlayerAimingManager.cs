@@ -1,16 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BattleServer.Assembly_CSharp;
-using ClientServerCommon;
 using GamePlay;
 using GamePlay.Aiming;
 using GamePlay.BattleHUD;
 using Network;
 using ServerData;
-using ServerData.Item.Psi;
+using static ServerData.Item.Psi;
 using ServerSide.Time;
-using Specials;
 using UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -24,6 +21,10 @@ namespace GamePlay.Aiming
 {
     public partial class PlayerAimingManager : MonoBehaviour
     {
+        private Vector3 _mousePosition;
+        private Vector3 _prevTargetPosition;
+        private Vector3 _sniperFireBonePosition;
+
         public const string EVENT_TARGET_RAY_CHANGED = "playerAimingManager.targetRayChanged";
 
         public const string EVENT_FOCUS_ON_POINT = "playerAimingManager.focusOnPoint";

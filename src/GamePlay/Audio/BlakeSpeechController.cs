@@ -5,7 +5,6 @@ using Tools;
 using UnityEngine;
 using Yarx;
 using Yarx.Subjects;
-using CommandsStreams = Yarx.Subjects.CommandsStreams;
 
 namespace GamePlay.Audio
 {

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Yarx;
 using Yarx.Subjects;
-using CommandsStreams = Yarx.Subjects.CommandsStreams;
 
 namespace GamePlay.Audio
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Networking;
-using NaughtyAttributes;
 
 namespace GamePlay.Audio
 {

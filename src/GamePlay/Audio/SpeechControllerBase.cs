@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Assets.Scripts.Common;
-using Assets.Scripts.ServerAnalytics;
 using Common;
 using UnityEngine;
 using Yarx;

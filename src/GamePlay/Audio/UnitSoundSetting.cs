@@ -1,5 +1,4 @@
 using Assets.Scripts.Common;
-using Assets.Scripts.UI.Windows.Avatar;
 using Network;
 using Yarx;
 using UnityEngine;

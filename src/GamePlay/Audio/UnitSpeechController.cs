@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Assets.Scripts.Common;
-using BattleSettings;
+using static GamePlay.BattleSettings;
 using JetBrains.Annotations;
 using Network;
 using OneLine;

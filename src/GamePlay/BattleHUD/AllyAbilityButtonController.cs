@@ -1,12 +1,10 @@
 using Assets.Scripts.Common;
-using Assets.Scripts.ServerAnalytics;
 using Assets.Scripts.ServerData;
 using GamePlay.Aiming;
 using JetBrains.Annotations;
 using System.Linq;
 using Network;
 using ServerData;
-using UI.Screens.Pages.Battle;
 using UnityEngine;
 using UnityEngine.UI;
 using Yarx;

@@ -4,7 +4,6 @@ using Assets.Scripts.ServerData;
 using Network;
 using ServerData;
 using UI.Screens.Common;
-using UI.Screens.Pages.Battle;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using ServerData;
-using ServerSide.Models;
 using Network;
 using Yarx;
 using Yarx.Subjects;

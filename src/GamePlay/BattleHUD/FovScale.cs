@@ -7,6 +7,8 @@ namespace GamePlay.BattleHUD
 {
   public partial class FovScale : MonoBehaviour
   {
+    private Vector3 _position;
+
     [SerializeField]
     private float _zoomOutScale = 0.5f;
     [SerializeField]

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Yarx;
-using Unity.Common.Commands;
 using Assets.Scripts.Common;
 
 namespace GamePlay.BattleHUD

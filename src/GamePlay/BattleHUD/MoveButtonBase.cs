@@ -2,9 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using Yarx;
-using Unity.Common.Commands;
 using Assets.Scripts.Common;
-using Assets.Scripts.Common.Directors;
 
 namespace GamePlay.BattleHUD
 {

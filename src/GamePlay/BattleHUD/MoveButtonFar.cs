@@ -1,9 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Yarx;
-using Unity.Common.Commands;
 using Assets.Scripts.Common;
-using UI.Behaviours;
 
 namespace GamePlay.BattleHUD
 {

@@ -1,6 +1,5 @@
 using Network;
 using ServerData;
-using UI.Dialog;
 using Yarx;
 
 namespace GamePlay.BattleHUD

@@ -6,6 +6,8 @@ namespace GamePlay.BattleHUD
 {
     public partial class RectTransformHolder : MonoBehaviour
     {
+        private Vector3 _offset;
+
         [SerializeField]
         private Camera _uiCamera;
 

@@ -5,7 +5,6 @@ using Network;
 using ServerData;
 using UnityEngine;
 using UnityEngine.UI;
-using Yarx.Extensions;
 
 namespace GamePlay.BattleHUD
 {

@@ -10,7 +10,7 @@ using Assets.Scripts.ServerData;
 using Yarx;
 using Network;
 using ServerData;
-using ServerData.Item.Psi;
+using static ServerData.Item.Psi;
 using ServerSide.Time;
 using Tools;
 using UnityEngine;

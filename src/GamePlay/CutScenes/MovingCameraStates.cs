@@ -11,6 +11,9 @@ namespace GamePlay.CutScenes
 {
 public abstract partial class MovingCameraState : AbstractState
 {
+    private Vector3 _finishPosition;
+    private Vector3 _startPosition;
+
     protected readonly TimelineCutScene _cutScene;
     protected readonly Camera _camera;
     private readonly AnimationCurve _curve;
@@ -110,6 +113,8 @@ public class MovingCameraToCutSceneState : MovingCameraState
 
 public partial class MovingCameraToGameState : MovingCameraState
 {
+    private Vector3 _startCameraPosition;
+
     private readonly bool _isFirstWave;
     private readonly string _startTutorialAfter;
     private readonly float _moveCameraToGameCurve;

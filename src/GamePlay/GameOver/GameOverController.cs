@@ -2,15 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Scripts.Common;
-using Common.Subject;
-using GamePlay.DebugUtil;
 using Network;
 using ServerData;
 using UI;
 using UI.Screens;
 using UI.Screens.SplashScreen;
 using UnityEngine;
-using Utils;
 using Yarx;
 
 namespace GamePlay.GameOver

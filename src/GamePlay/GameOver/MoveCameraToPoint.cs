@@ -1,7 +1,6 @@
 using System.Collections;
 using Assets.Scripts.Common;
 using UnityEngine;
-using Utils;
 
 namespace GamePlay.GameOver
 {

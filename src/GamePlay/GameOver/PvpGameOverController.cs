@@ -4,7 +4,6 @@ using ServerData;
 using UI;
 using UI.Screens;
 using UnityEngine;
-using Utils;
 using Network;
 
 namespace GamePlay.GameOver

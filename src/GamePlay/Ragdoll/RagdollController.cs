@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
-using Common.Extensions;
 using UnityEngine;
 
 using Object = UnityEngine.Object;

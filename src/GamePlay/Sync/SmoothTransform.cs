@@ -10,6 +10,8 @@ namespace GamePlay.Sync
 {
     public partial class SmoothTransform : MonoBehaviour
     {
+        private Vector3 _currentPosition;
+
         public const string EVENT_UPDATE = "SmoothTransform.update";
         
         public enum EProxySimulationType

@@ -6,6 +6,8 @@ namespace GamePlay.Sync
 	[Serializable]
 	public partial struct TransformState
 	{
+		public float Timestamp { get; private set; }
+
 		public Vector3 Position { get; private set; }
 
 		public Vector3 Velocity { get; set; }

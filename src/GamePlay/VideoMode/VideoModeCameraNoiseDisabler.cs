@@ -1,7 +1,6 @@
 using Cinemachine;
 using UI;
 using UnityEngine;
-using Weapons;
 using Yarx;
 
 namespace GamePlay.VideoMode

@@ -1,11 +1,7 @@
-using LocalNotifications.LocalNotificationCreators;
 using MRGS;
 using ServerData;
 using System.Collections.Generic;
 using Assets.Scripts.Common;
-using Assets.Scripts.Models;
-using Assets.Scripts.Modules.Quest;
-using Overlays;
 
 namespace LocalNotifications.NotificationProviders
 {

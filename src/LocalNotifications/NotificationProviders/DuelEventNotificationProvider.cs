@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Scripts.Common;
-using LocalNotifications.LocalNotificationCreators;
 using MRGS;
 using ServerData;
 

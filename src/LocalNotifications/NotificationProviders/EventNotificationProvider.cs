@@ -1,5 +1,5 @@
 using System;
-using MRGS.MRGSNotificationManager;
+using static MRGS.MRGSNotificationManager;
 using System.Collections.Generic;
 using ServerData;
 using ServerSide.UserInfoComponents;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using MRGS.MRGSNotificationManager;
+using static MRGS.MRGSNotificationManager;
 using ServerData;
 using ServerSide.UserInfoComponents;
 

@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Prototype.Gameplay.WaveDescription;
+using static Assets.Prototype.Gameplay.WaveDescription;
 using Assets.Scripts.Common;
-using Assets.Scripts.GamePlay;
 using Newtonsoft.Json.Linq;
 using ServerData;
 using Network.Client;

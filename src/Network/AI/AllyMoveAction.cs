@@ -1,5 +1,4 @@
 using System;
-using Assets.Prototype.Gameplay.PathNodes;
 using Assets.Scripts.Common;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-using Assets.Prototype.Gameplay.WaveDescription;
+using static Assets.Prototype.Gameplay.WaveDescription;
 using Assets.Scripts.Common;
 using GamePlay;
 using GamePlay.Aiming;
@@ -15,6 +15,7 @@ using System.Linq;
 using UnityEngine;
 using Yarx.Subjects;
 using Random = UnityEngine.Random;
+using Grenade = GamePlay.Grenade;
 namespace Network.AI
 {
 	/// <summary>

@@ -1,6 +1,6 @@
 using System;
 using Assets.Scripts.Common;
-using GamePlay.Grenade;
+using static GamePlay.Grenade;
 using UnityEngine;
 
 namespace Network.AI

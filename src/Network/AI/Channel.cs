@@ -2,6 +2,8 @@ namespace Network.AI
 {
     public enum Channel
     {
+        None = (int)BotChannel.Empty,
+
         /// <summary>
         /// Values mirror BotChannel so that casts between the two enums keep their meaning.
         /// </summary>

@@ -1,16 +1,17 @@
 using System;
-using ServerSide.Map;
 using UnityEngine;
 using Assets.Scripts.Common;
 using Network.Client;
 using GamePlay;
-using GamePlay.Grenade;
+using static GamePlay.Grenade;
 
 namespace Network.AI
 {
     [Serializable]
     public partial class DetonateAction : AttackableInZone
     {
+        private Vector3 _detonateIndicatorPosition;
+
         public float DamageModifier = 1f;
         public float Radius = 5f;
         public float ChargingTime = 2f;

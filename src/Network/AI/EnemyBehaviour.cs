@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Network.Client;
-using ServerSide.Domain;
 using Assets.Scripts.Common;
 
 namespace Network.AI

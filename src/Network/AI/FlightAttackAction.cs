@@ -7,6 +7,14 @@ namespace Network.AI
     [Serializable]
     public partial class FlightAttackAction : ActionBase
     {
+        private Vector3 _centerCircle;
+        private Vector3 _heightOffset;
+        private Vector3 _returnPoint;
+        private Vector3 _startPosition;
+        private Vector3 _targetAttackPoint;
+        private Vector3 _totalHeight;
+        private Vector3 _unitRight;
+
         public float Offset = 1.5f;
         public float HeightOffset = -1f;
         public float Radius = 1.5f;
@@ -151,7 +159,7 @@ namespace Network.AI
         {
             // Faces along the line from start to target, not the current heading.
             var targetRotation = Quaternion.LookRotation((_target.position + _heightOffset - _startPosition).normalized, up: Vector3.up);
-            if (bot.OrientationMode == Movement.OrientationType.Free)
+            if (bot.OrientationMode == Client.Movement.OrientationType.Free)
             {
                 _currentUnitTransform.rotation = Quaternion.Euler(0, targetRotation.eulerAngles.y, 0);
             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Assets.Scripts.Common;
 using Newtonsoft.Json;
 using Network.Client;
-using ServerClientCommon;
 using ServerSide.Time;
 using UnityEngine;
 
@@ -12,6 +11,8 @@ namespace Network.AI
 	[System.Serializable]
 	public class MeleeAction : ActionBase
 	{
+		protected Vector3 _position;
+
 		public float PrepareTime = 1f;
 
 		public float MoveDelay;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Network.Client;
-using ServerClientCommon;
 using ServerSide.Time;
 using UnityEngine;
 

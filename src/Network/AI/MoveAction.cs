@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using ServerClientCommon;
 using UnityEngine;
 
 namespace Network.AI

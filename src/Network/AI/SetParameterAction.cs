@@ -1,6 +1,5 @@
 using System;
 using JetBrains.Annotations;
-using ServerIntegration.Steam;
 using UnityEngine;
 
 namespace Network.AI

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
-using Photon;
 using UnityEngine;
 using Utils = Assets.Scripts.Common.Utils;
 

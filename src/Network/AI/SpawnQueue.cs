@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Assets.Prototype.Gameplay.WaveDescription;
+using static Assets.Prototype.Gameplay.WaveDescription;
 using GamePlay.Bezier;
 
 namespace Network.AI

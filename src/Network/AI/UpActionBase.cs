@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.GamePlay;
 using UnityEngine;
 
 namespace Network.AI

@@ -1,6 +1,5 @@
 using Network.AI;
 using Network.Client.Consumable;
-using Network.ServerData;
 using UnityEngine;
 
 namespace Network.Client

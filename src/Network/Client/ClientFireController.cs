@@ -4,8 +4,6 @@ using Assets.Scripts.Common;
 using GamePlay;
 using Network.AI;
 using Network.Client.Consumable;
-using ServerClientCommon;
-using UI.Utility;
 using UnityEngine;
 using UnityEngine.Networking;
 using Yarx;

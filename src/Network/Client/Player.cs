@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ServerSide;
-using Network.AI.Blackboard;
+using static Network.AI.Blackboard;
 using Network.Client;
 using Network.Client.Abilities;
 using Network.Client.Consumable;
@@ -15,16 +15,16 @@ using ServerSide.Time;
 using UnityEngine;
 using GamePlay;
 using GamePlay.Bezier;
-using GamePlay.Grenade;
+using static GamePlay.Grenade;
 using GamePlay.Sync;
 using Network.Cheats;
 using ServerSide.UserInfoComponents;
 using Yarx;
 using Assets.Scripts.Common;
 using ServerData;
-using ServerSide.UserInfo;
+using static ServerSide.UserInfo;
 using GamePlay.Audio;
-using Assets.Prototype.Gameplay.WaveDescription;
+using static Assets.Prototype.Gameplay.WaveDescription;
 
 namespace Network.Client
 {

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
-using GamePlay.Grenade;
+using static GamePlay.Grenade;
 using Network.AI;
 using Newtonsoft.Json;
-using ServerSide.UserInfo;
+using static ServerSide.UserInfo;
 using UnityEngine.Profiling;
 
 namespace Network.Client

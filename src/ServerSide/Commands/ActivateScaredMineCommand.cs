@@ -1,5 +1,4 @@
 using ServerData;
-using ServerSide.Commands.BinarySerializer;
 
 namespace ServerSide.Commands
 {

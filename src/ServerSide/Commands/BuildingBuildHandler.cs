@@ -19,8 +19,8 @@ namespace ServerSide.Commands
         /// Only Storage and Reactor have controllers here. Building a Collider still spends money
         /// but logs an error instead of updating a building.
         /// </summary>
-        private Dictionary<Building.BuildingTypeE, Func<UserInfo, ServerSide.UserInfoComponents.IBuildingController>> 
-            buildingControllerGetters = new Dictionary<Building.BuildingTypeE, Func<UserInfo, ServerSide.UserInfoComponents.IBuildingController>>()
+        private Dictionary<Building.BuildingTypeE, Func<UserInfo, global::ServerSide.UserInfoComponents.IBuildingController>> 
+            buildingControllerGetters = new Dictionary<Building.BuildingTypeE, Func<UserInfo, global::ServerSide.UserInfoComponents.IBuildingController>>()
         {
             {Building.BuildingTypeE.Storage, (userInfo) => userInfo.Buildings.WarehouseController},
             {Building.BuildingTypeE.Reactor, (userInfo) => userInfo.Buildings.ReactorController},

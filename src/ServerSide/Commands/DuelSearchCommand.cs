@@ -1,5 +1,4 @@
 using UnityEngine;
-using Ash.Tools;
 
 namespace ServerSide.Commands
 {

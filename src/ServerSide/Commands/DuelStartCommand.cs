@@ -1,4 +1,3 @@
-using Ash.Tools;
 
 namespace ServerSide.Commands
 {

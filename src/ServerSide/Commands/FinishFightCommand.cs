@@ -174,7 +174,7 @@ namespace ServerSide.Commands
             {
                 // An id of -1 is skipped, so "botId" appears only for a bot whose description has
                 // a valid id.
-                if (fightInfo.Companion is Bot bot && bot.Description.Id != -1)
+                if (fightInfo.Companion is Network.AI.Bot bot && bot.Description.Id != -1)
                 {
                     companion.Add("botId", bot.Description.Id);
                 }

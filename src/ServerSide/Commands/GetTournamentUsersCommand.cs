@@ -1,4 +1,3 @@
-using Tools.Xray.Utils.Game;
 using UnityEngine;
 
 namespace ServerSide.Commands

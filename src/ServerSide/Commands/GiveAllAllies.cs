@@ -1,6 +1,5 @@
 using Assets.Scripts.Common;
 using ServerData;
-using Tools.Xray.Utils.Game;
 using UnityEngine;
 
 namespace ServerSide.Commands

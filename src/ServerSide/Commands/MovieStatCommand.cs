@@ -1,4 +1,3 @@
-using Assets.Scripts.UI.Common;
 using ServerData;
 using UnityEngine;
 

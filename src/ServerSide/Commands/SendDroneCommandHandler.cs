@@ -33,7 +33,7 @@ namespace ServerSide.Commands
             var droneTarget = userInfo.GetUserPoint(sendDroneCommand.TargetId, sendDroneCommand.TargetType);
             if (droneTarget != null)
             {
-                var droneInfo = userInfo.Drones.DroneInfos.FirstOrDefault(delegate (ServerSide.UserInfoComponents.DroneInfo drone)
+                var droneInfo = userInfo.Drones.DroneInfos.FirstOrDefault(delegate (global::ServerSide.UserInfoComponents.DroneInfo drone)
                 {
                     return drone.Id == sendDroneCommand.DroneSlotId;
                 });

@@ -40,11 +40,11 @@ namespace ServerSide.Commands
 
             LoadResults = new Dictionary<string, object>();
             // By default the load time runs from the loader's start time to now.
-            var loadTime = Time.realtimeSinceStartup - Common.ProxySceneLoader.Instance.StartTime;
+            var loadTime = UnityEngine.Time.realtimeSinceStartup - Common.ProxySceneLoader.Instance.StartTime;
 
             // For the first mission the load time ends when the scene finished loading, not at
             // this moment.
-            if (localGame != null && FightPrepare.FirstMission.Get() == localGame)
+            if (localGame != null && global::UI.Screens.FightPrepare.FirstMission.Get() == localGame)
             {
                 loadTime = Common.ProxySceneLoader.Instance.SceneLoadedTime - Common.ProxySceneLoader.Instance.StartTime;
                 LoadResults.Add("first_load_time", Common.ProxySceneLoader.Instance.SceneLoadedTime);

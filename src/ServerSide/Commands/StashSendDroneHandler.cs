@@ -33,7 +33,7 @@ namespace ServerSide.Commands
 			UserInfo userInfo = AuthServer.Get().UserInfo.CurrentValue;
 
 			// The stash is checked first; when it is missing, the drone is never looked up.
-			StashInfo stashInfo = userInfo.Stashes.StashInfos.FirstOrDefault(someStash => someStash.Id == stashSendDrone.StashId);
+			StashInfo stashInfo = userInfo.Stashes.StashInfos.FirstOrDefault(someStash => someStash.Id == stashSendDrone.TargetId);
 			if (stashInfo != null)
 			{
 				DroneInfo droneInfo = userInfo.Drones.DroneInfos.FirstOrDefault(drone => drone.Id == stashSendDrone.DroneSlotId);
@@ -52,16 +52,16 @@ namespace ServerSide.Commands
 					KeyValuePair<int, Drone> drones = storage.Drones.FirstOrDefault(drone => drone.Value.Level == droneInfo.Level);
 					 int speed = Mathf.RoundToInt(drones.Value.GetFlySpeed());
 	
-					BaseMission.GlobePoint point = null;
+					UI.Screens.BaseMission.GlobePoint point = null;
 					// The handler is called synchronously, so point is set once this call returns.
-					CommandsStreams.Main.OnNext<Action<BaseMission.GlobePoint>>("GlobeUIController.getSelectGlobePoint", globePoint => { point = globePoint; });
+					CommandsStreams.Main.OnNext<Action<UI.Screens.BaseMission.GlobePoint>>("GlobeUIController.getSelectGlobePoint", globePoint => { point = globePoint; });
 					
 					int distance = Mathf.RoundToInt(point.Data.Distance);
 					// The start time is taken from the command, so the timing lines up with the
 					// time the request was sent.
 					var startFlyTime = Assets.Scripts.Common.Utils.CreateFromUnixTime(stashSendDrone.StartTime);
 	
-					userInfo.Drones.ForceUpdateFlightToStash(stashSendDrone.DroneSlotId, stashSendDrone.StashId, speed, distance, startFlyTime);
+					userInfo.Drones.ForceUpdateFlightToStash(stashSendDrone.DroneSlotId, stashSendDrone.TargetId, speed, distance, startFlyTime);
 					response = true;
 				}
 			}

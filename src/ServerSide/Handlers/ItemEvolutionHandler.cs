@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using Assets.Scripts.Common;
-using Assets.Scripts.UI.Screens;
 using Facebook.Unity;
 using ServerData;
 using ServerSide.Commands;
 using ServerSide.UserInfoComponents;
-using UI.Screens.Abilities;
 using UI.Screens.PlayerProfile;
 using UnityEngine;
 

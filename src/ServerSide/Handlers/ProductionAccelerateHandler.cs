@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ServerData;
 using ServerSide.Commands;
 using ServerSide.UserInfoComponents;
 using Yarx.Subjects;

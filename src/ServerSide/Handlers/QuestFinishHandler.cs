@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Assets.Scripts.Common;
-using Assets.Scripts.Common.UI;
+using ServerData;
 using ServerSide.Commands;
 using ServerSide.Responces;
 using ServerSide.UserInfoComponents;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using LocalNotifications.UserData;
 using ServerSide.Commands;
 using ServerSide.UserInfoComponents;
 using UnityEngine;

@@ -33,6 +33,11 @@ namespace ServerSide.Responces
 
         public readonly List<BonusLogItem> Items = new List<BonusLogItem>();
 
+        /// <summary>
+        /// How many of the first items were granted by premium.
+        /// </summary>
+        public int PremiumUsedCount { get; set; }
+
         public BonusLogInfo()
         {
         }

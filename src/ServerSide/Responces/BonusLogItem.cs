@@ -19,6 +19,7 @@ namespace ServerSide.Responces
             Technology=3,
             Avatar=4,
             Helicopter=5,
+            Premium=6,
         }
         
         public abstract bool    IsSame(BonusLogItem bonusLogItem);

@@ -14,7 +14,7 @@ namespace ServerSide.Responces
     public int Duration { get; private set; }
 
     public BonusPremiumInfo( Dictionary<string, object> dict, Storage storage )
-      : base(dict, TypeE.Premium)
+      : base(TypeE.Premium)
     {
       // The value is already an int, so FloorToInt does not change it; it defaults to 0 when
       // absent.

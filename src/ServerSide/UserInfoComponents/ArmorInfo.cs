@@ -98,6 +98,23 @@ namespace ServerSide.UserInfoComponents
 		{
 			base.UpdateData(data);
 			UpdateSlotsData(data);
+			Class = WeaponData.ParseCurrentClass(data) ?? Class;
+		}
+
+		/// <summary>
+		/// The hp multiplier the item's own skill values are given for.
+		/// </summary>
+		public float GetHpNominalMult()
+		{
+			return Item.TypeAsArmor().Class.Type.Armor.HpMultStart;
+		}
+
+		/// <summary>
+		/// Health at the top level of the current class.
+		/// </summary>
+		public float GetMaxHp()
+		{
+			return this.GetMaxSkillValueOnGrade(Item.GetSkill(HEALTH_SKILL_NAME), Class);
 		}
 		
 		public bool IsShownInUpgradeScreen()
@@ -154,6 +171,34 @@ namespace ServerSide.UserInfoComponents
 		bool IItemInfo.IsEquiped(UserInfo userInfo)
 		{
 			return userInfo.ArmorId.CurrentValue == Id;
+		}
+
+		public ItemRecipes Recipe { get; set; }
+
+		public WeaponsClass GetCurrentClass()
+		{
+			return Class;
+		}
+
+		public void SetCurrentClass(WeaponsClass weaponsClass)
+		{
+			Class = weaponsClass;
+		}
+
+		public UnityBehavior<SkillsUpgradesData> GetSkillsUpgradesData()
+		{
+			return SkillsUpgradesData;
+		}
+
+		public List<PriceStep> GetUpgradeCosts()
+		{
+			return Class.Type.Armor.UpgradeCosts;
+		}
+
+		public Sprite LoadNextGradeImage()
+		{
+			var nextClass = this.GetNextClass();
+			return nextClass != null ? nextClass.LoadIconSprite() : null;
 		}
 	}
 }

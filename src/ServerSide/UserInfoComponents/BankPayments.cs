@@ -240,7 +240,7 @@ namespace ServerSide.UserInfoComponents
 		{
 			var storage = Storage.GetStorage();
 
-			return storage.BankItems.FindValue(item => item.Location == BankItem.Places.Mining && item.PaymentTypes.Any(choiceItem => choiceItem.PaymentTypesIsVideo()));
+			return storage.BankItems.FindValue(item => item.Location == BankItem.LocationE.mining && item.PaymentTypes.Any(choiceItem => choiceItem.PaymentTypesIsVideo()));
 		}
 
 		/// <summary>

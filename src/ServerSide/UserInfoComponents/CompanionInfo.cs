@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Assets.Scripts.Common;
 using ServerData;
@@ -13,13 +14,33 @@ namespace ServerSide.UserInfoComponents
 	public class CompanionInfo: BaseComponentInfo, IItemInfo, IHasItem
     {
         const string COMPANION_DAMAGE_MULT = "DAMAGE_MULT";
+        const string PATROL_POINT_KEY = "patrolPoint";
+        const string PATROL_TIME_START_KEY = "patrolTimeStart";
         public readonly Dictionary<string, int> Stats = new Dictionary<string, int>();
+
+        /// <summary>
+        /// The globe sector the companion patrols; 0 while it does not patrol.
+        /// </summary>
+        public readonly UnityBehavior<int> PointId = new UnityBehavior<int>(0);
+        public readonly UnityBehavior<bool> IsPatrolling = new UnityBehavior<bool>(false);
+
+        /// <summary>
+        /// The class the player has evolved this companion to; null means the item's own class.
+        /// </summary>
+        private WeaponsClass _currentClass;
+        public DateTime PatrolStartTime { get; private set; }
+
+        public TimeSpan PatrolDuration
+        {
+            get { return IsPatrolling.CurrentValue ? TimeManager.Get().Now - PatrolStartTime : TimeSpan.Zero; }
+        }
 
         public CompanionInfo(Item item, Dictionary<string, object> data)
         {
             Item = item;
             SkillsUpgradesData = new UnityBehavior<SkillsUpgradesData>(new SkillsUpgradesData(data));
             UpdateStats(data);
+            UpdatePatrol(data);
         }
 
         /// <summary>
@@ -29,6 +50,12 @@ namespace ServerSide.UserInfoComponents
         {
             Item = item;
             SkillsUpgradesData = new UnityBehavior<SkillsUpgradesData>(skillsUpgradesData ?? new SkillsUpgradesData());
+        }
+
+        public CompanionInfo(Item item, SkillsUpgradesData skillsUpgradesData, WeaponsClass currentClass)
+            : this(item, skillsUpgradesData)
+        {
+            _currentClass = currentClass;
         }
 
         public Item.Companion ItemCompanion
@@ -43,6 +70,21 @@ namespace ServerSide.UserInfoComponents
         {
             base.UpdateData(data);
             UpdateStats(data);
+            UpdatePatrol(data);
+            _currentClass = WeaponData.ParseCurrentClass(data) ?? _currentClass;
+        }
+
+        /// <summary>
+        /// Data without the patrol point leaves the patrol state as it is.
+        /// </summary>
+        void UpdatePatrol(Dictionary<string, object> data)
+        {
+            if (!data.ContainsKey(PATROL_POINT_KEY))
+                return;
+
+            PatrolStartTime = Utils.CreateFromUnixTime(JsonUtils.JsonGetInt(PATROL_TIME_START_KEY, data, 0));
+            PointId.OnNext(JsonUtils.JsonGetInt(PATROL_POINT_KEY, data, 0));
+            IsPatrolling.OnNext(PointId.CurrentValue > 0);
         }
 
         /// <summary>
@@ -89,6 +131,62 @@ namespace ServerSide.UserInfoComponents
         {
             var bot = ItemCompanion.Bot;
             return bot.WeaponDamage * bot.WeaponFireRate * GetMaxDamageMult() * ItemCompanion.DpsMultiplier;
+        }
+
+        /// <summary>
+        /// The multiplier the item's own values are given for.
+        /// </summary>
+        public float GetDamageNominalMult()
+        {
+            return ItemCompanion.Class.Type.Companion.HpMultStart;
+        }
+
+        /// <summary>
+        /// DPS without upgrades, moved from the item's own class to the grade (the current class
+        /// when none is given).
+        /// </summary>
+        public float GetStartDps(WeaponsClass grade = null)
+        {
+            var bot = ItemCompanion.Bot;
+            var weaponsClass = grade ?? GetCurrentClass();
+            return bot.WeaponDamage * bot.WeaponFireRate * ItemCompanion.DpsMultiplier / GetDamageNominalMult() * weaponsClass.Type.Companion.HpMultStart;
+        }
+
+        /// <summary>
+        /// DPS with full upgrades on the grade.
+        /// </summary>
+        public float GetMaxDps(WeaponsClass grade)
+        {
+            var weaponsClass = grade ?? GetCurrentClass();
+            return GetMaxDps() / GetDamageNominalMult() * weaponsClass.Type.Companion.HpMultFull;
+        }
+
+        public ItemRecipes Recipe { get; set; }
+
+        public WeaponsClass GetCurrentClass()
+        {
+            return _currentClass ?? ItemCompanion.Class;
+        }
+
+        public void SetCurrentClass(WeaponsClass weaponsClass)
+        {
+            _currentClass = weaponsClass;
+        }
+
+        public UnityBehavior<SkillsUpgradesData> GetSkillsUpgradesData()
+        {
+            return SkillsUpgradesData;
+        }
+
+        public List<PriceStep> GetUpgradeCosts()
+        {
+            return GetCurrentClass().Type.Companion.UpgradeCosts;
+        }
+
+        public Sprite LoadNextGradeImage()
+        {
+            var nextClass = this.GetNextClass();
+            return nextClass != null ? nextClass.LoadIconSprite() : null;
         }
 
         public Sprite LoadGradeImage()

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using ServerData;
-using ServerSide.BackendService;
 using Yarx.Subjects;
 
 namespace ServerSide.UserInfoComponents

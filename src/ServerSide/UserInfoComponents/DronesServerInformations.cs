@@ -43,6 +43,16 @@ namespace ServerSide.UserInfoComponents
             }
         }
 
+        public void ForceUpdateFlightToStash(int droneId, int stashId, int speed, int distance, DateTime time)
+        {
+            var drone = DroneInfos.FirstOrDefault(d => d.Id == droneId);
+            if (drone != null)
+            {
+                drone.ForceUpdateFlight(distance, speed, stashId, DronePointType.Stash, time);
+                CommandsStreams.Main.OnNext(EVENT_DRONES_UPDATED);
+            }
+        }
+
         /// <summary>
         /// True if any drone is back with resources or rewards; it scans every drone.
         /// </summary>

@@ -2,8 +2,6 @@ using System.Linq;
 using UI.Screens.PlayerProfile;
 using ServerData;
 using Assets.Scripts.Common;
-using Game.Helpers;
-using Game.Inventory;
 
 namespace ServerSide.UserInfoComponents
 {
@@ -22,11 +20,11 @@ namespace ServerSide.UserInfoComponents
         {
             if (info.Recipe != null)
             {
-                info.Recipe.Items.First().Key.MarkAsViewed();                
+                info.Recipe.Items.First().Key.MarkAsVieved();                
             }
             else
             {
-                info.Item.MarkAsViewed();
+                info.Item.MarkAsVieved();
             }
         }
     }

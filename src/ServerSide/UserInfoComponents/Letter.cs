@@ -17,6 +17,7 @@ namespace ServerSide.UserInfoComponents
             Common = 0,
             MineExhaused = 1,
             MineAlmostExhaused = 2,
+            ChestEvent = 3,
         }
 
         public string Id;
@@ -82,6 +83,7 @@ namespace ServerSide.UserInfoComponents
         public bool IsLocal { get; set; }
         public bool HideExpirationDate { get; private set; }
         public bool IsStatic { get; private set; }
+        public int NewsId { get; private set; }
 
 
         // Устанавливает дополнительные параметры, которые передаются с Записью в сообщение
@@ -104,6 +106,7 @@ namespace ServerSide.UserInfoComponents
             // -1 marks a letter with no newsId; the lookup then gives no news and the fields are
             // read from the letter data itself.
             var newsId = JsonUtils.JsonGetInt("newsId", data, -1);
+            NewsId = newsId;
             ServerData.News news = storage.News.GetValueAlways(newsId);
 
             Audiofiles audiofile = null;

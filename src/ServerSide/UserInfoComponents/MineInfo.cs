@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using Yarx;
 using Yarx.Subjects;
-using Assets.Scripts.UI._Tweens;
 using JetBrains.Annotations;
 
 namespace ServerSide.UserInfoComponents
@@ -27,6 +26,7 @@ namespace ServerSide.UserInfoComponents
         public int DepthValue { get; private set; }
         public int RequiredDepthLevel { get; private set; }
         public int GlobePointId { get; private set; }
+        public int PointId => GlobePointId;
         public int MoneyCode { get; private set; }
 
         public int Capacity { get; private set; }

@@ -19,6 +19,11 @@ namespace ServerSide.UserInfoComponents
         public const string EVENT_MINES_UPDATED = "MinesServerInformations.Updated";
         private const string MINES_KEY = "mines";
 
+        public Yarx.Subjects.ReactiveList<MineInfo> MinesList
+        {
+            get { return Points; }
+        }
+
         public MinesServerInformations()
             : base(MINES_KEY)
         {

@@ -5,6 +5,7 @@ using ServerData;
 using Tools.MRGS;
 using Yarx;
 using Yarx.Subjects;
+using Subjects = Yarx.Subjects;
 
 namespace ServerSide.UserInfoComponents
 {

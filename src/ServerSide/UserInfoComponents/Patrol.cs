@@ -5,6 +5,7 @@ using Assets.Scripts.Common;
 using ServerData;
 using UnityEngine;
 using Yarx;
+using Subjects = Yarx.Subjects;
 
 namespace ServerSide.UserInfoComponents
 {

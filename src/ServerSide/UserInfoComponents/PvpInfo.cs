@@ -60,6 +60,7 @@ namespace ServerSide.UserInfoComponents
 
 		public readonly UnityBehavior<int> SizeId = new UnityBehavior<int>(0);
 		public readonly UnityBehavior<int> GroupId = new UnityBehavior<int>(0);
+		public readonly UnityBehavior<int> BetId = new UnityBehavior<int>(0);
 		public readonly UnityBehavior<StateType> State = new UnityBehavior<StateType>(StateType.None);
 		public readonly UnityBehavior<DateTime> GroupCreateTime = new UnityBehavior<DateTime>(DateTime.MinValue);
 		public readonly UnityBehavior<DateTime> StartTime = new UnityBehavior<DateTime>(DateTime.MinValue);
@@ -109,6 +110,7 @@ namespace ServerSide.UserInfoComponents
 			// -1 marks a missing size or group id, distinct from the initial 0.
 			SizeId.OnNext(JsonUtils.JsonGetInt("size_id", pvpData, -1));
 			GroupId.OnNext(JsonUtils.JsonGetInt("id", pvpData, -1));
+			BetId.OnNext(JsonUtils.JsonGetInt("betId", pvpData, 0));
 			GroupCreateTime.OnNext( Utils.CreateFromUnixTime(JsonUtils.JsonGetInt("ctime", pvpData, 0)));
 			MaxSearchTime.OnNext(Utils.CreateFromUnixTime(JsonUtils.JsonGetInt("max_search_time", pvpData, 0)));
 			StartTime.OnNext( Utils.CreateFromUnixTime(JsonUtils.JsonGetInt("startTime", pvpData, 0)));
@@ -123,6 +125,19 @@ namespace ServerSide.UserInfoComponents
 			CommandsStreams.Main.OnNext(EVENT_PVP_INFO_UPDATED);
 		}
 		
+
+		/// <summary>
+		/// The group as the server knows it, under the keys UpdateData reads.
+		/// </summary>
+		public Dictionary<string, object> ToJson()
+		{
+			return new Dictionary<string, object>
+			{
+				{"id", GroupId.CurrentValue},
+				{"size_id", SizeId.CurrentValue},
+				{"betId", BetId.CurrentValue}
+			};
+		}
 
 		private void UpdateState(Dictionary<string, object> data)
 		{

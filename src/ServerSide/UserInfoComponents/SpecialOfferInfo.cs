@@ -75,6 +75,29 @@ namespace ServerSide.UserInfoComponents
 			return screenType;
 		}
 
+		/// <summary>
+		/// The offer screen that shows an item of this kind; None for kinds without one.
+		/// </summary>
+		public static ScreenType GetScreen(ServerData.Item item)
+		{
+			if (item.IsWeapon())
+			{
+				return ScreenType.WeaponOfferScreen;
+			}
+
+			if (item.IsArmor())
+			{
+				return ScreenType.ArmorOfferScreen;
+			}
+
+			if (item.IsCompanion())
+			{
+				return ScreenType.CompanionOfferScreen;
+			}
+
+			return ScreenType.None;
+		}
+
 		private ScreenType GetDetailsScreenType()
 		{
 			var bonuses = StorageOffer.Bonus;

@@ -125,6 +125,16 @@ namespace ServerSide.UserInfoComponents
 			public int DpsLocation;
 			public BonusLogInfo Rewards;
 			public UnityBehavior<StatusE> Status = new UnityBehavior<StatusE>(StatusE.Undefined);
+
+			public int Id
+			{
+				get { return TerrorId; }
+			}
+
+			public int GlobePointId
+			{
+				get { return PointId; }
+			}
 			
 			/// <summary>
 			/// Identity is TerrorId plus PointId; this overload does not override object.Equals or
@@ -149,6 +159,38 @@ namespace ServerSide.UserInfoComponents
 				New = 2,
 				Received = 3,
 				Complete = 4,
+			}
+		}
+
+		/// <summary>
+		/// A terror point read on its own from one server record, for the globe point controllers.
+		/// </summary>
+		public class TerrorPoint : Point, IInitializablePoint<TerrorPoint>, IUserPoint
+		{
+			public TerrorPoint Initialize(int id, Dictionary<string, object> data)
+			{
+				TerrorId = ParseInt(data, "terrorId", id);
+				FightIndex = ParseInt(data, "fightIndex", 0);
+				PointId = ParseInt(data, "point", 0);
+				DpsLocation = ParseInt(data, "dpsLocation", 0);
+				Rewards = new BonusLogInfo().AddItem(JsonUtils.JsonGetHashtable("reward", data), 1f);
+				Update(data);
+				return this;
+			}
+
+			/// <summary>
+			/// Only the status changes after the point is created.
+			/// </summary>
+			public bool Update(Dictionary<string, object> data)
+			{
+				var status = (StatusE) ParseInt(data, "status", 0);
+				if (status == Status.CurrentValue)
+				{
+					return false;
+				}
+
+				Status.OnNext(status);
+				return true;
 			}
 		}
 	}

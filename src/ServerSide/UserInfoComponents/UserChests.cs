@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Yarx;
+using Subjects = Yarx.Subjects;
 
 namespace ServerSide.UserInfoComponents
 {

@@ -7,6 +7,7 @@ using ServerData;
 using UI;
 using UI.Screens.PlayerProfile;
 using UnityEngine;
+using Yarx.Subjects;
 
 namespace ServerSide.UserInfoComponents
 {
@@ -38,11 +39,18 @@ namespace ServerSide.UserInfoComponents
         /// </summary>
         private float _damageModifier = 1f;
 
+        /// <summary>
+        /// The class the player has evolved this weapon to; null means the item's own class.
+        /// </summary>
+        private WeaponsClass _currentClass;
+
         public class WeaponData
         {
             public const string EXPERIENCE_KEY = "exp";
+            public const string WATCHED_KEY = "watch";
 
             public UnityBehavior<int> WeaponExperience = new UnityBehavior<int>(0);
+            public UnityBehavior<bool> IsTracked = new UnityBehavior<bool>(false);
             public readonly UnityBehavior<SlotsData> SlotsData;
             public readonly UnityBehavior<SkillsUpgradesData> SkillsUpgradesData;
             public readonly WeaponBonusStatuses WeaponBonusStatuses = new WeaponBonusStatuses();
@@ -81,6 +89,8 @@ namespace ServerSide.UserInfoComponents
                     int newExperience = Assets.Scripts.Common.JsonUtils.JsonGetInt(EXPERIENCE_KEY, data);
                     WeaponExperience.OnNext(newExperience);
                 }
+                // Tracking is false unless the watch field is present and true.
+                IsTracked.OnNext(data.ContainsKey(WATCHED_KEY) && Assets.Scripts.Common.JsonUtils.JsonGetBool(WATCHED_KEY, data));
                 WeaponBonusStatuses.Update(data);
             }
 
@@ -110,6 +120,14 @@ namespace ServerSide.UserInfoComponents
 
         public int Id { get { return Item.Id; } }
         public Item Item { get; set; }
+
+        /// <summary>
+        /// A weapon with default data: no experience, slots or upgrades.
+        /// </summary>
+        public static WeaponInfo Create(Item weaponItem)
+        {
+            return Create(weaponItem, new WeaponData());
+        }
 
         public static WeaponInfo Create(Item weaponItem, Dictionary<string, object> data)
         {
@@ -141,6 +159,7 @@ namespace ServerSide.UserInfoComponents
         /// </summary>
         public void UpdateData(Dictionary<string, object> data)
         {
+            _currentClass = global::ServerSide.UserInfoComponents.WeaponData.ParseCurrentClass(data) ?? _currentClass;
             Data.Update(data);
             Data.SlotsData.OnNext(new SlotsData(data));
             Data.SkillsUpgradesData.OnNext(new SkillsUpgradesData(data));
@@ -313,6 +332,51 @@ namespace ServerSide.UserInfoComponents
             return Mathf.RoundToInt(ItemExt.GetMaxDps(Item));
         }
 
+        /// <summary>
+        /// The damage multiplier the item's own skill values are given for.
+        /// </summary>
+        public float GetDamageNominalMult()
+        {
+            return ItemWeapon.Class.Type.Weapon.DamageMultStart;
+        }
+
+        /// <summary>
+        /// Damage at the top level of the current class.
+        /// </summary>
+        public float GetMaxDamage()
+        {
+            return this.GetMaxSkillValueOnGrade(ItemExt.GetSkill(Item, "WEAPON_DAMAGE"), GetCurrentClass());
+        }
+
+        /// <summary>
+        /// DPS without damage upgrades, moved from the item's own class to the grade (the current
+        /// class when none is given).
+        /// </summary>
+        public float GetStartDps(WeaponsClass grade = null)
+        {
+            var weaponsClass = grade ?? GetCurrentClass();
+            return ItemExt.GetDps(Item, GetUpgradedWeapon(0)) / GetDamageNominalMult() * weaponsClass.Type.Weapon.DamageMultStart;
+        }
+
+        /// <summary>
+        /// DPS with full damage upgrades on the grade.
+        /// </summary>
+        public float GetMaxDps(WeaponsClass grade)
+        {
+            var weaponsClass = grade ?? GetCurrentClass();
+            return ItemExt.GetDps(Item, GetMaxUpgradedWeapon()) / GetDamageNominalMult() * weaponsClass.Type.Weapon.DamageMultFull;
+        }
+
+        /// <summary>
+        /// A copy at the current damage level and class; the live data is not changed.
+        /// </summary>
+        public WeaponInfo GetUpgradedLevel()
+        {
+            var weaponInfo = GetUpgradedWeapon(GetSkillLevel("WEAPON_DAMAGE"));
+            weaponInfo.SetCurrentClass(GetCurrentClass());
+            return weaponInfo;
+        }
+
         public float GetAccuracy() {
             return ItemExt.GetAccuracy (Item, this);
         }
@@ -433,6 +497,34 @@ namespace ServerSide.UserInfoComponents
         bool IItemInfo.IsEquiped(UserInfo userInfo)
         {
             return userInfo.LastSelectedWeapons.GetAllLastSelectedWeapons().Any(count => count.Item.Id == Id);
+        }
+
+        public ItemRecipes Recipe { get; set; }
+
+        public WeaponsClass GetCurrentClass()
+        {
+            return _currentClass ?? ItemWeapon.Class;
+        }
+
+        public void SetCurrentClass(WeaponsClass weaponsClass)
+        {
+            _currentClass = weaponsClass;
+        }
+
+        public UnityBehavior<SkillsUpgradesData> GetSkillsUpgradesData()
+        {
+            return Data.SkillsUpgradesData;
+        }
+
+        public List<PriceStep> GetUpgradeCosts()
+        {
+            return GetCurrentClass().Type.Weapon.UpgradeCosts;
+        }
+
+        public Sprite LoadNextGradeImage()
+        {
+            var nextClass = this.GetNextClass();
+            return nextClass != null ? nextClass.LoadIconSprite() : null;
         }
 
         #endregion

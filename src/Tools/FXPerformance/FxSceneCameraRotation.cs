@@ -8,6 +8,8 @@ namespace Tools.FXPerformance
         private float _angleY = 0.0f;
         private float _angleTempX = 0.0f;
         private float _angleTempY = 0.0f;
+        private Vector2 _previousPos;
+        private Vector2 _currentPos;
 
         void Start()
         {

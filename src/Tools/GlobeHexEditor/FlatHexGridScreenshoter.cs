@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Scripts.Common;
-using Tools.StateMachine;
 using UnityEngine;
 using Utils = Assets.Scripts.Common.Utils;
 

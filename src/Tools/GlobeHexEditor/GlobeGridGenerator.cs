@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
-using GameData.GlobeMap;
 using ServerData;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -2,27 +2,6 @@ using ServerData;
 
 namespace Tools.GlobeHexEditor
 {
-    public enum GlobeSectorType
-    {
-        Base,
-        Patrol,
-        Revenge,
-        EnemyBase,
-        EnemyBaseNotReachable,
-        Stashes,
-        MineActive,
-        MineInactive,
-        MineExhausted,
-        CitadelDefault,
-        MineUnderAttack,
-        CitadelEvent,
-        Terror,
-        FailedTerror,
-        Mission,
-        AdditionalMission,
-        Tournament,
-    }
-
     /// <summary>
     /// Lists every sector type in declaration order; a new enum member has to be added here as
     /// well.

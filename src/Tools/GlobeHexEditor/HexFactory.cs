@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel.Design.Serialization;
 using System.Linq;
 using Assets.Scripts.Common;
-using Assets.Scripts.GlobeMap;
-using GameData.GlobeMap;
 using ServerData;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -1,6 +1,5 @@
 using System;
 using ServerData;
-using Tools.StateMachine;
 using UnityEngine;
 using Yarx;
 

@@ -7,6 +7,7 @@ namespace Tools.GlobeHexEditor
     public partial class MeshData
     {
         public List<int> Triangles;
+        public List<Vector3> Verticies;
         public List<Color> Colors;
         public List<Vector2> Uv;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Scripts.Common;
-using Tools.StateMachine;
 using UI.Screens.Common;
 using UnityEngine;
 using Yarx;

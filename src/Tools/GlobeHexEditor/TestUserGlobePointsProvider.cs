@@ -3,7 +3,6 @@ using ServerSide;
 using System;
 using ServerData;
 using UnityEngine;
-using Tools.StateMachine;
 using UI.Screens.Citadel;
 
 namespace Tools.GlobeHexEditor

@@ -4,8 +4,8 @@ using ServerSide;
 using System;
 using ServerData;
 using UnityEngine;
-using Tools.StateMachine;
 using UI.Screens.Citadel;
+using UserInfoComponents = ServerSide.UserInfoComponents;
 
 namespace Tools.GlobeHexEditor
 {
@@ -36,7 +36,7 @@ namespace Tools.GlobeHexEditor
             foreach (var kvpGlobePoint in _storage.GlobeSectors)
             {
                 var globePoint = kvpGlobePoint.Value;
-                if (globePoint.Type == GlobeSectors.TypeE.MyBase)
+                if (globePoint.Type == GlobeSectors.TypeE.@base)
                 {
                     _blakeBase = globePoint;
                 }
@@ -211,7 +211,7 @@ namespace Tools.GlobeHexEditor
                 {
                     var depth = _userInfo.DepthLevel.CurrentValue;
                     var totalCapacity = mine.GetTotalCapacity(depth);
-                    var digged = totalCapacity - mine.Capacity.CurrentValue;
+                    var digged = totalCapacity - mine.Capacity;
                     var minedCount = mine.MinedCount.CurrentValue;
                     // A mine is empty only when nothing is left to dig and nothing is mined and
                     // waiting, e.g. capacity 100 of 100 with 0 mined; the flag picks exhausted or

@@ -48,7 +48,7 @@ namespace Tools.Logger
             // The Unix timestamp makes the name unique per second. Two saves in the same second go
             // to the same path and the later one overwrites.
             var filePath = $"{LogsFolder}/log_{now.ToString("yyyyMMdd")}_{time}{LOG_FILE_EXTENSION}";
-            string logs = logLineBuffer.RawContent(logLineBuffer.Length);
+            string logs = logLineBuffer.RawContent(logLineBuffer.Length, 0);
 
             return WriteLogsToFile(stream =>
             {

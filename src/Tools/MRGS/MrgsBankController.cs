@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Scripts.Common;
-using Assets.Scripts.UI.Common;
 using Common.Facebook;
 using JetBrains.Annotations;
 using MRGS;

@@ -15,6 +15,7 @@ namespace Tools.NetworkTest
 		/// to the generic GetValue.
 		/// </summary>
 		private delegate bool Parser<T>(string s, out T output);
+		private Vector2 _elementSize;
 		private JsonSerializer _serializer;
 		private List<TestClient> _clients;
 		private float _delay;

@@ -6,6 +6,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.Networking;
 using ServerSide.Time;
+using MsgType = UnityEngine.Networking.MsgType;
 
 #pragma warning disable 0618
 

@@ -1,7 +1,6 @@
 using Assets.Scripts.Common;
 using Common;
 using Network;
-using Node.ReferenceType;
 using ServerSide.Commands;
 using System.Collections.Generic;
 using UnityEngine;
@@ -150,7 +149,7 @@ namespace Tools.PerformanceStats
 
 		private void OnHudStateChanged(HudStateData hudStateData)
 		{
-			if(!_isMeasuringFps && hudStateData.State == HUDState.enGame)
+			if(!_isMeasuringFps && hudStateData.State == HudStateData.HudState.Game)
 			{
 				_isMeasuringFps = true;
 				_usedMemory = GetAllocatedMemory();
@@ -168,9 +167,11 @@ namespace Tools.PerformanceStats
 			// Measuring stops for every mode, but PvP results are not sent.
 			if(gameOverData.Mode != GameMode.Pvp)
 			{
+				ServerData.ILocalGame localGame = null;
+				CommandsStreams.Main.OnNext<System.Action<ServerData.ILocalGame>>("Server.getLocalMission", game => localGame = game);
 				Dictionary<string, object> data = new Dictionary<string, object>
 				{
-					{ "fightType",StartedFightCommand.GetFightType(gameOverData.Mode) },
+					{ "fightType",StartedFightCommand.GetFightType(gameOverData.Mode, localGame) },
 					{ "fightId", UserInfo.GetUserInfo().FightInfo.FightId.CurrentValue },
 				};
 
@@ -197,7 +198,7 @@ namespace Tools.PerformanceStats
 			if(_updatesCount == 0)
 				return;
 
-			data["device"] = MRGS.MRGSDevice.getInstance().GetModel();
+			data["device"] = global::MRGS.MRGSDevice.getInstance().GetModel();
 			data["sceneId"] = _sceneId;
 			data["gameSessionDuration"] = _duration;
 			data["fpsMax"] = _maxFps;

@@ -41,7 +41,7 @@ namespace Tools.PerformanceStats
 		public static void SendStats(Dictionary<string, object> statsData)
 		{
 			// Every send adds the device model, overwriting any device key in the given data.
-			statsData["device"] = MRGS.MRGSDevice.getInstance().GetModel();
+			statsData["device"] = global::MRGS.MRGSDevice.getInstance().GetModel();
 
 			SetDeviceStatsCommand command = new SetDeviceStatsCommand(statsData)
 			{

@@ -5,7 +5,6 @@ using Assets.Scripts.Common;
 using Network;
 using UnityEngine;
 using Yarx.Extentions;
-using Constants = Scripts.Common.Constants;
 using Random = System.Random;
 
 namespace UI.Futuris

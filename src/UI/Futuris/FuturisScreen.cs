@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Scripts.Common;
-using Assets.Scripts.UI.Popup;
 using ServerData;
 using ServerSide;
 using UI.Screens;
@@ -8,7 +7,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Yarx;
 using Yarx.Extentions;
-using Constants = Scripts.Common.Constants;
 
 namespace UI.Futuris
 {

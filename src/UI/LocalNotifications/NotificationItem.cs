@@ -9,7 +9,7 @@ namespace UI.LocalNotifications
     using ServerSide;
     using ServerSide.Commands;
 
-    using UI.Screens.OkWindowPopup;
+    using static UI.Screens.OkWindowPopup;
 
     using UnityEngine;
     using UnityEngine.UI;

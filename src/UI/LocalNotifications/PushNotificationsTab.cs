@@ -14,7 +14,7 @@ namespace UI.LocalNotifications
 
     using UI.Screens;
     using UI.Screens.Common;
-    using UI.Screens.OkWindowPopup;
+    using static UI.Screens.OkWindowPopup;
 
     using UnityEngine;
     using UnityEngine.UI;

@@ -1,5 +1,5 @@
 using Assets.Scripts.Common;
-using BottomConroller;
+using static UI.BottomConroller;
 using ServerSide;
 using System;
 using System.Collections.Generic;
@@ -42,10 +42,10 @@ namespace UI.Notifications {
         private CompositeDisposable _subscriptions;
         private Dictionary<BaseSceneType, INotificationDependency> _dependencies;
         private UserInfo _userInfo;
-        private List<BaseScene> _buttons;
+        private List<BottomConroller.BaseScene> _buttons;
         private Storage _storage;
 
-        public FeaturesNotificationsController(List<BaseScene> buttons)
+        public FeaturesNotificationsController(List<BottomConroller.BaseScene> buttons)
         {
             _buttons = buttons;
             _userInfo = UserInfo.GetUserInfo();

@@ -1,6 +1,5 @@
 using System;
 using Assets.Scripts.Common;
-using GamePlay.Loaders;
 using Yarx;
 using JetBrains.Annotations;
 using UnityEngine;

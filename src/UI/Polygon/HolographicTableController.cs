@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
-using ServerData.Fight.Battle;
+using static ServerData.Fight.Battle;
 using ServerSide;
 using ServerSide.UserInfoComponents;
 using UnityEngine;

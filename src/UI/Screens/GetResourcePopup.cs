@@ -2,17 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
-using CommandsStreams;
+using static CommandsStreams;
 using JetBrains.Annotations;
 using ServerData;
-using ServerData.Bonus;
-using ServerData.Money;
+using static ServerData.Bonus;
+using static ServerData.Money;
 using Tools;
 using UI.Screens.Common;
-using UI.Screens.GameMenu;
-using UI.Screens.Shop;
-using UI.Screens.SingleMode;
-using UI.Screens.SlotMachine;
 using UnityEngine;
 
 namespace UI.Screens

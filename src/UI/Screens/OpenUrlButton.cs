@@ -1,5 +1,4 @@
 using Assets.Scripts.Common;
-using UI.FSM;
 using UI.Screens;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using Localization;
 
 namespace UI.Screens
 {

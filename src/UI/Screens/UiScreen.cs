@@ -1,17 +1,12 @@
 using System;
-using Common.VisualResources.CustomAwesomeProgressBar;
 using JetBrains.Annotations;
 using UI.Screens.Common;
-using UI.Screens.Common.TapParticleController;
-using UI.Screens.StandardClanScreen;
-using UIExtension.Audio;
 using UIExtension.Controllers;
 using UnityEngine;
 using Yarx;
 using Yarx.Extentions;
 using Yarx.Subjects;
 using Common.LegacyAnimator;
-using Common.WindowTransitioning;
 
 namespace UI.Screens
 {

@@ -6,7 +6,7 @@ using UI.Screens.Common;
 using UI.Screens.Reactor;
 using UnityEngine;
 using UnityEngine.UI;
-using ServerData.Building;
+using static ServerData.Building;
 
 namespace UI.Screens
 {

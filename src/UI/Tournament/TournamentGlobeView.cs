@@ -16,6 +16,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Yarx.Extentions;
+using UserInfoComponents = ServerSide.UserInfoComponents;
 
 namespace UI.Tournament
 {

@@ -10,6 +10,7 @@ using UI.Screens.AnotherPlayerProfile;
 using UnityEngine;
 using UnityEngine.UI;
 using Yarx.Extentions;
+using UserInfoComponents = ServerSide.UserInfoComponents;
 
 namespace UI.Tournament
 {

@@ -47,7 +47,7 @@ namespace UIExtension.Controllers
         public bool OneDirection { get { return _oneDirection; } set { _oneDirection = value; } }
         public bool ResetScrollOnEnable { get { return _resetScrollOnEnable; } set { _resetScrollOnEnable = value; } }
 
-        private bool HorizontalScrollingNeeded
+        public bool HorizontalScrollingNeeded
         {
             get
             {

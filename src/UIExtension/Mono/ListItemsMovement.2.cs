@@ -6,6 +6,10 @@ namespace UIExtension.Mono
     {
         private partial class CommonElement : Element
         {
+            private readonly Transform _transform;
+            private readonly Vector3 _targetPosition;
+            private readonly Vector3 _initialPosition;
+
             /// <summary>
             /// Stores the current local position as the target and moves the item to the offset
             /// start at once.

@@ -129,7 +129,7 @@ namespace UIExtension.Mono
 			}
 		}
 
-		private void PerformMovementDefaultScrolls()
+		public void PerformMovementDefaultScrolls()
 		{
 			if (_elementsRoot == null)
 			{

@@ -19,6 +19,53 @@ namespace Yarx.Extentions
             return new CombineLatestCore<T>(observables, aggregator);
         }
 
+        /// <summary>
+        /// Sends the result once both sources have a value, then again on every value of either.
+        /// </summary>
+        public static IUnityObservable<TResult> CombineLatest<T1, T2, TResult>(this IUnityObservable<T1> first,
+            IUnityObservable<T2> second, Func<T1, T2, TResult> selector)
+        {
+            return new CombineLatestCore<T1, T2, TResult>(first, second, selector);
+        }
+
+        private sealed class CombineLatestCore<T1, T2, TResult> : IUnityObservable<TResult>
+        {
+            private readonly IUnityObservable<T1> _first;
+            private readonly IUnityObservable<T2> _second;
+            private readonly Func<T1, T2, TResult> _selector;
+
+            public CombineLatestCore(IUnityObservable<T1> first, IUnityObservable<T2> second, Func<T1, T2, TResult> selector)
+            {
+                _first = first;
+                _second = second;
+                _selector = selector;
+            }
+
+            public IDisposable Subscribe(Action<TResult> observer)
+            {
+                var firstValue = default(T1);
+                var secondValue = default(T2);
+                var hasFirst = false;
+                var hasSecond = false;
+
+                return new CompositeDisposable(
+                    _first.Subscribe(value =>
+                    {
+                        firstValue = value;
+                        hasFirst = true;
+                        if (hasSecond)
+                            observer(_selector(firstValue, secondValue));
+                    }),
+                    _second.Subscribe(value =>
+                    {
+                        secondValue = value;
+                        hasSecond = true;
+                        if (hasFirst)
+                            observer(_selector(firstValue, secondValue));
+                    }));
+            }
+        }
+
         private sealed class CombineLatestCore<T> : IUnityObservable<T>
         {
             private readonly IEnumerable<IUnityObservable<T>> _observables;

@@ -45,6 +45,10 @@ namespace Assets.Scripts.Common {
             }
             return hash;
         }
+        public static T JsonTryGet<T>(string name, Dictionary<string, object> t)
+        {
+            return JsonTryGet(name, t, default(T));
+        }
         public static T JsonTryGet<T>(string name, Dictionary<string, object> t, T defaultValue)
         {
             if (t.ContainsKey(name))
@@ -147,7 +151,7 @@ namespace Assets.Scripts.Common {
             }
             array = ret.ToArray();
         }
-        public static Dictionary<string, object> CastToDictonary(object obj)
+        public static Dictionary<string, object> CastToDictonary(this object obj)
         {
             // A CMixArray yields its Dynamic part when that is set. Otherwise the object is used
             // only if it is a Dictionary<string, object>.
@@ -202,7 +206,7 @@ namespace Assets.Scripts.Common {
             // The empty dictionary returned for a missing value is not stored back into t.
             return JsonGetAlways<Dictionary<string, object>>(name, t, new Dictionary<string, object>());
         }
-        public static Dictionary<string, object>JsonGetDict(object value)
+        public static Dictionary<string, object>JsonGetDict(this object value)
         {
             AmfData.CMixArray mixArray = value as AmfData.CMixArray;
             if (mixArray != null) {
@@ -381,17 +385,17 @@ namespace Assets.Scripts.Common {
         {
             return (T)((IList<object>)obj)[index];
         }
-        internal static float CastToFloat(Object obj)
+        internal static float CastToFloat(this Object obj)
         {
             return (float)System.Convert.ChangeType(obj, typeof(float));
         }
-        public static T ParseEnum<T>(Dictionary<string, object> data, string name, T defaultValue)
+        public static T ParseEnum<T>(this Dictionary<string, object> data, string key, T defaultValue)
         {
             try
             {
                 // A missing key, a non-string value or an unknown name all fall back to
                 // defaultValue. Enum.Parse is case-sensitive and also accepts numeric strings.
-                return (T)Enum.Parse(typeof(T), (string)data[name]);
+                return (T)Enum.Parse(typeof(T), (string)data[key]);
             }
             catch (Exception)
             {
@@ -423,15 +427,15 @@ namespace Assets.Scripts.Common {
             }
             return _data;
         }
-        public static string CastToString(String value)
+        public static string CastToString(this String value)
         {
             return value;
         }
-        public static string CastToString(System.Object value)
+        public static string CastToString(this System.Object value)
         {
             return value.ToString();
         }
-        internal static List<T> GetList<T>(Dictionary<string, object> hash, string name) where T : class
+        internal static List<T> GetList<T>(this Dictionary<string, object> hash, string name) where T : class
         {
             if (!hash.ContainsKey(name))
             {
@@ -458,6 +462,53 @@ namespace Assets.Scripts.Common {
             }
             return result;
         }
+        #region Extension forms
+        // The same readers with the map first, for data.JsonGetInt("id") and the like.
+        internal static List<object> GetList(this Dictionary<string, object> hash, string name)
+        {
+            return GetList<object>(hash, name);
+        }
+        public static Dictionary<string, object> JsonGetDict(this Dictionary<string, object> dictionary, string name)
+        {
+            return JsonGetDict(name, dictionary);
+        }
+        public static T JsonGet<T>(this Dictionary<string, object> dictionary, string name)
+        {
+            return JsonGet<T>(name, dictionary);
+        }
+        public static T JsonGet<T>(this Dictionary<string, object> dictionary, string name, T defaultValue)
+        {
+            return JsonGet(name, dictionary, defaultValue);
+        }
+        public static int JsonGetInt(this Dictionary<string, object> dictionary, string name)
+        {
+            return JsonGetInt(name, dictionary);
+        }
+        public static int JsonGetInt(this Dictionary<string, object> dictionary, string name, int defaultValue)
+        {
+            return JsonGetInt(name, dictionary, defaultValue);
+        }
+        public static int JsonGetIntAlways(this Dictionary<string, object> dictionary, string name, int defaultValue = 0)
+        {
+            return JsonGetIntAlways(name, dictionary, defaultValue);
+        }
+        public static bool JsonGetBool(this Dictionary<string, object> dictionary, string name)
+        {
+            return JsonGetBool(name, dictionary);
+        }
+        public static bool JsonGetBoolAlways(this Dictionary<string, object> dictionary, string name, bool defaultValue = false)
+        {
+            return JsonGetBoolAlways(name, dictionary, defaultValue);
+        }
+        public static string JsonGetString(this Dictionary<string, object> dictionary, string name)
+        {
+            return JsonGetString(name, dictionary);
+        }
+        public static string JsonGetString(this Dictionary<string, object> dictionary, string name, string defaultValue)
+        {
+            return JsonGetString(name, dictionary, defaultValue);
+        }
+        #endregion
         /// <summary>
         /// Chained typed readers over one map. The lazy variants only append actions to the shared
         /// list, and the caller decides when to run them.
@@ -468,6 +519,8 @@ namespace Assets.Scripts.Common {
             public GetValues(List<Action> lazyList, Dictionary<string, object> hash) {
                 this._hash      = hash;
                 this._lazyList  = lazyList;
+            }
+            public GetValues(Dictionary<string, object> data) : this(null, data) {
             }
             private int GetAsIntImpl(object c,string errorMsg)
             {
@@ -533,6 +586,23 @@ namespace Assets.Scripts.Common {
                 }
                 value = defaultValue;
                 return this;
+            }
+            // The forms without a default give the type's default for a missing or null value.
+            public GetValues Get(out int value, string name)
+            {
+                return Get(out value, name, 0);
+            }
+            public GetValues Get(out float value, string name)
+            {
+                return Get(out value, name, 0f);
+            }
+            public GetValues Get(out bool value, string name)
+            {
+                return Get(out value, name, false);
+            }
+            public GetValues Get(out string value, string name)
+            {
+                return Get(out value, name, null);
             }
             public GetValues Get(out Dictionary<string, object> value, string name)
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using ServerData;
-using ServerSide.Models;
 using Network;
 using Yarx;
 using Yarx.Subjects;

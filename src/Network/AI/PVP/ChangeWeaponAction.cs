@@ -1,7 +1,5 @@
 using Newtonsoft.Json;
-using ServerClientCommon;
 using ServerData;
-using ServerDevCommon;
 using UnityEngine;
 
 namespace Network.AI.PVP

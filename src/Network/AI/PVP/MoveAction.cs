@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using ServerClientCommon;
 using UnityEngine;
 
 namespace Network.AI.PVP

@@ -2,7 +2,6 @@ using Assets.Scripts.Common;
 using GamePlay;
 using ResourceManagment;
 using ServerData;
-using SpawnObjectSystem;
 using UnityEngine;
 
 namespace Network.Client.AllyAbilities

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Network.AI;
-using ServerClientCommon;
 using ServerSide;
 using ServerSide.Time;
 using UnityEngine;
-using Utils;
 
 namespace Network.Client.Consumable
 {

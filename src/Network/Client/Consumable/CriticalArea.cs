@@ -1,4 +1,3 @@
-using ServerClientCommon;
 using UnityEngine;
 
 namespace Network.Client.Consumable

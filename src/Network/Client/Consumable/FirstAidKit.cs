@@ -1,9 +1,7 @@
-using ServerClientCommon;
 using ServerSide;
 using ServerSide.Time;
 using UI.Screens.PlayerProfile;
 using UnityEngine;
-using Utils;
 
 namespace Network.Client.Consumable
 {

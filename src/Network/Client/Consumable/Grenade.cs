@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using Assets.Scripts.Common;
 using GamePlay;
-using Network.Server;
-using ServerClientCommon;
+using static Network.Server;
 using ServerSide;
 using ServerSide.Time;
 using UnityEngine;
-using Utils;
 
 namespace Network.Client.Consumable
 {

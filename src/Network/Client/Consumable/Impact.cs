@@ -1,5 +1,4 @@
 using Assets.Scripts.Common;
-using ServerClientCommon;
 using ServerSide;
 using UI.Screens.PlayerProfile;
 using UnityEngine;

@@ -4,14 +4,13 @@ using Assets.Scripts.Common;
 using GamePlay;
 using GamePlay.Bezier;
 using Network.AI;
-using Network.Server;
+using static Network.Server;
 using ServerData;
-using UI.Hud;
 using UnityEngine;
 using Yarx;
 using Yarx.Subjects;
 using static MapPoint;
-using static MoveData;
+using static Network.MoveData;
 
 namespace Network.Client.Movement
 {
@@ -206,7 +205,7 @@ namespace Network.Client.Movement
 
 		public bool IsPlayer()
 		{
-			return _player != null && _player.Type == global::Player.PlayerType.Player;
+			return _player != null && _player.Type == Player.PlayerType.Player;
 		}
 
 		public void FreeNextSlot()
@@ -298,7 +297,7 @@ namespace Network.Client.Movement
 
 		public void NormilizeRotation()
 		{
-			if (Context.OrientationMode == OrientationMode.UpDir)
+			if (Context.OrientationMode == OrientationType.UpDir)
 			{
 				Transform tr = Context.CurrentUnit.transform;
 				// Keeps only yaw, so LookAt toward a higher or lower target cannot tilt the unit.

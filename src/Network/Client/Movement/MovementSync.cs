@@ -1,7 +1,5 @@
 using System;
 using Assets.Scripts.Common;
-using Network.Data.Movement;
-using ServerClientCommon;
 using ServerSide.Time;
 using UnityEngine;
 using Yarx;

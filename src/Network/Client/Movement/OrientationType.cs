@@ -6,6 +6,9 @@ namespace Network.Client.Movement
     public enum OrientationType
     {
         ByTransform,
-        BySpline
+        BySpline,
+        Free,
+        TwoAxis,
+        UpDir
     }
 }

@@ -1,7 +1,5 @@
 using Assets.Scripts.Common;
 using GamePlay.Bezier;
-using MarchingBytes;
-using PublicDefinitions;
 using ServerData;
 using ServerSide;
 using ServerSide.Time;

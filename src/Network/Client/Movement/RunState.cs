@@ -1,10 +1,8 @@
 using UI;
-using UI.Hud;
 using UnityEngine;
 using static MapPoint;
-using static MoveData;
+using static Network.MoveData;
 using static Network.Client.Movement.MovementController;
-using Player = global::Player;
 
 namespace Network.Client.Movement
 {

@@ -1,7 +1,5 @@
 using Assets.Scripts.Common;
 using UI;
-using UI.Hud.InfoPanels;
-using DG.Tweening;
 using ServerSide.Time;
 using static Assets.Scripts.Common.Utils;
 

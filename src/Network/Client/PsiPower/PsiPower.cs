@@ -1,5 +1,3 @@
-using CodeStage.AntiCheat.ObscuredTypes;
-using ModestTree;
 using Network.Client.Consumable;
 using ServerData;
 using Yarx;

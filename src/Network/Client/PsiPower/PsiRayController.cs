@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using Assets.Scripts.Common;
 using Network.AI;
-using ServerData.Item.Psi;
+using static ServerData.Item.Psi;
 using ServerSide.Time;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -1,5 +1,5 @@
 using Network.AI;
-using ServerData.Item.Psi;
+using static ServerData.Item.Psi;
 using UnityEngine;
 
 namespace Network.Client.PsiPower

@@ -1,6 +1,6 @@
 using System.Collections;
 using Assets.Scripts.Common;
-using GamePlay.Grenade;
+using GamePlay;
 using ServerSide.Time;
 using UnityEngine;
 using Yarx;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Scripts.Common;
 using Network.AI;
-using Network.Server;
+using static Network.Server;
 using UnityEngine;
 using Yarx;
 

@@ -1,4 +1,4 @@
-using Assets.Prototype.Gameplay.WaveDescription;
+using static Assets.Prototype.Gameplay.WaveDescription;
 using GamePlay.BattleHUD;
 using UI.Screens.FightLoadingPvp;
 using UnityEngine;

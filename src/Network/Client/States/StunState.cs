@@ -1,5 +1,4 @@
-using Network.Network;
-using Network.Server;
+using static Network.Server;
 
 namespace Network.Client.States {
   public class StunState : PlayerState {

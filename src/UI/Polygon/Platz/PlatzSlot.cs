@@ -4,9 +4,8 @@ using Assets.Scripts.Common;
 using Assets.Scripts.ServerData;
 using JetBrains.Annotations;
 using ServerData;
-using ServerData.Fight.Battle;
+using static ServerData.Fight.Battle;
 using ServerSide;
-using ServerSide.Polygon;
 using UnityEngine;
 using Yarx;
 

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
-using Core;
-using Valdavio;
-using Valdavio.MiniJson;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Yarx.Subjects;

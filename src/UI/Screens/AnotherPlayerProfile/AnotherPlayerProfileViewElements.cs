@@ -1,4 +1,3 @@
-using Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;

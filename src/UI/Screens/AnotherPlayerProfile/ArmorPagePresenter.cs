@@ -1,5 +1,4 @@
 using Assets.Scripts.Common;
-using Core;
 using ServerData;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using Assets.Scripts.Common;
-using Scripts.Locale;
 using ServerSide.Commands;
 using UI.Screens.PlayerProfile;
 using UnityEngine;

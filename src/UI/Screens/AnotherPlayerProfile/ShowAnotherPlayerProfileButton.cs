@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Scripts.Locale;
 using ServerSide.Commands;
 using UI.Screens.PlayerProfile;
 using UnityEngine;

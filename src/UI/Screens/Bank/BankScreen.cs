@@ -18,6 +18,14 @@ namespace UI.Screens.Bank
 	[UiScreen(Type = ScreenType.Bank)]
 	public class BankScreen : MonoBehaviour, IInitWithContext
 	{
+		/// <summary>
+		/// Context that opens the bank with one item as its target.
+		/// </summary>
+		public class TargetItemContext
+		{
+			public ServerData.Chests Chest;
+		}
+
 		[SerializeField]
 		private ContainerManager _commonOffersContainer;
 		[SerializeField]
@@ -167,6 +175,18 @@ namespace UI.Screens.Bank
 			// The scroll hint targets the last social offer, or nothing when there are none.
 			_scrollToSocialOffers.TargetOffer =
 				_socialOffersContainer.Objects.Count > 0 ? _socialOffersContainer.Objects.Last().transform : null;
+		}
+
+		/// <summary>
+		/// Top one-time offers paid through a link that the user can still buy, by slot.
+		/// </summary>
+		public static IEnumerable<BankItem> GetAvailSocialOffers()
+		{
+			var userInfo = ServerSide.UserInfo.GetUserInfo();
+			return Storage.GetStorage().BankItems.Values
+				.Where(item => item.Location == BankItem.LocationE.top && item.Type == BankItem.TypeE.oneTimeOffer)
+				.Where(item => item.PaymentTypes.Any(choiceItem => choiceItem.PaymentTypesIsLink()) && userInfo.Bank.CanBuy(item))
+				.OrderBy(item => item.Slot);
 		}
 
 		private void InitializeContainerManagers(params ContainerManager[] containerManagers)

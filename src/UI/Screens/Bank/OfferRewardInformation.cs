@@ -1,5 +1,5 @@
 using ServerData;
-using ServerData.Money;
+using static ServerData.Money;
 using ServerSide;
 using Tools;
 using UnityEngine;

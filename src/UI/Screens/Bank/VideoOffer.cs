@@ -5,6 +5,7 @@ using Common.Scheduler;
 using ServerData;
 using UnityEngine;
 using UnityEngine.UI;
+using UserInfoComponents = ServerSide.UserInfoComponents;
 
 namespace UI.Screens.Bank
 {

@@ -3,6 +3,7 @@ using Common.Scheduler;
 using ServerSide;
 using UnityEngine;
 using Yarx;
+using UserInfoComponents = ServerSide.UserInfoComponents;
 
 namespace UI.Screens.Bank
 {

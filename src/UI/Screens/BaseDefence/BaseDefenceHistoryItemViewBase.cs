@@ -73,7 +73,7 @@ namespace UI.Screens.BaseDefence
             _animator.SetBool("isViewed", isViewed);
         }
 
-        protected string GetFormattedDate(Storage storage, DateTime time, bool shortVersion)
+        protected string GetFormattedDate(Storage storage, DateTime time, bool shortVersion = false)
         {
             // The hours and minutes come from the raw time, but the day comparison below uses its
             // local-time version.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Scripts.Common;
 using ServerData;
-using ServerSide.BaseDefenceHistory;
+using static ServerSide.BaseDefenceHistory;
 using UI.Screens.AnotherPlayerProfile;
 using UnityEngine;
 using UnityEngine.UI;

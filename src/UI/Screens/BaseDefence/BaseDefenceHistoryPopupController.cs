@@ -4,7 +4,7 @@ using Assets.Scripts.Common;
 using Common;
 using Network;
 using ServerSide;
-using ServerSide.BaseDefenceHistory;
+using static ServerSide.BaseDefenceHistory;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Yarx;

@@ -4,12 +4,11 @@ using Assets.Scripts.Common;
 using Assets.Scripts.ServerData;
 using ServerData;
 using ServerSide;
-using ServerSide.Utils;
-using UI.Screens.Lab;
 using UnityEngine;
 using UnityEngine.UI;
 using Yarx;
 using Yarx.Subjects;
+using UserInfoComponents = ServerSide.UserInfoComponents;
 
 namespace UI.Screens.BaseMission
 {

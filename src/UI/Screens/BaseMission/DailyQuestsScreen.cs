@@ -4,10 +4,10 @@ using Assets.Scripts.Common;
 using UI.Screens.Common;
 using UI.Screens.Quests;
 using ServerSide;
-using ServerSide.Utils;
 using UnityEngine;
 using Yarx;
 using Yarx.Subjects;
+using UserInfoComponents = ServerSide.UserInfoComponents;
 
 namespace UI.Screens.BaseMission
 {

@@ -1,7 +1,7 @@
 using ServerSide;
-using ServerSide.Utils;
 using UnityEngine;
 using Yarx.Subjects;
+using UserInfoComponents = ServerSide.UserInfoComponents;
 
 namespace UI.Screens.BaseMission
 {

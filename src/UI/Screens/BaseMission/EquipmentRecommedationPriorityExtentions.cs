@@ -1,4 +1,4 @@
-using ServerData.RecommendSettings;
+using static ServerData.RecommendSettings;
 using System;
 
 namespace UI.Screens.BaseMission

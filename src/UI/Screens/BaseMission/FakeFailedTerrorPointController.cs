@@ -1,5 +1,5 @@
 using Assets.Scripts.Common;
-using CommandsStreams;
+using static CommandsStreams;
 using GamePlay;
 using ServerData;
 using ServerSide;

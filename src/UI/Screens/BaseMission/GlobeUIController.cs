@@ -7,13 +7,12 @@ using Assets.Scripts.ServerData;
 using BaseScene;
 using Common;
 using GamePlay;
-using GamePlay.Minefield;
 using ServerData;
-using ServerData.GlobePoints;
+using static ServerData.GlobePoints;
 using ServerSide;
 using ServerSide.Time;
 using ServerSide.UserInfoComponents;
-using ServerSide.UserInfoComponents.TerrorInfo;
+using static ServerSide.UserInfoComponents.TerrorInfo;
 using UI.Screens.BaseMission;
 using UI.Screens.Common;
 using UI.Screens.FightPrepare.Assault;
@@ -23,9 +22,9 @@ using UI.Screens.Globe;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using Vexe.Runtime.Extensions;
 using Yarx;
 using Object = UnityEngine.Object;
+using Yarx.Subjects;
 
 namespace UI.Screens.BaseMission
 {

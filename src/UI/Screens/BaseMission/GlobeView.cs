@@ -4,6 +4,7 @@ using ServerData;
 using ServerSide;
 using UnityEngine;
 using TypesE = ServerData.GlobePoints.TypeE;
+using UserInfoComponents = ServerSide.UserInfoComponents;
 
 namespace UI.Screens.BaseMission
 {

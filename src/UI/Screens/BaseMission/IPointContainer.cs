@@ -1,4 +1,3 @@
-using Assets.Scripts.Common.GameServicesWrappers;
 
 namespace UI.Screens.BaseMission
 {

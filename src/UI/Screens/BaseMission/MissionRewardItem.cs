@@ -4,7 +4,7 @@ using Assets.Scripts.Common;
 using Assets.Scripts.ServerData;
 using ServerData;
 using ServerSide;
-using ServerSide.AdminInfo;
+using static ServerSide.AdminInfo;
 using ServerSide.Responces;
 using Tools;
 using UnityEngine;

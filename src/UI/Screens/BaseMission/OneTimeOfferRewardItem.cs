@@ -79,7 +79,7 @@ namespace UI.Screens.BaseMission
 				var item = _bonus.DataAsItem().Id;
 				// Whole items with their own offer screen open that screen with their recipe;
 				// pieces and everything else use the base behaviour.
-				if(item != null && !item.TypeIsPiece() && SpecialOfferInfo.GetScreen(item) != ScreenType.Null)
+				if(item != null && !item.TypeIsPiece() && SpecialOfferInfo.GetScreen(item) != ScreenType.None)
 				{
 					var itemInfo = item.CreateItemInfo();
 					var storage = Storage.GetStorage();

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Assets.Scripts.Common;
 using Assets.Scripts.ServerData;
-using Assets.Scripts.UI.CommonButtons;
 using ServerSide;
 using ServerSide.UserInfoComponents;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.Scripts.Common;
 using Assets.Scripts.ServerData;
-using Assets.Scripts.UI.Common;
 using ServerData;
 using ServerSide;
 using ServerSide.UserInfoComponents;

@@ -12,6 +12,7 @@ using UnityEngine.UI;
 using Money = ServerData.Money;
 using Utils = Assets.Scripts.Common.Utils;
 using Object = UnityEngine.Object;
+using Tools;
 
 namespace UI.Screens.BaseMission
 {

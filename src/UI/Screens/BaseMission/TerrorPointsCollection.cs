@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ServerSide.UserInfoComponents.TerrorInfo;
+using static ServerSide.UserInfoComponents.TerrorInfo;
 using ServerData;
 using Yarx.Subjects;
 

@@ -2,7 +2,6 @@ using Assets.Scripts.Common;
 using GamePlay;
 using ServerData;
 using ServerSide;
-using UI.Screens.BaseMission.CampaignScreen;
 using UnityEngine;
 using UnityEngine.UI;
 using Yarx;

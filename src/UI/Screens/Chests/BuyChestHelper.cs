@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Assets.Scripts.Common;
 using Assets.Scripts.ServerSide.Commands;
 using Network;
-using ServerData.Chests;
+using static ServerData.Chests;
 using ServerSide;
 using ServerSide.Commands;
 using ServerSide.UserInfoComponents;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using ServerData;
-using ServerData.Chests;
+using static ServerData.Chests;
 using ServerSide;
 using UnityEngine;
 

@@ -20,6 +20,7 @@ using UnityEngine.UI;
 using Yarx;
 using Yarx.Subjects;
 using Random = UnityEngine.Random;
+using UserInfoComponents = ServerSide.UserInfoComponents;
 
 namespace UI.Screens.Chests
 {

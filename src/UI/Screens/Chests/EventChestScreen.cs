@@ -4,7 +4,7 @@ using Assets.Scripts.Common;
 using Assets.Scripts.ServerData;
 using JetBrains.Annotations;
 using ServerData;
-using ServerData.Chests;
+using static ServerData.Chests;
 using ServerSide;
 using ServerSide.UserInfoComponents;
 using Tools;

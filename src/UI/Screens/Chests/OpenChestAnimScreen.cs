@@ -1,5 +1,4 @@
 using Assets.Scripts.Common;
-using Battle.Effects;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -3,6 +3,7 @@ using ServerData;
 using ServerSide;
 using ServerSide.UserInfoComponents;
 using UnityEngine;
+using Assets.Scripts.Common;
 
 namespace UI.Screens.Chests
 {

@@ -4,7 +4,7 @@ using ServerData;
 using ServerSide;
 using ServerSide.Responces;
 using ServerSide.UserInfoComponents;
-using ServerSide.UserInfoComponents.Premium;
+using static ServerSide.UserInfoComponents.Premium;
 using UnityEngine;
 using ItemInfo = ServerSide.UserInfoComponents.ItemInfo;
 

@@ -1,4 +1,3 @@
-using UI.Screens.Info;
 using UnityEngine;
 
 namespace UI.Screens.Chests

@@ -1,7 +1,7 @@
 using System;
 using Assets.Scripts.Common;
 using JetBrains.Annotations;
-using ServerData.PremiumSettings;
+using static ServerData.PremiumSettings;
 using ServerSide;
 
 namespace UI.Screens.Chests

@@ -1,4 +1,4 @@
-using ServerData.PremiumSettings;
+using static ServerData.PremiumSettings;
 using ServerSide;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System.Linq;
 using Common;
 using JetBrains.Annotations;
-using ServerClientCommon;
 using ServerData;
 using ServerSide;
 using UI.Screens.Common;

@@ -1,10 +1,8 @@
 using Assets.Scripts.Common;
 using Assets.Scripts.ServerData;
-using Assets.Tools;
 using ServerData;
 using ServerSide;
 using Tools;
-using UI.Screens.Citadel.Building;
 using UnityEngine;
 using UnityEngine.UI;
 using Yarx;

@@ -3,7 +3,6 @@ using Assets.Scripts.Common;
 using ServerData;
 using ServerSide;
 using ServerSide.UserInfoComponents;
-using UI.Controllers;
 using UnityEngine;
 using UnityEngine.UI;
 using Yarx;

@@ -28,7 +28,7 @@ namespace UI.Screens.Dialog
         /// Raised by the animator state machine when the fade-out animation ends; FinishDialog
         /// relies on it to complete the dialog when an Animator is present.
         /// </summary>
-        [Common.CalledFrom(typeof(Common.AnimationUtils.MecanimSMBEventBroadcaster), "Dialog->Dialog_Exit")]
+        [Common.CalledFrom(typeof(global::Common.AnimationUtils.MecanimSMBEventBroadcaster), "Dialog->Dialog_Exit")]
         [UsedImplicitly]
         const string EVENT_ON_FADE_OUT_FINISH = "DialogScreen.eventOnFadeOutFinish";
         private const string ANIMATOR_FADE_OUT_TRIGGER = "ExitDialog";

@@ -5,6 +5,7 @@ namespace UI.Screens.Dialog
 	using global::Common.Scheduler;
 	using Common;
 	using Network;
+	using static Network.HudStateData;
 	using ServerSide.Time;
 	using UI.Screens.Story;
 	using UnityEngine;

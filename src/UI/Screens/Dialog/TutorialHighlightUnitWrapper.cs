@@ -1,22 +1,13 @@
 using UnityEngine;
 using System.Collections;
 using System;
-using Assets.Scripts.UI.Common;
 using Assets.Scripts.Common;
-using Assets.Scripts.UI.Common.Window;
-using Assets.Scripts.Common.Controllers;
-using Assets.Scripts.UI.Screens.Story;
-using Assets.Scripts.UI.Screens.Base;
-using Assets.Scripts.Network;
 using UI.Screens.Story;
 using System.Collections.Generic;
-using Assets.Scripts.UI.Screens.Inventory;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
-using UI.Screens.OfferScreens;
 using Common.Scheduler;
 using UI.Screens.BaseMission;
-using Assets.Scripts.UI.Screens.Base.Modules.Other;
 using ServerSide.Time;
 using Assets.Scripts.ServerData;
 using Yarx;
@@ -288,7 +279,7 @@ namespace UI.Screens.Dialog
 
         public void OnTouch()
         {
-            if (_info.TriggerType != StoryController.TriggerTypeE.Tap)
+            if (_info.TriggerType != StoryController.TriggerTypeE.Click)
             {
                 return;
             }

@@ -1,7 +1,6 @@
 using Assets.Scripts.Common;
 using Assets.Scripts.ServerData;
 using ServerData;
-using UI.Dialog;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,4 @@
 using UnityEngine;
-using UI.Dialog;
-using Assets.Scripts.Common.Controllers;
-using Assets.Scripts.UI.Common.Window;
 using Assets.Scripts.Common;
 using ServerSide.Time;
 

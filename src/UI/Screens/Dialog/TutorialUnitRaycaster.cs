@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UI.Screens.OfferScreens;
 using System;
 using UI.Screens.Story;
-using Assets.Scripts.Network;
-using Assets.Scripts.UI.Screens.Base.Modules.Other;
 using UI.Screens.BaseMission;
 
 namespace UI.Screens.Dialog

@@ -24,6 +24,8 @@ namespace UI.Screens.FightExit
     public class PveDefeatSplashScreen : AbstractSplashScreen
     {
         [SerializeField]
+        private Vector3 _lightRotation;
+        [SerializeField]
         private float _lightLerpTime;
         [SerializeField]
         private RawImage _killer;

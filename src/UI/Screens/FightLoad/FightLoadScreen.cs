@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Scripts.Common;
-using ServerData.MineFights;
+using static ServerData.MineFights;
 using UI.Screens.SplashScreen;
 using UnityEngine;
 using UnityEngine.UI;
@@ -44,7 +44,7 @@ namespace UI.Screens.FightLoad
             {
                 SplashScreenContextMatcher
                     .Match(splashScreenContext)
-                    .IsMatch<SplashScreenInfo>(c => InitWithContext(c.Value));
+                    .IsMatch((SplashScreenContext<SplashScreenInfo> c) => InitWithContext(c.Value));
             }
         }
 

@@ -38,7 +38,7 @@ namespace UI.Screens.FightLoad
             {
                 SplashScreenContextMatcher
                     .Match(splashScreenContext)
-                    .IsMatch<SplashScreenInfo>(c => InitWithContext(c.Value));
+                    .IsMatch((SplashScreenContext<SplashScreenInfo> c) => InitWithContext(c.Value));
             }
         }
         private void InitWithContext(SplashScreenInfo info)

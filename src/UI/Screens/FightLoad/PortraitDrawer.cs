@@ -1,7 +1,5 @@
 using Assets.Scripts.Common;
 using ServerData;
-using Shop;
-using UI.Screens.Sidebar;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Assets.Scripts.Common;
-using Common.DataProviding;
 using Common.Scheduler;
 using ServerData;
 using ServerSide.UserInfoComponents;

@@ -4,7 +4,6 @@ using UI.Screens.FightPrepare.Pvp;
 using UnityEngine;
 using Yarx;
 using Yarx.Subjects;
-using CommandsStreams = Common.CommandsScripts.GlobalStreams;
 
 namespace UI.Screens.FightPrepare
 {
@@ -61,7 +60,7 @@ namespace UI.Screens.FightPrepare
         {
             // A null coop stream counts as normal mode, so the button stays plain; the handler
             // reads the stored stream's current value, not the argument.
-            var isNormalMode = _coopState == null || _coopState.CurrentValue == CoopController.CoopState.Normal ||
+            var isNormalMode = _coopState == null || _coopState.CurrentValue == CoopController.CoopState.None ||
                                _coopState.CurrentValue == CoopController.CoopState.AllyPrepare;
             _animator.SetBool("isColorized", !isNormalMode);
         }

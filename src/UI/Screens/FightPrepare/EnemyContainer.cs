@@ -3,7 +3,6 @@ using ServerData;
 using UnityEngine;
 using UnityEngine.UI;
 using Yarx;
-using CommandsStreams = Common.CommandsScripts.GlobalStreams;
 
 namespace UI.Screens.FightPrepare
 {

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Yarx;
 using Yarx.Subjects;
-using CommandsStreams = Common.CommandsScripts.GlobalStreams;
 
 namespace UI.Screens.FightPrepare
 {

@@ -4,9 +4,7 @@ using UI.Screens.PsiCapsule;
 using Common.AnimationUtils;
 using UI.Screens.Common;
 using Yarx;
-using GameFlow;
 using Assets.Scripts.Common;
-using CommandsStreams = Common.CommandsScripts.GlobalStreams;
 
 namespace UI.Screens.FightPrepare
 {

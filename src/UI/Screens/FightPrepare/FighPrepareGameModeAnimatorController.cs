@@ -105,7 +105,7 @@ namespace UI.Screens.FightPrepare
             SetIsTerrorFlag(state);
 
             // Slot values: 2 for no companion or active coop, 0 for the companion slot, 1 for PvP.
-            if (_coopState.CurrentValue != Coop.CoopController.CoopState.Normal)
+            if (_coopState.CurrentValue != Coop.CoopController.CoopState.None)
             {
                 _gameModeAnimator.SetInteger(SLOT_STATE_ANIMATOR_INT, 2);
                 return;

@@ -8,7 +8,6 @@ using UI.Screens.FightPrepare.Pvp;
 using UnityEngine;
 using Yarx;
 using Yarx.Subjects;
-using CommandsStreams = Common.CommandsScripts.GlobalStreams;
 
 namespace UI.Screens.FightPrepare
 {

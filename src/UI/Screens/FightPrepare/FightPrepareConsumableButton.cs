@@ -6,7 +6,6 @@ using JetBrains.Annotations;
 
 using ServerData;
 using ServerSide;
-using ServerSide.Pve.ModuleComponents;
 using ServerSide.UserInfoComponents;
 
 using UI.Screens.FightPrepare.Coop;
@@ -236,7 +235,7 @@ namespace UI.Screens.FightPrepare {
                 return State.Inactive;
             }
 
-            if (_coopState == null || _coopState.CurrentValue == CoopController.CoopState.Prepare ||
+            if (_coopState == null || _coopState.CurrentValue == CoopController.CoopState.Waiting ||
                 _coopState.CurrentValue == CoopController.CoopState.AllyPrepare) {
                 return Empty ? State.Empty : State.Equip;
             }

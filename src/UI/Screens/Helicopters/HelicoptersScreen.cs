@@ -178,12 +178,15 @@ namespace UI.Screens.Helicopters
             }
         }
 
-        private enum State
+        public enum State
         {
             CanBuyNext,
             NotEnoughMoney,
             NotEnoughScienceProgress,
-            MaxUpgraded
+            MaxUpgraded,
+            HasNotTechnology,
+            NotEnoughEvoMoney,
+            EnoughEvoMoney
         }
     }
 }

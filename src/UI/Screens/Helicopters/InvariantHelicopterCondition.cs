@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using ServerData.RestrictionType.Restriction.ConditionStruct;
+using static ServerData.RestrictionType.Restriction.ConditionStruct;
 using ServerSide;
 using UnityEngine;
 using UnityEngine.UI;

@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using System;
 using Yarx;
 using Yarx.Subjects;
-using Common.Animations;
 
 namespace UI.Screens.Hero
 {

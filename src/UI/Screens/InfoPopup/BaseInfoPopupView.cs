@@ -1,3 +1,5 @@
+using Assets.Scripts.Common;
+using UI.Screens.Chests;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -13,6 +15,16 @@ namespace UI.Screens.InfoPopup
         [SerializeField] protected Image _image;
 
         public virtual void InitWithContext(object context) { }
+
+        /// <summary>
+        /// A popup opened from a popup item gets the item's own context inside an
+        /// InformationPopupContext; any other context is returned as it came.
+        /// </summary>
+        public static object GetNeededContext(object context)
+        {
+            var informationPopupContext = Utils.GetFromContext<InformationPopupContext>(context);
+            return informationPopupContext != null ? informationPopupContext.Context : context;
+        }
 
         /// <summary>
         /// A touch anywhere goes back through the main command stream.

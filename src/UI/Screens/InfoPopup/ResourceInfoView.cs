@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Assets.Scripts.Common;
 using ServerData;
-using ServerData.Building.Warehouse;
+using static ServerData.Building.Warehouse;
 using ServerSide;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,17 +3,16 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
-using Assets.Scripts.UI.Tools;
 using Common;
 using ServerData;
 using ServerSide;
 using ServerSide.Commands;
-using ServerSide.Commands.VisualCommands;
 using UnityEngine;
 using UnityEngine.UI;
 using Yarx;
 using Yarx.Subjects;
 using Utils = Assets.Scripts.Common.Utils;
+using UserInfoComponents = ServerSide.UserInfoComponents;
 
 namespace UI.Screens.KnowledgeDatabase
 {

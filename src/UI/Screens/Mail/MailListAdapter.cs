@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ServerSide;
-using ServerSide.GameParams;
 using ServerSide.UserInfoComponents;
 using UIExtension.Controllers;
 

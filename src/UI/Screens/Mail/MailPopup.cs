@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.Scripts.Common;
 using Assets.Scripts.ServerData;
-using Commands;
-using DI;
 using JetBrains.Annotations;
 using Network;
 using ServerData;
@@ -25,6 +23,7 @@ using Debug = UnityEngine.Debug;
 
 namespace UI.Screens.Mail
 {
+  using Common = Assets.Scripts.Common;
   [UiScreen(Type = ScreenType.MailPopup)]
   public class MailPopup : MonoBehaviour, IInitWithContext
   {

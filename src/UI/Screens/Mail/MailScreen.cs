@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Common.Animations;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 using ServerSide;

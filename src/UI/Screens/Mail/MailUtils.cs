@@ -1,5 +1,4 @@
 using Assets.Scripts.Common;
-using CommandsNS;
 using ServerSide.UserInfoComponents;
 
 

@@ -9,6 +9,8 @@ using UI.Screens.MissionRewards;
 using UnityEngine;
 using UnityEngine.UI;
 using Yarx;
+using Responces = ServerSide.Responces;
+using UserInfoComponents = ServerSide.UserInfoComponents;
 
 namespace UI.Screens.Mine
 {

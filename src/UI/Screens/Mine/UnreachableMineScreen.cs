@@ -7,7 +7,6 @@ using Tools;
 using UI.Tournament;
 using UnityEngine;
 using UnityEngine.UI;
-using UP.Modals;
 using Yarx.Extentions;
 using Yarx.Extentions.Triggers;
 

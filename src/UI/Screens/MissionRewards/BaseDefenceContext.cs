@@ -1,4 +1,4 @@
-using Network.AcceptData;
+using static Network.AcceptData;
 using UnityEngine.UI;
 
 namespace UI.Screens.MissionRewards

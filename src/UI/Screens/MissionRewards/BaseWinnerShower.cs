@@ -4,7 +4,6 @@ using Common.Scheduler;
 using Network;
 using ServerData;
 using Tools;
-using Tools.Coop;
 using UI.Screens.FightPrepare;
 using UnityEngine;
 using UnityEngine.UI;

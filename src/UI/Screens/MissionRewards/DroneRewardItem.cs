@@ -16,7 +16,7 @@ namespace UI.Screens.MissionRewards {
     private Text             _money;
 
     [SerializeField]
-    private Animator         _animator;
+    protected Animator       _animator;
 
     private BonusMoneyInfo      _moneyBonus;
     private BonusTechnologyInfo _technologyBonus;

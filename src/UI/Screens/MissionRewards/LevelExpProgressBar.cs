@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
-using BaseScene.SoundManager;
+using static BaseScene.SoundManager;
 using ServerSide;
 using UI.Screens.Common;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Assets.Scripts.Common;
 using Assets.Scripts.ServerData;
-using CommandsNS;
 using ServerData;
 using ServerSide.Responces;
 using Tools;

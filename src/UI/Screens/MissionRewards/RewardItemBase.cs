@@ -70,14 +70,19 @@ namespace UI.Screens.MissionRewards
             }
         }
 
-        [SerializeField] private Text _titleLabel;
+        [SerializeField] protected Text _titleLabel;
         [SerializeField] protected Text _rewardValue;
-        [SerializeField] private Text _userValue;
-        [SerializeField] private Image _image;
+        [SerializeField] protected Text _userValue;
+        [SerializeField] protected Image _image;
         [SerializeField] private System.Collections.Generic.List<Image> _animationImages;
         protected Animator _animator;
         
         public RewardData Reward { get; private set; }
+
+        protected Animator Animator
+        {
+            get { return GetAnimator(); }
+        }
 
         private Animator GetAnimator()
         {

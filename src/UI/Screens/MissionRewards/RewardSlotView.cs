@@ -2,7 +2,6 @@ using ServerData;
 using ServerSide;
 using ServerSide.Responces;
 using UI;
-using UI.Screens.CrateWindow;
 using UnityEngine;
 using UnityEngine.UI;
 

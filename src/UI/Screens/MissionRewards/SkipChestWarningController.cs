@@ -2,7 +2,6 @@ using System;
 using Assets.Scripts.Common;
 using Assets.Scripts.ServerData;
 using Assets.Scripts.ServerSide.Commands;
-using CommandsNS;
 using ServerData;
 using ServerSide;
 using ServerSide.UserInfoComponents;
@@ -36,7 +35,7 @@ namespace UI.Screens.MissionRewards
 				.WhileAlive(holder);
 		}
 
-		public void Init(Chests chest)
+		public void Init(ServerData.Chests chest)
 		{
 			_hasChest = chest != null;
 			// The count persists in the user's key-value store, so the limit spans sessions; a
@@ -62,7 +61,7 @@ namespace UI.Screens.MissionRewards
 			return _isWarningsEnabled && _hasChest && !_chestOpened && !_warningShown;
 		}
 
-		public void ShowWarning(Chests chest, Action callback)
+		public void ShowWarning(ServerData.Chests chest, Action callback)
 		{
 			// The count is saved before the popup opens, so a warning counts even if the popup is
 			// dismissed at once.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UI.Screens.Gallery;
 
 namespace UI.Screens.MissionRewards {
 

@@ -1,9 +1,7 @@
 using Assets.Scripts.Common;
 using Assets.Scripts.ServerData;
 using Assets.Scripts.ServerSide.Commands;
-using CommandsNS;
 using ServerData;
-using ServerData.Values;
 using ServerSide;
 using ServerSide.Responces;
 using ServerSide.UserInfoComponents;
@@ -47,7 +45,7 @@ namespace UI.Screens.MissionRewards
 
 		public const string UPDATE_MONEY_USER_COUNT = "TerrorChestRewardItem.UpdateUserMoney";
 
-		private Chests _chest;
+		private ServerData.Chests _chest;
 		private string _objectId;
 		private CompositeDisposable _subscriptions;
 		private BonusLogItem _bonus;

@@ -1,5 +1,4 @@
 using Assets.Scripts.Common;
-using Assets.Scripts.Common.Managers;
 using Assets.Scripts.ServerData;
 using GamePlay;
 using Network;
@@ -11,7 +10,6 @@ using UnityEngine.UI;
 using Yarx.Subjects;
 using UI.Screens.MissionRewards;
 using ServerSide.Time;
-using Weapons;
 
 namespace UI.Screens.MissionRewardsPvP {
     /// <summary>

@@ -5,6 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Assets.Scripts.Common;
 using JetBrains.Annotations;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 using Network;
 using ServerData;
 using ServerSide;
@@ -90,7 +91,7 @@ namespace UI.Screens.MissionRewardsPvP
 		[SerializeField] private PvpPlayerItem[] _players;
 
 		[UsedImplicitly]
-		[SerializeField] private ExperienceBar _experienceBar;
+		[SerializeField] private MissionRewards.ExperienceBar _experienceBar;
 		[SerializeField] private Text[] _playersNames;
 		[SerializeField] private RatingProgressbar _ratingBar;
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Network;
-using Network.AcceptData;
+using static Network.AcceptData;
 using Yarx.Subjects;
 using Yarx;
 using Common;
@@ -176,6 +176,27 @@ namespace UI.Screens.MissionRewardsPvP
             int weaponIdAnimator;
             // Weapon kinds outside this map leave the WeaponType parameter unchanged.
             if (typeToInt.TryGetValue(weaponType, out weaponIdAnimator))
+            {
+                animator.SetInteger("WeaponType", weaponIdAnimator);
+            }
+        }
+
+        /// <summary>
+        /// Sets the WeaponType animator int for a weapon kind; kinds without a pose leave it as it
+        /// is.
+        /// </summary>
+        public static void SetWeaponKindAnimator(WeaponKinds weaponKind, Animator animator)
+        {
+            var typeToInt = new Dictionary<WeaponKinds, int>
+            {
+                {WeaponKinds.submachine_gun, 1},
+                {WeaponKinds.shot_gun, 2},
+                {WeaponKinds.machine_gun, 3},
+                {WeaponKinds.sniper_rifle, 4},
+            };
+
+            int weaponIdAnimator;
+            if (typeToInt.TryGetValue(weaponKind, out weaponIdAnimator))
             {
                 animator.SetInteger("WeaponType", weaponIdAnimator);
             }

@@ -35,7 +35,7 @@ namespace UI.Screens.NewItems
 
         public void Close()
         {
-            CommandsStreams.Main.OnNext(UIManager.Back);
+            CommandsStreams.Main.OnNext(UIManager.EVENT_BACK);
         }
     }
 }

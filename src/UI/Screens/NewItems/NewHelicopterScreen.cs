@@ -5,6 +5,7 @@ using ServerData;
 using UI.Screens.Common;
 using UnityEngine;
 using UnityEngine.UI;
+using Assets.Scripts.ServerData;
 
 namespace UI.Screens.NewItems
 {
@@ -70,7 +71,7 @@ namespace UI.Screens.NewItems
 
         public void Close()
         {
-            CommandsStreams.Main.OnNext(UIManager.Back);
+            CommandsStreams.Main.OnNext(UIManager.EVENT_BACK);
         }
     }
 }

@@ -1,5 +1,4 @@
 using Assets.Scripts.Common;
-using Assets.Tools;
 using UI.Screens;
 using ServerData;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System.Linq;
 using Assets.Scripts.Common;
-using Assets.Tools;
 using JetBrains.Annotations;
 using ServerData;
 using UI.Screens.Campaign;

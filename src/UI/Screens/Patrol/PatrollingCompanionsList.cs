@@ -4,7 +4,7 @@ using System.Linq;
 using Assets.Scripts.Common;
 using JetBrains.Annotations;
 using ServerData;
-using ServerData.GlobeSectors;
+using static ServerData.GlobeSectors;
 using ServerSide;
 using ServerSide.Commands;
 using ServerSide.UserInfoComponents;
@@ -13,9 +13,9 @@ using UI.Screens.SpecialOffers;
 using UIExtension.Controllers;
 using UnityEngine;
 using UnityEngine.UI;
-using Utils;
 using Yarx;
 using Yarx.Subjects;
+using static Assets.Scripts.Common.Utils;
 
 namespace UI.Screens.Patrol
 {

@@ -1,5 +1,9 @@
+using System.Collections.Generic;
+using ServerData;
 using ServerSide;
+using ServerSide.UserInfoComponents;
 using UnityEngine;
+using Yarx.Subjects;
 
 namespace UI.Screens.PlayerProfile
 {
@@ -9,5 +13,11 @@ namespace UI.Screens.PlayerProfile
         int Level { get; }
         int MaxLevel { get; }
         bool IsEquiped(UserInfo userInfo);
+        ItemRecipes Recipe { get; set; }
+        WeaponsClass GetCurrentClass();
+        void SetCurrentClass(WeaponsClass weaponsClass);
+        UnityBehavior<SkillsUpgradesData> GetSkillsUpgradesData();
+        List<PriceStep> GetUpgradeCosts();
+        Sprite LoadNextGradeImage();
     }
 }

@@ -11,7 +11,6 @@ using ServerSide.Commands;
 using ServerSide.UserInfoComponents;
 using UI.Screens.Common;
 using UI.Screens.FightLoadingPvp;
-using UI.Screens.ItemsInfos;
 using UI.Screens.MissionRewards;
 using UnityEngine;
 using UnityEngine.UI;

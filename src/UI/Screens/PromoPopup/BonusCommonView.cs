@@ -1,7 +1,7 @@
 using System.Linq;
 using JetBrains.Annotations;
 using ServerData;
-using ServerData.Building.Warehouse;
+using static ServerData.Building.Warehouse;
 using ServerSide.Responces;
 using UnityEngine.UI;
 using UnityEngine;

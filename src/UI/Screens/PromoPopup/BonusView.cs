@@ -1,4 +1,3 @@
-using Assets.Scripts.UI.Common.Windows;
 using System;
 using UnityEngine;
 

@@ -1,6 +1,6 @@
-using Network.AcceptData;
+using static Network.AcceptData;
 using ServerData;
-using ServerData.Item;
+using static ServerData.Item;
 using UI.Screens.FightPrepare;
 using UI.Screens.MissionRewardsPvP;
 using UnityEngine;

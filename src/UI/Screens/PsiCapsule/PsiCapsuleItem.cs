@@ -1,7 +1,6 @@
 using Assets.Scripts.Common;
 using JetBrains.Annotations;
 using ServerData;
-using TutorialData;
 using UI.Screens.TechnologiesList;
 using UnityEngine;
 using UnityEngine.UI;

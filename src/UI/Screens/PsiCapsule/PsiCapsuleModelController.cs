@@ -1,4 +1,3 @@
-using Common.Coroutines;
 using UnityEngine;
 
 namespace UI.Screens.PsiCapsule

@@ -62,9 +62,9 @@ namespace UI.Screens.PsiCapsule
             // The screen always starts on the all-factions view.
             ShowUnitsWithFraction(null);
 
-            PsiCapsule capsule;
+            PsiCapsule capsule = null;
             // If any capsule is ready to upgrade, its unit screen opens at once, over this list.
-            if (PsiCapsuleHelper.TryFindReadyToUpgradeCapsule(out capsule))
+            if (PsiCapsuleHelper.TryFindReadyToUpgradeCapsule(ref capsule))
             {
                 OnEventPsiCapsuleClick(capsule);
             }

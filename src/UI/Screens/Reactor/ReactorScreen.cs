@@ -1,9 +1,7 @@
 using System;
 using Assets.Scripts.ServerData;
-using Assets.Scripts.ServerSide.UserInfoComponents;
 using ServerData;
-using ServerData.Building;
-using ServerSide.Analytics;
+using static ServerData.Building;
 using ServerSide.UserInfoComponents;
 using UI.Screens.ColliderScreen;
 using UI.Screens.Common;

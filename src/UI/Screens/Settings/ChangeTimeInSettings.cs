@@ -8,6 +8,7 @@ using UI.Screens.FightPrepare.Coop;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils = Assets.Scripts.Common.Utils;
+using UserInfoComponents = ServerSide.UserInfoComponents;
 
 namespace UI.Screens.Settings
 {

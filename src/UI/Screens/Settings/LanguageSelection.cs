@@ -1,5 +1,4 @@
 using Assets.Scripts.Common;
-using Assets.Scripts.Common.Extensions;
 using Assets.Scripts.ServerData;
 using UI.Screens.Common;
 using UnityEngine;

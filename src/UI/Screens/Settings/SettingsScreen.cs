@@ -21,6 +21,7 @@ using Yarx.Subjects;
 using Debug = UnityEngine.Debug;
 using Storage = ServerData.Storage;
 using UiScreen = UI.Screens.UiScreen;
+using Assets.Scripts.ServerData;
 
 namespace UI.Screens.Settings
 {
@@ -231,7 +232,7 @@ namespace UI.Screens.Settings
                 // The other network of the pair: linking Facebook conflicts with the platform
                 // account and the other way round.
                 var anotherSocNet = socialNet == SocialNetsE.Facebook ? Device.Platform : SocialNetsE.Facebook;
-                Dictionary<string, object> context;
+                object context;
 
                 switch (error)
                 {

@@ -30,7 +30,7 @@ namespace UI.Screens.Settings
             _soundSettings.SetSoundState(!_soundSettings.GetSoundState());
             _soundSettings.Write();
 
-            CommandsStreams.Main.OnNext(BaseScene.SoundManager.UPDATE_SETTINGS);
+            CommandsStreams.Main.OnNext(BaseScene.SoundManager.EVENT_UPDATE_SETTINGS);
         }
     }
 }

@@ -9,6 +9,7 @@ using ServerSide.UserInfoComponents;
 using UI.Screens.PlayerProfile;
 using UnityEngine;
 using UnityEngine.UI;
+using UI.Screens.FightPrepare;
 
 namespace UI.Screens.SpecialOffers
 {
@@ -92,7 +93,7 @@ namespace UI.Screens.SpecialOffers
             CommandsStreams.Main.OnNext<RawImage, ScreenType>(FightPrepareCharacterView.EVENT_SET_CAMERA_TARGET, _rawImage, ScreenType);
             // False is passed along with the armor id to the armor loader.
             CommandsStreams.Main.OnNext<int, bool>(PlayerArmorLoader.EVENT_SHOW_ARMOR, _armorInfo.Id, false);
-            CommandsStreams.Main.OnNext<RectTransform>(BotModelLoader.SET_MODEL_PLACEHOLDER, _modelPlaceholder);
+            CommandsStreams.Main.OnNext<RectTransform>(BotModelLoader.EVENT_SET_MODEL_PLACEHOLDER, _modelPlaceholder);
         }
 
         /// <summary>

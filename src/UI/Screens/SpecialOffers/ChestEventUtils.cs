@@ -20,7 +20,7 @@ namespace UI.Screens.SpecialOffers
                 Storage storage = Storage.GetStorage();
                 // Indexer expects the active event id to exist in storage.
                 Events storageEvent = storage.Events[@event.Id];
-                Chests storageChest = storage.Chests.FirstOrDefault(chest =>
+                ServerData.Chests storageChest = storage.Chests.FirstOrDefault(chest =>
                     chest.Value.BehaviourIsEvent() && chest.Value.BehaviourAsEvent().EventId.Id == storageEvent.Id).Value;
                 return storageChest == null ? null : userInfo.Chests.Chests.Find(info => info.Id == storageChest.Id);
             }

@@ -8,6 +8,7 @@ using ServerSide.UserInfoComponents;
 using UI.Screens.PlayerProfile;
 using UnityEngine;
 using UnityEngine.UI;
+using UI.Screens.FightPrepare;
 
 namespace UI.Screens.SpecialOffers
 {
@@ -74,8 +75,8 @@ namespace UI.Screens.SpecialOffers
         {
             base.InitWithContext(context);
             CommandsStreams.Main.OnNext<RawImage, ScreenType>(FightPrepareCharacterView.EVENT_SET_CAMERA_TARGET, _rawImage, ScreenType);
-            CommandsStreams.Main.OnNext(CompanionModelLoader.LOAD_COMPANION_MODEL, _companionInfo);
-            CommandsStreams.Main.OnNext<RectTransform>(BotModelLoader.SET_MODEL_PLACEHOLDER, _modelPlaceholder);
+            CommandsStreams.Main.OnNext(CompanionModelLoader.EVENT_LOAD_COMPANION_MODEL, _companionInfo);
+            CommandsStreams.Main.OnNext<RectTransform>(BotModelLoader.EVENT_SET_MODEL_PLACEHOLDER, _modelPlaceholder);
 
             // Opens the dialog automatically only if it was not completed; a click on the dialog
             // button opens it regardless.

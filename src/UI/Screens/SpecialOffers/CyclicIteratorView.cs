@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ServerSide.UserInfoComponents.MultiOffers;
+using static ServerSide.UserInfoComponents.MultiOffers;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -1,14 +1,11 @@
 using System;
 using System.Linq;
-using ConfigurationScripts;
 using JetBrains.Annotations;
 using ServerData;
 using ServerSide;
 using ServerSide.Commands;
 using ServerSide.UserInfoComponents;
 using Assets.Scripts.Common;
-using Assets.Scripts.UI.UIUtils;
-using AssetsManager;
 using UI.Screens;
 using UI.Screens.Common;
 using UI.Screens.InfoPopup;

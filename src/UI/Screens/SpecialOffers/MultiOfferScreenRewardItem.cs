@@ -1,5 +1,3 @@
-using AssetsManager;
-using ConfigurationScripts;
 using JetBrains.Annotations;
 using ServerData;
 using ServerSide;

@@ -45,5 +45,25 @@ namespace UI.Screens.SpecialOffers
 
             return false;
         }
+
+        /// <summary>
+        /// Returns the first active offer whose first bonus is an air defence, or null.
+        /// </summary>
+        public static SpecialOfferInfo GetAirDefenceOffer()
+        {
+            var offers = UserInfo.GetUserInfo().SpecialOffers.Offers;
+            return offers.FirstOrDefault(offer => IsActiveOffer(offer) && offer.StorageOffer != null &&
+                                                  offer.StorageOffer.Bonus.Count > 0 &&
+                                                  offer.StorageOffer.Bonus[0].DataIsAirDefenseBonus());
+        }
+
+        /// <summary>
+        /// Returns the first storage offer that gives the item, or null.
+        /// </summary>
+        public static Offers FindOfferByItem(Item item)
+        {
+            return Storage.GetStorage().Offers.Values.FirstOrDefault(offer =>
+                offer.Bonus.Any(bonus => bonus.DataIsItem() && bonus.DataAsItem().Id == item));
+        }
     }
 }

@@ -4,7 +4,6 @@ using Assets.Scripts.Common;
 using Common.Scheduler;
 using ServerSide.UserInfoComponents;
 using UnityEngine;
-using Yarx.Observables;
 
 namespace UI.Screens.SpecialOffers
 {

@@ -1,4 +1,3 @@
-using ServerClientCommon.CommandsStreamSubjects;
 using ServerData;
 using ServerSide.UserInfoComponents;
 using UI.Screens.PlayerProfile;

@@ -3,7 +3,6 @@ using System.Linq;
 using Assets.Scripts.Common;
 using JetBrains.Annotations;
 using ServerSide.UserInfoComponents;
-using ServerSide.UserInfoComponents.Settings;
 using UnityEngine;
 using UnityEngine.UI;
 using Yarx.Subjects;

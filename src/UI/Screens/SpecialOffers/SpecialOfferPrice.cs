@@ -1,6 +1,5 @@
 using System.Linq;
 using Assets.Scripts.Common;
-using ServerClientCommon;
 using ServerData;
 using ServerSide.UserInfoComponents;
 using Tools.MRGS;

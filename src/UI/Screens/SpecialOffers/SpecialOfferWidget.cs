@@ -1,11 +1,8 @@
 using System;
 using Assets.Scripts.Common;
 using JetBrains.Annotations;
-using ServerClientCommon;
-using ServerClientCommon.CommandsStreamSubjects;
 using ServerData;
 using ServerSide.UserInfoComponents;
-using ServerSide.UserInfoComponents.Settings;
 using UI.Screens.Mail;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
-using ServerClientCommon;
-using ServerClientCommon.CommandsStreamSubjects;
 using ServerData;
 using ServerSide.UserInfoComponents;
 using UI.Screens.Mail;

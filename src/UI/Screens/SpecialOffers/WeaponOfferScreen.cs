@@ -1,10 +1,7 @@
 using Assets.Scripts.Common;
 using JetBrains.Annotations;
-using ServerClientCommon;
-using ServerClientCommon.CommandsStreamSubjects;
 using ServerData;
 using ServerSide.UserInfoComponents;
-using UI.Screens.PlayerProfile.Item;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,5 @@
 using System.Collections;
 using Assets.Scripts.Common;
-using ServerClientCommon;
-using ServerClientCommon.CommandsStreamSubjects;
 using UnityEngine;
 using Yarx;
 using Yarx.Subjects;

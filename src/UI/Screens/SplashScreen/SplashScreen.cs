@@ -1,14 +1,11 @@
 using UI.Screens.BaseMission;
 using System.Collections;
-using Assets.Scripts.Models.Localization;
 using UnityEngine;
 using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics.CodeAnalysis;
 using Assets.Scripts.Common;
 using JetBrains.Annotations;
-using UI.Managers;
 using Yarx;
 using ServerData;
 

@@ -3,7 +3,6 @@ namespace UI.Screens.Story {
     using System.Collections.Generic;
 
     using Assets.Scripts.Common;
-    using Assets.Scripts.Common.Types;
 
     using ServerData;
 

@@ -6,7 +6,7 @@ namespace UI.Screens.Story {
     using Network;
 
     using ServerData;
-    using ServerData.Fight;
+    using static ServerData.Fight;
 
     using UnityEngine;
 

@@ -5,7 +5,6 @@ namespace UI.Screens.Story {
 
     using Assets.Scripts.Common;
 
-    using UI.Screens.BaseTutorial;
     using UI.Screens.Common;
     using UI.Screens.Dialog;
 

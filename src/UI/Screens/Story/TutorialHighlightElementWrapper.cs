@@ -8,7 +8,6 @@ namespace UI.Screens.Story
 	using global::Common.Scheduler;
 	using Assets.Scripts.ServerData;
 	using Dialog;
-	using Phrases;
 	using ServerData;
 	using ServerSide.Time;
 	using UnityEngine;

@@ -7,7 +7,6 @@ using GamePlay;
 using JetBrains.Annotations;
 using ServerSide;
 using ServerSide.Commands;
-using ServerSide.Commands.Lab;
 using ServerSide.UserInfoComponents;
 using ServerData;
 using UI.Screens.BaseMission;

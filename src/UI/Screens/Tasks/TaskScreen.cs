@@ -4,7 +4,6 @@ using Assets.Scripts.Common;
 using ServerData;
 using ServerSide;
 using ServerSide.UserInfoComponents;
-using UI.Windows;
 using UnityEngine;
 using UnityEngine.UI;
 using Yarx;

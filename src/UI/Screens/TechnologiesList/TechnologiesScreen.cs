@@ -96,6 +96,19 @@ namespace UI.Screens.TechnologiesList
             UIManager.OpenScreen(ScreenType.TechnologyInfo, context, false);
         }
 
+        /// <summary>
+        /// A technology is listed in the Available or Learned tab unless it is hidden or waits to
+        /// be received; a player without the technology has nothing to list.
+        /// </summary>
+        public static bool CanShowInList(ServerSide.UserInfo.Technology technology)
+        {
+            if (technology == null)
+                return false;
+
+            var state = technology.StorageTech.LearningState.CurrentValue;
+            return state != Technology.LearningStateE.NotVisible && state != Technology.LearningStateE.LearningComplete;
+        }
+
         private void Close()
         {
             UIManager.CloseScreen(ScreenType.Laboratory);

@@ -191,7 +191,7 @@ namespace UI.Screens.TechnologiesList
             }
             else if (_technology.LearningState.CurrentValue == ServerData.Technology.LearningStateE.Visited)
             {
-                _animator.SetInteger(ANIMATOR_KEY, (int)TechnologyInListAnimatorState.SaleProgress);
+                _animator.SetInteger(ANIMATOR_KEY, (int)TechnologyInListAnimatorState.VisitedWithDisount);
                 
                 // Progress phrase gets the current value and the target, for example 3 and 5.
                 var phrase = _storage.GetPhrase(DISCOUNT_PROGRESS_KEY).F(currentValue, targetValue);
@@ -220,8 +220,8 @@ namespace UI.Screens.TechnologiesList
             bool isTechnologyViewerWithDiscount = _technology.LearningState.CurrentValue ==
                                                   ServerData.Technology.LearningStateE.VisitedDiscount;
 
-            var actionState = isTechnologyViewerWithDiscount ? TechnologyInListAnimatorState.VisitedDiscount
-                : TechnologyInListAnimatorState.CompletedDiscount;
+            var actionState = isTechnologyViewerWithDiscount ? TechnologyInListAnimatorState.VisitedWithCompletedDiscount
+                : TechnologyInListAnimatorState.UnvisitedWithCompletedDiscount;
             _animator.SetInteger(ANIMATOR_KEY, (int)actionState);
             
             var phrase = _storage.GetPhrase(COMPLETED_DISCOUNT_KEY)

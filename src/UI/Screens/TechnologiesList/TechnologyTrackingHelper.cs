@@ -3,7 +3,6 @@ using System.Linq;
 using ServerSide;
 using ServerSide.Commands;
 using UI.Screens.Common;
-using UI.Screens.CorporationMadeWeaponsScreen;
 using UnityEngine.Assertions;
 
 namespace UI.Screens.TechnologiesList

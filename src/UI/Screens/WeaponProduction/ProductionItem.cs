@@ -1,8 +1,7 @@
 using System;
 using ServerData;
 using ServerSide;
-using ServerSide.UserInfoComponents.ProductionInfo;
-using UI.Screens.CorporationMadeWeaponsScreen;
+using static ServerSide.UserInfoComponents.ProductionInfo;
 using Yarx;
 using Yarx.Extentions;
 using Yarx.Subjects;

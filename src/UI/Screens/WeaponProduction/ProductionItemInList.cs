@@ -1,7 +1,6 @@
 using System.Linq;
 using Assets.Scripts.Common;
 using Assets.Scripts.ServerData;
-using Assets.Scripts.UI.Common;
 using Common;
 using JetBrains.Annotations;
 using ServerData;

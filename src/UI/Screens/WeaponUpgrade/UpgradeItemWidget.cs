@@ -4,7 +4,7 @@ using System.Linq;
 using Assets.Scripts.Common;
 using JetBrains.Annotations;
 using ServerData;
-using ServerData.Item;
+using static ServerData.Item;
 using ServerSide;
 using ServerSide.Commands;
 using ServerSide.UserInfoComponents;

@@ -2,7 +2,7 @@ using System;
 using Assets.Scripts.Common;
 using Assets.Scripts.ServerData;
 using ServerData;
-using ServerData.Item;
+using static ServerData.Item;
 using ServerSide;
 using ServerSide.UserInfoComponents;
 using UI.Screens.Common;

@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Yarx;
 using Yarx.Subjects;
-using ServerData.Item;
+using static ServerData.Item;
 
 namespace UI.Screens.WeaponUpgrade
 {

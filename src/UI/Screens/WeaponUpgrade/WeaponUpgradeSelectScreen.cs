@@ -3,16 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
 using BaseScene;
-using ServerClient.Requests;
 using ServerData;
 using ServerSide;
 using ServerSide.UserInfoComponents;
-using Tutorial;
 using UI.Screens.PlayerProfile.Weapons;
 using UIExtension.Controllers;
 using UnityEngine;
 using UnityEngine.Assertions;
-using Utils;
 using Yarx;
 using Object = UnityEngine.Object;
 

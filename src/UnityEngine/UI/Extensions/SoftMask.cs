@@ -16,6 +16,8 @@ namespace UnityEngine.UI.Extensions
         private Transform canvasTransform;
         private Vector2 maskOffset = Vector2.zero;
         private Vector2 maskScale = Vector2.one;
+        private Vector3[] m_WorldCorners;
+        private Vector3[] m_CanvasCorners;
 
         public SoftMask()
         {

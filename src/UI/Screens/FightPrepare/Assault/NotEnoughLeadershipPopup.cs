@@ -1,6 +1,5 @@
 using Assets.Scripts.Common;
 using ServerSide;
-using UI.Attributes;
 using UnityEngine;
 using UnityEngine.UI;
 

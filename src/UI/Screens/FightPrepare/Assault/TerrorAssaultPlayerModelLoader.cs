@@ -1,6 +1,5 @@
 using System;
 using Assets.Scripts.Common;
-using Common.Entities;
 using GamePlay;
 using ServerData;
 using ServerSide;

@@ -11,6 +11,7 @@ using Yarx;
 using ServerSide.Commands;
 using ServerSide.Responces;
 using ServerData;
+using UserInfoComponents = ServerSide.UserInfoComponents;
 
 namespace UI.Screens.FightPrepare.Assault
 {

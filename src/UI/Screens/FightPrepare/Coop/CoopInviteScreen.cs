@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Assets.Scripts.Common;
 using Assets.Scripts.ServerData;
 using Network;
-using Platform.Social;
 using ServerData;
 using ServerSide;
 using ServerSide.Commands;

@@ -4,7 +4,7 @@ using System.Linq;
 using Assets.Scripts.Common;
 using JetBrains.Annotations;
 using ServerData;
-using ServerData.Money;
+using static ServerData.Money;
 using ServerSide;
 using ServerSide.Commands;
 using Tools;

@@ -1,13 +1,14 @@
 using Assets.Scripts.Common;
 using ServerData;
 using ServerSide;
-using ServerSide.UserInfoComponents.PvpInfo;
+using static ServerSide.UserInfoComponents.PvpInfo;
 using Yarx;
 using Yarx.Subjects;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using ServerSide.UserInfoComponents;
 
 namespace UI.Screens.FightPrepare.Pvp
 {

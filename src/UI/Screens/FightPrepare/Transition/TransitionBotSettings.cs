@@ -9,7 +9,15 @@ namespace UI.Screens.FightPrepare.Transition
     {
         [HideInInspector]
         [SerializeField]
+        private Vector3 _localPosition;
+
+        [HideInInspector]
+        [SerializeField]
         private Quaternion _localRotation;
+
+        [HideInInspector]
+        [SerializeField]
+        private Vector3 _localScale;
 
         public TransitionBotSettings()
         {

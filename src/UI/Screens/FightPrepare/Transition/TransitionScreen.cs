@@ -1,10 +1,6 @@
 using Assets.Scripts.Common;
-using Platform;
-using Platform.Library.ClientUnityPlatform.Interfaces;
 using ServerData;
 using System.Collections;
-using Battle.SharedSources.BotSystem;
-using Assets.Scripts.UI._2D.Common;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;
@@ -54,9 +50,17 @@ namespace UI.Screens.FightPrepare.Transition
         }
 
         [UsedImplicitly]
-        public void OnRightButtonClick()
+        public virtual void OnRightButtonClick()
         {
             GoToSiege();
+        }
+
+        /// <summary>
+        /// Gives the camera target back when the screen is hidden.
+        /// </summary>
+        protected virtual void OnDisable()
+        {
+            CommandsStreams.Main.OnNext("FightPrepareCharacterView.eventResetCameraTarget");
         }
 
         /// <summary>

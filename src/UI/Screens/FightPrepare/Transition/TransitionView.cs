@@ -71,7 +71,7 @@ namespace UI.Screens.FightPrepare.Transition
         /// Snapshot of the camera's parent, local pose and field of view, so the camera can be put
         /// back after the assault camera animation.
         /// </summary>
-        private sealed class CameraMemento
+        public sealed class CameraMemento
         {
             private readonly Transform _parent;
             private readonly Vector3 _localPosition;

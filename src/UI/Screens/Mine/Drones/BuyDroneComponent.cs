@@ -3,6 +3,7 @@ using ServerSide;
 using UI.Screens.Common;
 using UI.Screens.Mine.Drones;
 using UnityEngine;
+using static ServerSide.AdminInfo;
 
 namespace UI.Screens.Mine.Drones
 {

@@ -1,5 +1,6 @@
 using ServerSide;
 using UnityEngine;
+using static ServerSide.AdminInfo;
 
 namespace UI.Screens.Mine.Drones
 {

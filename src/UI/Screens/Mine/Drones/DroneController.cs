@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
-using Assets.Scripts.UI.InAppPopup.Commands;
-using Assets.Scripts.UI.Popups.TechnologyPopup.Commands;
 using ServerData;
 using ServerSide;
 using ServerSide.Commands;
@@ -12,7 +10,9 @@ using ServerSide.UserInfoComponents;
 using Yarx;
 using Yarx.Subjects;
 using Debug = UnityEngine.Debug;
-using UIManager = UI.UIManager;
+using Responces = ServerSide.Responces;
+using UserInfoComponents = ServerSide.UserInfoComponents;
+using static ServerSide.AdminInfo;
 
 namespace UI.Screens.Mine.Drones
 {

@@ -6,7 +6,6 @@ using ServerSide.UserInfoComponents;
 using Common.Scheduler;
 using Yarx;
 using Yarx.Subjects;
-using Subscription = Yarx.ISubscription;
 using Object = UnityEngine.Object;
 
 namespace UI.Screens.Mine.Drones

@@ -13,7 +13,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Yarx;
 using Yarx.Subjects;
-using Subscription = Yarx.ISubscription;
 using Object = UnityEngine.Object;
 
 namespace UI.Screens.Mine.Drones

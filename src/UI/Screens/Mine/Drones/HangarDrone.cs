@@ -1,7 +1,6 @@
 using Assets.Scripts.Common;
 using ServerSide;
 using Yarx;
-using Subscription = Yarx.ISubscription;
 using Object = UnityEngine.Object;
 
 namespace UI.Screens.Mine.Drones

@@ -5,7 +5,6 @@ using ServerSide;
 using ServerSide.UserInfoComponents;
 using UI.Screens.Tasks;
 using Yarx;
-using Subscription = Yarx.ISubscription;
 using Object = UnityEngine.Object;
 
 namespace UI.Screens.Mine.Drones

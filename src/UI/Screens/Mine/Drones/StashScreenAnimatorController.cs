@@ -1,7 +1,6 @@
 using ServerData;
 using ServerSide;
 using Yarx;
-using Subscription = Yarx.ISubscription;
 using Object = UnityEngine.Object;
 
 namespace UI.Screens.Mine.Drones

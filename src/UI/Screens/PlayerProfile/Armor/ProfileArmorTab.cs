@@ -1,11 +1,9 @@
 using System.Linq;
 using Assets.Scripts.Common;
-using Assets.Scripts.Tools;
 using ServerSide;
 using ServerSide.Commands;
 using ServerSide.UserInfoComponents;
 using Tools;
-using UI.Screens.Characteristics.Helpers;
 using UI.Screens.PlayerProfile;
 using UnityEngine;
 using UnityEngine.UI;

@@ -9,6 +9,7 @@ using ServerSide.UserInfoComponents;
 using UI.Screens.Story;
 using UnityEngine;
 using UnityEngine.UI;
+using UI.Screens.Common;
 
 namespace UI.Screens.PlayerProfile.Weapons
 {

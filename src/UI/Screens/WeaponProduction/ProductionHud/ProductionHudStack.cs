@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
-using Combat.Scripts.Data;
-using Combat.Scripts.Data.DataObject;
 using ServerData;
 using ServerSide;
 using ServerSide.UserInfoComponents.ProductionInfo.Utils;

@@ -1,6 +1,5 @@
 using Assets.Scripts.Common;
 using ServerData;
-using UI.Screens.CorporationMadeWeaponsScreen;
 using UnityEngine;
 using UnityEngine.UI;
 using ProducedItem = ServerSide.UserInfoComponents.ProductionInfo.ProducedItem;

@@ -6,7 +6,6 @@ using Assets.Scripts.ServerData;
 using JetBrains.Annotations;
 using ServerSide;
 using ServerSide.Commands;
-using ServerSide.Resources;
 using ServerSide.UserInfoComponents.Store;
 using UI.Screens.Common;
 using UnityEngine;

@@ -121,5 +121,43 @@ namespace UI.Screens.FightPrepare.Coop.Shop
             // with their UserStoreItem.
             UpdateItemsLockState(_storeItemsPool.UsedItems);
         }
+
+        /// <summary>
+        /// Number of store slots the player's citadel population unlocks.
+        /// </summary>
+        public static int GetUnlockedSlotsCount()
+        {
+            var population = UserInfo.GetUserInfo().CitadelPopulation.CurrentValue;
+            var unlockedSlots = 0;
+            foreach (var populationsItem in Storage.GetStorage().CitadelSettings.Populations)
+            {
+                if (populationsItem.Population <= population && populationsItem.StoreSlots > unlockedSlots)
+                {
+                    unlockedSlots = populationsItem.StoreSlots;
+                }
+            }
+            return unlockedSlots;
+        }
+
+        /// <summary>
+        /// Slots unlock by population, not by citadel fights, so no fight index unlocks one: -1.
+        /// </summary>
+        public static int GetNextCitadelFightIndexToUnlockSlot()
+        {
+            return -1;
+        }
+
+        /// <summary>
+        /// Opens the store for a recipe whose pieces it sells, closing the top screen first when
+        /// asked.
+        /// </summary>
+        public static void OpenWithRecipe(ServerData.ItemRecipes recipe, bool closeTopScreen)
+        {
+            if (closeTopScreen)
+            {
+                UIManager.CloseScreen(UIManager.GetTopScreen());
+            }
+            UIManager.OpenScreen(ScreenType.CitadelShop, Utils.WrapToContext(recipe), true);
+        }
     }
 }

@@ -1,0 +1,63 @@
+using System;
+using System.Collections;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Common
+{
+    /// <summary>
+    /// Loads scenes one at a time and keeps the times that load statistics are measured from.
+    /// LoadingScene names the scene on its way in, null otherwise.
+    /// </summary>
+    public class ProxySceneLoader : Singleton<ProxySceneLoader>
+    {
+        private const string BASE_SCENE = "Base";
+
+        public string LoadingScene { get; private set; }
+
+        /// <summary>
+        /// Real time when the latest load began.
+        /// </summary>
+        public float StartTime { get; private set; }
+
+        public float SceneLoadedTime { get; set; }
+
+        protected override void Awake()
+        {
+            base.Awake();
+            StartTime = Time.realtimeSinceStartup;
+        }
+
+        /// <summary>
+        /// onLoaded runs on the frame after the scene has been loaded.
+        /// </summary>
+        public void LoadScene(string sceneName, Action onLoaded = null)
+        {
+            StartTime = Time.realtimeSinceStartup;
+            LoadingScene = sceneName;
+            StartCoroutine(Load(sceneName, onLoaded));
+        }
+
+        public bool IsAtScene(string sceneName)
+        {
+            return LoadingScene == null && SceneManager.GetActiveScene().name == sceneName;
+        }
+
+        public bool IsAtBase()
+        {
+            return IsAtScene(BASE_SCENE);
+        }
+
+        private IEnumerator Load(string sceneName, Action onLoaded)
+        {
+            SceneManager.LoadScene(sceneName);
+            yield return null;
+
+            LoadingScene = null;
+            if (onLoaded != null)
+            {
+                onLoaded();
+            }
+        }
+    }
+}

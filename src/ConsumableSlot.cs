@@ -1,0 +1,7 @@
+public enum ConsumableSlot
+{
+    Grenades,
+    FirstAidKits,
+    LauncherOrStasis,
+    Unknown
+}

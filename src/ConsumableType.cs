@@ -1,0 +1,10 @@
+public enum ConsumableType
+{
+    None,
+    Grenade,
+    Launcher,
+    PsiPower,
+    FirstAidKit,
+    Stasis,
+    Knife
+}

@@ -1,0 +1,14 @@
+public enum LocalGameType
+{
+    Unknown,
+    Mission,
+    Mine,
+    BaseDefence,
+    CitadelAttack,
+    Terror,
+    PvpFight,
+    OfferFight,
+    Tournament,
+    Pve,
+    Duel
+}

@@ -1,0 +1,9 @@
+namespace Network.AI
+{
+    /// <summary>
+    /// Marks objects that the game updates every tick.
+    /// </summary>
+    public interface IHasUpdate
+    {
+    }
+}

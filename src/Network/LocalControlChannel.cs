@@ -1,0 +1,56 @@
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace Network
+{
+    /// <summary>
+    /// Control channel of a server run on a developer machine: it listens on the given port and
+    /// each tool that connects sends one start request, served by a LocalClient.
+    /// </summary>
+    public class LocalControlChannel : IControlChannel
+    {
+        private TcpListener _listener;
+        private Thread _thread;
+
+        public void Start(string host, int port, Dictionary<string, object> context)
+        {
+            _listener = new TcpListener(IPAddress.Loopback, port);
+            _listener.Start();
+
+            _thread = new Thread(Listen);
+            _thread.IsBackground = true;
+            _thread.Start();
+        }
+
+        public void Update()
+        {
+        }
+
+        private void Listen()
+        {
+            try
+            {
+                while (true)
+                {
+                    var client = _listener.AcceptTcpClient();
+                    new LocalClient(client);
+                }
+            }
+            catch (SocketException)
+            {
+                // The listener was stopped.
+            }
+        }
+
+        public void Dispose()
+        {
+            if (_listener != null)
+            {
+                _listener.Stop();
+                _listener = null;
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Network
+{
+    public enum MessageType : short
+    {
+        Surrender = 1103
+    }
+}

@@ -1,0 +1,7 @@
+namespace Network
+{
+    public enum SubCommand : short
+    {
+        GameEvent = 1059
+    }
+}

@@ -1,0 +1,8 @@
+namespace Network
+{
+    public enum UdpCommandKind : short
+    {
+        LockConsumables = 1085,
+        ChosenAbility = 1090
+    }
+}

@@ -1,0 +1,5 @@
+public enum Pose
+{
+    Stand,
+    Sit
+}

@@ -1,0 +1,10 @@
+namespace ServerData
+{
+    /// <summary>
+    /// Money codes of the server's currencies.
+    /// </summary>
+    public enum ServerMoneyType
+    {
+        Gems = 2
+    }
+}

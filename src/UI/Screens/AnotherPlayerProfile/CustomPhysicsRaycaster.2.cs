@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace UI.Screens.AnotherPlayerProfile
+{
+	public partial class CustomPhysicsRaycaster
+	{
+		private Vector3[] _cameraFrustumCorners;
+	}
+}

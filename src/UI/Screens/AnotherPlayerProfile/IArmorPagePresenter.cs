@@ -1,0 +1,6 @@
+namespace UI.Screens.AnotherPlayerProfile
+{
+    public interface IArmorPagePresenter : IPagePresenter
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace UI.Screens.Bank
+{
+	public partial class TagElement
+	{
+		private Vector3 _directionToCenter;
+	}
+}

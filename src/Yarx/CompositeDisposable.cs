@@ -1,0 +1,105 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Yarx
+{
+    /// <summary>
+    /// Holds a group of disposables and disposes them together. A disposable added after Dispose
+    /// is disposed at once.
+    /// </summary>
+    public class CompositeDisposable : IDisposable, IEnumerable<IDisposable>
+    {
+        private readonly List<IDisposable> _disposables = new List<IDisposable>();
+        private bool _disposed;
+
+        public CompositeDisposable()
+        {
+        }
+
+        public CompositeDisposable(params IDisposable[] disposables)
+        {
+            foreach (var disposable in disposables)
+            {
+                Add(disposable);
+            }
+        }
+
+        public CompositeDisposable(IEnumerable<IDisposable> disposables)
+        {
+            foreach (var disposable in disposables)
+            {
+                Add(disposable);
+            }
+        }
+
+        public int Count
+        {
+            get { return _disposables.Count; }
+        }
+
+        public bool IsDisposed
+        {
+            get { return _disposed; }
+        }
+
+        public void Add(IDisposable disposable)
+        {
+            if (disposable == null)
+                return;
+
+            if (_disposed)
+            {
+                disposable.Dispose();
+                return;
+            }
+
+            _disposables.Add(disposable);
+        }
+
+        /// <summary>
+        /// Removes the disposable and disposes it; returns false when it was not in the group.
+        /// </summary>
+        public bool Remove(IDisposable disposable)
+        {
+            if (!_disposables.Remove(disposable))
+                return false;
+
+            disposable.Dispose();
+            return true;
+        }
+
+        /// <summary>
+        /// Disposes everything held so far; the group stays usable.
+        /// </summary>
+        public void Clear()
+        {
+            var disposables = _disposables.ToArray();
+            _disposables.Clear();
+
+            foreach (var disposable in disposables)
+            {
+                disposable.Dispose();
+            }
+        }
+
+        public void Dispose()
+        {
+            if (_disposed)
+                return;
+
+            _disposed = true;
+            Clear();
+        }
+
+        public IEnumerator<IDisposable> GetEnumerator()
+        {
+            return _disposables.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+    }
+}

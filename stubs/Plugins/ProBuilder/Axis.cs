@@ -1,0 +1,13 @@
+// Stand-in for ProBuilder 2's Axis: the direction a generated shape faces.
+namespace ProBuilder2.Common
+{
+    public enum Axis
+    {
+        Right,
+        Left,
+        Up,
+        Down,
+        Forward,
+        Backward
+    }
+}

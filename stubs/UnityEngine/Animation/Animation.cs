@@ -1,0 +1,272 @@
+// Stand-in for the engine's UnityEngine.Animation (legacy): its clips and their play state, advanced by the time that passes.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed class Animation : Behaviour, IEnumerable
+    {
+        private readonly List<AnimationState> _states = new List<AnimationState>();
+        private float _lastSample = -1f;
+
+        public AnimationClip clip { get; set; }
+
+        public bool playAutomatically { get; set; } = true;
+
+        public WrapMode wrapMode { get; set; }
+
+        public bool animatePhysics { get; set; }
+
+        public AnimationCullingType cullingType { get; set; }
+
+        public Bounds localBounds { get; set; }
+
+        public AnimationState this[string name]
+        {
+            get { return GetState(name); }
+        }
+
+        public int GetClipCount()
+        {
+            return _states.Count;
+        }
+
+        private AnimationState GetState(string name)
+        {
+            for (int i = 0; i < _states.Count; i++)
+            {
+                if (_states[i].name == name)
+                {
+                    return _states[i];
+                }
+            }
+            if (clip != null && clip.name == name)
+            {
+                AnimationState state = new AnimationState(clip, name);
+                _states.Add(state);
+                return state;
+            }
+            return null;
+        }
+
+        public AnimationClip GetClip(string name)
+        {
+            AnimationState state = GetState(name);
+            return state != null ? state.clip : null;
+        }
+
+        public void AddClip(AnimationClip clip, string newName)
+        {
+            RemoveClip(newName);
+            _states.Add(new AnimationState(clip, newName));
+        }
+
+        public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame)
+        {
+            AddClip(clip, newName);
+        }
+
+        public void RemoveClip(string clipName)
+        {
+            _states.RemoveAll(s => s.name == clipName);
+        }
+
+        public void RemoveClip(AnimationClip clip)
+        {
+            _states.RemoveAll(s => s.clip == clip);
+        }
+
+        // Advances the enabled states by the time passed since the last look.
+        private void Advance()
+        {
+            float now = Time.time;
+            if (_lastSample >= 0f && now > _lastSample && enabled)
+            {
+                float dt = now - _lastSample;
+                for (int i = 0; i < _states.Count; i++)
+                {
+                    AnimationState state = _states[i];
+                    if (!state.enabled)
+                    {
+                        continue;
+                    }
+                    state.time += dt * state.speed;
+                    WrapMode mode = state.wrapMode;
+                    if (state.length > 0f && state.time >= state.length && (mode == WrapMode.Once || mode == WrapMode.Default))
+                    {
+                        state.time = 0f;
+                        state.enabled = false;
+                    }
+                }
+            }
+            _lastSample = now;
+        }
+
+        public bool isPlaying
+        {
+            get
+            {
+                Advance();
+                for (int i = 0; i < _states.Count; i++)
+                {
+                    if (_states[i].enabled) return true;
+                }
+                return false;
+            }
+        }
+
+        public bool IsPlaying(string name)
+        {
+            Advance();
+            AnimationState state = GetState(name);
+            return state != null && state.enabled;
+        }
+
+        public bool Play()
+        {
+            if (clip == null)
+            {
+                return false;
+            }
+            return Play(clip.name, PlayMode.StopSameLayer);
+        }
+
+        public bool Play(PlayMode mode)
+        {
+            return Play();
+        }
+
+        public bool Play(string animation)
+        {
+            return Play(animation, PlayMode.StopSameLayer);
+        }
+
+        public bool Play(string animation, PlayMode mode)
+        {
+            Advance();
+            AnimationState target = GetState(animation);
+            if (target == null)
+            {
+                return false;
+            }
+            for (int i = 0; i < _states.Count; i++)
+            {
+                AnimationState state = _states[i];
+                if (state != target && (mode == PlayMode.StopAll || state.layer == target.layer))
+                {
+                    state.enabled = false;
+                    state.time = 0f;
+                }
+            }
+            if (!target.enabled)
+            {
+                target.time = 0f;
+            }
+            target.enabled = true;
+            target.weight = 1f;
+            return true;
+        }
+
+        public void CrossFade(string animation)
+        {
+            Play(animation);
+        }
+
+        public void CrossFade(string animation, float fadeLength)
+        {
+            Play(animation);
+        }
+
+        public void CrossFade(string animation, float fadeLength, PlayMode mode)
+        {
+            Play(animation, mode);
+        }
+
+        public void Blend(string animation)
+        {
+            Blend(animation, 1f);
+        }
+
+        public void Blend(string animation, float targetWeight)
+        {
+            AnimationState state = GetState(animation);
+            if (state != null)
+            {
+                state.enabled = true;
+                state.weight = targetWeight;
+            }
+        }
+
+        public AnimationState PlayQueued(string animation)
+        {
+            Play(animation);
+            return GetState(animation);
+        }
+
+        public AnimationState PlayQueued(string animation, QueueMode queue)
+        {
+            Play(animation);
+            return GetState(animation);
+        }
+
+        public void Stop()
+        {
+            for (int i = 0; i < _states.Count; i++)
+            {
+                _states[i].enabled = false;
+                _states[i].time = 0f;
+            }
+        }
+
+        public void Stop(string name)
+        {
+            AnimationState state = GetState(name);
+            if (state != null)
+            {
+                state.enabled = false;
+                state.time = 0f;
+            }
+        }
+
+        public void Rewind()
+        {
+            for (int i = 0; i < _states.Count; i++)
+            {
+                _states[i].time = 0f;
+            }
+        }
+
+        public void Rewind(string name)
+        {
+            AnimationState state = GetState(name);
+            if (state != null)
+            {
+                state.time = 0f;
+            }
+        }
+
+        public void Sample()
+        {
+            Advance();
+        }
+
+        internal override void OnEngineEnable()
+        {
+            base.OnEngineEnable();
+            _lastSample = Time.time;
+            if (playAutomatically && clip != null)
+            {
+                Play();
+            }
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            if (clip != null)
+            {
+                GetState(clip.name);
+            }
+            return new List<AnimationState>(_states).GetEnumerator();
+        }
+    }
+}

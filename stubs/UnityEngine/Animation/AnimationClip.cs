@@ -1,0 +1,67 @@
+// Stand-in for the engine's UnityEngine.AnimationClip: its length, settings and events.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed class AnimationClip : Motion
+    {
+        private readonly List<AnimationEvent> _events = new List<AnimationEvent>();
+
+        public AnimationClip()
+        {
+        }
+
+        public float length { get; set; }
+
+        public float frameRate { get; set; } = 60f;
+
+        public WrapMode wrapMode { get; set; }
+
+        public bool legacy { get; set; }
+
+        public bool isLooping
+        {
+            get { return wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong; }
+        }
+
+        public bool empty
+        {
+            get { return length <= 0f; }
+        }
+
+        public Bounds localBounds { get; set; }
+
+        public AnimationEvent[] events
+        {
+            get { return _events.ToArray(); }
+            set
+            {
+                _events.Clear();
+                if (value != null) _events.AddRange(value);
+                _events.Sort((a, b) => a.time.CompareTo(b.time));
+            }
+        }
+
+        public void AddEvent(AnimationEvent evt)
+        {
+            _events.Add(evt);
+            _events.Sort((a, b) => a.time.CompareTo(b.time));
+        }
+
+        public void SampleAnimation(GameObject go, float time)
+        {
+        }
+
+        public void SetCurve(string relativePath, System.Type type, string propertyName, AnimationCurve curve)
+        {
+            if (curve != null && curve.length > 0)
+            {
+                length = Mathf.Max(length, curve[curve.length - 1].time);
+            }
+        }
+
+        public void ClearCurves()
+        {
+        }
+    }
+}

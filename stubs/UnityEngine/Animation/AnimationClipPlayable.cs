@@ -1,0 +1,63 @@
+// Stand-in for the engine's UnityEngine.Animations.AnimationClipPlayable.
+using UnityEngine.Playables;
+
+namespace UnityEngine.Animations
+{
+    public struct AnimationClipPlayable : IPlayable
+    {
+        private readonly PlayableHandle _handle;
+
+        private AnimationClipPlayable(PlayableHandle handle)
+        {
+            _handle = handle;
+        }
+
+        public static AnimationClipPlayable Create(PlayableGraph graph, AnimationClip clip)
+        {
+            PlayableHandle.Node node = new PlayableHandle.Node();
+            node.Graph = graph._data;
+            node.Clip = clip;
+            return new AnimationClipPlayable(new PlayableHandle(node));
+        }
+
+        public PlayableHandle GetHandle()
+        {
+            return _handle;
+        }
+
+        public bool IsValid()
+        {
+            return _handle.IsValid();
+        }
+
+        public AnimationClip GetAnimationClip()
+        {
+            return _handle._node != null ? _handle._node.Clip : null;
+        }
+
+        public void SetTime(double value)
+        {
+            if (_handle._node != null) _handle._node.Time = value;
+        }
+
+        public double GetTime()
+        {
+            return _handle._node != null ? _handle._node.Time : 0.0;
+        }
+
+        public void SetSpeed(double value)
+        {
+            if (_handle._node != null) _handle._node.Speed = value;
+        }
+
+        public void Destroy()
+        {
+            if (_handle._node != null) _handle._node.Destroyed = true;
+        }
+
+        public static implicit operator Playable(AnimationClipPlayable playable)
+        {
+            return new Playable(playable.GetHandle());
+        }
+    }
+}

@@ -1,0 +1,83 @@
+// Stand-in for the engine's UnityEngine.AnimatorStateInfo.
+namespace UnityEngine
+{
+    public struct AnimatorStateInfo
+    {
+        private int m_FullPath;
+        private int m_Name;
+        private float m_Length;
+        private float m_NormalizedTime;
+        private float m_Speed;
+        private float m_SpeedMultiplier;
+        private int m_Tag;
+        private bool m_Loop;
+
+        internal AnimatorStateInfo(int fullPath, int name, int tag, float length, float normalizedTime, float speed, bool loop)
+        {
+            m_FullPath = fullPath;
+            m_Name = name;
+            m_Tag = tag;
+            m_Length = length;
+            m_NormalizedTime = normalizedTime;
+            m_Speed = speed;
+            m_SpeedMultiplier = 1f;
+            m_Loop = loop;
+        }
+
+        public bool IsName(string name)
+        {
+            int hash = Animator.StringToHash(name);
+            return hash == m_FullPath || hash == m_Name;
+        }
+
+        public int fullPathHash
+        {
+            get { return m_FullPath; }
+        }
+
+        public int nameHash
+        {
+            get { return m_FullPath; }
+        }
+
+        public int shortNameHash
+        {
+            get { return m_Name; }
+        }
+
+        public float normalizedTime
+        {
+            get { return m_NormalizedTime; }
+        }
+
+        public float length
+        {
+            get { return m_Length; }
+        }
+
+        public float speed
+        {
+            get { return m_Speed; }
+        }
+
+        public float speedMultiplier
+        {
+            get { return m_SpeedMultiplier; }
+        }
+
+        public int tagHash
+        {
+            get { return m_Tag; }
+        }
+
+        public bool IsTag(string tag)
+        {
+            return Animator.StringToHash(tag) == m_Tag;
+        }
+
+        public bool loop
+        {
+            get { return m_Loop; }
+        }
+    }
+}

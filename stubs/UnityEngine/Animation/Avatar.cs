@@ -1,0 +1,13 @@
+// Stand-in for the engine's UnityEngine.Avatar.
+namespace UnityEngine
+{
+    public class Avatar : Object
+    {
+        public bool isValid
+        {
+            get { return true; }
+        }
+
+        public bool isHuman { get; set; }
+    }
+}

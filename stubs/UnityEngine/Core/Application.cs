@@ -1,0 +1,112 @@
+// Stand-in for the engine's UnityEngine.Application: plain values, log callbacks and paths under a temp folder.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+    public static class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        private static LogCallback s_legacyLogCallback;
+        private static readonly List<string> s_openedUrls = new List<string>();
+
+        public static event LogCallback logMessageReceived;
+
+        public static bool isPlaying
+        {
+            get { return true; }
+        }
+
+        public static bool isEditor
+        {
+            get { return false; }
+        }
+
+        public static bool isLoadingLevel
+        {
+            get { return false; }
+        }
+
+        public static RuntimePlatform platform
+        {
+            get { return RuntimePlatform.LinuxPlayer; }
+        }
+
+        public static string version
+        {
+            get { return "1.0"; }
+        }
+
+        public static SystemLanguage systemLanguage
+        {
+            get { return SystemLanguage.English; }
+        }
+
+        public static int targetFrameRate { get; set; } = -1;
+
+        public static bool runInBackground { get; set; }
+
+        // Stand-in only: the URLs OpenURL was handed, as no browser opens.
+        public static IList<string> openedUrls
+        {
+            get { return s_openedUrls; }
+        }
+
+        public static string persistentDataPath
+        {
+            get { return Folder("persistent"); }
+        }
+
+        public static string dataPath
+        {
+            get { return Folder("Data"); }
+        }
+
+        public static string streamingAssetsPath
+        {
+            get { return Path.Combine(dataPath, "StreamingAssets"); }
+        }
+
+        private static string Folder(string name)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "Game", name);
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        public static void OpenURL(string url)
+        {
+            s_openedUrls.Add(url);
+        }
+
+        // The process goes on: the scripts hear OnApplicationQuit and the preferences are saved, like the engine's quit.
+        public static void Quit()
+        {
+            foreach (Object found in EngineLoop.FindObjects(typeof(MonoBehaviour)))
+            {
+                Messages.Call(found, "OnApplicationQuit");
+            }
+            PlayerPrefs.Save();
+        }
+
+        [Obsolete("Application.RegisterLogCallback is deprecated. Use Application.logMessageReceived instead.")]
+        public static void RegisterLogCallback(LogCallback handler)
+        {
+            s_legacyLogCallback = handler;
+        }
+
+        internal static void RaiseLog(string condition, string stackTrace, LogType type)
+        {
+            if (logMessageReceived != null)
+            {
+                logMessageReceived(condition, stackTrace, type);
+            }
+            if (s_legacyLogCallback != null)
+            {
+                s_legacyLogCallback(condition, stackTrace, type);
+            }
+        }
+    }
+}

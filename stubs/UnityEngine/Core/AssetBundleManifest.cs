@@ -1,0 +1,25 @@
+// Stand-in for the engine's UnityEngine.AssetBundleManifest: lists no bundles.
+namespace UnityEngine
+{
+    public class AssetBundleManifest : Object
+    {
+        private AssetBundleManifest()
+        {
+        }
+
+        public string[] GetAllAssetBundles()
+        {
+            return new string[0];
+        }
+
+        public string[] GetAllDependencies(string assetBundleName)
+        {
+            return new string[0];
+        }
+
+        public string[] GetDirectDependencies(string assetBundleName)
+        {
+            return new string[0];
+        }
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for the engine's UnityEngine.BatteryStatus.
+namespace UnityEngine
+{
+    public enum BatteryStatus
+    {
+        Unknown = 0,
+        Charging = 1,
+        Discharging = 2,
+        NotCharging = 3,
+        Full = 4
+    }
+}

@@ -1,0 +1,328 @@
+// Stand-in for the engine's player loop: live objects, one frame of messages and coroutines, end-of-frame destruction.
+using System;
+using System.Collections.Generic;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public static class EngineLoop
+    {
+        private class PendingInvoke
+        {
+            public MonoBehaviour Owner;
+            public string MethodName;
+            public float Time;
+            public float Rate;
+        }
+
+        private class PendingDestroy
+        {
+            public Object Target;
+            public float Time;
+        }
+
+        private static readonly List<GameObject> s_gameObjects = new List<GameObject>();
+        private static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
+        private static readonly List<PendingInvoke> s_invokes = new List<PendingInvoke>();
+        private static readonly List<PendingDestroy> s_destroys = new List<PendingDestroy>();
+        private static readonly List<Func<bool>> s_pollers = new List<Func<bool>>();
+
+        internal static List<GameObject> GameObjects
+        {
+            get { return s_gameObjects; }
+        }
+
+        // Runs one frame: Start, FixedUpdate, Update, coroutines, LateUpdate, Invoke, end of frame, destruction.
+        public static void RunFrame(float deltaTime = 1f / 60f)
+        {
+            Time.BeginFrame(deltaTime);
+            Poll();
+            CallStarts();
+            while (Time.NextFixedStep())
+            {
+                CallMessage("FixedUpdate");
+                ResumeCoroutines(Coroutine.WaitKind.FixedUpdate);
+            }
+            CallMessage("Update");
+            ResumeCoroutines(Coroutine.WaitKind.Frame);
+            CallMessage("LateUpdate");
+            RunInvokes();
+            SceneManager.CompletePendingLoads();
+            ResumeCoroutines(Coroutine.WaitKind.EndOfFrame);
+            RunDestroys();
+            s_coroutines.RemoveAll(c => c._done);
+        }
+
+        // Drops every live object (they then equal null, without messages), coroutine, Invoke, scene and Resources
+        // placeholder, and starts Time again (for test isolation).
+        public static void Reset()
+        {
+            foreach (GameObject go in s_gameObjects)
+            {
+                foreach (Component component in go._components)
+                {
+                    component._destroyed = true;
+                }
+                go._destroyed = true;
+            }
+            s_gameObjects.Clear();
+            s_coroutines.Clear();
+            s_invokes.Clear();
+            s_destroys.Clear();
+            s_pollers.Clear();
+            Time.Reset();
+            SceneManager.Reset();
+            Resources.RemovePlaceholders();
+        }
+
+        // Work outside the frame (web requests): polled each frame until it says it is over.
+        internal static void AddPoller(Func<bool> poll)
+        {
+            s_pollers.Add(poll);
+        }
+
+        private static void Poll()
+        {
+            foreach (Func<bool> poll in s_pollers.ToArray())
+            {
+                if (poll())
+                {
+                    s_pollers.Remove(poll);
+                }
+            }
+        }
+
+        internal static void Register(GameObject go)
+        {
+            s_gameObjects.Add(go);
+        }
+
+        internal static void Unregister(GameObject go)
+        {
+            s_gameObjects.Remove(go);
+        }
+
+        internal static int RootIndex(Transform transform)
+        {
+            int index = 0;
+            foreach (GameObject go in s_gameObjects)
+            {
+                if (go.transform == transform)
+                {
+                    return index;
+                }
+                if (go.transform.parent == null)
+                {
+                    index++;
+                }
+            }
+            return -1;
+        }
+
+        private static List<MonoBehaviour> LiveBehaviours()
+        {
+            List<MonoBehaviour> result = new List<MonoBehaviour>();
+            foreach (GameObject go in s_gameObjects.ToArray())
+            {
+                if (!go.activeInHierarchy)
+                {
+                    continue;
+                }
+                foreach (Component component in go._components)
+                {
+                    MonoBehaviour behaviour = component as MonoBehaviour;
+                    if (behaviour != null)
+                    {
+                        result.Add(behaviour);
+                    }
+                }
+            }
+            return result;
+        }
+
+        private static bool Runs(MonoBehaviour behaviour)
+        {
+            return !behaviour._destroyed && behaviour.isActiveAndEnabled;
+        }
+
+        private static void CallStarts()
+        {
+            foreach (MonoBehaviour behaviour in LiveBehaviours())
+            {
+                EnsureStarted(behaviour);
+            }
+        }
+
+        private static void EnsureStarted(MonoBehaviour behaviour)
+        {
+            if (!behaviour._started && Runs(behaviour))
+            {
+                behaviour._started = true;
+                Messages.Call(behaviour, "Start");
+            }
+        }
+
+        private static void CallMessage(string message)
+        {
+            foreach (MonoBehaviour behaviour in LiveBehaviours())
+            {
+                if (!Runs(behaviour))
+                {
+                    continue;
+                }
+                EnsureStarted(behaviour);
+                if (Runs(behaviour))
+                {
+                    Messages.Call(behaviour, message);
+                }
+            }
+        }
+
+        internal static void AddCoroutine(Coroutine coroutine)
+        {
+            s_coroutines.Add(coroutine);
+        }
+
+        internal static void StopCoroutines(MonoBehaviour owner, Predicate<Coroutine> match)
+        {
+            foreach (Coroutine coroutine in s_coroutines)
+            {
+                if (coroutine._owner == owner && !coroutine._done && match(coroutine))
+                {
+                    coroutine.Stop();
+                }
+            }
+        }
+
+        private static void ResumeCoroutines(Coroutine.WaitKind phase)
+        {
+            foreach (Coroutine coroutine in s_coroutines.ToArray())
+            {
+                if (coroutine.Ready(phase))
+                {
+                    coroutine.Step();
+                }
+            }
+        }
+
+        internal static void AddInvoke(MonoBehaviour owner, string methodName, float time, float rate)
+        {
+            s_invokes.Add(new PendingInvoke { Owner = owner, MethodName = methodName, Time = Time.time + time, Rate = rate });
+        }
+
+        internal static void CancelInvokes(MonoBehaviour owner, string methodName)
+        {
+            s_invokes.RemoveAll(i => i.Owner == owner && (methodName == null || i.MethodName == methodName));
+        }
+
+        private static void RunInvokes()
+        {
+            foreach (PendingInvoke invoke in s_invokes.ToArray())
+            {
+                if (invoke.Time > Time.time || !s_invokes.Contains(invoke))
+                {
+                    continue;
+                }
+                if (invoke.Owner == null)
+                {
+                    s_invokes.Remove(invoke);
+                    continue;
+                }
+                if (invoke.Rate > 0f)
+                {
+                    invoke.Time += invoke.Rate;
+                }
+                else
+                {
+                    s_invokes.Remove(invoke);
+                }
+                Messages.Call(invoke.Owner, invoke.MethodName);
+            }
+        }
+
+        internal static void QueueDestroy(Object target, float delay)
+        {
+            if (delay <= 0f)
+            {
+                if (target._destroyQueued)
+                {
+                    return;
+                }
+                target._destroyQueued = true;
+            }
+            s_destroys.Add(new PendingDestroy { Target = target, Time = Time.time + delay });
+        }
+
+        private static void RunDestroys()
+        {
+            foreach (PendingDestroy pending in s_destroys.ToArray())
+            {
+                if (pending.Time <= Time.time)
+                {
+                    s_destroys.Remove(pending);
+                    if (!pending.Target._destroyed)
+                    {
+                        pending.Target.DestroyNow();
+                    }
+                }
+            }
+        }
+
+        // Live objects of a type: GameObjects, and components of active GameObjects.
+        internal static IEnumerable<Object> FindObjects(Type type)
+        {
+            bool wantsGameObject = type.IsAssignableFrom(typeof(GameObject));
+            foreach (GameObject go in s_gameObjects.ToArray())
+            {
+                if (!go.activeInHierarchy)
+                {
+                    continue;
+                }
+                if (wantsGameObject)
+                {
+                    yield return go;
+                }
+                foreach (Component component in go._components.ToArray())
+                {
+                    if (type.IsInstanceOfType(component))
+                    {
+                        yield return component;
+                    }
+                }
+            }
+        }
+
+        internal static GameObject FindGameObject(string name)
+        {
+            if (name.IndexOf('/') < 0)
+            {
+                foreach (GameObject go in s_gameObjects)
+                {
+                    if (go.name == name && go.activeInHierarchy)
+                    {
+                        return go;
+                    }
+                }
+                return null;
+            }
+            bool fromRoot = name[0] == '/';
+            string path = name.TrimStart('/');
+            int slash = path.IndexOf('/');
+            string first = slash < 0 ? path : path.Substring(0, slash);
+            string rest = slash < 0 ? string.Empty : path.Substring(slash + 1);
+            foreach (GameObject go in s_gameObjects)
+            {
+                if (go.name != first || (fromRoot && go.transform.parent != null))
+                {
+                    continue;
+                }
+                Transform found = rest.Length == 0 ? go.transform : go.transform.Find(rest);
+                if (found != null && found.gameObject.activeInHierarchy)
+                {
+                    return found.gameObject;
+                }
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for the engine's UnityEngine.TouchPhase.
+namespace UnityEngine
+{
+    public enum TouchPhase
+    {
+        Began = 0,
+        Moved = 1,
+        Stationary = 2,
+        Ended = 3,
+        Canceled = 4
+    }
+}

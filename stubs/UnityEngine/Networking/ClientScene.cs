@@ -1,0 +1,186 @@
+// Stand-in for the engine's UnityEngine.Networking.ClientScene (UNet): the client's ready state and the objects the server spawned on it.
+using System.Collections.Generic;
+using UnityEngine.Networking.NetworkSystem;
+
+namespace UnityEngine.Networking
+{
+    public class ClientScene
+    {
+        private static bool s_IsReady;
+        private static NetworkConnection s_ReadyConnection;
+        private static NetworkScene s_NetworkScene = new NetworkScene();
+
+        public static bool ready
+        {
+            get { return s_IsReady; }
+        }
+
+        public static NetworkConnection readyConnection
+        {
+            get { return s_ReadyConnection; }
+        }
+
+        public static Dictionary<NetworkInstanceId, NetworkIdentity> objects
+        {
+            get { return s_NetworkScene.localObjects; }
+        }
+
+        public static Dictionary<NetworkHash128, GameObject> prefabs
+        {
+            get { return NetworkScene.guidToPrefab; }
+        }
+
+        public static bool Ready(NetworkConnection conn)
+        {
+            if (s_IsReady)
+            {
+                if (LogFilter.logError)
+                {
+                    Debug.LogError("A connection has already been set as ready. There can only be one.");
+                }
+                return false;
+            }
+            if (conn == null)
+            {
+                if (LogFilter.logError)
+                {
+                    Debug.LogError("Ready() called with invalid connection object: conn=null");
+                }
+                return false;
+            }
+            conn.Send(MsgType.Ready, new ReadyMessage());
+            s_IsReady = true;
+            s_ReadyConnection = conn;
+            s_ReadyConnection.isReady = true;
+            return true;
+        }
+
+        public static void RegisterPrefab(GameObject prefab)
+        {
+            NetworkIdentity uv = prefab.GetComponent<NetworkIdentity>();
+            if (uv != null)
+            {
+                NetworkScene.guidToPrefab[uv.assetId] = prefab;
+            }
+        }
+
+        public static void RegisterSpawnHandler(NetworkHash128 assetId, SpawnDelegate spawnHandler, UnSpawnDelegate unspawnHandler)
+        {
+            NetworkScene.RegisterSpawnHandler(assetId, spawnHandler, unspawnHandler);
+        }
+
+        public static void UnregisterSpawnHandler(NetworkHash128 assetId)
+        {
+            NetworkScene.UnregisterSpawnHandler(assetId);
+        }
+
+        public static void ClearSpawners()
+        {
+            NetworkScene.guidToPrefab.Clear();
+            NetworkScene.spawnHandlers.Clear();
+            NetworkScene.unspawnHandlers.Clear();
+        }
+
+        public static GameObject FindLocalObject(NetworkInstanceId netId)
+        {
+            return s_NetworkScene.FindLocalObject(netId);
+        }
+
+        public static void DestroyAllClientObjects()
+        {
+            foreach (NetworkIdentity uv in new List<NetworkIdentity>(s_NetworkScene.localObjects.Values))
+            {
+                if (uv == null || uv.gameObject == null)
+                {
+                    continue;
+                }
+                if (!NetworkScene.InvokeUnSpawnHandler(uv.assetId, uv.gameObject))
+                {
+                    Object.Destroy(uv.gameObject);
+                }
+            }
+            s_NetworkScene.ClearLocalObjects();
+        }
+
+        internal static void HandleClientDisconnect(NetworkConnection conn)
+        {
+            if (s_ReadyConnection == conn && s_IsReady)
+            {
+                s_IsReady = false;
+                s_ReadyConnection = null;
+            }
+        }
+
+        internal static void RegisterSystemHandlers(NetworkClient client)
+        {
+            client.RegisterHandlerSafe(MsgType.ObjectSpawn, OnObjectSpawn);
+            client.RegisterHandlerSafe(MsgType.ObjectDestroy, OnObjectDestroy);
+            client.RegisterHandlerSafe(MsgType.ObjectHide, OnObjectDestroy);
+        }
+
+        private static void OnObjectSpawn(NetworkMessage netMsg)
+        {
+            ObjectSpawnMessage msg = netMsg.ReadMessage<ObjectSpawnMessage>();
+            NetworkIdentity localObject;
+            if (s_NetworkScene.GetNetworkIdentity(msg.netId, out localObject))
+            {
+                localObject.OnUpdateVars(new NetworkReader(msg.payload), true);
+                return;
+            }
+            GameObject obj = null;
+            SpawnDelegate handler;
+            GameObject prefab;
+            if (NetworkScene.spawnHandlers.TryGetValue(msg.assetId, out handler) && handler != null)
+            {
+                obj = handler(msg.position, msg.assetId);
+            }
+            else if (NetworkScene.guidToPrefab.TryGetValue(msg.assetId, out prefab) && prefab != null)
+            {
+                obj = Object.Instantiate(prefab, msg.position, msg.rotation);
+            }
+            if (obj == null)
+            {
+                if (LogFilter.logError)
+                {
+                    Debug.LogError("Failed to spawn server object, did you forget to add it to the NetworkManager? assetId=" + msg.assetId + " netId=" + msg.netId);
+                }
+                return;
+            }
+            NetworkIdentity uv = obj.GetComponent<NetworkIdentity>();
+            if (uv == null)
+            {
+                if (LogFilter.logError)
+                {
+                    Debug.LogError("Client object spawned for " + msg.assetId + " does not have a NetworkIdentity");
+                }
+                return;
+            }
+            uv.SetDynamicAssetId(msg.assetId);
+            uv.SetNetworkInstanceId(msg.netId);
+            uv.SetConnectionToServer(netMsg.conn);
+            s_NetworkScene.SetLocalObject(msg.netId, obj);
+            if (msg.payload != null && msg.payload.Length > 0)
+            {
+                uv.OnUpdateVars(new NetworkReader(msg.payload), true);
+            }
+            uv.OnStartClient();
+        }
+
+        private static void OnObjectDestroy(NetworkMessage netMsg)
+        {
+            ObjectDestroyMessage msg = netMsg.ReadMessage<ObjectDestroyMessage>();
+            NetworkIdentity uv;
+            if (!s_NetworkScene.GetNetworkIdentity(msg.netId, out uv))
+            {
+                return;
+            }
+            uv.OnNetworkDestroy();
+            if (!NetworkScene.InvokeUnSpawnHandler(uv.assetId, uv.gameObject))
+            {
+                Object.Destroy(uv.gameObject);
+            }
+            uv.ResetState();
+            s_NetworkScene.RemoveLocalObject(msg.netId);
+        }
+    }
+}

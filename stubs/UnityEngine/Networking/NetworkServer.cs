@@ -1,0 +1,402 @@
+// Stand-in for the engine's UnityEngine.Networking.NetworkServer (UNet): listens on a port (TCP, and in memory for clients of the same process), dispatches client messages and spawns objects to observers.
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Net;
+using System.Net.Sockets;
+
+namespace UnityEngine.Networking
+{
+    public sealed class NetworkServer
+    {
+        private static bool s_Active;
+        private static int s_ListenPort = -1;
+        private static TcpListener s_Listener;
+        private static ConnectionConfig s_Config;
+        private static int s_MaxConnections = 16;
+        private static int s_NextConnectionId;
+        private static uint s_NextNetworkId = 1;
+        private static readonly NetworkMessageHandlers s_MessageHandlers = new NetworkMessageHandlers();
+        private static readonly List<NetworkConnection> s_Connections = new List<NetworkConnection>();
+        private static readonly ReadOnlyCollection<NetworkConnection> s_ConnectionsReadOnly = new ReadOnlyCollection<NetworkConnection>(s_Connections);
+        private static readonly List<NetworkConnection> s_PendingLocal = new List<NetworkConnection>();
+        private static readonly Dictionary<NetworkInstanceId, NetworkIdentity> s_Objects = new Dictionary<NetworkInstanceId, NetworkIdentity>();
+
+        private NetworkServer()
+        {
+        }
+
+        public static bool active
+        {
+            get { return s_Active; }
+        }
+
+        public static int listenPort
+        {
+            get { return s_ListenPort; }
+        }
+
+        public static ReadOnlyCollection<NetworkConnection> connections
+        {
+            get { return s_ConnectionsReadOnly; }
+        }
+
+        public static Dictionary<NetworkInstanceId, NetworkIdentity> objects
+        {
+            get { return s_Objects; }
+        }
+
+        public static bool Configure(ConnectionConfig config, int maxConnections)
+        {
+            s_Config = config;
+            s_MaxConnections = maxConnections;
+            return true;
+        }
+
+        public static bool Listen(int serverPort)
+        {
+            return Listen(null, serverPort);
+        }
+
+        public static bool Listen(string ipAddress, int serverPort)
+        {
+            if (s_Listener != null)
+            {
+                s_Listener.Stop();
+                s_Listener = null;
+            }
+            s_ListenPort = serverPort;
+            s_Active = true;
+            RegisterSystemHandlers();
+            IPAddress address;
+            if (string.IsNullOrEmpty(ipAddress) || !IPAddress.TryParse(ipAddress, out address))
+            {
+                address = IPAddress.Any;
+            }
+            try
+            {
+                s_Listener = new TcpListener(address, serverPort);
+                s_Listener.Start();
+            }
+            catch (SocketException e)
+            {
+                s_Listener = null;
+                if (LogFilter.logWarn)
+                {
+                    Debug.LogWarning("NetworkServer: no TCP socket on port " + serverPort + " (" + e.SocketErrorCode + "); only clients of this process can connect.");
+                }
+            }
+            NetworkTransport.EnsurePump();
+            if (LogFilter.logDebug)
+            {
+                Debug.Log("Server listen port:" + serverPort);
+            }
+            return true;
+        }
+
+        private static void RegisterSystemHandlers()
+        {
+            s_MessageHandlers.RegisterHandlerSafe(MsgType.Ready, OnClientReadyMessage);
+        }
+
+        public static void Shutdown()
+        {
+            foreach (NetworkConnection conn in new List<NetworkConnection>(s_Connections))
+            {
+                conn.Disconnect();
+                conn.Dispose();
+            }
+            s_Connections.Clear();
+            foreach (NetworkConnection conn in s_PendingLocal)
+            {
+                conn.Disconnect();
+            }
+            s_PendingLocal.Clear();
+            if (s_Listener != null)
+            {
+                s_Listener.Stop();
+                s_Listener = null;
+            }
+            foreach (NetworkIdentity uv in new List<NetworkIdentity>(s_Objects.Values))
+            {
+                if (uv != null)
+                {
+                    uv.ResetState();
+                }
+            }
+            s_Objects.Clear();
+            s_MessageHandlers.ClearMessageHandlers();
+            s_ListenPort = -1;
+            s_Active = false;
+        }
+
+        // A client of this process connects in memory: the server side shows up at the next update.
+        internal static NetworkConnection ConnectLocal(NetworkConnection clientConnection)
+        {
+            NetworkConnection serverConnection = new NetworkConnection();
+            serverConnection.Initialize("localClient", 0, ++s_NextConnectionId, s_Config);
+            serverConnection.SetHandlers(s_MessageHandlers);
+            LoopbackLink.Pair(clientConnection, serverConnection);
+            s_PendingLocal.Add(serverConnection);
+            return serverConnection;
+        }
+
+        internal static bool IsListeningLocally(string host, int port)
+        {
+            if (!s_Active || port != s_ListenPort)
+            {
+                return false;
+            }
+            if (host == "localhost" || host == "0.0.0.0")
+            {
+                return true;
+            }
+            IPAddress address;
+            return IPAddress.TryParse(host, out address) && (IPAddress.IsLoopback(address) || address.Equals(IPAddress.Any));
+        }
+
+        // Engine side, once a frame: accepts, reads and dispatches, drops closed connections, flushes.
+        internal static void Update()
+        {
+            if (!s_Active)
+            {
+                return;
+            }
+            AcceptConnections();
+            foreach (NetworkConnection conn in new List<NetworkConnection>(s_Connections))
+            {
+                if (conn.Link == null)
+                {
+                    continue;
+                }
+                conn.HandleIncoming();
+                if (conn.Link.IsClosed || !conn.isConnected)
+                {
+                    conn.lastError = conn.Link.IsClosed ? conn.Link.CloseError : NetworkError.Ok;
+                    s_Connections.Remove(conn);
+                    conn.InvokeHandlerNoData(MsgType.Disconnect);
+                    conn.RemoveObservers();
+                    conn.hostId = -1;
+                    conn.isReady = false;
+                    continue;
+                }
+                conn.FlushChannels();
+            }
+        }
+
+        private static void AcceptConnections()
+        {
+            List<NetworkConnection> accepted = new List<NetworkConnection>(s_PendingLocal);
+            s_PendingLocal.Clear();
+            while (s_Listener != null && s_Listener.Pending())
+            {
+                SocketLink link = new SocketLink(s_Listener.AcceptSocket());
+                NetworkConnection conn = new NetworkConnection();
+                conn.Initialize(link.RemoteAddress, 0, ++s_NextConnectionId, s_Config);
+                conn.SetHandlers(s_MessageHandlers);
+                conn.Link = link;
+                accepted.Add(conn);
+            }
+            foreach (NetworkConnection conn in accepted)
+            {
+                if (conn.Link.IsClosed)
+                {
+                    continue;
+                }
+                if (s_Connections.Count >= s_MaxConnections)
+                {
+                    conn.Disconnect();
+                    continue;
+                }
+                s_Connections.Add(conn);
+                conn.InvokeHandlerNoData(MsgType.Connect);
+            }
+        }
+
+        public static void RegisterHandler(short msgType, NetworkMessageDelegate handler)
+        {
+            s_MessageHandlers.RegisterHandler(msgType, handler);
+        }
+
+        public static void UnregisterHandler(short msgType)
+        {
+            s_MessageHandlers.UnregisterHandler(msgType);
+        }
+
+        public static void ClearHandlers()
+        {
+            s_MessageHandlers.ClearMessageHandlers();
+        }
+
+        internal static void RegisterHandlerSafe(short msgType, NetworkMessageDelegate handler)
+        {
+            s_MessageHandlers.RegisterHandlerSafe(msgType, handler);
+        }
+
+        public static bool SendToAll(short msgType, MessageBase msg)
+        {
+            bool result = true;
+            foreach (NetworkConnection conn in s_Connections)
+            {
+                result &= conn.Send(msgType, msg);
+            }
+            return result;
+        }
+
+        public static bool SendToReady(GameObject contextObj, short msgType, MessageBase msg)
+        {
+            bool result = true;
+            foreach (NetworkConnection conn in s_Connections)
+            {
+                if (conn.isReady)
+                {
+                    result &= conn.Send(msgType, msg);
+                }
+            }
+            return result;
+        }
+
+        public static void SendToClient(int connectionId, short msgType, MessageBase msg)
+        {
+            foreach (NetworkConnection conn in s_Connections)
+            {
+                if (conn.connectionId == connectionId)
+                {
+                    conn.Send(msgType, msg);
+                    return;
+                }
+            }
+            if (LogFilter.logError)
+            {
+                Debug.LogError("Failed to send message to connection ID '" + connectionId + ", not found in connection list");
+            }
+        }
+
+        public static void SetClientReady(NetworkConnection conn)
+        {
+            if (conn.isReady)
+            {
+                return;
+            }
+            conn.isReady = true;
+            foreach (NetworkIdentity uv in new List<NetworkIdentity>(s_Objects.Values))
+            {
+                if (uv != null && uv.gameObject.activeSelf && uv.OnCheckObserver(conn))
+                {
+                    uv.AddObserver(conn);
+                }
+            }
+        }
+
+        public static void SetClientNotReady(NetworkConnection conn)
+        {
+            if (!conn.isReady)
+            {
+                return;
+            }
+            conn.isReady = false;
+            conn.RemoveObservers();
+        }
+
+        public static void DestroyPlayersForConnection(NetworkConnection conn)
+        {
+        }
+
+        private static void OnClientReadyMessage(NetworkMessage netMsg)
+        {
+            SetClientReady(netMsg.conn);
+        }
+
+        public static void Spawn(GameObject obj)
+        {
+            NetworkIdentity uv = obj == null ? null : obj.GetComponent<NetworkIdentity>();
+            if (uv == null)
+            {
+                if (LogFilter.logError)
+                {
+                    Debug.LogError("SpawnObject " + obj + " has no NetworkIdentity. Please add a NetworkIdentity to " + obj);
+                }
+                return;
+            }
+            Spawn(obj, uv.assetId);
+        }
+
+        public static void Spawn(GameObject obj, NetworkHash128 assetId)
+        {
+            if (!s_Active)
+            {
+                if (LogFilter.logError)
+                {
+                    Debug.LogError("SpawnObject for " + obj + ", NetworkServer is not active. Cannot spawn objects without an active server.");
+                }
+                return;
+            }
+            NetworkIdentity uv = obj == null ? null : obj.GetComponent<NetworkIdentity>();
+            if (uv == null)
+            {
+                return;
+            }
+            uv.SetDynamicAssetId(assetId);
+            if (uv.netId.IsEmpty())
+            {
+                uv.SetNetworkInstanceId(new NetworkInstanceId(s_NextNetworkId++));
+            }
+            s_Objects[uv.netId] = uv;
+            uv.OnStartServer();
+            uv.RebuildObservers(true);
+        }
+
+        public static void UnSpawn(GameObject obj)
+        {
+            UnSpawnObject(obj, false);
+        }
+
+        public static void Destroy(GameObject obj)
+        {
+            UnSpawnObject(obj, true);
+        }
+
+        private static void UnSpawnObject(GameObject obj, bool destroy)
+        {
+            NetworkIdentity uv = obj == null ? null : obj.GetComponent<NetworkIdentity>();
+            if (uv == null)
+            {
+                return;
+            }
+            s_Objects.Remove(uv.netId);
+            ObjectDestroyMessage msg = new ObjectDestroyMessage();
+            msg.netId = uv.netId;
+            foreach (NetworkConnection conn in new List<NetworkConnection>(uv.observers))
+            {
+                conn.Send(MsgType.ObjectDestroy, msg);
+            }
+            uv.ClearObservers();
+            uv.OnNetworkDestroy();
+            if (destroy)
+            {
+                Object.Destroy(obj);
+            }
+            uv.ResetState();
+        }
+
+        // Sends the spawn of an object to one observer: its id, asset id, position and OnSerialize state.
+        internal static void SendSpawnMessage(NetworkIdentity uv, NetworkConnection conn)
+        {
+            ObjectSpawnMessage msg = new ObjectSpawnMessage();
+            msg.netId = uv.netId;
+            msg.assetId = uv.assetId;
+            msg.position = uv.transform.position;
+            msg.rotation = uv.transform.rotation;
+            NetworkWriter writer = new NetworkWriter();
+            uv.UNetSerializeAllVars(writer);
+            msg.payload = writer.ToArray();
+            conn.Send(MsgType.ObjectSpawn, msg);
+        }
+
+        internal static void HideForConnection(NetworkIdentity uv, NetworkConnection conn)
+        {
+            ObjectDestroyMessage msg = new ObjectDestroyMessage();
+            msg.netId = uv.netId;
+            conn.Send(MsgType.ObjectHide, msg);
+        }
+    }
+}

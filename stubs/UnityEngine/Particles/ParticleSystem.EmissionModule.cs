@@ -1,0 +1,34 @@
+// Stand-in for the engine's UnityEngine.ParticleSystem.EmissionModule: reads and writes the settings of its system.
+namespace UnityEngine
+{
+    public sealed partial class ParticleSystem
+    {
+        public struct EmissionModule
+        {
+            private readonly ParticleSystem m_ParticleSystem;
+
+            internal EmissionModule(ParticleSystem particleSystem)
+            {
+                m_ParticleSystem = particleSystem;
+            }
+
+            public bool enabled
+            {
+                get { return m_ParticleSystem._emissionEnabled; }
+                set { m_ParticleSystem._emissionEnabled = value; }
+            }
+
+            public MinMaxCurve rateOverTime
+            {
+                get { return m_ParticleSystem._rateOverTime; }
+                set { m_ParticleSystem._rateOverTime = value; }
+            }
+
+            public MinMaxCurve rateOverDistance
+            {
+                get { return m_ParticleSystem._rateOverDistance; }
+                set { m_ParticleSystem._rateOverDistance = value; }
+            }
+        }
+    }
+}

@@ -1,0 +1,55 @@
+// Stand-in for the engine's UnityEngine.ParticleSystem.Particle.
+namespace UnityEngine
+{
+    public sealed partial class ParticleSystem
+    {
+        public struct Particle
+        {
+            public Vector3 position { get; set; }
+
+            public Vector3 velocity { get; set; }
+
+            public Vector3 animatedVelocity
+            {
+                get { return Vector3.zero; }
+            }
+
+            public Vector3 totalVelocity
+            {
+                get { return velocity; }
+            }
+
+            public float remainingLifetime { get; set; }
+
+            public float startLifetime { get; set; }
+
+            public Color32 startColor { get; set; }
+
+            public uint randomSeed { get; set; }
+
+            public Vector3 axisOfRotation { get; set; }
+
+            public float startSize { get; set; }
+
+            public Vector3 startSize3D { get; set; }
+
+            public float rotation { get; set; }
+
+            public Vector3 rotation3D { get; set; }
+
+            public float angularVelocity { get; set; }
+
+            public Vector3 angularVelocity3D { get; set; }
+
+            public float GetCurrentSize(ParticleSystem system)
+            {
+                return startSize;
+            }
+
+            public Color32 GetCurrentColor(ParticleSystem system)
+            {
+                return startColor;
+            }
+        }
+    }
+}

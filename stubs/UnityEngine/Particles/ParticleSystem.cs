@@ -1,0 +1,367 @@
+// Stand-in for the engine's UnityEngine.ParticleSystem: holds its settings and play state against its duration; simulates nothing.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed partial class ParticleSystem : Component
+    {
+        private readonly List<Particle> _particles = new List<Particle>();
+        private bool _playing;
+        private bool _paused;
+        private bool _emitting;
+        private float _startTime;
+        private float _pausedTime;
+        private float _simulatedTime;
+        private bool _simulated;
+
+        internal float _duration = 5f;
+        internal bool _loop = true;
+        internal bool _playOnAwake = true;
+        internal bool _prewarm;
+        internal MinMaxCurve _startDelay = new MinMaxCurve(0f);
+        internal MinMaxCurve _startLifetime = new MinMaxCurve(5f);
+        internal MinMaxCurve _startSpeed = new MinMaxCurve(5f);
+        internal bool _startSize3D;
+        internal MinMaxCurve _startSize = new MinMaxCurve(1f);
+        internal MinMaxCurve _startSizeY = new MinMaxCurve(1f);
+        internal MinMaxCurve _startSizeZ = new MinMaxCurve(1f);
+        internal MinMaxCurve _startRotation = new MinMaxCurve(0f);
+        internal MinMaxGradient _startColor = new MinMaxGradient(Color.white);
+        internal MinMaxCurve _gravityModifier = new MinMaxCurve(0f);
+        internal float _simulationSpeed = 1f;
+        internal ParticleSystemSimulationSpace _simulationSpace;
+        internal int _maxParticles = 1000;
+        internal bool _emissionEnabled = true;
+        internal MinMaxCurve _rateOverTime = new MinMaxCurve(10f);
+        internal MinMaxCurve _rateOverDistance = new MinMaxCurve(0f);
+        internal bool _shapeEnabled = true;
+        internal float _shapeAngle = 25f;
+        internal float _shapeRadius = 1f;
+        internal float _shapeArc = 360f;
+        internal Vector3 _shapeScale = Vector3.one;
+        internal Vector3 _shapePosition;
+        internal Vector3 _shapeRotation;
+
+        public bool isPlaying
+        {
+            get { return _playing && !_paused && (_loop || Elapsed < _duration + _startLifetime.constantMax + _startDelay.constantMax); }
+        }
+
+        public bool isEmitting
+        {
+            get { return isPlaying && _emitting && (_loop || Elapsed < _duration); }
+        }
+
+        public bool isStopped
+        {
+            get { return !isPlaying && !_paused; }
+        }
+
+        public bool isPaused
+        {
+            get { return _paused; }
+        }
+
+        public int particleCount
+        {
+            get { return _particles.Count; }
+        }
+
+        private float Elapsed
+        {
+            get
+            {
+                if (_simulated)
+                {
+                    return _simulatedTime;
+                }
+                float now = _paused ? _pausedTime : Time.time;
+                return (now - _startTime) * _simulationSpeed;
+            }
+        }
+
+        public float time
+        {
+            get { return _playing || _paused ? (_loop && _duration > 0f ? Elapsed % _duration : Mathf.Min(Elapsed, _duration)) : 0f; }
+            set
+            {
+                _startTime = Time.time - value / (_simulationSpeed > 0f ? _simulationSpeed : 1f);
+                _simulatedTime = value;
+            }
+        }
+
+        public uint randomSeed { get; set; }
+
+        public bool useAutoRandomSeed { get; set; } = true;
+
+        public int maxParticles
+        {
+            get { return _maxParticles; }
+            set { _maxParticles = value; }
+        }
+
+        public float duration
+        {
+            get { return _duration; }
+        }
+
+        public bool loop
+        {
+            get { return _loop; }
+            set { _loop = value; }
+        }
+
+        public bool playOnAwake
+        {
+            get { return _playOnAwake; }
+            set { _playOnAwake = value; }
+        }
+
+        public float startDelay
+        {
+            get { return _startDelay.constant; }
+            set { _startDelay = new MinMaxCurve(value); }
+        }
+
+        public float startLifetime
+        {
+            get { return _startLifetime.constant; }
+            set { _startLifetime = new MinMaxCurve(value); }
+        }
+
+        public float startSpeed
+        {
+            get { return _startSpeed.constant; }
+            set { _startSpeed = new MinMaxCurve(value); }
+        }
+
+        public float startSize
+        {
+            get { return _startSize.constant; }
+            set { _startSize = new MinMaxCurve(value); }
+        }
+
+        public Color startColor
+        {
+            get { return _startColor.color; }
+            set { _startColor = new MinMaxGradient(value); }
+        }
+
+        public float startRotation
+        {
+            get { return _startRotation.constant; }
+            set { _startRotation = new MinMaxCurve(value); }
+        }
+
+        public float playbackSpeed
+        {
+            get { return _simulationSpeed; }
+            set { _simulationSpeed = value; }
+        }
+
+        public float emissionRate
+        {
+            get { return _rateOverTime.constant; }
+            set { _rateOverTime = new MinMaxCurve(value); }
+        }
+
+        public bool enableEmission
+        {
+            get { return _emissionEnabled; }
+            set { _emissionEnabled = value; }
+        }
+
+        public MainModule main
+        {
+            get { return new MainModule(this); }
+        }
+
+        public EmissionModule emission
+        {
+            get { return new EmissionModule(this); }
+        }
+
+        public ShapeModule shape
+        {
+            get { return new ShapeModule(this); }
+        }
+
+        private IEnumerable<ParticleSystem> Systems(bool withChildren)
+        {
+            if (!withChildren)
+            {
+                return new[] { this };
+            }
+            return GetComponentsInChildren<ParticleSystem>(true);
+        }
+
+        public void Play()
+        {
+            Play(true);
+        }
+
+        public void Play(bool withChildren)
+        {
+            foreach (ParticleSystem ps in Systems(withChildren))
+            {
+                ps.PlaySelf();
+            }
+        }
+
+        private void PlaySelf()
+        {
+            if (_paused)
+            {
+                _startTime += Time.time - _pausedTime;
+                _paused = false;
+            }
+            else if (!isPlaying)
+            {
+                _startTime = Time.time;
+            }
+            _simulated = false;
+            _playing = true;
+            _emitting = true;
+        }
+
+        public void Stop()
+        {
+            Stop(true, ParticleSystemStopBehavior.StopEmitting);
+        }
+
+        public void Stop(bool withChildren)
+        {
+            Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
+        }
+
+        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
+        {
+            foreach (ParticleSystem ps in Systems(withChildren))
+            {
+                ps._emitting = false;
+                ps._paused = false;
+                ps._playing = false;
+                if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear)
+                {
+                    ps._particles.Clear();
+                }
+            }
+        }
+
+        public void Pause()
+        {
+            Pause(true);
+        }
+
+        public void Pause(bool withChildren)
+        {
+            foreach (ParticleSystem ps in Systems(withChildren))
+            {
+                if (ps._playing && !ps._paused)
+                {
+                    ps._pausedTime = Time.time;
+                    ps._paused = true;
+                }
+            }
+        }
+
+        public void Clear()
+        {
+            Clear(true);
+        }
+
+        public void Clear(bool withChildren)
+        {
+            foreach (ParticleSystem ps in Systems(withChildren))
+            {
+                ps._particles.Clear();
+            }
+        }
+
+        public bool IsAlive()
+        {
+            return IsAlive(true);
+        }
+
+        public bool IsAlive(bool withChildren)
+        {
+            foreach (ParticleSystem ps in Systems(withChildren))
+            {
+                if (ps.isPlaying || ps._particles.Count > 0)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        public void Simulate(float t)
+        {
+            Simulate(t, true, true, true);
+        }
+
+        public void Simulate(float t, bool withChildren)
+        {
+            Simulate(t, withChildren, true, true);
+        }
+
+        public void Simulate(float t, bool withChildren, bool restart)
+        {
+            Simulate(t, withChildren, restart, true);
+        }
+
+        // Moves the system's clock and leaves it paused there, as the engine does.
+        public void Simulate(float t, bool withChildren, bool restart, bool fixedTimeStep)
+        {
+            foreach (ParticleSystem ps in Systems(withChildren))
+            {
+                ps._simulatedTime = restart ? t : ps.Elapsed + t;
+                ps._simulated = true;
+                ps._playing = true;
+                ps._paused = true;
+                ps._pausedTime = Time.time;
+            }
+        }
+
+        public void Emit(int count)
+        {
+            for (int i = 0; i < count && _particles.Count < _maxParticles; i++)
+            {
+                Particle p = new Particle();
+                p.position = transform.position;
+                p.startLifetime = _startLifetime.constantMax;
+                p.remainingLifetime = p.startLifetime;
+                p.startSize = _startSize.constantMax;
+                p.startColor = _startColor.color;
+                _particles.Add(p);
+            }
+        }
+
+        public void Emit(EmitParams emitParams, int count)
+        {
+            Emit(count);
+        }
+
+        public int GetParticles(Particle[] particles)
+        {
+            int n = Math.Min(particles.Length, _particles.Count);
+            _particles.CopyTo(0, particles, 0, n);
+            return n;
+        }
+
+        public void SetParticles(Particle[] particles, int size)
+        {
+            _particles.Clear();
+            for (int i = 0; i < size && i < particles.Length; i++)
+            {
+                _particles.Add(particles[i]);
+            }
+        }
+
+        public void SetParticles(Particle[] particles)
+        {
+            SetParticles(particles, particles.Length);
+        }
+    }
+}

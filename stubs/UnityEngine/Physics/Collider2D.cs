@@ -1,0 +1,15 @@
+// Stand-in for the engine's UnityEngine.Collider2D.
+namespace UnityEngine
+{
+    public class Collider2D : Behaviour
+    {
+        public bool isTrigger { get; set; }
+
+        public Vector2 offset { get; set; }
+
+        public Rigidbody2D attachedRigidbody
+        {
+            get { return GetComponentInParent<Rigidbody2D>(); }
+        }
+    }
+}

@@ -1,0 +1,28 @@
+// Stand-in for the engine's UnityEngine.HingeJoint.
+namespace UnityEngine
+{
+    public class HingeJoint : Joint
+    {
+        public JointMotor motor { get; set; }
+
+        public JointLimits limits { get; set; }
+
+        public JointSpring spring { get; set; }
+
+        public bool useMotor { get; set; }
+
+        public bool useLimits { get; set; }
+
+        public bool useSpring { get; set; }
+
+        public float velocity
+        {
+            get { return 0f; }
+        }
+
+        public float angle
+        {
+            get { return 0f; }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the engine's UnityEngine.JointMotor.
+namespace UnityEngine
+{
+    public struct JointMotor
+    {
+        public float force { get; set; }
+    }
+}

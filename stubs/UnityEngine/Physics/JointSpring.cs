@@ -1,0 +1,10 @@
+// Stand-in for the engine's UnityEngine.JointSpring.
+namespace UnityEngine
+{
+    public struct JointSpring
+    {
+        public float spring;
+        public float damper;
+        public float targetPosition;
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the engine's UnityEngine.RigidbodyInterpolation.
+namespace UnityEngine
+{
+    public enum RigidbodyInterpolation
+    {
+        None = 0,
+        Interpolate = 1,
+        Extrapolate = 2
+    }
+}

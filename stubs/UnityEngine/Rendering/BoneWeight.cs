@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.BoneWeight.
+namespace UnityEngine
+{
+    public struct BoneWeight
+    {
+    }
+}

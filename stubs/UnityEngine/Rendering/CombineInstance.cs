@@ -1,0 +1,14 @@
+// Stand-in for the engine's UnityEngine.CombineInstance.
+namespace UnityEngine
+{
+    public struct CombineInstance
+    {
+        public Mesh mesh { get; set; }
+
+        public int subMeshIndex { get; set; }
+
+        public Matrix4x4 transform { get; set; }
+
+        public Vector4 lightmapScaleOffset { get; set; }
+    }
+}

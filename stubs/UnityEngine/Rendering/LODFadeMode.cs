@@ -1,0 +1,10 @@
+// Stand-in for the engine's UnityEngine.LODFadeMode.
+namespace UnityEngine
+{
+    public enum LODFadeMode
+    {
+        None = 0,
+        CrossFade = 1,
+        SpeedTree = 2
+    }
+}

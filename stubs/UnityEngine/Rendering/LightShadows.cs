@@ -1,0 +1,10 @@
+// Stand-in for the engine's UnityEngine.LightShadows.
+namespace UnityEngine
+{
+    public enum LightShadows
+    {
+        None = 0,
+        Hard = 1,
+        Soft = 2
+    }
+}

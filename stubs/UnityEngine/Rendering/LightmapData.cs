@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.LightmapData.
+namespace UnityEngine
+{
+    public sealed class LightmapData
+    {
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the engine's UnityEngine.RenderBuffer.
+namespace UnityEngine
+{
+    public struct RenderBuffer
+    {
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the engine's UnityEngine.RenderTextureReadWrite.
+namespace UnityEngine
+{
+    public enum RenderTextureReadWrite
+    {
+        Default = 0,
+        Linear = 1,
+        sRGB = 2
+    }
+}

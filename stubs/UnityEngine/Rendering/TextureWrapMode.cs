@@ -1,0 +1,11 @@
+// Stand-in for the engine's UnityEngine.TextureWrapMode.
+namespace UnityEngine
+{
+    public enum TextureWrapMode
+    {
+        Repeat = 0,
+        Clamp = 1,
+        Mirror = 2,
+        MirrorOnce = 3
+    }
+}

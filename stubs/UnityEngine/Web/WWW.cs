@@ -1,0 +1,80 @@
+// Stand-in for the engine's legacy UnityEngine.WWW: a UnityWebRequest underneath; a coroutine waits until it is done.
+using System;
+using System.Text;
+using UnityEngine.Networking;
+
+namespace UnityEngine
+{
+    public class WWW : CustomYieldInstruction, IDisposable
+    {
+        private readonly UnityWebRequest _request;
+
+        public WWW(string url)
+        {
+            _request = UnityWebRequest.Get(url);
+            _request.SendWebRequest();
+        }
+
+        public string url
+        {
+            get { return _request.url; }
+        }
+
+        public bool isDone
+        {
+            get { return _request.isDone; }
+        }
+
+        public override bool keepWaiting
+        {
+            get { return !_request.isDone; }
+        }
+
+        public float progress
+        {
+            get { return _request.downloadProgress; }
+        }
+
+        public string error
+        {
+            get
+            {
+                if (!_request.isDone)
+                {
+                    return null;
+                }
+                return _request.error;
+            }
+        }
+
+        public byte[] bytes
+        {
+            get { return _request.isDone && _request.downloadHandler.data != null ? _request.downloadHandler.data : new byte[0]; }
+        }
+
+        public string text
+        {
+            get { return _request.isDone ? Encoding.UTF8.GetString(bytes) : string.Empty; }
+        }
+
+        public Texture2D texture
+        {
+            get { return new Texture2D(2, 2); }
+        }
+
+        public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType)
+        {
+            return null;
+        }
+
+        public static string UnEscapeURL(string s)
+        {
+            return System.Net.WebUtility.UrlDecode(s);
+        }
+
+        public void Dispose()
+        {
+            _request.Dispose();
+        }
+    }
+}
