@@ -143,6 +143,10 @@ public partial class Bullet : AbstractSyncState<BulletSpawnData>, IFreezable, IU
 
 	public int Counter { get; set; }
 
+	public int BulletSyncId { get; set; }
+
+	public bool ByAbility { get; set; }
+
 	public int EnemiesCount { get; set; }
 
 	public int ProjectilesCount { get; set; }
@@ -834,14 +838,14 @@ public partial class Bullet : AbstractSyncState<BulletSpawnData>, IFreezable, IU
 
 		Type = (WeaponKinds)initData.Type;
 		IsSpecial = initData.IsSpecial == 1;
-		ProjectilesCount = initData.ProjectilesCount;
-		GroupId = initData.GroupId;
+		ProjectilesCount = (int)initData.ProjectilesCount;
+		GroupId = (int)initData.GroupId;
 		ForcePosition = transform.position;
 		VelocityModifier = initData.Modifier;
 		// This throws if DamageTypeId is outside the storage's range.
-		DamageType = Storage.GetStorage().DamageTypes[initData.DamageTypeId];
-		EnemiesCount = initData.EnemiesCount;
-		Counter = initData.Counter;
+		DamageType = Storage.GetStorage().DamageTypes[(int)initData.DamageTypeId];
+		EnemiesCount = (int)initData.EnemiesCount;
+		Counter = (int)initData.Counter;
 
 		var position = transform.position;
 		var direction = initData.Direction;

@@ -4,8 +4,5 @@
 public static class Layers
 {
     public const int Default = 0;
-    public const int TransparentFX = 1;
     public const int Ignore_Raycast = 2;
-    public const int Water = 4;
-    public const int UI = 5;
 }

@@ -8,9 +8,9 @@ using UnityEngine;
 /// </summary>
 public static class PlayerPrefsUtility
 {
-    public static bool GetBool(string key, bool defaultValue = false)
+    public static bool GetBool(string key)
     {
-        return PlayerPrefs.GetInt(key, defaultValue ? 1 : 0) != 0;
+        return PlayerPrefs.GetInt(key, 0) != 0;
     }
 
     public static void SetBool(string key, bool value)
@@ -18,16 +18,14 @@ public static class PlayerPrefsUtility
         PlayerPrefs.SetInt(key, value ? 1 : 0);
     }
 
+    /// <summary>
+    /// DateTime.MinValue when nothing is stored under the key.
+    /// </summary>
     public static DateTime GetDateTime(string key)
-    {
-        return GetDateTime(key, DateTime.MinValue);
-    }
-
-    public static DateTime GetDateTime(string key, DateTime defaultValue)
     {
         long binary;
         if (!long.TryParse(PlayerPrefs.GetString(key, string.Empty), NumberStyles.Integer, CultureInfo.InvariantCulture, out binary))
-            return defaultValue;
+            return DateTime.MinValue;
 
         return DateTime.FromBinary(binary);
     }

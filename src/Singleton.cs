@@ -36,7 +36,7 @@ public class Singleton<T> : MonoBehaviour where T : class
         }
     }
 
-    public static bool HasInstance
+    private static bool HasInstance
     {
         get { return _instance != null && !IsDestroyed(_instance); }
     }

@@ -1049,7 +1049,7 @@ public class Unit : AbstractSpawnable<SpawnUnitData>, IAimingTarget, IMecanimEve
         }
         DestroyComponents();
 
-        if (data.CurrentStatus == GameController.Status.Game &&
+        if (data.CurrentStatus == GameOverData.Status.Game &&
             data.Mode != GameMode.PVP)
         {
             return;

@@ -4,6 +4,21 @@ namespace GamePlay
 {
     public partial struct BulletData
     {
+        public Collider HitCollider;
+        public Vector3 PhysicsPosition;
+        public Vector3 ForcePosition;
+        public int WeaponId;
+        public string OwnerId;
+        public float Distance;
+        public int Counter;
+        public int BulletSyncId;
+        public bool IsHitted;
+        public bool IsSpecial;
+        public int StunParameter;
+        public int ProjectilesCount;
+        public ExplosiveBullet ExplosiveBullet;
+        public bool ByAbility;
+
         /// <summary>
         /// Snapshot of a live bullet's state, including its ExplosiveBullet component, or null when
         /// the bullet has none.

@@ -1,4 +1,5 @@
 using Network.Client;
+using Consumable = Network.Client.Consumable;
 using UnityEngine;
 
 namespace GamePlay

@@ -119,6 +119,10 @@ namespace Network
             DynamicScatter.UpdateLogic();
         }
 
+        public abstract Vector3 GetDirection(Unit unit, int index, Ray ray, Vector3 origin);
+
+        public abstract GameObject GetBulletPrefab(Unit unit, Vector3 position, ref bool isSpecialShot);
+
         public void Enable()
         {
             _disable = false;

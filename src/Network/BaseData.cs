@@ -6,7 +6,7 @@ namespace Network
     /// Payload of one network message. Each message writes its fields in Serialize and reads them
     /// back in the same order in Deserialize.
     /// </summary>
-    public abstract class BaseData
+    public class BaseData
     {
         public virtual short MessageType
         {
@@ -21,8 +21,12 @@ namespace Network
             get { return string.Empty; }
         }
 
-        public abstract void Serialize(NetworkWriter writer);
+        public virtual void Serialize(NetworkWriter writer)
+        {
+        }
 
-        public abstract void Deserialize(NetworkReader reader);
+        public virtual void Deserialize(NetworkReader reader)
+        {
+        }
     }
 }

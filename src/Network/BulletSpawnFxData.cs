@@ -14,6 +14,8 @@ namespace Network
         public BulletSpawnFxData() { }
 
         public uint NetId { get; private set; }
+        public Vector3 Position;
+        public Vector3 Hit;
         public string EffectPath;
         public string UnitId;
         public bool IsShotEffect;

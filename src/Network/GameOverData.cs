@@ -15,7 +15,8 @@ namespace Network
         public enum Status : byte
         {
             Defeat = 0,
-            Victory
+            Victory,
+            Game
         }
 
         public const short MsgType = 1017;

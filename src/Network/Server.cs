@@ -42,7 +42,7 @@ namespace Network
         public const int PHYSICS_START_LAYER = 8;
         public const int PHYSICS_LAYER_COUNT = 32;
 
-        public const string SERVER_IP = "203.0.113.27";
+        public static readonly string SERVER_IP = Environment.GetEnvironmentVariable("GAME_SERVER_IP") ?? "203.0.113.27";
         public const int SERVER_DEFAULT_PORT = 7777;
         public const int SERVER_CLIENT_PORT = 17777;
 
@@ -359,7 +359,7 @@ namespace Network
             botData.Info.Health = companionInfo.GetHealth();
             botData.Info.DamageMultiplier = companionInfo.GetDamageMult();
 
-            Bot ally = game.AddAlly(companionInfo.Item.Title, botData);
+            Network.AI.Bot ally = game.AddAlly(companionInfo.Item.Title, botData);
             if (ally != null)
             {
                 ally.Weapon.DamageType = itemDef.DamageType;
@@ -1097,7 +1097,7 @@ namespace Network
                     Game currentGame = currentPlayer.CurrentGame;
                     if (currentGame.IsClose || !Game.IsAlive(currentPlayer))
                         currentPlayer.Send(MsgType.GameOver, currentGame.GetGameOverData(currentPlayer));
-                    else if (data.State == ConnectState.Connect)
+                    else if (data.State == ConnectState.Connecting)
                         currentPlayer.Send(MsgType.AssetBundles, game.GetAssetBundlesData());
                     return;
                 }

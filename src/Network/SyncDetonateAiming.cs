@@ -6,6 +6,12 @@ namespace Network
 {
     public partial struct DetonateAiming
     {
+        public bool IsAiming;
+        public Vector3 Position;
+        public float Radius;
+        public float Time;
+        public CompressedVector CompressedPosition;
+
         public DetonateAiming(bool isAiming, Vector3 position, float radius, float time)
         {
             IsAiming = isAiming;

@@ -6,6 +6,14 @@ namespace Network
 {
     public partial struct MeleeAiming
     {
+        public bool IsAiming;
+        public Vector3 Origin;
+        public Vector3 Direction;
+        public float Angle;
+        public float AdditionalLenth;
+        public CompressedVector CompressedOrigin;
+        public CompressedDirection CompressedDirection;
+
         public MeleeAiming(bool isAiming, Vector3 origin, Vector3 direction, float angle, float additionalLenth)
         {
             IsAiming = isAiming;

@@ -6,6 +6,11 @@ namespace Network
 {
     public partial struct UnitPosition
     {
+        public Vector3 Position;
+        public Quaternion Rotation;
+        public CompressedVector CompressedPosition;
+        public CompressedQuaternion CompressedRotation;
+
         public UnitPosition(Vector3 position, Quaternion rotation)
         {
             Position = position;

@@ -166,6 +166,7 @@ namespace ServerSide
         static AuthServer()
         {
             AuthUrl = "http://" + (DomainName = "auth.game.example") + "/proj/auth.php?format=js";
+            AuthUrl = Environment.GetEnvironmentVariable("GAME_AUTH_URL") ?? AuthUrl;
             Country = Utils.GetCountryCode();
             Lang = Utils.GetLanguageCode();
         }

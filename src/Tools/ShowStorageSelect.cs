@@ -25,7 +25,8 @@ namespace Tools
 			Companions,
 			Fractions,
 			Grenades,
-			Offers
+			Offers,
+			Grades
 		}
 
 		public CollectionE Collection;

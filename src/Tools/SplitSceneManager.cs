@@ -6,7 +6,7 @@ namespace Tools
 {
     public class SplitSceneManager : MonoBehaviour
     {
-        public static string GetLogicFilename(string rawSceneName, string logicLayerName, bool withExtension = true)
+        public static string GetLogicFilename(string rawSceneName, string logicLayerName = "", bool withExtension = true)
         {
             // Strips a .unity extension and a View suffix, so the logic name derives from the view
             // scene name.

@@ -25,22 +25,9 @@ namespace Yarx
             }
         }
 
-        public CompositeDisposable(IEnumerable<IDisposable> disposables)
-        {
-            foreach (var disposable in disposables)
-            {
-                Add(disposable);
-            }
-        }
-
         public int Count
         {
             get { return _disposables.Count; }
-        }
-
-        public bool IsDisposed
-        {
-            get { return _disposed; }
         }
 
         public void Add(IDisposable disposable)

@@ -20,15 +20,9 @@ namespace Common.Facebook
 		}
 
 		/// <summary>
-		/// Levels that log an event of their own when reached.
+		/// Levels that log an event of their own when reached; the code names none.
 		/// </summary>
-		public static readonly Dictionary<int, string> LevelToEventMap = new Dictionary<int, string>
-		{
-			{ 5, "level_5_reached" },
-			{ 10, "level_10_reached" },
-			{ 15, "level_15_reached" },
-			{ 20, "level_20_reached" }
-		};
+		public static readonly Dictionary<int, string> LevelToEventMap = new Dictionary<int, string>();
 
 		/// <summary>
 		/// Purchase sum events, one per period counted from registration.

@@ -1,4 +1,3 @@
-using GamePlay.Units;
 using UnityEngine;
 
 namespace GamePlay.Aiming
@@ -7,6 +6,11 @@ namespace GamePlay.Aiming
     {
         public partial struct TargetWithOffset
         {
+            public IAimingTarget Target;
+            public Vector3 Direction;
+            public float Angle;
+            public float AngleOffset;
+
             /// <summary>
             /// Returns a copy with the new AngleOffset. The struct it is called on is left
             /// unchanged.

@@ -6,6 +6,11 @@ namespace GamePlay.Aiming
     {
         public partial struct TargetResult
         {
+            public Result Status;
+            public IAimingTarget Target;
+            public Vector3 Position;
+            public float AngleOffset;
+
             /// <summary>
             /// Shared sentinel with Status NONE. It is a mutable static field, so code must not
             /// assign to it.

@@ -704,7 +704,8 @@ namespace GamePlay.Aiming {
         {
             NONE,
             HAS_TARGET,
-            LERP
+            LERP,
+            NO_TARGET
         }
 
         private Unit GetPlayerUnit() {

@@ -13,5 +13,8 @@ namespace GamePlay.Aiming
         public float MaxAngle;
         public Camera Camera;
         public IAimingTarget CurrentTarget;
+        public bool KeepSameDistance;
+        public bool ChangeTargetBySwipe;
+        public InputInfo.SwipeE Swipe;
     }
 }

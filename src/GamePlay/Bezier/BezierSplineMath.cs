@@ -16,6 +16,7 @@ namespace GamePlay.Bezier
         [Serializable]
         public partial class Spline
         {
+            public Vector3[] Points;
             public BezierControlPointMode[] Modes;
             public bool Loop;
 
@@ -581,6 +582,8 @@ namespace GamePlay.Bezier
 
         private partial class Interval
         {
+            public Vector3 From;
+            public Vector3 To;
             public float ImpactFactor;
 
             public Interval(Vector3 from, Vector3 to, float impactFactor)

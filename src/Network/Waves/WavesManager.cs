@@ -26,11 +26,15 @@ namespace Network.Waves
         private readonly List<WaveData> _waves;
         private readonly List<SpawnDestructableData> _destructablesToSpawn = new List<SpawnDestructableData>();
 
-        public WavesManager(Game game, AISystem aiSystem, WaveData[] waves, ServerData.ILocalGame localGame)
+        public WavesManager(Game game, AISystem aiSystem, WaveDescription[] waves, ServerData.ILocalGame localGame)
         {
             _game = game;
             _aiSystem = aiSystem;
-            _waves = new List<WaveData>(waves);
+            _waves = new List<WaveData>();
+            foreach (var description in waves)
+            {
+                _waves.Add(new WaveData(description));
+            }
             _waves.Sort((left, right) => left.Description.Order.CompareTo(right.Description.Order));
             CurrentWaveIndex = -1;
 

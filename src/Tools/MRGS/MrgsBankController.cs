@@ -22,6 +22,8 @@ namespace Tools.MRGS
 		public const string EVENT_PRODUCTS_LOADED = "MrgsBankController.EventProductsLoaded";
         public readonly ReactiveList<ConsumableBankItem> AvailableConsumableProducts = new ReactiveList<ConsumableBankItem>();
         public readonly ReactiveList<SpecialOfferBankItem> AvailableSpecialOfferProducts = new ReactiveList<SpecialOfferBankItem>();
+        public readonly ReactiveList<SkinBankItem> AvailableSkinItemProducts = new ReactiveList<SkinBankItem>();
+        public readonly ReactiveList<MultiOfferBankItem> AvailableMultiOfferProducts = new ReactiveList<MultiOfferBankItem>();
 		public bool ProductsLoaded { get; set; }
 		private List<MRGSBankProduct> _products;
 
@@ -106,6 +108,8 @@ namespace Tools.MRGS
 			var storage = ServerData.Storage.GetStorage();
 			AvailableConsumableProducts.Clear();
 			AvailableSpecialOfferProducts.Clear();
+			AvailableSkinItemProducts.Clear();
+			AvailableMultiOfferProducts.Clear();
 			_products = products;
 			foreach (var product in products)
 			{
@@ -127,6 +131,20 @@ namespace Tools.MRGS
 					AvailableSpecialOfferProducts.Add(new SpecialOfferBankItem(offer, sku, product.Price, product.PriceMicros));
 					continue;
 				}				
+
+				var skin = storage.BaseSkins.FindValue(value => value.Sku == sku);
+				if (skin != null)
+				{
+					AvailableSkinItemProducts.Add(new SkinBankItem(skin, sku, product.Price, product.PriceMicros));
+					continue;
+				}
+
+				var multiOffer = storage.Multioffers.FindValue(value => value.Sku == sku);
+				if (multiOffer != null)
+				{
+					AvailableMultiOfferProducts.Add(new MultiOfferBankItem(multiOffer, sku, product.Price, product.PriceMicros, product.Currency));
+					continue;
+				}
 
 				Debug.LogError("Unknown sku: {0}".F(sku));
 			}

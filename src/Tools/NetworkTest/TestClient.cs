@@ -5,7 +5,7 @@ namespace Tools.NetworkTest
 {
     public class TestClient
     {
-        public const string AUTH_URL = "http://auth.game.example/proj/auth.php?format=js";
+        public static readonly string AUTH_URL = System.Environment.GetEnvironmentVariable("GAME_AUTH_URL") ?? "http://auth.game.example/proj/auth.php?format=js";
 
         private EsrvClient _esrvClient;
         private UNetClient _unetClient;

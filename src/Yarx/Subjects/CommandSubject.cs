@@ -18,11 +18,6 @@ namespace Yarx.Subjects
             new Queue<KeyValuePair<string, object[]>>();
         private bool _paused;
 
-        public bool IsPaused
-        {
-            get { return _paused; }
-        }
-
         public IDisposable Subscribe(string key, Callback handler)
         {
             return Add(key, args => handler());

@@ -71,16 +71,6 @@ namespace Yarx.Subjects
             Notify(ReactiveListCommand.Add, new[] { item });
         }
 
-        /// <summary>
-        /// Replaces the whole contents.
-        /// </summary>
-        public void SetList(IEnumerable<T> items)
-        {
-            _items.Clear();
-            _items.AddRange(items);
-            Notify(ReactiveListCommand.NewList, _items.ToArray());
-        }
-
         public bool Remove(T item)
         {
             if (!_items.Remove(item))
@@ -134,12 +124,6 @@ namespace Yarx.Subjects
             Notify(ReactiveListCommand.NewList, _items.ToArray());
         }
 
-        public void Sort(IComparer<T> comparer)
-        {
-            _items.Sort(comparer);
-            Notify(ReactiveListCommand.NewList, _items.ToArray());
-        }
-
         public void Reverse()
         {
             _items.Reverse();
@@ -164,21 +148,6 @@ namespace Yarx.Subjects
         public List<T> FindAll(Predicate<T> match)
         {
             return _items.FindAll(match);
-        }
-
-        public int FindIndex(Predicate<T> match)
-        {
-            return _items.FindIndex(match);
-        }
-
-        public bool Exists(Predicate<T> match)
-        {
-            return _items.Exists(match);
-        }
-
-        public bool TrueForAll(Predicate<T> match)
-        {
-            return _items.TrueForAll(match);
         }
 
         public void ForEach(Action<T> action)

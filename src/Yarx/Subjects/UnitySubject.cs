@@ -11,19 +11,14 @@ namespace Yarx.Subjects
     {
         private readonly List<Subscription> _subscriptions = new List<Subscription>();
 
-        public bool HasObservers
-        {
-            get { return _subscriptions.Count > 0; }
-        }
-
-        public virtual IDisposable Subscribe(Action<T> observer)
+        public IDisposable Subscribe(Action<T> observer)
         {
             var subscription = new Subscription(this, observer);
             _subscriptions.Add(subscription);
             return subscription;
         }
 
-        public virtual void OnNext(T value)
+        public void OnNext(T value)
         {
             // A snapshot, so handlers may subscribe or unsubscribe while the value is sent; one
             // removed meanwhile is skipped.
@@ -36,7 +31,7 @@ namespace Yarx.Subjects
             }
         }
 
-        public virtual void Dispose()
+        public void Dispose()
         {
             foreach (var subscription in _subscriptions.ToArray())
             {

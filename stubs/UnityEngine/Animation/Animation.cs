@@ -15,20 +15,11 @@ namespace UnityEngine
 
         public WrapMode wrapMode { get; set; }
 
-        public bool animatePhysics { get; set; }
-
-        public AnimationCullingType cullingType { get; set; }
-
         public Bounds localBounds { get; set; }
 
         public AnimationState this[string name]
         {
             get { return GetState(name); }
-        }
-
-        public int GetClipCount()
-        {
-            return _states.Count;
         }
 
         private AnimationState GetState(string name)
@@ -53,27 +44,6 @@ namespace UnityEngine
         {
             AnimationState state = GetState(name);
             return state != null ? state.clip : null;
-        }
-
-        public void AddClip(AnimationClip clip, string newName)
-        {
-            RemoveClip(newName);
-            _states.Add(new AnimationState(clip, newName));
-        }
-
-        public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame)
-        {
-            AddClip(clip, newName);
-        }
-
-        public void RemoveClip(string clipName)
-        {
-            _states.RemoveAll(s => s.name == clipName);
-        }
-
-        public void RemoveClip(AnimationClip clip)
-        {
-            _states.RemoveAll(s => s.clip == clip);
         }
 
         // Advances the enabled states by the time passed since the last look.
@@ -195,18 +165,6 @@ namespace UnityEngine
                 state.enabled = true;
                 state.weight = targetWeight;
             }
-        }
-
-        public AnimationState PlayQueued(string animation)
-        {
-            Play(animation);
-            return GetState(animation);
-        }
-
-        public AnimationState PlayQueued(string animation, QueueMode queue)
-        {
-            Play(animation);
-            return GetState(animation);
         }
 
         public void Stop()

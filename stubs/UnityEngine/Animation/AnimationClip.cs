@@ -13,16 +13,9 @@ namespace UnityEngine
 
         public float length { get; set; }
 
-        public float frameRate { get; set; } = 60f;
-
         public WrapMode wrapMode { get; set; }
 
         public bool legacy { get; set; }
-
-        public bool isLooping
-        {
-            get { return wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong; }
-        }
 
         public bool empty
         {
@@ -40,28 +33,6 @@ namespace UnityEngine
                 if (value != null) _events.AddRange(value);
                 _events.Sort((a, b) => a.time.CompareTo(b.time));
             }
-        }
-
-        public void AddEvent(AnimationEvent evt)
-        {
-            _events.Add(evt);
-            _events.Sort((a, b) => a.time.CompareTo(b.time));
-        }
-
-        public void SampleAnimation(GameObject go, float time)
-        {
-        }
-
-        public void SetCurve(string relativePath, System.Type type, string propertyName, AnimationCurve curve)
-        {
-            if (curve != null && curve.length > 0)
-            {
-                length = Mathf.Max(length, curve[curve.length - 1].time);
-            }
-        }
-
-        public void ClearCurves()
-        {
         }
     }
 }

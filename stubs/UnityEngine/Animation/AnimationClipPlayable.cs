@@ -30,11 +30,6 @@ namespace UnityEngine.Animations
             return _handle.IsValid();
         }
 
-        public AnimationClip GetAnimationClip()
-        {
-            return _handle._node != null ? _handle._node.Clip : null;
-        }
-
         public void SetTime(double value)
         {
             if (_handle._node != null) _handle._node.Time = value;
@@ -43,11 +38,6 @@ namespace UnityEngine.Animations
         public double GetTime()
         {
             return _handle._node != null ? _handle._node.Time : 0.0;
-        }
-
-        public void SetSpeed(double value)
-        {
-            if (_handle._node != null) _handle._node.Speed = value;
         }
 
         public void Destroy()

@@ -86,19 +86,6 @@ namespace UnityEngine
             return _keys.IndexOf(key);
         }
 
-        public int MoveKey(int index, Keyframe key)
-        {
-            _keys.RemoveAt(index);
-            _keys.Add(key);
-            Sort();
-            return _keys.IndexOf(key);
-        }
-
-        public void RemoveKey(int index)
-        {
-            _keys.RemoveAt(index);
-        }
-
         private void Sort()
         {
             _keys.Sort((x, y) => x.time.CompareTo(y.time));

@@ -11,12 +11,6 @@ namespace UnityEngine
 
         public string stringParameter { get; set; }
 
-        public float floatParameter { get; set; }
-
-        public int intParameter { get; set; }
-
-        public Object objectReferenceParameter { get; set; }
-
         public string functionName { get; set; }
 
         public float time { get; set; }

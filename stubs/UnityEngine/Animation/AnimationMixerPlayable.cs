@@ -43,35 +43,6 @@ namespace UnityEngine.Animations
             return _handle.IsValid();
         }
 
-        public int GetInputCount()
-        {
-            return _handle._node != null ? _handle._node.Weights.Count : 0;
-        }
-
-        public void SetInputCount(int value)
-        {
-            if (_handle._node == null) return;
-            while (_handle._node.Weights.Count < value) _handle._node.Weights.Add(0f);
-            while (_handle._node.Weights.Count > value) _handle._node.Weights.RemoveAt(_handle._node.Weights.Count - 1);
-        }
-
-        public void SetInputWeight(int inputIndex, float weight)
-        {
-            if (_handle._node != null && inputIndex >= 0 && inputIndex < _handle._node.Weights.Count)
-            {
-                _handle._node.Weights[inputIndex] = weight;
-            }
-        }
-
-        public float GetInputWeight(int inputIndex)
-        {
-            if (_handle._node != null && inputIndex >= 0 && inputIndex < _handle._node.Weights.Count)
-            {
-                return _handle._node.Weights[inputIndex];
-            }
-            return 0f;
-        }
-
         public void Destroy()
         {
             if (_handle._node != null) _handle._node.Destroyed = true;

@@ -37,11 +37,6 @@ namespace UnityEngine.Animations
             return output;
         }
 
-        public bool IsOutputValid()
-        {
-            return _data != null;
-        }
-
         public Animator GetTarget()
         {
             return _data != null ? _data.Target : null;
@@ -64,11 +59,6 @@ namespace UnityEngine.Animations
             {
                 Apply();
             }
-        }
-
-        public Playable GetSourcePlayable()
-        {
-            return _data != null ? new Playable(_data.Source) : Playable.Null;
         }
 
         internal void Apply()

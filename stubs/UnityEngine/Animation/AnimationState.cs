@@ -26,8 +26,6 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public AnimationBlendMode blendMode { get; set; }
-
         public float length
         {
             get { return clip != null ? clip.length : 0f; }
@@ -43,18 +41,6 @@ namespace UnityEngine
         {
             get { return length > 0f ? speed / length : speed; }
             set { speed = value * length; }
-        }
-
-        public void AddMixingTransform(Transform mix)
-        {
-        }
-
-        public void AddMixingTransform(Transform mix, bool recursive)
-        {
-        }
-
-        public void RemoveMixingTransform(Transform mix)
-        {
         }
     }
 }

@@ -55,34 +55,11 @@ namespace UnityEngine
 
         public AnimatorUpdateMode updateMode { get; set; }
 
-        public AnimatorCullingMode cullingMode { get; set; }
-
-        public bool applyRootMotion { get; set; }
-
         public bool keepAnimatorControllerStateOnDisable { get; set; }
-
-        public bool fireEvents { get; set; } = true;
-
-        public bool logWarnings { get; set; } = true;
 
         public bool isInitialized
         {
             get { return _initialized; }
-        }
-
-        public bool hasBoundPlayables
-        {
-            get { return false; }
-        }
-
-        public bool isHuman
-        {
-            get { return avatar != null && avatar.isHuman; }
-        }
-
-        public int layerCount
-        {
-            get { return 1; }
         }
 
         public bool isMatchingTarget { get; private set; }
@@ -92,20 +69,9 @@ namespace UnityEngine
             get { return Vector3.zero; }
         }
 
-        public Quaternion deltaRotation
-        {
-            get { return Quaternion.identity; }
-        }
-
         public Vector3 velocity
         {
             get { return Vector3.zero; }
-        }
-
-        public Vector3 rootPosition
-        {
-            get { return transform.position; }
-            set { transform.position = value; }
         }
 
         public Quaternion rootRotation
@@ -275,16 +241,6 @@ namespace UnityEngine
             return p != null ? p.Float : 0f;
         }
 
-        public bool IsParameterControlledByCurve(string name)
-        {
-            return false;
-        }
-
-        public bool IsParameterControlledByCurve(int id)
-        {
-            return false;
-        }
-
         private float Now
         {
             get { return updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledTime : Time.time; }
@@ -334,28 +290,9 @@ namespace UnityEngine
             _initialized = true;
         }
 
-        public void StopPlayback()
-        {
-        }
-
         public string GetLayerName(int layerIndex)
         {
             return layerIndex == 0 ? "Base Layer" : "Layer " + layerIndex;
-        }
-
-        public int GetLayerIndex(string layerName)
-        {
-            return layerName == "Base Layer" ? 0 : -1;
-        }
-
-        public float GetLayerWeight(int layerIndex)
-        {
-            return layerIndex == 0 ? 1f : Layer(layerIndex).Weight;
-        }
-
-        public void SetLayerWeight(int layerIndex, float weight)
-        {
-            Layer(layerIndex).Weight = weight;
         }
 
         private float LengthOf(string stateName)
@@ -437,11 +374,6 @@ namespace UnityEngine
             }
         }
 
-        public void PlayInFixedTime(string stateName, int layer, float fixedTime)
-        {
-            Play(stateName, layer, fixedTime / LengthOf(stateName));
-        }
-
         public void CrossFade(string stateName, float transitionDuration)
         {
             Play(stateName, -1, float.NegativeInfinity);
@@ -472,32 +404,12 @@ namespace UnityEngine
             Play(stateHashName, layer, normalizedTime);
         }
 
-        public void CrossFadeInFixedTime(string stateName, float transitionDuration)
-        {
-            Play(stateName, -1, float.NegativeInfinity);
-        }
-
-        public void CrossFadeInFixedTime(string stateName, float transitionDuration, int layer)
-        {
-            Play(stateName, layer, float.NegativeInfinity);
-        }
-
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             Advance();
             LayerState state = Layer(layerIndex);
             float normalized = state.Length > 0f ? state.Time / state.Length : 0f;
             return new AnimatorStateInfo(state.FullPathHash, state.ShortNameHash, 0, state.Length, normalized, 1f, false);
-        }
-
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
-        {
-            return new AnimatorStateInfo();
-        }
-
-        public bool IsInTransition(int layerIndex)
-        {
-            return false;
         }
 
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
@@ -516,11 +428,6 @@ namespace UnityEngine
             return new AnimatorClipInfo[0];
         }
 
-        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex)
-        {
-            return new AnimatorClipInfo[0];
-        }
-
         public T GetBehaviour<T>() where T : StateMachineBehaviour
         {
             return null;
@@ -533,59 +440,15 @@ namespace UnityEngine
 
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { _ikPositions[(int)goal] = goalPosition; }
 
-        public Vector3 GetIKPosition(AvatarIKGoal goal)
-        {
-            Vector3 value;
-            return _ikPositions.TryGetValue((int)goal, out value) ? value : Vector3.zero;
-        }
-
         public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { _ikRotations[(int)goal] = goalRotation; }
-
-        public Quaternion GetIKRotation(AvatarIKGoal goal)
-        {
-            Quaternion value;
-            return _ikRotations.TryGetValue((int)goal, out value) ? value : Quaternion.identity;
-        }
 
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) { _ikPositionWeights[(int)goal] = value; }
 
-        public float GetIKPositionWeight(AvatarIKGoal goal)
-        {
-            float value;
-            return _ikPositionWeights.TryGetValue((int)goal, out value) ? value : 0f;
-        }
-
         public void SetIKRotationWeight(AvatarIKGoal goal, float value) { _ikRotationWeights[(int)goal] = value; }
-
-        public float GetIKRotationWeight(AvatarIKGoal goal)
-        {
-            float value;
-            return _ikRotationWeights.TryGetValue((int)goal, out value) ? value : 0f;
-        }
 
         public void SetIKHintPosition(AvatarIKHint hint, Vector3 hintPosition) { _ikHintPositions[(int)hint] = hintPosition; }
 
-        public Vector3 GetIKHintPosition(AvatarIKHint hint)
-        {
-            Vector3 value;
-            return _ikHintPositions.TryGetValue((int)hint, out value) ? value : Vector3.zero;
-        }
-
         public void SetIKHintPositionWeight(AvatarIKHint hint, float value) { _ikHintWeights[(int)hint] = value; }
-
-        public float GetIKHintPositionWeight(AvatarIKHint hint)
-        {
-            float value;
-            return _ikHintWeights.TryGetValue((int)hint, out value) ? value : 0f;
-        }
-
-        public void SetLookAtPosition(Vector3 lookAtPosition)
-        {
-        }
-
-        public void SetLookAtWeight(float weight)
-        {
-        }
 
         public void MatchTarget(Vector3 matchPosition, Quaternion matchRotation, AvatarTarget targetBodyPart, MatchTargetWeightMask weightMask, float startNormalizedTime)
         {
@@ -602,16 +465,6 @@ namespace UnityEngine
                 Mathf.Lerp(position.y, matchPosition.y, w.y),
                 Mathf.Lerp(position.z, matchPosition.z, w.z));
             transform.rotation = Quaternion.Slerp(transform.rotation, matchRotation, weightMask.rotationWeight);
-            isMatchingTarget = false;
-        }
-
-        public void InterruptMatchTarget()
-        {
-            isMatchingTarget = false;
-        }
-
-        public void InterruptMatchTarget(bool completeMatch)
-        {
             isMatchingTarget = false;
         }
 

@@ -24,12 +24,6 @@ namespace UnityEngine
             m_Loop = loop;
         }
 
-        public bool IsName(string name)
-        {
-            int hash = Animator.StringToHash(name);
-            return hash == m_FullPath || hash == m_Name;
-        }
-
         public int fullPathHash
         {
             get { return m_FullPath; }
@@ -63,16 +57,6 @@ namespace UnityEngine
         public float speedMultiplier
         {
             get { return m_SpeedMultiplier; }
-        }
-
-        public int tagHash
-        {
-            get { return m_Tag; }
-        }
-
-        public bool IsTag(string tag)
-        {
-            return Animator.StringToHash(tag) == m_Tag;
         }
 
         public bool loop

@@ -7,7 +7,5 @@ namespace UnityEngine
         {
             get { return true; }
         }
-
-        public bool isHuman { get; set; }
     }
 }

@@ -10,10 +10,5 @@ namespace UnityEngine.Audio
         }
 
         public AudioMixer audioMixer { get; private set; }
-
-        public void TransitionTo(float timeToReach)
-        {
-            audioMixer.SetCurrentSnapshot(this);
-        }
     }
 }

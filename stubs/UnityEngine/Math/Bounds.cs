@@ -115,13 +115,6 @@ namespace UnityEngine
             return point.x >= mn.x && point.x <= mx.x && point.y >= mn.y && point.y <= mx.y && point.z >= mn.z && point.z <= mx.z;
         }
 
-        public Vector3 ClosestPoint(Vector3 point)
-        {
-            Vector3 mn = min;
-            Vector3 mx = max;
-            return new Vector3(Mathf.Clamp(point.x, mn.x, mx.x), Mathf.Clamp(point.y, mn.y, mx.y), Mathf.Clamp(point.z, mn.z, mx.z));
-        }
-
         public override string ToString()
         {
             return string.Format("Center: {0}, Extents: {1}", m_Center, m_Extents);

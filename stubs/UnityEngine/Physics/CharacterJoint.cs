@@ -17,8 +17,6 @@ namespace UnityEngine
 
         public SoftJointLimit swing2Limit { get; set; }
 
-        public bool enableProjection { get; set; }
-
         public float projectionDistance { get; set; } = 0.1f;
 
         public float projectionAngle { get; set; } = 180f;

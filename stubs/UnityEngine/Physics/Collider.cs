@@ -13,8 +13,6 @@ namespace UnityEngine
 
         public bool isTrigger { get; set; }
 
-        public float contactOffset { get; set; } = 0.01f;
-
         public Rigidbody attachedRigidbody
         {
             get { return GetComponentInParent<Rigidbody>(); }
@@ -23,16 +21,6 @@ namespace UnityEngine
         public virtual Bounds bounds
         {
             get { return new Bounds(transform.position, Vector3.zero); }
-        }
-
-        public Vector3 ClosestPoint(Vector3 position)
-        {
-            return bounds.ClosestPoint(position);
-        }
-
-        public Vector3 ClosestPointOnBounds(Vector3 position)
-        {
-            return bounds.ClosestPoint(position);
         }
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)

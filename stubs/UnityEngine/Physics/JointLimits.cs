@@ -6,11 +6,5 @@ namespace UnityEngine
         public float min { get; set; }
 
         public float max { get; set; }
-
-        public float bounciness { get; set; }
-
-        public float bounceMinVelocity { get; set; }
-
-        public float contactDistance { get; set; }
     }
 }

@@ -4,7 +4,6 @@ namespace UnityEngine
     public struct JointSpring
     {
         public float spring;
-        public float damper;
         public float targetPosition;
     }
 }

@@ -4,9 +4,5 @@ namespace UnityEngine
     public struct SoftJointLimit
     {
         public float limit { get; set; }
-
-        public float bounciness { get; set; }
-
-        public float contactDistance { get; set; }
     }
 }

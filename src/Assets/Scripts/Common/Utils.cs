@@ -561,11 +561,6 @@ namespace Assets.Scripts.Common {
                 : ToHoursMinutesSecondsTimerString(time);
         }
 
-        public static string ToDaysTimerString(double seconds)
-        {
-            return ToDaysTimerString(TimeSpan.FromSeconds(seconds));
-        }
-
         public static string ToPremiumDaysString(this TimeSpan time)
         {
             return ToPremiumDaysString(time.TotalSeconds);
@@ -641,11 +636,6 @@ namespace Assets.Scripts.Common {
             return value >= min && value <= max;
         }
 
-        public static bool InRange(this float value, float min, float max)
-        {
-            return value >= min && value <= max;
-        }
-
         /// <summary>
         /// The value for the level on a straight line from min at level 0 to max at maxLevel.
         /// </summary>
@@ -657,12 +647,12 @@ namespace Assets.Scripts.Common {
             return Mathf.Lerp(min, max, (float)level / maxLevel);
         }
 
-        public static bool Near(int a, int b, int tolerance)
+        public static bool InRange(this float value, float min, float max)
         {
-            return Math.Abs(a - b) <= tolerance;
+            return value >= min && value <= max;
         }
 
-        public static bool Near(float a, float b, float tolerance)
+        public static bool Near(int a, int b, int tolerance)
         {
             return Math.Abs(a - b) <= tolerance;
         }
@@ -779,16 +769,6 @@ namespace Assets.Scripts.Common {
         }
 
         public static void AddValue<TKey>(this IDictionary<TKey, int> dictionary, TKey key, int value)
-        {
-            dictionary[key] = GetValueAlways(dictionary, key) + value;
-        }
-
-        public static void AddValue<TKey>(this IDictionary<TKey, float> dictionary, TKey key, float value)
-        {
-            dictionary[key] = GetValueAlways(dictionary, key) + value;
-        }
-
-        public static void AddValue<TKey>(this IDictionary<TKey, long> dictionary, TKey key, long value)
         {
             dictionary[key] = GetValueAlways(dictionary, key) + value;
         }
@@ -1269,11 +1249,6 @@ namespace Assets.Scripts.Common {
         {
             var component = gameObject.GetComponent<T>();
             return component != null ? component : gameObject.AddComponent<T>();
-        }
-
-        public static T GetComponentAlways<T>(this Component component) where T : Component
-        {
-            return GetComponentAlways<T>(component.gameObject);
         }
 
         /// <summary>

@@ -5,6 +5,7 @@ using Network.AI;
 using ServerData;
 using UI.Screens.Common;
 
+using Bot = Network.AI.Bot;
 namespace Network.Client.AllyAbilities
 {
 	/// <summary>

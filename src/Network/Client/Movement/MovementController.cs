@@ -12,6 +12,7 @@ using Yarx.Subjects;
 using static MapPoint;
 using static Network.MoveData;
 
+using Bot = Network.AI.Bot;
 namespace Network.Client.Movement
 {
 	/// <summary>

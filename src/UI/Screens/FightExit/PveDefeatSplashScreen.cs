@@ -30,7 +30,7 @@ namespace UI.Screens.FightExit
         [SerializeField]
         private RawImage _killer;
         [SerializeField]
-        private Image _background;
+        protected Image _background;
         [SerializeField]
         private float _maxWaitingTime = 5f;
         [SerializeField]
@@ -132,14 +132,14 @@ namespace UI.Screens.FightExit
                 bot.Unit.PsiCapsulePrefab,
                 (RectTransform)null);
         }
-        private void LoadFractionBackground()
+        protected virtual void LoadFractionBackground()
         {
             var content = ServerData.Storage.GetStorage();
             var localGame = content.GetLocalGame(_sharedDefeatContext.LocalGameId);
             var fraction = localGame.GetFraction();
             _background.sprite = Resources.Load<Sprite>(fraction.DefeatLoadingBackground);
         }
-        private void OnExitAnimation()
+        protected virtual void OnExitAnimation()
         {
             //если запущен таймер на ожидание анимации, то остановить его
             StopAllCoroutines();

@@ -482,7 +482,7 @@ namespace UI.Screens.MissionRewards
             return null;
         }
 
-        public static RewardItemBase.RewardData GetRewardData(BonusLogItem bonusItem, UserInfo userInfo, bool hasMultiplier)
+        public static RewardItemBase.RewardData GetRewardData(BonusLogItem bonusItem, UserInfo userInfo, bool hasMultiplier = false)
         {
             var multiplier = userInfo.GetCurrentRewardMultiplier();
             var bonusMoneyInfo = (bonusItem as BonusMoneyInfo);

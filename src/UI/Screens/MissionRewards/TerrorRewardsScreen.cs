@@ -94,7 +94,7 @@ namespace UI.Screens.MissionRewards {
                 Debug.LogError("Cant find MONEY reward for terror");
                 return;
             }
-            RewardItemBase.RewardData bonusData = PvePvpRewardScreen.GetRewardData(bonus, _userInfo, scienceBonus: true);
+            RewardItemBase.RewardData bonusData = PvePvpRewardScreen.GetRewardData(bonus, _userInfo, hasMultiplier: true);
             _missionReward.gameObject.GetComponent<FadeOutHorizontalScrollItem>().enabled = false;
             _missionReward.Init(bonusData);
 

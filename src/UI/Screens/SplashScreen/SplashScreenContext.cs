@@ -17,6 +17,8 @@ namespace UI.Screens.SplashScreen {
 
 				public SplashScreenInfo SharedSplashScreenInfo { get; set; }
 
+				public GameMode GameMode { get; set; }
+
 				public void SetSharedSplashScreenInfo(Storage storage, BaseMission.PvpMatchingHelper pvpMatchingHelper) {
 						SharedSplashScreenInfo = new SplashScreenInfo(
 							Assets.Scripts.ServerData.GeneratorUtils.GetPhrase(storage, "GlobePVPButton"),
@@ -173,6 +175,11 @@ namespace UI.Screens.SplashScreen {
 							.Concat(progress);
 				}
 
+				public CompositeSplashScreenContext Create(GameMode gameMode) {
+						return Create(SharedSplashScreenInfo)
+							.Concat(gameMode);
+				}
+
 				public CompositeSplashScreenContext Create(SplashScreen.OnLoadCommand loadCommand) {
 						return Create(SharedSplashScreenInfo)
 							.Concat(loadCommand);
@@ -206,6 +213,11 @@ namespace UI.Screens.SplashScreen {
 
 						public CompositeSplashScreenContext Concat(float progress) {
 								_contexts.Add(new FloatSplashScreenContext(progress));
+								return this;
+						}
+
+						public CompositeSplashScreenContext Concat(GameMode gameMode) {
+								_contexts.Add(new GameModeSplashScreenContext(gameMode));
 								return this;
 						}
 

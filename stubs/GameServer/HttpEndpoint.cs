@@ -1,0 +1,175 @@
+// Stand-in for the game's auth.php and storage file host: answers every auth request with connect_esrv to this machine.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
+using System.Threading;
+
+namespace GameServer
+{
+    public class HttpEndpoint
+    {
+        private readonly HttpListener _listener = new HttpListener();
+        private readonly int _port;
+        private readonly int _socketPort;
+        private readonly string _templates;
+        private readonly string _templatesKey;
+
+        public HttpEndpoint(int port, int socketPort, string templates, string templatesKey)
+        {
+            _port = port;
+            _socketPort = socketPort;
+            _templates = templates;
+            _templatesKey = templatesKey;
+            _listener.Prefixes.Add("http://" + Program.Host + ":" + port + "/");
+        }
+
+        public void Start()
+        {
+            _listener.Start();
+            new Thread(Listen) { IsBackground = true }.Start();
+        }
+
+        public void Stop()
+        {
+            _listener.Close();
+        }
+
+        private void Listen()
+        {
+            while (_listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = _listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                try
+                {
+                    Answer(context);
+                }
+                catch (Exception e)
+                {
+                    Program.Log("http error {0}", e.Message);
+                    context.Response.StatusCode = 500;
+                }
+                context.Response.Close();
+            }
+        }
+
+        private void Answer(HttpListenerContext context)
+        {
+            string path = context.Request.Url.AbsolutePath;
+            string[] parts = path.Trim('/').Split('/');
+            byte[] body;
+            if (path == "/proj/auth.php")
+            {
+                string request = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
+                body = Encoding.UTF8.GetBytes(Auth(request));
+            }
+            // shr/<format>/config_<lang>.json and shr/<format>/templates/<name>.json; format "je" is compressed (and encrypted), "j" plain.
+            else if (parts.Length == 3 && parts[0] == "shr" && parts[2].StartsWith("config_"))
+            {
+                body = Encoding.UTF8.GetBytes(Config(parts[1]));
+            }
+            else if (parts.Length == 4 && parts[0] == "shr" && parts[2] == "templates" && File.Exists(Path.Combine(_templates, parts[3])))
+            {
+                body = Template(parts[1], parts[3]);
+            }
+            else
+            {
+                Program.Log("http {0} {1}: not found", context.Request.HttpMethod, path);
+                context.Response.StatusCode = 404;
+                return;
+            }
+            Program.Log("http {0} {1}: {2} bytes", context.Request.HttpMethod, path, body.Length);
+            context.Response.ContentType = path.EndsWith(".json") || path.EndsWith(".php") ? "application/json" : "application/octet-stream";
+            context.Response.OutputStream.Write(body, 0, body.Length);
+        }
+
+        private string Auth(string request)
+        {
+            string action = "?";
+            string lang = "en";
+            try
+            {
+                var json = (Dictionary<string, object>)Program.FromJson(JsonDocument.Parse(request).RootElement);
+                action = json.ContainsKey("action") ? json["action"] as string : action;
+                lang = json.ContainsKey("lang") && json["lang"] is string ? (string)json["lang"] : lang;
+            }
+            catch (JsonException)
+            {
+            }
+            Program.Log("auth request, action {0}: answer connect_esrv to {1}:{2}", action, Program.Host, _socketPort);
+            string root = "http://" + Program.Host + ":" + _port;
+            var reply = new Dictionary<string, object>
+            {
+                {"action", "connect_esrv"},
+                {"cid", SocketEndpoint.UserId},
+                {"eid", 1},
+                {"key", SocketEndpoint.SessionKey},
+                {"host", Program.Host},
+                {"port", _socketPort},
+                {"http", root + "/esrv"},
+                {"enableAmfsGzipping", 0},
+                {"config_url", root + "/shr/je/config_" + lang + ".json"},
+                {"server_url", root + "/"},
+                {"build_timestamp", DateTimeOffset.UtcNow.ToUnixTimeSeconds()},
+                {"debug", false}
+            };
+            return JsonSerializer.Serialize(reply);
+        }
+
+        private string Config(string format)
+        {
+            var templates = new SortedDictionary<string, object>();
+            foreach (string file in Directory.GetFiles(_templates, "*.json").OrderBy(f => f))
+            {
+                string name = Path.GetFileName(file);
+                string md5 = Convert.ToHexString(MD5.HashData(File.ReadAllBytes(file))).ToLowerInvariant();
+                templates["shr/" + format + "/templates/" + name + "?" + md5] = new Dictionary<string, object> { { "md5", md5 } };
+            }
+            var config = new Dictionary<string, object>
+            {
+                {"settings", new Dictionary<string, object> { { "templates", templates } } }
+            };
+            return JsonSerializer.Serialize(config);
+        }
+
+        // What the client's StorageDataManager decodes: gzip text, and with a key AES-256-CBC (key = SHA-256 of the
+        // key text, PKCS7, the 16-byte IV in front), as src/DataManager/AesLib.cs reads it.
+        private byte[] Template(string format, string name)
+        {
+            byte[] text = File.ReadAllBytes(Path.Combine(_templates, name));
+            if (format != "je")
+            {
+                return text;
+            }
+            var packed = new MemoryStream();
+            using (var gzip = new GZipStream(packed, CompressionLevel.Optimal, true))
+            {
+                gzip.Write(text, 0, text.Length);
+            }
+            if (_templatesKey == null)
+            {
+                return packed.ToArray();
+            }
+            using (Aes aes = Aes.Create())
+            {
+                aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(_templatesKey));
+                aes.GenerateIV();
+                byte[] encrypted = aes.EncryptCbc(packed.ToArray(), aes.IV, PaddingMode.PKCS7);
+                return aes.IV.Concat(encrypted).ToArray();
+            }
+        }
+    }
+}

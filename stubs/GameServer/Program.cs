@@ -1,0 +1,81 @@
+// Stand-in for the game's server: the auth endpoint, the storage files and the esrv socket, on 127.0.0.1.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using System.Threading;
+
+namespace GameServer
+{
+    public static class Program
+    {
+        public const string Host = "127.0.0.1";
+
+        // Arguments: --http-port 8780 --socket-port 8781 --data <folder> --templates-key <text>.
+        public static void Main(string[] args)
+        {
+            int httpPort = int.Parse(Argument(args, "--http-port", "8780"));
+            int socketPort = int.Parse(Argument(args, "--socket-port", "8781"));
+            string data = Argument(args, "--data", Path.Combine(AppContext.BaseDirectory, "data"));
+            string templatesKey = Argument(args, "--templates-key", Environment.GetEnvironmentVariable("GAME_TEMPLATES_KEY"));
+
+            var socket = new SocketEndpoint(socketPort, Path.Combine(data, "user.json"));
+            var http = new HttpEndpoint(httpPort, socketPort, Path.Combine(data, "templates"), templatesKey);
+            http.Start();
+            socket.Start();
+            Console.WriteLine("Game server: auth http://{0}:{1}/proj/auth.php, esrv socket {0}:{2}, data {3}", Host, httpPort, socketPort, data);
+            Console.WriteLine(templatesKey == null
+                ? "Template files go out gzip-compressed, not encrypted (no --templates-key)"
+                : "Template files go out gzip-compressed and AES-encrypted with the given key");
+            Console.WriteLine("Ctrl+C stops it");
+            var stop = new ManualResetEvent(false);
+            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
+            stop.WaitOne();
+            http.Stop();
+            socket.Stop();
+        }
+
+        private static string Argument(string[] args, string name, string fallback)
+        {
+            int index = Array.IndexOf(args, name);
+            return index >= 0 && index + 1 < args.Length ? args[index + 1] : fallback;
+        }
+
+        public static void Log(string format, params object[] args)
+        {
+            Console.WriteLine(DateTime.Now.ToString("HH:mm:ss ") + string.Format(format, args));
+        }
+
+        // JSON as plain values: Dictionary<string, object>, List<object>, string, long, double, bool, null.
+        public static object FromJson(JsonElement e)
+        {
+            switch (e.ValueKind)
+            {
+                case JsonValueKind.Object:
+                    return e.EnumerateObject().ToDictionary(p => p.Name, p => FromJson(p.Value));
+                case JsonValueKind.Array:
+                    return e.EnumerateArray().Select(FromJson).ToList();
+                case JsonValueKind.String:
+                    return e.GetString();
+                case JsonValueKind.Number:
+                    long n;
+                    return e.TryGetInt64(out n) ? (object)n : e.GetDouble();
+                case JsonValueKind.True:
+                    return true;
+                case JsonValueKind.False:
+                    return false;
+                default:
+                    return null;
+            }
+        }
+
+        public static Dictionary<string, object> ReadJsonFile(string path)
+        {
+            using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(path)))
+            {
+                return (Dictionary<string, object>)FromJson(document.RootElement);
+            }
+        }
+    }
+}
