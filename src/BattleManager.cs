@@ -22,6 +22,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using Utils = Assets.Scripts.Common.Utils;
+using GamePlay.Cameras;
 
 
 /// <summary>

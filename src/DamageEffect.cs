@@ -8,6 +8,7 @@ using Network;
 using Yarx.Subjects;
 using Assets.Scripts.Common;
 using UI;
+using Yarx;
 
 [RequireComponent(typeof(Camera))]
 public partial class DamageEffect : MonoBehaviour

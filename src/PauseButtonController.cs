@@ -15,6 +15,7 @@ using UnityEngine.UI;
 using Yarx;
 using Yarx.Subjects;
 using Time = ServerSide.Time;
+using static Network.HudStateData;
 
 /// <summary>
 /// Pause menu for a fight. Fight events decide whether pausing is allowed, and pausing drives

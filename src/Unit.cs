@@ -2131,6 +2131,14 @@ public class Unit : AbstractSpawnable<SpawnUnitData>, IAimingTarget, IMecanimEve
         get; set;
     }
 
+    /// <summary>
+    /// Values of StunState.
+    /// </summary>
+    public static class StunStateE
+    {
+        public const int Normal = 0;
+    }
+
     public int StunState
     {
         get { return _stunState; }
@@ -2844,6 +2852,13 @@ public class Unit : AbstractSpawnable<SpawnUnitData>, IAimingTarget, IMecanimEve
     public int FullHealth { get; private set; }
 
     public bool IsAvailForAiming { get; set; }
+
+    private HighlightManager _highlightManager;
+
+    public HighlightManager HighlightManager
+    {
+        get { return _highlightManager ?? (_highlightManager = new HighlightManager(HighlightController)); }
+    }
 
     /// <summary>
     /// The last grenade the unit threw.

@@ -1,6 +1,7 @@
 using Network;
 using UnityEngine;
 using Yarx;
+using Utils = Assets.Scripts.Common.Utils;
 
 namespace GamePlay
 {

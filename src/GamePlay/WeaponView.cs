@@ -26,6 +26,11 @@ namespace GamePlay
 		private readonly List<Weapon> _weapons = new List<Weapon>();
 		private readonly List<Renderer> _weaponRenderers = new List<Renderer>();
 		public readonly HighlightController HighlightController = new HighlightController();
+
+		public RimHighlightController RimHighlightController
+		{
+			get { return HighlightController; }
+		}
 		public readonly WeaponDynamicProperty CameraRecoil;
 		public bool UseAimingBoneDirection;
 

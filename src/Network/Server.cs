@@ -31,6 +31,7 @@ using UnityEngine.Networking.Match;
 using UnityEngine.Networking.PlayerConnection;
 using UnityEngine.SceneManagement;
 using Utils = Assets.Scripts.Common.Utils;
+using Balance;
 
 namespace Network
 {

@@ -16,6 +16,7 @@ using Yarx.Subjects;
 using GameTime = ServerSide.Time.GameTime;
 using Object = System.Object;
 using Ray = UnityEngine.Ray;
+using Utils = Assets.Scripts.Common.Utils;
 
 namespace GamePlay.Aiming
 {

@@ -1,6 +1,7 @@
 using Network.AI;
 using Network.Client.Consumable;
 using UnityEngine;
+using ServerData;
 
 namespace Network.Client
 {

@@ -155,7 +155,7 @@ namespace Network.Client
                 CommandsStreams.Main.Subscribe<ServerData.Item, Vector3?>(EVENT_CONSUME_PREPARE_CLIENT, OnConsumePrepare),
                 CommandsStreams.Main.Subscribe<ServerData.Item, int>(EVENT_PSI_PREPARE_CLIENT, OnPsiPrepare),
                 CommandsStreams.Main.Subscribe<bool>(EVENT_LOCK_FIRE, OnLockFire),
-                CommandsStreams.Main.Subscribe<int, Unit>(nameof(Unit) + "." + nameof(Unit.EventStunStateChange), OnStunLockFire),
+                CommandsStreams.Main.Subscribe<int, Unit>(Unit.EVENT_STUN_STATE_CHANGE, OnStunLockFire),
                 CommandsStreams.Main.Subscribe<GameOverData>(nameof(Connector) + ".gameOver", OnGameOver),
                 CommandsStreams.Main.Subscribe<bool, int>(nameof(PlayerController) + ".fire", OnFire),
             };

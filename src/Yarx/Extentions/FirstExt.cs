@@ -8,11 +8,6 @@ namespace Yarx.Extentions
     /// </summary>
     public static class FirstExt
     {
-        public static IUnityObservable<T> First<T>(this IUnityObservable<T> source)
-        {
-            return First(source, _ => true);
-        }
-
         public static IUnityObservable<T> First<T>(this IUnityObservable<T> source, Func<T, bool> predicate)
         {
             return new FirstCore<T>(source, predicate);

@@ -33,18 +33,7 @@ namespace Yarx.Extentions
             return WhileEnabled(disposable, owner);
         }
 
-        public static IDisposable SubscribeWhileAlive(this CommandSubject subject, Component owner, string key, Callback handler)
-        {
-            return subject.Subscribe(key, handler).WhileAlive(owner);
-        }
-
         public static IDisposable SubscribeWhileAlive<T>(this CommandSubject subject, Component owner, string key, Callback<T> handler)
-        {
-            return subject.Subscribe(key, handler).WhileAlive(owner);
-        }
-
-        public static IDisposable SubscribeWhileAlive<T1, T2>(this CommandSubject subject, Component owner, string key,
-            Callback<T1, T2> handler)
         {
             return subject.Subscribe(key, handler).WhileAlive(owner);
         }

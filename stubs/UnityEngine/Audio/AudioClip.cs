@@ -22,30 +22,6 @@ namespace UnityEngine
             get { return frequency > 0 ? (float)samples / frequency : 0f; }
         }
 
-        public bool preloadAudioData
-        {
-            get { return true; }
-        }
-
-        public bool loadInBackground
-        {
-            get { return false; }
-        }
-
-        public AudioDataLoadState loadState { get; private set; } = AudioDataLoadState.Loaded;
-
-        public bool LoadAudioData()
-        {
-            loadState = AudioDataLoadState.Loaded;
-            return true;
-        }
-
-        public bool UnloadAudioData()
-        {
-            loadState = AudioDataLoadState.Unloaded;
-            return true;
-        }
-
         public bool GetData(float[] data, int offsetSamples)
         {
             int start = offsetSamples * channels;

@@ -26,25 +26,6 @@ namespace UnityEngine.Audio
             return _parameters.TryGetValue(name, out value);
         }
 
-        public bool ClearFloat(string name)
-        {
-            return _parameters.Remove(name);
-        }
-
-        internal AudioMixerGroup AddGroup(string name)
-        {
-            AudioMixerGroup group = new AudioMixerGroup(this, name);
-            _groups.Add(group);
-            return group;
-        }
-
-        internal AudioMixerSnapshot AddSnapshot(string name)
-        {
-            AudioMixerSnapshot snapshot = new AudioMixerSnapshot(this, name);
-            _snapshots.Add(snapshot);
-            return snapshot;
-        }
-
         public AudioMixerGroup[] FindMatchingGroups(string subPath)
         {
             List<AudioMixerGroup> found = new List<AudioMixerGroup>();
@@ -56,18 +37,6 @@ namespace UnityEngine.Audio
                 }
             }
             return found.ToArray();
-        }
-
-        public AudioMixerSnapshot FindSnapshot(string name)
-        {
-            foreach (AudioMixerSnapshot snapshot in _snapshots)
-            {
-                if (snapshot.name == name)
-                {
-                    return snapshot;
-                }
-            }
-            return null;
         }
 
         // The snapshot with the largest weight becomes current.
@@ -87,11 +56,6 @@ namespace UnityEngine.Audio
             {
                 currentSnapshot = best;
             }
-        }
-
-        internal void SetCurrentSnapshot(AudioMixerSnapshot snapshot)
-        {
-            currentSnapshot = snapshot;
         }
     }
 }

@@ -127,21 +127,6 @@ namespace UnityEngine
             Play();
         }
 
-        public void PlayDelayed(float delay)
-        {
-            Play();
-            _startTime = Time.unscaledTime + delay;
-            _scheduledStart = _startTime;
-        }
-
-        public void PlayOneShot(AudioClip clip)
-        {
-        }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-        }
-
         public void Stop()
         {
             _playing = false;
@@ -164,14 +149,6 @@ namespace UnityEngine
                 _startTime += Time.unscaledTime - _pausedAt;
                 _paused = false;
             }
-        }
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
-        {
-        }
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
-        {
         }
 
         internal override void OnEngineEnable()

@@ -24,12 +24,6 @@ namespace UnityEngine
                 set { m_ParticleSystem._loop = value; }
             }
 
-            public bool prewarm
-            {
-                get { return m_ParticleSystem._prewarm; }
-                set { m_ParticleSystem._prewarm = value; }
-            }
-
             public bool playOnAwake
             {
                 get { return m_ParticleSystem._playOnAwake; }
@@ -46,12 +40,6 @@ namespace UnityEngine
             {
                 get { return m_ParticleSystem._startLifetime; }
                 set { m_ParticleSystem._startLifetime = value; }
-            }
-
-            public MinMaxCurve startSpeed
-            {
-                get { return m_ParticleSystem._startSpeed; }
-                set { m_ParticleSystem._startSpeed = value; }
             }
 
             public bool startSize3D
@@ -94,18 +82,6 @@ namespace UnityEngine
             {
                 get { return m_ParticleSystem._startColor; }
                 set { m_ParticleSystem._startColor = value; }
-            }
-
-            public MinMaxCurve gravityModifier
-            {
-                get { return m_ParticleSystem._gravityModifier; }
-                set { m_ParticleSystem._gravityModifier = value; }
-            }
-
-            public ParticleSystemSimulationSpace simulationSpace
-            {
-                get { return m_ParticleSystem._simulationSpace; }
-                set { m_ParticleSystem._simulationSpace = value; }
             }
 
             public float simulationSpeed

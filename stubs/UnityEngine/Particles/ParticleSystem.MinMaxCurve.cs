@@ -58,24 +58,6 @@ namespace UnityEngine
                 set { m_Mode = value; }
             }
 
-            public float curveMultiplier
-            {
-                get { return m_CurveMultiplier; }
-                set { m_CurveMultiplier = value; }
-            }
-
-            public AnimationCurve curveMax
-            {
-                get { return m_CurveMax; }
-                set { m_CurveMax = value; }
-            }
-
-            public AnimationCurve curveMin
-            {
-                get { return m_CurveMin; }
-                set { m_CurveMin = value; }
-            }
-
             public float constantMax
             {
                 get { return m_ConstantMax; }

@@ -18,7 +18,6 @@ namespace UnityEngine
         internal float _duration = 5f;
         internal bool _loop = true;
         internal bool _playOnAwake = true;
-        internal bool _prewarm;
         internal MinMaxCurve _startDelay = new MinMaxCurve(0f);
         internal MinMaxCurve _startLifetime = new MinMaxCurve(5f);
         internal MinMaxCurve _startSpeed = new MinMaxCurve(5f);
@@ -28,9 +27,7 @@ namespace UnityEngine
         internal MinMaxCurve _startSizeZ = new MinMaxCurve(1f);
         internal MinMaxCurve _startRotation = new MinMaxCurve(0f);
         internal MinMaxGradient _startColor = new MinMaxGradient(Color.white);
-        internal MinMaxCurve _gravityModifier = new MinMaxCurve(0f);
         internal float _simulationSpeed = 1f;
-        internal ParticleSystemSimulationSpace _simulationSpace;
         internal int _maxParticles = 1000;
         internal bool _emissionEnabled = true;
         internal MinMaxCurve _rateOverTime = new MinMaxCurve(10f);
@@ -46,16 +43,6 @@ namespace UnityEngine
         public bool isPlaying
         {
             get { return _playing && !_paused && (_loop || Elapsed < _duration + _startLifetime.constantMax + _startDelay.constantMax); }
-        }
-
-        public bool isEmitting
-        {
-            get { return isPlaying && _emitting && (_loop || Elapsed < _duration); }
-        }
-
-        public bool isStopped
-        {
-            get { return !isPlaying && !_paused; }
         }
 
         public bool isPaused

@@ -38,11 +38,6 @@ namespace Assets.Scripts.Common {
             {
                 Value = value;
             }
-
-            public override string ToString()
-            {
-                return Convert.ToString(Value);
-            }
         }
 
         public enum Padding

@@ -336,7 +336,7 @@ namespace Network.Client.Movement
 
         public void Apply(MoveData.Direction direction, float deltaTime)
         {
-            if (direction == MoveData.Direction.None || _unit.StunState != StunState.None || _blockByConsumable || !_unit.IsAlive)
+            if (direction == MoveData.Direction.None || _unit.StunState != Unit.StunStateE.Normal || _blockByConsumable || !_unit.IsAlive)
             {
                 SetIsRunning(false);
                 return;
@@ -426,7 +426,7 @@ namespace Network.Client.Movement
         private void UpdateStamina(bool isRunning, float deltaTime)
         {
             var prevHasStamina = HasStamina();
-            var isStun = _unit.StunState != StunState.None;
+            var isStun = _unit.StunState != Unit.StunStateE.Normal;
 
             if (isStun)
             {

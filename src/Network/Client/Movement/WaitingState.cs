@@ -14,8 +14,8 @@ namespace Network.Client.Movement
 
 		public override void Init(object prarams)
 		{
-			GetFromContext(prarams, ref _timer);
-			GetFromContext(prarams, ref _nextState);
+			prarams.GetFromContext(ref _timer);
+			prarams.GetFromContext(ref _nextState);
 
 			// The run animation continues through a wait that leads into a run, and is cleared for
 			// a wait that ends idle.
