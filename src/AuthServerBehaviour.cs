@@ -183,10 +183,10 @@ public class AuthServerBehaviour : MonoBehaviour
 			var userInfo = UserInfo.GetUserInfo();
 			var context = userInfo.CachedSplashScreenContext;
 			UIManager.OpenScreen(context.ScreenType, 
-				context.Create(waitUntilUnloaded: true)
-					.Concat(timeScale: 1f)
-					.Concat(bundleLoadingDelay: 1), 
-				forceSafe: false);
+				context.Create(true)
+					.Concat(1f)
+					.Concat(1), 
+				false);
 		}
 
 		while (_server.CurrentValue == null)

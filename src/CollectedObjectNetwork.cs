@@ -33,4 +33,18 @@ public class CollectedObjectNetwork : NetworkBehaviour
 	{
 		CurrentCollectedObject.Collect(unitId);
 	}
+
+	/// <summary>
+	/// The sending side of the RPCs, which the UNet weaver generates; here the RPCs run in this
+	/// process.
+	/// </summary>
+	public void CallRpcReset(Vector3 position, ConsumableType type, Groups group)
+	{
+		RpcReset(position, type, group);
+	}
+
+	public void CallRpcCollect(string unitId)
+	{
+		RpcCollect(unitId);
+	}
 }

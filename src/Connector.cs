@@ -21,6 +21,7 @@ public class Connector : MonoBehaviour
 	public const string EVENT_SHOOT = "Connector.shoot";
 	public const string EVENT_CONNECT = "Connector.connect";
 	public const string EVENT_HP_CHANGE = "Connector.hit";
+	public const string EVENT_HIT = EVENT_HP_CHANGE;
 	public const string EVENT_DEAD = "Connector.dead";
 	public const string EVENT_RESPAWN = "Connector.respawn";
 	public const string EVENT_GAME_OVER = "Connector.gameOver";
@@ -68,6 +69,7 @@ public class Connector : MonoBehaviour
 	public const string EVENT_GRENADE_AIMING = "Connector.grenadeAiming";
 	public const string EVENT_CANCEL_GRENADE_AIMING = "Connector.EventCancelGrenadeAiming";
 	public const string EVENT_DOT_DAMAGE = "Connector.gotDamage";
+	public const string EVENT_GOT_DAMAGE = EVENT_DOT_DAMAGE;
 	public const string EVENT_RESET_NETWORK_CLIENT = "Connector.resetNetworkClient";
 	public const string EVENT_SEND_MESSAGE = "Connector.sendMessage";
 	public const string EVENT_SEND_UNRELIABLE_MESSAGE = "Connector.sendUnreliableMessage";

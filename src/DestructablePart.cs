@@ -20,6 +20,11 @@ public class DestructablePart : MonoBehaviour
     {
         public int Id;
         public int Index;
+
+        public bool IsSame(PartIndex other)
+        {
+            return Id == other.Id && Index == other.Index;
+        }
     }
 
     [SerializeField]

@@ -195,7 +195,7 @@ public class PauseButtonController : MonoBehaviour
     {
         // Ignored unless the last reported HUD state is Fight. Before any HUD state has arrived,
         // it is allowed.
-        if (_lastHudState != null && _lastHudState.State != HudState.Fight)
+        if (_lastHudState != null && _lastHudState.State != HudState.Game)
         {
             return;
         }

@@ -50,6 +50,36 @@ public class PlayerController : UnityEngine.MonoBehaviour
     /// The fire-enabled subscription lives from Awake to OnDestroy, so SetFireEnabled still takes
     /// effect while this component is disabled.
     /// </summary>
+    public void MoveLeftDown()
+    {
+        CommandsStreams.Main.OnNext(EVENT_MOVE_LEFT_DOWN);
+        SendMoveButtonState(MoveData.Direction.Left, MoveData.StateE.Down, 0);
+    }
+
+    public void MoveRightDown()
+    {
+        CommandsStreams.Main.OnNext(EVENT_MOVE_RIGHT_DOWN);
+        SendMoveButtonState(MoveData.Direction.Right, MoveData.StateE.Down, 0);
+    }
+
+    /// <summary>
+    /// count is how many times the button was pressed before it went up.
+    /// </summary>
+    public void MoveLeftUp(int count)
+    {
+        SendMoveButtonState(MoveData.Direction.Left, MoveData.StateE.Up, count);
+    }
+
+    public void MoveRightUp(int count)
+    {
+        SendMoveButtonState(MoveData.Direction.Right, MoveData.StateE.Up, count);
+    }
+
+    private void SendMoveButtonState(MoveData.Direction direction, MoveData.StateE state, int count)
+    {
+        CommandsStreams.Main.OnNext(EVENT_MOVE_BUTTON_STATE_CHANGE, direction, state, count);
+    }
+
     void Awake()
     {
         _fireController = new ClientFireController();

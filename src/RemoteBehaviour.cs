@@ -29,7 +29,7 @@ public class RemoteBehaviour<T> : MonoBehaviour
     /// Neither action runs on a client with no server active if local calls are disabled; either
     /// callback may be null.
     /// </summary>
-    protected void RemoteCall(System.Action remoteCallback, System.Action localCallback)
+    protected void RemoteCall(System.Action remoteCallback, System.Action localCallback = null)
     {
         if (IsServer())
         {

@@ -385,11 +385,11 @@ public class ScreenManager : MonoBehaviour
         if (ShouldUsePredictedBonus(_gameOverData))
         {
             UserInfo userInfo = UserInfo.GetUserInfo();
-            int rowExperience = localGame.GetUserExp();
+            int rowExperience = FightFinishRewardHelper.GetUserExp(localGame);
             int rowExperienceWithClamp = GamePlay.BattleHUD.ExperienceHelper.GetIncreasedExperienceWithClamp(rowExperience);
             userInfo.Exp.OnNext(rowExperienceWithClamp);
 
-            Dictionary<int, int> weaponExperience = localGame.GetWeaponExp(playerStatistics);
+            Dictionary<int, int> weaponExperience = FightFinishRewardHelper.GetWeaponExp(localGame, playerStatistics);
             foreach (KeyValuePair<int, int> weaponExperienceKeyValuePair in weaponExperience)
             {
                 WeaponInfo weaponInfo = userInfo.AllWeapons.Find((weapon) => weapon.Id == weaponExperienceKeyValuePair.Key);

@@ -1840,7 +1840,7 @@ public class Unit : AbstractSpawnable<SpawnUnitData>, IAimingTarget, IMecanimEve
         return _throwableGrenade ?? (_throwableGrenade = Instantiate(_throwableGrenadePrefab, _rightHandSlot, false));
     }
 
-    public void ThrowGrenade(Vector3 origin, Vector3 target, GrenadeData data, bool isBot, GameObject prefab = null, bool isFake = false, bool isNeedSync = false)
+    public void ThrowGrenade(Vector3 origin, Vector3 target, GrenadeData data, bool isBot = false, GameObject prefab = null, bool isFake = false, bool isNeedSync = false)
     {
         // With no prefab given, the unit's own grenade is used. With none at all, nothing is
         // thrown.
@@ -2756,7 +2756,7 @@ public class Unit : AbstractSpawnable<SpawnUnitData>, IAimingTarget, IMecanimEve
         SetFreezeState(true);
     }
 
-    public void ShowDetonateAiming(bool isAiming, Vector3 position, float radius, float detonateTime)
+    public void ShowDetonateAiming(bool isAiming, Vector3 position, float radius = 0f, float detonateTime = 0f)
     {
         var aiming = new DetonateAiming(isAiming, position, radius, detonateTime);
         State.DetonateAiming.UpdateValue(aiming, false);
@@ -2905,6 +2905,11 @@ public class Unit : AbstractSpawnable<SpawnUnitData>, IAimingTarget, IMecanimEve
     public Transform GetRoot()
     {
         return RotationRoot;
+    }
+
+    public object GetOwner()
+    {
+        return this;
     }
 
     public Transform[] GetTargets()

@@ -339,6 +339,7 @@ namespace GamePlay
             public string EventName;
             public List<GameObject> Objects;
             public float Duration;
+            public Vector3 Scale = Vector3.one;
         }
 
         public enum ActivateState

@@ -188,6 +188,8 @@ namespace GamePlay
 
             public Vector3 Position { get; private set; }
 
+            protected abstract Vector3 GetPosition(Unit unit);
+
             public Vector2[] Offsets { get; protected set; }
 
             public bool UpdatePosition()
@@ -299,6 +301,8 @@ namespace GamePlay
 
         private partial interface IUnitPosition
         {
+            Vector3 Position { get; }
+
             Vector2[] Offsets { get; }
 
             bool UpdatePosition();

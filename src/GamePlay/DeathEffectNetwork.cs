@@ -30,5 +30,14 @@ namespace GamePlay
         {
             CurrentDeathEffect.StartEffectOnView();
         }
+
+        /// <summary>
+        /// The sending side of the RPC, which the UNet weaver generates; here the RPC runs in this
+        /// process.
+        /// </summary>
+        public void CallRpcStartEffect()
+        {
+            RpcStartEffect();
+        }
     }
 }

@@ -33,7 +33,7 @@ namespace GamePlay
 		
 		public GrenadeHit(int id, Vector3 position,
 						  float height, float radius, float criticalRadius, float criticalMultiplier,
-						  int layer, int damage, string playerId, Grenade.TypeE grenadeType,
+						  int layer, int damage, string playerId, Grenade.TypeE grenadeType = Grenade.TypeE.None,
 						  int stun = 0,
 						  DamageTypeCode damageType = DamageTypeCode.Explosive,
 						  bool friendlyFire = false,

@@ -17,6 +17,7 @@ namespace GamePlay
         [SerializeField] [Range(0, 90)] private float _angleRange;
         [SerializeField] private RunoutSplines _leftSpline;
         [SerializeField] private RunoutSplines _rightSpline;
+        [SerializeField] private Groups _group;
 
         private CompositeDisposable _subscriptions;
         private static PlayerMovementManager _instance;
@@ -33,6 +34,22 @@ namespace GamePlay
             CommandsStreams.Main.OnNext(EVENT_GET_INSTANCE, (Action<PlayerMovementManager>)GetInstance);
             PlayerMovementManager result = _instance;
             _instance = null;
+            return result;
+        }
+
+        /// <summary>
+        /// The instance that moves the given group's units, or null when there is none.
+        /// </summary>
+        public static PlayerMovementManager Get(Groups group)
+        {
+            PlayerMovementManager result = null;
+            CommandsStreams.Main.OnNext(EVENT_GET_INSTANCE, (Action<PlayerMovementManager>)(instance =>
+            {
+                if (instance._group == group)
+                {
+                    result = instance;
+                }
+            }));
             return result;
         }
 
@@ -105,6 +122,14 @@ namespace GamePlay
         }
 
 
+        /// <summary>
+        /// The point on the arc at the given angle.
+        /// </summary>
+        public Vector3 GetPosition(float angle)
+        {
+            return _anchor.position + Quaternion.AngleAxis(Clamp(angle), Vector3.up) * GetDirection();
+        }
+
         public PositionResult GetPosition(float angle, Vector3 unitForward, float deltaAngle)
         {
             // The side sign is the opposite of the move direction: 1 for a negative delta and -1
@@ -154,6 +179,14 @@ namespace GamePlay
         private float GetRadius()
         {
             return (_target.position - _anchor.position).magnitude;
+        }
+
+        /// <summary>
+        /// The rotation at the middle of the arc.
+        /// </summary>
+        public Quaternion GetRotation()
+        {
+            return GetRotation(0f);
         }
 
         public Quaternion GetRotation(float angle)

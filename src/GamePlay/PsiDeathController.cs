@@ -10,6 +10,7 @@ using static ServerData.Item.Psi;
 using UnityEngine;
 using Yarx;
 using ISpawnable = Network.ISpawnable;
+using Consumable = Network.Client.Consumable;
 
 namespace GamePlay
 {

@@ -13,6 +13,9 @@ namespace GamePlay
     public class ScreenModelWeaponKindSettings
     {
         public WeaponKinds Kind;
+        public Vector3 LocalPosition;
+        public Vector3 LocalRotation;
+        public Vector3 LocalScale = Vector3.one;
     }
 
     public class ScreenModelWeaponLoader : MonoBehaviour

@@ -161,7 +161,7 @@ namespace GamePlay
 
             // The camera is copied from the holder only in the Start HUD state; in other states
             // the holder still moves but the camera stays where it is.
-            if (_hudState != HudStateData.HudState.Start)
+            if (_hudState != HudStateData.HudState.Intro)
                 return;
 
             camera.transform.position = _cameraHolder.position;

@@ -26,6 +26,11 @@ namespace GamePlay
             return _target;
         }
 
+        public Transform GetRoot()
+        {
+            return _unit.GetRoot();
+        }
+
         public Transform[] GetTargets()
         {
             return null;

@@ -470,7 +470,7 @@ namespace GamePlay
 
         public bool IsMoving()
         {
-            return _unit.MovementController.GetMovementState() != MovementStates.None && 
+            return _unit.MovementController.GetMovementState() != MovementStates.Idle && 
                    _unit.MovementController.GetMovementState() != MovementStates.Waiting;
         }
 

@@ -15,7 +15,7 @@ namespace Network
         private int _damage;
         private int _weaponId;
 
-        public Damage(DamageTypeCode code, Grenade.TypeE grenadeType, BodyParts part, int shortDamage, int longDamage)
+        public Damage(DamageTypeCode code, Grenade.TypeE grenadeType, BodyParts part, int shortDamage, int longDamage = 0)
         {
             Code = code;
             GrenadeType = grenadeType;

@@ -42,6 +42,8 @@ namespace Network
         /// </summary>
         public uint NetId { get; set; }
 
+        public Vector3 Position { get; set; }
+
         #endregion
 
         #region Public methods

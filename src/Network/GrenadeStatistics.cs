@@ -28,7 +28,7 @@ namespace Network
         /// </summary>
         public float TotalDamageFactor { get; set; }
 
-        public Dictionary<string, object> ToJson()
+        public object ToJson()
         {
             return new Dictionary<string, object>
             {

@@ -18,6 +18,15 @@ namespace Network
             Left = 2
         }
 
+        /// <summary>
+        /// Whether a move button went down or up.
+        /// </summary>
+        public enum StateE
+        {
+            Down,
+            Up
+        }
+
         #endregion
 
         public new const short MsgType = 1041;

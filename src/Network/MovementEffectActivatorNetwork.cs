@@ -37,6 +37,15 @@ namespace Network
             MovementEffectActivator.SetActive(isActive);
         }
 
+        /// <summary>
+        /// The sending side of the RPC, which the UNet weaver generates; here the RPC runs in this
+        /// process.
+        /// </summary>
+        public void CallRpcSetActive(bool isActive)
+        {
+            RpcSetActive(isActive);
+        }
+
         #endregion
     }
 }

@@ -16,11 +16,18 @@ namespace Network
         public int PointId { get; private set; }
         public Vector3 PointPosition { get; private set; }
         public Quaternion PointRotation { get; private set; }
+        public Vector3 Position { get; private set; }
+        public bool IsAlly { get; private set; }
 
         public static ResetMoveData Create(float value, Player player)
         {
             var data = DataFactory.Create<ResetMoveData>();
             data.Value = value;
+            data.IsAlly = player.Type == Player.PlayerType.Ally;
+            if (player.CurrentUnit != null)
+            {
+                data.Position = player.CurrentUnit.transform.position;
+            }
             var slot = player.CurrentSlot;
             if (slot != null)
             {
@@ -37,6 +44,8 @@ namespace Network
             PointId = reader.ReadInt32();
             PointPosition = reader.ReadVector3();
             PointRotation = reader.ReadQuaternion();
+            Position = reader.ReadVector3();
+            IsAlly = reader.ReadBoolean();
         }
 
         public override void Serialize(NetworkWriter writer)
@@ -45,6 +54,8 @@ namespace Network
             writer.Write(PointId);
             writer.Write(PointPosition);
             writer.Write(PointRotation);
+            writer.Write(Position);
+            writer.Write(IsAlly);
         }
 
         public override string EventName

@@ -49,6 +49,25 @@ namespace Network
         {
             CurrentSplineMovement.UpdateAmount(amount);
         }
+
+        /// <summary>
+        /// The sending side of the RPC, which the UNet weaver generates; here the RPC runs in this
+        /// process.
+        /// </summary>
+        public void CallRpcEnableMove(byte currentPoint, byte currentSlot, byte nextPoint, byte nextSlot)
+        {
+            RpcEnableMove(currentPoint, currentSlot, nextPoint, nextSlot);
+        }
+
+        public void CallRpcDisableMove()
+        {
+            RpcDisableMove();
+        }
+
+        public void CallRpcUpdateAmount(float amount)
+        {
+            RpcUpdateAmount(amount);
+        }
         #endregion
     }
 }

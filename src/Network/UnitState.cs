@@ -457,7 +457,7 @@ namespace Network
         /// <summary>
         /// Per-flag counters shared by all units, since the dictionary is static.
         /// </summary>
-        private static Dictionary<UnitStateFlags, int> _stats = new Dictionary<UnitStateFlags, int>();
+        private static Dictionary<uint, int> _stats = new Dictionary<uint, int>();
 
         public static void Clear()
         {
@@ -471,7 +471,7 @@ namespace Network
         public static void PrintStats(string filename)
         {
             var builder = new StringBuilder();
-            foreach (KeyValuePair<UnitStateFlags, int> keyValuePair in _stats)
+            foreach (KeyValuePair<uint, int> keyValuePair in _stats)
             {
                 builder.AppendFormat("Unit field order : {0} flag : {1} count: {2}", (uint)keyValuePair.Key,
                     keyValuePair.Key.ToString(), keyValuePair.Value);

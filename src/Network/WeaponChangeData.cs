@@ -13,6 +13,14 @@ namespace Network
         public int WeaponIndex { get; private set; }
         public WeaponKinds Type { get; private set; }
 
+        /// <summary>
+        /// The client's request to switch to the other weapon.
+        /// </summary>
+        public static WeaponChangeData Create()
+        {
+            return DataFactory.Create<WeaponChangeData>();
+        }
+
         public static WeaponChangeData Create(int weaponIndex, WeaponKinds type)
         {
             var data = DataFactory.Create<WeaponChangeData>();

@@ -229,7 +229,7 @@ namespace ServerData
             return enemies;
         }
 
-        public static int GetSkillLevel(Dictionary<string, int> SkillLevels, string skillName)
+        public static int GetSkillLevel(this Dictionary<string, int> SkillLevels, string skillName = LEVEL)
         {
             // Missing map or missing key both read as level 0.
             int currentLevel = SkillLevels != null ? SkillLevels.GetValueAlways(skillName, 0) : 0;

@@ -1,3 +1,4 @@
+using Assets.Scripts.Common;
 using ServerSide;
 using static ServerSide.UserInfo;
 using ServerSide.UserInfoComponents;

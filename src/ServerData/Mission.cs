@@ -248,6 +248,14 @@ namespace ServerData
         }
 
         /// <summary>
+        /// A patrol over the mission's sector is titled like the mission.
+        /// </summary>
+        public string GetPatrolTitle()
+        {
+            return Title;
+        }
+
+        /// <summary>
         /// Scales enemy health linearly between Hp.Min and Hp.Max across the Levels range.
         /// userRating is not used.
         /// </summary>

@@ -20,6 +20,23 @@ namespace ServerData
 
         public const string GEMS_CODE = "2";
 
+        /// <summary>
+        /// Codes of the currencies the debug console always lists. Money and Crystal keep the codes
+        /// of MoneyType.Const.Money and AdminInfo.MoneyCodes.MoneyCodeCrystal.
+        /// </summary>
+        public enum Types
+        {
+            Money = 1,
+            Crystal = 8,
+            Knowledge = 19,
+            PvpHonor = 20,
+            Sulfur = 21,
+            Magnet = 22,
+            TitaniumOre = 23,
+            WoodpileCharcoal = 24,
+            ElectrolyzedPowder = 25
+        }
+
         public Money(Storage storage, Dictionary<string, object> data)
         {
             Storage = storage;

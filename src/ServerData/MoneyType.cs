@@ -141,6 +141,11 @@ namespace ServerData
             RespawnEnergy = 3
         }
 
+        /// <summary>
+        /// The currency of the PvP store.
+        /// </summary>
+        public const int PvpMoney = (int) Money.Types.PvpHonor;
+
         public bool IsBlueprint
         {
             get { return Enum.IsDefined(typeof(AdminInfo.BlueprintMoneyCodes), Code); }

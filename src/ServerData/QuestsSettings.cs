@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Assets.Scripts.Common;
 using UnityEngine;
 using static Assets.Scripts.Common.JsonUtils;
 

@@ -25,7 +25,8 @@ namespace ServerSide
             MoneyCodeExpSubmachineGun = 12,
             MoneyCodeExpShotGun = 13,
             MoneyCodeExpMachineGun = 14,
-            MoneyCodeExpSniperRifle = 15
+            MoneyCodeExpSniperRifle = 15,
+            Bux = 4
         }
 
         /// <summary>

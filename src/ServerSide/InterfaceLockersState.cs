@@ -51,7 +51,9 @@ namespace ServerSide
             Pvp               = 1 << 24,
             KnowledgeDatabase = 1 << 25,
             WeaponPanelPrim   = 1 << 26,
-            SecondWeaponButton = 1 << 28
+            SecondWeaponButton = 1 << 28,
+            // The value a locker holds when only its old string identifier was set.
+            Undefined         = 0
         }
 
         public InterfaceLockersState(Dictionary<string, string> keyValue)

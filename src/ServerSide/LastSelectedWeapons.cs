@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using ServerSide.UserInfoComponents;
+using Yarx;
 using Yarx.Subjects;
 using Assets.Scripts.Common;
 using ServerSide.Commands;

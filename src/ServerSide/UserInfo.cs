@@ -2467,8 +2467,8 @@ namespace ServerSide
             if (slot != null)
             {
                 return IsWeaponInProduction(slot, storage)
-                    ? ProductionHudState.WeaponInProduction
-                    : ProductionHudState.ArmorOrConsumableInProduction;
+                    ? ProductionHudState.ProductionWeapon
+                    : ProductionHudState.ProductionAmmo;
             }
 
             if (GetFirstUnreceivedProducedItem(storage) != null)
@@ -2476,7 +2476,7 @@ namespace ServerSide
                 return ProductionHudState.HasUnreceivedArmorOrWeapon;
             }
 
-            return HasNewProducibleItem(storage) ? ProductionHudState.HasNewProducibleItem : ProductionHudState.None;
+            return HasNewProducibleItem(storage) ? ProductionHudState.HasNewProduction : ProductionHudState.Default;
         }
 
         public bool IsPsiPowerEnabled()

@@ -135,7 +135,7 @@ namespace ServerSide
             LoaderScreenController.HideLoader(this);
             // Subscribing before the immediate check lets that check dispose the subscription. In
             // the other order, the subscription would be created after the dispose and stay open.
-            _topScreenSubscription = CommandsStreams.Main.Subscribe<ScreenType>(UIManager.EventTopScreenChanged, OnTopScreenChanged);
+            _topScreenSubscription = CommandsStreams.Main.Subscribe<ScreenType>(UIManager.EVENT_TOP_SCREEN_CHANGED, OnTopScreenChanged);
             OnTopScreenChanged(UIManager.GetTopScreen());
         }
 

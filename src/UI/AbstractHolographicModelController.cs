@@ -26,7 +26,7 @@ namespace UI
 
 		private void Awake()
 		{
-			_subscription = CommandsStreams.Main.Subscribe<string, GameObject>(
+			_subscription = CommandsStreams.Main.Subscribe<GameObject>(
 				"BackgroundModelLoader.ModelInstanceCreated", OnInstanceCreated);
 		}
 
@@ -58,16 +58,16 @@ namespace UI
 		private void Load(string prefabPath)
 		{
 			_prefabPath = prefabPath;
-			BackgroundModelLoader.LoadAsync(GetScreenType(), _prefabPath);
+			BackgroundModelLoader.LoadAsync(_prefabPath);
 		}
 
 		/// <summary>
-		/// The loader broadcasts to every controller; the id must equal this screen type's name to
-		/// be handled here.
+		/// The loader broadcasts to every controller; only one that has asked for a model handles
+		/// it.
 		/// </summary>
-		private void OnInstanceCreated(string modelId, GameObject model)
+		private void OnInstanceCreated(GameObject model)
 		{
-			if (modelId != GetScreenType().ToString())
+			if (_prefabPath == null)
 			{
 				return;
 			}

@@ -47,7 +47,7 @@ namespace UI
 		{
 			foreach (var dump in allDumps)
 			{
-				_buttonsPool.Take().Initialize(dumpName: dump, onClick: ImportDump);
+				_buttonsPool.Take().Initialize(dumpName: dump, callback: ImportDump);
 			}
 		}
 

@@ -76,7 +76,7 @@ namespace UI
             if (isTimeForRefresh && !this._isInProgress)
             {
                 this._isInProgress = true;
-                GameCommandBase command = new GenerateOperateInfoPointsCommand(received: false)
+                GameCommandBase command = new GenerateOperateInfoPointsCommand(false)
                     {
                         OnError = error =>
                         {

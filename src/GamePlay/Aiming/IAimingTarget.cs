@@ -10,6 +10,16 @@ namespace GamePlay.Aiming
         Transform GetTarget();
 
         /// <summary>
+        /// The transform the target turns by.
+        /// </summary>
+        Transform GetRoot();
+
+        /// <summary>
+        /// The object the target belongs to, e.g. its unit.
+        /// </summary>
+        object GetOwner();
+
+        /// <summary>
         /// Several points to aim at, or null when GetTarget is the only one.
         /// </summary>
         Transform[] GetTargets();

@@ -213,7 +213,7 @@ namespace GamePlay.Aiming
 
         private void OnHudStateChange(HudStateData data)
         {
-            if (data.State == HudStateData.EState.PlayerStartPos)
+            if (data.State == HudStateData.HudState.Game)
             {
                 _isGameActive = true;
             }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace GamePlay.Aiming
@@ -13,6 +14,7 @@ namespace GamePlay.Aiming
         public float MaxAngle;
         public Camera Camera;
         public IAimingTarget CurrentTarget;
+        public Dictionary<Transform, GizmoTargetInfo> GizmosTargets;
         public bool KeepSameDistance;
         public bool ChangeTargetBySwipe;
         public InputInfo.SwipeE Swipe;

@@ -1,5 +1,7 @@
 namespace GamePlay.Audio
 {
+    using System;
+    using System.Collections;
     using UnityEngine;
 
     public static class AudioSourceExt
@@ -23,6 +25,34 @@ namespace GamePlay.Audio
             }
 
             restrictor.RestrictedPlay();
+        }
+
+        /// <summary>
+        /// With ignoreRestrictor the sound plays even where a SoundRestrictor would hold it back;
+        /// an inactive or disabled source is still skipped.
+        /// </summary>
+        public static void PlayRestricted(this AudioSource audioSource, bool ignoreRestrictor)
+        {
+            if (!ignoreRestrictor)
+            {
+                PlayRestricted(audioSource);
+                return;
+            }
+
+            if (audioSource.isActiveAndEnabled)
+            {
+                audioSource.Play();
+            }
+        }
+
+        /// <summary>
+        /// Coroutine body: plays the source, waits while it plays and then hands it to onStop.
+        /// </summary>
+        public static IEnumerator PlayRestrictedWithCallbackOnStop(this AudioSource audioSource, Action<AudioSource> onStop)
+        {
+            audioSource.PlayRestricted();
+            yield return new WaitWhile(() => audioSource.isPlaying);
+            onStop(audioSource);
         }
 
         public static void StopRestricted(this AudioSource audioSource)

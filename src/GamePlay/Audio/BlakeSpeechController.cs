@@ -354,6 +354,15 @@ namespace GamePlay.Audio
             Play(botExplosionSpeech, true);
         }
 
+        /// <summary>
+        /// The ally's ability is voiced by the companion, so the hero's line queued this frame is
+        /// dropped.
+        /// </summary>
+        private void OnCompanionAbility()
+        {
+            _blakePostponedSpeechPlay = null;
+        }
+
         private void OnPriestessTransform()
         {
             PlayBlakeSpecialSpeech(BlakeSpecialEvent.PriestessTransformed);

@@ -20,11 +20,8 @@ namespace GamePlay.Audio
     /// pass the global limit, then the per-line cooldown, then a chance roll.
     /// </summary>
     [RequireComponent(typeof(Unit))]
-    public class UnitSpeechController : MonoBehaviour
+    public class UnitSpeechController : SpeechControllerBase, IUnitComponent
     {
-        [SerializeField]
-        [OneLine]
-        private AudioSource _audioSource;
         [SerializeField]
         [Space]
         private List<AnimationSpeech> _animationSpeechList;
@@ -35,20 +32,13 @@ namespace GamePlay.Audio
         [SerializeField]
         private List<IntervalSpeech> _intervalSpeechList;
 
-        /// <summary>
-        /// The counter is shared by all units, so TotalSpeechLimit caps voices playing at once
-        /// across the battle. Enabling any controller resets it to zero.
-        /// </summary>
-        private static int _totalSpeechCount;
-        
         private readonly Dictionary<string, float> _animationSpeechLastPlayTime = new Dictionary<string, float>();
         private readonly Dictionary<SpecialEvent, float> _specialEventSpeechLastPlayTime = new Dictionary<SpecialEvent, float>();
-        private CompositeDisposable _subscriptions;
-        private Unit _unit;
+        protected Unit _unit;
         private GlobalSoundSetting _soundSettings;
         private bool _critLevelPlayed;
         
-        public GlobalSoundSetting SoundSettings => _soundSettings ?? (_soundSettings = BattleSettings.BattleSettings.Get().GlobalSoundSettings);
+        public GlobalSoundSetting SoundSettings => _soundSettings ?? (_soundSettings = BattleSettings.Get().GlobalSoundSettings);
 
         /// <summary>
         /// Each interval line reschedules itself whether or not it actually played, so the limit,
@@ -75,10 +65,7 @@ namespace GamePlay.Audio
             _totalSpeechCount = 0;
             _unit = GetComponent<Unit>();
             _critLevelPlayed = false;
-            _subscriptions = new CompositeDisposable();
-            _subscriptions.Add(CommandsStreams.Main.Subscribe<HpData>("Connector.hit", OnHpChanged));
-            _subscriptions.Add(CommandsStreams.Main.Subscribe<Unit>("Unit.EventChangePose", OnChangePose));
-            _subscriptions.Add(CommandsStreams.Main.Subscribe("Destructable.EventBarrelExplosion", OnEventBarrelExplosion));
+            SubscribeOnEvents();
             foreach (var intervalSpeech in _intervalSpeechList)
             {
                 intervalSpeech.NextPlayTime = GameTime.Time + intervalSpeech.Period;
@@ -90,12 +77,49 @@ namespace GamePlay.Audio
             Utils.DisposeAndSetNull(ref _subscriptions);
         }
 
-        private void OnEventBarrelExplosion()
+        protected virtual void Awake()
+        {
+            _unit = GetComponent<Unit>();
+        }
+
+        public void OnUnitInit(UnitData data)
+        {
+            OnUnitInit(data.GameMode, (Groups) data.GroupId, _unit.IsPlayer);
+        }
+
+        public virtual void OnUnitInit(GameMode mode, Groups groups, bool isPlayer)
+        {
+        }
+
+        protected override void SubscribeOnEvents()
+        {
+            _subscriptions = new CompositeDisposable();
+            _subscriptions.Add(CommandsStreams.Main.Subscribe<HpData>("Connector.hit", OnHpChanged));
+            _subscriptions.Add(CommandsStreams.Main.Subscribe<Unit>("Unit.EventChangePose", OnChangePose));
+            _subscriptions.Add(CommandsStreams.Main.Subscribe("Destructable.EventBarrelExplosion", OnEventBarrelExplosion));
+        }
+
+        /// <summary>
+        /// The counter is shared by all units, so TotalSpeechLimit caps voices playing at once
+        /// across the battle.
+        /// </summary>
+        protected override bool IsSoundPlayRestricted()
+        {
+            return _audioSource == null || _totalSpeechCount >= SoundSettings.TotalSpeechLimit;
+        }
+
+        protected void OnDestroy()
+        {
+            StopPlayingCurrentSpeech();
+            Utils.DisposeAndSetNull(ref _subscriptions);
+        }
+
+        protected void OnEventBarrelExplosion()
         {
             PlaySpeech(SpecialEvent.Explosion);
         }
 
-        private void OnChangePose(Unit unit)
+        protected void OnChangePose(Unit unit)
         {
             if (unit.Id != _unit.Id)
             {
@@ -256,12 +280,12 @@ namespace GamePlay.Audio
 
         private float TimeSinceLastPlay(SpecialEventSpeech specialEventSpeech)
         {
-            return _specialEventSpeechLastPlayTime.FindValue(@event => @event == specialEventSpeech.Event);
+            return _specialEventSpeechLastPlayTime.GetValueAlways(specialEventSpeech.Event);
         }
 
         private float TimeSinceLastPlay(AnimationSpeech animationSpeech)
         {
-            return _animationSpeechLastPlayTime.FindValue(id => id == animationSpeech.Identifier);
+            return _animationSpeechLastPlayTime.GetValueAlways(animationSpeech.Identifier);
         }
 
         /// <summary>

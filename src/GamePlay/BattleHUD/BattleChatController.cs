@@ -94,7 +94,7 @@ namespace GamePlay.BattleHUD
                 go.GetComponent<Button>().onClick.AddListener(() =>
                 {
                     CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage",
-                        (short) PacketType.ChatSticker,
+                        (short) MsgType.ChatSticker,
                         (BaseData) ChatStickerData.Create(sticker.Type, _acceptData.PlayerId));
                     SetExpanded(false);
                     _animator.SetTrigger("EmoBtnOnCd");

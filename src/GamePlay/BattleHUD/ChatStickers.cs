@@ -23,6 +23,10 @@ namespace GamePlay.BattleHUD
             public TypeE Type;
             public Sprite Image;
             public AudioClip[] AudioClips;
+            /// <summary>
+            /// Phrase code of a text sticker; empty for a picture sticker.
+            /// </summary>
+            public string PhraseId;
         }
 
         public StickerIcon[] Icons;

@@ -67,7 +67,7 @@ namespace GamePlay.BattleHUD
 			_subscriptions = new CompositeDisposable();
 			_subscriptions.Add(CommandsStreams.Main.Subscribe<HpData>(Connector.EVENT_HIT, OnHpChanged));
 			_subscriptions.Add(CommandsStreams.Main.Subscribe<ShootData>(Connector.EVENT_SHOOT, OnShoot));
-			_subscriptions.Add(CommandsStreams.Main.Subscribe<bool>(PauseController.EVENT_PAUSE_STATE_CHANGED, OnPauseStateChanged));
+			_subscriptions.Add(CommandsStreams.Main.Subscribe<bool>(PauseButtonController.EVENT_PAUSE_STATE_CHANGED, OnPauseStateChanged));
 		}
 
 		private void OnShoot(ShootData shootData)

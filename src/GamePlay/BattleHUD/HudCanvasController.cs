@@ -72,7 +72,7 @@ namespace GamePlay.BattleHUD
 
         private void OnHudStateChange(HudStateData data)
         {
-            if (data.State == HudStateData.StateE.InGame)
+            if (data.State == HudStateData.HudState.Game)
             {
                 _gameStarted = true;
             }

@@ -282,7 +282,7 @@ namespace GamePlay.Bezier
 			return result;
 		}
 
-		public static Vector3 PutDownCollider(Vector3 pointPosition, Vector3 shift, List<MeshInfo> list)
+		public static Vector3 PutDownCollider(Vector3 pointPosition, Vector3 shift, List<MeshInfo> list = null)
 		{
 			RaycastHit hit;
 			// Returns the full hit point, including x and z. With no hit the point is returned

@@ -12,6 +12,7 @@ namespace GamePlay.Ragdoll
         private SoftJointLimit _swing1Limit;
         private SoftJointLimit _swing2Limit;
         private SoftJointLimitSpring _swingLimitSpring;
+        private Vector3 _swingAxis;
         private SoftJointLimitSpring _twistLimitSpring;
 
         /// <summary>

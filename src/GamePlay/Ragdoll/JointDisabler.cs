@@ -5,6 +5,9 @@ namespace GamePlay.Ragdoll
     public partial class JointDisabler
     {
         private RigidbodyDisabler _rigidbodyDisabler;
+        private Vector3 _anchor;
+        private Vector3 _axis;
+        private Vector3 _connectedAnchor;
         protected GameObject _gameObject;
         
         private bool _autoConfigureConnectedAnchor;

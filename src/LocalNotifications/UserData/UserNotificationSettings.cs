@@ -175,7 +175,7 @@ namespace LocalNotifications.UserData
         {
             var command = new SetPushDisableSettingsCommand(key, value.ToString());
             // Command is cached locally before sending and removed from the cache only on success.
-            string encoded = LocalCommandCache.Cache(command, autoIncrementCommandId: false);
+            string encoded = LocalCommandCache.Cache(command, false);
             command.OnSuccess = (data) => { LocalCommandCache.RemoveCachedCommand(command.CommandEvent, encoded); };
             command.OnError = (str) => { Debug.LogError(str); };
             CommandsStreams.Main.OnNext<GameCommandBase>("AuthServerBehaviour.sendCommand", command);

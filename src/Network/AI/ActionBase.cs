@@ -39,6 +39,11 @@ namespace Network.AI {
         public bool DoOnDeath;
         [HideInInspector]
         public bool NotInterrupted;
+        /// <summary>
+        /// Designer notes shown in the actions log.
+        /// </summary>
+        [HideInInspector]
+        public string Comments = string.Empty;
 
 
         /// <summary>

@@ -36,6 +36,7 @@ namespace Network.AI
 		public ActionsPlanner Planner { get; private set; }
 		public Blackboard Blackboard { get; private set; }
 		public bool CanAimAtOpponent { get; set; }
+		private bool _isOrientationLocked;
 		public override bool IsReady
 		{
 			get
@@ -208,7 +209,7 @@ namespace Network.AI
 		}
 		public void UpdateOrientation()
 		{
-			if (CurrentUnit == null)
+			if (CurrentUnit == null || this._isOrientationLocked)
 			{
 				return;
 			}
@@ -358,6 +359,43 @@ namespace Network.AI
 			this.UpdateRotation(quaternion);
 			this.UpdateChestBehindCover(quaternion);
 			return true;
+		}
+		/// <summary>
+		/// While locked, the bot's body and aim are left to the running action.
+		/// </summary>
+		public void LockOrientationUpdate(bool isLocked)
+		{
+			this._isOrientationLocked = isLocked;
+		}
+		/// <summary>
+		/// Turns the aim toward a point, at most angleVelocity degrees a second; 0 uses the bot's
+		/// own aiming velocity.
+		/// </summary>
+		public bool AimAtPoint(Vector3 point, float angleVelocity = 0f)
+		{
+			if (CurrentUnit == null)
+			{
+				return false;
+			}
+			AimingController aimingController = CurrentUnit.AimingController;
+			this.UpdateBaseRotation(false);
+			Quaternion oldRotation = aimingController.GetRootRotation();
+			aimingController.SetRotation(Quaternion.LookRotation(point - CurrentUnit.GetAimingBonePosition()) * this._baseRotation);
+			if (Mathf.Approximately(angleVelocity, 0f))
+			{
+				angleVelocity = this.Description.StorageBot.AimingVelocity;
+			}
+			Quaternion rotation = Quaternion.RotateTowards(oldRotation, aimingController.GetRootRotation(), GameTime.DeltaTime * angleVelocity);
+			this.UpdateRotation(rotation);
+			this.UpdateChestBehindCover(rotation);
+			return true;
+		}
+		public void StopFire()
+		{
+			if (CurrentUnit != null)
+			{
+				CurrentUnit.IsFiring = false;
+			}
 		}
 		private void UpdateChestBehindCover(Quaternion rotation)
 		{

@@ -6,6 +6,7 @@ namespace Network.AI
     public enum BreakReason
     {
         Death,
-        Stasis
+        Stasis,
+        AbilityInvoke
     }
 }

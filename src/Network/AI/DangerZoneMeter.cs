@@ -135,7 +135,7 @@ namespace Network.AI
         public static DangerZoneMeter Get()
         {
             DangerZoneMeter meter = null;
-            CommandsStreams.Server.OnNext(EVENT_GET, value => meter = value);
+            CommandsStreams.Server.OnNext(EVENT_GET, (Action<DangerZoneMeter>)(value => meter = value));
             return meter;
         }
 
@@ -302,6 +302,7 @@ namespace Network.AI
     public partial class DangerZone
     {
         public Ray Ray;
+        public Vector3 Position;
         public float Radius;
         public object Owner;
         public DangerZoneType Type;

@@ -158,7 +158,7 @@ namespace Network.AI
         private void UpdateRotation(Bot bot)
         {
             // Faces along the line from start to target, not the current heading.
-            var targetRotation = Quaternion.LookRotation((_target.position + _heightOffset - _startPosition).normalized, up: Vector3.up);
+            var targetRotation = Quaternion.LookRotation((_target.position + _heightOffset - _startPosition).normalized, Vector3.up);
             if (bot.OrientationMode == Client.Movement.OrientationType.Free)
             {
                 _currentUnitTransform.rotation = Quaternion.Euler(0, targetRotation.eulerAngles.y, 0);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Network.Client;
 using Network.Client.PsiPower;
-using Network.Server.Game.Events;
 using ServerSide.Time;
 using UnityEngine;
 using Utils = Assets.Scripts.Common.Utils;

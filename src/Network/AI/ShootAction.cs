@@ -24,7 +24,7 @@ namespace Network.AI
 	    protected float _duration;
 
         private float _startTimer;
-        private bool _shouldRestoreIsFiring;
+        protected bool _shouldRestoreIsFiring;
 
 	    public override bool IsAvailable(Bot bot)
 		{

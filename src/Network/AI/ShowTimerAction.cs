@@ -1,6 +1,5 @@
 using System;
 using JetBrains.Annotations;
-using Network.Server.CommonData;
 using ServerSide.Time;
 using UnityEngine;
 

@@ -139,7 +139,7 @@ namespace Network.AI
 
                 // TeamHard opponents are scattered along their movement angle; others are
                 // scattered in a random circle of radius up to _scattering.
-                if (_opponent.Group == Player.TargetGroup.TeamHard)
+                if (_opponent.Group == Groups.Blue)
                 {
                     attackPoint = PlayerMovementManager.Get().GetPosition(_opponent.CurrentAngle + UnityEngine.Random.Range(-_scattering, _scattering));
                 }

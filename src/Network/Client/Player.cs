@@ -1642,7 +1642,7 @@ namespace Network.Client
         /// Medkits and stasis are used at once without touching the active consumable; pressing an
         /// active psi power fires it again with the new target.
         /// </summary>
-        public void UseConsumable(BaseConsumable consumable, UnityEngine.Vector3 target, string targetId)
+        public void UseConsumable(BaseConsumable consumable, UnityEngine.Vector3 target, string targetId = "")
         {
             if (consumable == null)
             {
@@ -2584,7 +2584,7 @@ namespace Network.Client
             return true;
         }
 
-        public void StopConsumables(bool cooldown)
+        public void StopConsumables(bool cooldown = true)
         {
             foreach (var consumable in FindAllConsumables())
             {

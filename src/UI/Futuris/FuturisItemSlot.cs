@@ -62,7 +62,7 @@ namespace UI.Futuris
 
 		public void OnClick()
 		{
-			UIManager.OpenInformationPopup(SlotItem);
+			UIManager.OpenInformationPopup(SlotItem, 1);
 		}
 
 		public void Init(Item item)

@@ -13,10 +13,6 @@ namespace UnityEngine
 
         public bool playAutomatically { get; set; } = true;
 
-        public WrapMode wrapMode { get; set; }
-
-        public Bounds localBounds { get; set; }
-
         public AnimationState this[string name]
         {
             get { return GetState(name); }
@@ -135,21 +131,6 @@ namespace UnityEngine
             target.enabled = true;
             target.weight = 1f;
             return true;
-        }
-
-        public void CrossFade(string animation)
-        {
-            Play(animation);
-        }
-
-        public void CrossFade(string animation, float fadeLength)
-        {
-            Play(animation);
-        }
-
-        public void CrossFade(string animation, float fadeLength, PlayMode mode)
-        {
-            Play(animation, mode);
         }
 
         public void Blend(string animation)

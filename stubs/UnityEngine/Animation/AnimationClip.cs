@@ -22,8 +22,6 @@ namespace UnityEngine
             get { return length <= 0f; }
         }
 
-        public Bounds localBounds { get; set; }
-
         public AnimationEvent[] events
         {
             get { return _events.ToArray(); }

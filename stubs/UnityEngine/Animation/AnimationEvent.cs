@@ -5,13 +5,10 @@ namespace UnityEngine
     {
         public AnimationEvent()
         {
-            functionName = string.Empty;
             stringParameter = string.Empty;
         }
 
         public string stringParameter { get; set; }
-
-        public string functionName { get; set; }
 
         public float time { get; set; }
     }

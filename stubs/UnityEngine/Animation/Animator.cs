@@ -21,7 +21,6 @@ namespace UnityEngine
             public int ShortNameHash;
             public float Length = DefaultStateLength;
             public float Time;
-            public float Weight = 1f;
         }
 
         private static readonly Dictionary<int, string> s_names = new Dictionary<int, string>();
@@ -60,24 +59,6 @@ namespace UnityEngine
         public bool isInitialized
         {
             get { return _initialized; }
-        }
-
-        public bool isMatchingTarget { get; private set; }
-
-        public Vector3 deltaPosition
-        {
-            get { return Vector3.zero; }
-        }
-
-        public Vector3 velocity
-        {
-            get { return Vector3.zero; }
-        }
-
-        public Quaternion rootRotation
-        {
-            get { return transform.rotation; }
-            set { transform.rotation = value; }
         }
 
         // The engine hashes names with CRC32; the same values come out here.
@@ -179,11 +160,6 @@ namespace UnityEngine
         public int parameterCount
         {
             get { return _parameters.Count; }
-        }
-
-        public AnimatorControllerParameter GetParameter(int index)
-        {
-            return parameters[index];
         }
 
         private Parameter Param(int id, AnimatorControllerParameterType type)
@@ -290,7 +266,7 @@ namespace UnityEngine
             _initialized = true;
         }
 
-        public string GetLayerName(int layerIndex)
+        private static string LayerName(int layerIndex)
         {
             return layerIndex == 0 ? "Base Layer" : "Layer " + layerIndex;
         }
@@ -332,7 +308,7 @@ namespace UnityEngine
             }
             else
             {
-                fullPath = GetLayerName(layerIndex) + "." + stateName;
+                fullPath = LayerName(layerIndex) + "." + stateName;
             }
             Enter(layerIndex, StringToHash(fullPath), StringToHash(shortName), LengthOf(shortName), normalizedTime);
         }
@@ -372,36 +348,6 @@ namespace UnityEngine
             {
                 state.Time = 0f;
             }
-        }
-
-        public void CrossFade(string stateName, float transitionDuration)
-        {
-            Play(stateName, -1, float.NegativeInfinity);
-        }
-
-        public void CrossFade(string stateName, float transitionDuration, int layer)
-        {
-            Play(stateName, layer, float.NegativeInfinity);
-        }
-
-        public void CrossFade(string stateName, float transitionDuration, int layer, float normalizedTime)
-        {
-            Play(stateName, layer, normalizedTime);
-        }
-
-        public void CrossFade(int stateHashName, float transitionDuration)
-        {
-            Play(stateHashName, -1, float.NegativeInfinity);
-        }
-
-        public void CrossFade(int stateHashName, float transitionDuration, int layer)
-        {
-            Play(stateHashName, layer, float.NegativeInfinity);
-        }
-
-        public void CrossFade(int stateHashName, float transitionDuration, int layer, float normalizedTime)
-        {
-            Play(stateHashName, layer, normalizedTime);
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
@@ -450,11 +396,6 @@ namespace UnityEngine
 
         public void SetIKHintPositionWeight(AvatarIKHint hint, float value) { _ikHintWeights[(int)hint] = value; }
 
-        public void MatchTarget(Vector3 matchPosition, Quaternion matchRotation, AvatarTarget targetBodyPart, MatchTargetWeightMask weightMask, float startNormalizedTime)
-        {
-            MatchTarget(matchPosition, matchRotation, targetBodyPart, weightMask, startNormalizedTime, 1f);
-        }
-
         // Nothing animates the root, so the match is applied at once.
         public void MatchTarget(Vector3 matchPosition, Quaternion matchRotation, AvatarTarget targetBodyPart, MatchTargetWeightMask weightMask, float startNormalizedTime, float targetNormalizedTime)
         {
@@ -465,7 +406,6 @@ namespace UnityEngine
                 Mathf.Lerp(position.y, matchPosition.y, w.y),
                 Mathf.Lerp(position.z, matchPosition.z, w.z));
             transform.rotation = Quaternion.Slerp(transform.rotation, matchRotation, weightMask.rotationWeight);
-            isMatchingTarget = false;
         }
 
         internal override void OnEngineEnable()

@@ -1,4 +1,4 @@
-// Stand-in for the engine's UnityEngine.Audio.AudioMixer: keeps exposed parameters, groups and snapshots.
+// Stand-in for the engine's UnityEngine.Audio.AudioMixer: keeps exposed parameters and the current snapshot.
 using System.Collections.Generic;
 
 namespace UnityEngine.Audio
@@ -6,8 +6,6 @@ namespace UnityEngine.Audio
     public class AudioMixer : Object
     {
         private readonly Dictionary<string, float> _parameters = new Dictionary<string, float>();
-        private readonly List<AudioMixerGroup> _groups = new List<AudioMixerGroup>();
-        private readonly List<AudioMixerSnapshot> _snapshots = new List<AudioMixerSnapshot>();
 
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
 
@@ -26,17 +24,10 @@ namespace UnityEngine.Audio
             return _parameters.TryGetValue(name, out value);
         }
 
+        // Groups come from the mixer asset, which the stand-in has none of.
         public AudioMixerGroup[] FindMatchingGroups(string subPath)
         {
-            List<AudioMixerGroup> found = new List<AudioMixerGroup>();
-            foreach (AudioMixerGroup group in _groups)
-            {
-                if (string.IsNullOrEmpty(subPath) || group.name.Contains(subPath))
-                {
-                    found.Add(group);
-                }
-            }
-            return found.ToArray();
+            return new AudioMixerGroup[0];
         }
 
         // The snapshot with the largest weight becomes current.

@@ -119,5 +119,12 @@ namespace UnityEngine
         {
             return string.Format("Center: {0}, Extents: {1}", m_Center, m_Extents);
         }
+
+        public bool Intersects(Bounds bounds)
+        {
+            return (min.x <= bounds.max.x) && (max.x >= bounds.min.x) &&
+                (min.y <= bounds.max.y) && (max.y >= bounds.min.y) &&
+                (min.z <= bounds.max.z) && (max.z >= bounds.min.z);
+        }
     }
 }

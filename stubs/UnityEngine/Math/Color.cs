@@ -174,5 +174,17 @@ namespace UnityEngine
             }
             return retval;
         }
+
+        public static Color gray { get { return new Color(.5F, .5F, .5F, 1F); } }
+
+        public static void RGBToHSV(Color rgbColor, out float H, out float S, out float V)
+        {
+            if ((rgbColor.b > rgbColor.g) && (rgbColor.b > rgbColor.r))
+                RGBToHSVHelper(4.0f, rgbColor.b, rgbColor.r, rgbColor.g, out H, out S, out V);
+            else if (rgbColor.g > rgbColor.r)
+                RGBToHSVHelper(2.0f, rgbColor.g, rgbColor.b, rgbColor.r, out H, out S, out V);
+            else
+                RGBToHSVHelper(0.0f, rgbColor.r, rgbColor.g, rgbColor.b, out H, out S, out V);
+        }
     }
 }

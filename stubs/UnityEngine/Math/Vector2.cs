@@ -217,5 +217,22 @@ namespace UnityEngine
         public static Vector2 down { get { return downVector; } }
         public static Vector2 left { get { return leftVector; } }
         public static Vector2 right { get { return rightVector; } }
+
+        public static Vector2 Reflect(Vector2 inDirection, Vector2 inNormal)
+        {
+            float factor = -2F * Dot(inNormal, inDirection);
+            return new Vector2(factor * inNormal.x + inDirection.x, factor * inNormal.y + inDirection.y);
+        }
+
+        public static Vector2 ClampMagnitude(Vector2 vector, float maxLength)
+        {
+            float sqrMagnitude = vector.sqrMagnitude;
+            if (sqrMagnitude > maxLength * maxLength)
+            {
+                float mag = (float)Math.Sqrt(sqrMagnitude);
+                return new Vector2(vector.x / mag * maxLength, vector.y / mag * maxLength);
+            }
+            return vector;
+        }
     }
 }

@@ -311,5 +311,34 @@ namespace UnityEngine
                 y.ToString(format, System.Globalization.CultureInfo.InvariantCulture),
                 z.ToString(format, System.Globalization.CultureInfo.InvariantCulture));
         }
+
+        public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
+        {
+            float factor = -2F * Dot(inNormal, inDirection);
+            return new Vector3(factor * inNormal.x + inDirection.x,
+                factor * inNormal.y + inDirection.y,
+                factor * inNormal.z + inDirection.z);
+        }
+
+        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
+        {
+            float sqrMag = Dot(planeNormal, planeNormal);
+            if (sqrMag < Mathf.Epsilon) return vector;
+            float dot = Dot(vector, planeNormal);
+            return new Vector3(vector.x - planeNormal.x * dot / sqrMag,
+                vector.y - planeNormal.y * dot / sqrMag,
+                vector.z - planeNormal.z * dot / sqrMag);
+        }
+
+        public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
+        {
+            float sqrmag = vector.sqrMagnitude;
+            if (sqrmag > maxLength * maxLength)
+            {
+                float mag = (float)Math.Sqrt(sqrmag);
+                return new Vector3(vector.x / mag * maxLength, vector.y / mag * maxLength, vector.z / mag * maxLength);
+            }
+            return vector;
+        }
     }
 }

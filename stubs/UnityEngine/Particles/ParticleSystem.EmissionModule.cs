@@ -17,18 +17,6 @@ namespace UnityEngine
                 get { return m_ParticleSystem._emissionEnabled; }
                 set { m_ParticleSystem._emissionEnabled = value; }
             }
-
-            public MinMaxCurve rateOverTime
-            {
-                get { return m_ParticleSystem._rateOverTime; }
-                set { m_ParticleSystem._rateOverTime = value; }
-            }
-
-            public MinMaxCurve rateOverDistance
-            {
-                get { return m_ParticleSystem._rateOverDistance; }
-                set { m_ParticleSystem._rateOverDistance = value; }
-            }
         }
     }
 }

@@ -5,69 +5,31 @@ namespace UnityEngine
     {
         public struct MinMaxGradient
         {
-            private Color m_ColorMin;
-            private Color m_ColorMax;
-            private Gradient m_GradientMin;
-            private Gradient m_GradientMax;
+            private Color m_Color;
+            private Gradient m_Gradient;
 
             public MinMaxGradient(Color color)
             {
-                m_ColorMin = Color.black;
-                m_ColorMax = color;
-                m_GradientMin = null;
-                m_GradientMax = null;
-            }
-
-            public MinMaxGradient(Color min, Color max)
-            {
-                m_ColorMin = min;
-                m_ColorMax = max;
-                m_GradientMin = null;
-                m_GradientMax = null;
+                m_Color = color;
+                m_Gradient = null;
             }
 
             public MinMaxGradient(Gradient gradient)
             {
-                m_ColorMin = Color.black;
-                m_ColorMax = Color.black;
-                m_GradientMin = null;
-                m_GradientMax = gradient;
+                m_Color = Color.black;
+                m_Gradient = gradient;
             }
 
             public Color color
             {
-                get { return m_ColorMax; }
-                set { m_ColorMax = value; }
-            }
-
-            public Color colorMin
-            {
-                get { return m_ColorMin; }
-                set { m_ColorMin = value; }
-            }
-
-            public Color colorMax
-            {
-                get { return m_ColorMax; }
-                set { m_ColorMax = value; }
+                get { return m_Color; }
+                set { m_Color = value; }
             }
 
             public Gradient gradient
             {
-                get { return m_GradientMax; }
-                set { m_GradientMax = value; }
-            }
-
-            public Gradient gradientMin
-            {
-                get { return m_GradientMin; }
-                set { m_GradientMin = value; }
-            }
-
-            public Gradient gradientMax
-            {
-                get { return m_GradientMax; }
-                set { m_GradientMax = value; }
+                get { return m_Gradient; }
+                set { m_Gradient = value; }
             }
 
             public static implicit operator MinMaxGradient(Color color)

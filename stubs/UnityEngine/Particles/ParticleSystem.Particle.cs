@@ -9,16 +9,6 @@ namespace UnityEngine
 
             public Vector3 velocity { get; set; }
 
-            public Vector3 animatedVelocity
-            {
-                get { return Vector3.zero; }
-            }
-
-            public Vector3 totalVelocity
-            {
-                get { return velocity; }
-            }
-
             public float remainingLifetime { get; set; }
 
             public float startLifetime { get; set; }
@@ -35,21 +25,7 @@ namespace UnityEngine
 
             public float rotation { get; set; }
 
-            public Vector3 rotation3D { get; set; }
-
             public float angularVelocity { get; set; }
-
-            public Vector3 angularVelocity3D { get; set; }
-
-            public float GetCurrentSize(ParticleSystem system)
-            {
-                return startSize;
-            }
-
-            public Color32 GetCurrentColor(ParticleSystem system)
-            {
-                return startColor;
-            }
         }
     }
 }

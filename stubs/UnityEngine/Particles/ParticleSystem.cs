@@ -9,7 +9,6 @@ namespace UnityEngine
         private readonly List<Particle> _particles = new List<Particle>();
         private bool _playing;
         private bool _paused;
-        private bool _emitting;
         private float _startTime;
         private float _pausedTime;
         private float _simulatedTime;
@@ -20,7 +19,6 @@ namespace UnityEngine
         internal bool _playOnAwake = true;
         internal MinMaxCurve _startDelay = new MinMaxCurve(0f);
         internal MinMaxCurve _startLifetime = new MinMaxCurve(5f);
-        internal MinMaxCurve _startSpeed = new MinMaxCurve(5f);
         internal bool _startSize3D;
         internal MinMaxCurve _startSize = new MinMaxCurve(1f);
         internal MinMaxCurve _startSizeY = new MinMaxCurve(1f);
@@ -30,8 +28,6 @@ namespace UnityEngine
         internal float _simulationSpeed = 1f;
         internal int _maxParticles = 1000;
         internal bool _emissionEnabled = true;
-        internal MinMaxCurve _rateOverTime = new MinMaxCurve(10f);
-        internal MinMaxCurve _rateOverDistance = new MinMaxCurve(0f);
         internal bool _shapeEnabled = true;
         internal float _shapeAngle = 25f;
         internal float _shapeRadius = 1f;
@@ -48,11 +44,6 @@ namespace UnityEngine
         public bool isPaused
         {
             get { return _paused; }
-        }
-
-        public int particleCount
-        {
-            get { return _particles.Count; }
         }
 
         private float Elapsed
@@ -79,8 +70,6 @@ namespace UnityEngine
         }
 
         public uint randomSeed { get; set; }
-
-        public bool useAutoRandomSeed { get; set; } = true;
 
         public int maxParticles
         {
@@ -117,12 +106,6 @@ namespace UnityEngine
             set { _startLifetime = new MinMaxCurve(value); }
         }
 
-        public float startSpeed
-        {
-            get { return _startSpeed.constant; }
-            set { _startSpeed = new MinMaxCurve(value); }
-        }
-
         public float startSize
         {
             get { return _startSize.constant; }
@@ -139,24 +122,6 @@ namespace UnityEngine
         {
             get { return _startRotation.constant; }
             set { _startRotation = new MinMaxCurve(value); }
-        }
-
-        public float playbackSpeed
-        {
-            get { return _simulationSpeed; }
-            set { _simulationSpeed = value; }
-        }
-
-        public float emissionRate
-        {
-            get { return _rateOverTime.constant; }
-            set { _rateOverTime = new MinMaxCurve(value); }
-        }
-
-        public bool enableEmission
-        {
-            get { return _emissionEnabled; }
-            set { _emissionEnabled = value; }
         }
 
         public MainModule main
@@ -209,7 +174,6 @@ namespace UnityEngine
             }
             _simulated = false;
             _playing = true;
-            _emitting = true;
         }
 
         public void Stop()
@@ -226,7 +190,6 @@ namespace UnityEngine
         {
             foreach (ParticleSystem ps in Systems(withChildren))
             {
-                ps._emitting = false;
                 ps._paused = false;
                 ps._playing = false;
                 if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear)

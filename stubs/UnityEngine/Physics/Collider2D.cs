@@ -6,10 +6,5 @@ namespace UnityEngine
         public bool isTrigger { get; set; }
 
         public Vector2 offset { get; set; }
-
-        public Rigidbody2D attachedRigidbody
-        {
-            get { return GetComponentInParent<Rigidbody2D>(); }
-        }
     }
 }

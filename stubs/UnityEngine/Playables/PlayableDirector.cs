@@ -160,10 +160,6 @@ namespace UnityEngine.Playables
         {
         }
 
-        public void RebuildGraph()
-        {
-        }
-
         internal override void OnEngineEnable()
         {
             base.OnEngineEnable();

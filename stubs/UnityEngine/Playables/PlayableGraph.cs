@@ -49,11 +49,6 @@ namespace UnityEngine.Playables
             return false;
         }
 
-        public string GetEditorName()
-        {
-            return _data != null ? _data.Name : null;
-        }
-
         public void Play()
         {
             if (!IsValid())
@@ -99,16 +94,6 @@ namespace UnityEngine.Playables
             {
                 _data.UpdateMode = value;
             }
-        }
-
-        public DirectorUpdateMode GetTimeUpdateMode()
-        {
-            return _data != null ? _data.UpdateMode : DirectorUpdateMode.GameTime;
-        }
-
-        public int GetOutputCount()
-        {
-            return _data != null ? _data.Outputs.Count : 0;
         }
     }
 }

@@ -13,12 +13,6 @@ namespace UnityEngine
             Mono
         }
 
-        public delegate void CameraCallback(Camera cam);
-
-        public static CameraCallback onPreCull;
-        public static CameraCallback onPreRender;
-        public static CameraCallback onPostRender;
-
         private static readonly List<Camera> s_enabled = new List<Camera>();
 
         private float _fieldOfView = 60f;
@@ -63,8 +57,6 @@ namespace UnityEngine
 
         public int cullingMask { get; set; } = -1;
 
-        public int eventMask { get; set; } = -1;
-
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 
         public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
@@ -78,8 +70,6 @@ namespace UnityEngine
         public bool useOcclusionCulling { get; set; } = true;
 
         public bool allowHDR { get; set; }
-
-        public bool allowMSAA { get; set; } = true;
 
         public Rect rect
         {
@@ -316,14 +306,9 @@ namespace UnityEngine
             }
         }
 
+        // Nothing is drawn.
         public void Render()
         {
-            Camera previous = current;
-            current = this;
-            if (onPreCull != null) onPreCull(this);
-            if (onPreRender != null) onPreRender(this);
-            if (onPostRender != null) onPostRender(this);
-            current = previous;
         }
 
         public void CopyFrom(Camera other)
@@ -341,7 +326,6 @@ namespace UnityEngine
             orthographic = other.orthographic;
             depth = other.depth;
             cullingMask = other.cullingMask;
-            eventMask = other.eventMask;
             clearFlags = other.clearFlags;
             backgroundColor = other.backgroundColor;
             targetTexture = other.targetTexture;
@@ -349,7 +333,6 @@ namespace UnityEngine
             renderingPath = other.renderingPath;
             useOcclusionCulling = other.useOcclusionCulling;
             allowHDR = other.allowHDR;
-            allowMSAA = other.allowMSAA;
             transform.position = other.transform.position;
             transform.rotation = other.transform.rotation;
         }
@@ -378,6 +361,15 @@ namespace UnityEngine
         public void RemoveCommandBuffers(CameraEvent evt)
         {
             _commandBuffers.Remove(evt);
+        }
+
+        public static Camera[] allCameras
+        {
+            get
+            {
+                s_enabled.RemoveAll(c => c == null);
+                return s_enabled.ToArray();
+            }
         }
     }
 }

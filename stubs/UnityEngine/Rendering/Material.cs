@@ -38,8 +38,6 @@ namespace UnityEngine
             set { SetTexture("_MainTex", value); }
         }
 
-        public bool enableInstancing { get; set; }
-
         public bool HasProperty(string name)
         {
             return shader != null || _values.ContainsKey(Shader.PropertyToID(name));
@@ -69,7 +67,6 @@ namespace UnityEngine
         {
             shader = mat.shader;
             _renderQueue = mat._renderQueue;
-            enableInstancing = mat.enableInstancing;
             _values.Clear();
             foreach (KeyValuePair<int, object> pair in mat._values) _values[pair.Key] = pair.Value;
             _offsets.Clear();

@@ -29,7 +29,5 @@ namespace UnityEngine
         public static int asyncUploadTimeSlice { get; set; } = 2;
 
         public static int asyncUploadBufferSize { get; set; } = 4;
-
-        public static int antiAliasing { get; set; }
     }
 }

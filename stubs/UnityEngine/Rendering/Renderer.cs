@@ -150,8 +150,6 @@ namespace UnityEngine
 
         public int sortingOrder { get; set; }
 
-        public string sortingLayerName { get; set; } = "Default";
-
         public int sortingLayerID { get; set; }
     }
 }

@@ -23,7 +23,5 @@ namespace UnityEngine
         public TextureWrapMode wrapMode { get; set; }
 
         public int anisoLevel { get; set; } = 1;
-
-        public int mipmapCount { get; protected set; } = 1;
     }
 }

@@ -23,7 +23,6 @@ namespace UnityEngine
             base.height = height;
             format = textureFormat;
             _pixels = new Color[Math.Max(0, width * height)];
-            mipmapCount = mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(width, height)), 2)) : 1;
         }
 
         public TextureFormat format { get; private set; }

@@ -119,7 +119,7 @@ namespace Network.Client.Movement
                 
                 context.CurrentUnit = _unit;
                 context.CurrentSlot = point.GetSlot();
-                context.Type = Network.Server.MoveType.FixedVelocity;
+                context.Type = MoveType.FixedVelocity;
                 context.Velocity = _velocity;
                 context.Strafe = true;
 

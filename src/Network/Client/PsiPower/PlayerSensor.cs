@@ -87,6 +87,11 @@ namespace Network.Client.PsiPower
 		/// closest point with radius squared. The projection is not clamped, so points behind the
 		/// origin can also count as hits.
 		/// </summary>
+		public static bool IsIntersectedWithRay(Vector3 rayOrigin, Vector3 position, Vector3 rayDirection, float sqrRadius)
+		{
+			return IsIntersectedWithRay(new Ray(rayOrigin, rayDirection), position, rayDirection.normalized, sqrRadius);
+		}
+
 		private static bool IsIntersectedWithRay(Ray ray, Vector3 position, Vector3 rayDirectionNormalized, float sqrRadius)
 		{
 			Vector3 center = position;

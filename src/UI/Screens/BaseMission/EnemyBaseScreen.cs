@@ -2,7 +2,6 @@ using Assets.Scripts.Common;
 using Assets.Scripts.ServerData;
 using Tools;
 using ServerData;
-using ServerData.Fight.Apply;
 using ServerSide;
 using ServerSide.Responces;
 using System.Linq;

@@ -1,6 +1,5 @@
 using Assets.Scripts.Common;
 using ServerData;
-using ServerData.Fight.Apply;
 using ServerSide;
 using System;
 using UI.Screens.Common;

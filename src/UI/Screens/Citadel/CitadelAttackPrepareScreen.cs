@@ -1,4 +1,5 @@
 using System.Linq;
+using Assets.Scripts.Common;
 using Common;
 using JetBrains.Annotations;
 using ServerData;

@@ -2,6 +2,7 @@ using System;
 using ServerSide;
 using ServerSide.UserInfoComponents;
 using UnityEngine;
+using Yarx;
 using Utils = Assets.Scripts.Common.Utils;
 
 namespace UI.Screens.CompanionsProfile

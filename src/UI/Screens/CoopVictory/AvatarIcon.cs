@@ -43,5 +43,10 @@ namespace UI.Screens.CoopVictory
 				Debug.LogWarning("Wrong avatar Id: " + avatarId);
 			}
 		}
+
+		public void SetAvatar(Sprite avatar)
+		{
+			_avatar.sprite = avatar;
+		}
 	}
 }

@@ -93,8 +93,8 @@ namespace UI.Screens.FightLoadingPvp
             _animator.SetBool(_quickInit ? "ShowPlayerForm" : "isFound", true);
             _usernameLabel.text = remoteUserInfo.Name;
             _avatar.Initialize(remoteUserInfo.AvatarId);
-            // The local player's row uses the Cy team flag and opponents use the Terrorist flag.
-            RenderFlag(remoteUserInfo.CounryCode, _selfRow ? Network.Groups.Cy : Network.Groups.Terrorist);
+            // The local player's row uses the Blue team flag and opponents use the Red flag.
+            RenderFlag(remoteUserInfo.CounryCode, _selfRow ? Network.Groups.Blue : Network.Groups.Red);
         }
     }
 }

@@ -141,8 +141,8 @@ namespace UI.Screens.Mine
             }
 
             var stateItem = (DroneRewardItem.State)(_rewardPoint.Type == UserInfoComponents.DronePointType.FailedTerror
-                ? DroneRewardItem.State.FailedTerrorWorking
-                : DroneRewardItem.State.StashWorking);
+                ? DroneRewardItem.State.Exp
+                : DroneRewardItem.State.Stash);
 
             var stateReward = _bonusViewPool.Take();
             // Placed after every reward index, so the state item always ends up last.

@@ -124,7 +124,7 @@ namespace UI.Screens.Mine
 			GlobePoints globePoints)
 		{
 			_droneController = new DroneController(
-				storage, userInfo, mineInfo, false);
+				storage, userInfo, mineInfo, false, null);
 
 			_buyDrone.Initialize(_droneController, userInfo, globePoints, storage, false);
 			_droneDeliveryInformation.Initialize(_droneController, userInfo, globePoints, storage, false);

@@ -100,7 +100,7 @@ namespace UI.Screens.Mine
 					case DronePointType.Stash:
 						return droneInfo.IsFlightTo
 							? MineScreenState.DroneInProgressToStash
-							: MineScreenState.DroneInProgressFromStash;
+							: MineScreenState.DroneInProgressFromStashToBase;
 					default:
 						// Any flight target other than Mine or Stash is reported as the
 						// FailedTerror flight.

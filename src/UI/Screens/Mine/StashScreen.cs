@@ -55,7 +55,7 @@ namespace UI.Screens.Mine {
 
 		void OnDronesUpdated(){
 			// The remaining time is hidden only once a drone has been sent to this stash.
-			bool canShow = _droneController == null || _currentStash == null || _droneController.HasntSendedDronesToStash(_currentStash.Id);
+			bool canShow = _droneController == null || _currentStash == null || _droneController.HasntSendedDronesToPoint(_currentStash);
 			_remainTime.gameObject.SetActive(canShow);
 		}
 

@@ -1,3 +1,4 @@
+using Assets.Scripts.Common;
 using JetBrains.Annotations;
 using ServerSide;
 using UI.Screens.SplashScreen;

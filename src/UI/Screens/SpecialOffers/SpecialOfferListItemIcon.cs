@@ -25,7 +25,7 @@ namespace UI.Screens.SpecialOffers
 		protected override void SetItem(IItemInfo profileListItem)
 		{
 			_qualityPanel.Init(profileListItem);
-			_qualityPanel.SetVisible(value: true);
+			_qualityPanel.SetVisible(true);
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Scripts.Common;
 using ServerData;
 using ServerSide;
 using UI.Screens.MissionRewards;

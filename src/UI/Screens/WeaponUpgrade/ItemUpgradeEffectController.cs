@@ -4,6 +4,7 @@ using Assets.Scripts.Common;
 using ServerSide;
 using ServerSide.UserInfoComponents;
 using UnityEngine;
+using Yarx;
 using Utils = Assets.Scripts.Common.Utils;
 
 namespace UI.Screens.WeaponUpgrade

@@ -120,7 +120,7 @@ namespace UI.Screens.WeaponUpgrade
             float minValue = WeaponStatsUtils.GetMinAvailableStats(_currentWeapon.ItemWeapon.Kind.Type, _skillVar.Code);
             float maxValue = WeaponStatsUtils.GetMaxAvailableStats(_currentWeapon.ItemWeapon.Kind.Type, _skillVar.Code);
             
-            var skillPercent = currentSkillValue.GetSkillPercent(minValue, maxValue);
+            var skillPercent = ItemExt.GetSkillPercent(currentSkillValue, minValue, maxValue);
 
             // The same value is passed for both arguments, so no delta is shown.
             _progressBar.SetValue(skillPercent, skillPercent);

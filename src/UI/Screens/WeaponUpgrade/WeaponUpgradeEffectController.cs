@@ -7,6 +7,7 @@ using ServerSide.Commands;
 using ServerSide.UserInfoComponents;
 using UI.Screens.PlayerProfile;
 using UnityEngine;
+using Yarx;
 
 namespace UI.Screens.WeaponUpgrade
 {

@@ -1,4 +1,5 @@
 using ServerSide.Commands;
+using Assets.Scripts.ServerSide.Commands;
 using UnityEngine;
 
 namespace UI.Screens.Mine.Drones

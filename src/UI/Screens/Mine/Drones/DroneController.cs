@@ -378,8 +378,8 @@ namespace UI.Screens.Mine.Drones
                 }
 
                 resourcesPopupArgs.Title = droneInfo.Target == UserInfoComponents.DronePointType.Stash
-                    ? ResourcePopupTitle.BonusFromStash
-                    : ResourcePopupTitle.BonusFromFailedTerror;
+                    ? ResourcePopupTitle.Stash
+                    : ResourcePopupTitle.FailedTerror;
 
                 // The |= has no effect because resourcesPopupArgs is recreated on every iteration.
                 resourcesPopupArgs.ShowExp |= droneInfo.Target == UserInfoComponents.DronePointType.FailedTerror;

@@ -112,8 +112,8 @@ namespace UI.Screens.Mine.Drones
                 if (droneInfo.Rewards != null && !droneInfo.IsInFlight)
                 {
                     return droneInfo.Target == DronePointType.Stash
-                        ? DroneState.RewardedStash
-                        : DroneState.RewardedMine;
+                        ? DroneState.NeedUnloadingStash
+                        : DroneState.NeedUnloadingFailedTerror;
                 }
 
                 if (droneInfo.IsInFlight)
@@ -150,7 +150,7 @@ namespace UI.Screens.Mine.Drones
 
             // A missing drone info means the slot is not owned; it can either be bought or needs a
             // lab upgrade first.
-            return _canBuy(droneId) ? DroneState.Purchase : DroneState.GoToLab;
+            return _canBuy(droneId) ? DroneState.AvailableToBuy : DroneState.NotAvailableToBuy;
         }
 
         public void Dispose()

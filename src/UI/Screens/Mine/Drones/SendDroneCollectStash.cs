@@ -95,8 +95,8 @@ namespace UI.Screens.Mine.Drones {
 
 		void SendCollectStash(int droneId){
 			// Only one drone may head to a stash at a time.
-			if (_droneController.HasntSendedDronesToStash(_stashId)){
-				DroneController.SendCollectStash(_stashId, droneId);
+			if (_droneController.HasntSendedDronesToPoint(_droneController.RewardPoint)){
+				DroneController.SendCollect(_stashId, droneId, DronePointType.Stash);
 				CommandsStreams.Main.OnNext("DroneScreenEvents.DroneSended");
 			} else{
 				string warningString = Storage.GetStorage().GetPhrase("AnotherDroneIsGoingToStash");

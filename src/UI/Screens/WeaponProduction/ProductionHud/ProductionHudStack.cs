@@ -4,7 +4,6 @@ using System.Linq;
 using Assets.Scripts.Common;
 using ServerData;
 using ServerSide;
-using ServerSide.UserInfoComponents.ProductionInfo.Utils;
 using UI.Screens.Common;
 using UnityEngine;
 using Yarx;
