@@ -524,7 +524,7 @@ public partial class MapPoint : MonoBehaviour
     }
 
     private bool _locked;
-    public void AddSlot(Transform t, DestructablePart part)
+    public void AddSlot(Transform t, DestructablePart part = null)
     {
         // Adding the same transform twice is ignored, which keeps Index values dense from 0.
         var s = _slots.Find(x => t.Equals(x.Transform));

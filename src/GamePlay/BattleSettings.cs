@@ -61,6 +61,15 @@ namespace GamePlay
             public List<SniperRiffleInfo> CustomSniperScopes;
         }
 
+        /// <summary>
+        /// Seconds a speech stays silent after it was played.
+        /// </summary>
+        [Serializable]
+        public class SpeechCooldown
+        {
+            public float Cooldown;
+        }
+
         [Serializable]
         public class AnimationSpeechCooldown
         {

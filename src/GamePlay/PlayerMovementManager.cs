@@ -26,6 +26,14 @@ namespace GamePlay
         public float AngleRange { get { return _angleRange; } }
 
         /// <summary>
+        /// The centre of the arc the units move on.
+        /// </summary>
+        public Transform GetAnchor()
+        {
+            return _anchor;
+        }
+
+        /// <summary>
         /// Returns the responding instance through the event bus and then clears the static, so
         /// every call starts a fresh lookup; it returns null if no instance is subscribed.
         /// </summary>

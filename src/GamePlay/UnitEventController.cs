@@ -189,7 +189,7 @@ namespace GamePlay
                     var result = new List<GameObject> { pointObj, nextPoint.gameObject };
                     // Spline from the temporary slot to the next point, so the unit can leave the
                     // temporary point along a path.
-                    var spline = BezierTools.CreateSpline(result, 0.5f, 2.0f);
+                    var spline = BezierTools.CreateSpline(result, 0.5f, 2.0f, false, null, true);
                     p.Splines.Add(new MapPoint.SplinePair(nextPoint, spline));
                 }
                 return p.TakeFreeSlot();

@@ -66,6 +66,14 @@ namespace Network
         /// </summary>
         public bool IsDot { get; set; }
 
+        /// <summary>
+        /// The damage came from a thrown grenade.
+        /// </summary>
+        public bool IsGrenade
+        {
+            get { return DamageInfo != null && DamageInfo.GrenadeType == Grenade.TypeE.Grenade; }
+        }
+
         public int MaxHealth { get; set; }
         public int ProjectilesCount { get; set; }
         public int Counter { get; set; }

@@ -771,7 +771,7 @@ namespace ServerData
 					_.Get(out Dps, "dps", 0);
 				}
 
-				float IGreandeAimingProperties.Height { get { return Radius; } }
+				public float Height { get { return Radius; } }
 				float IGreandeAimingProperties.Radius { get { return Radius; } }
 				float IGreandeAimingProperties.CriticalRadius { get { return 0f; } }
 			}
@@ -1772,6 +1772,37 @@ namespace ServerData
 		public bool HasPieces()
 		{
 			return FindRecipe() != null;
+		}
+
+		/// <summary>
+		/// Opens the popup of the item that pieces build: its info popup when the player owns it,
+		/// its offer screen otherwise. With no recipe given, a piece stands for the item of the
+		/// first recipe that uses it, and any other item for itself.
+		/// </summary>
+		public void ShowPieceItemPopup(Storage storage, ItemRecipes recipe = null)
+		{
+			if (recipe == null)
+			{
+				recipe = TypeIsPiece()
+					? storage.ItemRecipes.Values.FirstOrDefault(someRecipe => someRecipe.Items.Any(piece => piece.Key.Id == Id))
+					: FindRecipe();
+			}
+			if (recipe == null)
+			{
+				return;
+			}
+
+			var outcomeItem = recipe.OutcomeItem;
+			if (UserInfo.GetUserInfo().HasItemAnywhere(outcomeItem))
+			{
+				UIManager.OpenScreen(ScreenType.ItemInfoPopup,
+					Utils.WrapToContext(recipe, recipe.GetCurrentRequiredItemsCount(), outcomeItem));
+				return;
+			}
+
+			var itemInfo = outcomeItem.CreateItemInfo();
+			itemInfo.Recipe = recipe;
+			UIManager.OpenScreen(ScreenType.ArmorOfferScreen, Utils.WrapToContext(itemInfo, outcomeItem));
 		}
 
 		/// <summary>

@@ -256,6 +256,26 @@ namespace ServerData
             return skill.GetValue(currentLevel);
         }
 
+        /// <summary>
+        /// Title of the skill that stands for the item's power: HP for armor, damage otherwise.
+        /// </summary>
+        public static string GetSkillTitle(this Item item)
+        {
+            var skill = GetPowerSkill(item);
+            return skill != null ? skill.Title : string.Empty;
+        }
+
+        public static Sprite GetSkillIcon(this Item item)
+        {
+            var skill = GetPowerSkill(item);
+            return skill != null ? skill.LoadIconSprite() : null;
+        }
+
+        private static Skill GetPowerSkill(Item item)
+        {
+            return Storage.GetStorage().GetSkill(item.IsArmor() ? "HP" : WEAPON_DAMAGE);
+        }
+
         public static Item.SkillsSkill GetSkill(this Item item, string name)
         {
             // First skill whose cached code matches wins, so duplicate codes shadow later entries.

@@ -13,6 +13,8 @@ namespace ServerSide
 		public const int QUANTITY = 19;
 
 		public const string UNIT_ID_KEY = "unitId";
+		public const string SQUAD_ID_KEY = "squadId";
+		public const string STATUS_KEY = "status";
 		public const string EVENT_BASE_UPDATED = "BaseInfo.Update";
 
 		private readonly BaseSlot[] _baseInfo = new BaseSlot[QUANTITY];
@@ -54,6 +56,8 @@ namespace ServerSide
 						slotInfo = new BaseSlot
 						{
 							UnitId = int.Parse(info[UNIT_ID_KEY].ToString()),
+							SquadId = JsonUtils.JsonGetIntAlways(SQUAD_ID_KEY, info, 0),
+							Status = (SlotStatus) JsonUtils.JsonGetIntAlways(STATUS_KEY, info, (int) SlotStatus.None),
 						};
 					}
 				}
@@ -68,5 +72,7 @@ namespace ServerSide
 	public class BaseSlot
 	{
 		public int UnitId;
+		public int SquadId;
+		public SlotStatus Status;
 	}
 }

@@ -2631,17 +2631,17 @@ namespace ServerSide
             return false;
         }
 
-        public bool CheckEnoughMoney(MoneyCount cost)
+        public bool CheckEnoughMoney(MoneyCount cost, bool showScreen = true)
         {
-            return CheckEnoughMoney(new List<MoneyCount>() { cost} );
+            return CheckEnoughMoney(new List<MoneyCount>() { cost}, showScreen);
         }
 
         /// <summary>
         /// Shows at most one prompt per call, in this order: a weapon experience shortage wins over
         /// a gem shortage, and both win over the generic not-enough-resources screen. It returns
-        /// true only when nothing is missing.
+        /// true only when nothing is missing. With showScreen false it only checks.
         /// </summary>
-        public bool CheckEnoughMoney(List<MoneyCount> price)
+        public bool CheckEnoughMoney(List<MoneyCount> price, bool showScreen = true)
         {
             ServerData.Storage storage = ServerData.Storage.GetStorage();
 
@@ -2650,6 +2650,11 @@ namespace ServerSide
             if (missingMoney.Count == 0)
             {
                 return true;
+            }
+
+            if (!showScreen)
+            {
+                return false;
             }
 
             // Each handler returns true once it has opened its own screen, which stops the generic
@@ -2671,9 +2676,9 @@ namespace ServerSide
             return false;
         }
 
-        public bool CheckEnoughMoney(List<ServerData.Money> price)
+        public bool CheckEnoughMoney(List<ServerData.Money> price, bool showScreen = true)
         {
-            return CheckEnoughMoney(MoneyCount.CreateFromServerMoneyCounts(price));
+            return CheckEnoughMoney(MoneyCount.CreateFromServerMoneyCounts(price), showScreen);
         }
 
         private bool HandleInsufficientWeaponExp(List<MoneyCount> missingMoney, ServerData.Storage storage)

@@ -5,6 +5,9 @@ using Assets.Scripts.Common;
 using ServerData;
 using ServerSide.Commands;
 using UI.Screens;
+using UI.Screens.Chests;
+using UI.Screens.Common;
+using ServerSide.UserInfoComponents;
 using UnityEngine;
 using Yarx;
 using Yarx.Subjects;
@@ -20,6 +23,9 @@ namespace ServerSide
     {
         private const string APP_KEY = "IRONSOURCE_APP_KEY";
         private BankItem _currentBankItem;
+        private ChestInfo _currentChest;
+        private Action _onChestResponse;
+        private string _rewardFightId;
         private IDisposable _topScreenSubscription;
 
         private void Start()
@@ -67,6 +73,27 @@ namespace ServerSide
             // Stored first because the reward callback arrives later and carries no bank item.
             // With no video ready, the reward is claimed at once.
             _currentBankItem = videoBankItem;
+            _currentChest = null;
+            if (IronSource.Agent.isRewardedVideoAvailable())
+            {
+                IronSource.Agent.showRewardedVideo();
+            }
+            else
+            {
+                TakeReward();
+            }
+        }
+
+        /// <summary>
+        /// A video that opens the chest once the reward is granted; onResponse runs when the server
+        /// answers, on success and on error. rewardFightId ties the chest to a fight reward.
+        /// </summary>
+        public void ShowVideo(ChestInfo chestInfo, Action onResponse, string rewardFightId = null)
+        {
+            _currentBankItem = null;
+            _currentChest = chestInfo;
+            _onChestResponse = onResponse;
+            _rewardFightId = rewardFightId;
             if (IronSource.Agent.isRewardedVideoAvailable())
             {
                 IronSource.Agent.showRewardedVideo();
@@ -119,6 +146,12 @@ namespace ServerSide
 
         private void TakeReward()
         {
+            if (_currentChest != null)
+            {
+                TakeChestReward();
+                return;
+            }
+
             // The loader, keyed by this instance, stays until the server answers. Both success and
             // error hide it.
             LoaderScreenController.ShowLoader(this);
@@ -128,6 +161,19 @@ namespace ServerSide
                 OnError = OnTakeRewardError
             };
             CommandsStreams.Main.OnNext<GameCommandBase>("AuthServerBehaviour.sendCommand", command);
+        }
+
+        private void TakeChestReward()
+        {
+            var chestInfo = _currentChest;
+            var onResponse = _onChestResponse;
+            _currentChest = null;
+            _onChestResponse = null;
+            BuyChestHelper.OpenByVideo(chestInfo, onResponse, error =>
+            {
+                Debug.LogError(error);
+                onResponse.SafeInvoke();
+            }, chestInfo.Chest.BehaviourIsEvent(), _rewardFightId);
         }
 
         private void OnTakeRewardSuccess()

@@ -30,11 +30,15 @@ namespace GamePlay.GameOver
             }
         }
 
-        public void ShowSplashScreen(ILocalGame localGame, GameOverData gameOverData)
+        /// <summary>
+        /// In a duel the enemy player is the killer, so its bot stands in for the one the game-over
+        /// data names.
+        /// </summary>
+        public void ShowSplashScreen(ILocalGame localGame, GameOverData gameOverData, AcceptData.Player enemyInfo = null)
         {
             var sharedDefeatContext = new SharedDefeatContext
             {
-                KillerBotId = gameOverData.BotKillerDescriptionId,
+                KillerBotId = enemyInfo != null ? enemyInfo.BotId : gameOverData.BotKillerDescriptionId,
                 LocalGameId = localGame.GetId(),
                 GameType = localGame.GetPveType()
             };

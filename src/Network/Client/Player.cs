@@ -2527,6 +2527,14 @@ namespace Network.Client
             _movementController.Run(spline);
         }
 
+        /// <summary>
+        /// This player as a bot, or null for a real player.
+        /// </summary>
+        public Network.AI.Bot AsBot()
+        {
+            return this as Network.AI.Bot;
+        }
+
         public bool IsMoving
         {
             get

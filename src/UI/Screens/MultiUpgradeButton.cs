@@ -63,7 +63,7 @@ namespace UI.Screens
                 return;
             }
             var command = new ItemSkillMultiUpgradeCommand(_item, _skill.Skill.Code, _step) { OnSuccess = _onSuccess, OnError = _onError };
-            CommandsStreams.Main.OnNext<GameCommandBase>(AuthServerBehaviour.SendCommand, command);
+            CommandsStreams.Main.OnNext<GameCommandBase>(AuthServerBehaviour.EVENT_SEND_COMMAND, command);
             // Sent right after the command is queued, before the server answers through the
             // success or error callbacks.
             CommandsStreams.Main.OnNext(EVENT_CLICK);

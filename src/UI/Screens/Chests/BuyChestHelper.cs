@@ -23,7 +23,7 @@ namespace UI.Screens.Chests
         /// <param name="chestInfo">Chest info</param>
         /// <param name="onResponse">Response callback</param>
         /// <param name="isEventChest">Chest is event</param>
-        public static void BuyChest(ChestInfo chestInfo, Action onResponse, bool isEventChest = false)
+        public static void BuyChest(this ChestInfo chestInfo, Action onResponse, bool isEventChest = false)
         {
             // Only an event chest whose open event is video goes to the ad controller; a video
             // chest outside the event flow falls through to the paid or free path below.
@@ -135,7 +135,7 @@ namespace UI.Screens.Chests
         /// <param name="count">Chest count</param>
         /// <param name="fromCoopStore">From coop store</param>
         /// <param name="isEventChest">Chest is event</param>
-        public static void BuyChests(ChestInfo chestInfo, Action onResponse, int count, bool fromCoopStore = false, bool isEventChest = false)
+        public static void BuyChests(this ChestInfo chestInfo, Action onResponse, int count, bool fromCoopStore = false, bool isEventChest = false)
         {
             var price = chestInfo.Chest.OpenPrice;
             // The total price is the unit price times count, e.g. 3 chests at 50 check for 150;

@@ -133,7 +133,7 @@ namespace UI.Screens.Chests
                 {
                     showers.Add(factory.CreateStash());
                 }
-                if (getResourcePopupArgs.ShowPremium)
+                if (getResourcePopupArgs.ShowPrem)
                 {
                     showers.Add(factory.CreatePremium());
                 }

@@ -19,7 +19,7 @@ namespace UI.Screens.Chests
 
         public override PopupItemView.PopupItemViewBuilder Show(PopupItemView.PopupItemViewBuilder viewBuilder)
         {
-            return viewBuilder.SetItemState(ItemType).SetDuration(_guardInfo.Duration).SetInformationScreen(ScreenType.ShieldInfo);
+            return viewBuilder.SetItemState(ItemType).SetDuration(_guardInfo.Duration).SetInformationScreen(ScreenType.ShieldInfo, null);
         }
     }
 }

@@ -20,6 +20,14 @@ namespace UI.Screens.Common
     [RequireComponent(typeof(RectTransform))]
     public class ResourceItem : MonoBehaviour
     {
+        /// <summary>
+        /// Animator "State" values past the colour states 0 and 1 and the not-enough state 2.
+        /// </summary>
+        public enum ResourceItemState
+        {
+            Check = 3
+        }
+
         [FormerlySerializedAs("icon")] [SerializeField] private Image _icon;
         [SerializeField] private string _countPrefix;
 

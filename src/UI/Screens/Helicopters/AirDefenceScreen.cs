@@ -121,9 +121,8 @@ namespace UI.Screens.Helicopters
             {
                 if (_titleNewLabel != null) _titleNewLabel.text = nextAirDefence.Title;
                 _defenceStats.MaxValue = nextAirDefence.MaxDefense;
-                // Before evolution the bar runs up to the next defence's maximum, with the third
-                // argument set to true.
-                _defenceStats.UpdateView(userAirDefence.CurrentDefense, nextAirDefence.MaxDefense, true);
+                // Before evolution the bar runs up to the next defence's maximum.
+                _defenceStats.UpdateView(userAirDefence.CurrentDefense, nextAirDefence.MaxDefense);
 
                 return;
             }

@@ -106,7 +106,7 @@ namespace UI.Screens.Helicopters
 				{
 					// Below the requirement, the first currentCount slots show as empty
 					// placeholders and the rest stay hidden, e.g. 2 owned fills slots 0 and 1.
-					_parts[i].SetState(i < currentCount ? CraftItemPart.State.Empty : CraftItemPart.State.Invisible);
+					_parts[i].SetState(i < currentCount ? CraftItemPart.State.Active : CraftItemPart.State.Inactive);
 				}
 			}
 			

@@ -21,7 +21,7 @@ namespace UI.Screens.MissionRewards
 		/// </summary>
 		public void Initialize(BonusLogItem bonusLogItem, bool mult = false, IResourceItemRotationInfo[] rotationSettings = null, bool showRevenge = false)
 		{
-			base.Initialize(bonusLogItem, mult, rotationSettings, false);
+			base.Initialize(bonusLogItem, mult);
 			_animator.SetBool("isRevenge", showRevenge);
 			if (showRevenge && _revengeLabel != null)
 			{

@@ -104,7 +104,7 @@ namespace UI.Screens.MissionRewardsPvP
             var action = new System.Action(() => { _texture = CameraTools.CreateRenderTexture(_camera, rawImage); });
             var scheduledAction = ScheduledActionFactory.CreateCurrentFrameAction(action);
 
-            CommandsStreams.Main.OnNext(SchedulerBehaviour.ScheduleActionOnLateUpdate, scheduledAction);
+            CommandsStreams.Main.OnNext("SchedulerBehaviour.ScheduleActionOnLateUpdate", scheduledAction);
         }
 
         void InitializeWinnerPedestal(string ownerId, List<Player> players, List<int> places, int bestWeaponId)

@@ -43,6 +43,7 @@ namespace UI.Screens.PsiCapsule
             Default,
             ReadyToUprgade,
             Max ,
+            NotEnoughMoney,
         }
 
         public ServerData.PsiCapsule.LevelsItem PsiCapsuleLevel { get; set; }

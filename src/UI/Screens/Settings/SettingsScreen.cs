@@ -394,7 +394,7 @@ namespace UI.Screens.Settings
         private void SendStat(int quality, int fps)
         {
             var command = StatBaseCommand.CreateGraphicsSettingsStat(quality, fps);
-            CommandsStreams.Main.OnNext<GameCommandBase>(AuthServerBehaviour.SEND_COMMAND, command);
+            CommandsStreams.Main.OnNext<GameCommandBase>(AuthServerBehaviour.EVENT_SEND_COMMAND, command);
         } 
     }
 }

@@ -330,7 +330,7 @@ namespace UI.Screens.SpecialOffers
 
     private void InitEvolutionBonus()
     {
-      _evolutionBonusRoot.SetActive(ItemExt.HasPieces(_item));
+      _evolutionBonusRoot.SetActive(_item.HasPieces());
     }
 
     /// <summary>

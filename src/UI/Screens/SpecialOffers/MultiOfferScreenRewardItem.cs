@@ -139,7 +139,7 @@ namespace UI.Screens.SpecialOffers
       _money.text = count.ToString();
       _icon.sprite = StorageAtlasExt.LoadBigIconSprite(money);
 
-      ResourceRotationHelper.Rotate(_icon.transform, money.Code, _resourceRotations);
+      ResourceRotationHelper.Rotate(_icon.transform, (AdminInfo.MoneyCodes) money.Code, _resourceRotations);
       _contextHolder = new ContextHolder(ScreenType.ResourceInfoPopup,
         () => Utils.WrapToContext(money, userInfo.GetMoney(money.Code).Count.CurrentValue));
     }

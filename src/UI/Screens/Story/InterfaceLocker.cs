@@ -70,7 +70,7 @@ namespace UI.Screens.Story
         {
             // Fallback for scenes that set only the old string identifier; Enum.Parse throws if it
             // is not a valid item name.
-            if (_unlockableItem == InterfaceLockersState.UnlockableItems.Undefined)
+            if (_unlockableItem == InterfaceLockersState.UnlockableItems.None)
             {
                 _unlockableItem = (InterfaceLockersState.UnlockableItems)Enum.Parse(typeof(InterfaceLockersState.UnlockableItems), _identifier);
             }

@@ -184,7 +184,7 @@ namespace UI.Screens.WeaponProduction
              {
                // Per-unit price times entry count, e.g. 50 per unit and Count 3 shows 150.
                resourceItem.Initialize(money.Data.MoneyType.Code, money.Data.Money * kitItem.Count, false);
-               resourceItem.SetState(ResourceItem.ResourceItemState.Check);
+               resourceItem.SetState((int) ResourceItem.ResourceItemState.Check);
              });
 
            var ProduceTime = TimeSpan.Zero;

@@ -23,5 +23,18 @@ namespace UI.Screens.FightPrepare.Assault
 			Utils.SetHighlightEffect(model, (int) MeshEffectController.MeshType.Played, true, false);
 			Utils.SetLayerRecursivley(model, transform.parent.gameObject.layer);
 		}
+
+		public void ToggleModelAnimator(bool enabled)
+		{
+			if (_loadedObject == null)
+			{
+				return;
+			}
+			Animator animator = _loadedObject.GetComponent<Animator>();
+			if (animator != null)
+			{
+				animator.enabled = enabled;
+			}
+		}
 	}
 }

@@ -99,7 +99,7 @@ namespace UI.Screens.FightPrepare.HelicopterAttack
         {
             SetScreenInteractivityState(true);
             var result = _enemyBaseInfo.HelicopterAttack.CurrentValue == EnemyBaseInfo.HelicopterAttackResult.Success;
-            _attackResult.Init(result, _enemyBaseInfo.BaseInfo.Values.Where(squadInfo => squadInfo.IsAlive == false), immediate);
+            _attackResult.Init(result, _enemyBaseInfo.Squads.Values.Where(squadInfo => squadInfo.IsAlive == false), immediate);
         }
         
         protected override void OnDisable()
@@ -215,9 +215,8 @@ namespace UI.Screens.FightPrepare.HelicopterAttack
 
         private int GetHelicopterAttackValue(int helicopterId, int helicopterLevel)
         {
-            // Attack is MinValue plus Step for each level above 1: min 10, step 5, level 3 gives
-            // 20. An unknown helicopter gives 0 plus any crafted bonus.
-            var baseHelicopterAttack = _storage.Helicopters.TryGetValue(helicopterId, out var helicopterData) ? helicopterData.Attack.Data.MinValue + helicopterData.Attack.Data.Step * (helicopterLevel - 1) : 0;
+            // An unknown helicopter gives 0 plus any crafted bonus.
+            var baseHelicopterAttack = _storage.Helicopters.TryGetValue(helicopterId, out var helicopterData) ? helicopterData.Attack : 0;
             var craftedItem = CraftHelper.GetBestCraftedItem("HELICOPTER_ATTACK");
             // First throws if the best crafted item has no HELICOPTER_ATTACK skill. The bonus is
             // floored.

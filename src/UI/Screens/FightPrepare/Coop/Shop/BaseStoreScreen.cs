@@ -117,9 +117,9 @@ namespace UI.Screens.FightPrepare.Coop.Shop
             // Checks money only on the client; the price comes from the current UpdatesTodayCount
             // value.
             var moneyCount = new UserInfo.MoneyCount(
-                isOut: false, 
+                showInList: false, 
                 code: _resetPrice.MoneyType.Code.ToString(),
-                amount: GetResetPrice(_updatesCount));
+                count: GetResetPrice(_updatesCount));
             var moneyCounts = new List<UserInfo.MoneyCount> { moneyCount };
             if (!_userInfo.CheckEnoughMoney(moneyCounts))
             {

@@ -222,6 +222,31 @@ namespace UI.Screens.FightPrepare.Coop.Shop
             CommandsStreams.Main.OnNext("AuthServerBehaviour.sendCommand", (GameCommandBase) command);
         }
 
+        public static List<UserInfo.MoneyCount> GetPrice(UserStoreItem storeItem, int count)
+        {
+            return new List<UserInfo.MoneyCount>
+            {
+                new UserInfo.MoneyCount(false, storeItem.Items.PriceType.Code.ToString(), storeItem.Items.Price * count)
+            };
+        }
+
+        /// <summary>
+        /// The callback runs on the server's answer, success or error.
+        /// </summary>
+        public static void SendBuyCommand(int storeId, UserStoreItem storeItem, System.Action onResponse)
+        {
+            StoreBuyCommand command = new StoreBuyCommand(storeId, storeItem.SlotId)
+            {
+                OnSuccess = data => onResponse(),
+                OnError = error =>
+                {
+                    Debug.LogError(error);
+                    onResponse();
+                }
+            };
+            CommandsStreams.Main.OnNext("AuthServerBehaviour.sendCommand", (GameCommandBase) command);
+        }
+
         private void OnBuySuccess(Dictionary<string, object> data)
         {
             var building = UserStoreItem.Items.GetTechnology();
