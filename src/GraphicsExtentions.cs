@@ -5,7 +5,7 @@ public static class GraphicsExtentions
     /// <summary>
     /// Detaches the texture from the camera that renders into it, then releases and destroys it.
     /// </summary>
-    public static void SafeReleaseTexture(RenderTexture texture, Camera camera)
+    public static void SafeReleaseTexture(this RenderTexture texture, Camera camera = null)
     {
         if (texture == null)
             return;

@@ -15,7 +15,7 @@ public static class GraphicsWrapper
         Graphics.Blit(source, material, pass);
     }
 
-    public static void Blit(Texture source, RenderTexture dest, Material material, int pass)
+    public static void Blit(Texture source, RenderTexture dest, Material material, int pass = -1)
     {
         Graphics.Blit(source, dest, material, pass);
     }

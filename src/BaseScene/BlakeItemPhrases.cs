@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System;
 using ServerData;
 using GamePlay.Audio;
+using Assets.Scripts.Common;
 using Common;
 using Tools;
 using Yarx;

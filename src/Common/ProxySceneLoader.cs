@@ -29,13 +29,14 @@ namespace Common
         }
 
         /// <summary>
-        /// onLoaded runs on the frame after the scene has been loaded.
+        /// onLoaded runs on the frame after the scene has been loaded; a coroutine may yield the
+        /// result to wait for that.
         /// </summary>
-        public void LoadScene(string sceneName, Action onLoaded = null)
+        public Coroutine LoadScene(string sceneName, Action onLoaded = null)
         {
             StartTime = Time.realtimeSinceStartup;
             LoadingScene = sceneName;
-            StartCoroutine(Load(sceneName, onLoaded));
+            return StartCoroutine(Load(sceneName, onLoaded));
         }
 
         public bool IsAtScene(string sceneName)

@@ -88,10 +88,48 @@ namespace GamePlay
         }
 
         [Serializable]
+        public class ItemSpeechCooldown : SpeechCooldown
+        {
+            [ShowStorageSelect(ShowStorageSelect.CollectionE.Consumables)]
+            public int Id;
+        }
+
+        [Serializable]
+        public class BotSpeechCooldown : SpeechCooldown
+        {
+            [ShowStorageSelect(ShowStorageSelect.CollectionE.Bots)]
+            public int Id;
+        }
+
+        [Serializable]
+        public class BlakeSpeechCooldown : SpeechCooldown
+        {
+            public BlakeSpeechController.BlakeSpecialEvent Event;
+        }
+
+        [Serializable]
+        public class PsiSpeechCooldown : SpeechCooldown
+        {
+            public ServerData.Item.Psi.PsiPropertiesE PsiType;
+        }
+
+        [Serializable]
+        public class ConsumableTypeSpeechCooldown : SpeechCooldown
+        {
+            public ConsumableType type;
+        }
+
+        [Serializable]
         public class GlobalSoundSetting
         {
             public List<AnimationSpeechCooldown> AnimationSpeechCooldowns;
             public List<SpecialEventSpeechCooldown> SpecialEventSpeechCooldowns;
+            public List<ItemSpeechCooldown> GrenadeSpeechCooldowns;
+            public List<BotSpeechCooldown> BotKillingSpeechCooldowns;
+            public List<BotSpeechCooldown> BotSpeechCooldowns;
+            public List<BlakeSpeechCooldown> BlakeSpeechCooldowns;
+            public List<PsiSpeechCooldown> PsiSpeechesCooldowns;
+            public List<ConsumableTypeSpeechCooldown> ConsumableUsingSpeechesCooldowns;
             /// <summary>
             /// The three fractions are limited to 0..1 in the inspector only; code-set values are
             /// not clamped.

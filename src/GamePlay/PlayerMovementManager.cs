@@ -130,14 +130,6 @@ namespace GamePlay
         }
 
 
-        /// <summary>
-        /// The point on the arc at the given angle.
-        /// </summary>
-        public Vector3 GetPosition(float angle)
-        {
-            return _anchor.position + Quaternion.AngleAxis(Clamp(angle), Vector3.up) * GetDirection();
-        }
-
         public PositionResult GetPosition(float angle, Vector3 unitForward, float deltaAngle)
         {
             // The side sign is the opposite of the move direction: 1 for a negative delta and -1

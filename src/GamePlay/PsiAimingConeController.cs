@@ -68,11 +68,11 @@ namespace GamePlay
                 return;
             }
             
-            UnityEngine.Vector3 aimingTarget;
+            UnityEngine.Vector3 aimingTarget = UnityEngine.Vector3.zero;
             UnityEngine.Vector2 key = pointerEventData.position;
             // A unit under the pointer wins; otherwise GetTarget gets a world point, with
             // aimingTarget passed in as left by the failed unit hit.
-            aimingTarget = GrenadeAiming.GetUnitTarget(key, out aimingTarget) ? aimingTarget : GrenadeAiming.GetTarget(key, aimingTarget);
+            aimingTarget = GrenadeAiming.GetUnitTarget(key, ref aimingTarget) ? aimingTarget : GrenadeAiming.GetTarget(key, aimingTarget);
             CommandsStreams.Main.OnNext("playerAimingManager.aimAtTarget", aimingTarget);
             CommandsStreams.Main.OnNext(PlayerController.EVEN_FIRE, false, 0);
         }

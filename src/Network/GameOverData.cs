@@ -39,6 +39,8 @@ namespace Network
 
 		public List<DamagePercentInfo> DamageInfo;
 		public List<string> LoosedPlayersIds;
+		public double BlueHealthPercent;
+		public double RedHealthPercent;
 
 		/// <summary>
 		/// Lists start empty so Serialize can write counts without null checks.

@@ -83,6 +83,11 @@ namespace Network
         public bool WillResurrectAfterDeath { get; set; }
         public bool IsMeleeAttack { get; set; }
         public bool IsExecutionerAbilityDamage { get; set; }
+
+        /// <summary>
+        /// Damage a unit returned to its melee attacker.
+        /// </summary>
+        public bool IsReturnDamage { get; set; }
         public int Stun { get; set; }
         public bool NeedToSend { get; set; }
 
@@ -165,6 +170,7 @@ namespace Network
             FriendlyFire = (type >>12  & 1) == 1;
             WillResurrectAfterDeath = (type >> 13 & 1) == 1;
             IsExecutionerAbilityDamage = (type >> 14 & 1) == 1;
+            IsReturnDamage = (type >> 15 & 1) == 1;
             var shortDamage = (int)reader.ReadPackedUInt32();
             var longDamage = (int)reader.ReadPackedUInt32();
             DamageInfo = new Damage(tCode, tType, tPart, shortDamage, longDamage);
@@ -210,6 +216,8 @@ namespace Network
                 type |= 1 << 13;
             if (IsExecutionerAbilityDamage)
                 type |= 1 << 14;
+            if (IsReturnDamage)
+                type |= 1 << 15;
             writer.WritePackedUInt32((uint)type);
             writer.WritePackedUInt32((uint)DamageInfo.ShortDamage);
             writer.WritePackedUInt32((uint)DamageInfo.LongDamage);

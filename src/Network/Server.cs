@@ -190,6 +190,16 @@ namespace Network
             }
         }
 
+        /// <summary>
+        /// The local mission being played, or null when none is.
+        /// </summary>
+        public static ILocalGame GetLocalGame()
+        {
+            ILocalGame localGame = null;
+            CommandsStreams.Main.OnNext<Action<ILocalGame>>(EVENT_GET_LOCAL_MISSION, game => localGame = game);
+            return localGame;
+        }
+
         [UsedImplicitly]
         private void OnGetLocalMission(Action<ILocalGame> action)
         {

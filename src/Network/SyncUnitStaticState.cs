@@ -13,6 +13,7 @@ namespace Network
         public RankE Rank;
         public Groups Group;
         public bool ExpandCamera;
+        public float AimingVelocity;
 
         /// <summary>
         /// Bit layout: bits 0-1 Type, 2-4 Rank, 5 Group, 6 ExpandCamera, 7 BlockFightFinish. Each

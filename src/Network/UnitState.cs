@@ -35,6 +35,7 @@ namespace Network
         private SyncBooleanValue _zoomed;
         private SyncBooleanValue _freezed;
         private SyncBooleanValue _isDetonateOrMelee;
+        private SyncBooleanValue _isLockAiming;
         private SyncBooleanValue _updateChestState;
         private SyncRotationValue _aimingRotation;
         private SyncRotationValue _chestRotation;
@@ -65,6 +66,8 @@ namespace Network
             _zoomed = new SyncBooleanValue(false, UnitStateFlags.Zoomed);
             _freezed = new SyncBooleanValue(false, UnitStateFlags.Freezed);
             _isDetonateOrMelee = new SyncBooleanValue(false, UnitStateFlags.IsDetonateOrMeleeAim);
+            // Server-side only: it has no flag and is not in the synced list.
+            _isLockAiming = new SyncBooleanValue(false, 0);
             _detonateAiming = new SyncDetonateAiming();
             _meleeAiming = new SyncMeleeAiming();
             _updateChestState = new SyncBooleanValue(false, UnitStateFlags.UpdateChestState);
@@ -200,6 +203,11 @@ namespace Network
         public SyncBooleanValue IsDetonateOrMelee
         {
             get { return _isDetonateOrMelee; }
+        }
+
+        public SyncBooleanValue IsLockAiming
+        {
+            get { return _isLockAiming; }
         }
 
         public SyncDetonateAiming DetonateAiming

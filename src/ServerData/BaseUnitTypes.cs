@@ -14,6 +14,8 @@ namespace ServerData
         public readonly Int32 Id;
         public readonly String Title;
         public readonly String GeyserPrefab;
+        public readonly String GeyserTablePrefab;
+        public readonly Money Price;
 
         public BaseUnitTypes(
             Storage storage, System.Collections.Generic.Dictionary<System.String, System.Object> data)
@@ -26,9 +28,16 @@ namespace ServerData
             // break. Every string field in these tables does the same.
             Title = getValue.GetString("title").Replace("\\n", "\n");
             GeyserPrefab = getValue.GetString("geyserPrefab").Replace("\\n", "\n");
+            GeyserTablePrefab = getValue.GetString("geyserTablePrefab").Replace("\\n", "\n");
+            Price = new Money(storage, GetHash(data, "price"));
         }
 
-        
-
+        /// <summary>
+        /// The price of a slot for this unit type.
+        /// </summary>
+        public ServerSide.UserInfo.MoneyCount CurrentPrice()
+        {
+            return ServerSide.UserInfo.MoneyCount.CreateFromServerMoneyCount(Price);
+        }
     }
 }

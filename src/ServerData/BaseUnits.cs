@@ -21,7 +21,7 @@ namespace ServerData
         public enum 
             UpgradeState
         {
-            ReadyToUpgrade, NotEnoughResources, NotEnoughBlueprints, MaxUpgraded
+            ReadyToUpgrade, NotEnoughResources, NotEnoughBlueprints, MaxUpgraded, CanAutoUpgrade
         }
 
         public enum Stats
@@ -138,6 +138,48 @@ namespace ServerData
             }
         }
 
+        /// <summary>
+        /// A squad counts as created once the player has it at a positive level.
+        /// </summary>
+        public CreationState GetCreationState(int squadId)
+        {
+            var squad = GetSquad(squadId);
+            return squad != null && squad.Level.CurrentValue > 0 ? CreationState.Created : CreationState.NotCreated;
+        }
+
+        /// <summary>
+        /// A squad below its unit's level can be brought up to it; otherwise the unit's own state
+        /// applies.
+        /// </summary>
+        public UpgradeState GetUpgradeState(int squadId)
+        {
+            var squad = GetSquad(squadId);
+            if (squad != null && squad.Level.CurrentValue < GetLevel().CurrentValue)
+            {
+                return UpgradeState.CanAutoUpgrade;
+            }
+
+            return GetUpgradeState();
+        }
+
+        /// <summary>
+        /// Checks the blueprints the squad's next level costs; a squad the player lacks starts from
+        /// level 0.
+        /// </summary>
+        public bool HasEnoughBlueprints(int squadId)
+        {
+            var squad = GetSquad(squadId);
+            var level = squad != null ? squad.Level.CurrentValue : 0;
+            var blueprintCode = UpgradeResource.Code.ToString();
+            var currentCost = GetUpgradeCost(level).Find(cost => cost.Code == blueprintCode);
+            return currentCost == null || UserInfo.GetUserInfo().HasEnoughResource(UpgradeResource.Code, currentCost.Count.CurrentValue);
+        }
+
+        public SquadInfo GetSquad(int squadId)
+        {
+            return UserInfo.GetUserInfo().BaseSquads[Id, squadId];
+        }
+
         public UnityBehavior<int> GetLevel()
         {
             var userInfo = UserInfo.GetUserInfo();
@@ -195,6 +237,27 @@ namespace ServerData
             }
 
             return Cost;
+        }
+
+        /// <summary>
+        /// The same costs as GetUpgradeCost, for the given level.
+        /// </summary>
+        private List<UserInfo.MoneyCount> GetUpgradeCost(int level)
+        {
+            var cost = new List<UserInfo.MoneyCount>();
+            var modifier = GetLevelModifierInfo(level);
+            if (modifier == null)
+            {
+                return cost;
+            }
+
+            var levelIndex = (int) (level - modifier.Levels.Data.Min);
+            foreach (var item in modifier.Cost)
+            {
+                cost.Add(new UserInfo.MoneyCount(item.MoneyType.Code, item.Start + item.Step * levelIndex));
+            }
+
+            return cost;
         }
 
         public bool HasEnoughBlueprints()

@@ -61,7 +61,7 @@ namespace ServerData
             Elements = InitArrayElements(storage, data.GetList("elements"));
         }
 
-        public class Element : ContentEntity
+        public class Element : ContentEntity, IReward
         {
             public Storage Storage;
               
@@ -90,6 +90,34 @@ namespace ServerData
             //---------------------------------------------
                   Restrictions = InitArrayRestrictions(storage, data.GetList("restrictions"));
                   Data = new Bonus(Storage, GetHash(data, "data"));
+              }
+
+              /// <summary>
+              /// The IReward members read the element's single bonus; an element is never special.
+              /// </summary>
+              bool IReward.Special { get { return false; } }
+
+              System.Collections.Generic.List<Bonus> IReward.Bonus { get { return new System.Collections.Generic.List<Bonus> { Data }; } }
+
+              Item IReward.Item { get { return Data.DataIsItem() ? Data.DataAsItem().Id : null; } }
+
+              MoneyType IReward.Money { get { return Data.DataIsMoney() ? Data.DataAsMoney().Data.MoneyType : null; } }
+
+              Bonus.Premium IReward.Premium { get { return Data.DataAsPremium(); } }
+
+              Bonus.Guard IReward.Guard { get { return Data.DataAsGuard(); } }
+
+              int IReward.Count
+              {
+                  get
+                  {
+                      if (Data.DataIsItem())
+                      {
+                          return Data.DataAsItem().Count;
+                      }
+
+                      return Data.DataIsMoney() ? Data.DataAsMoney().Data.Money : 0;
+                  }
               }
 
               private System.Collections.Generic.List<RestrictionType> InitArrayRestrictions(Storage storage, System.Collections.Generic.List<object> data)

@@ -1775,17 +1775,23 @@ namespace ServerData
 		}
 
 		/// <summary>
+		/// The first recipe that takes this item as a piece, or null.
+		/// </summary>
+		public ItemRecipes GetRecipe()
+		{
+			return Storage.ItemRecipes.Values.FirstOrDefault(recipe => recipe.Items.Any(piece => piece.Key.Id == Id));
+		}
+
+		/// <summary>
 		/// Opens the popup of the item that pieces build: its info popup when the player owns it,
-		/// its offer screen otherwise. With no recipe given, a piece stands for the item of the
-		/// first recipe that uses it, and any other item for itself.
+		/// its offer screen otherwise. With no recipe given, a piece stands for the item of its
+		/// recipe, and any other item for itself.
 		/// </summary>
 		public void ShowPieceItemPopup(Storage storage, ItemRecipes recipe = null)
 		{
 			if (recipe == null)
 			{
-				recipe = TypeIsPiece()
-					? storage.ItemRecipes.Values.FirstOrDefault(someRecipe => someRecipe.Items.Any(piece => piece.Key.Id == Id))
-					: FindRecipe();
+				recipe = TypeIsPiece() ? GetRecipe() : FindRecipe();
 			}
 			if (recipe == null)
 			{

@@ -40,6 +40,8 @@ namespace ServerData
         private readonly int _OpenRateUsTask; // Id из UserTask
         private readonly int _FbEventTutorialCompleteMission;  // Id из Mission
         public readonly float MaxWaitBaseDefenceFinishFight;
+        public readonly float CitadelStatisticCooldown;
+        public readonly int MaxWarningCount;
 
         public Settings(Storage storage, Dictionary<string, object> data)
         {
@@ -83,6 +85,8 @@ namespace ServerData
             get.Get(out _OpenRateUsTask, "openRateUsTask", 0);
             get.Get(out _FbEventTutorialCompleteMission, "fbEventTutorialCompleteMission", 0);
             get.Get(out MaxWaitBaseDefenceFinishFight, "maxWaitBaseDefenceFinishFight", 0);
+            get.Get(out CitadelStatisticCooldown, "citadelStatisticCooldown", 0);
+            get.Get(out MaxWarningCount, "maxWarningCount", 0);
         }
 
         /// <summary>

@@ -364,7 +364,7 @@ namespace ServerData
         /// </summary>
         public Item.ItemWeapon GetWeapon(int id)
         {
-            var item = Items.FirstOrDefaultValue(item => item.Id == id);
+            var item = Items.FirstOrDefaultValue(value => value.Id == id);
             return item != null ? item.Type as Item.ItemWeapon : null;
         }
 

@@ -11,6 +11,7 @@ namespace ServerData
         shot_gun = 2,
         machine_gun = 3,
         sniper_rifle = 4,
+        Grenade = 5,
     }
 
 }//namespace ServerData

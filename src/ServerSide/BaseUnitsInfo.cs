@@ -12,9 +12,11 @@ namespace ServerSide
 	{
 		public const string UNIT_ID_KEY = "unitId";
 		public const string LEVEL_KEY = "level";
+		public const string SQUAD_ID_KEY = "squadId";
 
 		private readonly Dictionary<int, UnitInfo> _baseUnits = new Dictionary<int, UnitInfo>();
 		private readonly List<UnitInfo> _baseUnitsInfo = new List<UnitInfo>();
+		private readonly List<SquadInfo> _squads = new List<SquadInfo>();
 
 		/// <summary>
 		/// Reading an unknown id creates and stores a level-0 entry.
@@ -39,6 +41,28 @@ namespace ServerSide
 			}
 		}
 
+		/// <summary>
+		/// The squad of the unit with this squad id, or null when the player has none.
+		/// </summary>
+		public SquadInfo this[int unitId, int squadId]
+		{
+			get
+			{
+				return _squads.Find(squad => squad.UnitId == unitId && squad.SquadId == squadId);
+			}
+		}
+
+		/// <summary>
+		/// Squads in the order they were first added.
+		/// </summary>
+		public List<SquadInfo> Squads
+		{
+			get
+			{
+				return _squads;
+			}
+		}
+
 		public void Update(Dictionary<string, object> data)
 		{
 			foreach (var kvp in data)
@@ -49,6 +73,11 @@ namespace ServerSide
 				var level = BaseComponentInfo.ParseInt(item, LEVEL_KEY, 0);
 
 				Add(unitId, level);
+				// Entries that name a squad also keep that squad's own level.
+				if (item.ContainsKey(SQUAD_ID_KEY))
+				{
+					AddSquad(unitId, BaseComponentInfo.ParseInt(item, SQUAD_ID_KEY, 0), level);
+				}
 			}
 
 			CommandsStreams.Main.OnNext("FeaturesNotificationsController.EventStateUpdate");
@@ -73,6 +102,25 @@ namespace ServerSide
 			}
 
 			return _baseUnits[unitId];
+		}
+
+		/// <summary>
+		/// Like Add, an existing squad is kept and gets the new level.
+		/// </summary>
+		public SquadInfo AddSquad(int unitId, int squadId, int level)
+		{
+			var squad = this[unitId, squadId];
+			if (squad == null)
+			{
+				squad = new SquadInfo(unitId, squadId, level);
+				_squads.Add(squad);
+			}
+			else
+			{
+				squad.Level.OnNext(level);
+			}
+
+			return squad;
 		}
 	}
 }

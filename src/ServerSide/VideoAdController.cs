@@ -203,7 +203,7 @@ namespace ServerSide
         private void ShowRewardScreen()
         {
             // Only money bonuses are shown. With none, no popup opens.
-            var moneyList = _currentBankItem.Bonus.FindAll(bonus => bonus.DataIsMoney());
+            var moneyList = _currentBankItem.Bonus.FindAll(item => item.DataIsMoney());
             if (moneyList.Count <= 0)
             {
                 return;

@@ -1564,7 +1564,7 @@ namespace UI
 
         void OnOneShotModeChanged(bool isEnabled)
         {
-            var cheatData = CheatData.Create(isEnabled ? CheatData.CheatCode.OneShotOn : CheatData.CheatCode.OneShotOff);
+            var cheatData = CheatData.Create(isEnabled ? CheatData.CheatCode.EnableOneShotMode : CheatData.CheatCode.DisableOneShotMode);
 
             CommandsStreams.Main.OnNext("Connector.sendMessage", (short)1086, cheatData);
 
@@ -1581,7 +1581,7 @@ namespace UI
 
         void OnBlankShotModeChanged(bool isEnabled)
         {
-            var cheatData = CheatData.Create(isEnabled ? CheatData.CheatCode.BankBulletsOn : CheatData.CheatCode.BankBulletsOff);
+            var cheatData = CheatData.Create(isEnabled ? CheatData.CheatCode.EnableBlankShotMode : CheatData.CheatCode.DisableBlankShotMode);
 
             CommandsStreams.Main.OnNext("Connector.sendMessage", (short)1086, cheatData);
 
@@ -1598,7 +1598,7 @@ namespace UI
 
         void OnEndlessAmmoModeChanged(bool isEnabled)
         {
-            var cheatData = CheatData.Create(isEnabled ? CheatData.CheatCode.EndlessAmmoOn : CheatData.CheatCode.EndlessAmmoOff);
+            var cheatData = CheatData.Create(isEnabled ? CheatData.CheatCode.EnableEndlessAmmoMode : CheatData.CheatCode.DisableEndlessAmmoMode);
 
             CommandsStreams.Main.OnNext("Connector.sendMessage", (short)1086, cheatData);
 
@@ -1609,7 +1609,7 @@ namespace UI
 
         void OnImmortalModeChanged(bool isEnabled)
         {
-            var cheatData = CheatData.Create(isEnabled ? CheatData.CheatCode.ImmortalModeOn : CheatData.CheatCode.ImmortalModeOff);
+            var cheatData = CheatData.Create(isEnabled ? CheatData.CheatCode.EnableImmortalMode : CheatData.CheatCode.DisableImmortalMode);
 
             CommandsStreams.Main.OnNext("Connector.sendMessage", (short)1086, cheatData);
 

@@ -14,6 +14,8 @@ namespace GamePlay.Aiming
 		private List<AimingBone> _slots = new List<AimingBone>();
 		[SerializeField]
 		private AimingBone _chest;
+		[SerializeField]
+		private bool _useBaseRotation;
 		#endregion
 
 		private Animator _animator;
@@ -23,6 +25,11 @@ namespace GamePlay.Aiming
 	    private bool _needUpdateRotation;
 
 	    private Unit _unit;
+
+	    public bool UseBaseRotation
+		{
+			get {return _useBaseRotation;}
+		}
 
 	    public Quaternion LastRotation
 		{

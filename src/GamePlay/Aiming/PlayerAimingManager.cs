@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Scripts.Common;
 using GamePlay;
 using GamePlay.Aiming;
 using GamePlay.BattleHUD;

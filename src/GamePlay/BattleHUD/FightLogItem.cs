@@ -56,7 +56,7 @@ namespace GamePlay.BattleHUD
     /// </summary>
     private Sprite GetIconSpriteByHpData(Network.HpData data)
     {
-      if (data.DamageInfo.GrenadeType != ServerData.GrenadeType.None)
+      if (data.DamageInfo.GrenadeType != GamePlay.Grenade.TypeE.None)
       {
         var iconItem = _icons.FightLogGrenadeIcons.FirstOrDefault(item => item.Type == data.DamageInfo.GrenadeType);
         if (iconItem != null)

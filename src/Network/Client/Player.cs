@@ -835,7 +835,8 @@ namespace Network.Client
                     Rank = unitRank,
                     Group = Group,
                     ExpandCamera = canExpandCamera,
-                    BlockFightFinish = blockFightFinish
+                    BlockFightFinish = blockFightFinish,
+                    AimingVelocity = botData != null ? botData.StorageBot.AimingVelocity : 0f
                 }, false);
 
                 CurrentUnit.Init();
@@ -2578,6 +2579,14 @@ namespace Network.Client
         public bool IsBot
         {
             get { return this is Network.AI.Bot; }
+        }
+
+        /// <summary>
+        /// The bot's description id, or -1 for a real player.
+        /// </summary>
+        public int BotId
+        {
+            get { return IsBot ? AsBot().Description.Id : -1; }
         }
 
         public bool UpImpl()

@@ -111,6 +111,7 @@ namespace ServerSide.Responces
         public BonusLogInfo AddItem(Dictionary<string, object> dict, float modificator = 1)
         {
             var storage = Storage.GetStorage();
+            var count = Items.Count;
             // The indexer requires a "choice" key in every entry.
             switch (dict["choice"] as string)
             {
@@ -157,6 +158,11 @@ namespace ServerSide.Responces
                         Items.Add(new BonusHelicopterInfo(dict, storage, modificator));
                         break;
                     }
+            }
+
+            if (Items.Count > count)
+            {
+                Items[count].IsExclusive = JsonUtils.JsonGetBool("isExclusive", dict, false);
             }
 
             return this;

@@ -25,6 +25,10 @@ namespace ServerSide.Responces
         public abstract bool    IsSame(BonusLogItem bonusLogItem);
         public abstract bool TryUnite(BonusLogItem bonusLogItem);
         public TypeE        Type { get; set; }
+        /// <summary>
+        /// Set for rewards the server marks as exclusive chest drops.
+        /// </summary>
+        public bool IsExclusive { get; set; }
         public abstract int CompareTo(BonusLogItem bonusLogItem);
         protected BonusLogItem(TypeE type)
         {

@@ -144,6 +144,23 @@ namespace ServerSide.UserInfoComponents
             return minesResource.BuildPrice;
         }
 
+        /// <summary>
+        /// The capacity of the storage mine on this globe point at the given depth; 0 when no
+        /// storage mine stands there.
+        /// </summary>
+        public int GetTotalCapacity(int depthLevel)
+        {
+            foreach (var mine in ServerData.Storage.GetStorage().Mines.Values)
+            {
+                if (mine.Sector != null && mine.Sector.Id == GlobePointId)
+                {
+                    return mine.GetTotalCapacity(depthLevel);
+                }
+            }
+
+            return 0;
+        }
+
         public void Dispose()
         {
             Utils.DisposeAndSetNull(ref _minedCountUpdater);

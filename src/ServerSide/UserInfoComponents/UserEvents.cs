@@ -29,6 +29,18 @@ namespace ServerSide.UserInfoComponents
 
         public bool HasActiveChestEvents => ActiveChestEvent != null;
 
+        /// <summary>
+        /// The storage record of the active chest event, or null when none is active.
+        /// </summary>
+        public Events ActiveChestStorageEvent
+        {
+            get
+            {
+                var activeEvent = ActiveChestEvent;
+                return activeEvent == null ? null : ServerData.Storage.GetStorage().Events.GetValueAlways(activeEvent.Id);
+            }
+        }
+
         public EventsInfo ActiveCitadelLikeEvent
         {
             get

@@ -67,7 +67,7 @@ namespace Tools.GlobeHexEditor
                 return Create(meshDatas[0]);
             // If any input has UVs, every input is padded so the combined UV list lines up with
             // the combined vertices.
-            var hasUvs = meshDatas.Any(mesh => mesh.Uv.Count > 0);
+            var hasUvs = meshDatas.Any(data => data.Uv.Count > 0);
             
             var mesh = new Mesh();
             var verticies = new List<Vector3>();

@@ -94,15 +94,18 @@ namespace Yarx.Subjects
             Notify(ReactiveListCommand.Remove, removed);
         }
 
-        public int RemoveAll(Predicate<T> match)
+        /// <summary>
+        /// True when anything was removed.
+        /// </summary>
+        public bool RemoveAll(Predicate<T> match)
         {
             var removed = _items.FindAll(match).ToArray();
             if (removed.Length == 0)
-                return 0;
+                return false;
 
             _items.RemoveAll(match);
             Notify(ReactiveListCommand.Remove, removed);
-            return removed.Length;
+            return true;
         }
 
         public void Clear()

@@ -295,7 +295,7 @@ namespace Assets.Scripts.Common {
         {
             return JsonGet<int>(name, dictionary, defaultValue);
         }
-        public static int JsonGetIntAlways(string name, Dictionary<string, object> dictionary, int defaultValue)
+        public static int JsonGetIntAlways(string name, Dictionary<string, object> dictionary, int defaultValue = 0)
         {
             return JsonGetAlways<int>(name, dictionary, defaultValue);
         }

@@ -189,6 +189,14 @@ namespace Assets.Scripts.Common {
         }
 
         /// <summary>
+        /// The text without any occurrence of the part.
+        /// </summary>
+        public static string Remove(this string text, string part)
+        {
+            return text.Replace(part, string.Empty);
+        }
+
+        /// <summary>
         /// Cuts each ending off in turn when the text ends with it.
         /// </summary>
         public static string RemoveEnds(this string text, params string[] ends)
@@ -647,6 +655,16 @@ namespace Assets.Scripts.Common {
             return value >= min && value <= max;
         }
 
+        public static bool InRange(this int value, float min, float max)
+        {
+            return value >= min && value <= max;
+        }
+
+        public static float Abs(this float value)
+        {
+            return Mathf.Abs(value);
+        }
+
         public static bool Near(int a, int b, int tolerance)
         {
             return Math.Abs(a - b) <= tolerance;
@@ -689,6 +707,33 @@ namespace Assets.Scripts.Common {
         {
             TValue value;
             return dictionary.TryGetValue(key, out value) ? value : defaultValue;
+        }
+
+        /// <summary>
+        /// The value under the key; a missing key is logged, naming info, and gives default.
+        /// </summary>
+        public static TValue GetValue<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, string info = null)
+        {
+            TValue value;
+            if (!dictionary.TryGetValue(key, out value))
+                Debug.LogError(F("Can't GetValue {0} with key {1}", info, key));
+
+            return value;
+        }
+
+        /// <summary>
+        /// The value under the key; a new one is stored and returned when the key is missing.
+        /// </summary>
+        public static TValue GetValueOrCreateNew<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key)
+            where TValue : new()
+        {
+            TValue value;
+            if (dictionary.TryGetValue(key, out value))
+                return value;
+
+            value = new TValue();
+            dictionary.Add(key, value);
+            return value;
         }
 
         /// <summary>
@@ -789,6 +834,15 @@ namespace Assets.Scripts.Common {
                 items.Add(item);
         }
 
+        /// <summary>
+        /// Shuffles the list itself and returns it.
+        /// </summary>
+        public static List<T> ShuffleInPlace<T>(this List<T> items)
+        {
+            global::Common.ListExtensions.ShuffleInPlace(items);
+            return items;
+        }
+
         public static void AddFirst<T>(this List<T> items, T item)
         {
             items.Insert(0, item);
@@ -837,6 +891,20 @@ namespace Assets.Scripts.Common {
             return Array.IndexOf(items, item);
         }
 
+        /// <summary>
+        /// The index of the first item that matches; -1 when none does.
+        /// </summary>
+        public static int IndexOf<T>(this IList<T> items, Func<T, bool> match)
+        {
+            for (var i = 0; i < items.Count; i++)
+            {
+                if (match(items[i]))
+                    return i;
+            }
+
+            return -1;
+        }
+
         public static bool Contains<T>(T[] items, T item)
         {
             return Array.IndexOf(items, item) >= 0;
@@ -847,9 +915,22 @@ namespace Assets.Scripts.Common {
             return Contains(values, value);
         }
 
-        public static T Find<T>(T[] items, Predicate<T> match)
+        public static T Find<T>(this T[] items, Predicate<T> match)
         {
             return Array.Find(items, match);
+        }
+
+        /// <summary>
+        /// Sets every item to the value and returns the same array.
+        /// </summary>
+        public static T[] Fill<T>(this T[] items, T value)
+        {
+            for (var i = 0; i < items.Length; i++)
+            {
+                items[i] = value;
+            }
+
+            return items;
         }
 
         /// <summary>
@@ -959,6 +1040,15 @@ namespace Assets.Scripts.Common {
             return items[Random.Range(0, items.Count)];
         }
 
+        /// <summary>
+        /// A random one of the items that match; default when none does.
+        /// </summary>
+        public static T GetRandom<T>(this IList<T> items, Func<T, bool> match)
+        {
+            var matching = items.Where(match).ToList();
+            return matching.Count > 0 ? matching.GetRandom() : default(T);
+        }
+
         public static TOut[] ConvertAll<TIn, TOut>(IEnumerable<TIn> items, Func<TIn, TOut> converter)
         {
             return items.Select(converter).ToArray();
@@ -967,6 +1057,27 @@ namespace Assets.Scripts.Common {
         /// <summary>
         /// Compares item by item, then by length.
         /// </summary>
+        /// <summary>
+        /// 0 when both map the same keys to equal values. Otherwise the first differing value of
+        /// a decides, in a's order; a key that only a has gives 1, one that only b has gives -1.
+        /// </summary>
+        public static int CompareTo<TKey, TValue>(this IDictionary<TKey, TValue> a, IDictionary<TKey, TValue> b)
+            where TValue : IComparable<TValue>
+        {
+            foreach (var pair in a)
+            {
+                TValue value;
+                if (!b.TryGetValue(pair.Key, out value))
+                    return 1;
+
+                var result = pair.Value.CompareTo(value);
+                if (result != 0)
+                    return result;
+            }
+
+            return b.Keys.All(a.ContainsKey) ? 0 : -1;
+        }
+
         public static int CompareTo<T>(IList<T> a, IList<T> b) where T : IComparable<T>
         {
             for (var i = 0; i < a.Count && i < b.Count; i++)
@@ -1060,6 +1171,18 @@ namespace Assets.Scripts.Common {
         {
             yield return new WaitForEndOfFrame();
             action();
+        }
+
+        /// <summary>
+        /// PlayRestricted after delay seconds of game time, through the SchedulerBehaviour;
+        /// disposing the result before then cancels it.
+        /// </summary>
+        public static IDisposable PlayRestrictedDelayed(this AudioSource audioSource, float delay, bool ignoreRestrictor)
+        {
+            var action = global::Common.Scheduler.ScheduledActionFactory.CreateDelayedAction(
+                () => global::GamePlay.Audio.AudioSourceExt.PlayRestricted(audioSource, ignoreRestrictor), delay);
+            CommandsStreams.Main.OnNext(global::Common.Scheduler.SchedulerBehaviour.EVENT_SCHEDULE_ACTION, action);
+            return action;
         }
 
         /// <summary>
@@ -1219,6 +1342,11 @@ namespace Assets.Scripts.Common {
             return inches * GetDpi();
         }
 
+        public static float GetPixels(this int inches)
+        {
+            return inches * GetDpi();
+        }
+
         public static float GetInch(this float pixels)
         {
             return pixels / GetDpi();
@@ -1247,17 +1375,33 @@ namespace Assets.Scripts.Common {
         }
 
         /// <summary>
+        /// Adds a new component of the given component's own type; no values are copied.
+        /// </summary>
+        public static T AddComponent<T>(this GameObject gameObject, T component) where T : Component
+        {
+            return (T)gameObject.AddComponent(component.GetType());
+        }
+
+        /// <summary>
         /// Shows or hides without deactivating: a UI object through a CanvasGroup, which also stops
         /// it taking input, anything else through its renderers.
         /// </summary>
         public static void SetVisible(this GameObject gameObject, bool value = true)
         {
+            SetVisible(gameObject, value, value);
+        }
+
+        /// <summary>
+        /// With interactable a UI object hidden this way still takes input.
+        /// </summary>
+        public static void SetVisible(this GameObject gameObject, bool value, bool interactable)
+        {
             if (gameObject.transform is RectTransform)
             {
                 var canvasGroup = GetComponentAlways<CanvasGroup>(gameObject);
                 canvasGroup.alpha = value ? 1f : 0f;
-                canvasGroup.interactable = value;
-                canvasGroup.blocksRaycasts = value;
+                canvasGroup.interactable = interactable;
+                canvasGroup.blocksRaycasts = interactable;
                 return;
             }
 
@@ -1471,14 +1615,23 @@ namespace Assets.Scripts.Common {
             rigidbody.detectCollisions = enable;
         }
 
-        public static void StartParticleSystem(ParticleSystem particleSystem)
+        /// <summary>
+        /// Plays every particle system on the object and its children.
+        /// </summary>
+        public static void StartParticleSystem(GameObject gameObject)
         {
-            particleSystem.Play(true);
+            foreach (var particleSystem in gameObject.GetComponentsInChildren<ParticleSystem>())
+            {
+                particleSystem.Play(false);
+            }
         }
 
-        public static void StopParticleSystem(ParticleSystem particleSystem)
+        public static void StopParticleSystem(GameObject gameObject)
         {
-            particleSystem.Stop(true);
+            foreach (var particleSystem in gameObject.GetComponentsInChildren<ParticleSystem>())
+            {
+                particleSystem.Stop(false);
+            }
         }
 
         /// <summary>
@@ -1621,6 +1774,18 @@ namespace Assets.Scripts.Common {
         {
             var asset = Resources.Load<TextAsset>(GetResourcesPath(path));
             return asset != null ? asset.text : null;
+        }
+
+        /// <summary>
+        /// The prefab at the path, or with instantiate a new copy of it; null when nothing is there.
+        /// </summary>
+        public static GameObject LoadResource(this string path, bool instantiate)
+        {
+            var prefab = Resources.Load<GameObject>(GetResourcesPath(path));
+            if (!instantiate || prefab == null)
+                return prefab;
+
+            return Object.Instantiate(prefab);
         }
 
         public static byte[] ReadFully(Stream stream)

@@ -39,7 +39,7 @@ namespace Network.Client.PsiPower
 		[ClientRpc]
 		public void RpcInitPsiRayController (string playerId, bool isView)
 		{
-			PsiRayController.Init (playerId, isView);
+			PsiRayController.Init (playerId);
 		}
 	}
 }

@@ -9,6 +9,8 @@ namespace Network.Client.Scores
         public const short MsgType = 1051;
 
         public List<Score> Scores;
+        public uint BlueFrags;
+        public uint RedFrags;
 
         public PvpScoreUpdateData() : base()
         {

@@ -81,7 +81,7 @@ namespace Network.Client.Scores
             // Only players in the first group get a row. Other players' rows are moved to the end,
             // and the local player's row stays where the pool put it.
             foreach (AcceptData.Player player in acceptData.Players)
-                if (player.Group == AcceptData.GameGroup.First)
+                if (player.Group == Groups.Blue)
                 {
                     PvpScoreItem scoreItem = _scoreItems.Take();
                     bool isSelf = player.Id == acceptData.PlayerId;

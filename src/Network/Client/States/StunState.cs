@@ -16,6 +16,7 @@ namespace Network.Client.States {
 
       Player.Send(PacketCode.LockConsumables, LockConsumablesData.Create(true, true, true));
       Player.Send(PacketCode.AnimationLockAiming, LockAiming.Create(true));
+      Player.CurrentUnit.State.IsLockAiming.UpdateValue(true);
 
       if (Player.CurrentUnit.CurrentWeapon != null) {
         Player.CurrentUnit.CurrentWeapon.SetActive(false);
@@ -28,6 +29,7 @@ namespace Network.Client.States {
       Player.StopStunAnimation();
       Player.Send(PacketCode.LockConsumables, LockConsumablesData.Create(false, false, true));
       Player.Send(PacketCode.AnimationLockAiming, LockAiming.Create(false));
+      Player.CurrentUnit.State.IsLockAiming.UpdateValue(false);
 
       if (Player.CurrentUnit.CurrentWeapon != null) {
         Player.CurrentUnit.CurrentWeapon.SetActive(true);

@@ -479,7 +479,7 @@ namespace UI.Screens.Chests
 					itemsToFlyingReward.Add(result
 						.AsExclusiveItem(item.IsExclusive)
 						.AsRewardedByPremiumItem(isRewardedByPremium)
-						.AsRewardState(PopupItemView.RewardState.Preview)
+						.AsRewardState(PopupItemView.RewardState.Preview, false)
 						.WithoutCalculation());
 			}
 			_flyingRewards.Initialize(itemsToFlyingReward, OnAllFlyingRewardsShown);

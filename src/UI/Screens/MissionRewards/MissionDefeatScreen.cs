@@ -26,7 +26,7 @@ namespace UI.Screens.MissionRewards
 			{
 				var renderTexture = cachedContext.SharedDefeatContext.BotImage as RenderTexture;
 				if (renderTexture != null)
-					renderTexture.SafeReleaseTexture();
+					GraphicsExtentions.SafeReleaseTexture(renderTexture, null);
 				// Cleared even when it was not a RenderTexture, so the next defeat starts without
 				// a stale image.
 				cachedContext.SharedDefeatContext.BotImage = null;

@@ -75,7 +75,7 @@ namespace UI.Screens.Patrol
         [UsedImplicitly]
         public void ToggleView()
         {
-            this.StartWaitForEndOfFrameCoroutine(() => UpdateRewardsInfoState(!_showRewards));
+            StartWaitForEndOfFrameCoroutine(this, () => UpdateRewardsInfoState(!_showRewards));
         }
 
         public void InitWithContext(object context)

@@ -1,5 +1,5 @@
-using ServerSide.Commands;
 using Assets.Scripts.ServerSide.Commands;
+using ServerSide.Commands;
 using UnityEngine;
 
 namespace UI.Screens.Mine.Drones
