@@ -37,14 +37,14 @@ namespace GamePlay
             public float MaxZ;
         }
 
-        List<ParticleSystem> _particleSystems;
+        ParticleSystem[] _particleSystems;
 
         Transform _mainCameraTransform;
         readonly Dictionary<ParticleSystem, Size> _initialSizes = new Dictionary<ParticleSystem, Size>();
 
         void Awake()
         {
-            _particleSystems = new List<ParticleSystem>(GetComponentsInChildren<ParticleSystem>());
+            _particleSystems = GetComponentsInChildren<ParticleSystem>();
             // The object's own system is added too, in case the children lookup left it out.
             var ps1 = GetComponent<ParticleSystem>();
 

@@ -105,7 +105,7 @@ namespace GamePlay
             TerrorInfo.Point resPoint = null;
             var maxDist = HelicopterUtils.GetHelicopterModifiedDistance();
 
-            var blakePoint = storage.GlobePoints.Values.ToList().Find(item => item.GetCurrentType() == Globe.TypeE.blakeBase);
+            var blakePoint = storage.GlobePoints.Values.ToList().Find(item => item.GetCurrentType() == GlobePoints.TypeE.blakeBase);
 
             var totalComplexity = int.MaxValue;
 

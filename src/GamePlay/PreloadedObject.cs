@@ -31,7 +31,7 @@ namespace GamePlay
                 var actualPathInResources = Utils.GetResourcesPath(_prefabPath);
                 // The load is asynchronous; the callback may run after the scene has changed, and
                 // each matching call adds another instance.
-                Singleton<ResourceManager>.Instance.LoadAsync(actualPathInResources, prefab => OnPrefabLoaded(prefab, data));
+                ResourceManager.LoadAsync(actualPathInResources, prefab => OnPrefabLoaded(prefab, data));
             }
         }
 

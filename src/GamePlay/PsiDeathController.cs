@@ -139,7 +139,7 @@ namespace GamePlay
                 // The countdown starts only once creation calls back; until then _timeLeft stays 0
                 // and the next update moves to Outro.
                 SpawnManager.Create(prefab, gameObject => OnCreateWhirlpool(gameObject, damageModificator),
-                    applyPassword: false);
+                    immediately: false);
             }
 
             private void OnCreateWhirlpool(GameObject whirlpoolGameObject, float damageModificator)
@@ -148,7 +148,6 @@ namespace GamePlay
                 whirlpoolGameObject.transform.position = _target.Chest.position;
                 _whirlpool.Init(_itemId, _player, (float) _psiPropertiesWhirlpool.Duration.TotalSeconds,
                     _psiPropertiesWhirlpool.Radius,
-                    _psiPropertiesWhirlpool.Height,
                     _psiPropertiesWhirlpool.Dps * damageModificator, false);
                 Game.SpawnObject(_player.CurrentUnit.gameObject.layer, _whirlpool);
                 // The countdown uses the whirlpool's own Duration after Init rather than the item

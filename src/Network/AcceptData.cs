@@ -25,6 +25,10 @@ namespace Network
 
         public string EnemyPlayerCountry { get; set; }
 
+        public string EnemyPlayerName { get; set; }
+
+        public GameMode GameMode { get; private set; }
+
         public AcceptData()
         {
             Players = new List<Player>();
@@ -44,17 +48,21 @@ namespace Network
                 GameId = GameId,
                 Players = Players.Clone(),
                 SceneName = SceneName,
-                EnemyPlayerCountry = EnemyPlayerCountry
+                EnemyPlayerCountry = EnemyPlayerCountry,
+                EnemyPlayerName = EnemyPlayerName,
+                GameMode = GameMode
             };
         }
 
-        public static AcceptData Create(string sceneName, int gameId, List<Player> players, string enemyPlayerCountry)
+        public static AcceptData Create(string sceneName, int gameId, List<Player> players, string enemyPlayerCountry, string enemyPlayerName, GameMode gameMode)
         {
             var result = DataFactory.Create<AcceptData>();
             result.SceneName = sceneName;
             result.GameId = gameId;
             result.Players = players;
             result.EnemyPlayerCountry = enemyPlayerCountry;
+            result.EnemyPlayerName = enemyPlayerName;
+            result.GameMode = gameMode;
 
             return result;
         }
@@ -65,6 +73,8 @@ namespace Network
             GameId = (int)reader.ReadPackedUInt32();
             SceneName = reader.ReadString();
             EnemyPlayerCountry = reader.ReadString();
+            EnemyPlayerName = reader.ReadString();
+            GameMode = (GameMode)reader.ReadSByte();
             Players.Clear(); 
             uint size = reader.ReadPackedUInt32();
 
@@ -80,6 +90,8 @@ namespace Network
             writer.WritePackedUInt32((uint)GameId);
             writer.Write(SceneName);
             writer.Write(EnemyPlayerCountry);
+            writer.Write(EnemyPlayerName);
+            writer.Write((sbyte)GameMode);
             writer.WritePackedUInt32((uint)Players.Count);
 
             foreach (var player in Players)

@@ -29,6 +29,11 @@ namespace Network
             InvokeAsync(() => StartCoroutine(routine));
         }
 
+        public void Stop(IEnumerator routine)
+        {
+            StopCoroutine(routine);
+        }
+
         /// <summary>
         /// Safe to call from any thread.
         /// </summary>

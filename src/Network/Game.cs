@@ -1899,7 +1899,7 @@ namespace Network
             }
 
             var playersData = _players.ConvertAll(AcceptData.Player.Create);
-            AcceptData acceptData = AcceptData.Create(World.SceneName, _localGame.GetId(), playersData, Info.EnemyPlayerCountry);
+            AcceptData acceptData = AcceptData.Create(World.SceneName, _localGame.GetId(), playersData, Info.EnemyPlayerCountry, Info.EnemyPlayerName, Mode);
 
             return _acceptData = acceptData.Clone();
         }

@@ -25,6 +25,8 @@ namespace Network
 
         public string EnemyPlayerCountry { get; set; }
 
+        public string EnemyPlayerName { get; set; }
+
         /// <summary>
         /// Empty match with no players and mode cast from -1, which is outside the named modes.
         /// </summary>

@@ -299,7 +299,8 @@ namespace Network
             var info = new GameInfo(Connector.LocalFightId, players, mode, sizeId, false, GetEnemyPlayerCountry(localGame, userInfo))
             {
                 BotHpMultiplier = localGame.GetBotHpMultiplier(userInfo.Level.CurrentValue, userInfo.Rating.CurrentValue),
-                BotDamageMultiplier = localGame.GetBotDamageMultiplier(userInfo.Level.CurrentValue, userInfo.Rating.CurrentValue)
+                BotDamageMultiplier = localGame.GetBotDamageMultiplier(userInfo.Level.CurrentValue, userInfo.Rating.CurrentValue),
+                EnemyPlayerName = GetEnemyPlayerName(localGame, userInfo)
             };
             var game = AddGame(info, localGame, fightIndex);
             var localPlayerInfo = info.Players.First();
@@ -333,6 +334,17 @@ namespace Network
             EnemyBaseInfo enemyBase;
             userInfo.EnemyBases.UserPointByGlobePointId.TryGetValue(userBase.PointId, out enemyBase);
             return enemyBase == null ? userInfo.Country.CurrentValue : enemyBase.Country;
+        }
+
+        private string GetEnemyPlayerName(ILocalGame localGame, UserInfo userInfo)
+        {
+            var userBase = localGame as BaseFight;
+            if (userBase == null)
+                return string.Empty;
+
+            EnemyBaseInfo enemyBase;
+            userInfo.EnemyBases.UserPointByGlobePointId.TryGetValue(userBase.PointId, out enemyBase);
+            return enemyBase == null ? userInfo.Name.CurrentValue : enemyBase.Name;
         }
 
         private void InitLocalPvp(ILocalGame localGame, UserInfo userInfo, List<PlayerInfo> players)

@@ -30,7 +30,7 @@ namespace ServerSide
 
         public FlatUnitInfo ToFlatUnitInfo()
         {
-            return new FlatUnitInfo(BaseUnit, SquadId, Level.CurrentValue, BaseUnit.SquadUnitCnt, null);
+            return new FlatUnitInfo(BaseUnit, Level.CurrentValue, BaseUnit.SquadUnitCnt);
         }
     }
 }

@@ -148,7 +148,7 @@ namespace UI
 
 		private void OnHudStateChange(HudStateData data)
 		{
-			if (data.State == HudState.Ready)
+			if (data.State == HudState.Game)
 				_fightTimer = 0;
 		}
 	

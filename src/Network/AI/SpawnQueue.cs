@@ -144,7 +144,7 @@ namespace Network.AI
 				bot.Blackboard.InitVariables(Variables);
 
 				// Only simple bots that count toward the wave limit are announced to clients.
-				if (bot.AffectsWaveLimit && bot.Type == ServerData.BotType.Simple)
+				if (bot.AffectsWaveLimit && bot.Type == Network.Client.Player.PlayerType.Enemy)
 				{
 					bot.CurrentGame.Broadcast(CommandId.ServerBotSpawn, BotSpawnData.Create(bot));
 				}	

@@ -124,7 +124,7 @@ namespace UI.Screens
           _agreed = true;
           sound = "Ressurect";
           var resurrectData = RespawnData.Create(_offerResurrectData.TargetPlayerId);
-          CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", (short)NetworkMessageTypes.RespawnRequest, resurrectData);
+          CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", MsgType.Respawn, resurrectData);
           Animator.SetInteger(ANIMATOR_KEY_CHOICE, (int)AnimatorState.Agree);
           // The label is shown one ahead without waiting for the server reply.
           UpdateResurrectsCountLabel(_offerResurrectData.PlayerResurrectsCount + 1);

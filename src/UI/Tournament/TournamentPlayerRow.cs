@@ -72,7 +72,7 @@ namespace UI.Tournament
                     // animator receives.
                     State = _userInfo.UserId.CurrentValue == data.Id ? StateE.Player : (index % 2 == 1 ? StateE.Even : StateE.Odd);
                     _name.text = data.Username;
-                    _flag.sprite = FlagUtils.GetFlagSprite(data.Country, Groups.Blue);
+                    _flag.sprite = FlagUtils.GetFlagSprite(data.FlagID, Groups.Blue);
                     _place.text = data.VisualPlace.ToString();
                     var placeChanged = data.PlaceDelta(deltas, true);
                     // Sign of the place delta picks the arrow: positive means Increased, negative

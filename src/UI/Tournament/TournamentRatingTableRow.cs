@@ -103,7 +103,7 @@ namespace UI.Tournament
 
             _avatarIcon.SetAvatar(player.Avatar);
             _name.text = player.Username;
-            _flag.sprite = FlagUtils.GetFlagSprite(player.Country, Groups.Blue);
+            _flag.sprite = FlagUtils.GetFlagSprite(player.FlagID, Groups.Blue);
             _premium.SetActive(player.HasPremium);
             _rating.text = player.Score.ToString();
             _ratingOnPlayerWin.text = player.ScoreOnAttack.ToString();

@@ -77,6 +77,14 @@ namespace UnityEngine
             }
         }
 
+        // Fills the list with the renderer's own copies, like the materials getter.
+        public void GetMaterials(System.Collections.Generic.List<Material> m)
+        {
+            InstantiateMaterials();
+            m.Clear();
+            m.AddRange(_sharedMaterials);
+        }
+
         private void InstantiateMaterials()
         {
             if (_instanced)

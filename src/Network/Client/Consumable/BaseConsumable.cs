@@ -2,6 +2,7 @@ using System;
 using Assets.Scripts.Common;
 using GamePlay;
 using Network.AI;
+using ServerData;
 using ServerSide;
 using ServerSide.Time;
 using UnityEngine;

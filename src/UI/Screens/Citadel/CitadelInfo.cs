@@ -36,6 +36,17 @@ namespace UI.Screens.Citadel
             _animator = GetComponent<Animator>();
         }
 
+        public static bool HasActiveEvent()
+        {
+            return UserInfo.GetUserInfo().Events.HasActiveCitadelLikeEvent;
+        }
+
+        public static bool IsCitadelEventActiveAndFightsAvailable(UserInfo userInfo, Storage storage)
+        {
+            return userInfo.Events.HasActiveCitadelLikeEvent &&
+                   userInfo.CitadelAttackCurrentFightIndex.CurrentValue < storage.CitadelAttacksSettings.ObjectId.Fights.Count;
+        }
+
         public void InitWithContext(object context)
         {
             var userInfo = UserInfo.GetUserInfo();

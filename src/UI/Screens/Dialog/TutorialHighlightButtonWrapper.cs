@@ -65,7 +65,7 @@ namespace UI.Screens.Dialog
 			var canvasGroup = GetComponent<CanvasGroup>();
 			if (canvasGroup)
 			{
-				canvasGroup.alpha = hudStateData.State == HudState.Visible
+				canvasGroup.alpha = hudStateData.State == HudState.Game
 					? 1
 					: 0;
 			}

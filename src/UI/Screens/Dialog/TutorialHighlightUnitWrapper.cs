@@ -206,7 +206,7 @@ namespace UI.Screens.Dialog
                 // The callback runs only if a globe controller answers; otherwise screenPoint
                 // stays zero and the z test below returns.
                 CommandsStreams.Main.OnNext<Action<Camera, Vector3, float>>("GlobeUIController.getCamera",
-                    (camera, scale, ratio) =>
+                    (camera, globeScale, ratio) =>
                     {
                         // Dividing by ratio converts the globe camera's pixels to screen pixels; z
                         // is divided too, which keeps its sign.
