@@ -1,3 +1,4 @@
+using System;
 using UnityEngine.Networking;
 
 namespace Network
@@ -26,11 +27,16 @@ namespace Network
         public static SyncStateData Create(uint netId, ISyncState state, uint flag)
         {
             var data = DataFactory.Create<SyncStateData>();
-            data.NetId = netId;
-            var writer = new NetworkWriter();
-            state.Serialize(writer, flag);
-            data._bytes = writer.ToArray();
+            data.SetState(netId, writer => state.Serialize(writer, flag));
             return data;
+        }
+
+        protected void SetState(uint netId, Action<NetworkWriter> serialize)
+        {
+            NetId = netId;
+            var writer = new NetworkWriter();
+            serialize(writer);
+            _bytes = writer.ToArray();
         }
 
         public override void Deserialize(NetworkReader reader)

@@ -51,11 +51,16 @@ namespace UI
             }
         }
 
+        protected virtual Space RotationSpace
+        {
+            get { return Space.World; }
+        }
+
         private void OnDrag(PointerEventData eventData, TouchDragBroadcaster.TypeE type)
         {
             if (type == _type || type == TouchDragBroadcaster.TypeE.All || _type == TouchDragBroadcaster.TypeE.All)
             {
-                transform.Rotate(0f, -eventData.delta.x * _degreesPerPixel, 0f, Space.World);
+                transform.Rotate(0f, -eventData.delta.x * _degreesPerPixel, 0f, RotationSpace);
             }
         }
     }

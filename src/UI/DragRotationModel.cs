@@ -1,7 +1,4 @@
-using Assets.Scripts.Common;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using Yarx;
 
 namespace UI
 {
@@ -9,50 +6,11 @@ namespace UI
     /// Turns a preview model around its own up axis with any drag; ResetRotation brings back the
     /// rotation it started with.
     /// </summary>
-    public class DragRotationModel : MonoBehaviour
+    public class DragRotationModel : DragRotation
     {
-        [SerializeField] private float _degreesPerPixel = 0.5f;
-
-        private Quaternion _initialRotation;
-        private bool _isInitialRotationSet;
-        private CompositeDisposable _subscriptions;
-
-        private void Awake()
+        protected override Space RotationSpace
         {
-            SaveInitialRotation();
-        }
-
-        private void OnEnable()
-        {
-            _subscriptions = new CompositeDisposable
-            {
-                CommandsStreams.Main.Subscribe<PointerEventData, TouchDragBroadcaster.TypeE>(TouchDragBroadcaster.EVENT_TOUCH_DRAG, OnDrag)
-            };
-        }
-
-        private void OnDisable()
-        {
-            Utils.DisposeAndSetNull(ref _subscriptions);
-        }
-
-        public void ResetRotation()
-        {
-            SaveInitialRotation();
-            transform.localRotation = _initialRotation;
-        }
-
-        private void SaveInitialRotation()
-        {
-            if (!_isInitialRotationSet)
-            {
-                _initialRotation = transform.localRotation;
-                _isInitialRotationSet = true;
-            }
-        }
-
-        private void OnDrag(PointerEventData eventData, TouchDragBroadcaster.TypeE type)
-        {
-            transform.Rotate(0f, -eventData.delta.x * _degreesPerPixel, 0f, Space.Self);
+            get { return Space.Self; }
         }
     }
 }

@@ -1,0 +1,60 @@
+using ServerData;
+using Xunit;
+
+namespace Game.Tests.ServerData
+{
+    public class StorageTests
+    {
+        [Fact]
+        public void TableFileFillsItsDictionaryAndResolvesReferences()
+        {
+            var storage = new Storage();
+            storage.AddFileText("moneyTypes", "{\"moneyTypes\": {\"1\": {\"id\": 1, \"code\": 2, \"title\": \"Gems\"}}}");
+            storage.AddFileText("weaponsClass", "{\"weaponsClass\": {\"3\": {\"id\": 3, \"letter\": \"B\", \"dpsMax\": 2.5}}}");
+            storage.AddFileText("helicopters", "{\"helicopters\": {\"7\": {\"id\": 7, \"title\": \"Hawk\\\\nII\", \"distance\": 200," +
+                                               " \"grade\": \"B\", \"price\": [{\"moneyType\": 2, \"money\": 500}]}}}");
+
+            var helicopter = storage.GetHelicopter(7);
+            Assert.Equal("Hawk\nII", helicopter.Title);
+            Assert.Equal(200, helicopter.Distance);
+            Assert.Same(storage.WeaponsClass[3], helicopter.Grade);
+            Assert.Equal(2.5f, helicopter.Grade.DpsMax);
+            Assert.Single(helicopter.Price);
+            Assert.Equal(500, helicopter.Price[0].Data.Money);
+            Assert.Equal("Gems", helicopter.Price[0].Data.MoneyType.Title);
+        }
+
+        [Fact]
+        public void SettingsFileSetsItsProperty()
+        {
+            var storage = new Storage();
+            storage.AddFileText("settings", "{\"settings\": {\"id\": 1, \"pingDelay\": 30, \"reconnectTimeout\": 10.5, \"timezoneChangeCD\": 90}}");
+
+            Assert.Equal(30f, storage.Settings.PingDelay);
+            Assert.Equal(10.5f, storage.Settings.ReconnectTimeout);
+            Assert.Equal(System.TimeSpan.FromSeconds(90), storage.Settings.TimezoneChangeCD);
+        }
+
+        [Fact]
+        public void RepeatedIdReplacesAndUnknownFileIsIgnored()
+        {
+            var storage = new Storage();
+            storage.AddFileText("helicopters", "{\"helicopters\": {\"a\": {\"id\": 7, \"title\": \"Old\"}}}");
+            storage.AddFileText("helicopters", "{\"helicopters\": {\"b\": {\"id\": 7, \"title\": \"New\"}}}");
+            storage.AddFileText("helicopter", "{\"helicopter\": {\"c\": {\"id\": 8, \"title\": \"Lost\"}}}");
+
+            Assert.Single(storage.Helicopters);
+            Assert.Equal("New", storage.Helicopters[7].Title);
+        }
+
+        [Fact]
+        public void UnknownEnumStringFallsBackToNone()
+        {
+            var storage = new Storage();
+            storage.AddFileText("bonuses", "{\"bonuses\": {\"1\": {\"id\": 1, \"type\": \"store\", \"behaviour\": \"sometimes\"}}}");
+
+            Assert.Equal(Bonuses.TypeE.store, storage.Bonuses[1].Type);
+            Assert.Equal(Bonuses.BehaviourE.None, storage.Bonuses[1].Behaviour);
+        }
+    }
+}
