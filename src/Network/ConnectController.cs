@@ -161,14 +161,4 @@ namespace Network
 			}
 		}
 	}
-
-	public enum ConnectState
-	{
-		Connecting,
-		Prepairing,
-		LoadingAssets,
-		ReadyWaiting,
-		Play,
-		Close,
-	}
 }

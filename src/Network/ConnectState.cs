@@ -6,6 +6,7 @@ namespace Network
     public enum ConnectState
     {
         Connecting,
+        Prepairing,
         LoadingAssets,
         ReadyWaiting,
         Play,

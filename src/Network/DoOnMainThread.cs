@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Threading;
 
 namespace Network
 {
@@ -11,6 +12,13 @@ namespace Network
     {
         private readonly Queue<Action> _actions = new Queue<Action>();
         private readonly object _lock = new object();
+        private Thread _mainThread;
+
+        protected override void Awake()
+        {
+            base.Awake();
+            _mainThread = Thread.CurrentThread;
+        }
 
         /// <summary>
         /// Touches the instance on the main thread, so that it exists before other threads need it.
@@ -19,9 +27,29 @@ namespace Network
         {
         }
 
+        /// <summary>
+        /// Runs the action at once on the main thread; from another thread, waits until the main thread has run it.
+        /// </summary>
         public void Invoke(Action action)
         {
-            InvokeAsync(action);
+            if (Thread.CurrentThread == _mainThread)
+            {
+                action();
+                return;
+            }
+            var done = new ManualResetEvent(false);
+            InvokeAsync(() =>
+            {
+                try
+                {
+                    action();
+                }
+                finally
+                {
+                    done.Set();
+                }
+            });
+            done.WaitOne();
         }
 
         public void Invoke(IEnumerator routine)

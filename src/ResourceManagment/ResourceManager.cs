@@ -16,7 +16,7 @@ using Debug = UnityEngine.Debug;
 
 namespace ResourceManagment
 {
-    internal class ResourceManager : IResourceManager
+    internal class ResourceManager : IResourceManager, IDisposable
     {
         public const string EVENT_LOAD = "ResourcesManager.load";
         public const string EVENT_LOAD_SCENE = "ResourcesManager.loadScene";

@@ -476,8 +476,8 @@ namespace ServerSide
 
         private void ProcessListenData(Dictionary<string, object> json, string data = null)
         {
-            var sq = JsonUtils.JsonGetString("sq", json);
-            var uniqid = JsonUtils.JsonGetString("uniqid", json);
+            var sq = JsonUtils.JsonGetString("sq", json, null);
+            var uniqid = JsonUtils.JsonGetString("uniqid", json, null);
             if (ConsoleManager.NetworkLoggingEnabled)
             {
                 var responseText = Json.Serialize(json, true);
@@ -529,7 +529,7 @@ namespace ServerSide
             }
 
 
-            var err = JsonUtils.JsonGetString("err", json);
+            var err = JsonUtils.JsonGetString("err", json, null);
             if (err != null)
             {
                 ProcessCommandError(WaitingResponse, err, uniqid);
@@ -618,7 +618,7 @@ namespace ServerSide
 
         private void StopTimeoutCoroutine(Dictionary<string, object> json)
         {
-            var sq = JsonUtils.JsonGetString("sq", json);
+            var sq = JsonUtils.JsonGetString("sq", json, null);
             // The timeout is stopped only when the reply's sq matches the pending command, so
             // unrelated pushes do not cancel it.
             if (_onTimeout != null && WaitingResponse != null && WaitingResponse.Sq == sq)

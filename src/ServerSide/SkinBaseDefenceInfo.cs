@@ -16,6 +16,7 @@ namespace ServerSide
 
     private const string SKIN_STATUS_KEY = "status";
     private const string SKIN_CURRENT_KEY = "current";
+    private const string SKINS_KEY = "baseSkins";
     
     private readonly MrgsBankController _mrgsBankController;
 
@@ -42,6 +43,9 @@ namespace ServerSide
     /// </summary>
     public void Update( Storage storage, Dictionary<string, object> data )
     {
+      if ( !data.ContainsKey( SKINS_KEY ) )
+        return;
+      data = JsonUtils.JsonGetDict( SKINS_KEY, data );
       SkinsBought.Clear();
       SkinsAvailable.Clear();
       AllSkinsOrdered.Clear();

@@ -129,20 +129,12 @@ namespace GameServer
             return JsonSerializer.Serialize(reply);
         }
 
+        // The storage config lists the template files with a version in place of their md5: the client takes the files whose
+        // version its own bundled copy of this config (example/ ships the same file) has from the bundle, and downloads only
+        // the others.
         private string Config(string format)
         {
-            var templates = new SortedDictionary<string, object>();
-            foreach (string file in Directory.GetFiles(_templates, "*.json").OrderBy(f => f))
-            {
-                string name = Path.GetFileName(file);
-                string md5 = Convert.ToHexString(MD5.HashData(File.ReadAllBytes(file))).ToLowerInvariant();
-                templates["shr/" + format + "/templates/" + name + "?" + md5] = new Dictionary<string, object> { { "md5", md5 } };
-            }
-            var config = new Dictionary<string, object>
-            {
-                {"settings", new Dictionary<string, object> { { "templates", templates } } }
-            };
-            return JsonSerializer.Serialize(config);
+            return File.ReadAllText(Path.Combine(_templates, "..", "config.json"));
         }
 
         // What the client's StorageDataManager decodes: gzip text, and with a key AES-256-CBC (key = SHA-256 of the

@@ -4,14 +4,6 @@ using Network.Client;
 using UnityEngine;
 
 namespace Network.AI {
-    public interface IBehaviour {
-        bool HasOpponent(Bot bot);
-        Player GetOpponent(Bot bot, Predicate<Player> isValid = null);
-        void SetOpponent(Bot bot, Player opponent);
-        List<Player> GetOpponents(Bot bot, Predicate<Player> isValid = null);
-        void ResetOpponent();
-    }
-
     public static class AiBehaviour {
         public static bool IsOpponentValid(this IBehaviour behaviour, Bot bot, Player opponent) {
             if (opponent == null) {

@@ -84,6 +84,7 @@ namespace Tools.Logger
             {
                 actionStatus = new LoggerActionResult(false, "Logs saving disabled");
             }
+            _logScroller.LogLinesBuffer.Drop();
             if (actionStatus.State)
             {
                 Debug.LogFormat("[logger] {0}", actionStatus.Message);

@@ -6,11 +6,6 @@ using Yarx.Subjects;
 
 namespace UI.Screens.Mine.Drones
 {
-    public interface IDroneScreenComponent : IDisposable
-    {
-        void Initialize(DroneController droneController, ServerSide.UserInfo userInfo, ServerData.GlobePoints globePoint, ServerData.Storage storage, bool isUpgradeMode);
-    }
-
     /// <summary>
     /// Base class for screen parts. Initialize subscribes to drone selection, and each selection
     /// rebinds the part to that drone's state stream.

@@ -1,9 +1,0 @@
-using UnityEngine;
-
-namespace GamePlay.Bezier
-{
-    public struct SplineSample
-    {
-        public Vector3 Point { get; set; }
-    }
-}
