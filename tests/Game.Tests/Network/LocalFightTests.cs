@@ -2,89 +2,222 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Balance;
+using GamePlay;
+using GamePlay.Bezier;
 using Network;
+using Network.Client;
 using ResourceManagment;
 using ServerData;
 using ServerSide;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests.Network
 {
     public class LocalFightTests
     {
-        readonly ITestOutputHelper _output;
-
-        public LocalFightTests(ITestOutputHelper output)
+        // The plainest data of one mission: one scene with one wave, the tested player's bot and
+        // one enemy bot in the wave, their units and logic. Quotes are written as ' here.
+        static readonly string[][] Tables =
         {
-            _output = output;
+            new[] { "scenes", @"{'scenes':{'1':{'id':1,'name':'TestArena','title':'','musicPrefabPath':'','picture':'',
+                'info':'{\'Main\':{\'waves\':[{\'isMoveToNextPoint\':false,\'destructibles\':[]}],\'mapPoints\':[]}}'}}}" },
+            new[] { "units", @"{'units':{
+                '1':{'id':1,'title':'Hero','description':'','picture':'','prefabPath':'Units/Hero','weaponPrefab':'','psiCapsulePrefab':'','portrait':''},
+                '2':{'id':2,'title':'Enemy','description':'','picture':'','prefabPath':'Units/Enemy','weaponPrefab':'','psiCapsulePrefab':'','portrait':''}}}" },
+            // Soldier does nothing; Striker chain-attacks its opponent, which needs no physics.
+            new[] { "botLogics", @"{'botLogics':{'1':{'id':1,'name':'Soldier','info':'{}','weaponType':'','secondaryWeaponType':''},
+                '2':{'id':2,'name':'Striker','weaponType':'','secondaryWeaponType':'','info':'{\'actions\':[{\'type\':\'Network.AI.ChainAttackAction\',\'fields\':[
+                    {\'name\':\'Weight\',\'type\':\'System.Single\',\'value\':1},
+                    {\'name\':\'MaxTargetsCount\',\'type\':\'System.Int32\',\'value\':1},
+                    {\'name\':\'PrepareTime\',\'type\':\'System.Single\',\'value\':0.1},
+                    {\'name\':\'ExitTime\',\'type\':\'System.Single\',\'value\':0.1},
+                    {\'name\':\'DurationMin\',\'type\':\'System.Single\',\'value\':0.5},
+                    {\'name\':\'DurationMax\',\'type\':\'System.Single\',\'value\':0.5}]}]}'}}}" },
+            // The hero fights with the weapon of its player info; an enemy picks a player-type
+            // opponent only with attackBots.
+            new[] { "bots", @"{'bots':{
+                '1':{'id':1,'name':'Hero','title':'','unit':1,'logic':'HERO_LOGIC','runOutVelocity':5,'baseVelocity':3,'health':100},
+                '2':{'id':2,'name':'Enemy','title':'','unit':2,'logic':'ENEMY_LOGIC','attackBots':true,'runOutVelocity':5,'baseVelocity':3,'health':60,'weaponDamage':5,'weaponBulletsCount':10,'weaponFireRate':1}}}" },
+            new[] { "damageTypes", @"{'damageTypes':{'1':{'id':1,'title':'','code':'physical','fxPath':'','icon':'','settings':[]}}}" },
+            new[] { "skills", @"{'skills':{'1':{'id':1,'code':'WEAPON_DAMAGE'},'2':{'id':2,'code':'WEAPON_FIRE_RATE'},'3':{'id':3,'code':'WEAPON_AMMO'},'4':{'id':4,'code':'WEAPON_PROJECTILES'}}}" },
+            new[] { "weaponTypes", @"{'weaponTypes':{'1':{'id':1,'type':'submachine_gun','kind':'rifle'}}}" },
+            new[] { "weaponSettings", @"{'weaponSettings':{'detonateTrajectoryPrefab':'Fx/Trajectory'}}" },
+            new[] { "items", @"{'items':{'1':{'id':1,'title':'Psi'},
+                '10':{'id':10,'title':'Rifle','type':{'choice':'weapon','kind':'rifle','damageType':1},'skills':[
+                    {'skill':'WEAPON_DAMAGE','value':30},{'skill':'WEAPON_FIRE_RATE','value':2},{'skill':'WEAPON_AMMO','value':30},{'skill':'WEAPON_PROJECTILES','value':1}]}}}" },
+            new[] { "psiSettings", @"{'psiSettings':{'psiItem':1}}" },
+            new[] { "fightSettings", @"{'fightSettings':{'heroVelocity':5}}" },
+            new[] { "missions", @"{'missions':{'1':{'id':1,'title':'Test','loadingDescription':'','loadingPicture':'','picture':'','bossIcon':'','fights':[
+                {'scene':'TestArena','sceneKey':'Main','loadingPicture':'','camPoint':'','waves':[{'bots':[{'bot':2,'count':1}],'maxBots':1,'activePoints':['1']}]}]},
+                '2':{'id':2,'title':'First','loadingDescription':'','loadingPicture':'','picture':'','bossIcon':'','fights':[]}}}" },
+            new[] { "settings", @"{'settings':{'firstMission':2}}" },
+        };
+
+        // Stands for the values the engine gives serialized fields from the scene.
+        static void SetField(object target, string name, object value)
+        {
+            target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
         }
 
-        // The plainest data of one mission: one scene with one wave, one bot for the tested player
-        // and one enemy bot in the wave.
-        const string Scenes = @"{""scenes"":{""1"":{""id"":1,""name"":""TestArena"",
-            ""info"":""{\""Main\"":{\""waves\"":[{\""destructibles\"":[]}],\""mapPoints\"":[]}}""}}}";
-        const string Bots = @"{""bots"":{
-            ""1"":{""id"":1,""name"":""Hero"",""health"":100,""weaponDamage"":50,""weaponBulletsCount"":10,""weaponFireRate"":1},
-            ""2"":{""id"":2,""name"":""Enemy"",""health"":60,""weaponDamage"":5,""weaponBulletsCount"":10,""weaponFireRate"":1}}}";
-        const string Missions = @"{""missions"":{""1"":{""id"":1,""title"":""Test"",""fights"":[
-            {""scene"":1,""sceneKey"":""Main"",""waves"":[{""bots"":[{""bot"":2,""count"":1}],""maxBots"":1}]}]}}}";
+        // A prefab as the editor saves it, kept inactive (so not awake) until the pool wakes a copy.
+        static GameObject Prefab(string path, params Type[] components)
+        {
+            var prefab = new GameObject(path);
+            prefab.SetActive(false);
+            foreach (var type in components)
+            {
+                Add(prefab, type);
+            }
+            Resources.AddPlaceholder(path, prefab);
+            return prefab;
+        }
 
-        static Storage CreateStorage()
+        // A prefab that is instantiated as it is, not through the pool, is stored active.
+        static void Store(string path, GameObject prefab)
+        {
+            prefab.SetActive(true);
+            Resources.AddPlaceholder(path, prefab);
+        }
+
+        // A component as the engine's serializer loads it: no serialized array, list, string or
+        // plain serializable class is left null.
+        static Component Add(GameObject gameObject, Type type)
+        {
+            var component = gameObject.AddComponent(type);
+            for (var t = type; t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
+            {
+                foreach (var field in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                {
+                    if ((!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)) || field.IsInitOnly || field.GetValue(component) != null)
+                    {
+                        continue;
+                    }
+                    var fieldType = field.FieldType;
+                    if (fieldType.IsArray)
+                    {
+                        field.SetValue(component, Array.CreateInstance(fieldType.GetElementType(), 0));
+                    }
+                    else if (fieldType == typeof(string))
+                    {
+                        field.SetValue(component, string.Empty);
+                    }
+                    else if (!typeof(UnityEngine.Object).IsAssignableFrom(fieldType) && !fieldType.IsAbstract && !fieldType.IsInterface
+                        && (fieldType.IsDefined(typeof(SerializableAttribute), false) || (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>)))
+                        && fieldType.GetConstructor(Type.EmptyTypes) != null)
+                    {
+                        field.SetValue(component, Activator.CreateInstance(fieldType));
+                    }
+                }
+            }
+            return component;
+        }
+
+        static MapPoint MapPoint(GameObject root, int id, Vector3 position)
+        {
+            var pointObject = new GameObject("Point" + id);
+            pointObject.transform.SetParent(root.transform, false);
+            pointObject.transform.position = position;
+            var point = (MapPoint)Add(pointObject, typeof(MapPoint));
+            point.Id = id;
+            return point;
+        }
+
+        static Storage CreateStorage(string heroLogic, string enemyLogic)
         {
             var storage = new Storage();
-            storage.AddFileText("scenes", Scenes);
-            storage.AddFileText("bots", Bots);
-            storage.AddFileText("missions", Missions);
+            foreach (var table in Tables)
+            {
+                storage.AddFileText(table[0], table[1].Replace('\'', '"').Replace("HERO_LOGIC", heroLogic).Replace("ENEMY_LOGIC", enemyLogic));
+            }
             return storage;
         }
 
-        [Fact]
-        public void AutotestFightOfBotsEndsWithAResult()
+        // The side whose bot has the striking logic kills the other; the fight then stops.
+        [Theory]
+        [InlineData("Striker", "Soldier", true)]
+        [InlineData("Soldier", "Striker", false)]
+        public void BotsFightAnAutotestGameUntilOneSideIsDead(string heroLogic, string enemyLogic, bool heroWins)
         {
             EngineLoop.Reset();
             CommandsStreams.ResetChans();
-            var storage = CreateStorage();
+            var storage = CreateStorage(heroLogic, enemyLogic);
             CommandsStreams.Main.Subscribe<Action<Storage, AuthServer>>("AuthServerBehaviour.getStorageAndServer", callback => callback(storage, null));
 
-            var logic = new GameObject("TestArena_Main_World");
-            logic.AddComponent<SpawnObject>();
-            Resources.AddPlaceholder("Scenes/TestArena_Main_World", logic);
-            var @static = new GameObject("TestArena__World");
-            @static.AddComponent<SpawnObject>();
-            Resources.AddPlaceholder("Scenes/TestArena__World", @static);
+            // The fight's logic layer: the enemy comes out of map point 1 onto its neighbour 2, in
+            // front of the players.
+            var logic = new GameObject("Logic");
+            logic.SetActive(false);
+            Add(logic, typeof(SpawnObject));
+            var spawn = MapPoint(logic, 1, new Vector3(0f, 0f, 12f));
+            spawn.SpawnPoint = true;
+            SetField(spawn, "_botsList", new List<string> { "Enemy" });
+            spawn.Neighbors.Add(MapPoint(logic, 2, new Vector3(0f, 0f, 10f)));
+            Store("Scenes/TestArena_Main_World.prefab", logic);
+            var @static = new GameObject("Static");
+            Add(@static, typeof(SpawnObject));
+            Store("Scenes/TestArena__World.prefab", @static);
+
+            Prefab("Fx/Trajectory");
+            Prefab("Units/Hero", typeof(Animator), typeof(Unit));
+            Prefab("Units/Enemy", typeof(Animator), typeof(Unit));
+
+            // The gameplay scene's player circle: players stand on it facing its anchor.
+            var movement = new GameObject("PlayerMovementManager").AddComponent<PlayerMovementManager>();
+            SetField(movement, "_anchor", new GameObject("Anchor").transform);
+            var target = new GameObject("Target").transform;
+            target.position = new Vector3(0f, 0f, -10f);
+            SetField(movement, "_target", target);
+            SetField(movement, "_angleRange", 30f);
+            foreach (var side in new[] { "_leftSpline", "_rightSpline" })
+            {
+                var splines = new RunoutSplines();
+                SetField(splines, "_playerSpline", new GameObject("PlayerSpline").AddComponent<BezierSpline>());
+                SetField(splines, "_allySpline", new GameObject("AllySpline").AddComponent<BezierSpline>());
+                SetField(movement, side, splines);
+            }
 
             var server = new GameObject("Server").AddComponent<Server>();
-            typeof(Server).GetField("_storage", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(server, storage);
-            server.CreateResourceManager();
+            SetField(server, "_storage", storage);
+            // The manifest loader needs asset bundles; the plain loader reads Resources.
+            Activator.CreateInstance(typeof(ResourceManagerExt).Assembly.GetType("ResourceManagment.ResourceManager"), new object[] { server });
             EngineLoop.RunFrame();
 
             var player = PlayerInfo.Create(new Dictionary<string, object>
             {
-                { "id", "p1" }, { "name", "Hero" }, { "botId", "1" },
+                { "id", "p1" }, { "name", "Hero" }, { "botId", "1" }, { "avatar", 0 }, { "isAlly", false },
                 { "skills", new Dictionary<string, object> { { "HP", 100 } } },
                 { "lastConsumables", new Dictionary<string, object>() },
-                { "weapon", new Dictionary<string, object>() },
+                { "weapon", new Dictionary<string, object> { { "1", new Dictionary<string, object> { { "id", 10 } } } } },
             });
             var settings = new BalanceAutotestStartSettings
             {
                 GameInfo = new GameInfo(1, new List<PlayerInfo> { player }, GameMode.PVE, -1, true),
                 LocalGame = storage.Missions[1],
+                // Not coop: the autotest would bring a companion, which this fight leaves out.
+                IsCoopMode = true,
             };
             global::Network.Game game = null;
-            GameOverData gameOver = null;
-            CommandsStreams.Main.Subscribe<GameOverData>("Connector.gameOver", data => gameOver = data);
             CommandsStreams.Main.OnNext(Server.EVENT_START_BALANCE_AUTOTEST, settings, (Action<global::Network.Game>)(g => game = g));
 
             Assert.NotNull(game);
+            Assert.True(game.IsRun);
+            var hero = game.Players.Find(p => p.Type == Player.PlayerType.Player);
+            var enemy = game.Players.Find(p => p.Group == Groups.Red);
             var started = DateTime.UtcNow;
-            for (var frame = 0; frame < 3000 && gameOver == null && (DateTime.UtcNow - started).TotalSeconds < 30; frame++)
+            for (var frame = 0; frame < 2400 && !game.IsClose && (DateTime.UtcNow - started).TotalSeconds < 30; frame++)
             {
-                EngineLoop.RunFrame();
+                EngineLoop.RunFrame(0.05f);
             }
-            _output.WriteLine("run " + game.IsRun + " players " + game.Players.Count + " duration " + game.Duration);
-            Assert.NotNull(gameOver);
+
+            // The enemy runs out to its point and the bots fight; when one side is dead (and no bot
+            // is queued) the fight stops. The autotest counts it won when the hero has health left.
+            Assert.True(game.IsClose, "still running after " + game.Duration + " s");
+            var loser = heroWins ? enemy : hero;
+            var winner = heroWins ? hero : enemy;
+            Assert.False(loser.Alive);
+            Assert.Equal(0, loser.Health);
+            Assert.Equal(winner.FullHealth, winner.Health);
         }
     }
 }

@@ -1,18 +1,19 @@
 using System;
 using System.IO;
-using System.Linq;
-using ServerData;
+using System.Runtime.CompilerServices;
 using ServerSide;
 using ServerSide.UserInfoComponents;
 using Tools.Logger;
 using UnityEngine;
 using Xunit;
+using Yarx.Subjects;
 
 namespace Game.Tests.Tools
 {
     public class LoggerTests
     {
-        // What the server side answers on the bus: its clock, and the player once signed in.
+        // What the server side answers on the bus: its clock, and the player once signed in (only the two log flags
+        // of the player matter here).
         static UserInfo Signin()
         {
             EngineLoop.Reset();
@@ -20,21 +21,16 @@ namespace Game.Tests.Tools
             var timeManager = new TimeManager();
             timeManager.SetServerTime(1700000000);
             CommandsStreams.Main.Subscribe<Action<TimeManager>>(AuthServerBehaviour.EVENT_GET_TIME_MANAGER, answer => answer(timeManager));
-            var storage = new Storage();
-            CommandsStreams.Main.Subscribe<Action<Storage>>("Server.getStorage", answer => answer(storage));
-            var userInfo = new UserInfo(null);
+            var userInfo = (UserInfo)RuntimeHelpers.GetUninitializedObject(typeof(UserInfo));
+            userInfo.ClientLogEnabled = new UnityBehavior<bool>(false);
+            userInfo.DebugMode = new UnityBehavior<bool>(false);
             CommandsStreams.Main.Subscribe<Action<UserInfo>>(AuthServerBehaviour.EVENT_GET_USER_INFO, answer => answer(userInfo));
-            new LogSaverBaseFolder();
+            new EncodedLogSaver();
             foreach (var file in Directory.GetFiles(LogSaverBase.LogsFolder))
             {
                 File.Delete(file);
             }
             return userInfo;
-        }
-
-        // Makes the logs folder as any saver does.
-        class LogSaverBaseFolder : EncodedLogSaver
-        {
         }
 
         static FileInfo[] SavedLogs()

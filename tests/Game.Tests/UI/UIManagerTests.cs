@@ -35,6 +35,7 @@ namespace Game.Tests.UI
             CommandsStreams.ResetChans();
         }
 
+        // A screen entry of the settings; its prefab is an asset, out of the scene.
         static UIManager.ScreenData Entry(ScreenType type, GameObject prefab)
         {
             Resources.AddPlaceholder("UI/" + type, prefab);
@@ -159,6 +160,33 @@ namespace Game.Tests.UI
         }
 
         [Fact]
+        public void ClosingByTypeRemovesAScreenBelowTheTopAndReturningPopsDownToTheType()
+        {
+            Reset();
+            var manager = NewManager(
+                Entry(ScreenType.ShieldInfo, new GameObject("ShieldInfo", typeof(ShieldInfoScreen))),
+                Entry(ScreenType.OkCancelPopup, OkCancelPrefab()),
+                Entry(ScreenType.OkWindowPopup, OkWindowPrefab()));
+            UIManager.OpenScreen(ScreenType.ShieldInfo);
+            UIManager.OpenScreen(ScreenType.OkCancelPopup, Question("middle"));
+            UIManager.OpenScreen(ScreenType.OkWindowPopup, Content("top"));
+
+            UIManager.CloseScreen(ScreenType.OkCancelPopup);
+            Assert.False(Shown(manager, ScreenType.OkCancelPopup).activeSelf);
+            Assert.True(Shown(manager, ScreenType.OkWindowPopup).activeSelf);
+            Assert.Equal(ScreenType.OkWindowPopup, UIManager.GetTopScreen());
+
+            UIManager.OpenScreen(ScreenType.OkCancelPopup, Question("again"));
+            CommandsStreams.Main.OnNext(UIManager.EVENT_RETURN_TO_SCREEN_WITH_TYPE, ScreenType.ShieldInfo);
+            Assert.Equal(new[] { ScreenType.ShieldInfo }, manager.GetScreenStack().Select(s => s.Type));
+            Assert.False(Shown(manager, ScreenType.OkWindowPopup).activeSelf);
+
+            // A type without a screen entry opens nothing.
+            UIManager.OpenScreen(ScreenType.Loader, Content("none"));
+            Assert.Equal(ScreenType.ShieldInfo, UIManager.GetTopScreen());
+        }
+
+        [Fact]
         public void FlowOpensScreensOneAfterAnotherAndCallsBackWhenTheLastCloses()
         {
             Reset();
@@ -167,12 +195,13 @@ namespace Game.Tests.UI
                 Entry(ScreenType.OkWindowPopup, OkWindowPrefab()));
             int calls = 0;
             int finished = 0;
+            var topWhenOk = ScreenType.Base;
             CommandsStreams.Main.Subscribe(UIManager.EVENT_FLOW_SCREENS_FINISHED, () => finished++);
 
             UIManager.FlowScreens(new[]
             {
                 new UIManager.FlowScreenItem(ScreenType.OkWindowPopup, Content("first")),
-                new UIManager.FlowScreenItem(ScreenType.OkCancelPopup, Question("second"))
+                new UIManager.FlowScreenItem(ScreenType.OkCancelPopup, new OkCancelPopup.Content { Body = "second", Handler = () => topWhenOk = UIManager.GetTopScreen() })
             }, () => calls++);
 
             Assert.Equal(ScreenType.OkWindowPopup, UIManager.GetTopScreen());
@@ -187,7 +216,8 @@ namespace Game.Tests.UI
             Assert.Equal("second", Body(Shown(manager, ScreenType.OkCancelPopup)));
             Assert.Equal(0, calls);
 
-            CommandsStreams.Main.OnNext(UIManager.EVENT_BACK);
+            Shown(manager, ScreenType.OkCancelPopup).GetComponent<OkCancelPopup>().OnOkClick();
+            Assert.Equal(ScreenType.None, topWhenOk);
             EngineLoop.RunFrame();
             Assert.Equal(1, calls);
             Assert.Equal(1, finished);
