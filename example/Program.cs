@@ -28,6 +28,8 @@ namespace Example
                 EngineLoop.RunFrame();
                 Thread.Sleep(15);
             }
+            // The engine's quit ends the process, with the threads the game still runs.
+            Environment.Exit(0);
         }
     }
 

@@ -79,11 +79,16 @@ namespace GameServer
             // shr/<format>/config_<lang>.json and shr/<format>/templates/<name>.json; format "je" is compressed (and encrypted), "j" plain.
             else if (parts.Length == 3 && parts[0] == "shr" && parts[2].StartsWith("config_"))
             {
-                body = Encoding.UTF8.GetBytes(Config(parts[1]));
+                body = Encoding.UTF8.GetBytes(Config());
             }
             else if (parts.Length == 4 && parts[0] == "shr" && parts[2] == "templates" && File.Exists(Path.Combine(_templates, parts[3])))
             {
                 body = Template(parts[1], parts[3]);
+            }
+            // shr/g/<platform folder>/<file>: the asset bundles and their info.json, from data/bundles.
+            else if (parts.Length == 4 && parts[0] == "shr" && parts[1] == "g" && File.Exists(Path.Combine(Path.GetDirectoryName(_templates), "bundles", parts[2], parts[3])))
+            {
+                body = File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(_templates), "bundles", parts[2], parts[3]));
             }
             else
             {
@@ -132,7 +137,7 @@ namespace GameServer
         // The storage config lists the template files with a version in place of their md5: the client takes the files whose
         // version its own bundled copy of this config (example/ ships the same file) has from the bundle, and downloads only
         // the others.
-        private string Config(string format)
+        private string Config()
         {
             return File.ReadAllText(Path.Combine(_templates, "..", "config.json"));
         }

@@ -59,14 +59,30 @@ namespace UnityEngine
             get { return Folder("persistent"); }
         }
 
+        // The app package, as on Android: an archive whose assets are a blank asset-bundle manifest and an empty built-in list.
         public static string dataPath
         {
-            get { return Folder("Data"); }
+            get
+            {
+                string path = Path.Combine(Path.GetDirectoryName(persistentDataPath), "base.apk");
+                if (!File.Exists(path))
+                {
+                    using (var archive = System.IO.Compression.ZipFile.Open(path, System.IO.Compression.ZipArchiveMode.Create))
+                    {
+                        archive.CreateEntry("assets/AndroidAssets");
+                        using (var writer = new StreamWriter(archive.CreateEntry("assets/builtIn.json").Open()))
+                        {
+                            writer.Write("{\"list\":[]}");
+                        }
+                    }
+                }
+                return path;
+            }
         }
 
         public static string streamingAssetsPath
         {
-            get { return Path.Combine(dataPath, "StreamingAssets"); }
+            get { return "jar:file://" + dataPath + "!/assets"; }
         }
 
         private static string Folder(string name)

@@ -1,4 +1,4 @@
-// Stand-in for the engine's UnityEngine.AssetBundle: no bundle can be read, so every load finds nothing.
+// Stand-in for the engine's UnityEngine.AssetBundle: a bundle read from memory is blank; it holds only an empty manifest.
 using System;
 using System.Collections.Generic;
 
@@ -24,7 +24,7 @@ namespace UnityEngine
 
         public static AssetBundle LoadFromMemory(byte[] binary)
         {
-            return null;
+            return binary == null ? null : new AssetBundle();
         }
 
         public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles()
@@ -54,7 +54,7 @@ namespace UnityEngine
 
         public T LoadAsset<T>(string name) where T : Object
         {
-            return null;
+            return typeof(T) == typeof(AssetBundleManifest) ? (T)(Object)new AssetBundleManifest() : null;
         }
 
         public AssetBundleRequest LoadAssetAsync(string name)

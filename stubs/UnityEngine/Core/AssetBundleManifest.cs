@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public class AssetBundleManifest : Object
     {
-        private AssetBundleManifest()
+        internal AssetBundleManifest()
         {
         }
 

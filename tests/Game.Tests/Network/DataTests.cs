@@ -85,5 +85,35 @@ namespace Game.Tests.Network
                 Assert.True(Quaternion.Angle(pair.Value.Rotation, applied[pair.Key].Rotation) < 1f, pair.Key + ": " + applied[pair.Key]);
             }
         }
+
+        [Fact]
+        public void UnitStateDeltaCarriesOnlyTheFieldsChangedSinceTheLastSend()
+        {
+            var server = new UnitState();
+            var client = new UnitState();
+            server.PointId.UpdateValue(7);
+            server.IsImmortal.UpdateValue(true);
+            server.AimingTarget.UpdateValue(new Vector3(1.5f, -2f, 30f));
+
+            client.Deserialize(RoundTrip<UnitStateData>(UnitStateData.Create(5, server, 0)).Reader);
+
+            Assert.Equal(7, client.PointId.Value);
+            Assert.True(client.IsImmortal.Value);
+            Assert.True(Vector3.Distance(new Vector3(1.5f, -2f, 30f), client.AimingTarget.Value) < 0.01f, client.AimingTarget.Value.ToString());
+            Assert.False(client.Zoomed.Value);
+
+            // After a send only what changed since goes out: the client's own edit of a field
+            // the delta does not carry stays.
+            server.UnsetDirty();
+            server.Zoomed.UpdateValue(true);
+            client.PointId.UpdateValue(3);
+            var second = RoundTrip<UnitStateData>(UnitStateData.Create(5, server, 0));
+            client.Deserialize(second.Reader);
+
+            Assert.Equal(5u, second.NetId);
+            Assert.True(client.Zoomed.Value);
+            Assert.Equal(3, client.PointId.Value);
+            Assert.True(client.IsImmortal.Value);
+        }
     }
 }

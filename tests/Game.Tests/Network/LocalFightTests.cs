@@ -179,8 +179,10 @@ namespace Game.Tests.Network
 
             var server = new GameObject("Server").AddComponent<Server>();
             SetField(server, "_storage", storage);
-            // The manifest loader needs asset bundles; the plain loader reads Resources.
-            Activator.CreateInstance(typeof(ResourceManagerExt).Assembly.GetType("ResourceManagment.ResourceManager"), new object[] { server });
+            // The game's loader, with a manifest that lists no bundle: prefabs come from Resources.
+            var manifest = (AssetBundleManifest)Activator.CreateInstance(typeof(AssetBundleManifest), true);
+            CommandsStreams.Main.Subscribe<Action<AssetBundleManifest>>(AssetsLoader.EVENT_GET_MANIFEST, answer => answer(manifest));
+            server.CreateResourceManager();
             EngineLoop.RunFrame();
 
             var player = PlayerInfo.Create(new Dictionary<string, object>
