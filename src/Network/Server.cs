@@ -265,7 +265,7 @@ namespace Network
             }
 
             _gameOverRecieved = false;
-            CommandsStreams.Main.OnNext("Connector.localGameOpen", startSettings.LocalGame, startSettings.IsCoopMode ? GameMode.PVE : GameMode.COOP);
+            CommandsStreams.Main.OnNext("Connector.localGameOpen", startSettings.LocalGame, startSettings.IsCoopMode ? GameMode.COOP : GameMode.PVE);
 
             if (!startSettings.IsCoopMode)
             {

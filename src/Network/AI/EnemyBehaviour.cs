@@ -86,8 +86,8 @@ namespace Network.AI
             if (bot.Group == Groups.Red && bot.CurrentUnit != null && bot.AttackOnlyPlayer)
                 isValid = player.Type == Client.Player.PlayerType.Player;
 
-            // Blue players are excluded unless the bot has AttackBots set.
-            if (player.Type == Client.Player.PlayerType.Player && player.Group == Groups.Blue && !bot.AttackBots)
+            // Blue bots are excluded unless the bot has AttackBots set.
+            if (player.Type != Client.Player.PlayerType.Player && player.Group == Groups.Blue && !bot.AttackBots)
                 isValid = false;
 
             return isValid;

@@ -34,11 +34,10 @@ namespace Game.Tests.Network
                     {\'name\':\'ExitTime\',\'type\':\'System.Single\',\'value\':0.1},
                     {\'name\':\'DurationMin\',\'type\':\'System.Single\',\'value\':0.5},
                     {\'name\':\'DurationMax\',\'type\':\'System.Single\',\'value\':0.5}]}]}'}}}" },
-            // The hero fights with the weapon of its player info; an enemy picks a player-type
-            // opponent only with attackBots.
+            // The hero fights with the weapon of its player info.
             new[] { "bots", @"{'bots':{
                 '1':{'id':1,'name':'Hero','title':'','unit':1,'logic':'HERO_LOGIC','runOutVelocity':5,'baseVelocity':3,'health':100},
-                '2':{'id':2,'name':'Enemy','title':'','unit':2,'logic':'ENEMY_LOGIC','attackBots':true,'runOutVelocity':5,'baseVelocity':3,'health':60,'weaponDamage':5,'weaponBulletsCount':10,'weaponFireRate':1}}}" },
+                '2':{'id':2,'name':'Enemy','title':'','unit':2,'logic':'ENEMY_LOGIC','runOutVelocity':5,'baseVelocity':3,'health':60,'weaponDamage':5,'weaponBulletsCount':10,'weaponFireRate':1}}}" },
             new[] { "damageTypes", @"{'damageTypes':{'1':{'id':1,'title':'','code':'physical','fxPath':'','icon':'','settings':[]}}}" },
             new[] { "skills", @"{'skills':{'1':{'id':1,'code':'WEAPON_DAMAGE'},'2':{'id':2,'code':'WEAPON_FIRE_RATE'},'3':{'id':3,'code':'WEAPON_AMMO'},'4':{'id':4,'code':'WEAPON_PROJECTILES'}}}" },
             new[] { "weaponTypes", @"{'weaponTypes':{'1':{'id':1,'type':'submachine_gun','kind':'rifle'}}}" },
