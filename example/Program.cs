@@ -17,7 +17,17 @@ namespace Example
 
             var quitWatcher = new GameObject("QuitWatcher", typeof(QuitWatcher));
             UnityEngine.Object.DontDestroyOnLoad(quitWatcher);
-            StartObjects.LoadFirstScene();
+            // "-scene <class>" starts a tool scene (Balance.BalanceAutotestTool, Tools.NetworkTest.TestClientController,
+            // Tools.GlobeHexEditor.GlobeEditor): its one object instead of the first scene.
+            int scene = Array.IndexOf(args, "-scene");
+            if (scene >= 0 && scene + 1 < args.Length)
+            {
+                StartObjects.StartToolScene(typeof(AuthServerBehaviour).Assembly.GetType(args[scene + 1], true));
+            }
+            else
+            {
+                StartObjects.LoadFirstScene();
+            }
             while (!Quitting)
             {
                 if (_quitAsked)
