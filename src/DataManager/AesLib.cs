@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -11,21 +10,6 @@ namespace DataManager {
   public static class AesLib {
     public static class Utility {
       public const string AES_CIPHER = "StorageDataManager.Templates";
-
-      public static byte[] Encrypt( byte[] data, string key ) {
-        using ( var aes = Create( key ) ) {
-          aes.GenerateIV();
-          using ( var output = new MemoryStream() ) {
-            output.Write( aes.IV, 0, aes.IV.Length );
-            using ( var encryptor = aes.CreateEncryptor() )
-            using ( var stream = new CryptoStream( output, encryptor, CryptoStreamMode.Write ) ) {
-              stream.Write( data, 0, data.Length );
-              stream.FlushFinalBlock();
-              return output.ToArray();
-            }
-          }
-        }
-      }
 
       public static byte[] Decrypt( byte[] data, string key ) {
         using ( var aes = Create( key ) ) {

@@ -2,10 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
-using System.Linq;
 using System.Net;
-using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Threading;
@@ -18,14 +15,12 @@ namespace GameServer
         private readonly int _port;
         private readonly int _socketPort;
         private readonly string _templates;
-        private readonly string _templatesKey;
 
-        public HttpEndpoint(int port, int socketPort, string templates, string templatesKey)
+        public HttpEndpoint(int port, int socketPort, string templates)
         {
             _port = port;
             _socketPort = socketPort;
             _templates = templates;
-            _templatesKey = templatesKey;
             _listener.Prefixes.Add("http://" + Program.Host + ":" + port + "/");
         }
 
@@ -76,14 +71,14 @@ namespace GameServer
                 string request = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
                 body = Encoding.UTF8.GetBytes(Auth(request));
             }
-            // shr/<format>/config_<lang>.json and shr/<format>/templates/<name>.json; format "je" is compressed (and encrypted), "j" plain.
+            // shr/<format>/config_<lang>.json and shr/<format>/templates/<name>.json; both go out as they are.
             else if (parts.Length == 3 && parts[0] == "shr" && parts[2].StartsWith("config_"))
             {
                 body = Encoding.UTF8.GetBytes(Config());
             }
             else if (parts.Length == 4 && parts[0] == "shr" && parts[2] == "templates" && File.Exists(Path.Combine(_templates, parts[3])))
             {
-                body = Template(parts[1], parts[3]);
+                body = Template(parts[3]);
             }
             // shr/g/<platform folder>/<file>: the asset bundles and their info.json, from data/bundles.
             else if (parts.Length == 4 && parts[0] == "shr" && parts[1] == "g" && File.Exists(Path.Combine(Path.GetDirectoryName(_templates), "bundles", parts[2], parts[3])))
@@ -142,31 +137,11 @@ namespace GameServer
             return File.ReadAllText(Path.Combine(_templates, "..", "config.json"));
         }
 
-        // What the client's StorageDataManager decodes: gzip text, and with a key AES-256-CBC (key = SHA-256 of the
-        // key text, PKCS7, the 16-byte IV in front), as src/DataManager/AesLib.cs reads it.
-        private byte[] Template(string format, string name)
+        // The template text as it is: the client reads it so on the plain (j) path; its encrypted (je) path takes the
+        // templates from its bundled copy instead (see Config).
+        private byte[] Template(string name)
         {
-            byte[] text = File.ReadAllBytes(Path.Combine(_templates, name));
-            if (format != "je")
-            {
-                return text;
-            }
-            var packed = new MemoryStream();
-            using (var gzip = new GZipStream(packed, CompressionLevel.Optimal, true))
-            {
-                gzip.Write(text, 0, text.Length);
-            }
-            if (_templatesKey == null)
-            {
-                return packed.ToArray();
-            }
-            using (Aes aes = Aes.Create())
-            {
-                aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(_templatesKey));
-                aes.GenerateIV();
-                byte[] encrypted = aes.EncryptCbc(packed.ToArray(), aes.IV, PaddingMode.PKCS7);
-                return aes.IV.Concat(encrypted).ToArray();
-            }
+            return File.ReadAllBytes(Path.Combine(_templates, name));
         }
     }
 }

@@ -12,22 +12,18 @@ namespace GameServer
     {
         public const string Host = "127.0.0.1";
 
-        // Arguments: --http-port 8780 --socket-port 8781 --data <folder> --templates-key <text>.
+        // Arguments: --http-port 8780 --socket-port 8781 --data <folder>.
         public static void Main(string[] args)
         {
             int httpPort = int.Parse(Argument(args, "--http-port", "8780"));
             int socketPort = int.Parse(Argument(args, "--socket-port", "8781"));
             string data = Argument(args, "--data", Path.Combine(AppContext.BaseDirectory, "data"));
-            string templatesKey = Argument(args, "--templates-key", Environment.GetEnvironmentVariable("GAME_TEMPLATES_KEY"));
 
             var socket = new SocketEndpoint(socketPort, Path.Combine(data, "user.json"));
-            var http = new HttpEndpoint(httpPort, socketPort, Path.Combine(data, "templates"), templatesKey);
+            var http = new HttpEndpoint(httpPort, socketPort, Path.Combine(data, "templates"));
             http.Start();
             socket.Start();
             Console.WriteLine("Game server: auth http://{0}:{1}/proj/auth.php, esrv socket {0}:{2}, data {3}", Host, httpPort, socketPort, data);
-            Console.WriteLine(templatesKey == null
-                ? "Template files go out gzip-compressed, not encrypted (no --templates-key)"
-                : "Template files go out gzip-compressed and AES-encrypted with the given key");
             Console.WriteLine("Ctrl+C stops it");
             var stop = new ManualResetEvent(false);
             Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };

@@ -1,8 +1,10 @@
-// Stand-in for MiniJSON's Json: reads JSON into Dictionary<string, object>, List<object>, string, long, double, bool and null, and writes them back.
+// Stand-in for MiniJSON's Json: reads JSON into Dictionary<string, object>, List<object>, string, long, double, bool and null, and writes them back; Newtonsoft.Json reads the text.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System.IO;
 using System.Text;
 
@@ -17,7 +19,19 @@ namespace MiniJSON
         {
             if (json == null)
                 return null;
-            return Parser.Parse(json);
+            try
+            {
+                var reader = new JsonTextReader(new StringReader(json))
+                {
+                    DateParseHandling = DateParseHandling.None,
+                    FloatParseHandling = FloatParseHandling.Double
+                };
+                return ToPlain(JToken.ReadFrom(reader));
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
         }
 
         /// <summary>
@@ -28,285 +42,28 @@ namespace MiniJSON
             return Serializer.Serialize(obj, humanReadable);
         }
 
-        private sealed class Parser : IDisposable
+        // Newtonsoft.Json reads the text; the tokens become MiniJSON's plain values.
+        private static object ToPlain(JToken token)
         {
-            private const string WordBreak = "{}[],:\"";
-
-            private enum Token
+            switch (token.Type)
             {
-                None,
-                CurlyOpen,
-                CurlyClose,
-                SquaredOpen,
-                SquaredClose,
-                Colon,
-                Comma,
-                String,
-                Number,
-                True,
-                False,
-                Null
-            }
-
-            private StringReader _json;
-
-            private Parser(string jsonString)
-            {
-                _json = new StringReader(jsonString);
-            }
-
-            public static object Parse(string jsonString)
-            {
-                using (var instance = new Parser(jsonString))
-                {
-                    return instance.ParseValue();
-                }
-            }
-
-            public void Dispose()
-            {
-                _json.Dispose();
-                _json = null;
-            }
-
-            private static bool IsWordBreak(char c)
-            {
-                return char.IsWhiteSpace(c) || WordBreak.IndexOf(c) != -1;
-            }
-
-            private Dictionary<string, object> ParseObject()
-            {
-                var table = new Dictionary<string, object>();
-                _json.Read();
-                while (true)
-                {
-                    switch (NextToken)
-                    {
-                        case Token.None:
-                            return null;
-                        case Token.Comma:
-                            continue;
-                        case Token.CurlyClose:
-                            return table;
-                        default:
-                            string name = ParseString();
-                            if (name == null)
-                                return null;
-                            if (NextToken != Token.Colon)
-                                return null;
-                            _json.Read();
-                            table[name] = ParseValue();
-                            break;
-                    }
-                }
-            }
-
-            private List<object> ParseArray()
-            {
-                var array = new List<object>();
-                _json.Read();
-                bool parsing = true;
-                while (parsing)
-                {
-                    Token nextToken = NextToken;
-                    switch (nextToken)
-                    {
-                        case Token.None:
-                            return null;
-                        case Token.Comma:
-                            continue;
-                        case Token.SquaredClose:
-                            parsing = false;
-                            break;
-                        default:
-                            array.Add(ParseByToken(nextToken));
-                            break;
-                    }
-                }
-                return array;
-            }
-
-            private object ParseValue()
-            {
-                return ParseByToken(NextToken);
-            }
-
-            private object ParseByToken(Token token)
-            {
-                switch (token)
-                {
-                    case Token.String:
-                        return ParseString();
-                    case Token.Number:
-                        return ParseNumber();
-                    case Token.CurlyOpen:
-                        return ParseObject();
-                    case Token.SquaredOpen:
-                        return ParseArray();
-                    case Token.True:
-                        return true;
-                    case Token.False:
-                        return false;
-                    default:
-                        return null;
-                }
-            }
-
-            private string ParseString()
-            {
-                var s = new StringBuilder();
-                _json.Read();
-                bool parsing = true;
-                while (parsing)
-                {
-                    if (_json.Peek() == -1)
-                        break;
-                    char c = NextChar;
-                    switch (c)
-                    {
-                        case '"':
-                            parsing = false;
-                            break;
-                        case '\\':
-                            if (_json.Peek() == -1)
-                            {
-                                parsing = false;
-                                break;
-                            }
-                            c = NextChar;
-                            switch (c)
-                            {
-                                case '"':
-                                case '\\':
-                                case '/':
-                                    s.Append(c);
-                                    break;
-                                case 'b':
-                                    s.Append('\b');
-                                    break;
-                                case 'f':
-                                    s.Append('\f');
-                                    break;
-                                case 'n':
-                                    s.Append('\n');
-                                    break;
-                                case 'r':
-                                    s.Append('\r');
-                                    break;
-                                case 't':
-                                    s.Append('\t');
-                                    break;
-                                case 'u':
-                                    var hex = new char[4];
-                                    for (int i = 0; i < 4; i++)
-                                        hex[i] = NextChar;
-                                    s.Append((char)Convert.ToInt32(new string(hex), 16));
-                                    break;
-                            }
-                            break;
-                        default:
-                            s.Append(c);
-                            break;
-                    }
-                }
-                return s.ToString();
-            }
-
-            private object ParseNumber()
-            {
-                string number = NextWord;
-                if (number.IndexOf('.') == -1 && number.IndexOf('e') == -1 && number.IndexOf('E') == -1)
-                {
-                    long parsedInt;
-                    long.TryParse(number, NumberStyles.Any, CultureInfo.InvariantCulture, out parsedInt);
-                    return parsedInt;
-                }
-                double parsedDouble;
-                double.TryParse(number, NumberStyles.Any, CultureInfo.InvariantCulture, out parsedDouble);
-                return parsedDouble;
-            }
-
-            private void EatWhitespace()
-            {
-                while (_json.Peek() != -1 && char.IsWhiteSpace(PeekChar))
-                {
-                    _json.Read();
-                }
-            }
-
-            private char PeekChar
-            {
-                get { return Convert.ToChar(_json.Peek()); }
-            }
-
-            private char NextChar
-            {
-                get { return Convert.ToChar(_json.Read()); }
-            }
-
-            private string NextWord
-            {
-                get
-                {
-                    var word = new StringBuilder();
-                    while (_json.Peek() != -1 && !IsWordBreak(PeekChar))
-                    {
-                        word.Append(NextChar);
-                    }
-                    return word.ToString();
-                }
-            }
-
-            private Token NextToken
-            {
-                get
-                {
-                    EatWhitespace();
-                    if (_json.Peek() == -1)
-                        return Token.None;
-                    switch (PeekChar)
-                    {
-                        case '{':
-                            return Token.CurlyOpen;
-                        case '}':
-                            _json.Read();
-                            return Token.CurlyClose;
-                        case '[':
-                            return Token.SquaredOpen;
-                        case ']':
-                            _json.Read();
-                            return Token.SquaredClose;
-                        case ',':
-                            _json.Read();
-                            return Token.Comma;
-                        case '"':
-                            return Token.String;
-                        case ':':
-                            return Token.Colon;
-                        case '0':
-                        case '1':
-                        case '2':
-                        case '3':
-                        case '4':
-                        case '5':
-                        case '6':
-                        case '7':
-                        case '8':
-                        case '9':
-                        case '-':
-                            return Token.Number;
-                    }
-                    switch (NextWord)
-                    {
-                        case "false":
-                            return Token.False;
-                        case "true":
-                            return Token.True;
-                        case "null":
-                            return Token.Null;
-                    }
-                    return Token.None;
-                }
+                case JTokenType.Object:
+                    var dict = new Dictionary<string, object>();
+                    foreach (JProperty property in ((JObject)token).Properties())
+                        dict[property.Name] = ToPlain(property.Value);
+                    return dict;
+                case JTokenType.Array:
+                    var list = new List<object>();
+                    foreach (JToken item in (JArray)token)
+                        list.Add(ToPlain(item));
+                    return list;
+                case JTokenType.Integer:
+                    object value = ((JValue)token).Value;
+                    return value is long ? value : (object)Convert.ToDouble(value, CultureInfo.InvariantCulture);
+                case JTokenType.Float:
+                    return Convert.ToDouble(((JValue)token).Value, CultureInfo.InvariantCulture);
+                default:
+                    return ((JValue)token).Value;
             }
         }
 
