@@ -1,12 +1,22 @@
+using System;
 using UnityEngine;
 
 namespace GamePlay.Sync
 {
+    [Serializable]
     public partial struct TransformState
     {
+        public float Timestamp { get; private set; }
+
+        public Vector3 Position { get; private set; }
+
+        public Vector3 Velocity { get; set; }
+
+        public Quaternion Rotation { get; private set; }
+
         /// <summary>
         /// The chained this() assigns every field first, as a struct constructor needs before it
-        /// sets properties. Velocity always starts at zero.
+        /// sets properties. Velocity always starts at zero; callers set it afterwards if needed.
         /// </summary>
         public TransformState(float timestamp, Vector3 position, Quaternion rotation) : this()
         {
@@ -16,12 +26,9 @@ namespace GamePlay.Sync
             Rotation = rotation;
         }
 
-        public TransformState(Vector3 position, Quaternion rotation) : this(0, position, rotation)
+        public TransformState(Vector3 position, Quaternion rotation) : this(0f, position, rotation)
         {
         }
-
-        public Vector3 Position { get; private set; }
-        public Vector3 Velocity { get; set; }
 
         /// <summary>
         /// t is clamped to 0..1, so Lerp never extrapolates. The result has timestamp 0 and zero

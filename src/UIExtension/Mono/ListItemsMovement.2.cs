@@ -12,7 +12,7 @@ namespace UIExtension.Mono
 
             /// <summary>
             /// Stores the current local position as the target and moves the item to the offset
-            /// start at once.
+            /// start at once, so it never appears at its final spot before animating.
             /// </summary>
             public CommonElement(Transform transform, AnimationCurve movementCurve, float startTime, float duration,
                 Vector3 offset, float initialAlpha)
@@ -26,7 +26,8 @@ namespace UIExtension.Mono
             }
 
             /// <summary>
-            /// A parameter of 0 places the item at the target, and 1 places it at the offset start.
+            /// A parameter of 0 places the item at the target, and 1 places it at the offset start,
+            /// so the curve should run from 1 down to 0.
             /// </summary>
             protected override void OnUpdate(float normalizedParameter)
             {

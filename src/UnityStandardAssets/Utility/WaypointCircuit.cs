@@ -4,10 +4,16 @@ namespace UnityStandardAssets.Utility
 {
     public partial class WaypointCircuit : MonoBehaviour
     {
+        /// <summary>
+        /// A point on the route together with its direction of travel there.
+        /// </summary>
         public partial struct RoutePoint
         {
+            public Vector3 position;
+            public Vector3 direction;
+
             /// <summary>
-            /// Stores the position and direction as given.
+            /// Stores the point and direction exactly as given; the direction is not normalized.
             /// </summary>
             public RoutePoint(Vector3 position, Vector3 direction)
             {

@@ -3,6 +3,9 @@ using UnityEngine;
 
 namespace GamePlay.Bezier
 {
+	/// <summary>
+	/// A sampled point on a spline, with its place on the curve.
+	/// </summary>
 	[Serializable]
 	public struct SplineSample
 	{
