@@ -68,26 +68,6 @@ namespace UnityEngine
             _lastSample = now;
         }
 
-        public bool isPlaying
-        {
-            get
-            {
-                Advance();
-                for (int i = 0; i < _states.Count; i++)
-                {
-                    if (_states[i].enabled) return true;
-                }
-                return false;
-            }
-        }
-
-        public bool IsPlaying(string name)
-        {
-            Advance();
-            AnimationState state = GetState(name);
-            return state != null && state.enabled;
-        }
-
         public bool Play()
         {
             if (clip == null)
@@ -95,11 +75,6 @@ namespace UnityEngine
                 return false;
             }
             return Play(clip.name, PlayMode.StopSameLayer);
-        }
-
-        public bool Play(PlayMode mode)
-        {
-            return Play();
         }
 
         public bool Play(string animation)
@@ -133,21 +108,6 @@ namespace UnityEngine
             return true;
         }
 
-        public void Blend(string animation)
-        {
-            Blend(animation, 1f);
-        }
-
-        public void Blend(string animation, float targetWeight)
-        {
-            AnimationState state = GetState(animation);
-            if (state != null)
-            {
-                state.enabled = true;
-                state.weight = targetWeight;
-            }
-        }
-
         public void Stop()
         {
             for (int i = 0; i < _states.Count; i++)
@@ -163,23 +123,6 @@ namespace UnityEngine
             if (state != null)
             {
                 state.enabled = false;
-                state.time = 0f;
-            }
-        }
-
-        public void Rewind()
-        {
-            for (int i = 0; i < _states.Count; i++)
-            {
-                _states[i].time = 0f;
-            }
-        }
-
-        public void Rewind(string name)
-        {
-            AnimationState state = GetState(name);
-            if (state != null)
-            {
                 state.time = 0f;
             }
         }

@@ -15,13 +15,6 @@ namespace UnityEngine
 
         public WrapMode wrapMode { get; set; }
 
-        public bool legacy { get; set; }
-
-        public bool empty
-        {
-            get { return length <= 0f; }
-        }
-
         public AnimationEvent[] events
         {
             get { return _events.ToArray(); }

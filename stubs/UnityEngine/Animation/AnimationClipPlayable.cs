@@ -25,21 +25,6 @@ namespace UnityEngine.Animations
             return _handle;
         }
 
-        public bool IsValid()
-        {
-            return _handle.IsValid();
-        }
-
-        public void SetTime(double value)
-        {
-            if (_handle._node != null) _handle._node.Time = value;
-        }
-
-        public double GetTime()
-        {
-            return _handle._node != null ? _handle._node.Time : 0.0;
-        }
-
         public void Destroy()
         {
             if (_handle._node != null) _handle._node.Destroyed = true;

@@ -38,11 +38,6 @@ namespace UnityEngine.Animations
             return _handle;
         }
 
-        public bool IsValid()
-        {
-            return _handle.IsValid();
-        }
-
         public void Destroy()
         {
             if (_handle._node != null) _handle._node.Destroyed = true;

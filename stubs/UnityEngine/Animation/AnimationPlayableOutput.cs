@@ -37,16 +37,6 @@ namespace UnityEngine.Animations
             return output;
         }
 
-        public Animator GetTarget()
-        {
-            return _data != null ? _data.Target : null;
-        }
-
-        public void SetTarget(Animator value)
-        {
-            if (_data != null) _data.Target = value;
-        }
-
         public void SetSourcePlayable<U>(U value) where U : struct, IPlayable
         {
             if (_data == null)

@@ -207,8 +207,6 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
         public void SetFloat(int id, float value) { Param(id, AnimatorControllerParameterType.Float).Float = value; }
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) { SetFloat(StringToHash(name), value); }
-        public void SetFloat(int id, float value, float dampTime, float deltaTime) { SetFloat(id, value); }
         public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
 
         public float GetFloat(int id)
@@ -291,11 +289,6 @@ namespace UnityEngine
             Play(stateName, -1, float.NegativeInfinity);
         }
 
-        public void Play(string stateName, int layer)
-        {
-            Play(stateName, layer, float.NegativeInfinity);
-        }
-
         public void Play(string stateName, int layer, float normalizedTime)
         {
             int layerIndex = layer < 0 ? 0 : layer;
@@ -311,16 +304,6 @@ namespace UnityEngine
                 fullPath = LayerName(layerIndex) + "." + stateName;
             }
             Enter(layerIndex, StringToHash(fullPath), StringToHash(shortName), LengthOf(shortName), normalizedTime);
-        }
-
-        public void Play(int stateNameHash)
-        {
-            Play(stateNameHash, -1, float.NegativeInfinity);
-        }
-
-        public void Play(int stateNameHash, int layer)
-        {
-            Play(stateNameHash, layer, float.NegativeInfinity);
         }
 
         public void Play(int stateNameHash, int layer, float normalizedTime)
@@ -372,16 +355,6 @@ namespace UnityEngine
                 }
             }
             return new AnimatorClipInfo[0];
-        }
-
-        public T GetBehaviour<T>() where T : StateMachineBehaviour
-        {
-            return null;
-        }
-
-        public T[] GetBehaviours<T>() where T : StateMachineBehaviour
-        {
-            return new T[0];
         }
 
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { _ikPositions[(int)goal] = goalPosition; }

@@ -16,10 +16,5 @@ namespace UnityEngine
         {
             get { return m_Clip; }
         }
-
-        public float weight
-        {
-            get { return m_Weight; }
-        }
     }
 }

@@ -29,16 +29,6 @@ namespace UnityEngine
             get { return m_FullPath; }
         }
 
-        public int nameHash
-        {
-            get { return m_FullPath; }
-        }
-
-        public int shortNameHash
-        {
-            get { return m_Name; }
-        }
-
         public float normalizedTime
         {
             get { return m_NormalizedTime; }
@@ -47,21 +37,6 @@ namespace UnityEngine
         public float length
         {
             get { return m_Length; }
-        }
-
-        public float speed
-        {
-            get { return m_Speed; }
-        }
-
-        public float speedMultiplier
-        {
-            get { return m_SpeedMultiplier; }
-        }
-
-        public bool loop
-        {
-            get { return m_Loop; }
         }
     }
 }

@@ -3,9 +3,5 @@ namespace UnityEngine
 {
     public class Avatar : Object
     {
-        public bool isValid
-        {
-            get { return true; }
-        }
     }
 }

@@ -3,9 +3,6 @@ namespace UnityEngine
 {
     public enum AvatarIKGoal
     {
-        LeftFoot = 0,
-        RightFoot = 1,
-        LeftHand = 2,
-        RightHand = 3
+        LeftHand = 2
     }
 }

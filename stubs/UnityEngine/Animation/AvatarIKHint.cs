@@ -3,9 +3,6 @@ namespace UnityEngine
 {
     public enum AvatarIKHint
     {
-        LeftKnee = 0,
-        RightKnee = 1,
-        LeftElbow = 2,
-        RightElbow = 3
+        LeftElbow = 2
     }
 }

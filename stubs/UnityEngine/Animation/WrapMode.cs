@@ -4,10 +4,6 @@ namespace UnityEngine
     public enum WrapMode
     {
         Once = 1,
-        Loop = 2,
-        PingPong = 4,
-        Default = 0,
-        ClampForever = 8,
-        Clamp = 1
+        Default = 0
     }
 }

@@ -22,22 +22,6 @@ namespace UnityEngine
             get { return frequency > 0 ? (float)samples / frequency : 0f; }
         }
 
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            int start = offsetSamples * channels;
-            int n = Math.Max(0, Math.Min(data.Length, _data.Length - start));
-            Array.Copy(_data, start, data, 0, n);
-            return true;
-        }
-
-        public bool SetData(float[] data, int offsetSamples)
-        {
-            int start = offsetSamples * channels;
-            int n = Math.Max(0, Math.Min(data.Length, _data.Length - start));
-            Array.Copy(data, 0, _data, start, n);
-            return true;
-        }
-
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
             AudioClip clip = new AudioClip();

@@ -7,10 +7,6 @@ namespace UnityEngine.Audio
     {
         private readonly Dictionary<string, float> _parameters = new Dictionary<string, float>();
 
-        public AudioMixerGroup outputAudioMixerGroup { get; set; }
-
-        public AudioMixerUpdateMode updateMode { get; set; }
-
         internal AudioMixerSnapshot currentSnapshot { get; private set; }
 
         public bool SetFloat(string name, float value)

@@ -3,12 +3,5 @@ namespace UnityEngine.Audio
 {
     public class AudioMixerGroup : Object
     {
-        internal AudioMixerGroup(AudioMixer mixer, string name)
-        {
-            audioMixer = mixer;
-            this.name = name;
-        }
-
-        public AudioMixer audioMixer { get; private set; }
     }
 }

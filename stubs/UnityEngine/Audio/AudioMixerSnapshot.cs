@@ -3,12 +3,5 @@ namespace UnityEngine.Audio
 {
     public class AudioMixerSnapshot : Object
     {
-        internal AudioMixerSnapshot(AudioMixer mixer, string name)
-        {
-            audioMixer = mixer;
-            this.name = name;
-        }
-
-        public AudioMixer audioMixer { get; private set; }
     }
 }

@@ -3,8 +3,5 @@ namespace UnityEngine
 {
     public enum AudioRolloffMode
     {
-        Logarithmic = 0,
-        Linear = 1,
-        Custom = 2
     }
 }

@@ -122,11 +122,6 @@ namespace UnityEngine
             _scheduledStart = 0f;
         }
 
-        public void Play(ulong delay)
-        {
-            Play();
-        }
-
         public void Stop()
         {
             _playing = false;

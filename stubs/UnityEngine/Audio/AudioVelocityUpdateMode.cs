@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public enum AudioVelocityUpdateMode
     {
-        Auto = 0,
-        Fixed = 1,
         Dynamic = 2
     }
 }

@@ -24,11 +24,6 @@ namespace UnityEngine
             get { return false; }
         }
 
-        public static bool isLoadingLevel
-        {
-            get { return false; }
-        }
-
         public static RuntimePlatform platform
         {
             get { return RuntimePlatform.LinuxPlayer; }
@@ -47,12 +42,6 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
 
         public static bool runInBackground { get; set; }
-
-        // Stand-in only: the URLs OpenURL was handed, as no browser opens.
-        public static IList<string> openedUrls
-        {
-            get { return s_openedUrls; }
-        }
 
         public static string persistentDataPath
         {

@@ -47,11 +47,6 @@ namespace UnityEngine
             return null;
         }
 
-        public Object LoadAsset(string name, Type type)
-        {
-            return null;
-        }
-
         public T LoadAsset<T>(string name) where T : Object
         {
             return typeof(T) == typeof(AssetBundleManifest) ? (T)(Object)new AssetBundleManifest() : null;
@@ -60,11 +55,6 @@ namespace UnityEngine
         public AssetBundleRequest LoadAssetAsync(string name)
         {
             return LoadAssetAsync(name, typeof(Object));
-        }
-
-        public AssetBundleRequest LoadAssetAsync<T>(string name)
-        {
-            return LoadAssetAsync(name, typeof(T));
         }
 
         public AssetBundleRequest LoadAssetAsync(string name, Type type)

@@ -16,10 +16,5 @@ namespace UnityEngine
         {
             return new string[0];
         }
-
-        public string[] GetDirectDependencies(string assetBundleName)
-        {
-            return new string[0];
-        }
     }
 }

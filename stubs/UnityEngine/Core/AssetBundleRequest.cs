@@ -14,10 +14,5 @@ namespace UnityEngine
         {
             get { return _allAssets.Length > 0 ? _allAssets[0] : null; }
         }
-
-        public Object[] allAssets
-        {
-            get { return _allAssets; }
-        }
     }
 }

@@ -106,26 +106,6 @@ namespace UnityEngine
             _gameObject.GetComponentsInChildren(includeInactive, result);
         }
 
-        public T[] GetComponentsInParent<T>()
-        {
-            return _gameObject.GetComponentsInParent<T>();
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            return _gameObject.GetComponentsInParent<T>(includeInactive);
-        }
-
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results)
-        {
-            _gameObject.GetComponentsInParent(includeInactive, results);
-        }
-
-        public void SendMessage(string methodName)
-        {
-            _gameObject.SendMessage(methodName);
-        }
-
         public void SendMessage(string methodName, object value)
         {
             _gameObject.SendMessage(methodName, value);

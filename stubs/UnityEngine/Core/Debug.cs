@@ -5,7 +5,6 @@ namespace UnityEngine
 {
     public static class Debug
     {
-
         public static void Log(object message)
         {
             Write(LogType.Log, message, null);
@@ -19,11 +18,6 @@ namespace UnityEngine
         public static void LogFormat(string format, params object[] args)
         {
             Write(LogType.Log, string.Format(format, args), null);
-        }
-
-        public static void LogFormat(Object context, string format, params object[] args)
-        {
-            Write(LogType.Log, string.Format(format, args), context);
         }
 
         public static void LogWarning(object message)
@@ -41,11 +35,6 @@ namespace UnityEngine
             Write(LogType.Warning, string.Format(format, args), null);
         }
 
-        public static void LogWarningFormat(Object context, string format, params object[] args)
-        {
-            Write(LogType.Warning, string.Format(format, args), context);
-        }
-
         public static void LogError(object message)
         {
             Write(LogType.Error, message, null);
@@ -61,11 +50,6 @@ namespace UnityEngine
             Write(LogType.Error, string.Format(format, args), null);
         }
 
-        public static void LogErrorFormat(Object context, string format, params object[] args)
-        {
-            Write(LogType.Error, string.Format(format, args), context);
-        }
-
         public static void LogException(Exception exception)
         {
             LogException(exception, null);
@@ -77,27 +61,11 @@ namespace UnityEngine
             Console.Error.WriteLine(exception);
         }
 
-        public static void DrawLine(Vector3 start, Vector3 end)
-        {
-        }
-
         public static void DrawLine(Vector3 start, Vector3 end, Color color)
         {
         }
 
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir)
-        {
-        }
-
         public static void DrawRay(Vector3 start, Vector3 dir, Color color)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration)
         {
         }
 

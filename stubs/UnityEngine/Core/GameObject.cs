@@ -456,24 +456,6 @@ namespace UnityEngine
             return results.Count > 0 ? (T)(object)results[0] : default(T);
         }
 
-        public T[] GetComponentsInParent<T>()
-        {
-            return GetComponentsInParent<T>(false);
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            List<Component> results = new List<Component>();
-            CollectInParent(typeof(T), includeInactive, results, false);
-            return Cast<T>(results);
-        }
-
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponentsInParent<T>(includeInactive));
-        }
-
         public void SendMessage(string methodName)
         {
             SendMessage(methodName, null, false);
@@ -531,6 +513,5 @@ namespace UnityEngine
             }
             return null;
         }
-
     }
 }

@@ -25,11 +25,6 @@ namespace UnityEngine
             return mask;
         }
 
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < s_layerNames.Length ? s_layerNames[layer] ?? string.Empty : string.Empty;
-        }
-
         public static int NameToLayer(string layerName)
         {
             for (int i = 0; i < s_layerNames.Length; i++)
@@ -40,20 +35,6 @@ namespace UnityEngine
                 }
             }
             return -1;
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string layerName in layerNames)
-            {
-                int layer = NameToLayer(layerName);
-                if (layer != -1)
-                {
-                    mask |= 1 << layer;
-                }
-            }
-            return mask;
         }
     }
 }

@@ -33,11 +33,6 @@ namespace UnityEngine
             _name = value;
         }
 
-        public int GetInstanceID()
-        {
-            return _instanceId;
-        }
-
         public override int GetHashCode()
         {
             return _instanceId;
@@ -158,11 +153,6 @@ namespace UnityEngine
             return ObjectCloner.Clone(original, null, false, position, rotation);
         }
 
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return ObjectCloner.Clone(original, parent, false, position, rotation);
-        }
-
         public static T Instantiate<T>(T original) where T : Object
         {
             return (T)Instantiate((Object)original);
@@ -181,11 +171,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             return (T)Instantiate((Object)original, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Instantiate((Object)original, position, rotation, parent);
         }
 
         public static T FindObjectOfType<T>() where T : Object
@@ -210,11 +195,6 @@ namespace UnityEngine
                 result.Add((T)found);
             }
             return result.ToArray();
-        }
-
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            return new List<Object>(EngineLoop.FindObjects(type)).ToArray();
         }
     }
 }

@@ -44,7 +44,6 @@ namespace UnityEngine
         Ukrainian = 38,
         Vietnamese = 39,
         ChineseSimplified = 40,
-        ChineseTraditional = 41,
-        Unknown = 42
+        ChineseTraditional = 41
     }
 }

@@ -16,11 +16,6 @@ namespace UnityEngine
             _bytes = Encoding.UTF8.GetBytes(text);
         }
 
-        internal TextAsset(byte[] bytes)
-        {
-            _bytes = bytes;
-        }
-
         public string text
         {
             get { return Encoding.UTF8.GetString(_bytes); }

@@ -7,16 +7,8 @@ namespace UnityEngine
 
         public Vector2 position { get; set; }
 
-        public Vector2 rawPosition { get; set; }
-
         public Vector2 deltaPosition { get; set; }
 
-        public float deltaTime { get; set; }
-
-        public int tapCount { get; set; }
-
         public TouchPhase phase { get; set; }
-
-        public float pressure { get; set; }
     }
 }

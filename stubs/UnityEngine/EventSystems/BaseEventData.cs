@@ -11,19 +11,9 @@ namespace UnityEngine.EventSystems
             _eventSystem = eventSystem;
         }
 
-        public virtual bool used
-        {
-            get { return _used; }
-        }
-
         public virtual void Reset()
         {
             _used = false;
-        }
-
-        public virtual void Use()
-        {
-            _used = true;
         }
     }
 }

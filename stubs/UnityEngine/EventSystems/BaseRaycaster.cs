@@ -16,11 +16,6 @@ namespace UnityEngine.EventSystems
             get { return int.MinValue; }
         }
 
-        public virtual int renderOrderPriority
-        {
-            get { return int.MinValue; }
-        }
-
         protected override void OnEnable()
         {
             base.OnEnable();

@@ -7,27 +7,22 @@ namespace UnityEngine.EventSystems
 
     public interface IPointerEnterHandler : IEventSystemHandler
     {
-        void OnPointerEnter(PointerEventData eventData);
     }
 
     public interface IPointerExitHandler : IEventSystemHandler
     {
-        void OnPointerExit(PointerEventData eventData);
     }
 
     public interface IPointerDownHandler : IEventSystemHandler
     {
-        void OnPointerDown(PointerEventData eventData);
     }
 
     public interface IPointerUpHandler : IEventSystemHandler
     {
-        void OnPointerUp(PointerEventData eventData);
     }
 
     public interface IPointerClickHandler : IEventSystemHandler
     {
-        void OnPointerClick(PointerEventData eventData);
     }
 
     public interface IInitializePotentialDragHandler : IEventSystemHandler
@@ -52,7 +47,6 @@ namespace UnityEngine.EventSystems
 
     public interface IDropHandler : IEventSystemHandler
     {
-        void OnDrop(PointerEventData eventData);
     }
 
     public interface IScrollHandler : IEventSystemHandler
@@ -62,7 +56,6 @@ namespace UnityEngine.EventSystems
 
     public interface IUpdateSelectedHandler : IEventSystemHandler
     {
-        void OnUpdateSelected(BaseEventData eventData);
     }
 
     public interface ISelectHandler : IEventSystemHandler
@@ -77,11 +70,9 @@ namespace UnityEngine.EventSystems
 
     public interface ISubmitHandler : IEventSystemHandler
     {
-        void OnSubmit(BaseEventData eventData);
     }
 
     public interface ICancelHandler : IEventSystemHandler
     {
-        void OnCancel(BaseEventData eventData);
     }
 }

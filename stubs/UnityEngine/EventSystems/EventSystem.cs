@@ -28,11 +28,6 @@ namespace UnityEngine.EventSystems
             set { m_DragThreshold = value; }
         }
 
-        public GameObject currentSelectedGameObject
-        {
-            get { return _currentSelected; }
-        }
-
         public bool alreadySelecting
         {
             get { return _selectionGuard; }
@@ -54,50 +49,6 @@ namespace UnityEngine.EventSystems
         public void SetSelectedGameObject(GameObject selected)
         {
             SetSelectedGameObject(selected, new BaseEventData(this));
-        }
-
-        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
-        {
-            raycastResults.Clear();
-            List<BaseRaycaster> raycasters = new List<BaseRaycaster>(BaseRaycaster.s_Raycasters);
-            for (int i = 0; i < raycasters.Count; i++)
-            {
-                if (raycasters[i] != null && raycasters[i].IsActive())
-                {
-                    raycasters[i].Raycast(eventData, raycastResults);
-                }
-            }
-            raycastResults.Sort((a, b) =>
-            {
-                if (a.module != b.module && a.module != null && b.module != null)
-                {
-                    if (a.module.sortOrderPriority != b.module.sortOrderPriority)
-                    {
-                        return b.module.sortOrderPriority.CompareTo(a.module.sortOrderPriority);
-                    }
-                    if (a.module.renderOrderPriority != b.module.renderOrderPriority)
-                    {
-                        return b.module.renderOrderPriority.CompareTo(a.module.renderOrderPriority);
-                    }
-                }
-                if (a.sortingLayer != b.sortingLayer)
-                {
-                    return b.sortingLayer.CompareTo(a.sortingLayer);
-                }
-                if (a.sortingOrder != b.sortingOrder)
-                {
-                    return b.sortingOrder.CompareTo(a.sortingOrder);
-                }
-                if (a.depth != b.depth)
-                {
-                    return b.depth.CompareTo(a.depth);
-                }
-                if (a.distance != b.distance)
-                {
-                    return a.distance.CompareTo(b.distance);
-                }
-                return a.index.CompareTo(b.index);
-            });
         }
 
         protected override void OnEnable()

@@ -5,12 +5,8 @@ namespace UnityEngine.EventSystems
     {
         public enum InputButton
         {
-            Left = 0,
-            Right = 1,
-            Middle = 2
+            Left = 0
         }
-
-        private GameObject _pointerPress;
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
@@ -26,16 +22,6 @@ namespace UnityEngine.EventSystems
             dragging = false;
             button = InputButton.Left;
         }
-
-        public GameObject pointerEnter { get; set; }
-
-        public GameObject lastPress { get; private set; }
-
-        public GameObject rawPointerPress { get; set; }
-
-        public GameObject pointerDrag { get; set; }
-
-        public RaycastResult pointerCurrentRaycast { get; set; }
 
         public RaycastResult pointerPressRaycast { get; set; }
 
@@ -61,28 +47,9 @@ namespace UnityEngine.EventSystems
 
         public InputButton button { get; set; }
 
-        public Camera enterEventCamera
-        {
-            get { return pointerCurrentRaycast.module == null ? null : pointerCurrentRaycast.module.eventCamera; }
-        }
-
         public Camera pressEventCamera
         {
             get { return pointerPressRaycast.module == null ? null : pointerPressRaycast.module.eventCamera; }
-        }
-
-        public GameObject pointerPress
-        {
-            get { return _pointerPress; }
-            set
-            {
-                if (_pointerPress == value)
-                {
-                    return;
-                }
-                lastPress = _pointerPress;
-                _pointerPress = value;
-            }
         }
     }
 }

@@ -20,10 +20,5 @@ namespace UnityEngine.EventSystems
             get { return _gameObject; }
             set { _gameObject = value; }
         }
-
-        public bool isValid
-        {
-            get { return module != null && gameObject != null; }
-        }
     }
 }

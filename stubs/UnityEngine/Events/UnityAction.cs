@@ -1,4 +1,4 @@
-// Stand-in for the engine's UnityEngine.Events.UnityAction delegates (0 to 4 arguments).
+// Stand-in for the engine's UnityEngine.Events.UnityAction delegates (0 to 2 arguments).
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
@@ -6,8 +6,4 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
 
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-
-    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 }

@@ -48,14 +48,6 @@ namespace UnityEngine
             Encapsulate(bounds.center + bounds.extents);
         }
 
-        public void Expand(float amount)
-        {
-            amount *= .5f;
-            extents += new Vector3(amount, amount, amount);
-        }
-
-        public void Expand(Vector3 amount) { extents += amount * .5f; }
-
         public bool IntersectRay(Ray ray)
         {
             float distance;
@@ -118,13 +110,6 @@ namespace UnityEngine
         public override string ToString()
         {
             return string.Format("Center: {0}, Extents: {1}", m_Center, m_Extents);
-        }
-
-        public bool Intersects(Bounds bounds)
-        {
-            return (min.x <= bounds.max.x) && (max.x >= bounds.min.x) &&
-                (min.y <= bounds.max.y) && (max.y >= bounds.min.y) &&
-                (min.z <= bounds.max.z) && (max.z >= bounds.min.z);
         }
     }
 }

@@ -58,71 +58,10 @@ namespace UnityEngine
         public static Color yellow { get { return new Color(1F, 235F / 255F, 4F / 255F, 1F); } }
         public static Color cyan { get { return new Color(0F, 1F, 1F, 1F); } }
         public static Color magenta { get { return new Color(1F, 0F, 1F, 1F); } }
-        public static Color grey { get { return new Color(.5F, .5F, .5F, 1F); } }
         public static Color clear { get { return new Color(0F, 0F, 0F, 0F); } }
-
-        public float grayscale { get { return 0.299F * r + 0.587F * g + 0.114F * b; } }
-
-        public Color linear
-        {
-            get { return new Color(Mathf.GammaToLinearSpace(r), Mathf.GammaToLinearSpace(g), Mathf.GammaToLinearSpace(b), a); }
-        }
 
         public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
         public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
-
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return r;
-                    case 1: return g;
-                    case 2: return b;
-                    case 3: return a;
-                    default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: r = value; break;
-                    case 1: g = value; break;
-                    case 2: b = value; break;
-                    case 3: a = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!");
-                }
-            }
-        }
-
-        private static void RGBToHSVHelper(float offset, float dominantcolor, float colorone, float colortwo, out float H, out float S, out float V)
-        {
-            V = dominantcolor;
-            if (V != 0)
-            {
-                float small = colorone > colortwo ? colortwo : colorone;
-                float diff = V - small;
-                if (diff != 0)
-                {
-                    S = diff / V;
-                    H = offset + ((colorone - colortwo) / diff);
-                }
-                else
-                {
-                    S = 0;
-                    H = offset + (colorone - colortwo);
-                }
-                H /= 6;
-                if (H < 0) H += 1.0f;
-            }
-            else
-            {
-                S = 0;
-                H = 0;
-            }
-        }
 
         public static Color HSVToRGB(float H, float S, float V) { return HSVToRGB(H, S, V, true); }
 
@@ -173,18 +112,6 @@ namespace UnityEngine
                 }
             }
             return retval;
-        }
-
-        public static Color gray { get { return new Color(.5F, .5F, .5F, 1F); } }
-
-        public static void RGBToHSV(Color rgbColor, out float H, out float S, out float V)
-        {
-            if ((rgbColor.b > rgbColor.g) && (rgbColor.b > rgbColor.r))
-                RGBToHSVHelper(4.0f, rgbColor.b, rgbColor.r, rgbColor.g, out H, out S, out V);
-            else if (rgbColor.g > rgbColor.r)
-                RGBToHSVHelper(2.0f, rgbColor.g, rgbColor.b, rgbColor.r, out H, out S, out V);
-            else
-                RGBToHSVHelper(0.0f, rgbColor.r, rgbColor.g, rgbColor.b, out H, out S, out V);
         }
     }
 }

@@ -15,11 +15,6 @@ namespace UnityEngine
             return planes;
         }
 
-        public static void CalculateFrustumPlanes(Camera camera, Plane[] planes)
-        {
-            CalculateFrustumPlanes(camera.projectionMatrix * camera.worldToCameraMatrix, planes);
-        }
-
         // Order as the engine gives them: left, right, bottom, top, near, far.
         public static void CalculateFrustumPlanes(Matrix4x4 m, Plane[] planes)
         {

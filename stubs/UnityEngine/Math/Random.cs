@@ -10,11 +10,6 @@ namespace UnityEngine
             _random = new System.Random(seed);
         }
 
-        public static int seed
-        {
-            set { InitState(value); }
-        }
-
         public static float Range(float min, float max)
         {
             return min + (float)_random.NextDouble() * (max - min);
@@ -27,11 +22,6 @@ namespace UnityEngine
         }
 
         public static float RandomRange(float min, float max)
-        {
-            return Range(min, max);
-        }
-
-        public static int RandomRange(int min, int max)
         {
             return Range(min, max);
         }

@@ -18,37 +18,6 @@ namespace UnityEngine
         public int x { get { return m_X; } set { m_X = value; } }
         public int y { get { return m_Y; } set { m_Y = value; } }
 
-        public void Set(int x, int y)
-        {
-            m_X = x;
-            m_Y = y;
-        }
-
-        public int this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    default: throw new IndexOutOfRangeException(String.Format("Invalid Vector2Int index addressed: {0}!", index));
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    default: throw new IndexOutOfRangeException(String.Format("Invalid Vector2Int index addressed: {0}!", index));
-                }
-            }
-        }
-
-        public float magnitude { get { return Mathf.Sqrt((float)(x * x + y * y)); } }
-        public int sqrMagnitude { get { return x * x + y * y; } }
-
         public static float Distance(Vector2Int a, Vector2Int b)
         {
             float diffX = a.x - b.x;
@@ -56,29 +25,7 @@ namespace UnityEngine
             return (float)Math.Sqrt(diffX * diffX + diffY * diffY);
         }
 
-        public static Vector2Int Min(Vector2Int lhs, Vector2Int rhs) { return new Vector2Int(Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y)); }
-        public static Vector2Int Max(Vector2Int lhs, Vector2Int rhs) { return new Vector2Int(Mathf.Max(lhs.x, rhs.x), Mathf.Max(lhs.y, rhs.y)); }
-        public static Vector2Int Scale(Vector2Int a, Vector2Int b) { return new Vector2Int(a.x * b.x, a.y * b.y); }
-
-        public void Scale(Vector2Int scale)
-        {
-            x *= scale.x;
-            y *= scale.y;
-        }
-
-        public void Clamp(Vector2Int min, Vector2Int max)
-        {
-            x = Math.Max(min.x, x);
-            x = Math.Min(max.x, x);
-            y = Math.Max(min.y, y);
-            y = Math.Min(max.y, y);
-        }
-
         public static implicit operator Vector2(Vector2Int v) { return new Vector2(v.x, v.y); }
-
-        public static Vector2Int FloorToInt(Vector2 v) { return new Vector2Int(Mathf.FloorToInt(v.x), Mathf.FloorToInt(v.y)); }
-        public static Vector2Int CeilToInt(Vector2 v) { return new Vector2Int(Mathf.CeilToInt(v.x), Mathf.CeilToInt(v.y)); }
-        public static Vector2Int RoundToInt(Vector2 v) { return new Vector2Int(Mathf.RoundToInt(v.x), Mathf.RoundToInt(v.y)); }
 
         public static Vector2Int operator -(Vector2Int v) { return new Vector2Int(-v.x, -v.y); }
         public static Vector2Int operator +(Vector2Int a, Vector2Int b) { return new Vector2Int(a.x + b.x, a.y + b.y); }
@@ -105,15 +52,11 @@ namespace UnityEngine
         private static readonly Vector2Int s_Zero = new Vector2Int(0, 0);
         private static readonly Vector2Int s_One = new Vector2Int(1, 1);
         private static readonly Vector2Int s_Up = new Vector2Int(0, 1);
-        private static readonly Vector2Int s_Down = new Vector2Int(0, -1);
         private static readonly Vector2Int s_Left = new Vector2Int(-1, 0);
-        private static readonly Vector2Int s_Right = new Vector2Int(1, 0);
 
         public static Vector2Int zero { get { return s_Zero; } }
         public static Vector2Int one { get { return s_One; } }
         public static Vector2Int up { get { return s_Up; } }
-        public static Vector2Int down { get { return s_Down; } }
         public static Vector2Int left { get { return s_Left; } }
-        public static Vector2Int right { get { return s_Right; } }
     }
 }

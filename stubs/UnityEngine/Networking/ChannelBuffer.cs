@@ -26,11 +26,6 @@ namespace UnityEngine.Networking
             return true;
         }
 
-        public bool SendWriter(NetworkWriter writer)
-        {
-            return SendBytes(writer.AsArray(), writer.Position);
-        }
-
         public bool SendInternalBuffer()
         {
             if (m_CurrentPacket.IsEmpty())

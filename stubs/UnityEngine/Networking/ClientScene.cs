@@ -10,16 +10,6 @@ namespace UnityEngine.Networking
         private static NetworkConnection s_ReadyConnection;
         private static NetworkScene s_NetworkScene = new NetworkScene();
 
-        public static bool ready
-        {
-            get { return s_IsReady; }
-        }
-
-        public static NetworkConnection readyConnection
-        {
-            get { return s_ReadyConnection; }
-        }
-
         public static Dictionary<NetworkInstanceId, NetworkIdentity> objects
         {
             get { return s_NetworkScene.localObjects; }
@@ -55,15 +45,6 @@ namespace UnityEngine.Networking
             return true;
         }
 
-        public static void RegisterPrefab(GameObject prefab)
-        {
-            NetworkIdentity uv = prefab.GetComponent<NetworkIdentity>();
-            if (uv != null)
-            {
-                NetworkScene.guidToPrefab[uv.assetId] = prefab;
-            }
-        }
-
         public static void RegisterSpawnHandler(NetworkHash128 assetId, SpawnDelegate spawnHandler, UnSpawnDelegate unspawnHandler)
         {
             NetworkScene.RegisterSpawnHandler(assetId, spawnHandler, unspawnHandler);
@@ -72,18 +53,6 @@ namespace UnityEngine.Networking
         public static void UnregisterSpawnHandler(NetworkHash128 assetId)
         {
             NetworkScene.UnregisterSpawnHandler(assetId);
-        }
-
-        public static void ClearSpawners()
-        {
-            NetworkScene.guidToPrefab.Clear();
-            NetworkScene.spawnHandlers.Clear();
-            NetworkScene.unspawnHandlers.Clear();
-        }
-
-        public static GameObject FindLocalObject(NetworkInstanceId netId)
-        {
-            return s_NetworkScene.FindLocalObject(netId);
         }
 
         public static void DestroyAllClientObjects()

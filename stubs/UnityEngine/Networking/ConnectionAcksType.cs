@@ -4,8 +4,6 @@ namespace UnityEngine.Networking
     public enum ConnectionAcksType
     {
         Acks32 = 1,
-        Acks64 = 2,
-        Acks96 = 3,
         Acks128 = 4
     }
 }

@@ -42,10 +42,5 @@ namespace UnityEngine.Networking
             _channels.Add(value);
             return (byte)(_channels.Count - 1);
         }
-
-        public QosType GetChannel(byte idx)
-        {
-            return _channels[idx];
-        }
     }
 }

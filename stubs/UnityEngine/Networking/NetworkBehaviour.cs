@@ -9,44 +9,9 @@ namespace UnityEngine.Networking
     {
         private NetworkIdentity _myView;
 
-        public bool localPlayerAuthority
-        {
-            get { return myView.localPlayerAuthority; }
-        }
-
-        public bool isServer
-        {
-            get { return myView.isServer; }
-        }
-
-        public bool isClient
-        {
-            get { return myView.isClient; }
-        }
-
-        public bool isLocalPlayer
-        {
-            get { return myView.isLocalPlayer; }
-        }
-
-        public bool hasAuthority
-        {
-            get { return myView.hasAuthority; }
-        }
-
         public NetworkInstanceId netId
         {
             get { return myView.netId; }
-        }
-
-        public NetworkConnection connectionToServer
-        {
-            get { return myView.connectionToServer; }
-        }
-
-        public NetworkConnection connectionToClient
-        {
-            get { return myView.connectionToClient; }
         }
 
         private NetworkIdentity myView

@@ -38,16 +38,6 @@ namespace UnityEngine.Networking
             get { return s_IsActive; }
         }
 
-        public string serverIp
-        {
-            get { return m_ServerIp; }
-        }
-
-        public int serverPort
-        {
-            get { return m_ServerPort; }
-        }
-
         public NetworkConnection connection
         {
             get { return m_Connection; }
@@ -155,15 +145,6 @@ namespace UnityEngine.Networking
             }
         }
 
-        public static void ShutdownAll()
-        {
-            while (s_Clients.Count != 0)
-            {
-                s_Clients[0].Shutdown();
-            }
-            SetActive(false);
-        }
-
         public bool Send(short msgType, MessageBase msg)
         {
             return SendByChannel(msgType, msg, Channels.DefaultReliable);
@@ -195,11 +176,6 @@ namespace UnityEngine.Networking
         internal void RegisterHandlerSafe(short msgType, NetworkMessageDelegate handler)
         {
             m_MessageHandlers.RegisterHandlerSafe(msgType, handler);
-        }
-
-        public void UnregisterHandler(short msgType)
-        {
-            m_MessageHandlers.UnregisterHandler(msgType);
         }
 
         public void GetStatsOut(out int numMsgs, out int numBufferedMsgs, out int numBytes, out int lastBufferedPerSecond)

@@ -17,7 +17,6 @@ namespace UnityEngine.Networking
         public bool isReady;
         public string address;
         public float lastMessageTime;
-        public bool logNetworkMessages;
 
         private int _inMsgs;
         private int _inBytes;
@@ -97,11 +96,6 @@ namespace UnityEngine.Networking
             hostId = -1;
         }
 
-        public bool CheckHandler(short msgType)
-        {
-            return m_MessageHandlers != null && m_MessageHandlers.GetHandler(msgType) != null;
-        }
-
         public bool InvokeHandlerNoData(short msgType)
         {
             return InvokeHandler(msgType, null, 0);
@@ -123,27 +117,6 @@ namespace UnityEngine.Networking
             return true;
         }
 
-        public bool InvokeHandler(NetworkMessage netMsg)
-        {
-            NetworkMessageDelegate handler = m_MessageHandlers == null ? null : m_MessageHandlers.GetHandler(netMsg.msgType);
-            if (handler == null)
-            {
-                return false;
-            }
-            handler(netMsg);
-            return true;
-        }
-
-        public void RegisterHandler(short msgType, NetworkMessageDelegate handler)
-        {
-            m_MessageHandlers.RegisterHandler(msgType, handler);
-        }
-
-        public void UnregisterHandler(short msgType)
-        {
-            m_MessageHandlers.UnregisterHandler(msgType);
-        }
-
         public void FlushChannels()
         {
             if (m_Channels == null)
@@ -159,11 +132,6 @@ namespace UnityEngine.Networking
         public virtual bool Send(short msgType, MessageBase msg)
         {
             return SendByChannel(msgType, msg, Channels.DefaultReliable);
-        }
-
-        public virtual bool SendUnreliable(short msgType, MessageBase msg)
-        {
-            return SendByChannel(msgType, msg, Channels.DefaultUnreliable);
         }
 
         public virtual bool SendByChannel(short msgType, MessageBase msg, int channelId)

@@ -13,9 +13,6 @@ namespace UnityEngine.Networking
         private string m_AssetId;
 
         [SerializeField]
-        private bool m_ServerOnly;
-
-        [SerializeField]
         private bool m_LocalPlayerAuthority;
 
         private NetworkInstanceId _netId;
@@ -28,51 +25,9 @@ namespace UnityEngine.Networking
         private readonly List<NetworkConnection> _observers = new List<NetworkConnection>();
         private readonly HashSet<int> _observerConnections = new HashSet<int>();
 
-        public bool isClient
-        {
-            get { return _isClient; }
-        }
-
-        public bool isServer
-        {
-            get { return _isServer && NetworkServer.active; }
-        }
-
-        public bool hasAuthority
-        {
-            get { return _hasAuthority; }
-        }
-
         public NetworkInstanceId netId
         {
             get { return _netId; }
-        }
-
-        public bool isLocalPlayer
-        {
-            get { return false; }
-        }
-
-        public bool serverOnly
-        {
-            get { return m_ServerOnly; }
-            set { m_ServerOnly = value; }
-        }
-
-        public bool localPlayerAuthority
-        {
-            get { return m_LocalPlayerAuthority; }
-            set { m_LocalPlayerAuthority = value; }
-        }
-
-        public NetworkConnection connectionToServer
-        {
-            get { return _connectionToServer; }
-        }
-
-        public NetworkConnection connectionToClient
-        {
-            get { return _connectionToClient; }
         }
 
         public NetworkHash128 assetId
@@ -108,11 +63,6 @@ namespace UnityEngine.Networking
         internal void SetConnectionToServer(NetworkConnection conn)
         {
             _connectionToServer = conn;
-        }
-
-        internal void SetConnectionToClient(NetworkConnection conn)
-        {
-            _connectionToClient = conn;
         }
 
         internal void ResetState()

@@ -9,8 +9,6 @@ namespace UnityEngine.Networking
         [SerializeField]
         private readonly uint m_Value;
 
-        public static NetworkInstanceId Invalid = new NetworkInstanceId(uint.MaxValue);
-
         internal static NetworkInstanceId Zero = new NetworkInstanceId(0);
 
         public NetworkInstanceId(uint value)

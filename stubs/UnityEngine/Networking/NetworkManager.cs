@@ -33,28 +33,10 @@ namespace UnityEngine.Networking
             set { m_NetworkPort = value; }
         }
 
-        public string serverBindAddress
-        {
-            get { return m_ServerBindAddress; }
-            set { m_ServerBindAddress = value; }
-        }
-
         public string networkAddress
         {
             get { return m_NetworkAddress; }
             set { m_NetworkAddress = value; }
-        }
-
-        public bool dontDestroyOnLoad
-        {
-            get { return m_DontDestroyOnLoad; }
-            set { m_DontDestroyOnLoad = value; }
-        }
-
-        public int maxConnections
-        {
-            get { return m_MaxConnections; }
-            set { m_MaxConnections = value; }
         }
 
         public ConnectionConfig connectionConfig
@@ -91,11 +73,6 @@ namespace UnityEngine.Networking
             }
         }
 
-        public bool StartServer()
-        {
-            return StartServer(null, -1);
-        }
-
         public bool StartServer(ConnectionConfig config, int maxConnections)
         {
             InitializeSingleton();
@@ -129,16 +106,6 @@ namespace UnityEngine.Networking
             NetworkServer.RegisterHandler(MsgType.Ready, OnServerReadyMessageInternal);
         }
 
-        public NetworkClient StartClient()
-        {
-            return StartClient(null, null);
-        }
-
-        public NetworkClient StartClient(MatchInfo info)
-        {
-            return StartClient(info, null);
-        }
-
         public NetworkClient StartClient(MatchInfo info, ConnectionConfig config)
         {
             InitializeSingleton();
@@ -163,34 +130,6 @@ namespace UnityEngine.Networking
             client.Connect(m_NetworkAddress, m_NetworkPort);
             OnStartClient(client);
             return client;
-        }
-
-        public virtual NetworkClient StartHost()
-        {
-            OnStartHost();
-            if (!StartServer())
-            {
-                return null;
-            }
-            return StartClient();
-        }
-
-        public void StopHost()
-        {
-            OnStopHost();
-            StopServer();
-            StopClient();
-        }
-
-        public void StopServer()
-        {
-            if (!NetworkServer.active)
-            {
-                return;
-            }
-            OnStopServer();
-            NetworkServer.Shutdown();
-            isNetworkActive = false;
         }
 
         public void StopClient()
@@ -257,10 +196,6 @@ namespace UnityEngine.Networking
             NetworkServer.SetClientReady(conn);
         }
 
-        public virtual void OnServerError(NetworkConnection conn, int errorCode)
-        {
-        }
-
         public virtual void OnClientConnect(NetworkConnection conn)
         {
             ClientScene.Ready(conn);
@@ -283,10 +218,6 @@ namespace UnityEngine.Networking
         {
         }
 
-        public virtual void OnStartHost()
-        {
-        }
-
         public virtual void OnStartServer()
         {
         }
@@ -295,15 +226,7 @@ namespace UnityEngine.Networking
         {
         }
 
-        public virtual void OnStopServer()
-        {
-        }
-
         public virtual void OnStopClient()
-        {
-        }
-
-        public virtual void OnStopHost()
         {
         }
     }

@@ -16,10 +16,5 @@ namespace UnityEngine.Networking
             msg.Deserialize(reader);
             return msg;
         }
-
-        public void ReadMessage<TMsg>(TMsg msg) where TMsg : MessageBase
-        {
-            msg.Deserialize(reader);
-        }
     }
 }

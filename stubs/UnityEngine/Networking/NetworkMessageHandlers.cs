@@ -37,20 +37,10 @@ namespace UnityEngine.Networking
             m_MsgHandlers[msgType] = handler;
         }
 
-        public void UnregisterHandler(short msgType)
-        {
-            m_MsgHandlers.Remove(msgType);
-        }
-
         internal NetworkMessageDelegate GetHandler(short msgType)
         {
             NetworkMessageDelegate handler;
             return m_MsgHandlers.TryGetValue(msgType, out handler) ? handler : null;
-        }
-
-        internal void ClearMessageHandlers()
-        {
-            m_MsgHandlers.Clear();
         }
     }
 }

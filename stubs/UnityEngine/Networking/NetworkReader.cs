@@ -49,11 +49,6 @@ namespace UnityEngine.Networking
             get { return _length; }
         }
 
-        public void SeekZero()
-        {
-            _position = 0;
-        }
-
         internal void Replace(int position)
         {
             _position = position;
@@ -180,39 +175,9 @@ namespace UnityEngine.Networking
             return value;
         }
 
-        public long ReadInt64()
-        {
-            return (long)ReadUInt64();
-        }
-
-        public ulong ReadUInt64()
-        {
-            ulong value = 0;
-            for (int i = 0; i < 8; i++)
-            {
-                value |= (ulong)ReadByteInternal() << (8 * i);
-            }
-            return value;
-        }
-
-        public decimal ReadDecimal()
-        {
-            int[] bits = new int[4];
-            for (int i = 0; i < 4; i++)
-            {
-                bits[i] = ReadInt32();
-            }
-            return new decimal(bits);
-        }
-
         public float ReadSingle()
         {
             return BitConverter.UInt32BitsToSingle(ReadUInt32());
-        }
-
-        public double ReadDouble()
-        {
-            return BitConverter.UInt64BitsToDouble(ReadUInt64());
         }
 
         public string ReadString()
@@ -233,11 +198,6 @@ namespace UnityEngine.Networking
             string value = s_Encoding.GetString(_buffer, _position, numBytes);
             _position += numBytes;
             return value;
-        }
-
-        public char ReadChar()
-        {
-            return (char)ReadByteInternal();
         }
 
         public bool ReadBoolean()
@@ -266,39 +226,14 @@ namespace UnityEngine.Networking
             return ReadBytes(sz);
         }
 
-        public Vector2 ReadVector2()
-        {
-            return new Vector2(ReadSingle(), ReadSingle());
-        }
-
         public Vector3 ReadVector3()
         {
             return new Vector3(ReadSingle(), ReadSingle(), ReadSingle());
         }
 
-        public Vector4 ReadVector4()
-        {
-            return new Vector4(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
-        }
-
-        public Color ReadColor()
-        {
-            return new Color(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
-        }
-
-        public Color32 ReadColor32()
-        {
-            return new Color32(ReadByte(), ReadByte(), ReadByte(), ReadByte());
-        }
-
         public Quaternion ReadQuaternion()
         {
             return new Quaternion(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
-        }
-
-        public Rect ReadRect()
-        {
-            return new Rect(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
         }
 
         public NetworkHash128 ReadNetworkHash128()
@@ -321,13 +256,6 @@ namespace UnityEngine.Networking
             hash.i14 = ReadByte();
             hash.i15 = ReadByte();
             return hash;
-        }
-
-        public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new()
-        {
-            TMsg msg = new TMsg();
-            msg.Deserialize(this);
-            return msg;
         }
 
         public override string ToString()

@@ -26,12 +26,6 @@ namespace UnityEngine.Networking
             m_LocalObjects[netId] = obj.GetComponent<NetworkIdentity>();
         }
 
-        internal GameObject FindLocalObject(NetworkInstanceId netId)
-        {
-            NetworkIdentity uv;
-            return m_LocalObjects.TryGetValue(netId, out uv) && uv != null ? uv.gameObject : null;
-        }
-
         internal bool GetNetworkIdentity(NetworkInstanceId netId, out NetworkIdentity uv)
         {
             return m_LocalObjects.TryGetValue(netId, out uv) && uv != null;

@@ -30,11 +30,6 @@ namespace UnityEngine.Networking
             get { return s_Active; }
         }
 
-        public static int listenPort
-        {
-            get { return s_ListenPort; }
-        }
-
         public static ReadOnlyCollection<NetworkConnection> connections
         {
             get { return s_ConnectionsReadOnly; }
@@ -50,11 +45,6 @@ namespace UnityEngine.Networking
             s_Config = config;
             s_MaxConnections = maxConnections;
             return true;
-        }
-
-        public static bool Listen(int serverPort)
-        {
-            return Listen(null, serverPort);
         }
 
         public static bool Listen(string ipAddress, int serverPort)
@@ -96,37 +86,6 @@ namespace UnityEngine.Networking
         private static void RegisterSystemHandlers()
         {
             s_MessageHandlers.RegisterHandlerSafe(MsgType.Ready, OnClientReadyMessage);
-        }
-
-        public static void Shutdown()
-        {
-            foreach (NetworkConnection conn in new List<NetworkConnection>(s_Connections))
-            {
-                conn.Disconnect();
-                conn.Dispose();
-            }
-            s_Connections.Clear();
-            foreach (NetworkConnection conn in s_PendingLocal)
-            {
-                conn.Disconnect();
-            }
-            s_PendingLocal.Clear();
-            if (s_Listener != null)
-            {
-                s_Listener.Stop();
-                s_Listener = null;
-            }
-            foreach (NetworkIdentity uv in new List<NetworkIdentity>(s_Objects.Values))
-            {
-                if (uv != null)
-                {
-                    uv.ResetState();
-                }
-            }
-            s_Objects.Clear();
-            s_MessageHandlers.ClearMessageHandlers();
-            s_ListenPort = -1;
-            s_Active = false;
         }
 
         // A client of this process connects in memory: the server side shows up at the next update.
@@ -217,60 +176,6 @@ namespace UnityEngine.Networking
             s_MessageHandlers.RegisterHandler(msgType, handler);
         }
 
-        public static void UnregisterHandler(short msgType)
-        {
-            s_MessageHandlers.UnregisterHandler(msgType);
-        }
-
-        public static void ClearHandlers()
-        {
-            s_MessageHandlers.ClearMessageHandlers();
-        }
-
-        internal static void RegisterHandlerSafe(short msgType, NetworkMessageDelegate handler)
-        {
-            s_MessageHandlers.RegisterHandlerSafe(msgType, handler);
-        }
-
-        public static bool SendToAll(short msgType, MessageBase msg)
-        {
-            bool result = true;
-            foreach (NetworkConnection conn in s_Connections)
-            {
-                result &= conn.Send(msgType, msg);
-            }
-            return result;
-        }
-
-        public static bool SendToReady(GameObject contextObj, short msgType, MessageBase msg)
-        {
-            bool result = true;
-            foreach (NetworkConnection conn in s_Connections)
-            {
-                if (conn.isReady)
-                {
-                    result &= conn.Send(msgType, msg);
-                }
-            }
-            return result;
-        }
-
-        public static void SendToClient(int connectionId, short msgType, MessageBase msg)
-        {
-            foreach (NetworkConnection conn in s_Connections)
-            {
-                if (conn.connectionId == connectionId)
-                {
-                    conn.Send(msgType, msg);
-                    return;
-                }
-            }
-            if (LogFilter.logError)
-            {
-                Debug.LogError("Failed to send message to connection ID '" + connectionId + ", not found in connection list");
-            }
-        }
-
         public static void SetClientReady(NetworkConnection conn)
         {
             if (conn.isReady)
@@ -287,16 +192,6 @@ namespace UnityEngine.Networking
             }
         }
 
-        public static void SetClientNotReady(NetworkConnection conn)
-        {
-            if (!conn.isReady)
-            {
-                return;
-            }
-            conn.isReady = false;
-            conn.RemoveObservers();
-        }
-
         public static void DestroyPlayersForConnection(NetworkConnection conn)
         {
         }
@@ -304,20 +199,6 @@ namespace UnityEngine.Networking
         private static void OnClientReadyMessage(NetworkMessage netMsg)
         {
             SetClientReady(netMsg.conn);
-        }
-
-        public static void Spawn(GameObject obj)
-        {
-            NetworkIdentity uv = obj == null ? null : obj.GetComponent<NetworkIdentity>();
-            if (uv == null)
-            {
-                if (LogFilter.logError)
-                {
-                    Debug.LogError("SpawnObject " + obj + " has no NetworkIdentity. Please add a NetworkIdentity to " + obj);
-                }
-                return;
-            }
-            Spawn(obj, uv.assetId);
         }
 
         public static void Spawn(GameObject obj, NetworkHash128 assetId)

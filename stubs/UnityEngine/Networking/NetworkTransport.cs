@@ -8,19 +8,9 @@ namespace UnityEngine.Networking
         private static bool s_IsStarted;
         private static int s_PumpId;
 
-        public static bool IsStarted
-        {
-            get { return s_IsStarted; }
-        }
-
         public static void Init()
         {
             s_IsStarted = true;
-        }
-
-        public static void Shutdown()
-        {
-            s_IsStarted = false;
         }
 
         // Milliseconds of engine time: both ends of an in-process link read the same clock.

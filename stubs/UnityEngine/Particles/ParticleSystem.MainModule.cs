@@ -18,40 +18,10 @@ namespace UnityEngine
                 set { m_ParticleSystem._duration = value; }
             }
 
-            public bool loop
-            {
-                get { return m_ParticleSystem._loop; }
-                set { m_ParticleSystem._loop = value; }
-            }
-
-            public bool playOnAwake
-            {
-                get { return m_ParticleSystem._playOnAwake; }
-                set { m_ParticleSystem._playOnAwake = value; }
-            }
-
-            public MinMaxCurve startDelay
-            {
-                get { return m_ParticleSystem._startDelay; }
-                set { m_ParticleSystem._startDelay = value; }
-            }
-
-            public MinMaxCurve startLifetime
-            {
-                get { return m_ParticleSystem._startLifetime; }
-                set { m_ParticleSystem._startLifetime = value; }
-            }
-
             public bool startSize3D
             {
                 get { return m_ParticleSystem._startSize3D; }
                 set { m_ParticleSystem._startSize3D = value; }
-            }
-
-            public MinMaxCurve startSize
-            {
-                get { return m_ParticleSystem._startSize; }
-                set { m_ParticleSystem._startSize = value; }
             }
 
             public MinMaxCurve startSizeX
@@ -70,18 +40,6 @@ namespace UnityEngine
             {
                 get { return m_ParticleSystem._startSizeZ; }
                 set { m_ParticleSystem._startSizeZ = value; }
-            }
-
-            public MinMaxCurve startRotation
-            {
-                get { return m_ParticleSystem._startRotation; }
-                set { m_ParticleSystem._startRotation = value; }
-            }
-
-            public MinMaxGradient startColor
-            {
-                get { return m_ParticleSystem._startColor; }
-                set { m_ParticleSystem._startColor = value; }
             }
 
             public float simulationSpeed

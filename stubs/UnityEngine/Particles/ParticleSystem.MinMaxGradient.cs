@@ -26,12 +26,6 @@ namespace UnityEngine
                 set { m_Color = value; }
             }
 
-            public Gradient gradient
-            {
-                get { return m_Gradient; }
-                set { m_Gradient = value; }
-            }
-
             public static implicit operator MinMaxGradient(Color color)
             {
                 return new MinMaxGradient(color);

@@ -7,25 +7,17 @@ namespace UnityEngine
         {
             public Vector3 position { get; set; }
 
-            public Vector3 velocity { get; set; }
-
             public float remainingLifetime { get; set; }
 
             public float startLifetime { get; set; }
 
             public Color32 startColor { get; set; }
 
-            public uint randomSeed { get; set; }
-
             public Vector3 axisOfRotation { get; set; }
 
             public float startSize { get; set; }
 
-            public Vector3 startSize3D { get; set; }
-
             public float rotation { get; set; }
-
-            public float angularVelocity { get; set; }
         }
     }
 }

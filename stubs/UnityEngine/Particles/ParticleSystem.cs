@@ -16,34 +16,21 @@ namespace UnityEngine
 
         internal float _duration = 5f;
         internal bool _loop = true;
-        internal bool _playOnAwake = true;
         internal MinMaxCurve _startDelay = new MinMaxCurve(0f);
         internal MinMaxCurve _startLifetime = new MinMaxCurve(5f);
         internal bool _startSize3D;
         internal MinMaxCurve _startSize = new MinMaxCurve(1f);
         internal MinMaxCurve _startSizeY = new MinMaxCurve(1f);
         internal MinMaxCurve _startSizeZ = new MinMaxCurve(1f);
-        internal MinMaxCurve _startRotation = new MinMaxCurve(0f);
         internal MinMaxGradient _startColor = new MinMaxGradient(Color.white);
         internal float _simulationSpeed = 1f;
         internal int _maxParticles = 1000;
-        internal bool _emissionEnabled = true;
-        internal bool _shapeEnabled = true;
         internal float _shapeAngle = 25f;
-        internal float _shapeRadius = 1f;
-        internal float _shapeArc = 360f;
-        internal Vector3 _shapeScale = Vector3.one;
         internal Vector3 _shapePosition;
-        internal Vector3 _shapeRotation;
 
         public bool isPlaying
         {
             get { return _playing && !_paused && (_loop || Elapsed < _duration + _startLifetime.constantMax + _startDelay.constantMax); }
-        }
-
-        public bool isPaused
-        {
-            get { return _paused; }
         }
 
         private float Elapsed
@@ -77,23 +64,6 @@ namespace UnityEngine
             set { _maxParticles = value; }
         }
 
-        public float duration
-        {
-            get { return _duration; }
-        }
-
-        public bool loop
-        {
-            get { return _loop; }
-            set { _loop = value; }
-        }
-
-        public bool playOnAwake
-        {
-            get { return _playOnAwake; }
-            set { _playOnAwake = value; }
-        }
-
         public float startDelay
         {
             get { return _startDelay.constant; }
@@ -106,32 +76,9 @@ namespace UnityEngine
             set { _startLifetime = new MinMaxCurve(value); }
         }
 
-        public float startSize
-        {
-            get { return _startSize.constant; }
-            set { _startSize = new MinMaxCurve(value); }
-        }
-
-        public Color startColor
-        {
-            get { return _startColor.color; }
-            set { _startColor = new MinMaxGradient(value); }
-        }
-
-        public float startRotation
-        {
-            get { return _startRotation.constant; }
-            set { _startRotation = new MinMaxCurve(value); }
-        }
-
         public MainModule main
         {
             get { return new MainModule(this); }
-        }
-
-        public EmissionModule emission
-        {
-            get { return new EmissionModule(this); }
         }
 
         public ShapeModule shape
@@ -229,38 +176,6 @@ namespace UnityEngine
             }
         }
 
-        public bool IsAlive()
-        {
-            return IsAlive(true);
-        }
-
-        public bool IsAlive(bool withChildren)
-        {
-            foreach (ParticleSystem ps in Systems(withChildren))
-            {
-                if (ps.isPlaying || ps._particles.Count > 0)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        public void Simulate(float t)
-        {
-            Simulate(t, true, true, true);
-        }
-
-        public void Simulate(float t, bool withChildren)
-        {
-            Simulate(t, withChildren, true, true);
-        }
-
-        public void Simulate(float t, bool withChildren, bool restart)
-        {
-            Simulate(t, withChildren, restart, true);
-        }
-
         // Moves the system's clock and leaves it paused there, as the engine does.
         public void Simulate(float t, bool withChildren, bool restart, bool fixedTimeStep)
         {
@@ -288,11 +203,6 @@ namespace UnityEngine
             }
         }
 
-        public void Emit(EmitParams emitParams, int count)
-        {
-            Emit(count);
-        }
-
         public int GetParticles(Particle[] particles)
         {
             int n = Math.Min(particles.Length, _particles.Count);
@@ -307,11 +217,6 @@ namespace UnityEngine
             {
                 _particles.Add(particles[i]);
             }
-        }
-
-        public void SetParticles(Particle[] particles)
-        {
-            SetParticles(particles, particles.Length);
         }
     }
 }

@@ -3,10 +3,5 @@ namespace UnityEngine
 {
     public sealed class ParticleSystemRenderer : Renderer
     {
-        public ParticleSystemRenderMode renderMode { get; set; }
-
-        public Mesh mesh { get; set; }
-
-        public Vector3 pivot { get; set; }
     }
 }

@@ -3,8 +3,5 @@ namespace UnityEngine
 {
     public class Collider2D : Behaviour
     {
-        public bool isTrigger { get; set; }
-
-        public Vector2 offset { get; set; }
     }
 }

@@ -3,9 +3,5 @@ namespace UnityEngine
 {
     public enum CollisionDetectionMode
     {
-        Discrete = 0,
-        Continuous = 1,
-        ContinuousDynamic = 2,
-        ContinuousSpeculative = 3
     }
 }

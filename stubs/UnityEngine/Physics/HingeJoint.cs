@@ -14,15 +14,5 @@ namespace UnityEngine
         public bool useLimits { get; set; }
 
         public bool useSpring { get; set; }
-
-        public float velocity
-        {
-            get { return 0f; }
-        }
-
-        public float angle
-        {
-            get { return 0f; }
-        }
     }
 }

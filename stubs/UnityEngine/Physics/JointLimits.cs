@@ -3,8 +3,5 @@ namespace UnityEngine
 {
     public struct JointLimits
     {
-        public float min { get; set; }
-
-        public float max { get; set; }
     }
 }

@@ -3,6 +3,5 @@ namespace UnityEngine
 {
     public struct JointMotor
     {
-        public float force { get; set; }
     }
 }

@@ -3,7 +3,5 @@ namespace UnityEngine
 {
     public struct JointSpring
     {
-        public float spring;
-        public float targetPosition;
     }
 }

@@ -15,10 +15,5 @@ namespace UnityEngine
         {
             get { return collider != null ? collider.transform : null; }
         }
-
-        public Rigidbody rigidbody
-        {
-            get { return collider != null ? collider.attachedRigidbody : null; }
-        }
     }
 }

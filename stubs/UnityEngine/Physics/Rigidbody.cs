@@ -45,22 +45,6 @@ namespace UnityEngine
             set { transform.position = value; }
         }
 
-        public Quaternion rotation
-        {
-            get { return transform.rotation; }
-            set { transform.rotation = value; }
-        }
-
-        public void AddForce(Vector3 force)
-        {
-            AddForce(force, ForceMode.Force);
-        }
-
-        public void AddForce(float x, float y, float z)
-        {
-            AddForce(new Vector3(x, y, z), ForceMode.Force);
-        }
-
         public void AddForce(Vector3 force, ForceMode mode)
         {
             if (isKinematic)
@@ -69,11 +53,6 @@ namespace UnityEngine
             }
             _sleeping = false;
             velocity += VelocityChange(force, mode);
-        }
-
-        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius)
-        {
-            AddExplosionForce(explosionForce, explosionPosition, explosionRadius, 0f, ForceMode.Force);
         }
 
         public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier)

@@ -9,30 +9,12 @@ namespace UnityEngine
 
         public float mass { get; set; } = 1f;
 
-        public float drag { get; set; }
-
-        public float angularDrag { get; set; } = 0.05f;
-
-        public bool isKinematic
-        {
-            get { return bodyType == RigidbodyType2D.Kinematic; }
-            set { bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
-        }
-
         public RigidbodyType2D bodyType { get; set; }
-
-        public bool simulated { get; set; } = true;
 
         public Vector2 position
         {
             get { return transform.position; }
             set { transform.position = new Vector3(value.x, value.y, transform.position.z); }
-        }
-
-        public float rotation
-        {
-            get { return transform.eulerAngles.z; }
-            set { transform.rotation = Quaternion.Euler(0f, 0f, value); }
         }
 
         public void AddForce(Vector2 force)

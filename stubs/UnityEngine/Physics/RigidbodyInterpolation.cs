@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public enum RigidbodyInterpolation
     {
-        None = 0,
-        Interpolate = 1,
-        Extrapolate = 2
+        None = 0
     }
 }

@@ -3,6 +3,5 @@ namespace UnityEngine
 {
     public struct SoftJointLimit
     {
-        public float limit { get; set; }
     }
 }

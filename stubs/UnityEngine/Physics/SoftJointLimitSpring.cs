@@ -3,6 +3,5 @@ namespace UnityEngine
 {
     public struct SoftJointLimitSpring
     {
-        public float spring { get; set; }
     }
 }

@@ -19,10 +19,5 @@ namespace UnityEngine.Playables
         {
             return _handle;
         }
-
-        public bool IsValid()
-        {
-            return _handle.IsValid();
-        }
     }
 }

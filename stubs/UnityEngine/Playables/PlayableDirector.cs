@@ -110,12 +110,6 @@ namespace UnityEngine.Playables
             }
         }
 
-        public void Play(PlayableAsset asset)
-        {
-            playableAsset = asset;
-            Play();
-        }
-
         public void Pause()
         {
             if (_state != PlayState.Playing)
@@ -128,15 +122,6 @@ namespace UnityEngine.Playables
             {
                 paused(this);
             }
-        }
-
-        public void Resume()
-        {
-            if (_state == PlayState.Playing || !playableGraph.IsValid())
-            {
-                return;
-            }
-            Play();
         }
 
         public void Stop()
@@ -154,10 +139,6 @@ namespace UnityEngine.Playables
                     stopped(this);
                 }
             }
-        }
-
-        public void Evaluate()
-        {
         }
 
         internal override void OnEngineEnable()

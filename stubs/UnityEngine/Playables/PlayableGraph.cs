@@ -39,16 +39,6 @@ namespace UnityEngine.Playables
             return _data != null && !_data.Destroyed;
         }
 
-        public bool IsPlaying()
-        {
-            return IsValid() && _data.Playing;
-        }
-
-        public bool IsDone()
-        {
-            return false;
-        }
-
         public void Play()
         {
             if (!IsValid())
@@ -68,14 +58,6 @@ namespace UnityEngine.Playables
             {
                 _data.Playing = false;
             }
-        }
-
-        public void Evaluate()
-        {
-        }
-
-        public void Evaluate(float deltaTime)
-        {
         }
 
         public void Destroy()

@@ -10,8 +10,6 @@ namespace UnityEngine.Playables
             public PlayableGraph.Data Graph;
             public AnimationClip Clip;
             public readonly List<float> Weights = new List<float>();
-            public double Time;
-            public double Speed = 1.0;
             public bool Destroyed;
         }
 
@@ -25,11 +23,6 @@ namespace UnityEngine.Playables
         public static PlayableHandle Null
         {
             get { return new PlayableHandle(null); }
-        }
-
-        public bool IsValid()
-        {
-            return _node != null && !_node.Destroyed && _node.Graph != null && !_node.Graph.Destroyed;
         }
     }
 }

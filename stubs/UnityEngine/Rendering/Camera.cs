@@ -47,12 +47,6 @@ namespace UnityEngine
 
         public bool orthographic { get; set; }
 
-        public float orthographicSize
-        {
-            get { return _orthographicSize; }
-            set { _orthographicSize = value; }
-        }
-
         public float depth { get; set; }
 
         public int cullingMask { get; set; } = -1;
@@ -70,12 +64,6 @@ namespace UnityEngine
         public bool useOcclusionCulling { get; set; } = true;
 
         public bool allowHDR { get; set; }
-
-        public Rect rect
-        {
-            get { return _rect; }
-            set { _rect = value; }
-        }
 
         public Rect pixelRect
         {
@@ -206,11 +194,6 @@ namespace UnityEngine
         private float TargetHeight()
         {
             return targetTexture != null ? targetTexture.height : Screen.height;
-        }
-
-        private Matrix4x4 WorldToClip()
-        {
-            return projectionMatrix * worldToCameraMatrix;
         }
 
         public Vector3 WorldToViewportPoint(Vector3 position)
@@ -361,15 +344,6 @@ namespace UnityEngine
         public void RemoveCommandBuffers(CameraEvent evt)
         {
             _commandBuffers.Remove(evt);
-        }
-
-        public static Camera[] allCameras
-        {
-            get
-            {
-                s_enabled.RemoveAll(c => c == null);
-                return s_enabled.ToArray();
-            }
         }
     }
 }

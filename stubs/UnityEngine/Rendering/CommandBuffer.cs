@@ -14,36 +14,14 @@ namespace UnityEngine.Rendering
         }
 
         public string name { get; set; }
-
-        internal IList<string> commands
-        {
-            get { return _commands; }
-        }
-
-        public void Clear() { _commands.Clear(); }
-        public void Release() { _commands.Clear(); }
         public void Dispose() { _commands.Clear(); }
-
-        public void SetRenderTarget(RenderTargetIdentifier rt) { _commands.Add("SetRenderTarget"); }
         public void SetRenderTarget(RenderTargetIdentifier color, RenderTargetIdentifier depth) { _commands.Add("SetRenderTarget"); }
         public void ClearRenderTarget(bool clearDepth, bool clearColor, Color backgroundColor) { _commands.Add("ClearRenderTarget"); }
-        public void ClearRenderTarget(bool clearDepth, bool clearColor, Color backgroundColor, float depth) { _commands.Add("ClearRenderTarget"); }
-        public void DrawRenderer(Renderer renderer, Material material) { _commands.Add("DrawRenderer"); }
-        public void DrawRenderer(Renderer renderer, Material material, int submeshIndex) { _commands.Add("DrawRenderer"); }
         public void DrawRenderer(Renderer renderer, Material material, int submeshIndex, int shaderPass) { _commands.Add("DrawRenderer"); }
-        public void Blit(Texture source, RenderTargetIdentifier dest) { _commands.Add("Blit"); }
-        public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest) { _commands.Add("Blit"); }
-        public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest, Material mat) { _commands.Add("Blit"); }
-        public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest, Material mat, int pass) { _commands.Add("Blit"); }
         public void SetGlobalFloat(string name, float value) { _commands.Add("SetGlobalFloat"); }
-        public void SetGlobalFloat(int nameID, float value) { _commands.Add("SetGlobalFloat"); }
         public void SetGlobalVector(string name, Vector4 value) { _commands.Add("SetGlobalVector"); }
-        public void SetGlobalVector(int nameID, Vector4 value) { _commands.Add("SetGlobalVector"); }
         public void SetGlobalColor(string name, Color value) { _commands.Add("SetGlobalColor"); }
-        public void SetGlobalColor(int nameID, Color value) { _commands.Add("SetGlobalColor"); }
         public void SetGlobalMatrix(string name, Matrix4x4 value) { _commands.Add("SetGlobalMatrix"); }
-        public void SetGlobalMatrix(int nameID, Matrix4x4 value) { _commands.Add("SetGlobalMatrix"); }
         public void SetGlobalTexture(string name, RenderTargetIdentifier value) { _commands.Add("SetGlobalTexture"); }
-        public void SetGlobalTexture(int nameID, RenderTargetIdentifier value) { _commands.Add("SetGlobalTexture"); }
     }
 }

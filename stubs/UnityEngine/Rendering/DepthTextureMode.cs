@@ -8,7 +8,6 @@ namespace UnityEngine
     {
         None = 0,
         Depth = 1,
-        DepthNormals = 2,
-        MotionVectors = 4
+        DepthNormals = 2
     }
 }

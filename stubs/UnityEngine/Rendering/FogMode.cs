@@ -4,7 +4,6 @@ namespace UnityEngine
     public enum FogMode
     {
         Linear = 1,
-        Exponential = 2,
         ExponentialSquared = 3
     }
 }

@@ -36,10 +36,6 @@ namespace UnityEngine
         {
         }
 
-        public static void Flush()
-        {
-        }
-
         public static void PushMatrix()
         {
             s_stack.Push(new[] { s_projection, s_modelview });
@@ -76,15 +72,7 @@ namespace UnityEngine
         {
         }
 
-        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor, float depth)
-        {
-        }
-
         public static void ClearWithSkybox(bool clearDepth, Camera camera)
-        {
-        }
-
-        public static void Viewport(Rect pixelRect)
         {
         }
     }

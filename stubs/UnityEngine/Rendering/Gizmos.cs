@@ -35,10 +35,6 @@ namespace UnityEngine
         {
         }
 
-        public static void DrawIcon(Vector3 center, string name)
-        {
-        }
-
         public static void DrawIcon(Vector3 center, string name, bool allowScaling)
         {
         }

@@ -8,19 +8,9 @@ namespace UnityEngine
             RenderTexture.active = dest;
         }
 
-        public static void Blit(Texture source, RenderTexture dest, Material mat)
-        {
-            RenderTexture.active = dest;
-        }
-
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass)
         {
             RenderTexture.active = dest;
-        }
-
-        public static void Blit(Texture source, Material mat)
-        {
-            RenderTexture.active = null;
         }
 
         public static void Blit(Texture source, Material mat, int pass)
@@ -33,24 +23,7 @@ namespace UnityEngine
             RenderTexture.active = rt;
         }
 
-        public static void SetRenderTarget(RenderTexture rt, int mipLevel)
-        {
-            RenderTexture.active = rt;
-        }
-
         public static void SetRenderTarget(RenderBuffer colorBuffer, RenderBuffer depthBuffer)
-        {
-        }
-
-        public static void SetRenderTarget(RenderBuffer[] colorBuffers, RenderBuffer depthBuffer)
-        {
-        }
-
-        public static void DrawTexture(Rect screenRect, Texture texture)
-        {
-        }
-
-        public static void DrawTexture(Rect screenRect, Texture texture, Material mat)
         {
         }
     }

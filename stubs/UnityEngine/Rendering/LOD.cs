@@ -3,15 +3,5 @@ namespace UnityEngine
 {
     public struct LOD
     {
-        public float screenRelativeTransitionHeight;
-        public float fadeTransitionWidth;
-        public Renderer[] renderers;
-
-        public LOD(float screenRelativeTransitionHeight, Renderer[] renderers)
-        {
-            this.screenRelativeTransitionHeight = screenRelativeTransitionHeight;
-            fadeTransitionWidth = 0f;
-            this.renderers = renderers;
-        }
     }
 }

@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public enum LODFadeMode
     {
-        None = 0,
-        CrossFade = 1,
-        SpeedTree = 2
+        None = 0
     }
 }

@@ -5,8 +5,6 @@ namespace UnityEngine
     {
         private LOD[] _lods = new LOD[0];
 
-        public bool enabled { get; set; } = true;
-
         public LODFadeMode fadeMode { get; set; }
 
         public float size { get; set; } = 1f;
@@ -19,10 +17,6 @@ namespace UnityEngine
         public void SetLODs(LOD[] lods)
         {
             _lods = lods != null ? (LOD[])lods.Clone() : new LOD[0];
-        }
-
-        public void RecalculateBounds()
-        {
         }
     }
 }

@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public enum LightRenderMode
     {
-        Auto = 0,
-        ForcePixel = 1,
         ForceVertex = 2
     }
 }

@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public enum LightShadows
     {
-        None = 0,
-        Hard = 1,
-        Soft = 2
+        None = 0
     }
 }

@@ -40,8 +40,6 @@ namespace UnityEngine
             Array.Copy(positions, _positions, n);
         }
 
-        public bool loop { get; set; }
-
         public float startWidth { get; set; } = 1f;
 
         public float endWidth { get; set; } = 1f;
@@ -83,7 +81,5 @@ namespace UnityEngine
                 _colorGradient.SetKeys(colors, alphas);
             }
         }
-
-        public LineAlignment alignment { get; set; }
     }
 }

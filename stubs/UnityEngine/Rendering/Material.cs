@@ -48,16 +48,6 @@ namespace UnityEngine
             return shader != null || _values.ContainsKey(nameID);
         }
 
-        public void EnableKeyword(string keyword)
-        {
-            if (!_keywords.Contains(keyword)) _keywords.Add(keyword);
-        }
-
-        public void DisableKeyword(string keyword)
-        {
-            _keywords.Remove(keyword);
-        }
-
         public bool SetPass(int pass)
         {
             return true;
@@ -79,18 +69,6 @@ namespace UnityEngine
             foreach (KeyValuePair<string, string> pair in mat._tags) _tags[pair.Key] = pair.Value;
         }
 
-        public void Lerp(Material start, Material end, float t)
-        {
-            foreach (KeyValuePair<int, object> pair in start._values)
-            {
-                object other;
-                if (!end._values.TryGetValue(pair.Key, out other)) continue;
-                if (pair.Value is float && other is float) _values[pair.Key] = Mathf.Lerp((float)pair.Value, (float)other, t);
-                else if (pair.Value is Color && other is Color) _values[pair.Key] = Color.Lerp((Color)pair.Value, (Color)other, t);
-                else if (pair.Value is Vector4 && other is Vector4) _values[pair.Key] = Vector4.Lerp((Vector4)pair.Value, (Vector4)other, t);
-            }
-        }
-
         private T Get<T>(int id, T fallback)
         {
             object value;
@@ -107,7 +85,6 @@ namespace UnityEngine
         public float GetFloat(int nameID) { return Get(nameID, 0f); }
 
         public void SetInt(string name, int value) { _values[Shader.PropertyToID(name)] = (float)value; }
-        public void SetInt(int nameID, int value) { _values[nameID] = (float)value; }
         public int GetInt(string name) { return (int)Get(Shader.PropertyToID(name), 0f); }
         public int GetInt(int nameID) { return (int)Get(nameID, 0f); }
 
@@ -127,7 +104,6 @@ namespace UnityEngine
         }
 
         public void SetVector(string name, Vector4 value) { _values[Shader.PropertyToID(name)] = value; }
-        public void SetVector(int nameID, Vector4 value) { _values[nameID] = value; }
         public Vector4 GetVector(string name) { return GetVector(Shader.PropertyToID(name)); }
 
         public Vector4 GetVector(int nameID)
@@ -142,15 +118,10 @@ namespace UnityEngine
         }
 
         public void SetMatrix(string name, Matrix4x4 value) { _values[Shader.PropertyToID(name)] = value; }
-        public void SetMatrix(int nameID, Matrix4x4 value) { _values[nameID] = value; }
         public void SetTexture(string name, Texture value) { _values[Shader.PropertyToID(name)] = value; }
-        public void SetTexture(int nameID, Texture value) { _values[nameID] = value; }
         public Texture GetTexture(string name) { return Get<Texture>(Shader.PropertyToID(name), null); }
-        public Texture GetTexture(int nameID) { return Get<Texture>(nameID, null); }
         public void SetTextureOffset(string name, Vector2 value) { _offsets[Shader.PropertyToID(name)] = value; }
-        public void SetTextureOffset(int nameID, Vector2 value) { _offsets[nameID] = value; }
 
         public void SetTextureScale(string name, Vector2 value) { _scales[Shader.PropertyToID(name)] = value; }
-        public void SetTextureScale(int nameID, Vector2 value) { _scales[nameID] = value; }
     }
 }

@@ -63,12 +63,6 @@ namespace UnityEngine
             set { _uv2 = value != null ? (Vector2[])value.Clone() : new Vector2[0]; }
         }
 
-        public Vector2[] uv3
-        {
-            get { return (Vector2[])_uv3.Clone(); }
-            set { _uv3 = value != null ? (Vector2[])value.Clone() : new Vector2[0]; }
-        }
-
         public Color[] colors
         {
             get { return (Color[])_colors.Clone(); }
@@ -160,21 +154,6 @@ namespace UnityEngine
             SetIndices(triangles, MeshTopology.Triangles, submesh);
         }
 
-        public void SetTriangles(int[] triangles, int submesh, bool calculateBounds)
-        {
-            SetIndices(triangles, MeshTopology.Triangles, submesh, calculateBounds);
-        }
-
-        public void SetTriangles(List<int> triangles, int submesh)
-        {
-            SetIndices(triangles.ToArray(), MeshTopology.Triangles, submesh);
-        }
-
-        public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds)
-        {
-            SetIndices(triangles.ToArray(), MeshTopology.Triangles, submesh, calculateBounds);
-        }
-
         public void SetTriangles(int[] triangles, int submesh, bool calculateBounds, int baseVertex)
         {
             int[] shifted = new int[triangles.Length];
@@ -249,16 +228,6 @@ namespace UnityEngine
                 tangents[i] = new Vector4(t.x, t.y, t.z, 1f);
             }
             _tangents = tangents;
-        }
-
-        public void CombineMeshes(CombineInstance[] combine)
-        {
-            CombineMeshes(combine, true, true, false);
-        }
-
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes)
-        {
-            CombineMeshes(combine, mergeSubMeshes, true, false);
         }
 
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)

@@ -3,10 +3,6 @@ namespace UnityEngine
 {
     public enum MeshTopology
     {
-        Triangles = 0,
-        Quads = 2,
-        Lines = 3,
-        LineStrip = 4,
-        Points = 5
+        Triangles = 0
     }
 }

@@ -7,8 +7,6 @@ namespace UnityEngine
 
         public Vector3 center { get; set; }
 
-        public float intensity { get; set; } = 1f;
-
         public Bounds bounds
         {
             get { return new Bounds(transform.position + center, size); }

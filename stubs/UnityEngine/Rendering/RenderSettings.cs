@@ -16,9 +16,5 @@ namespace UnityEngine
         public static float fogStartDistance { get; set; }
 
         public static float fogEndDistance { get; set; } = 300f;
-
-        public static Material skybox { get; set; }
-
-        public static Light sun { get; set; }
     }
 }

@@ -35,11 +35,6 @@ namespace UnityEngine.Rendering
             _texture = tex;
         }
 
-        internal Texture texture
-        {
-            get { return _texture; }
-        }
-
         public static implicit operator RenderTargetIdentifier(BuiltinRenderTextureType type) { return new RenderTargetIdentifier(type); }
         public static implicit operator RenderTargetIdentifier(string name) { return new RenderTargetIdentifier(name); }
         public static implicit operator RenderTargetIdentifier(int nameID) { return new RenderTargetIdentifier(nameID); }

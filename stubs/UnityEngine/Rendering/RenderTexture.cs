@@ -27,11 +27,6 @@ namespace UnityEngine
             this.format = format;
         }
 
-        public RenderTexture(RenderTexture textureToCopy)
-            : this(textureToCopy.width, textureToCopy.height, textureToCopy.depth, textureToCopy.format)
-        {
-        }
-
         public int depth { get; set; }
 
         public RenderTextureFormat format { get; set; }
@@ -60,10 +55,6 @@ namespace UnityEngine
             return _created;
         }
 
-        public void DiscardContents()
-        {
-        }
-
         public void DiscardContents(bool discardColor, bool discardDepth)
         {
         }
@@ -76,10 +67,6 @@ namespace UnityEngine
         public RenderBuffer depthBuffer
         {
             get { return new RenderBuffer(); }
-        }
-
-        public void MarkRestoreExpected()
-        {
         }
 
         public static RenderTexture GetTemporary(int width, int height)
@@ -95,11 +82,6 @@ namespace UnityEngine
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
         {
             return GetTemporary(width, height, depthBuffer, format, RenderTextureReadWrite.Default, 1);
-        }
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite)
-        {
-            return GetTemporary(width, height, depthBuffer, format, readWrite, 1);
         }
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite, int antiAliasing)

@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public enum RenderTextureReadWrite
     {
-        Default = 0,
-        Linear = 1,
-        sRGB = 2
+        Default = 0
     }
 }

@@ -15,12 +15,6 @@ namespace UnityEngine
             set { _enabled = value; }
         }
 
-        // Nothing is drawn, so a renderer counts as seen while it is enabled and active.
-        public bool isVisible
-        {
-            get { return _enabled && gameObject != null && gameObject.activeInHierarchy; }
-        }
-
         public Material sharedMaterial
         {
             get { return _sharedMaterials.Length > 0 ? _sharedMaterials[0] : null; }
@@ -132,16 +126,6 @@ namespace UnityEngine
             return new Bounds(center, extents * 2f);
         }
 
-        public Matrix4x4 localToWorldMatrix
-        {
-            get { return transform.localToWorldMatrix; }
-        }
-
-        public Matrix4x4 worldToLocalMatrix
-        {
-            get { return transform.worldToLocalMatrix; }
-        }
-
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
 
         public bool receiveShadows { get; set; } = true;
@@ -155,9 +139,5 @@ namespace UnityEngine
         public int lightmapIndex { get; set; } = -1;
 
         public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1f, 1f, 0f, 0f);
-
-        public int sortingOrder { get; set; }
-
-        public int sortingLayerID { get; set; }
     }
 }

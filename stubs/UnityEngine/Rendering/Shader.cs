@@ -59,23 +59,8 @@ namespace UnityEngine
         }
 
         public static void SetGlobalFloat(string name, float value) { s_globals[PropertyToID(name)] = value; }
-        public static void SetGlobalFloat(int nameID, float value) { s_globals[nameID] = value; }
         public static void SetGlobalVector(string name, Vector4 value) { s_globals[PropertyToID(name)] = value; }
-        public static void SetGlobalVector(int nameID, Vector4 value) { s_globals[nameID] = value; }
         public static void SetGlobalColor(string name, Color value) { s_globals[PropertyToID(name)] = value; }
-        public static void SetGlobalColor(int nameID, Color value) { s_globals[nameID] = value; }
         public static void SetGlobalMatrix(string name, Matrix4x4 value) { s_globals[PropertyToID(name)] = value; }
-        public static void SetGlobalMatrix(int nameID, Matrix4x4 value) { s_globals[nameID] = value; }
-        public static void SetGlobalTexture(string name, Texture value) { s_globals[PropertyToID(name)] = value; }
-        public static void SetGlobalTexture(int nameID, Texture value) { s_globals[nameID] = value; }
-        private static T GetGlobal<T>(int id, T fallback)
-        {
-            object value;
-            if (s_globals.TryGetValue(id, out value) && value is T)
-            {
-                return (T)value;
-            }
-            return fallback;
-        }
     }
 }

@@ -13,10 +13,5 @@ namespace UnityEngine
         {
             isWarmedUp = true;
         }
-
-        public void Clear()
-        {
-            isWarmedUp = false;
-        }
     }
 }

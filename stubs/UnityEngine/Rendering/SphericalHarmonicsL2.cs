@@ -32,11 +32,6 @@ namespace UnityEngine.Rendering
             }
         }
 
-        public void Clear()
-        {
-            _c = new float[27];
-        }
-
         // Projects a distant light onto the 9 coefficients, convolved with the cosine lobe (Sloan's normalization).
         public void AddDirectionalLight(Vector3 direction, Color color, float intensity)
         {

@@ -3,7 +3,6 @@ namespace UnityEngine
 {
     public enum SpriteMeshType
     {
-        FullRect = 0,
         Tight = 1
     }
 }

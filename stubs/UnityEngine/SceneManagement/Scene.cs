@@ -27,11 +27,6 @@ namespace UnityEngine.SceneManagement
             get { return SceneManager.IsLoaded(_handle); }
         }
 
-        public bool IsValid()
-        {
-            return SceneManager.NameOf(_handle) != null;
-        }
-
         public GameObject[] GetRootGameObjects()
         {
             List<GameObject> roots = new List<GameObject>();

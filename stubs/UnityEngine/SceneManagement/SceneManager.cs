@@ -124,16 +124,6 @@ namespace UnityEngine.SceneManagement
             Enqueue(sceneName, mode);
         }
 
-        public static AsyncOperation LoadSceneAsync(string sceneName)
-        {
-            return LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
-        {
-            return Enqueue(sceneName, mode);
-        }
-
         // Like the engine, a load takes effect at the end of the frame it was asked in.
         private static AsyncOperation Enqueue(string sceneName, LoadSceneMode mode)
         {

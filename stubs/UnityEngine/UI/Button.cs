@@ -24,28 +24,5 @@ namespace UnityEngine.UI
             get { return m_OnClick; }
             set { m_OnClick = value; }
         }
-
-        private void Press()
-        {
-            if (!IsActive() || !IsInteractable())
-            {
-                return;
-            }
-            m_OnClick.Invoke();
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left)
-            {
-                return;
-            }
-            Press();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            Press();
-        }
     }
 }

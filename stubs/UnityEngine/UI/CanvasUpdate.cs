@@ -7,7 +7,6 @@ namespace UnityEngine.UI
         Layout = 1,
         PostLayout = 2,
         PreRender = 3,
-        LatePreRender = 4,
         MaxUpdateValue = 5
     }
 

@@ -168,10 +168,5 @@ namespace UnityEngine.UI
         {
             return instance._performingLayoutUpdate;
         }
-
-        public static bool IsRebuildingGraphics()
-        {
-            return instance._performingGraphicUpdate;
-        }
     }
 }

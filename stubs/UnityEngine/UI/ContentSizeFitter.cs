@@ -10,8 +10,7 @@ namespace UnityEngine.UI
         public enum FitMode
         {
             Unconstrained = 0,
-            MinSize = 1,
-            PreferredSize = 2
+            MinSize = 1
         }
 
         [SerializeField]

@@ -111,11 +111,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual Material materialForRendering
-        {
-            get { return material; }
-        }
-
         public virtual Texture mainTexture
         {
             get { return s_WhiteTexture; }

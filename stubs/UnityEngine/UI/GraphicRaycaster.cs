@@ -7,19 +7,10 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(Canvas))]
     public class GraphicRaycaster : BaseRaycaster
     {
-        [SerializeField]
-        private bool m_IgnoreReversedGraphics = true;
-
         private Canvas _canvas;
 
         protected GraphicRaycaster()
         {
-        }
-
-        public bool ignoreReversedGraphics
-        {
-            get { return m_IgnoreReversedGraphics; }
-            set { m_IgnoreReversedGraphics = value; }
         }
 
         private Canvas canvas

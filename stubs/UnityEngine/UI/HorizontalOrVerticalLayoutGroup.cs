@@ -24,30 +24,6 @@ namespace UnityEngine.UI
             set { SetProperty(ref m_Spacing, value); }
         }
 
-        public bool childForceExpandWidth
-        {
-            get { return m_ChildForceExpandWidth; }
-            set { SetProperty(ref m_ChildForceExpandWidth, value); }
-        }
-
-        public bool childForceExpandHeight
-        {
-            get { return m_ChildForceExpandHeight; }
-            set { SetProperty(ref m_ChildForceExpandHeight, value); }
-        }
-
-        public bool childControlWidth
-        {
-            get { return m_ChildControlWidth; }
-            set { SetProperty(ref m_ChildControlWidth, value); }
-        }
-
-        public bool childControlHeight
-        {
-            get { return m_ChildControlHeight; }
-            set { SetProperty(ref m_ChildControlHeight, value); }
-        }
-
         protected void CalcAlongAxis(int axis, bool isVertical)
         {
             float combinedPadding = axis == 0 ? padding.horizontal : padding.vertical;

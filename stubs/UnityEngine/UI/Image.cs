@@ -5,19 +5,7 @@ namespace UnityEngine.UI
     {
         public enum Type
         {
-            Simple = 0,
-            Sliced = 1,
-            Tiled = 2,
-            Filled = 3
-        }
-
-        public enum FillMethod
-        {
-            Horizontal = 0,
-            Vertical = 1,
-            Radial90 = 2,
-            Radial180 = 3,
-            Radial360 = 4
+            Simple = 0
         }
 
         [SerializeField]
@@ -29,21 +17,9 @@ namespace UnityEngine.UI
         [SerializeField]
         private bool m_PreserveAspect;
 
-        [SerializeField]
-        private bool m_FillCenter = true;
-
-        [SerializeField]
-        private FillMethod m_FillMethod = FillMethod.Radial360;
-
         [Range(0f, 1f)]
         [SerializeField]
         private float m_FillAmount = 1f;
-
-        [SerializeField]
-        private bool m_FillClockwise = true;
-
-        [SerializeField]
-        private int m_FillOrigin;
 
         private Sprite _overrideSprite;
 
@@ -107,26 +83,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool fillCenter
-        {
-            get { return m_FillCenter; }
-            set
-            {
-                m_FillCenter = value;
-                SetVerticesDirty();
-            }
-        }
-
-        public FillMethod fillMethod
-        {
-            get { return m_FillMethod; }
-            set
-            {
-                m_FillMethod = value;
-                SetVerticesDirty();
-            }
-        }
-
         public float fillAmount
         {
             get { return m_FillAmount; }
@@ -138,26 +94,6 @@ namespace UnityEngine.UI
                     return;
                 }
                 m_FillAmount = clamped;
-                SetVerticesDirty();
-            }
-        }
-
-        public bool fillClockwise
-        {
-            get { return m_FillClockwise; }
-            set
-            {
-                m_FillClockwise = value;
-                SetVerticesDirty();
-            }
-        }
-
-        public int fillOrigin
-        {
-            get { return m_FillOrigin; }
-            set
-            {
-                m_FillOrigin = value;
                 SetVerticesDirty();
             }
         }

@@ -66,22 +66,10 @@ namespace UnityEngine.UI
             get { return _hasFocus; }
         }
 
-        public Text textComponent
-        {
-            get { return m_TextComponent; }
-            set { m_TextComponent = value; }
-        }
-
         public Graphic placeholder
         {
             get { return m_Placeholder; }
             set { m_Placeholder = value; }
-        }
-
-        public SubmitEvent onEndEdit
-        {
-            get { return m_OnEndEdit; }
-            set { m_OnEndEdit = value; }
         }
 
         public OnChangeEvent onValueChanged
@@ -168,24 +156,6 @@ namespace UnityEngine.UI
         {
             DeactivateInputField();
             base.OnDeselect(eventData);
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left)
-            {
-                return;
-            }
-            ActivateInputField();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (!IsActive() || !IsInteractable())
-            {
-                return;
-            }
-            ActivateInputField();
         }
 
         protected override void OnEnable()

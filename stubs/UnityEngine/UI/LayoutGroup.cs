@@ -212,11 +212,6 @@ namespace UnityEngine.UI
             SetDirty();
         }
 
-        protected virtual void OnTransformChildrenChanged()
-        {
-            SetDirty();
-        }
-
         protected void SetProperty<T>(ref T currentValue, T newValue)
         {
             if ((currentValue == null && newValue == null) || (currentValue != null && currentValue.Equals(newValue)))

@@ -6,9 +6,6 @@ namespace UnityEngine.UI
         [SerializeField]
         private Texture m_Texture;
 
-        [SerializeField]
-        private Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
-
         protected RawImage()
         {
         }
@@ -37,20 +34,6 @@ namespace UnityEngine.UI
                 m_Texture = value;
                 SetVerticesDirty();
                 SetMaterialDirty();
-            }
-        }
-
-        public Rect uvRect
-        {
-            get { return m_UVRect; }
-            set
-            {
-                if (m_UVRect == value)
-                {
-                    return;
-                }
-                m_UVRect = value;
-                SetVerticesDirty();
             }
         }
     }

@@ -118,12 +118,6 @@ namespace UnityEngine.UI
             set { m_DecelerationRate = value; }
         }
 
-        public float scrollSensitivity
-        {
-            get { return m_ScrollSensitivity; }
-            set { m_ScrollSensitivity = value; }
-        }
-
         public RectTransform viewport
         {
             get { return m_Viewport; }

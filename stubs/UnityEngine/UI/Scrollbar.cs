@@ -50,12 +50,6 @@ namespace UnityEngine.UI
             set { m_Size = Mathf.Clamp01(value); }
         }
 
-        public int numberOfSteps
-        {
-            get { return m_NumberOfSteps; }
-            set { m_NumberOfSteps = value; }
-        }
-
         public ScrollEvent onValueChanged
         {
             get { return m_OnValueChanged; }

@@ -12,31 +12,16 @@ namespace UnityEngine.UI
         [SerializeField]
         private bool m_Interactable = true;
 
-        [SerializeField]
-        private Graphic m_TargetGraphic;
-
         private readonly List<CanvasGroup> _canvasGroupCache = new List<CanvasGroup>();
 
         protected Selectable()
         {
         }
 
-        public Graphic targetGraphic
-        {
-            get { return m_TargetGraphic; }
-            set { m_TargetGraphic = value; }
-        }
-
         public bool interactable
         {
             get { return m_Interactable; }
             set { m_Interactable = value; }
-        }
-
-        public Image image
-        {
-            get { return m_TargetGraphic as Image; }
-            set { m_TargetGraphic = value; }
         }
 
         protected bool isPointerInside { get; private set; }
@@ -76,38 +61,6 @@ namespace UnityEngine.UI
                 return;
             }
             EventSystem.current.SetSelectedGameObject(gameObject);
-        }
-
-        public virtual void OnPointerDown(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left)
-            {
-                return;
-            }
-            if (IsInteractable() && EventSystem.current != null)
-            {
-                EventSystem.current.SetSelectedGameObject(gameObject, eventData);
-            }
-            isPointerDown = true;
-        }
-
-        public virtual void OnPointerUp(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left)
-            {
-                return;
-            }
-            isPointerDown = false;
-        }
-
-        public virtual void OnPointerEnter(PointerEventData eventData)
-        {
-            isPointerInside = true;
-        }
-
-        public virtual void OnPointerExit(PointerEventData eventData)
-        {
-            isPointerInside = false;
         }
 
         public virtual void OnSelect(BaseEventData eventData)

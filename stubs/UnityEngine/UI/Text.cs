@@ -14,16 +14,7 @@ namespace UnityEngine.UI
         private TextAnchor m_Alignment = TextAnchor.UpperLeft;
 
         [SerializeField]
-        private bool m_RichText = true;
-
-        [SerializeField]
         private bool m_BestFit;
-
-        [SerializeField]
-        private int m_MinSize = 10;
-
-        [SerializeField]
-        private int m_MaxSize = 40;
 
         [SerializeField]
         private float m_LineSpacing = 1f;
@@ -85,46 +76,12 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool supportRichText
-        {
-            get { return m_RichText; }
-            set
-            {
-                m_RichText = value;
-                SetVerticesDirty();
-                SetLayoutDirty();
-            }
-        }
-
         public bool resizeTextForBestFit
         {
             get { return m_BestFit; }
             set
             {
                 m_BestFit = value;
-                SetVerticesDirty();
-                SetLayoutDirty();
-            }
-        }
-
-        public int resizeTextMinSize
-        {
-            get { return m_MinSize; }
-            set { m_MinSize = value; }
-        }
-
-        public int resizeTextMaxSize
-        {
-            get { return m_MaxSize; }
-            set { m_MaxSize = value; }
-        }
-
-        public float lineSpacing
-        {
-            get { return m_LineSpacing; }
-            set
-            {
-                m_LineSpacing = value;
                 SetVerticesDirty();
                 SetLayoutDirty();
             }

@@ -40,28 +40,5 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(m_IsOn);
             }
         }
-
-        private void InternalToggle()
-        {
-            if (!IsActive() || !IsInteractable())
-            {
-                return;
-            }
-            isOn = !isOn;
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left)
-            {
-                return;
-            }
-            InternalToggle();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            InternalToggle();
-        }
     }
 }

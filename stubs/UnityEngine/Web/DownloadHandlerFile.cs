@@ -12,8 +12,6 @@ namespace UnityEngine.Networking
             _path = path;
         }
 
-        public bool removeFileOnAbort { get; set; }
-
         internal override void ReceiveBody(byte[] body)
         {
             string folder = Path.GetDirectoryName(_path);

@@ -79,21 +79,9 @@ namespace UnityEngine.Networking
             get { return responseCode >= 400; }
         }
 
-        public float downloadProgress
-        {
-            get { return isDone ? 1f : 0f; }
-        }
-
         public static UnityWebRequest Get(string uri)
         {
             return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
-        }
-
-        public static UnityWebRequest Post(string uri, string postData)
-        {
-            UploadHandlerRaw upload = new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData));
-            upload.contentType = "application/x-www-form-urlencoded";
-            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), upload);
         }
 
         public static UnityWebRequest Post(string uri, WWWForm formData)

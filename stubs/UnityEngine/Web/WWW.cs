@@ -30,11 +30,6 @@ namespace UnityEngine
             get { return !_request.isDone; }
         }
 
-        public float progress
-        {
-            get { return _request.downloadProgress; }
-        }
-
         public string error
         {
             get

@@ -24,29 +24,6 @@ namespace UnityEngine
             _types.Add("text/plain; charset=\"" + e.WebName + "\"");
         }
 
-        public void AddField(string fieldName, int i)
-        {
-            AddField(fieldName, i.ToString());
-        }
-
-        public void AddBinaryData(string fieldName, byte[] contents)
-        {
-            AddBinaryData(fieldName, contents, null, null);
-        }
-
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName)
-        {
-            AddBinaryData(fieldName, contents, fileName, null);
-        }
-
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
-        {
-            _containsFiles = true;
-            _fields.Add(new KeyValuePair<string, byte[]>(fieldName, contents));
-            _fileNames.Add(fileName ?? fieldName + ".dat");
-            _types.Add(mimeType ?? "application/octet-stream");
-        }
-
         public Dictionary<string, string> headers
         {
             get

@@ -15,19 +15,5 @@ namespace UnityEngine
         {
             this.javaInterface = javaInterface;
         }
-
-        public virtual AndroidJavaObject Invoke(string methodName, object[] args)
-        {
-            object[] callArgs = args ?? new object[0];
-            foreach (MethodInfo method in GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-            {
-                if (method.Name == methodName && method.GetParameters().Length == callArgs.Length)
-                {
-                    method.Invoke(this, callArgs);
-                    return null;
-                }
-            }
-            return null;
-        }
     }
 }

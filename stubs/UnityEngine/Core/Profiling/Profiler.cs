@@ -9,13 +9,5 @@ namespace UnityEngine.Profiling
         {
             return GC.GetTotalMemory(false);
         }
-
-        public static void BeginSample(string name)
-        {
-        }
-
-        public static void EndSample()
-        {
-        }
     }
 }

@@ -1,7 +1,0 @@
-// Stand-in for the engine's UnityEngine.BoneWeight.
-namespace UnityEngine
-{
-    public struct BoneWeight
-    {
-    }
-}

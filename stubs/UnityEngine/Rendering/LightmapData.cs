@@ -1,7 +1,0 @@
-// Stand-in for the engine's UnityEngine.LightmapData.
-namespace UnityEngine
-{
-    public sealed class LightmapData
-    {
-    }
-}
