@@ -46,10 +46,6 @@ public class PlayerController : UnityEngine.MonoBehaviour
     private bool _pressed;
     private int _lastWeaponIndex;
 
-    /// <summary>
-    /// The fire-enabled subscription lives from Awake to OnDestroy, so SetFireEnabled still takes
-    /// effect while this component is disabled.
-    /// </summary>
     public void MoveLeftDown()
     {
         CommandsStreams.Main.OnNext(EVENT_MOVE_LEFT_DOWN);
@@ -80,6 +76,10 @@ public class PlayerController : UnityEngine.MonoBehaviour
         CommandsStreams.Main.OnNext(EVENT_MOVE_BUTTON_STATE_CHANGE, direction, state, count);
     }
 
+    /// <summary>
+    /// The fire-enabled subscription lives from Awake to OnDestroy, so SetFireEnabled still takes
+    /// effect while this component is disabled.
+    /// </summary>
     void Awake()
     {
         _fireController = new ClientFireController();

@@ -1,10 +1,8 @@
-using System;
 using UnityEngine;
 
 /// <summary>
-/// Base of objects that live once. For a component type, Instance gives the one in the scene and
-/// creates a GameObject carrying it, kept across scene loads, when there is none yet; any other
-/// type is simply created on first use.
+/// Base of components that live once. Instance gives the one in the scene and creates a GameObject
+/// carrying it, kept across scene loads, when there is none yet.
 /// </summary>
 public class Singleton<T> : MonoBehaviour where T : class
 {
@@ -14,14 +12,8 @@ public class Singleton<T> : MonoBehaviour where T : class
     {
         get
         {
-            if (_instance != null && !IsDestroyed(_instance))
+            if (HasInstance)
                 return _instance;
-
-            if (!typeof(Component).IsAssignableFrom(typeof(T)))
-            {
-                _instance = (T)Activator.CreateInstance(typeof(T), true);
-                return _instance;
-            }
 
             _instance = FindObjectOfType(typeof(T)) as T;
 

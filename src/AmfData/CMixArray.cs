@@ -6,7 +6,7 @@ namespace AmfData{
 	/// </summary>
 	public class CMixArray
 	{
-		private object[] m_fixed;
+		private readonly object[] m_fixed;
 		private readonly Dictionary<string, object> m_dynamic = new Dictionary<string, object>();
 
 		public CMixArray() : this(0)
@@ -22,9 +22,6 @@ namespace AmfData{
 		{
 			get{
 				return m_fixed;
-			}
-			set{
-				m_fixed = value ?? new object[0];
 			}
 		}
 

@@ -1,4 +1,3 @@
-using GamePlay;
 using Network;
 using ServerData;
 

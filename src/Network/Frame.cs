@@ -17,11 +17,6 @@ namespace Network
         public float Timestamp;
         public float ServerTimestamp;
 
-        public int Count
-        {
-            get { return _states.Count; }
-        }
-
         public void Clear()
         {
             _states.Clear();

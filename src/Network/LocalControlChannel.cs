@@ -12,16 +12,15 @@ namespace Network
     public class LocalControlChannel : IControlChannel
     {
         private TcpListener _listener;
-        private Thread _thread;
 
         public void Start(string host, int port, Dictionary<string, object> context)
         {
             _listener = new TcpListener(IPAddress.Loopback, port);
             _listener.Start();
 
-            _thread = new Thread(Listen);
-            _thread.IsBackground = true;
-            _thread.Start();
+            var thread = new Thread(Listen);
+            thread.IsBackground = true;
+            thread.Start();
         }
 
         public void Update()

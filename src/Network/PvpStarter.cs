@@ -20,7 +20,7 @@ namespace Network
         private readonly UnityBehavior<bool> _timerEndCountdownBehaviour = new UnityBehavior<bool>(false);
         private readonly UnityBehavior<bool> _onFightAuthBehaviour = new UnityBehavior<bool>(false);
 
-        private IUnitySubject<bool> _zipBehaviour;
+        private IUnityObservable<bool> _zipBehaviour;
         private IDisposable _timerStartCountdownDisposable;
         private IDisposable _zipDisposable;
         private CompositeDisposable _subscriptions;

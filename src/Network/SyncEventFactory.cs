@@ -1,8 +1,8 @@
 namespace Network
 {
     /// <summary>
-    /// Builds an empty unit event of the given kind, e.g. for a reader to fill; null for kinds
-    /// that have no event class.
+    /// Builds an empty unit event of the given kind for its Create to fill; null for kinds that
+    /// are built otherwise.
     /// </summary>
     public static class SyncEventFactory
     {
@@ -12,12 +12,6 @@ namespace Network
             {
                 case SyncEventType.Move:
                     return new SyncEventMove();
-                case SyncEventType.ChangeSlot:
-                    return new SyncEventChangeSlot();
-                case SyncEventType.Rotate:
-                    return new SyncEventRotate();
-                case SyncEventType.AimAtPoint:
-                    return new SyncEventAimAtPoint();
                 case SyncEventType.Dash:
                     return new SyncEventDash();
                 case SyncEventType.DashMelee:

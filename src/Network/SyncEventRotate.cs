@@ -33,18 +33,6 @@ namespace Network
             return SyncEventType.Rotate;
         }
 
-        public static SyncEventRotate Create(uint netUnitId, RotateTarget target, Quaternion startRotation, Quaternion endRotation, float duration, float exitTime)
-        {
-            var syncEvent = SyncEventFactory.CreateByType(SyncEventType.Rotate) as SyncEventRotate;
-            syncEvent.NetUnitId = netUnitId;
-            syncEvent.TargetRotation = target;
-            syncEvent.StartRotation = startRotation;
-            syncEvent.EndRotation = endRotation;
-            syncEvent.Duration = duration;
-            syncEvent.ExitTime = exitTime;
-            return syncEvent;
-        }
-
         public override void Deserialize(NetworkReader reader)
         {
             this.TargetRotation = (RotateTarget)reader.ReadByte();

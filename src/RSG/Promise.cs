@@ -8,15 +8,13 @@ namespace RSG
     /// Handlers added while pending run when the promise settles; handlers added later run at
     /// once. An exception thrown by a handler rejects the promise that handler returned.
     /// </summary>
-    public class Promise : IPromise, IPendingPromise, IPromiseInfo
+    public class Promise : IPromise, IRejectable
     {
         private struct ResolveHandler
         {
             public Action callback;
             public IRejectable rejectable;
         }
-
-        private static int _nextPromiseId;
 
         private Exception _rejectionException;
         private List<ResolveHandler> _resolveHandlers;
@@ -25,7 +23,6 @@ namespace RSG
         public Promise()
         {
             CurState = PromiseState.Pending;
-            Id = NextId();
         }
 
         public Promise(Action<Action, Action<Exception>> resolver)
@@ -41,14 +38,7 @@ namespace RSG
             }
         }
 
-        public int Id { get; private set; }
-        public string Name { get; private set; }
         public PromiseState CurState { get; private set; }
-
-        internal static int NextId()
-        {
-            return ++_nextPromiseId;
-        }
 
         public static IPromise Resolved()
         {

@@ -6,7 +6,7 @@ namespace RSG
     /// <summary>
     /// The value-carrying form of Promise; it settles and runs its handlers the same way.
     /// </summary>
-    public class Promise<PromisedT> : IPromise<PromisedT>, IPendingPromise<PromisedT>, IPromiseInfo
+    public class Promise<PromisedT> : IPromise<PromisedT>, IRejectable
     {
         private struct ResolveHandler
         {
@@ -22,7 +22,6 @@ namespace RSG
         public Promise()
         {
             CurState = PromiseState.Pending;
-            Id = Promise.NextId();
         }
 
         public Promise(Action<Action<PromisedT>, Action<Exception>> resolver)
@@ -38,8 +37,6 @@ namespace RSG
             }
         }
 
-        public int Id { get; private set; }
-        public string Name { get; private set; }
         public PromiseState CurState { get; private set; }
 
         public void Resolve(PromisedT value)

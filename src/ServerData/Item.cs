@@ -771,7 +771,7 @@ namespace ServerData
 					_.Get(out Dps, "dps", 0);
 				}
 
-				public float Height { get { return Radius; } }
+				float IGreandeAimingProperties.Height { get { return Radius; } }
 				float IGreandeAimingProperties.Radius { get { return Radius; } }
 				float IGreandeAimingProperties.CriticalRadius { get { return 0f; } }
 			}
@@ -933,7 +933,6 @@ namespace ServerData
 
 			public Storage Storage;
 			public PieceButtonTargetsE PieceButtonTargetsType;
-			public string ButtonTargetChoice;
 			public object ButtonTarget;
 
 			public PieceItem(Storage storage, Dictionary<string, object> data)
@@ -949,7 +948,6 @@ namespace ServerData
 					return null;
 				}
 				string targetChoice = (string)data["choice"];
-				ButtonTargetChoice = targetChoice;
 				if (targetChoice == "pieceCitadel")
 				{
 					PieceButtonTargetsType = PieceButtonTargetsE.PieceCitadel;
@@ -1730,8 +1728,7 @@ namespace ServerData
 		}
 
 		/// <summary>
-		/// The class the player has this item in, or the item's own class when the player does not
-		/// own it.
+		/// The item's own class; the class an owned item was evolved to is kept in its IItemInfo.
 		/// </summary>
 		public WeaponsClass GetActualClass()
 		{

@@ -102,14 +102,7 @@ namespace ServerData
         {
             get
             {
-                foreach (var sector in Storage.GlobeSectors.Values)
-                {
-                    if (sector.MissionId == this)
-                    {
-                        return sector;
-                    }
-                }
-                return null;
+                return Storage.GlobeSectors.FindValue(sector => sector.MissionId == this);
             }
         }
         public Mission PrevId

@@ -126,7 +126,7 @@ namespace ServerSide
       // Air defence values stay unset when the base has none.
       var storage = ServerData.Storage.GetStorage();
       var airDefenceId = JsonUtils.JsonGetInt("airDefense", data, 0);
-      AirDefence = storage.AirDefenses.ContainsKey(airDefenceId) ? storage.AirDefenses[airDefenceId] : null;
+      AirDefence = storage.AirDefenses.GetValueAlways(airDefenceId);
       if (data.ContainsKey("airDefenseLevel"))
         AirDefenceLevel = JsonUtils.JsonGetInt("airDefenseLevel", data, 0);
       if (data.ContainsKey("airDefenseSkill"))

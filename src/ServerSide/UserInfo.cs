@@ -1711,10 +1711,6 @@ namespace ServerSide
         }
 
         /// <summary>
-        /// Same calculation as ExperienceFactor, but over the scientific level table and the
-        /// SCIENCE skill.
-        /// </summary>
-        /// <summary>
         /// The exp span of the current scientific level: start is the reached threshold, length
         /// the distance to the next one (0 at the last level).
         /// </summary>
@@ -1739,6 +1735,10 @@ namespace ServerSide
             return ContrabandFinishTime.CurrentValue.CreateFromUnixTime();
         }
 
+        /// <summary>
+        /// Same calculation as ExperienceFactor, but over the scientific level table and the
+        /// SCIENCE skill.
+        /// </summary>
         public float ScientificExperienceFactor()
         {
             int exp = ScientificExp.CurrentValue;

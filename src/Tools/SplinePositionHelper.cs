@@ -32,7 +32,7 @@ namespace Tools
 				if(_orientationType == OrientationType.TwoAxis)
 				{
 					// Two-axis mode zeroes pitch and roll, keeping only the heading.
-					Vector3 eulerAngles = transform.rotation.eulerAngles.ChangeX(0).ChangeZ(0);
+					Vector3 eulerAngles = transform.rotation.eulerAngles.ChangeX().ChangeZ();
 					transform.rotation = Quaternion.Euler(eulerAngles);
 				}
 			}

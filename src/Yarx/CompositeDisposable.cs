@@ -25,11 +25,6 @@ namespace Yarx
             }
         }
 
-        public int Count
-        {
-            get { return _disposables.Count; }
-        }
-
         public void Add(IDisposable disposable)
         {
             if (disposable == null)
@@ -42,18 +37,6 @@ namespace Yarx
             }
 
             _disposables.Add(disposable);
-        }
-
-        /// <summary>
-        /// Removes the disposable and disposes it; returns false when it was not in the group.
-        /// </summary>
-        public bool Remove(IDisposable disposable)
-        {
-            if (!_disposables.Remove(disposable))
-                return false;
-
-            disposable.Dispose();
-            return true;
         }
 
         /// <summary>

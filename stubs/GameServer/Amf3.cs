@@ -1,4 +1,4 @@
-// Stand-in for the game server's AMF3 codec: the values the client's Amf class reads and writes (no objects, no XML).
+// Stand-in for the game server's AMF3 codec: the values the client's Amf class reads and writes (no dates, objects or XML).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,7 +12,8 @@ namespace GameServer
         private const int MinInt = -(1 << 28);
         private const int MaxInt = (1 << 28) - 1;
 
-        // null, bool, numbers, string, IDictionary (keyed array), IEnumerable (dense array). Strings are written inline.
+        // The plain values of a reply: null, bool, string, long, double, IDictionary (keyed array), IEnumerable (dense array).
+        // Strings are written inline.
         public static void Write(Stream s, object value)
         {
             if (value == null)
@@ -28,9 +29,9 @@ namespace GameServer
                 s.WriteByte(0x06);
                 WriteString(s, (string)value);
             }
-            else if (value is int || value is long || value is short || value is byte)
+            else if (value is long)
             {
-                long n = Convert.ToInt64(value);
+                long n = (long)value;
                 if (n >= MinInt && n <= MaxInt)
                 {
                     s.WriteByte(0x04);
@@ -41,9 +42,9 @@ namespace GameServer
                     WriteDouble(s, n);
                 }
             }
-            else if (value is double || value is float || value is decimal)
+            else if (value is double)
             {
-                WriteDouble(s, Convert.ToDouble(value));
+                WriteDouble(s, (double)value);
             }
             else if (value is IDictionary)
             {
@@ -56,7 +57,7 @@ namespace GameServer
                 }
                 s.WriteByte(0x01);
             }
-            else if (value is IEnumerable)
+            else
             {
                 var items = new List<object>();
                 foreach (object item in (IEnumerable)value)
@@ -70,11 +71,6 @@ namespace GameServer
                 {
                     Write(s, item);
                 }
-            }
-            else
-            {
-                s.WriteByte(0x06);
-                WriteString(s, value.ToString());
             }
         }
 
@@ -123,6 +119,7 @@ namespace GameServer
         }
 
         // Arrays come back as Dictionary<string, object> (dense items under "0", "1", ... when keys are present too) or List<object>.
+        // The client writes no date and no array reference.
         public static object Read(byte[] buffer)
         {
             return new Reader(buffer).Value();
@@ -132,7 +129,6 @@ namespace GameServer
         {
             private readonly byte[] _buffer;
             private readonly List<string> _strings = new List<string>();
-            private readonly List<object> _objects = new List<object>();
             private int _pos;
 
             public Reader(byte[] buffer)
@@ -159,15 +155,6 @@ namespace GameServer
                         return Double();
                     case 0x06:
                         return String();
-                    case 0x08:
-                        int dateRef = U29();
-                        if ((dateRef & 1) == 0)
-                        {
-                            return _objects[dateRef >> 1];
-                        }
-                        object date = DateTime.UnixEpoch.AddMilliseconds(Double());
-                        _objects.Add(date);
-                        return date;
                     case 0x09:
                         return Array();
                     default:
@@ -178,13 +165,7 @@ namespace GameServer
             private object Array()
             {
                 int header = U29();
-                if ((header & 1) == 0)
-                {
-                    return _objects[header >> 1];
-                }
                 var keyed = new Dictionary<string, object>();
-                int index = _objects.Count;
-                _objects.Add(keyed);
                 for (string key = String(); key.Length > 0; key = String())
                 {
                     keyed[key] = Value();
@@ -201,7 +182,6 @@ namespace GameServer
                 }
                 if (keyed.Count == 0)
                 {
-                    _objects[index] = dense;
                     return dense;
                 }
                 for (int i = 0; i < count; i++)

@@ -14,13 +14,13 @@ namespace GameServer
         private readonly HttpListener _listener = new HttpListener();
         private readonly int _port;
         private readonly int _socketPort;
-        private readonly string _templates;
+        private readonly string _data;
 
-        public HttpEndpoint(int port, int socketPort, string templates)
+        public HttpEndpoint(int port, int socketPort, string data)
         {
             _port = port;
             _socketPort = socketPort;
-            _templates = templates;
+            _data = data;
             _listener.Prefixes.Add("http://" + Program.Host + ":" + port + "/");
         }
 
@@ -71,19 +71,15 @@ namespace GameServer
                 string request = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
                 body = Encoding.UTF8.GetBytes(Auth(request));
             }
-            // shr/<format>/config_<lang>.json and shr/<format>/templates/<name>.json; both go out as they are.
+            // shr/<format>/config_<lang>.json: the storage config, as it is.
             else if (parts.Length == 3 && parts[0] == "shr" && parts[2].StartsWith("config_"))
             {
                 body = Encoding.UTF8.GetBytes(Config());
             }
-            else if (parts.Length == 4 && parts[0] == "shr" && parts[2] == "templates" && File.Exists(Path.Combine(_templates, parts[3])))
+            // shr/g/<platform folder>/<file>: the asset-bundle info.json, from data/bundles.
+            else if (parts.Length == 4 && parts[0] == "shr" && parts[1] == "g" && File.Exists(Path.Combine(_data, "bundles", parts[2], parts[3])))
             {
-                body = Template(parts[3]);
-            }
-            // shr/g/<platform folder>/<file>: the asset bundles and their info.json, from data/bundles.
-            else if (parts.Length == 4 && parts[0] == "shr" && parts[1] == "g" && File.Exists(Path.Combine(Path.GetDirectoryName(_templates), "bundles", parts[2], parts[3])))
-            {
-                body = File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(_templates), "bundles", parts[2], parts[3]));
+                body = File.ReadAllBytes(Path.Combine(_data, "bundles", parts[2], parts[3]));
             }
             else
             {
@@ -92,7 +88,7 @@ namespace GameServer
                 return;
             }
             Program.Log("http {0} {1}: {2} bytes", context.Request.HttpMethod, path, body.Length);
-            context.Response.ContentType = path.EndsWith(".json") || path.EndsWith(".php") ? "application/json" : "application/octet-stream";
+            context.Response.ContentType = "application/json";
             context.Response.OutputStream.Write(body, 0, body.Length);
         }
 
@@ -129,19 +125,12 @@ namespace GameServer
             return JsonSerializer.Serialize(reply);
         }
 
-        // The storage config lists the template files with a version in place of their md5: the client takes the files whose
-        // version its own bundled copy of this config (example/ ships the same file) has from the bundle, and downloads only
-        // the others.
+        // The storage config lists the template files with a version in place of their md5: the client's bundled copy of this
+        // config (example/ ships the same file and templates) has the same versions, so it takes every template from its
+        // bundle and downloads none.
         private string Config()
         {
-            return File.ReadAllText(Path.Combine(_templates, "..", "config.json"));
-        }
-
-        // The template text as it is: the client reads it so on the plain (j) path; its encrypted (je) path takes the
-        // templates from its bundled copy instead (see Config).
-        private byte[] Template(string name)
-        {
-            return File.ReadAllBytes(Path.Combine(_templates, name));
+            return File.ReadAllText(Path.Combine(_data, "config.json"));
         }
     }
 }

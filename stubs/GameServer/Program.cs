@@ -20,7 +20,7 @@ namespace GameServer
             string data = Argument(args, "--data", Path.Combine(AppContext.BaseDirectory, "data"));
 
             var socket = new SocketEndpoint(socketPort, Path.Combine(data, "user.json"));
-            var http = new HttpEndpoint(httpPort, socketPort, Path.Combine(data, "templates"));
+            var http = new HttpEndpoint(httpPort, socketPort, data);
             http.Start();
             socket.Start();
             Console.WriteLine("Game server: auth http://{0}:{1}/proj/auth.php, esrv socket {0}:{2}, data {3}", Host, httpPort, socketPort, data);

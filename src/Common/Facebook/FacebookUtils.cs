@@ -58,11 +58,6 @@ namespace Common.Facebook
 			Run(impl => impl.ProcessPurchase(product));
 		}
 
-		public static void OnApplicationPause(bool paused)
-		{
-			Run(impl => impl.OnApplicationPause(paused));
-		}
-
 		private static void Run(Action<IFacebookImpl> action)
 		{
 			if (_impl != null)

@@ -1,5 +1,4 @@
 using Network;
-using ServerData;
 using UnityEngine;
 using UnityEngine.Playables;
 using Yarx;

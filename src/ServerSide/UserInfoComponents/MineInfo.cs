@@ -150,15 +150,8 @@ namespace ServerSide.UserInfoComponents
         /// </summary>
         public int GetTotalCapacity(int depthLevel)
         {
-            foreach (var mine in ServerData.Storage.GetStorage().Mines.Values)
-            {
-                if (mine.Sector != null && mine.Sector.Id == GlobePointId)
-                {
-                    return mine.GetTotalCapacity(depthLevel);
-                }
-            }
-
-            return 0;
+            var mine = ServerData.Storage.GetStorage().Mines.FindValue(item => item.Sector != null && item.Sector.Id == GlobePointId);
+            return mine != null ? mine.GetTotalCapacity(depthLevel) : 0;
         }
 
         public void Dispose()

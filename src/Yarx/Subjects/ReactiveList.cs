@@ -7,32 +7,17 @@ namespace Yarx.Subjects
     /// <summary>
     /// A list that tells its subscribers what changed: a new subscriber first gets NewList with the
     /// whole contents, then Add/AddRange with the added items, Remove/Clear with the removed ones
-    /// and NewList again after a change of order or a whole new list.
+    /// and NewList again after Sort.
     /// </summary>
-    public class ReactiveList<T> : IList<T>, IReadOnlyList<T>, IDisposable
+    public class ReactiveList<T> : IEnumerable<T>, IDisposable
     {
-        private readonly List<T> _items;
+        private readonly List<T> _items = new List<T>();
         private readonly UnitySubject<KeyValuePair<ReactiveListCommand, T[]>> _subject =
             new UnitySubject<KeyValuePair<ReactiveListCommand, T[]>>();
-
-        public ReactiveList()
-        {
-            _items = new List<T>();
-        }
-
-        public ReactiveList(IEnumerable<T> items)
-        {
-            _items = new List<T>(items);
-        }
 
         public int Count
         {
             get { return _items.Count; }
-        }
-
-        public bool IsReadOnly
-        {
-            get { return false; }
         }
 
         public T this[int index]
@@ -87,13 +72,6 @@ namespace Yarx.Subjects
             Notify(ReactiveListCommand.Remove, new[] { item });
         }
 
-        public void RemoveRange(int index, int count)
-        {
-            var removed = _items.GetRange(index, count).ToArray();
-            _items.RemoveRange(index, count);
-            Notify(ReactiveListCommand.Remove, removed);
-        }
-
         /// <summary>
         /// True when anything was removed.
         /// </summary>
@@ -121,18 +99,6 @@ namespace Yarx.Subjects
             Notify(ReactiveListCommand.NewList, _items.ToArray());
         }
 
-        public void Sort(Comparison<T> comparison)
-        {
-            _items.Sort(comparison);
-            Notify(ReactiveListCommand.NewList, _items.ToArray());
-        }
-
-        public void Reverse()
-        {
-            _items.Reverse();
-            Notify(ReactiveListCommand.NewList, _items.ToArray());
-        }
-
         public bool Contains(T item)
         {
             return _items.Contains(item);
@@ -153,16 +119,6 @@ namespace Yarx.Subjects
             return _items.FindAll(match);
         }
 
-        public void ForEach(Action<T> action)
-        {
-            _items.ForEach(action);
-        }
-
-        public List<TOutput> ConvertAll<TOutput>(Converter<T, TOutput> converter)
-        {
-            return _items.ConvertAll(converter);
-        }
-
         public T[] ToArray()
         {
             return _items.ToArray();
@@ -179,11 +135,6 @@ namespace Yarx.Subjects
         public void Dispose()
         {
             _subject.Dispose();
-        }
-
-        public void CopyTo(T[] array, int arrayIndex)
-        {
-            _items.CopyTo(array, arrayIndex);
         }
 
         public List<T>.Enumerator GetEnumerator()

@@ -10,8 +10,6 @@ namespace Cinemachine
         public struct Target
         {
             public Transform target;
-            public float weight;
-            public float radius;
         }
 
         public Target[] m_Targets = new Target[0];

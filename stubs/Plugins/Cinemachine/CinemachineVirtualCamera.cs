@@ -6,7 +6,6 @@ namespace Cinemachine
     public class CinemachineVirtualCamera : MonoBehaviour
     {
         public Transform m_LookAt;
-        public Transform m_Follow;
 
         public Transform LookAt
         {
@@ -14,11 +13,7 @@ namespace Cinemachine
             set { m_LookAt = value; }
         }
 
-        public Transform Follow
-        {
-            get { return m_Follow; }
-            set { m_Follow = value; }
-        }
+        public Transform Follow { get; set; }
 
         public T GetCinemachineComponent<T>() where T : CinemachineComponentBase
         {

@@ -3,74 +3,42 @@ using UnityEngine;
 
 public class MediaPlayerCtrl : MonoBehaviour
 {
-    public enum MEDIAPLAYER_STATE
-    {
-        NOT_READY,
-        READY,
-        END,
-        PLAYING,
-        PAUSED,
-        STOPPED,
-        ERROR
-    }
-
     public delegate void VideoEnd();
     public delegate void VideoFirstFrameReady();
 
     public VideoEnd OnEnd;
     public VideoFirstFrameReady OnVideoFirstFrameReady;
 
-    private MEDIAPLAYER_STATE _state = MEDIAPLAYER_STATE.NOT_READY;
-    private int _seekPosition;
-    private float _volume = 1f;
-
-    public MEDIAPLAYER_STATE GetCurrentState()
-    {
-        return _state;
-    }
-
-    public int GetSeekPosition()
-    {
-        return _seekPosition;
-    }
-
-    public float GetVolume()
-    {
-        return _volume;
-    }
+    private bool _playing;
 
     public void Play()
     {
-        _state = MEDIAPLAYER_STATE.PLAYING;
+        _playing = true;
     }
 
     public void Pause()
     {
-        if (_state == MEDIAPLAYER_STATE.PLAYING)
-            _state = MEDIAPLAYER_STATE.PAUSED;
+        _playing = false;
     }
 
     public void Stop()
     {
-        _state = MEDIAPLAYER_STATE.STOPPED;
-        _seekPosition = 0;
+        _playing = false;
     }
 
     public void SeekTo(int seekPosition)
     {
-        _seekPosition = seekPosition;
     }
 
     public void SetVolume(float volume)
     {
-        _volume = volume;
     }
 
     private void Update()
     {
-        if (_state != MEDIAPLAYER_STATE.PLAYING)
+        if (!_playing)
             return;
-        _state = MEDIAPLAYER_STATE.END;
+        _playing = false;
         if (OnEnd != null)
             OnEnd();
     }

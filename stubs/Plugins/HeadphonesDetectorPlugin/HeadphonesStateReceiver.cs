@@ -1,13 +1,11 @@
-// Stand-in for the headphones detector plugin's receiver: the device volume, as a test sets it.
+// Stand-in for the headphones detector plugin's receiver: the device volume reads 0.
 namespace HeadphonesDetectorPlugin
 {
     public class HeadphonesStateReceiver
     {
-        public int DeviceVolume { get; set; }
-
         public int GetDeviceVolume()
         {
-            return DeviceVolume;
+            return 0;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the HockeyApp SDK's Android component: holds its settings and records crash reports.
+// Stand-in for the HockeyApp SDK's Android component: holds its settings.
 namespace HockeyApp
 {
     public class HockeyAppAndroid : HockeyAppReporter
@@ -9,10 +9,5 @@ namespace HockeyApp
         public bool userMetrics = true;
         public bool updateAlert = true;
         public string serverURL;
-
-        protected override bool ReportsExceptions
-        {
-            get { return exceptionLogging; }
-        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the HockeyApp SDK's iOS component: records crash reports.
+// Stand-in for the HockeyApp SDK's iOS component.
 namespace HockeyApp
 {
     public class HockeyAppIOS : HockeyAppReporter

@@ -1,4 +1,4 @@
-// Stand-in for the ironSource SDK's IronSource agent: no rewarded video is ever ready; records what it is asked.
+// Stand-in for the ironSource SDK's IronSource agent: no rewarded video is ever ready.
 public class IronSource
 {
     private static IronSource _agent;
@@ -8,18 +8,12 @@ public class IronSource
         get { return _agent ?? (_agent = new IronSource()); }
     }
 
-    public string AppKey { get; private set; }
-    public bool IsPaused { get; private set; }
-    public int ShowRequests { get; private set; }
-
     public void init(string appKey)
     {
-        AppKey = appKey;
     }
 
     public void onApplicationPause(bool isPaused)
     {
-        IsPaused = isPaused;
     }
 
     public bool isRewardedVideoAvailable()
@@ -29,7 +23,5 @@ public class IronSource
 
     public void showRewardedVideo()
     {
-        ShowRequests++;
-        IronSourceEvents.RaiseRewardedVideoAdShowFailed(new IronSourceError(509, "No ads to show"));
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the ironSource SDK's IronSourceEvents: the rewarded video callbacks.
+// Stand-in for the ironSource SDK's IronSourceEvents: the rewarded video callbacks, never raised (no video is ever ready).
 using System;
 
 public static class IronSourceEvents
@@ -11,11 +11,4 @@ public static class IronSourceEvents
     public static event Action<IronSourcePlacement> onRewardedVideoAdRewardedEvent;
     public static event Action<IronSourceError> onRewardedVideoAdShowFailedEvent;
     public static event Action<IronSourcePlacement> onRewardedVideoAdClickedEvent;
-
-    internal static void RaiseRewardedVideoAdShowFailed(IronSourceError error)
-    {
-        var handler = onRewardedVideoAdShowFailedEvent;
-        if (handler != null)
-            handler(error);
-    }
 }

@@ -1,19 +1,7 @@
-// Stand-in for Lunar Mobile Console's CAction: a named console action.
-using System;
-
+// Stand-in for Lunar Mobile Console's CAction: a console action, named in the registry's delegate.
 namespace LunarConsolePluginInternal
 {
     public class CAction
     {
-        public CAction(int id, string name, Delegate actionDelegate)
-        {
-            Id = id;
-            Name = name;
-            ActionDelegate = actionDelegate;
-        }
-
-        public int Id { get; private set; }
-        public string Name { get; private set; }
-        public Delegate ActionDelegate { get; private set; }
     }
 }

@@ -24,23 +24,16 @@ namespace MRGS
             public string Sound { get; set; }
             public string CustomView { get; set; }
 
-            public readonly Dictionary<string, string> CustomViewImages = new Dictionary<string, string>();
-            public readonly Dictionary<string, string> CustomViewTexts = new Dictionary<string, string>();
-            public string CustomViewGroupCounter { get; private set; }
-
             public void setCustomViewImage(string viewId, string image)
             {
-                CustomViewImages[viewId] = image;
             }
 
             public void setCustomViewText(string viewId, string text)
             {
-                CustomViewTexts[viewId] = text;
             }
 
             public void setCustomViewGroupCounter(string viewId)
             {
-                CustomViewGroupCounter = viewId;
             }
         }
 

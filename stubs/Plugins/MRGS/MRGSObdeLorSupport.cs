@@ -1,6 +1,4 @@
-// Stand-in for the MRGS SDK's support dialog: records what it is asked to show; there are never new tickets.
-using System.Collections.Generic;
-
+// Stand-in for the MRGS SDK's support dialog: shows nothing; there are never new tickets.
 namespace MRGS
 {
     public class MRGSObdeLorSupport
@@ -23,22 +21,16 @@ namespace MRGS
         public IMRGSObdeLorSupportDelegate Delegate { get; set; }
         public string Secret { get; set; }
 
-        public readonly List<KeyValuePair<string, string>> Shown = new List<KeyValuePair<string, string>>();
-        public int TicketChecks { get; private set; }
-
         public void show()
         {
-            show(null, null);
         }
 
         public void show(string category, string appId)
         {
-            Shown.Add(new KeyValuePair<string, string>(category, appId));
         }
 
         public void checkTickets()
         {
-            TicketChecks++;
         }
     }
 }

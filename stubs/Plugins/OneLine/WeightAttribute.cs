@@ -9,9 +9,6 @@ namespace OneLine
     {
         public WeightAttribute(float weight)
         {
-            Weight = weight;
         }
-
-        public float Weight { get; private set; }
     }
 }

@@ -3,11 +3,6 @@ namespace ProBuilder2.Common
 {
     public enum Axis
     {
-        Right,
-        Left,
-        Up,
-        Down,
-        Forward,
-        Backward
+        Up
     }
 }

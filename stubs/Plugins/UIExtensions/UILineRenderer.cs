@@ -1,9 +1,8 @@
-// Stand-in for Unity UI Extensions' UILineRenderer: holds its points and thickness; draws nothing.
+// Stand-in for Unity UI Extensions' UILineRenderer: holds its points; draws nothing.
 namespace UnityEngine.UI.Extensions
 {
     public class UILineRenderer : MaskableGraphic
     {
-        public float LineThickness = 2;
         public Vector2[] Points;
     }
 }

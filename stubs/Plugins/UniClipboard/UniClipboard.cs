@@ -1,31 +1,18 @@
-// Stand-in for the UniClipboard plugin: a clipboard kept in memory.
+// Stand-in for the UniClipboard plugin: a clipboard that is always empty.
 public class UniClipboard
 {
     public interface IBoard
     {
-        void SetText(string str);
         string GetText();
     }
 
-    private class MemoryBoard : IBoard
+    private class EmptyBoard : IBoard
     {
-        private string _text = string.Empty;
-
-        public void SetText(string str)
-        {
-            _text = str;
-        }
-
         public string GetText()
         {
-            return _text;
+            return string.Empty;
         }
     }
 
-    private static IBoard _board;
-
-    public static IBoard board
-    {
-        get { return _board ?? (_board = new MemoryBoard()); }
-    }
+    public static readonly IBoard board = new EmptyBoard();
 }

@@ -195,7 +195,7 @@ namespace Game.Tests.Network
             {
                 GameInfo = new GameInfo(1, new List<PlayerInfo> { player }, GameMode.PVE, -1, true),
                 LocalGame = storage.Missions[1],
-                // Not coop: the autotest would bring a companion, which this fight leaves out.
+                // Coop: the autotest brings no companion then, which this fight leaves out.
                 IsCoopMode = true,
             };
             global::Network.Game game = null;

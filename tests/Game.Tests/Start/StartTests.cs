@@ -34,7 +34,7 @@ namespace Game.Tests.Start
             int httpPort = FreePort();
             int socketPort = FreePort();
             string data = Path.Combine(AppContext.BaseDirectory, "data");
-            var http = new HttpEndpoint(httpPort, socketPort, Path.Combine(data, "templates"));
+            var http = new HttpEndpoint(httpPort, socketPort, data);
             var socket = new SocketEndpoint(socketPort, Path.Combine(data, "user.json"));
             http.Start();
             socket.Start();

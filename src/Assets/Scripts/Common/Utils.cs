@@ -273,10 +273,6 @@ namespace Assets.Scripts.Common {
         }
 
         /// <summary>
-        /// The text between the first start marker and the next end marker after it; null when
-        /// either is missing.
-        /// </summary>
-        /// <summary>
         /// The text before the first separator, or all of it when there is none.
         /// </summary>
         public static string RemoveAfter(string text, char separator)
@@ -285,6 +281,10 @@ namespace Assets.Scripts.Common {
             return index < 0 ? text : text.Substring(0, index);
         }
 
+        /// <summary>
+        /// The text between the first start marker and the next end marker after it; null when
+        /// either is missing.
+        /// </summary>
         public static string SubstringBetween(string text, string start, string end)
         {
             var from = text.IndexOf(start, StringComparison.Ordinal);
@@ -477,11 +477,6 @@ namespace Assets.Scripts.Common {
         }
 
         public static DateTime CreateFromUnixTime(this long seconds)
-        {
-            return DefaultUtcTime.AddSeconds(seconds);
-        }
-
-        public static DateTime CreateFromUnixTime(this ulong seconds)
         {
             return DefaultUtcTime.AddSeconds(seconds);
         }
@@ -1055,9 +1050,6 @@ namespace Assets.Scripts.Common {
         }
 
         /// <summary>
-        /// Compares item by item, then by length.
-        /// </summary>
-        /// <summary>
         /// 0 when both map the same keys to equal values. Otherwise the first differing value of
         /// a decides, in a's order; a key that only a has gives 1, one that only b has gives -1.
         /// </summary>
@@ -1078,6 +1070,9 @@ namespace Assets.Scripts.Common {
             return b.Keys.All(a.ContainsKey) ? 0 : -1;
         }
 
+        /// <summary>
+        /// Compares item by item, then by length.
+        /// </summary>
         public static int CompareTo<T>(IList<T> a, IList<T> b) where T : IComparable<T>
         {
             for (var i = 0; i < a.Count && i < b.Count; i++)
@@ -1213,7 +1208,7 @@ namespace Assets.Scripts.Common {
         #endregion
 
         #region Vectors
-        public static Vector3 ChangeX(this Vector3 vector, float x)
+        public static Vector3 ChangeX(this Vector3 vector, float x = 0f)
         {
             vector.x = x;
             return vector;
@@ -1225,7 +1220,7 @@ namespace Assets.Scripts.Common {
             return vector;
         }
 
-        public static Vector3 ChangeZ(this Vector3 vector, float z)
+        public static Vector3 ChangeZ(this Vector3 vector, float z = 0f)
         {
             vector.z = z;
             return vector;
@@ -1288,12 +1283,6 @@ namespace Assets.Scripts.Common {
         public static Vector2 ChangeX(this Vector2 vector, float x)
         {
             vector.x = x;
-            return vector;
-        }
-
-        public static Vector2 ChangeY(this Vector2 vector, float y)
-        {
-            vector.y = y;
             return vector;
         }
 

@@ -11,8 +11,8 @@ using Yarx;
 using Yarx.Subjects;
 using static MapPoint;
 using static Network.MoveData;
-
 using Bot = Network.AI.Bot;
+
 namespace Network.Client.Movement
 {
 	/// <summary>

@@ -82,16 +82,16 @@ namespace Network.Client.PsiPower
 			return targets;
 		}
 
-		/// <summary>
-		/// Projects the position onto the ray's line and compares the squared distance to that
-		/// closest point with radius squared. The projection is not clamped, so points behind the
-		/// origin can also count as hits.
-		/// </summary>
 		public static bool IsIntersectedWithRay(Vector3 rayOrigin, Vector3 position, Vector3 rayDirection, float sqrRadius)
 		{
 			return IsIntersectedWithRay(new Ray(rayOrigin, rayDirection), position, rayDirection.normalized, sqrRadius);
 		}
 
+		/// <summary>
+		/// Projects the position onto the ray's line and compares the squared distance to that
+		/// closest point with radius squared. The projection is not clamped, so points behind the
+		/// origin can also count as hits.
+		/// </summary>
 		private static bool IsIntersectedWithRay(Ray ray, Vector3 position, Vector3 rayDirectionNormalized, float sqrRadius)
 		{
 			Vector3 center = position;

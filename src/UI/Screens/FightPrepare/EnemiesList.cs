@@ -57,7 +57,7 @@ namespace UI.Screens.FightPrepare
                         continue;
                     }
 
-                    unitsNumber[bot.Unit] = unitsNumber.GetValueOrCreateNew(bot.Unit, 0) + botBot.Count;
+                    unitsNumber[bot.Unit] = unitsNumber.GetValueOrCreateNew(bot.Unit) + botBot.Count;
                 }
             }
 

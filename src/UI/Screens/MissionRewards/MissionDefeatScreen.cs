@@ -26,7 +26,7 @@ namespace UI.Screens.MissionRewards
 			{
 				var renderTexture = cachedContext.SharedDefeatContext.BotImage as RenderTexture;
 				if (renderTexture != null)
-					GraphicsExtentions.SafeReleaseTexture(renderTexture, null);
+					renderTexture.SafeReleaseTexture();
 				// Cleared even when it was not a RenderTexture, so the next defeat starts without
 				// a stale image.
 				cachedContext.SharedDefeatContext.BotImage = null;

@@ -200,7 +200,7 @@ namespace UI.Screens.MissionRewards
 
 		private void InitPiece(Item rewardItem)
 		{
-			ItemRecipes recipe = Storage.GetStorage().ItemRecipes.Values.FirstOrDefault(r => r.Items.Any(piece => piece.Key == rewardItem));
+			ItemRecipes recipe = rewardItem.GetRecipe();
 
 			if (recipe != null)
 			{
