@@ -22,7 +22,7 @@ namespace Example
             int scene = Array.IndexOf(args, "-scene");
             if (scene >= 0 && scene + 1 < args.Length)
             {
-                StartObjects.StartToolScene(typeof(AuthServerBehaviour).Assembly.GetType(args[scene + 1], true));
+                ToolScenes.Start(typeof(AuthServerBehaviour).Assembly.GetType(args[scene + 1], true));
             }
             else
             {

@@ -1761,7 +1761,8 @@ namespace Assets.Scripts.Common {
 
         public static string LoadTextFromResources(string path)
         {
-            var asset = Resources.Load<TextAsset>(GetResourcesPath(path));
+            // Resources names a text file without its last extension only (x.json.txt is "x.json"), as GetData loads it.
+            var asset = Resources.Load<TextAsset>(path);
             return asset != null ? asset.text : null;
         }
 
