@@ -1,6 +1,7 @@
 // The start: does the engine's part only. It loads the first scene, whose objects StartObjects makes, and runs
 // frames until the game quits.
 using System;
+using System.Collections.Concurrent;
 using System.Threading;
 using UnityEngine;
 
@@ -10,6 +11,7 @@ namespace Example
     {
         internal static bool Quitting;
         private static bool _quitAsked;
+        private static readonly ConcurrentQueue<string> _lines = new ConcurrentQueue<string>();
 
         public static void Main(string[] args)
         {
@@ -28,6 +30,15 @@ namespace Example
             {
                 StartObjects.LoadFirstScene();
             }
+            // "-click <label>" clicks that GUI button on the first OnGUI pass.
+            int click = Array.IndexOf(args, "-click");
+            if (click >= 0 && click + 1 < args.Length)
+            {
+                EngineLoop.Click(args[click + 1]);
+            }
+            // Console lines reach the engine between frames: "pause", "resume", "click <label>". Without a console the
+            // reader just ends.
+            new Thread(ReadLines) { IsBackground = true }.Start();
             while (!Quitting)
             {
                 if (_quitAsked)
@@ -35,11 +46,41 @@ namespace Example
                     _quitAsked = false;
                     Application.Quit();
                 }
+                string line;
+                while (_lines.TryDequeue(out line))
+                {
+                    Apply(line);
+                }
                 EngineLoop.RunFrame();
                 Thread.Sleep(15);
             }
             // The engine's quit ends the process, with the threads the game still runs.
             Environment.Exit(0);
+        }
+
+        private static void ReadLines()
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                _lines.Enqueue(line.Trim());
+            }
+        }
+
+        private static void Apply(string line)
+        {
+            if (line == "pause" || line == "resume")
+            {
+                EngineLoop.Pause(line == "pause");
+            }
+            else if (line.StartsWith("click "))
+            {
+                EngineLoop.Click(line.Substring("click ".Length));
+            }
+            else if (line.Length > 0)
+            {
+                Console.WriteLine("Console: pause, resume or click <label>");
+            }
         }
     }
 

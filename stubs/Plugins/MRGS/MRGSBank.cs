@@ -1,4 +1,4 @@
-// Stand-in for the MRGS SDK's MRGSBank: a store with no products, where every payment fails.
+// Stand-in for the MRGS SDK's MRGSBank: a store that knows each product asked for, where every payment fails (unpaid).
 using System;
 using System.Collections.Generic;
 
@@ -22,8 +22,11 @@ namespace MRGS
 
         public void loadProductsInfo(List<KeyValuePair<string, string>> products)
         {
+            var loaded = new List<MRGSBankProduct>();
+            foreach (var product in products)
+                loaded.Add(new MRGSBankProduct { Sku = product.Key, Title = product.Key, Price = "$0.99", PriceMicros = 990000, Currency = "USD" });
             if (Delegate != null)
-                Delegate.onBankProductsInfoLoaded(new List<MRGSBankProduct>());
+                Delegate.onBankProductsInfoLoaded(loaded);
         }
 
         public void addPayment(string sku, string type)

@@ -1,4 +1,5 @@
-// Stand-in for the engine's player loop: live objects, one frame of messages and coroutines, end-of-frame destruction.
+// Stand-in for the engine's player loop: live objects, one frame of messages and coroutines, end-of-frame destruction,
+// and the host's pause, resume and GUI clicks.
 using System;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
@@ -26,13 +27,17 @@ namespace UnityEngine
         private static readonly List<PendingInvoke> s_invokes = new List<PendingInvoke>();
         private static readonly List<PendingDestroy> s_destroys = new List<PendingDestroy>();
         private static readonly List<Func<bool>> s_pollers = new List<Func<bool>>();
+        private static bool s_launched;
+        private static string s_click;
+        private static string s_guiClick;
 
         internal static List<GameObject> GameObjects
         {
             get { return s_gameObjects; }
         }
 
-        // Runs one frame: Start, FixedUpdate, Update, coroutines, LateUpdate, Invoke, end of frame, destruction.
+        // Runs one frame: Start, FixedUpdate, Update, coroutines, LateUpdate, Invoke, OnGUI, end of frame, destruction.
+        // After the first frame's scene load the app is in the foreground: every script hears it, as at the engine's start.
         public static void RunFrame(float deltaTime = 1f / 60f)
         {
             Time.BeginFrame(deltaTime);
@@ -48,6 +53,12 @@ namespace UnityEngine
             CallMessage("LateUpdate");
             RunInvokes();
             SceneManager.CompletePendingLoads();
+            if (!s_launched)
+            {
+                s_launched = true;
+                Pause(false);
+            }
+            CallGUI();
             ResumeCoroutines(Coroutine.WaitKind.EndOfFrame);
             RunDestroys();
             s_coroutines.RemoveAll(c => c._done);
@@ -70,9 +81,51 @@ namespace UnityEngine
             s_invokes.Clear();
             s_destroys.Clear();
             s_pollers.Clear();
+            s_launched = false;
+            s_click = null;
             Time.Reset();
             SceneManager.Reset();
             Resources.RemovePlaceholders();
+        }
+
+        // The host pauses (true) or resumes (false) the app: every live script hears OnApplicationPause(paused), then
+        // OnApplicationFocus(!paused).
+        public static void Pause(bool paused)
+        {
+            CallMessage("OnApplicationPause", paused);
+            CallMessage("OnApplicationFocus", !paused);
+        }
+
+        // The host reports a click on the GUI button with that label: GUI.Button returns true for it once, on the next
+        // OnGUI pass.
+        public static void Click(string label)
+        {
+            s_click = label;
+        }
+
+        internal static bool TakeClick(string label)
+        {
+            if (s_guiClick == null || s_guiClick != label)
+            {
+                return false;
+            }
+            s_guiClick = null;
+            return true;
+        }
+
+        // OnGUI of the started scripts, with the click reported since the last pass.
+        private static void CallGUI()
+        {
+            s_guiClick = s_click;
+            s_click = null;
+            foreach (MonoBehaviour behaviour in LiveBehaviours())
+            {
+                if (behaviour._started && Runs(behaviour))
+                {
+                    Messages.Call(behaviour, "OnGUI");
+                }
+            }
+            s_guiClick = null;
         }
 
         // Work outside the frame (web requests): polled each frame until it says it is over.
@@ -174,6 +227,17 @@ namespace UnityEngine
                 if (Runs(behaviour))
                 {
                     Messages.Call(behaviour, message);
+                }
+            }
+        }
+
+        private static void CallMessage(string message, object value)
+        {
+            foreach (MonoBehaviour behaviour in LiveBehaviours())
+            {
+                if (Runs(behaviour))
+                {
+                    Messages.Call(behaviour, message, value, true);
                 }
             }
         }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's UnityEngine.AndroidJavaObject: there is no Java VM, so calls do nothing and return defaults.
+// Stand-in for the engine's UnityEngine.AndroidJavaObject: no Java VM; calls return defaults but for the phone's answers the game waits for.
 using System;
 
 namespace UnityEngine
@@ -9,8 +9,23 @@ namespace UnityEngine
         {
         }
 
+        // A sign-in never signs in but answers through the callback passed last: not logged in, a login cancelled.
         public void Call(string methodName, params object[] args)
         {
+            AndroidJavaProxy callback = args.Length > 0 ? args[args.Length - 1] as AndroidJavaProxy : null;
+            if (callback == null)
+            {
+                return;
+            }
+            switch (methodName)
+            {
+                case "isLoggedInAsync":
+                    callback.Invoke("onResult", false);
+                    break;
+                case "login":
+                    callback.Invoke("onError", null, new AndroidJavaObject("java.lang.Exception"));
+                    break;
+            }
         }
 
         public ReturnType Call<ReturnType>(string methodName, params object[] args)
@@ -18,8 +33,13 @@ namespace UnityEngine
             return Default<ReturnType>();
         }
 
+        // The phone has notifications on.
         public ReturnType CallStatic<ReturnType>(string methodName, params object[] args)
         {
+            if (methodName == "areNotificationsEnabled")
+            {
+                return (ReturnType)(object)true;
+            }
             return Default<ReturnType>();
         }
 

@@ -15,5 +15,12 @@ namespace UnityEngine
         {
             this.javaInterface = javaInterface;
         }
+
+        // The Java side calls the interface method of that name.
+        internal void Invoke(string methodName, params object[] args)
+        {
+            MethodInfo method = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public);
+            method.Invoke(this, args);
+        }
     }
 }

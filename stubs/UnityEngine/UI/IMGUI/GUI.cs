@@ -1,4 +1,4 @@
-// Stand-in for the engine's UnityEngine.GUI (immediate mode): draws nothing, buttons are never clicked, fields keep their text.
+// Stand-in for the engine's UnityEngine.GUI (immediate mode): draws nothing, a button is clicked when the host reports its label, fields keep their text.
 namespace UnityEngine
 {
     public class GUI
@@ -13,7 +13,7 @@ namespace UnityEngine
 
         public static bool Button(Rect position, string text)
         {
-            return false;
+            return EngineLoop.TakeClick(text);
         }
 
         public static string TextArea(Rect position, string text)

@@ -1,0 +1,112 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using BaseScene;
+using Example;
+using GameServer;
+using ServerSide;
+using UI.Screens.TechnologiesList;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests.BaseScene
+{
+    public class TechnologyLearnTests
+    {
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        static bool RunFramesUntil(Func<bool> done)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done() && watch.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                EngineLoop.RunFrame();
+                Thread.Sleep(5);
+            }
+            return done();
+        }
+
+        // Lab research from the start: the server's user studies a technology that ends in two seconds; the lab's
+        // TechnologyLearnController marks it ready once the study time has passed (in the foreground, with the server's
+        // time), and taking it sends completeTechnology to the server, which logs each command it answers.
+        [Fact]
+        public void StudiedTechnologyBecomesReadyAndIsCompleted()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            int httpPort = FreePort();
+            int socketPort = FreePort();
+            string user = Path.GetTempFileName();
+            File.WriteAllText(user, "{\"uid\": 1, \"name\": \"Player\", \"technology\": {\"1\": {\"studyTime\": " +
+                                    (DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 2) + "}}}");
+            var http = new HttpEndpoint(httpPort, socketPort, Path.Combine(AppContext.BaseDirectory, "data"));
+            var socket = new SocketEndpoint(socketPort, user);
+            http.Start();
+            socket.Start();
+            AuthServer.AuthUrl = "http://127.0.0.1:" + httpPort + "/proj/auth.php?format=js";
+            TextWriter console = Console.Out;
+            var log = new StringWriter();
+            TextWriter logWriter = TextWriter.Synchronized(log);
+            Console.SetOut(logWriter);
+            try
+            {
+                StartObjects.LoadFirstScene();
+                // The app's bundled storage with the technology table.
+                string config = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources/Storage/ru/config.json.txt"));
+                Resources.AddPlaceholder("Storage/ru/config.json", new TextAsset(config.Replace("\"templates\": {",
+                    "\"templates\": {\"shr/je/templates/technology.json?1\": {\"md5\": \"1\"},")));
+                Resources.AddPlaceholder("Storage/ru/Templates/technology.json", new TextAsset(
+                    "{\"technology\": {\"1\": {\"id\": 1, \"title\": \"Armor\", \"duration\": {\"value\": 2}}}}"));
+                UserInfo userInfo = null;
+                Assert.True(RunFramesUntil(() =>
+                {
+                    var server = AuthServerBehaviour.GetAuthServer();
+                    userInfo = server != null && server.CurrentValue != null && server.CurrentValue.UserInfoReceived.CurrentValue
+                        ? server.CurrentValue.UserInfo.CurrentValue
+                        : null;
+                    return userInfo != null && SceneManager.GetActiveScene().name == "Base";
+                }));
+                var technology = userInfo.Technologies.Find(t => t.Id == 1);
+                Assert.Equal(UserInfo.Technology.StateE.Learning, technology.State.CurrentValue);
+                new GameObject("TechnologyLearnController", typeof(TechnologyLearnController));
+
+                Assert.True(RunFramesUntil(() => technology.State.CurrentValue == UserInfo.Technology.StateE.ReadyForReceive));
+                TechnologyHandler.TakeTechnology(technology);
+                Assert.Equal(UserInfo.Technology.StateE.Learned, technology.State.CurrentValue);
+                Assert.True(RunFramesUntil(() =>
+                {
+                    lock (logWriter)
+                    {
+                        return log.ToString().Contains("socket: completeTechnology");
+                    }
+                }));
+            }
+            finally
+            {
+                Console.SetOut(console);
+                StartObjects.Stop();
+                var auth = UnityEngine.Object.FindObjectOfType<AuthServerBehaviour>();
+                if (auth != null)
+                {
+                    UnityEngine.Object.Destroy(auth.gameObject);
+                    EngineLoop.RunFrame();
+                }
+                http.Stop();
+                socket.Stop();
+                EngineLoop.Reset();
+                File.Delete(user);
+            }
+        }
+    }
+}
