@@ -1,4 +1,4 @@
-// Stand-in for the engine's UnityEngine.Application: plain values, log callbacks and paths under a temp folder.
+// Stand-in for the engine's UnityEngine.Application: plain values, log callbacks and paths in the program's own folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -74,9 +74,10 @@ namespace UnityEngine
             get { return "jar:file://" + dataPath + "!/assets"; }
         }
 
+        // The app's data on the device: its own, beside the program, as each app's is on a phone.
         private static string Folder(string name)
         {
-            string path = Path.Combine(Path.GetTempPath(), "Game", name);
+            string path = Path.Combine(AppContext.BaseDirectory, "Game", name);
             Directory.CreateDirectory(path);
             return path;
         }

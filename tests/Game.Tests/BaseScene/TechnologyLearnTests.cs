@@ -61,6 +61,12 @@ namespace Game.Tests.BaseScene
             Console.SetOut(logWriter);
             try
             {
+                // A new install: no storage kept from an earlier run.
+                string storageCache = Path.Combine(Application.persistentDataPath, "Storage");
+                if (Directory.Exists(storageCache))
+                {
+                    Directory.Delete(storageCache, true);
+                }
                 StartObjects.LoadFirstScene();
                 // The app's bundled storage with the technology table.
                 string config = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources/Storage/ru/config.json.txt"));
