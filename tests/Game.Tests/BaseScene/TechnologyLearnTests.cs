@@ -70,8 +70,11 @@ namespace Game.Tests.BaseScene
                 StartObjects.LoadFirstScene();
                 // The app's bundled storage with the technology table.
                 string config = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources/Storage/ru/config.json.txt"));
-                Resources.AddPlaceholder("Storage/ru/config.json", new TextAsset(config.Replace("\"templates\": {",
-                    "\"templates\": {\"shr/je/templates/technology.json?1\": {\"md5\": \"1\"},")));
+                if (!config.Contains("templates/technology.json"))
+                {
+                    config = config.Replace("\"templates\": {", "\"templates\": {\"shr/je/templates/technology.json?1\": {\"md5\": \"1\"},");
+                }
+                Resources.AddPlaceholder("Storage/ru/config.json", new TextAsset(config));
                 Resources.AddPlaceholder("Storage/ru/Templates/technology.json", new TextAsset(
                     "{\"technology\": {\"1\": {\"id\": 1, \"title\": \"Armor\", \"duration\": {\"value\": 2}}}}"));
                 UserInfo userInfo = null;
