@@ -71,7 +71,7 @@ namespace Balance
             }
             // Bot health and damage multipliers depend only on PlayerSettings level and rating,
             // not on co-op mode.
-            return new Network.GameInfo(Connector.LocalFightId, players, GameMode.Playing, localGame.GetId())
+            return new Network.GameInfo(Connector.LocalFightId, players, GameMode.Playing, localGame.GetId(), true)
             {
                 BotHpMultiplier = localGame.GetBotHpMultiplier(settings.PlayerSettings.Level, settings.PlayerSettings.Rating),
                 BotDamageMultiplier = localGame.GetBotDamageMultiplier(settings.PlayerSettings.Level, settings.PlayerSettings.Rating)

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Balance.Settings;
 using Network;
 using Network.Client;
+using Newtonsoft.Json;
 using ServerSide.UserInfoComponents;
 using UnityEngine;
 
@@ -66,10 +67,14 @@ namespace Balance
         }
 
         /// <summary>
-        /// Only stops games here; the collected statistics stay in the collector.
+        /// Logs what the collector gathered for this batch and stops the games still running.
         /// </summary>
         private void SaveResultsAndStopAllActiveGames()
         {
+            var statistics = _stasticsCollector.GameStatistics;
+            Debug.LogFormat("<color=green>Games statistics: wins {0}, loses {1}, timeouted {2}, average win time {3}, average lose time {4}</color>\n{5}",
+                statistics.Wins, statistics.Loses, statistics.Timeouted, statistics.GetAverageTime(true), statistics.GetAverageTime(false),
+                JsonConvert.SerializeObject(statistics));
             StopActiveGames();
         }
 
@@ -137,6 +142,11 @@ namespace Balance
                         i--;
                     }
                 }
+            }
+
+            foreach (var gameUpdater in _gameUpdaters)
+            {
+                gameUpdater.UnityUpdate();
             }
         }
     }

@@ -1,5 +1,8 @@
+using System;
 using Assets.Scripts.Common;
 using Balance.Settings;
+using ServerSide;
+using ServerSide.Time;
 using UnityEngine;
 using Yarx;
 
@@ -30,8 +33,42 @@ namespace Balance
 
 		private void Start()
 		{
+#if BALANCE_BENCHMARK
+			IsActive = true;
+			// The games are created from the storage and the user info, so they start once both are there.
+			CommandsStreams.Main.OnNext<Action<ServerData.Storage, AuthServer>>(AuthServerBehaviour.EVENT_GET_STORAGE_AND_SERVER, (storage, server) =>
+				CommandsStreams.Main.OnNext<Action<UserInfo>>(AuthServerBehaviour.EVENT_GET_USER_INFO, userInfo => StartGames()));
+#else
 			Debug.Log("Please add define 'BALANCE_BENCHMARK'!");
+#endif
 		}
+
+#if BALANCE_BENCHMARK
+		private void StartGames()
+		{
+			_autotestGameTime = new AutotestGameTime(Time.fixedDeltaTime);
+			GameTime.Instance.SetTimeEngine(_autotestGameTime);
+			_currentActiveGameIndex = 0;
+			StartCurrentGames();
+		}
+
+		/// <summary>
+		/// One settings entry at a time; after the last one the tool is no longer active.
+		/// </summary>
+		private void StartCurrentGames()
+		{
+			if (_currentActiveGameIndex >= _gamesSettings.Length)
+			{
+				_autotestGamesController = null;
+				IsActive = false;
+				Debug.Log("Balance autotest finished");
+				return;
+			}
+
+			var settings = _gamesSettings[_currentActiveGameIndex];
+			_autotestGamesController = new AutotestGamesController(settings, settings.CountStarts, _maxGameDuration, _maxActiveGames);
+		}
+#endif
 
 		void Update()
 		{
@@ -42,6 +79,17 @@ namespace Balance
 					_autotestGameTime.Update();
 				}
 			}
+#if BALANCE_BENCHMARK
+			if (_autotestGamesController != null)
+			{
+				_autotestGamesController.Update();
+				if (!_autotestGamesController.IsActive)
+				{
+					_currentActiveGameIndex++;
+					StartCurrentGames();
+				}
+			}
+#endif
 		}
 
 		void OnDestroy()
