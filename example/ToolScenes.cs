@@ -9,7 +9,9 @@ using GamePlay;
 using GamePlay.Bezier;
 using Network;
 using ResourceManagment;
+using Tools.GlobeHexEditor;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Example
 {
@@ -32,13 +34,42 @@ namespace Example
                 globe.transform.SetParent(new GameObject("GlobeRoot", typeof(Animator)).transform);
                 StartObjects.Set(component, "_globe", globe);
                 StartObjects.Set(component, "_hexMesh", new Material(Shader.Find("Standard")));
-                new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+                GlobeEditorObjects();
             }
             if (component is BalanceAutotestTool)
             {
                 StartObjects.Set(component, "_gamesSettings", new[] { BalanceAutotestSettings() });
             }
             go.SetActive(true);
+        }
+
+        // The globe editor's scene: a camera outside the globe, looking at it (a label shows while its hex faces the camera),
+        // the hexes' labels under a canvas and the flat grid's screenshot camera.
+        private static void GlobeEditorObjects()
+        {
+            var camera = new GameObject("Main Camera", typeof(Camera));
+            camera.tag = "MainCamera";
+            camera.transform.position = new Vector3(0f, 0f, -10f);
+            var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
+            GameObject labels = StartObjects.Child(canvas, "HexLabels");
+            labels.SetActive(false);
+            labels.AddComponent<RectTransform>();
+            GameObject template = StartObjects.Child(labels, "HexLabel");
+            template.AddComponent<RectTransform>();
+            var label = template.AddComponent<HexLabel>();
+            StartObjects.Set(label, "_text", template.AddComponent<Text>());
+            StartObjects.Set(labels.AddComponent<HexLabels>(), "_labelTemplate", label);
+            labels.SetActive(true);
+
+            var screenshotCamera = new GameObject("ScreenshotCamera").AddComponent<Camera>();
+            screenshotCamera.enabled = false;
+            var screenshoter = new GameObject("FlatHexGridScreenshoter");
+            screenshoter.SetActive(false);
+            var flatGrid = screenshoter.AddComponent<FlatHexGridScreenshoter>();
+            StartObjects.Set(flatGrid, "_screenshotCamera", screenshotCamera);
+            StartObjects.Set(flatGrid, "_hexMaterial", new Material(Shader.Find("Standard")));
+            StartObjects.Set(flatGrid, "_canvas", canvas.GetComponent<Canvas>());
+            screenshoter.SetActive(true);
         }
 
         // The balance autotest's games: the sign-in objects (the storage and the user come from the game server), the
