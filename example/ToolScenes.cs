@@ -49,7 +49,8 @@ namespace Example
         {
             var camera = new GameObject("Main Camera", typeof(Camera));
             camera.tag = "MainCamera";
-            camera.transform.position = new Vector3(0f, 0f, -10f);
+            camera.transform.position = new Vector3(0f, 0f, 10f);
+            camera.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
             var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
             GameObject labels = StartObjects.Child(canvas, "HexLabels");
             labels.SetActive(false);
