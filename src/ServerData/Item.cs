@@ -182,6 +182,30 @@ namespace ServerData
 			}
 		}
 		
+		public class HelicopterMod : ContentEntity
+		{
+			public Storage Storage;
+			readonly string _Class;
+			
+			public HelicopterMod(Storage storage, Dictionary<string, object> data)
+			{
+				Storage = storage;
+				var _ = new GetValues(null, data);
+				_.Get(out this._Class, "class", "");
+			}
+
+			public WeaponsClass Class
+			{
+				get
+				{
+					foreach (var _ in Storage.WeaponsClass)
+						if (_.Value.Letter == this._Class)
+							return _.Value;
+					return null;
+				}
+			}
+		}
+		
 		public class Armor : ContentEntity
 		{
 			public class ArmorAbilityStruct : ContentEntity
@@ -1386,7 +1410,7 @@ namespace ServerData
 			else if (typeChoice == "helicopterMod")
 			{
 				ItemTypeType = Item.ItemTypeE.HelicopterMod;
-				return new ItemDummy(storage, data);
+				return new HelicopterMod(storage, data);
 			}
 			return null;
 		}
@@ -1420,6 +1444,7 @@ namespace ServerData
 		public virtual QuestItems TypeAsQuestItem() { return Type as QuestItems; }
 		public virtual ScientificItem TypeAsScientific() { return Type as ScientificItem; }
 		public virtual PieceItem TypeAsPiece() { return Type as PieceItem; }
+		public virtual HelicopterMod TypeAsHelicopterMod() { return Type as HelicopterMod; }
 
 		List<SkillsSkill> InitArraySkills(Storage storage, List<object> data)
 		{
@@ -1706,7 +1731,7 @@ namespace ServerData
 		}
 		
 		/// <summary>
-		/// Only armor, weapon and companion items carry a class here. The result is null otherwise,
+		/// Only armor, weapon, companion and helicopter mod items carry a class here. The result is null otherwise,
 		/// or when the class letter does not match.
 		/// </summary>
 		public WeaponsClass Class()
@@ -1722,6 +1747,10 @@ namespace ServerData
 			if (TypeIsCompanion())
 			{
 				return TypeAsCompanion().Class;
+			}
+			if (TypeIsHelicopterMod())
+			{
+				return TypeAsHelicopterMod().Class;
 			}
 
 			return null;

@@ -55,7 +55,7 @@ namespace UI
         {
             _subscriptions = new CompositeDisposable
             {
-                CommandsStreams.Main.Subscribe<BaseSceneType>(EVENT_LOAD_SCENE, type => LoadScene(type, null)),
+                CommandsStreams.Main.Subscribe<BaseSceneType>(EVENT_LOAD_SCENE, type => { if (type != _currentScene) LoadScene(type, null); }),
                 CommandsStreams.Main.Subscribe<BaseSceneType, Action>(EVENT_LOAD_SCENE_WITH_CALLBACK, LoadScene),
                 CommandsStreams.Main.Subscribe<BaseSceneType, Action>(EVENT_LOAD_SYNC_WITH_CALLBACK, LoadScene),
                 CommandsStreams.Main.Subscribe<Action<BaseSceneType>>(EVENT_GET_SCENE_TYPE, callback => callback(_currentScene))
@@ -115,6 +115,7 @@ namespace UI
                 CommandsStreams.Main.OnNext(EVENT_BASE_SCENE_BEFORE_CHANGE, sceneType);
                 _currentScene = sceneType;
                 CommandsStreams.Main.OnNext(BaseLocation.EVENT_ACTIVATE_LOCATION, sceneType);
+                CommandsStreams.Main.OnNext(EVENT_LOAD_SCENE, sceneType);
                 CommandsStreams.Main.OnNext(EVENT_BASE_SCENE_LOADED, prevScene, sceneType);
             }
 

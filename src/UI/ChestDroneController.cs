@@ -168,7 +168,7 @@ namespace UI
         }
 
         /// <summary>
-        /// Waits while any chest or resource popup is open, then opens the bank on the ad chest.
+        /// Waits while any chest or resource popup is open, then opens the bank.
         /// Only after that flow is the drone hidden and every one-time flag cleared, so the drone
         /// can appear again later.
         /// </summary>
@@ -181,11 +181,9 @@ namespace UI
                 yield return null;
             }
 
-            // The bank is closed first so FlowScreen opens it fresh with the ad chest as its
-            // target.
+            // The bank is closed first so FlowScreen opens it fresh.
             UIManager.CloseScreen(ScreenType.Bank);
-            var bankScreenContext = new BankScreen.TargetItemContext {Chest = Storage.GetStorage().EconomicSettings.AdvChestId};
-            UIManager.FlowScreen(ScreenType.Bank, bankScreenContext, false, () =>
+            UIManager.FlowScreen(ScreenType.Bank, null, false, () =>
             {
                 SetDroneState(false);
                 ResetFlags();

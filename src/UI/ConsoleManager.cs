@@ -100,6 +100,7 @@ namespace UI
         public List<TabObject> Tabs = new List<TabObject>();
         public static bool EnableHQVideo = false;
         public static readonly UnityBehavior<bool> GuiDebugInfoEnabled = new UnityBehavior<bool>(true);
+        // No control of this console turns video mode on, so it stays off.
         public static readonly UnityBehavior<bool> VideoModeEnabled = new UnityBehavior<bool>(false);
 
         [SerializeField] private bool onGuiEnabled = true;
@@ -1713,6 +1714,8 @@ namespace UI
         public void DisableDebug()
         {
             onGuiEnabled = !onGuiEnabled;
+
+            GuiDebugInfoEnabled.OnNext(onGuiEnabled);
 
             var value = "Debug enabled: " + (onGuiEnabled ? "On" : "Off");
             OnGuiEnabledLabel.text = value;

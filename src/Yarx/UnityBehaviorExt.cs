@@ -10,11 +10,18 @@ namespace Yarx
     public static class UnityBehaviorExt
     {
         /// <summary>
-        /// The observer gets the current value and the one before it.
+        /// The observer gets each value passed to OnNext after it subscribed, and the one before it;
+        /// unlike the one-value form, not the current value at once.
         /// </summary>
         public static IDisposable Subscribe<T>(this UnityBehavior<T> behavior, Action<T, T> observer)
         {
-            return behavior.Subscribe(value => observer(value, behavior.PrevValue));
+            bool subscribed = false;
+            IDisposable subscription = behavior.Subscribe(value =>
+            {
+                if (subscribed) observer(value, behavior.PrevValue);
+            });
+            subscribed = true;
+            return subscription;
         }
     }
 }

@@ -226,27 +226,14 @@ namespace Tools.NetworkTest
         }
 
         /// <summary>
-        /// Each buffer is expected to hold one frame: a 4-byte big-endian length, then an AMF3
-        /// body.
+        /// Each buffer holds one AMF3 body: the socket's reader has already taken off the frame's
+        /// length.
         /// </summary>
         private void OnDataReceived(byte[] data, int leangth)
         {
             using (var stream = new MemoryStream(data, 0, leangth))
             {
-                var length = stream.ReadByte() << 24;
-                length |= stream.ReadByte() << 16;
-                length |= stream.ReadByte() << 8;
-                length |= stream.ReadByte();
-
-                // Lengths beyond the received bytes are rejected; a frame split across buffers is
-                // dropped.
-                if (length < 0 || length > stream.Length - stream.Position)
-                {
-                    Debug.LogError("Invalid message length: " + length);
-                    return;
-                }
-
-                var d = new byte[length];
+                var d = new byte[leangth];
 
                 stream.Read(d, 0, d.Length);
                 var o = AmfData.CAmf3Helper.GetObject(d);

@@ -165,7 +165,7 @@ namespace Tools.NetworkTest
 
 			// The counter grows by two per run when a friend client is made, so the delayed loop
 			// can stop before _count runs.
-			if (_delay <= 0 || _runningClients > _count)
+			if (_delay <= 0 || _runningClients >= _count)
 			{
 				return;
 			}

@@ -49,5 +49,13 @@ namespace Yarx.Subjects
         {
             _subject.Dispose();
         }
+
+        /// <summary>
+        /// The current value's text, so a behavior formatted into a string gives its value.
+        /// </summary>
+        public override string ToString()
+        {
+            return _currentValue == null ? string.Empty : _currentValue.ToString();
+        }
     }
 }

@@ -18,14 +18,6 @@ namespace UI.Screens.Bank
 	[UiScreen(Type = ScreenType.Bank)]
 	public class BankScreen : MonoBehaviour, IInitWithContext
 	{
-		/// <summary>
-		/// Context that opens the bank with one item as its target.
-		/// </summary>
-		public class TargetItemContext
-		{
-			public ServerData.Chests Chest;
-		}
-
 		[SerializeField]
 		private ContainerManager _commonOffersContainer;
 		[SerializeField]
