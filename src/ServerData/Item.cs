@@ -1731,8 +1731,8 @@ namespace ServerData
 		}
 		
 		/// <summary>
-		/// Only armor, weapon, companion and helicopter mod items carry a class here. The result is null otherwise,
-		/// or when the class letter does not match.
+		/// Only armor, weapon, companion and helicopter mod items carry a class here. The result is
+		/// null otherwise, or when the class letter does not match.
 		/// </summary>
 		public WeaponsClass Class()
 		{
