@@ -71,8 +71,8 @@ public class HttpRequestInThread : LogBase, IDisposable
         _thread.Start();
     }
     /// <summary>
-    /// Aborting the thread can end a request at any step; after this the instance does not start
-    /// again.
+    /// The thread ends once the request in flight is done, sending nothing more; after this the
+    /// instance does not start again.
     /// </summary>
     public void Stop()
     {
@@ -80,7 +80,6 @@ public class HttpRequestInThread : LogBase, IDisposable
         {
             _stoped = true;
 
-            _thread.Abort();
             _thread = null;
         }
     }
@@ -241,7 +240,7 @@ public class HttpRequestInThread : LogBase, IDisposable
     /// </summary>
     private void MainWork()
     {
-        while (true)
+        while (!_stoped)
         {
             if (!IsHasDataToSend && Mode != ModeE.Permanent) break;
 
