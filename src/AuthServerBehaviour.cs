@@ -128,6 +128,10 @@ public class AuthServerBehaviour : MonoBehaviour
 
 		ConsoleManager.SampleTime("Auth server start");
 
+		// The log capture asks this behaviour for the user info and saves on the collapse events;
+		// it lives as long as this behaviour.
+		Tools.Logger.LogManagerProvider.GetManager();
+
 		UIManager.OpenScreen(ScreenType.SplashScreen, Utils.WrapToContext(true), true);
 
 		if (_server.CurrentValue == null)
@@ -378,6 +382,7 @@ public class AuthServerBehaviour : MonoBehaviour
 		Utils.DisposeAndSetNull(ref _subscriptions);
 		Utils.DisposeAndSetNull(ref _mrgsServiceController);
 		Utils.DisposeAndSetNull(ref _assetsLoader);
+		Tools.Logger.LogManagerProvider.Dispose();
 	}
 
 	void OnConnect()

@@ -6,8 +6,9 @@ using UnityEngine.SceneManagement;
 namespace Common
 {
     /// <summary>
-    /// Loads scenes one at a time and keeps the times that load statistics are measured from.
-    /// LoadingScene names the scene on its way in, null otherwise.
+    /// Loads scenes one at a time, each through the empty proxy scene so that the scene left is
+    /// unloaded first, and keeps the times that load statistics are measured from. LoadingScene
+    /// names the scene on its way in, null otherwise.
     /// </summary>
     public class ProxySceneLoader : Singleton<ProxySceneLoader>
     {
@@ -51,6 +52,9 @@ namespace Common
 
         private IEnumerator Load(string sceneName, Action onLoaded)
         {
+            SceneManager.LoadScene(Network.Server.PROXY_LOADER_SCENE);
+            yield return null;
+
             SceneManager.LoadScene(sceneName);
             yield return null;
 

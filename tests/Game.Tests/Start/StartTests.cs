@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -8,6 +9,7 @@ using Example;
 using GameServer;
 using ServerSide;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -15,6 +17,21 @@ namespace Game.Tests.Start
 {
     public class StartTests
     {
+        // Runs frames until the Base scene shows its Base screen, for at most 30 s.
+        static void RunUntilBaseScreen()
+        {
+            var watch = Stopwatch.StartNew();
+            do
+            {
+                EngineLoop.RunFrame();
+                Thread.Sleep(5);
+            }
+            while (watch.Elapsed < TimeSpan.FromSeconds(30)
+                && (SceneManager.GetActiveScene().name != "Base" || UIManager.GetTopScreen() != ScreenType.Base));
+            Assert.Equal("Base", SceneManager.GetActiveScene().name);
+            Assert.Equal(ScreenType.Base, UIManager.GetTopScreen());
+        }
+
         static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -25,7 +42,9 @@ namespace Game.Tests.Start
         }
 
         // The start, end to end: the first scene's objects as example/ makes them, against the stand-in server, run
-        // frame by frame until the server's user info has arrived and the Base scene is loaded.
+        // frame by frame until the server's user info has arrived, the Base scene is loaded and its Base screen open;
+        // then a restart sent by the server goes through ProxyScene and Loading back to the Base screen, with one
+        // auth server signed in.
         [Fact]
         public void FirstSceneSignsInAndLoadsBase()
         {
@@ -39,27 +58,27 @@ namespace Game.Tests.Start
             http.Start();
             socket.Start();
             AuthServer.AuthUrl = "http://127.0.0.1:" + httpPort + "/proj/auth.php?format=js";
+            var scenes = new List<string>();
+            UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => scenes.Add(scene.name);
+            SceneManager.sceneLoaded += onLoaded;
             try
             {
                 StartObjects.LoadFirstScene();
-                UserInfo userInfo = null;
-                var watch = Stopwatch.StartNew();
-                while (watch.Elapsed < TimeSpan.FromSeconds(30) && (userInfo == null || SceneManager.GetActiveScene().name != "Base"))
-                {
-                    EngineLoop.RunFrame();
-                    Thread.Sleep(5);
-                    var server = AuthServerBehaviour.GetAuthServer();
-                    userInfo = server != null && server.CurrentValue != null && server.CurrentValue.UserInfoReceived.CurrentValue
-                        ? server.CurrentValue.UserInfo.CurrentValue
-                        : null;
-                }
-
-                Assert.Equal("Base", SceneManager.GetActiveScene().name);
-                Assert.NotNull(userInfo);
+                RunUntilBaseScreen();
+                var userInfo = AuthServerBehaviour.GetAuthServer().CurrentValue.UserInfo.CurrentValue;
                 Assert.Equal("Player", userInfo.Name.CurrentValue);
+
+                scenes.Clear();
+                CommandsStreams.Main.OnNext(RestartGameController.EVENT_RESTART_GAME);
+                RunUntilBaseScreen();
+
+                Assert.Equal(new[] { "ProxyScene", "Loading", "Base" }, scenes);
+                Assert.Single(UnityEngine.Object.FindObjectsOfType<AuthServerBehaviour>());
+                Assert.Equal(AuthServer.StateE.Connected, AuthServerBehaviour.GetAuthServer().CurrentValue.State.CurrentValue);
             }
             finally
             {
+                SceneManager.sceneLoaded -= onLoaded;
                 StartObjects.Stop();
                 var auth = UnityEngine.Object.FindObjectOfType<AuthServerBehaviour>();
                 if (auth != null)
