@@ -103,6 +103,13 @@ namespace UnityEngine
             s_legacyLogCallback = handler;
         }
 
+        // A new run of the engine: no script's log callback is left.
+        internal static void ResetLogCallbacks()
+        {
+            logMessageReceived = null;
+            s_legacyLogCallback = null;
+        }
+
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
             if (logMessageReceived != null)

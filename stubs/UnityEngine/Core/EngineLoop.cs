@@ -84,6 +84,7 @@ namespace UnityEngine
             s_launched = false;
             s_click = null;
             Time.Reset();
+            Application.ResetLogCallbacks();
             SceneManager.Reset();
             Resources.RemovePlaceholders();
         }
