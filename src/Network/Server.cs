@@ -116,6 +116,7 @@ namespace Network
         [NotNull]
         private IControlChannel _controlChannel;
         private PvpStarter _pvpStarter;
+        private ResourceManagment.IResourceManager _resourceManager;
 
         public Server()
         {
@@ -626,6 +627,7 @@ namespace Network
             }
             Utils.DisposeAndSetNull(ref _idController);
             Utils.DisposeAndSetNull(ref _controlChannel);
+            Utils.DisposeAndSetNull(ref _resourceManager);
         }
 
         [UsedImplicitly]
@@ -965,6 +967,8 @@ namespace Network
 
             Debug.Log(Utils.GetLogWithTime(string.Format("Try load storage")));
             GetStorage();
+            // The server's games load their prefabs from Resources: no CoreGameplay scene brings a loader here.
+            _resourceManager = new ResourceManagment.ResourceManager(this);
 
             try
             {

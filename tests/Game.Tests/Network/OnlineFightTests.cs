@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using GamePlay;
+using GamePlay.Bezier;
+using MiniJSON;
+using Network;
+using ServerData;
+using UnityEngine;
+using UnityEngine.Networking;
+using Xunit;
+
+namespace Game.Tests.Network
+{
+    public class OnlineFightTests
+    {
+        const int ClientPort = 8865;
+        const int ControlPort = 8866;
+
+        // The plainest data of one PvP arena: size 1 plays pvp fight 1 on TestArena, whose one wave
+        // brings no bot; the people and the server's bots come from the start request. Quotes are
+        // written as ' here.
+        static readonly string[][] Tables =
+        {
+            new[] { "scenes", @"{'scenes':{'1':{'id':1,'name':'TestArena','title':'','musicPrefabPath':'','picture':'',
+                'info':'{\'Main\':{\'waves\':[{\'isMoveToNextPoint\':false,\'destructibles\':[]}],\'mapPoints\':[]}}'}}}" },
+            new[] { "units", @"{'units':{'1':{'id':1,'title':'Hero','description':'','picture':'','prefabPath':'Units/Hero','weaponPrefab':'','psiCapsulePrefab':'','portrait':''}}}" },
+            new[] { "botLogics", @"{'botLogics':{'1':{'id':1,'name':'Soldier','info':'{}','weaponType':'','secondaryWeaponType':''}}}" },
+            new[] { "bots", @"{'bots':{'1':{'id':1,'name':'Hero','title':'','unit':1,'logic':'Soldier','runOutVelocity':5,'baseVelocity':3,'health':100}}}" },
+            new[] { "damageTypes", @"{'damageTypes':{'1':{'id':1,'title':'','code':'physical','fxPath':'','icon':'','settings':[]}}}" },
+            new[] { "skills", @"{'skills':{'1':{'id':1,'code':'WEAPON_DAMAGE'},'2':{'id':2,'code':'WEAPON_FIRE_RATE'},'3':{'id':3,'code':'WEAPON_AMMO'},'4':{'id':4,'code':'WEAPON_PROJECTILES'}}}" },
+            new[] { "weaponTypes", @"{'weaponTypes':{'1':{'id':1,'type':'submachine_gun','kind':'rifle'}}}" },
+            new[] { "weaponSettings", @"{'weaponSettings':{'detonateTrajectoryPrefab':'Fx/Trajectory'}}" },
+            new[] { "items", @"{'items':{'1':{'id':1,'title':'Psi'},
+                '10':{'id':10,'title':'Rifle','type':{'choice':'weapon','kind':'rifle','damageType':1},'skills':[
+                    {'skill':'WEAPON_DAMAGE','value':30},{'skill':'WEAPON_FIRE_RATE','value':2},{'skill':'WEAPON_AMMO','value':30},{'skill':'WEAPON_PROJECTILES','value':1}]}}}" },
+            new[] { "psiSettings", @"{'psiSettings':{'psiItem':1}}" },
+            new[] { "fightSettings", @"{'fightSettings':{'heroVelocity':5}}" },
+            new[] { "missions", @"{'missions':{'2':{'id':2,'title':'First','loadingDescription':'','loadingPicture':'','picture':'','bossIcon':'','fights':[]}}}" },
+            new[] { "settings", @"{'settings':{'firstMission':2}}" },
+            new[] { "pvpSizes", @"{'pvpSizes':{'1':{'id':1,'title':'Arena','size':2,'terrorsByRanks':[{'rank':{'min':0,'max':100000},'terror':1}],
+                'weaponRecomendation':[],'modifiers':[],'psiPotential':{'min':0,'max':0},'fightDuration':60}}}" },
+            new[] { "pvpFight", @"{'pvpFight':{'1':{'id':1,'title':'Arena','type':1,
+                'fight':{'scene':'TestArena','sceneKey':'Main','loadingPicture':'','camPoint':'','waves':[{'bots':[],'maxBots':0,'activePoints':[]}]}}}}" },
+            new[] { "pvpSettings", @"{'pvpSettings':{'id':1,'overtime':0,'warningTime':10,'additionalTime':0,'reconnectTimeout':5,'ratingCoef':{},'pvpAnimationOffset':{}}}" },
+            new[] { "duelSchedule", @"{'duelSchedule':{'id':1,'bets':[],'reduceDamageModifier':1}}" },
+        };
+
+        static void SetField(object target, string name, object value)
+        {
+            target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+        }
+
+        // The fight server as `-server -local` starts it: its storage, the scene objects its games
+        // read (the players' circle), the arena and unit prefabs, its UNet server and control channel.
+        static Server StartFightServer()
+        {
+            var storage = new Storage();
+            foreach (var table in Tables)
+            {
+                storage.AddFileText(table[0], table[1].Replace('\'', '"'));
+            }
+
+            var logic = new GameObject("Logic");
+            logic.AddComponent<SpawnObject>();
+            var point = new GameObject("Point1");
+            point.transform.SetParent(logic.transform, false);
+            point.AddComponent<MapPoint>().Id = 1;
+            Resources.AddPlaceholder("Scenes/TestArena_Main_World.prefab", logic);
+            var @static = new GameObject("Static");
+            @static.AddComponent<SpawnObject>();
+            Resources.AddPlaceholder("Scenes/TestArena__World.prefab", @static);
+            foreach (var path in new[] { "Fx/Trajectory", "Units/Hero" })
+            {
+                var prefab = new GameObject(path);
+                prefab.SetActive(false);
+                if (path.StartsWith("Units"))
+                {
+                    prefab.AddComponent<Animator>();
+                    prefab.AddComponent<Unit>();
+                }
+                Resources.AddPlaceholder(path, prefab);
+            }
+
+            var movement = new GameObject("PlayerMovementManager").AddComponent<PlayerMovementManager>();
+            SetField(movement, "_anchor", new GameObject("Anchor").transform);
+            SetField(movement, "_target", new GameObject("Target").transform);
+            SetField(movement, "_angleRange", 30f);
+            foreach (var side in new[] { "_leftSpline", "_rightSpline" })
+            {
+                var splines = new RunoutSplines();
+                SetField(splines, "_playerSpline", new GameObject("PlayerSpline").AddComponent<BezierSpline>());
+                SetField(splines, "_allySpline", new GameObject("AllySpline").AddComponent<BezierSpline>());
+                SetField(movement, side, splines);
+            }
+
+            var server = new GameObject("Server").AddComponent<Server>();
+            SetField(server, "_storage", storage);
+            SetField(server, "_port", ControlPort);
+            EngineLoop.RunFrame();
+            server.networkPort = ClientPort;
+            typeof(Server).GetMethod("StartServer", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(server, new object[] { Server.GetConfig(), true });
+            return server;
+        }
+
+        // The UNet server and its port stay open across tests unless stopped.
+        static void StopFightServer()
+        {
+            var fields = typeof(NetworkServer);
+            var listener = (TcpListener)fields.GetField("s_Listener", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            if (listener != null)
+            {
+                listener.Stop();
+            }
+            fields.GetField("s_Listener", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            fields.GetField("s_Active", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            ((List<NetworkConnection>)fields.GetField("s_Connections", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        }
+
+        static Dictionary<string, object> User(string id, int team, string botId)
+        {
+            return new Dictionary<string, object>
+            {
+                { "id", id }, { "name", id }, { "team", team }, { "isAlly", false }, { "botId", botId }, { "avatar", 0 }, { "rating", 0 }, { "level", 1 },
+                { "skills", new Dictionary<string, object> { { "HP", 100 } } },
+                { "lastConsumables", new Dictionary<string, object>() },
+                { "weapon", new Dictionary<string, object> { { "1", new Dictionary<string, object> { { "id", 10 } } } } },
+                { "money", new Dictionary<string, object>() },
+            };
+        }
+
+        // The matchmaking's start request on the local control channel: the answer is the
+        // fight_start event with an auth key for each user.
+        [Fact]
+        public void HeadlessServerAnswersAStartRequest()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            try
+            {
+                StartFightServer();
+                Assert.True(NetworkServer.active);
+
+                var request = new Dictionary<string, object>
+                {
+                    { "start", new Dictionary<string, object>
+                        {
+                            { "fightId", 7 }, { "sizeId", 1 }, { "mode", (long)GameMode.PVP }, { "fightIndex", 1 }, { "user_id", "u1" },
+                            { "users", new List<object> { User("u1", 1, ""), User("b1", 2, "1") } },
+                        }
+                    }
+                };
+                string answer = null;
+                using (var control = new TcpClient("127.0.0.1", ControlPort))
+                {
+                    var bytes = Encoding.ASCII.GetBytes(Json.Serialize(request));
+                    control.GetStream().Write(bytes, 0, bytes.Length);
+                    var buffer = new byte[4096];
+                    var started = DateTime.UtcNow;
+                    while (answer == null && (DateTime.UtcNow - started).TotalSeconds < 10)
+                    {
+                        EngineLoop.RunFrame();
+                        if (control.GetStream().DataAvailable)
+                        {
+                            answer = Encoding.UTF8.GetString(buffer, 0, control.GetStream().Read(buffer, 0, buffer.Length));
+                        }
+                    }
+                }
+
+                Assert.NotNull(answer);
+                var fightStart = (Dictionary<string, object>)Json.Deserialize(answer);
+                Assert.Equal("fight_start", fightStart["event"]);
+                var data = (Dictionary<string, object>)fightStart["data"];
+                Assert.Equal("pvp", data["fightType"]);
+                var users = (List<object>)data["users"];
+                Assert.Equal(2, users.Count);
+                Assert.All(users, user => Assert.False(string.IsNullOrEmpty((string)((Dictionary<string, object>)user)["authKey"])));
+            }
+            finally
+            {
+                StopFightServer();
+                EngineLoop.Reset();
+            }
+        }
+    }
+}
