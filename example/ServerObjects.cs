@@ -24,6 +24,8 @@ namespace Example
                 StartObjects.Set(splines, "_allySpline", new GameObject("AllySpline").AddComponent<BezierSpline>());
                 StartObjects.Set(movement, side, splines);
             }
+
+            NetworkSpawnables.Create();
         }
     }
 }

@@ -12,13 +12,21 @@ namespace GameServer
     {
         public const string Host = "127.0.0.1";
 
-        // Arguments: --http-port 8780 --socket-port 8781 --data <folder>.
+        public static Matchmaking Matchmaking;
+
+        // Arguments: --http-port 8780 --socket-port 8781 --data <folder>, and where a fight server runs:
+        // --fight-server 127.0.0.1:<UNet port> --fight-control <control channel port>.
         public static void Main(string[] args)
         {
             int httpPort = int.Parse(Argument(args, "--http-port", "8780"));
             int socketPort = int.Parse(Argument(args, "--socket-port", "8781"));
             string data = Argument(args, "--data", Path.Combine(AppContext.BaseDirectory, "data"));
 
+            string fightServer = Argument(args, "--fight-server", null);
+            if (fightServer != null)
+            {
+                Matchmaking = new Matchmaking(fightServer, int.Parse(Argument(args, "--fight-control", "7777")), Path.Combine(data, "user.json"));
+            }
             var socket = new SocketEndpoint(socketPort, Path.Combine(data, "user.json"));
             var http = new HttpEndpoint(httpPort, socketPort, data);
             http.Start();

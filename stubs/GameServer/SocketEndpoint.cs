@@ -69,8 +69,13 @@ namespace GameServer
                         {
                             break;
                         }
-                        byte[] reply = Reply((Dictionary<string, object>)Amf3.Read(body));
-                        stream.Write(reply, 0, reply.Length);
+                        var command = (Dictionary<string, object>)Amf3.Read(body);
+                        byte[] reply = Reply(command);
+                        Program.Matchmaking?.Hear(command, stream);
+                        lock (stream)
+                        {
+                            stream.Write(reply, 0, reply.Length);
+                        }
                     }
                 }
                 catch (Exception e)

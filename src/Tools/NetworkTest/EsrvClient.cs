@@ -226,17 +226,13 @@ namespace Tools.NetworkTest
         }
 
         /// <summary>
-        /// Each buffer is expected to hold one frame: a 4-byte big-endian length, then an AMF3
-        /// body.
+        /// Each buffer holds one AMF3 body: the socket has already read the frame's length.
         /// </summary>
         private void OnDataReceived(byte[] data, int leangth)
         {
             using (var stream = new MemoryStream(data, 0, leangth))
             {
-                var length = stream.ReadByte() << 24;
-                length |= stream.ReadByte() << 16;
-                length |= stream.ReadByte() << 8;
-                length |= stream.ReadByte();
+                var length = leangth;
 
                 // Lengths beyond the received bytes are rejected; a frame split across buffers is
                 // dropped.

@@ -1,12 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 using GamePlay;
 using GamePlay.Bezier;
 using MiniJSON;
+using Tools.NetworkTest;
 using Network;
 using ServerData;
 using UnityEngine;
@@ -34,15 +39,15 @@ namespace Game.Tests.Network
             new[] { "skills", @"{'skills':{'1':{'id':1,'code':'WEAPON_DAMAGE'},'2':{'id':2,'code':'WEAPON_FIRE_RATE'},'3':{'id':3,'code':'WEAPON_AMMO'},'4':{'id':4,'code':'WEAPON_PROJECTILES'}}}" },
             new[] { "weaponTypes", @"{'weaponTypes':{'1':{'id':1,'type':'submachine_gun','kind':'rifle'}}}" },
             new[] { "weaponSettings", @"{'weaponSettings':{'detonateTrajectoryPrefab':'Fx/Trajectory'}}" },
-            new[] { "items", @"{'items':{'1':{'id':1,'title':'Psi'},
-                '10':{'id':10,'title':'Rifle','type':{'choice':'weapon','kind':'rifle','damageType':1},'skills':[
+            new[] { "items", @"{'items':{'1':{'id':1,'title':'Psi'},'10':{'id':10,'title':'Armor','type':{'choice':'armor','armorPrefab':'Units/Hero','abilities':[]},'skills':[]},
+                '11':{'id':11,'title':'Rifle','type':{'choice':'weapon','kind':'rifle','damageType':1},'skills':[
                     {'skill':'WEAPON_DAMAGE','value':30},{'skill':'WEAPON_FIRE_RATE','value':2},{'skill':'WEAPON_AMMO','value':30},{'skill':'WEAPON_PROJECTILES','value':1}]}}}" },
             new[] { "psiSettings", @"{'psiSettings':{'psiItem':1}}" },
             new[] { "fightSettings", @"{'fightSettings':{'heroVelocity':5}}" },
             new[] { "missions", @"{'missions':{'2':{'id':2,'title':'First','loadingDescription':'','loadingPicture':'','picture':'','bossIcon':'','fights':[]}}}" },
             new[] { "settings", @"{'settings':{'firstMission':2}}" },
             new[] { "pvpSizes", @"{'pvpSizes':{'1':{'id':1,'title':'Arena','size':2,'terrorsByRanks':[{'rank':{'min':0,'max':100000},'terror':1}],
-                'weaponRecomendation':[],'modifiers':[],'psiPotential':{'min':0,'max':0},'fightDuration':60}}}" },
+                'weaponRecomendation':[],'modifiers':[],'psiPotential':{'min':0,'max':0},'fightDuration':3}}}" },
             new[] { "pvpFight", @"{'pvpFight':{'1':{'id':1,'title':'Arena','type':1,
                 'fight':{'scene':'TestArena','sceneKey':'Main','loadingPicture':'','camPoint':'','waves':[{'bots':[],'maxBots':0,'activePoints':[]}]}}}}" },
             new[] { "pvpSettings", @"{'pvpSettings':{'id':1,'overtime':0,'warningTime':10,'additionalTime':0,'reconnectTimeout':5,'ratingCoef':{},'pvpAnimationOffset':{}}}" },
@@ -52,6 +57,50 @@ namespace Game.Tests.Network
         static void SetField(object target, string name, object value)
         {
             target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+        }
+
+        static GameObject Spawnable(SpawnableObjects spawnables, string path, bool active, params Type[] components)
+        {
+            var prefab = new GameObject(path);
+            prefab.SetActive(active);
+            var assetId = (spawnables.Objects.Count + 1).ToString("x32");
+            SetField(prefab.AddComponent<AssetId>(), "_assetId", assetId);
+            foreach (var type in components)
+            {
+                Serialized(prefab.AddComponent(type));
+            }
+            var item = new SpawnableObjects.Item { Path = path };
+            SetField(item, "_assetId", assetId);
+            spawnables.Objects.Add(item);
+            Resources.AddPlaceholder(path, prefab);
+            return prefab;
+        }
+
+        // A component as the engine's serializer loads it: no serialized array, list or string is left null.
+        static void Serialized(Component component)
+        {
+            for (var t = component.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
+            {
+                foreach (var field in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                {
+                    if ((!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)) || field.IsInitOnly || field.GetValue(component) != null)
+                    {
+                        continue;
+                    }
+                    if (field.FieldType.IsArray)
+                    {
+                        field.SetValue(component, Array.CreateInstance(field.FieldType.GetElementType(), 0));
+                    }
+                    else if (field.FieldType == typeof(string))
+                    {
+                        field.SetValue(component, string.Empty);
+                    }
+                    else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
+                    {
+                        field.SetValue(component, Activator.CreateInstance(field.FieldType));
+                    }
+                }
+            }
         }
 
         // The fight server as `-server -local` starts it: its storage, the scene objects its games
@@ -64,26 +113,16 @@ namespace Game.Tests.Network
                 storage.AddFileText(table[0], table[1].Replace('\'', '"'));
             }
 
-            var logic = new GameObject("Logic");
-            logic.AddComponent<SpawnObject>();
+            // The arena layers and the unit, listed in the network spawnable-objects asset under their asset ids.
+            var spawnables = ScriptableObject.CreateInstance<SpawnableObjects>();
+            var logic = Spawnable(spawnables, "Scenes/TestArena_Main_World.prefab", true, typeof(SpawnObject));
             var point = new GameObject("Point1");
             point.transform.SetParent(logic.transform, false);
             point.AddComponent<MapPoint>().Id = 1;
-            Resources.AddPlaceholder("Scenes/TestArena_Main_World.prefab", logic);
-            var @static = new GameObject("Static");
-            @static.AddComponent<SpawnObject>();
-            Resources.AddPlaceholder("Scenes/TestArena__World.prefab", @static);
-            foreach (var path in new[] { "Fx/Trajectory", "Units/Hero" })
-            {
-                var prefab = new GameObject(path);
-                prefab.SetActive(false);
-                if (path.StartsWith("Units"))
-                {
-                    prefab.AddComponent<Animator>();
-                    prefab.AddComponent<Unit>();
-                }
-                Resources.AddPlaceholder(path, prefab);
-            }
+            Spawnable(spawnables, "Scenes/TestArena__World.prefab", true, typeof(SpawnObject));
+            Spawnable(spawnables, "Units/Hero", false, typeof(Animator), typeof(Unit));
+            Resources.AddPlaceholder("Fx/Trajectory", new GameObject("Trajectory"));
+            Resources.AddPlaceholder(SpawnableObjects.RESOURCE_PATH, spawnables);
 
             var movement = new GameObject("PlayerMovementManager").AddComponent<PlayerMovementManager>();
             SetField(movement, "_anchor", new GameObject("Anchor").transform);
@@ -127,9 +166,40 @@ namespace Game.Tests.Network
                 { "id", id }, { "name", id }, { "team", team }, { "isAlly", false }, { "botId", botId }, { "avatar", 0 }, { "rating", 0 }, { "level", 1 },
                 { "skills", new Dictionary<string, object> { { "HP", 100 } } },
                 { "lastConsumables", new Dictionary<string, object>() },
-                { "weapon", new Dictionary<string, object> { { "1", new Dictionary<string, object> { { "id", 10 } } } } },
+                { "weapon", new Dictionary<string, object> { { "1", new Dictionary<string, object> { { "id", 11 } } } } },
                 { "money", new Dictionary<string, object>() },
+                { "slots", new Dictionary<string, object> { { "armor", 10 } } },
             };
+        }
+
+        // The matchmaking's start request on the local control channel, answered while frames run.
+        static Dictionary<string, object> StartRequest(long mode, params Dictionary<string, object>[] users)
+        {
+            var request = new Dictionary<string, object>
+            {
+                { "start", new Dictionary<string, object>
+                    {
+                        { "fightId", 7 }, { "sizeId", 1 }, { "mode", mode }, { "fightIndex", 1 }, { "user_id", users[0]["id"] },
+                        { "users", new List<object>(users) },
+                    }
+                }
+            };
+            using (var control = new TcpClient("127.0.0.1", ControlPort))
+            {
+                var bytes = Encoding.ASCII.GetBytes(Json.Serialize(request));
+                control.GetStream().Write(bytes, 0, bytes.Length);
+                var buffer = new byte[4096];
+                var started = DateTime.UtcNow;
+                while ((DateTime.UtcNow - started).TotalSeconds < 10)
+                {
+                    EngineLoop.RunFrame();
+                    if (control.GetStream().DataAvailable)
+                    {
+                        return (Dictionary<string, object>)Json.Deserialize(Encoding.UTF8.GetString(buffer, 0, control.GetStream().Read(buffer, 0, buffer.Length)));
+                    }
+                }
+            }
+            return null;
         }
 
         // The matchmaking's start request on the local control channel: the answer is the
@@ -144,34 +214,9 @@ namespace Game.Tests.Network
                 StartFightServer();
                 Assert.True(NetworkServer.active);
 
-                var request = new Dictionary<string, object>
-                {
-                    { "start", new Dictionary<string, object>
-                        {
-                            { "fightId", 7 }, { "sizeId", 1 }, { "mode", (long)GameMode.PVP }, { "fightIndex", 1 }, { "user_id", "u1" },
-                            { "users", new List<object> { User("u1", 1, ""), User("b1", 2, "1") } },
-                        }
-                    }
-                };
-                string answer = null;
-                using (var control = new TcpClient("127.0.0.1", ControlPort))
-                {
-                    var bytes = Encoding.ASCII.GetBytes(Json.Serialize(request));
-                    control.GetStream().Write(bytes, 0, bytes.Length);
-                    var buffer = new byte[4096];
-                    var started = DateTime.UtcNow;
-                    while (answer == null && (DateTime.UtcNow - started).TotalSeconds < 10)
-                    {
-                        EngineLoop.RunFrame();
-                        if (control.GetStream().DataAvailable)
-                        {
-                            answer = Encoding.UTF8.GetString(buffer, 0, control.GetStream().Read(buffer, 0, buffer.Length));
-                        }
-                    }
-                }
+                var fightStart = StartRequest((long)GameMode.PVP, User("u1", 1, ""), User("b1", 2, "1"));
 
-                Assert.NotNull(answer);
-                var fightStart = (Dictionary<string, object>)Json.Deserialize(answer);
+                Assert.NotNull(fightStart);
                 Assert.Equal("fight_start", fightStart["event"]);
                 var data = (Dictionary<string, object>)fightStart["data"];
                 Assert.Equal("pvp", data["fightType"]);
@@ -182,6 +227,84 @@ namespace Game.Tests.Network
             finally
             {
                 StopFightServer();
+                EngineLoop.Reset();
+            }
+        }
+
+        // Two people paired for PvP against the headless fight server run as its user runs it: each
+        // network test client connects once with its auth key from fight_start, both load and
+        // start, and the fight's timer ends it for both.
+        [Fact]
+        public void TwoPlayersFightAPvpFightOverUnetToItsEnd()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            var output = new StringBuilder();
+            var fightServer = new Process
+            {
+                StartInfo = new ProcessStartInfo("dotnet", "Example.dll -server -local -port " + ControlPort + " -client-port " + ClientPort)
+                {
+                    WorkingDirectory = AppContext.BaseDirectory, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
+                }
+            };
+            fightServer.OutputDataReceived += (sender, line) => { lock (output) output.AppendLine(line.Data); };
+            fightServer.ErrorDataReceived += (sender, line) => { lock (output) output.AppendLine(line.Data); };
+            var clients = new List<UNetClient>();
+            try
+            {
+                fightServer.Start();
+                fightServer.BeginOutputReadLine();
+                fightServer.BeginErrorReadLine();
+                Singleton<DoOnMainThread>.Instance.Init();
+                Dictionary<string, object> answer = null;
+                for (var started = DateTime.UtcNow; answer == null && (DateTime.UtcNow - started).TotalSeconds < 20; Thread.Sleep(200))
+                {
+                    try
+                    {
+                        answer = StartRequest((long)GameMode.PVP, User("u1", 1, ""), User("u2", 1, ""));
+                    }
+                    catch (SocketException)
+                    {
+                    }
+                }
+                Assert.NotNull(answer);
+                var data = (Dictionary<string, object>)answer["data"];
+                var gameOvers = new List<int>();
+                foreach (Dictionary<string, object> user in (List<object>)data["users"])
+                {
+                    var client = new UNetClient();
+                    client.OnFightStart(new Dictionary<string, object>
+                    {
+                        { "authKey", user["authKey"] }, { "fightId", data["fightId"].ToString() }, { "fightType", data["fightType"] },
+                        { "server", new Dictionary<string, object> { { "client_host", "127.0.0.1" }, { "client_port", ClientPort } } },
+                    });
+                    var index = clients.Count;
+                    ((NetworkClient)typeof(UNetClient).GetField("_networkClient", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client))
+                        .RegisterHandler(global::Network.MsgType.GameOver, message => gameOvers.Add(index));
+                    clients.Add(client);
+                }
+
+                for (var started = DateTime.UtcNow; gameOvers.Count < 2 && (DateTime.UtcNow - started).TotalSeconds < 30; Thread.Sleep(20))
+                {
+                    clients.ForEach(client => client.Update());
+                    EngineLoop.RunFrame(0.02f);
+                }
+
+                string log;
+                lock (output) log = output.ToString();
+                Assert.True(gameOvers.Count == 2, log);
+                Assert.Equal(new[] { 0, 1 }, gameOvers.OrderBy(index => index));
+                Assert.Equal(2, Regex.Matches(log, "Player u[12] was addded").Count);
+                Assert.DoesNotContain("errorWrongAuthKey", log);
+            }
+            finally
+            {
+                clients.ForEach(client => client.Stop());
+                if (!fightServer.HasExited)
+                {
+                    fightServer.Kill(true);
+                }
+                fightServer.WaitForExit(5000);
                 EngineLoop.Reset();
             }
         }

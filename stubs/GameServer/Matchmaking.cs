@@ -1,0 +1,261 @@
+// Stand-in for the game server's matchmaking: pairs the clients that search a PvP or coop fight, asks the fight server's control channel to start it and pushes the fight_start it answers to them.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json;
+
+namespace GameServer
+{
+    public class Matchmaking
+    {
+        private const long PvpMode = 1;
+        private const long CoopMode = 2;
+
+        private readonly string _fightHost;
+        private readonly int _fightClientPort;
+        private readonly int _fightControlPort;
+        private readonly string _userFile;
+        private readonly object _lock = new object();
+        private readonly List<Stream> _clients = new List<Stream>();
+        private Stream _pvpSearch;
+        private Stream _coopSearch;
+        private Dictionary<string, object> _coop;
+        private Stream[] _coopPair;
+        private int _nextFightId = 1;
+
+        // fightServer: the fight server's host and UNet port ("127.0.0.1:8861"); controlPort: its control channel.
+        public Matchmaking(string fightServer, int controlPort, string userFile)
+        {
+            string[] parts = fightServer.Split(':');
+            _fightHost = parts[0];
+            _fightClientPort = int.Parse(parts[1]);
+            _fightControlPort = controlPort;
+            _userFile = userFile;
+        }
+
+        // Hears each command of a client before its reply goes out, so the events it pushes come first.
+        public void Hear(Dictionary<string, object> command, Stream client)
+        {
+            object rc;
+            command.TryGetValue("rc", out rc);
+            lock (_lock)
+            {
+                if (!_clients.Contains(client))
+                {
+                    _clients.Add(client);
+                }
+                switch (Convert.ToString(rc))
+                {
+                    case "pvpSearch":
+                        if (_pvpSearch == null || _pvpSearch == client)
+                        {
+                            _pvpSearch = client;
+                            Program.Log("matchmaking: pvp search of {0}, waiting for a second", UserId(client));
+                            return;
+                        }
+                        Stream first = _pvpSearch;
+                        _pvpSearch = null;
+                        StartFight(PvpMode, 1, 1, new[] { first, client }, new[] { false, false });
+                        break;
+                    case "coopSearch":
+                        _coopSearch = client;
+                        _coop = new Dictionary<string, object>
+                        {
+                            { "state", "search" }, { "userId", UserId(client) }, { "terrorId", ToLong(command, "terrorId") },
+                            { "fightIndex", ToLong(command, "fightIndex") }, { "searchTime", Now() + 60 }, { "user", User(client) }
+                        };
+                        Program.Log("matchmaking: coop search of {0} for terror {1}", UserId(client), _coop["terrorId"]);
+                        Push(client, Event("userInfo", new Dictionary<string, object> { { "coop", _coop } }));
+                        foreach (Stream other in _clients)
+                        {
+                            if (other != client)
+                            {
+                                Push(other, Event("coopSearch", _coop));
+                            }
+                        }
+                        break;
+                    case "coopConfirm":
+                        if (_coopSearch == null || _coopSearch == client)
+                        {
+                            return;
+                        }
+                        _coopPair = new[] { _coopSearch, client };
+                        _coopSearch = null;
+                        var confirmed = new Dictionary<string, object>(_coop)
+                        {
+                            ["state"] = "confirm", ["allyId"] = UserId(client), ["confirmTime"] = Now(), ["ally"] = User(client)
+                        };
+                        Program.Log("matchmaking: coop of {0} confirmed by {1}", _coop["userId"], UserId(client));
+                        Push(_coopPair[0], Event("coopConfirmed", confirmed));
+                        Push(client, Event("coopConfirmed", confirmed));
+                        break;
+                    case "coopStart":
+                        if (_coopPair == null || Array.IndexOf(_coopPair, client) < 0)
+                        {
+                            return;
+                        }
+                        Stream[] pair = _coopPair;
+                        _coopPair = null;
+                        StartFight(CoopMode, (long)_coop["terrorId"], (long)_coop["fightIndex"], pair, new[] { false, true });
+                        break;
+                }
+            }
+        }
+
+        // The start request that the fight server's LocalClient reads, the people on one side (team 1) as a local PvP puts
+        // them; its fight_start answer goes to each player with their auth key.
+        private void StartFight(long mode, long sizeId, long fightIndex, Stream[] players, bool[] isAlly)
+        {
+            int fightId = _nextFightId++;
+            var users = new List<object>();
+            for (int i = 0; i < players.Length; i++)
+            {
+                Dictionary<string, object> user = FightUser(players[i]);
+                user["team"] = 1L;
+                user["isAlly"] = isAlly[i];
+                users.Add(user);
+            }
+            var start = new Dictionary<string, object>
+            {
+                { "fightId", fightId }, { "sizeId", sizeId }, { "mode", mode }, { "fightIndex", fightIndex },
+                { "user_id", UserId(players[0]) }, { "users", users }
+            };
+            Program.Log("matchmaking: start request for fight {0} to the fight server's control channel {1}:{2}", fightId, _fightHost, _fightControlPort);
+            Dictionary<string, object> answer;
+            try
+            {
+                answer = Request(new Dictionary<string, object> { { "start", start } });
+            }
+            catch (Exception e)
+            {
+                Program.Log("matchmaking: the fight server did not answer: {0}", e.Message);
+                return;
+            }
+            var data = (Dictionary<string, object>)answer["data"];
+            var answered = (List<object>)data["users"];
+            for (int i = 0; i < players.Length; i++)
+            {
+                var member = (Dictionary<string, object>)answered[i];
+                var fightStart = new Dictionary<string, object>
+                {
+                    { "authKey", member["authKey"] }, { "fightId", Convert.ToString(data["fightId"]) }, { "fightType", data["fightType"] },
+                    { "server", new Dictionary<string, object> { { "client_host", _fightHost }, { "client_port", (long)_fightClientPort } } }
+                };
+                Program.Log("matchmaking: fight_start {0} ({1}) to {2}", data["fightId"], data["fightType"], member["id"]);
+                Push(players[i], Event("fight_start", fightStart));
+            }
+        }
+
+        private Dictionary<string, object> Request(Dictionary<string, object> request)
+        {
+            using (var control = new TcpClient(_fightHost, _fightControlPort))
+            {
+                NetworkStream stream = control.GetStream();
+                byte[] bytes = Encoding.ASCII.GetBytes(JsonSerializer.Serialize(request));
+                stream.Write(bytes, 0, bytes.Length);
+                stream.ReadTimeout = 10000;
+                var text = new StringBuilder();
+                byte[] buffer = new byte[4096];
+                while (true)
+                {
+                    int count = stream.Read(buffer, 0, buffer.Length);
+                    if (count == 0)
+                    {
+                        throw new IOException("connection closed");
+                    }
+                    text.Append(Encoding.UTF8.GetString(buffer, 0, count));
+                    try
+                    {
+                        using (JsonDocument document = JsonDocument.Parse(text.ToString()))
+                        {
+                            return (Dictionary<string, object>)Program.FromJson(document.RootElement);
+                        }
+                    }
+                    catch (JsonException)
+                    {
+                    }
+                }
+            }
+        }
+
+        // One player of the start request, from the user's data; each connection is its own player.
+        private Dictionary<string, object> FightUser(Stream client)
+        {
+            Dictionary<string, object> data = Program.ReadJsonFile(_userFile);
+            var user = new Dictionary<string, object> { { "id", UserId(client) }, { "botId", "" } };
+            foreach (string key in new[] { "name", "country", "avatar", "level", "rating", "skills", "weapon", "lastConsumables", "money", "items", "slots" })
+            {
+                object value;
+                if (data.TryGetValue(key, out value))
+                {
+                    user[key] = value;
+                }
+            }
+            foreach (string key in new[] { "skills", "weapon", "lastConsumables", "money" })
+            {
+                if (!user.ContainsKey(key))
+                {
+                    user[key] = new Dictionary<string, object>();
+                }
+            }
+            if (!user.ContainsKey("avatar"))
+            {
+                user["avatar"] = 0L;
+            }
+            return user;
+        }
+
+        private Dictionary<string, object> User(Stream client)
+        {
+            Dictionary<string, object> data = Program.ReadJsonFile(_userFile);
+            return new Dictionary<string, object> { { "uid", UserId(client) }, { "name", data["name"] }, { "country", data["country"] } };
+        }
+
+        private string UserId(Stream client)
+        {
+            return SocketEndpoint.UserId + "-" + (_clients.IndexOf(client) + 1);
+        }
+
+        private static Dictionary<string, object> Event(string ec, Dictionary<string, object> fields)
+        {
+            var ev = new Dictionary<string, object>(fields) { ["ec"] = ec };
+            return ev;
+        }
+
+        // A push: a frame with events and no sq.
+        private static void Push(Stream client, Dictionary<string, object> ev)
+        {
+            var frame = new Dictionary<string, object> { { "tm", (double)Now() }, { "ev", new List<object> { ev } } };
+            var body = new MemoryStream();
+            Amf3.Write(body, frame);
+            byte[] bytes = new byte[4 + body.Length];
+            BitConverter.GetBytes(IPAddress.HostToNetworkOrder((int)body.Length)).CopyTo(bytes, 0);
+            body.ToArray().CopyTo(bytes, 4);
+            try
+            {
+                lock (client)
+                {
+                    client.Write(bytes, 0, bytes.Length);
+                }
+            }
+            catch (Exception e)
+            {
+                Program.Log("matchmaking: push failed: {0}", e.Message);
+            }
+        }
+
+        private static long ToLong(Dictionary<string, object> command, string key)
+        {
+            object value;
+            return command.TryGetValue(key, out value) ? Convert.ToInt64(value) : 0;
+        }
+
+        private static long Now()
+        {
+            return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        }
+    }
+}
