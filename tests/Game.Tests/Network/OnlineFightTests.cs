@@ -145,9 +145,12 @@ namespace Game.Tests.Network
             return server;
         }
 
-        // The UNet server and its port stay open across tests unless stopped.
-        static void StopFightServer()
+        // The server's OnDestroy closes its control channel; the UNet server and its port stay open
+        // across tests unless stopped.
+        static void StopFightServer(Server server)
         {
+            UnityEngine.Object.Destroy(server.gameObject);
+            EngineLoop.RunFrame();
             var fields = typeof(NetworkServer);
             var listener = (TcpListener)fields.GetField("s_Listener", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             if (listener != null)
@@ -209,9 +212,9 @@ namespace Game.Tests.Network
         {
             EngineLoop.Reset();
             CommandsStreams.ResetChans();
+            var server = StartFightServer();
             try
             {
-                StartFightServer();
                 Assert.True(NetworkServer.active);
 
                 var fightStart = StartRequest((long)GameMode.PVP, User("u1", 1, ""), User("b1", 2, "1"));
@@ -226,7 +229,7 @@ namespace Game.Tests.Network
             }
             finally
             {
-                StopFightServer();
+                StopFightServer(server);
                 EngineLoop.Reset();
             }
         }
