@@ -24,8 +24,6 @@ namespace Example
                 StartObjects.Set(splines, "_allySpline", new GameObject("AllySpline").AddComponent<BezierSpline>());
                 StartObjects.Set(movement, side, splines);
             }
-
-            NetworkSpawnables.Create();
         }
     }
 }
