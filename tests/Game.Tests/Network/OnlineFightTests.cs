@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Common.Timer;
 using GamePlay;
 using GamePlay.Bezier;
 using MiniJSON;
@@ -16,6 +17,7 @@ using Network;
 using ServerData;
 using UnityEngine;
 using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests.Network
@@ -234,15 +236,9 @@ namespace Game.Tests.Network
             }
         }
 
-        // Two people paired for PvP against the headless fight server run as its user runs it: each
-        // network test client connects once with its auth key from fight_start, both load and
-        // start, and the fight's timer ends it for both.
-        [Fact]
-        public void TwoPlayersFightAPvpFightOverUnetToItsEnd()
+        // The headless fight server as its user runs it, in its own process; its console goes to output.
+        static Process StartFightServerProcess(StringBuilder output)
         {
-            EngineLoop.Reset();
-            CommandsStreams.ResetChans();
-            var output = new StringBuilder();
             var fightServer = new Process
             {
                 StartInfo = new ProcessStartInfo("dotnet", "Example.dll -server -local -port " + ControlPort + " -client-port " + ClientPort)
@@ -252,24 +248,52 @@ namespace Game.Tests.Network
             };
             fightServer.OutputDataReceived += (sender, line) => { lock (output) output.AppendLine(line.Data); };
             fightServer.ErrorDataReceived += (sender, line) => { lock (output) output.AppendLine(line.Data); };
+            fightServer.Start();
+            fightServer.BeginOutputReadLine();
+            fightServer.BeginErrorReadLine();
+            return fightServer;
+        }
+
+        // The start request for two people, retried until the fight server's control channel is up.
+        static Dictionary<string, object> StartPvp()
+        {
+            for (var started = DateTime.UtcNow; (DateTime.UtcNow - started).TotalSeconds < 20; Thread.Sleep(200))
+            {
+                try
+                {
+                    return StartRequest((long)GameMode.PVP, User("u1", 1, ""), User("u2", 1, ""));
+                }
+                catch (SocketException)
+                {
+                }
+            }
+            return null;
+        }
+
+        static void StopFightServerProcess(Process fightServer)
+        {
+            if (!fightServer.HasExited)
+            {
+                fightServer.Kill(true);
+            }
+            fightServer.WaitForExit(5000);
+        }
+
+        // Two people paired for PvP against the headless fight server run as its user runs it: each
+        // network test client connects once with its auth key from fight_start, both load and
+        // start, and the fight's timer ends it for both.
+        [Fact]
+        public void TwoPlayersFightAPvpFightOverUnetToItsEnd()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            var output = new StringBuilder();
+            var fightServer = StartFightServerProcess(output);
             var clients = new List<UNetClient>();
             try
             {
-                fightServer.Start();
-                fightServer.BeginOutputReadLine();
-                fightServer.BeginErrorReadLine();
                 Singleton<DoOnMainThread>.Instance.Init();
-                Dictionary<string, object> answer = null;
-                for (var started = DateTime.UtcNow; answer == null && (DateTime.UtcNow - started).TotalSeconds < 20; Thread.Sleep(200))
-                {
-                    try
-                    {
-                        answer = StartRequest((long)GameMode.PVP, User("u1", 1, ""), User("u2", 1, ""));
-                    }
-                    catch (SocketException)
-                    {
-                    }
-                }
+                var answer = StartPvp();
                 Assert.NotNull(answer);
                 var data = (Dictionary<string, object>)answer["data"];
                 var gameOvers = new List<int>();
@@ -303,12 +327,67 @@ namespace Game.Tests.Network
             finally
             {
                 clients.ForEach(client => client.Stop());
-                if (!fightServer.HasExited)
-                {
-                    fightServer.Kill(true);
-                }
-                fightServer.WaitForExit(5000);
+                StopFightServerProcess(fightServer);
                 EngineLoop.Reset();
+            }
+        }
+
+        // The game's client on a PvP fight_start: after its countdown it connects once to the
+        // fight server with its auth key (a second connection is answered errorWrongAuthKey).
+        [Fact]
+        public void GameClientConnectsOnceToAPvpFight()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            var output = new StringBuilder();
+            var fightServer = StartFightServerProcess(output);
+            try
+            {
+                var client = new GameObject("Server").AddComponent<Server>();
+                // The gameplay scene that the client loads once connected holds the Connector.
+                SceneManager.sceneLoaded += OnGameplayLoaded;
+                EngineLoop.RunFrame();
+                // The timers' coroutine runner is made once per process: an earlier test's reset
+                // has dropped it, so the countdown gets a live one.
+                var starter = typeof(Server).GetField("_pvpStarter", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+                var timer = (Dispatchable)typeof(PvpStarter).GetField("_timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(starter);
+                timer.CoroutinesRunner = new GameObject("TimersDispatcher").AddComponent<TimersDispatcher>();
+                var answer = StartPvp();
+                var data = (Dictionary<string, object>)answer["data"];
+                var user = (Dictionary<string, object>)((List<object>)data["users"])[0];
+                CommandsStreams.Main.OnNext("PvpController.startPvpSearch");
+                CommandsStreams.Main.OnNext("Connector.fightAuthKey", global::ServerSide.Responces.FightMatchingInfo.Create(new Dictionary<string, object>
+                {
+                    { "authKey", user["authKey"] }, { "fightId", data["fightId"].ToString() }, { "fightType", data["fightType"] },
+                    { "server", new Dictionary<string, object> { { "client_host", "127.0.0.1" }, { "client_port", ClientPort } } },
+                }));
+                string log = string.Empty;
+                DateTime? added = null;
+                for (var started = DateTime.UtcNow; (DateTime.UtcNow - started).TotalSeconds < 15 && (added == null || (DateTime.UtcNow - added.Value).TotalSeconds < 1); Thread.Sleep(20))
+                {
+                    EngineLoop.RunFrame(0.02f);
+                    lock (output) log = output.ToString();
+                    if (added == null && log.Contains("Player u1 was addded"))
+                    {
+                        added = DateTime.UtcNow;
+                    }
+                }
+                Assert.True(1 == Regex.Matches(log, "Player u1 was addded").Count, log);
+                Assert.DoesNotContain("errorWrongAuthKey", log);
+            }
+            finally
+            {
+                SceneManager.sceneLoaded -= OnGameplayLoaded;
+                StopFightServerProcess(fightServer);
+                EngineLoop.Reset();
+            }
+        }
+
+        static void OnGameplayLoaded(UnityEngine.SceneManagement.Scene scene, LoadSceneMode mode)
+        {
+            if (scene.name == Server.GAMEPLAY_SCENE)
+            {
+                new GameObject("Connector").AddComponent<Connector>();
             }
         }
     }
