@@ -18,6 +18,7 @@ namespace GameServer
         private readonly int _fightClientPort;
         private readonly int _fightControlPort;
         private readonly string _userFile;
+        private readonly string _pvpBot;
         private readonly object _lock = new object();
         private readonly List<Stream> _clients = new List<Stream>();
         private Stream _pvpSearch;
@@ -26,9 +27,11 @@ namespace GameServer
         private Stream[] _coopPair;
         private int _nextFightId = 1;
 
-        // fightServer: the fight server's host and UNet port ("127.0.0.1:8861"); controlPort: its control channel.
-        public Matchmaking(string fightServer, int controlPort, string userFile)
+        // fightServer: the fight server's host and UNet port ("127.0.0.1:8861"); controlPort: its control channel;
+        // pvpBot: a bot id that a lone PvP search is paired with at once, or null to wait for a second client.
+        public Matchmaking(string fightServer, int controlPort, string userFile, string pvpBot)
         {
+            _pvpBot = pvpBot;
             string[] parts = fightServer.Split(':');
             _fightHost = parts[0];
             _fightClientPort = int.Parse(parts[1]);
@@ -50,6 +53,11 @@ namespace GameServer
                 switch (Convert.ToString(rc))
                 {
                     case "pvpSearch":
+                        if (_pvpBot != null)
+                        {
+                            StartFight(PvpMode, 1, 1, new[] { client }, new[] { false }, _pvpBot);
+                            return;
+                        }
                         if (_pvpSearch == null || _pvpSearch == client)
                         {
                             _pvpSearch = client;
@@ -107,7 +115,7 @@ namespace GameServer
 
         // The start request that the fight server's LocalClient reads, the people on one side (team 1) as a local PvP puts
         // them; its fight_start answer goes to each player with their auth key.
-        private void StartFight(long mode, long sizeId, long fightIndex, Stream[] players, bool[] isAlly)
+        private void StartFight(long mode, long sizeId, long fightIndex, Stream[] players, bool[] isAlly, string botId = null)
         {
             int fightId = _nextFightId++;
             var users = new List<object>();
@@ -117,6 +125,16 @@ namespace GameServer
                 user["team"] = 1L;
                 user["isAlly"] = isAlly[i];
                 users.Add(user);
+            }
+            if (botId != null)
+            {
+                // The fight server makes a bot of a user with a botId.
+                Dictionary<string, object> bot = FightUser(players[0]);
+                bot["id"] = "bot-" + fightId;
+                bot["botId"] = botId;
+                bot["team"] = 1L;
+                bot["isAlly"] = false;
+                users.Add(bot);
             }
             var start = new Dictionary<string, object>
             {

@@ -15,7 +15,7 @@ namespace GameServer
         public static Matchmaking Matchmaking;
 
         // Arguments: --http-port 8780 --socket-port 8781 --data <folder>, and where a fight server runs:
-        // --fight-server 127.0.0.1:<UNet port> --fight-control <control channel port>.
+        // --fight-server 127.0.0.1:<UNet port> --fight-control <control channel port> [--pvp-bot <bot id>].
         public static void Main(string[] args)
         {
             int httpPort = int.Parse(Argument(args, "--http-port", "8780"));
@@ -25,7 +25,7 @@ namespace GameServer
             string fightServer = Argument(args, "--fight-server", null);
             if (fightServer != null)
             {
-                Matchmaking = new Matchmaking(fightServer, int.Parse(Argument(args, "--fight-control", "7777")), Path.Combine(data, "user.json"));
+                Matchmaking = new Matchmaking(fightServer, int.Parse(Argument(args, "--fight-control", "7777")), Path.Combine(data, "user.json"), Argument(args, "--pvp-bot", null));
             }
             var socket = new SocketEndpoint(socketPort, Path.Combine(data, "user.json"));
             var http = new HttpEndpoint(httpPort, socketPort, data);
