@@ -52,7 +52,7 @@ namespace Tools
 		{
 			// Blocks the caller while the auth request runs, up to the one second timeout.
 			string uid = GetUid();
-			string url = "http://dev-server.example/proj/pub/client_api.php?format=js&action=User:import";
+			string url = (System.Environment.GetEnvironmentVariable("GAME_DEV_URL") ?? "http://dev-server.example/") + "proj/pub/client_api.php?format=js&action=User:import";
 			EditorCoroutine.start(Upload(url, uid, path));
 		}
  
@@ -60,7 +60,7 @@ namespace Tools
 		{
 			string deviceId = AuthServer.DeviceId;
  
-			string url = "http://dev-server.example/proj/auth.php?format=js";
+			string url = (System.Environment.GetEnvironmentVariable("GAME_DEV_URL") ?? "http://dev-server.example/") + "proj/auth.php?format=js";
 			// Timeout is in milliseconds, so 1000 allows one second for both the request and the
 			// read.
 			string userInfo = GetUserInfo(url, deviceId, 1000);

@@ -12,14 +12,16 @@ namespace UI
   /// </summary>
   public class UserDumpImporter : IUserDumpImporter
   {
-    public const string GET_ALL_DUMPS_URL =
-        "http://devserver.example/proj/pub/client_api.php?format=js&action=User:import_list&data[uid]={0}";
+    private static readonly string DevServerUrl = Environment.GetEnvironmentVariable("GAME_DEV_URL") ?? "http://devserver.example/";
 
-    public const string EXPORT_URL =
-        "http://devserver.example/proj/pub/client_api.php?format=js&action=User:export&data[uid]={0}&data[file_name]={1}";
+    public static readonly string GET_ALL_DUMPS_URL =
+        DevServerUrl + "proj/pub/client_api.php?format=js&action=User:import_list&data[uid]={0}";
 
-    public const string IMPORT_URL =
-        "http://devserver.example/proj/pub/client_api.php?format=js&action=User:import&data[uid]={0}&data[file_name]={1}";
+    public static readonly string EXPORT_URL =
+        DevServerUrl + "proj/pub/client_api.php?format=js&action=User:export&data[uid]={0}&data[file_name]={1}";
+
+    public static readonly string IMPORT_URL =
+        DevServerUrl + "proj/pub/client_api.php?format=js&action=User:import&data[uid]={0}&data[file_name]={1}";
 
     /// <summary>
     /// Only the latest GetAllDumps callback is kept; an earlier pending request reports to the

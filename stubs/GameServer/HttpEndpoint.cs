@@ -1,16 +1,28 @@
-// Stand-in for the game's auth.php and storage file host: answers every auth request with connect_esrv to this machine.
+// Stand-in for the game's auth.php, client_api.php and storage file host: a device it knows is sent to the esrv socket on this machine, another one to register.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using System.Threading;
+using System.Web;
 
 namespace GameServer
 {
     public class HttpEndpoint
     {
+        // The client's template key (AesLib.Utility.AES_CIPHER), a placeholder.
+        private const string TemplatesKey = "StorageDataManager.Templates";
+
+        // What LogsUploader takes for a stored log.
+        private const string LogStored = "Array\n(\n    [status] => 1\n)\n";
+
         private readonly HttpListener _listener = new HttpListener();
         private readonly int _port;
         private readonly int _socketPort;
@@ -63,7 +75,8 @@ namespace GameServer
 
         private void Answer(HttpListenerContext context)
         {
-            string path = context.Request.Url.AbsolutePath;
+            // Repeated slashes count as one, as web servers take them (the client joins "http://" + domain + "/proj/...").
+            string path = Regex.Replace(context.Request.Url.AbsolutePath, "/{2,}", "/");
             string[] parts = path.Trim('/').Split('/');
             byte[] body;
             if (path == "/proj/auth.php")
@@ -71,15 +84,31 @@ namespace GameServer
                 string request = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
                 body = Encoding.UTF8.GetBytes(Auth(request));
             }
+            else if (path == "/proj/pub/client_api.php")
+            {
+                NameValueCollection query = HttpUtility.ParseQueryString(context.Request.Url.Query);
+                query.Add(HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd()));
+                body = Encoding.UTF8.GetBytes(ClientApi(query));
+            }
             // shr/<format>/config_<lang>.json: the storage config, as it is.
             else if (parts.Length == 3 && parts[0] == "shr" && parts[2].StartsWith("config_"))
             {
                 body = Encoding.UTF8.GetBytes(Config());
             }
+            // shr/<format>/templates/<name>.json: a template the config lists, from data/templates.
+            else if (parts.Length == 4 && parts[0] == "shr" && parts[2] == "templates" && File.Exists(Path.Combine(_data, "templates", parts[3])))
+            {
+                body = Template(parts[1], parts[3]);
+            }
             // shr/g/<platform folder>/<file>: the asset-bundle info.json, from data/bundles.
             else if (parts.Length == 4 && parts[0] == "shr" && parts[1] == "g" && File.Exists(Path.Combine(_data, "bundles", parts[2], parts[3])))
             {
                 body = File.ReadAllBytes(Path.Combine(_data, "bundles", parts[2], parts[3]));
+            }
+            // Any other file the client fetches (the audio of a letter, ...): data/files/<path>.
+            else if (File.Exists(Path.Combine(_data, "files", path.Trim('/'))))
+            {
+                body = File.ReadAllBytes(Path.Combine(_data, "files", path.Trim('/')));
             }
             else
             {
@@ -96,20 +125,34 @@ namespace GameServer
         {
             string action = "?";
             string lang = "en";
+            string device = "";
             try
             {
                 var json = (Dictionary<string, object>)Program.FromJson(JsonDocument.Parse(request).RootElement);
                 action = json.ContainsKey("action") ? json["action"] as string : action;
                 lang = json.ContainsKey("lang") && json["lang"] is string ? (string)json["lang"] : lang;
+                device = json.ContainsKey("auth") ? JsonSerializer.Serialize(json["auth"]) : device;
             }
             catch (JsonException)
             {
             }
-            Program.Log("auth request, action {0}: answer connect_esrv to {1}:{2}", action, Program.Host, _socketPort);
+            // The devices it knows, one a line in data/devices.txt: register adds the device, flushAuth forgets it, and a
+            // device it does not know is answered register.
+            string devicesFile = Path.Combine(_data, "devices.txt");
+            var devices = new HashSet<string>(File.Exists(devicesFile) ? File.ReadAllLines(devicesFile) : new string[0]);
+            if (action == "register" || action == "flushAuth")
+            {
+                if (action == "register" ? devices.Add(device) : devices.Remove(device))
+                {
+                    File.WriteAllLines(devicesFile, devices);
+                }
+            }
+            string answer = devices.Contains(device) ? "connect_esrv" : "register";
+            Program.Log("auth request, action {0}: answer {1}{2}", action, answer, answer == "connect_esrv" ? " to " + Program.Host + ":" + _socketPort : "");
             string root = "http://" + Program.Host + ":" + _port;
             var reply = new Dictionary<string, object>
             {
-                {"action", "connect_esrv"},
+                {"action", answer},
                 {"cid", SocketEndpoint.UserId},
                 {"eid", 1},
                 {"key", SocketEndpoint.SessionKey},
@@ -126,11 +169,73 @@ namespace GameServer
         }
 
         // The storage config lists the template files with a version in place of their md5: the client's bundled copy of this
-        // config (example/ ships the same file and templates) has the same versions, so it takes every template from its
-        // bundle and downloads none.
+        // config (example/ ships the same file and templates) has the same versions, so it takes those templates from its
+        // bundle and downloads only a template whose version here differs (read anew each time).
         private string Config()
         {
             return File.ReadAllText(Path.Combine(_data, "config.json"));
+        }
+
+        // What the client's StorageDataManager decodes: on the je path gzip text AES-256-CBC encrypted (key = SHA-256 of
+        // the key text, PKCS7, the 16-byte IV in front), as src/DataManager/AesLib.cs reads it; on the j path the text.
+        private byte[] Template(string format, string name)
+        {
+            byte[] text = File.ReadAllBytes(Path.Combine(_data, "templates", name));
+            if (format != "je")
+            {
+                return text;
+            }
+            var packed = new MemoryStream();
+            using (var gzip = new GZipStream(packed, CompressionLevel.Optimal, true))
+            {
+                gzip.Write(text, 0, text.Length);
+            }
+            using (Aes aes = Aes.Create())
+            {
+                aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(TemplatesKey));
+                aes.GenerateIV();
+                byte[] encrypted = aes.EncryptCbc(packed.ToArray(), aes.IV, PaddingMode.PKCS7);
+                return aes.IV.Concat(encrypted).ToArray();
+            }
+        }
+
+        // client_api.php: the actions answered from data/client_api/<action>.json (League:users, User:presets, ...), the user
+        // dumps (data/dumps) and presets (data/presets) that become data/user.json, and the uploaded logs (data/logs).
+        private string ClientApi(NameValueCollection query)
+        {
+            string action = query["action"] ?? "";
+            string user = Path.Combine(_data, "user.json");
+            string dumps = Path.Combine(_data, "dumps");
+            string answer = "{\"rs\": true}";
+            switch (action)
+            {
+                case "User:import_list":
+                    var list = Directory.Exists(dumps) ? Directory.GetFiles(dumps, "*.json").Select(Path.GetFileNameWithoutExtension).OrderBy(n => n).ToList() : new List<string>();
+                    answer = JsonSerializer.Serialize(new Dictionary<string, object> { { "rs", true }, { "list", list } });
+                    break;
+                case "User:export":
+                    Directory.CreateDirectory(dumps);
+                    File.Copy(user, Path.Combine(dumps, Path.GetFileName(query["data[file_name]"]) + ".json"), true);
+                    break;
+                case "User:import":
+                    string from = query["data[json_data]"] != null ? null
+                        : query["data[preset_id]"] != null ? Path.Combine(_data, "presets", Path.GetFileName(query["data[preset_id]"]) + ".json")
+                        : Path.Combine(dumps, Path.GetFileName(query["data[file_name]"]) + ".json");
+                    File.WriteAllText(user, from == null ? query["data[json_data]"] : File.ReadAllText(from));
+                    break;
+                case "Service:uploadLog":
+                    Directory.CreateDirectory(Path.Combine(_data, "logs"));
+                    string log = string.Concat(query.AllKeys.Where(k => k != null && k.EndsWith("[log]")).Select(k => Encoding.UTF8.GetString(Convert.FromBase64String(query[k].Replace(' ', '+')))));
+                    File.WriteAllText(Path.Combine(_data, "logs", query["uid"] + "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss-fff") + ".log"), log);
+                    answer = LogStored;
+                    break;
+                default:
+                    string file = Path.Combine(_data, "client_api", action.Replace(':', '_') + ".json");
+                    answer = File.Exists(file) ? File.ReadAllText(file) : answer;
+                    break;
+            }
+            Program.Log("client_api {0}", action);
+            return answer;
         }
     }
 }

@@ -24,12 +24,38 @@ namespace GameServer
             http.Start();
             socket.Start();
             Console.WriteLine("Game server: auth http://{0}:{1}/proj/auth.php, esrv socket {0}:{2}, data {3}", Host, httpPort, socketPort, data);
-            Console.WriteLine("Ctrl+C stops it");
+            Console.WriteLine("Ctrl+C stops it; a line <event> [<json>] (e.g. reset, or newsUpdate {}) pushes that event to the connected clients");
+            new Thread(ReadEvents) { IsBackground = true }.Start();
             var stop = new ManualResetEvent(false);
             Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
             stop.WaitOne();
             http.Stop();
             socket.Stop();
+        }
+
+        // Each console line names an event and may give its fields as a JSON object: techWorks {"start": 0, "end": 60}.
+        private static void ReadEvents()
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0)
+                {
+                    continue;
+                }
+                int space = line.IndexOf(' ');
+                try
+                {
+                    var ev = space < 0 ? new Dictionary<string, object>() : (Dictionary<string, object>)FromJson(JsonDocument.Parse(line.Substring(space + 1)).RootElement);
+                    ev["ec"] = space < 0 ? line : line.Substring(0, space);
+                    SocketEndpoint.Push(ev);
+                }
+                catch (Exception e)
+                {
+                    Log("console: {0}: {1}", line, e.Message);
+                }
+            }
         }
 
         private static string Argument(string[] args, string name, string fallback)

@@ -12,13 +12,17 @@ namespace GameServer
     {
         public const string SessionKey = "local";
 
+        private static readonly List<Stream> Clients = new List<Stream>();
+
         private readonly TcpListener _listener;
         private readonly string _userFile;
+        private readonly string _answers;
 
         public SocketEndpoint(int port, string userFile)
         {
             _listener = new TcpListener(IPAddress.Parse(Program.Host), port);
             _userFile = userFile;
+            _answers = Path.Combine(Path.GetDirectoryName(userFile), "answers");
             UserId = Convert.ToString(Program.ReadJsonFile(userFile)["uid"]);
         }
 
@@ -58,6 +62,10 @@ namespace GameServer
             using (client)
             using (NetworkStream stream = client.GetStream())
             {
+                lock (Clients)
+                {
+                    Clients.Add(stream);
+                }
                 try
                 {
                     byte[] header = new byte[4];
@@ -69,30 +77,71 @@ namespace GameServer
                         {
                             break;
                         }
-                        byte[] reply = Reply((Dictionary<string, object>)Amf3.Read(body));
-                        stream.Write(reply, 0, reply.Length);
+                        Send(stream, Reply((Dictionary<string, object>)Amf3.Read(body)));
                     }
                 }
                 catch (Exception e)
                 {
                     Program.Log("socket error {0}", e.Message);
                 }
+                lock (Clients)
+                {
+                    Clients.Remove(stream);
+                }
             }
             Program.Log("socket: client disconnected");
         }
 
-        private byte[] Reply(Dictionary<string, object> command)
+        // Pushes one event ({ec, ...}) in an ev list to every connected client, or to the one given.
+        public static void Push(Dictionary<string, object> ev, Stream client = null)
+        {
+            var message = new Dictionary<string, object>
+            {
+                {"tm", (double)DateTimeOffset.UtcNow.ToUnixTimeSeconds()},
+                {"ev", new List<object> { ev }}
+            };
+            List<Stream> clients;
+            lock (Clients)
+            {
+                clients = client != null ? new List<Stream> { client } : new List<Stream>(Clients);
+            }
+            foreach (Stream stream in clients)
+            {
+                try
+                {
+                    Send(stream, message);
+                }
+                catch (Exception e)
+                {
+                    Program.Log("socket error {0}", e.Message);
+                }
+            }
+            Program.Log("socket: event {0} pushed to {1} client(s)", ev["ec"], clients.Count);
+        }
+
+        // The answer of a command: data/answers/<rc>.json when present (its keys, e.g. data and ev, go into the reply as
+        // they are), else an empty data.
+        private Dictionary<string, object> Reply(Dictionary<string, object> command)
         {
             string rc = Get(command, "rc");
             var reply = new Dictionary<string, object>
             {
                 {"sq", Get(command, "sq")},
                 {"rs", true},
-                {"tm", (double)DateTimeOffset.UtcNow.ToUnixTimeSeconds()}
+                {"tm", (double)DateTimeOffset.UtcNow.ToUnixTimeSeconds()},
+                {"data", new Dictionary<string, object>()}
             };
             if (command.ContainsKey("uniqid"))
             {
                 reply["uniqid"] = Get(command, "uniqid");
+            }
+            string answer = rc != null ? Path.Combine(_answers, rc + ".json") : null;
+            if (answer != null && File.Exists(answer))
+            {
+                foreach (KeyValuePair<string, object> pair in Program.ReadJsonFile(answer))
+                {
+                    reply[pair.Key] = pair.Value;
+                }
             }
             if (rc == "auth")
             {
@@ -100,14 +149,22 @@ namespace GameServer
                 userInfo["ec"] = "userInfo";
                 reply["ev"] = new List<object> { userInfo };
             }
-            Program.Log("socket: {0} sq={1} uniqid={2}: rs true{3}", rc, reply["sq"], Get(command, "uniqid"), rc == "auth" ? " and userInfo" : "");
+            Program.Log("socket: {0} sq={1} uniqid={2}: rs true{3}", rc, reply["sq"], Get(command, "uniqid"),
+                rc == "auth" ? " and userInfo" : File.Exists(answer ?? "") ? " and answers/" + rc + ".json" : "");
+            return reply;
+        }
 
+        private static void Send(Stream stream, Dictionary<string, object> message)
+        {
             var body = new MemoryStream();
-            Amf3.Write(body, reply);
+            Amf3.Write(body, message);
             byte[] frame = new byte[4 + body.Length];
             BitConverter.GetBytes(IPAddress.HostToNetworkOrder((int)body.Length)).CopyTo(frame, 0);
             body.ToArray().CopyTo(frame, 4);
-            return frame;
+            lock (stream)
+            {
+                stream.Write(frame, 0, frame.Length);
+            }
         }
 
         private static string Get(Dictionary<string, object> command, string key)

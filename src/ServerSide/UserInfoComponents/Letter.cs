@@ -64,7 +64,7 @@ namespace ServerSide.UserInfoComponents
             Audiofiles audiofile = news.AudioUrl;
             if (audiofile != null)
             {
-                const string FAAS_AUDIO_HOST_IP = "http://audio-host.example/";
+                string FAAS_AUDIO_HOST_IP = Environment.GetEnvironmentVariable("GAME_AUDIO_URL") ?? "http://audio-host.example/";
                 // The audio file path is appended to the host, and every "shr.new" in the result
                 // is rewritten to "shr".
                 AudioUrl = (FAAS_AUDIO_HOST_IP + audiofile.File).Replace("shr.new", "shr");
@@ -140,7 +140,7 @@ namespace ServerSide.UserInfoComponents
             // AudioUrl changes only when an audio file is found; otherwise the earlier URL stays.
             if (audiofile != null)
             {
-                const string FAAS_AUDIO_HOST_IP = "http://audio-host.example/";
+                string FAAS_AUDIO_HOST_IP = Environment.GetEnvironmentVariable("GAME_AUDIO_URL") ?? "http://audio-host.example/";
                 AudioUrl = (FAAS_AUDIO_HOST_IP + audiofile.File).Replace("shr.new", "shr");
             }
 
