@@ -1,0 +1,301 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Threading;
+using Example;
+using GameServer;
+using ServerSide;
+using ServerSide.Commands;
+using ServerSide.Responces;
+using UI;
+using UI.Screens.AnotherPlayerProfile;
+using UI.Screens.Chests;
+using UI.Screens.Common;
+using UI.Screens.Tasks;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests.ServerSide
+{
+    // The jobs whose server answer stopped them: each runs in the started game (example/'s first scene signed in to the
+    // stand-in server with a copy of its data) and sends its command through the game's connection.
+    public class ServerAnswersTests : IDisposable
+    {
+        readonly string _data = Path.Combine(Path.GetTempPath(), "w17-answers-" + Guid.NewGuid().ToString("N"));
+        readonly List<string> _errors = new List<string>();
+        readonly List<GameCommandBase> _sent = new List<GameCommandBase>();
+        HttpEndpoint _http;
+        SocketEndpoint _socket;
+
+        public ServerAnswersTests()
+        {
+            CopyFolder(Path.Combine(AppContext.BaseDirectory, "data"), _data);
+            Application.logMessageReceived += OnLog;
+        }
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            StartObjects.Stop();
+            foreach (var auth in UnityEngine.Object.FindObjectsOfType<AuthServerBehaviour>())
+            {
+                UnityEngine.Object.Destroy(auth.gameObject);
+            }
+            EngineLoop.RunFrame();
+            _http?.Stop();
+            _socket?.Stop();
+            EngineLoop.Reset();
+            Directory.Delete(_data, true);
+        }
+
+        void OnLog(string condition, string stackTrace, LogType type)
+        {
+            if (type == LogType.Error || type == LogType.Exception)
+            {
+                _errors.Add(condition);
+            }
+        }
+
+        static void CopyFolder(string from, string to)
+        {
+            foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories).Where(file => Path.GetFileName(file) != "devices.txt"))
+            {
+                var target = Path.Combine(to, Path.GetRelativePath(from, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+        }
+
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint) listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        static void RunFramesUntil(Func<bool> done, double seconds = 10)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!done() && clock.Elapsed < TimeSpan.FromSeconds(seconds))
+            {
+                EngineLoop.RunFrame();
+                Thread.Sleep(5);
+            }
+        }
+
+        static void Set(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+        }
+
+        // The data file as JSON, changed by the test before the start.
+        void EditData(string file, Action<JsonObject> change)
+        {
+            var path = Path.Combine(_data, file);
+            var json = JsonNode.Parse(File.ReadAllText(path)).AsObject();
+            change(json);
+            File.WriteAllText(path, json.ToJsonString());
+        }
+
+        // The start as the user runs it, up to the Base scene with the server's user.
+        UserInfo Start()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            int httpPort = FreePort();
+            int socketPort = FreePort();
+            _http = new HttpEndpoint(httpPort, socketPort, _data);
+            _socket = new SocketEndpoint(socketPort, Path.Combine(_data, "user.json"));
+            _http.Start();
+            _socket.Start();
+            AuthServer.AuthUrl = "http://127.0.0.1:" + httpPort + "/proj/auth.php?format=js";
+            StartObjects.LoadFirstScene();
+            RunFramesUntil(() => SceneManager.GetActiveScene().name == "Base" && UserInfo.GetUserInfo() != null
+                && AuthServer.Get().State.CurrentValue == AuthServer.StateE.Connected, 30);
+            Assert.Equal("Base", SceneManager.GetActiveScene().name);
+            CommandsStreams.Main.Subscribe<GameCommandBase>(AuthServerBehaviour.EVENT_SEND_COMMAND, _sent.Add);
+            return UserInfo.GetUserInfo();
+        }
+
+        int SentCount(string command)
+        {
+            return _sent.Count(sent => sent.CommandEvent == command);
+        }
+
+        [Fact]
+        public void ChestBoughtFromTheServerPostsItsRewards()
+        {
+            var userInfo = Start();
+            BonusLogInfo rewards = null;
+            CommandsStreams.Main.Subscribe<BonusLogInfo>("ChestScreen.OnRewardsReceived", log => rewards = log);
+
+            userInfo.Chests.Chests.First().BuyChest(() => { });
+            RunFramesUntil(() => rewards != null);
+
+            Assert.Empty(_errors);
+            Assert.Equal(100, ((BonusMoneyInfo) rewards.Items.Single()).Value);
+        }
+
+        [Fact]
+        public void PromoCodeAppliedOpensItsRewards()
+        {
+            Start();
+            object[] opened = null;
+            CommandsStreams.Main.Subscribe<ScreenType, bool, object>(UIManager.EVENT_OPEN_SCREEN_WITH_CONTEXT,
+                (type, hide, context) => opened = type == ScreenType.PromoRewards ? (object[]) context : opened);
+            var screen = new GameObject("PromoPopup");
+            screen.SetActive(false);
+            var popup = screen.AddComponent<PromoPopupScreen>();
+            Set(popup, "_animator", screen.AddComponent<Animator>());
+            Set(popup, "_animatorApplyButton", new GameObject("Apply").AddComponent<Animator>());
+            Set(popup, "_animatorPasteButton", new GameObject("Paste").AddComponent<Animator>());
+            Set(popup, "_errorText", popup.gameObject.AddComponent<Text>());
+            var parts = new[] {"ABCD", "EFGH", "IJKL"}.Select(text =>
+            {
+                var part = new GameObject("Part").AddComponent<InputField>();
+                part.text = text;
+                return part;
+            }).ToArray();
+            Set(popup, "_promoParts", parts);
+            screen.SetActive(true);
+
+            popup.OnApplyButtonClicked();
+            RunFramesUntil(() => opened != null);
+
+            Assert.Empty(_errors);
+            Assert.Equal(1, SentCount(UsePromoCode.EVENT));
+            Assert.Single(((BonusLogInfo) opened[0]).Items);
+        }
+
+        [Fact]
+        public void AnotherPlayerProfileOpensFromTheServerAnswer()
+        {
+            Start();
+            AnotherPlayerProfileContext opened = null;
+            CommandsStreams.Main.Subscribe<ScreenType, bool, object>(UIManager.EVENT_OPEN_SCREEN_WITH_CONTEXT,
+                (type, hide, context) => opened = ((object[]) context)[0] as AnotherPlayerProfileContext ?? opened);
+            var go = new GameObject("ProfileButton", typeof(Button));
+            var show = go.AddComponent<ShowAnotherPlayerProfileButton>();
+            Set(show, "_button", go.GetComponent<Button>());
+            show.Initialize(2);
+
+            go.GetComponent<Button>().onClick.Invoke();
+            RunFramesUntil(() => opened != null);
+
+            Assert.Empty(_errors);
+            Assert.Equal("Rival", opened.UserData.Username);
+        }
+
+        [Fact]
+        public void TaskInfoAnswerIsKeptForTheTask()
+        {
+            var userInfo = Start();
+            var item = new GameObject("Task", typeof(Animator)).AddComponent<TaskListItem>();
+            Set(item, "_titleLabel", item.gameObject.AddComponent<Text>());
+            Set(item, "_descriptionLabel", new GameObject("Description").AddComponent<Text>());
+            var players = new GameObject("Players").AddComponent<ContainerManager>();
+            Set(players, "_container", new GameObject("Container"));
+            Set(item, "_players", players);
+            var task = userInfo.Tasks.TaskInfos.First();
+
+            item.UpdateView(task);
+            RunFramesUntil(() => !AuthServer.Get().HasCommandInQueue(TaskInfoCommand.EVENT));
+            item.UpdateView(task);
+
+            Assert.Empty(_errors);
+            // The answer was handled and kept, so the second view asks no more.
+            Assert.Equal(1, SentCount(TaskInfoCommand.EVENT));
+        }
+
+        [Fact]
+        public void GlobeAsksForItsPointsOnce()
+        {
+            var userInfo = Start();
+            new GameObject("Globe").AddComponent<GlobeRefresher>();
+
+            RunFramesUntil(() => false, 2);
+
+            Assert.Empty(_errors);
+            Assert.Equal(1, SentCount(GenerateOperateInfoPointsCommand.EVENT));
+            Assert.NotEmpty(userInfo.TerrorInfo.Points);
+        }
+
+        [Fact]
+        public void StoreItemsAnswerFillsTheStore()
+        {
+            EditData("user.json", user => user.Remove("stores"));
+            var userInfo = Start();
+            var store = userInfo.Stores.GetStore(1);
+            Assert.True(store.IsNeedUpdate);
+
+            // What the store screen sends while its store needs an update.
+            CommandsStreams.Main.OnNext<GameCommandBase>(AuthServerBehaviour.EVENT_SEND_COMMAND, new StoreItemsCommand(1));
+            RunFramesUntil(() => !store.IsNeedUpdate);
+
+            Assert.Empty(_errors);
+            Assert.False(store.IsNeedUpdate);
+            Assert.Single(store.Items);
+        }
+
+        [Fact]
+        public void ResetEventFromTheServerRestartsTheGame()
+        {
+            Start();
+            var loaded = new List<string>();
+            SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
+
+            SocketEndpoint.Push(new Dictionary<string, object> {{"ec", "reset"}});
+            RunFramesUntil(() => loaded.Contains("Base"), 30);
+
+            Assert.Empty(_errors);
+            Assert.Equal(new[] {"ProxyScene", "Loading", "Base"}, loaded);
+        }
+
+        [Fact]
+        public void FlushAuthRegistersTheDeviceAnew()
+        {
+            Start();
+            var devices = Path.Combine(_data, "devices.txt");
+            Assert.Single(File.ReadAllLines(devices));
+            var loaded = new List<string>();
+            SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
+            string registered = null;
+
+            AuthServer.Get().FlushAuth();
+            RunFramesUntil(() =>
+            {
+                registered = registered ?? (File.ReadAllLines(devices).Length == 1 ? null : "forgotten");
+                return registered != null && File.ReadAllLines(devices).Length == 1 && loaded.Contains("Loading");
+            }, 30);
+
+            Assert.Equal("forgotten", registered);
+            Assert.Single(File.ReadAllLines(devices));
+            Assert.Contains("Loading", loaded);
+        }
+
+        [Fact]
+        public void ChangedTemplateIsDownloadedOnNewsUpdate()
+        {
+            Start();
+            EditData("config.json", config => config["settings"]["templates"]["shr/je/templates/news.json?1"]["md5"] = "2");
+            EditData("templates/news.json", news => news["news"]["1"]["title"] = "Changed");
+
+            SocketEndpoint.Push(new Dictionary<string, object> {{"ec", "newsUpdate"}});
+            RunFramesUntil(() => global::ServerData.Storage.GetStorage().News[1].Title == "Changed");
+
+            Assert.Empty(_errors);
+            Assert.Equal("Changed", global::ServerData.Storage.GetStorage().News[1].Title);
+        }
+    }
+}
