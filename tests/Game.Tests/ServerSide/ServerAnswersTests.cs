@@ -33,6 +33,7 @@ namespace Game.Tests.ServerSide
         readonly string _data = Path.Combine(Path.GetTempPath(), "w17-answers-" + Guid.NewGuid().ToString("N"));
         readonly List<string> _errors = new List<string>();
         readonly List<GameCommandBase> _sent = new List<GameCommandBase>();
+        readonly int _httpPort = FreePort();
         HttpEndpoint _http;
         SocketEndpoint _socket;
 
@@ -113,13 +114,12 @@ namespace Game.Tests.ServerSide
         {
             EngineLoop.Reset();
             CommandsStreams.ResetChans();
-            int httpPort = FreePort();
             int socketPort = FreePort();
-            _http = new HttpEndpoint(httpPort, socketPort, _data);
+            _http = new HttpEndpoint(_httpPort, socketPort, _data);
             _socket = new SocketEndpoint(socketPort, Path.Combine(_data, "user.json"));
             _http.Start();
             _socket.Start();
-            AuthServer.AuthUrl = "http://127.0.0.1:" + httpPort + "/proj/auth.php?format=js";
+            AuthServer.AuthUrl = "http://127.0.0.1:" + _httpPort + "/proj/auth.php?format=js";
             StartObjects.LoadFirstScene();
             RunFramesUntil(() => SceneManager.GetActiveScene().name == "Base" && UserInfo.GetUserInfo() != null
                 && AuthServer.Get().State.CurrentValue == AuthServer.StateE.Connected, 30);
@@ -246,6 +246,68 @@ namespace Game.Tests.ServerSide
             Assert.Empty(_errors);
             Assert.False(store.IsNeedUpdate);
             Assert.Single(store.Items);
+        }
+
+        [Fact]
+        public void AudioLetterLoadsFromTheServer()
+        {
+            Environment.SetEnvironmentVariable("GAME_AUDIO_URL", "http://127.0.0.1:" + _httpPort + "/");
+            Start();
+            Environment.SetEnvironmentVariable("GAME_AUDIO_URL", null);
+            var letter = UserInfo.GetUserInfo().Letters.Single();
+            var go = new GameObject("AudioButton", typeof(Animator), typeof(AudioSource));
+            var button = go.AddComponent<global::UI.Screens.Mail.AudioButton>();
+            Set(button, "_animator", go.GetComponent<Animator>());
+            Set(button, "_audioSource", go.GetComponent<AudioSource>());
+
+            button.Initialize(letter.Id, letter.AudioUrl);
+            var loader = (WWW) typeof(global::UI.Screens.Mail.AudioButton).GetField("_audioLoader", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(button);
+            RunFramesUntil(() => go.GetComponent<Animator>().GetInteger("AudioState") != 0);
+
+            Assert.Empty(_errors);
+            Assert.True(string.IsNullOrEmpty(loader.error), loader.error);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(_data, "files/shr/audio/letter.wav")), loader.bytes);
+        }
+
+        [Fact]
+        public void PresetLoadedRestartsTheGameWithItsUser()
+        {
+            Start();
+            var presets = new GameObject("Presets").AddComponent<ConsolePresetController>();
+            var container = presets.gameObject.AddComponent<ContainerManager>();
+            var prefab = new GameObject("PresetButton", typeof(Text));
+            Set(prefab.AddComponent<ConsolePresetButton>(), "_label", prefab.GetComponent<Text>());
+            Set(container, "_container", new GameObject("List"));
+            Set(container, "_itemPrefab", prefab);
+            Set(presets, "_container", container);
+            var loaded = new List<string>();
+            SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
+
+            presets.Init();
+            RunFramesUntil(() => container.Objects.Count > 0);
+            container.Objects.Single().GetComponent<ConsolePresetButton>().OnClick();
+            RunFramesUntil(() => loaded.Contains("Base") && UserInfo.GetUserInfo() != null, 30);
+
+            Assert.Equal(new[] {"ProxyScene", "Loading", "Base"}, loaded);
+            Assert.Equal(100000, UserInfo.GetUserInfo().Money.Find(money => money.Code == "1").Count.CurrentValue);
+        }
+
+        [Fact]
+        public void ExportedDumpIsListed()
+        {
+            Environment.SetEnvironmentVariable("GAME_DEV_URL", "http://127.0.0.1:" + _httpPort + "/");
+            Start();
+            var importer = new UserDumpImporter();
+            List<string> dumps = null;
+
+            importer.Export("mine", 1);
+            RunFramesUntil(() => File.Exists(Path.Combine(_data, "dumps", "mine.json")));
+            importer.GetAllDumps(1, list => dumps = list);
+            RunFramesUntil(() => dumps != null);
+            Environment.SetEnvironmentVariable("GAME_DEV_URL", null);
+
+            Assert.Empty(_errors);
+            Assert.Equal(new[] {"mine"}, dumps);
         }
 
         [Fact]
