@@ -311,6 +311,34 @@ namespace Game.Tests.ServerSide
         }
 
         [Fact]
+        public void LeagueTableComesFromTheServer()
+        {
+            Start();
+
+            var league = new global::UI.Leauges.LeaguePlayersParser();
+            RunFramesUntil(() => league.SortedLeaguePlayers.Count > 0);
+
+            Assert.Empty(_errors);
+            Assert.Equal(new[] {"Player", "Rival"}, league.SortedLeaguePlayers.Select(player => player.Name));
+            Assert.Equal(100, league.SortedLeaguePlayers.First().Rating);
+        }
+
+        [Fact]
+        public void SavedLogIsUploadedAndDeleted()
+        {
+            Start();
+            var saver = new global::Tools.Logger.EncodedLogSaver();
+            var buffer = new global::Tools.Logger.LogLinesBuffer(10);
+            buffer.Log("log line", string.Empty, LogType.Log);
+            saver.Save(buffer);
+
+            global::Tools.Logger.LogsUploader.Instance.Upload(global::Tools.Logger.LogSaverBase.LogsFolder, saver);
+
+            Assert.Empty(Directory.GetFiles(global::Tools.Logger.LogSaverBase.LogsFolder));
+            Assert.Contains(Directory.GetFiles(Path.Combine(_data, "logs")), log => File.ReadAllText(log).Contains("log line"));
+        }
+
+        [Fact]
         public void ResetEventFromTheServerRestartsTheGame()
         {
             Start();
