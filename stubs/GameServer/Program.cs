@@ -33,7 +33,7 @@ namespace GameServer
             socket.Stop();
         }
 
-        // Each console line names an event and may give its fields as a JSON object: techWorks {"start": 0, "end": 60}.
+        // Each console line names an event and may give its fields as a JSON object: techWorks {"techWorkExpire": 2000000000}.
         private static void ReadEvents()
         {
             string line;

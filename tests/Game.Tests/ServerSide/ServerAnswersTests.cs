@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
 using Example;
@@ -17,7 +16,6 @@ using ServerSide.Responces;
 using UI;
 using UI.Screens.AnotherPlayerProfile;
 using UI.Screens.Chests;
-using UI.Screens.Common;
 using UI.Screens.Tasks;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -26,8 +24,8 @@ using Xunit;
 
 namespace Game.Tests.ServerSide
 {
-    // The jobs whose server answer stopped them: each runs in the started game (example/'s first scene signed in to the
-    // stand-in server with a copy of its data) and sends its command through the game's connection.
+    // The jobs that the server's answers, events, auth actions, templates and client_api stopped: each runs in the started
+    // game (example/'s first scene signed in to the stand-in server with a copy of its data) through the game's own classes.
     public class ServerAnswersTests : IDisposable
     {
         readonly string _data = Path.Combine(Path.GetTempPath(), "w17-answers-" + Guid.NewGuid().ToString("N"));
