@@ -76,12 +76,12 @@ namespace GameServer
                             { "fightIndex", ToLong(command, "fightIndex") }, { "searchTime", Now() + 60 }, { "user", User(client) }
                         };
                         Program.Log("matchmaking: coop search of {0} for terror {1}", UserId(client), _coop["terrorId"]);
-                        Push(client, Event("userInfo", new Dictionary<string, object> { { "coop", _coop } }));
+                        SocketEndpoint.Push(Event("userInfo", new Dictionary<string, object> { { "coop", _coop } }), client);
                         foreach (Stream other in _clients)
                         {
                             if (other != client)
                             {
-                                Push(other, Event("coopSearch", _coop));
+                                SocketEndpoint.Push(Event("coopSearch", _coop), other);
                             }
                         }
                         break;
@@ -97,8 +97,8 @@ namespace GameServer
                             ["state"] = "confirm", ["allyId"] = UserId(client), ["confirmTime"] = Now(), ["ally"] = User(client)
                         };
                         Program.Log("matchmaking: coop of {0} confirmed by {1}", _coop["userId"], UserId(client));
-                        Push(_coopPair[0], Event("coopConfirmed", confirmed));
-                        Push(client, Event("coopConfirmed", confirmed));
+                        SocketEndpoint.Push(Event("coopConfirmed", confirmed), _coopPair[0]);
+                        SocketEndpoint.Push(Event("coopConfirmed", confirmed), client);
                         break;
                     case "coopStart":
                         if (_coopPair == null || Array.IndexOf(_coopPair, client) < 0)
@@ -163,7 +163,7 @@ namespace GameServer
                     { "server", new Dictionary<string, object> { { "client_host", _fightHost }, { "client_port", (long)_fightClientPort } } }
                 };
                 Program.Log("matchmaking: fight_start {0} ({1}) to {2}", data["fightId"], data["fightType"], member["id"]);
-                Push(players[i], Event("fight_start", fightStart));
+                SocketEndpoint.Push(Event("fight_start", fightStart), players[i]);
             }
         }
 
@@ -241,28 +241,6 @@ namespace GameServer
         {
             var ev = new Dictionary<string, object>(fields) { ["ec"] = ec };
             return ev;
-        }
-
-        // A push: a frame with events and no sq.
-        private static void Push(Stream client, Dictionary<string, object> ev)
-        {
-            var frame = new Dictionary<string, object> { { "tm", (double)Now() }, { "ev", new List<object> { ev } } };
-            var body = new MemoryStream();
-            Amf3.Write(body, frame);
-            byte[] bytes = new byte[4 + body.Length];
-            BitConverter.GetBytes(IPAddress.HostToNetworkOrder((int)body.Length)).CopyTo(bytes, 0);
-            body.ToArray().CopyTo(bytes, 4);
-            try
-            {
-                lock (client)
-                {
-                    client.Write(bytes, 0, bytes.Length);
-                }
-            }
-            catch (Exception e)
-            {
-                Program.Log("matchmaking: push failed: {0}", e.Message);
-            }
         }
 
         private static long ToLong(Dictionary<string, object> command, string key)
