@@ -1,0 +1,205 @@
+// The engine's part of a local fight: the CoreGameplay scene's objects, made with the game's own classes, and the
+// fight's art as blank placeholders registered where the fight loads them.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Common.LegacyAnimator;
+using GamePlay;
+using GamePlay.Audio;
+using GamePlay.BattleHUD;
+using GamePlay.Bezier;
+using GamePlay.GameOver;
+using Network;
+using Prototype.Rendering;
+using UnityEngine;
+
+namespace Example
+{
+    public static class FightScene
+    {
+        // The CoreGameplay scene: the fight's managers, the player's circle and controls, and the screens the fight opens.
+        public static void Create()
+        {
+            RegisterArt();
+
+            var camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+
+            var battle = new GameObject("BattleManager");
+            battle.SetActive(false);
+            var battleManager = (BattleManager)Add(battle, typeof(BattleManager));
+            battleManager.GUIRoot = StartObjects.Child(battle, "GUIRoot");
+            battleManager.HpBarPrefab = Asset("HpBar", typeof(Animator), typeof(HpBar));
+            battleManager.HpBarPrefab.GetComponent<HpBar>().AnimationPrevToCurrentValue = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            battleManager.EmojiPrefab = Asset("EmojiView", typeof(EmojiView)).GetComponent<EmojiView>();
+            StartObjects.Set(battleManager, "_pvpTagsPrefab", Asset("PvpTags", typeof(Animator), typeof(PlayerNotification)));
+            Add(battle, typeof(Connector));
+            var grenadeAiming = Add(StartObjects.Child(battle, "GrenadeAiming"), typeof(GrenadeAiming));
+            foreach (var helper in new[] { "_grenadeAimingHelperPrefab", "_psiWhirlpoolAimingHelperPrefab", "_psiBallAimingHelperPrefab" })
+            {
+                StartObjects.Set(grenadeAiming, helper, StartObjects.Prefab(helper));
+            }
+            StartObjects.Set(battleManager, "_grenadeAiming", grenadeAiming);
+            var screens = (ScreenManager)Add(battle, typeof(ScreenManager));
+            StartObjects.Set(screens, "_hud", Add(StartObjects.Child(battle, "Hud"), typeof(LegacyAnimator)));
+            StartObjects.Set(screens, "_victorySoundFader", Fader(battle, "VictoryMusic"));
+            StartObjects.Set(screens, "_defeatSoundFader", Fader(battle, "DefeatMusic"));
+            var gameOver = (GameOverController)Add(battle, typeof(GameOverController));
+            StartObjects.Set(gameOver, "_camera", camera.GetComponent<Camera>());
+            StartObjects.Set(gameOver, "_pvpGameOverController", Add(battle, typeof(PvpGameOverController)));
+            var defeat = Add(battle, typeof(PveDefeatGameOverController));
+            StartObjects.Set(defeat, "_moveCameraToPoint", Add(camera, typeof(MoveCameraToPoint)));
+            StartObjects.Set(gameOver, "_pveDefeatGameOverController", defeat);
+            Add(battle, typeof(PlayerController));
+            battle.SetActive(true);
+
+            // The player's circle: players stand on it facing its anchor.
+            var movement = (PlayerMovementManager)Add(new GameObject("PlayerMovementManager"), typeof(PlayerMovementManager));
+            StartObjects.Set(movement, "_anchor", new GameObject("Anchor").transform);
+            var target = new GameObject("Target").transform;
+            target.position = new Vector3(0f, 0f, -10f);
+            StartObjects.Set(movement, "_target", target);
+            StartObjects.Set(movement, "_angleRange", 30f);
+            foreach (var side in new[] { "_leftSpline", "_rightSpline" })
+            {
+                var splines = new RunoutSplines();
+                StartObjects.Set(splines, "_playerSpline", new GameObject("PlayerSpline").AddComponent<BezierSpline>());
+                StartObjects.Set(splines, "_allySpline", new GameObject("AllySpline").AddComponent<BezierSpline>());
+                StartObjects.Set(movement, side, splines);
+            }
+        }
+
+        // The fight's art as the fight loads it from Resources: the units, the map's logic and static layers and the
+        // trajectory of the data's fights.
+        public static void RegisterArt()
+        {
+            // The logic layer: the enemy comes out of map point 1 onto its neighbour 2, in front of the players.
+            var logic = new GameObject("Logic");
+            logic.SetActive(false);
+            Add(logic, typeof(SpawnObject));
+            var spawn = MapPoint(logic, 1, new Vector3(0f, 0f, 12f));
+            spawn.SpawnPoint = true;
+            StartObjects.Set(spawn, "_botsList", new List<string> { "Enemy" });
+            spawn.Neighbors.Add(MapPoint(logic, 2, new Vector3(0f, 0f, 10f)));
+            Store("Scenes/Arena_Main_World.prefab", logic);
+            var @static = new GameObject("Static");
+            Add(@static, typeof(SpawnObject));
+            // The map's light, which the fight copies without shadows.
+            var shadow = StartObjects.Child(@static, "ShadowSource");
+            shadow.AddComponent<Camera>();
+            shadow.AddComponent<Light>();
+            Add(shadow, typeof(ShadowSource));
+            Store("Scenes/Arena__World.prefab", @static);
+
+            Prefab("Fx/Trajectory");
+            Prefab("Weapons/Gun", typeof(Weapon));
+            Prefab("Units/Hero", typeof(Animator), typeof(Unit));
+            Prefab("Units/Enemy", typeof(Animator), typeof(Unit));
+        }
+
+        // A prefab as the editor saves it, kept inactive (so not awake) until the pool wakes a copy.
+        public static GameObject Prefab(string path, params Type[] components)
+        {
+            var prefab = new GameObject(path);
+            prefab.SetActive(false);
+            foreach (var type in components)
+            {
+                Add(prefab, type);
+            }
+            Resources.AddPlaceholder(path, prefab);
+            return prefab;
+        }
+
+        // A prefab that a scene object's field points at, its parts blank children.
+        private static GameObject Asset(string name, params Type[] components)
+        {
+            var prefab = StartObjects.Prefab(name);
+            foreach (var type in components)
+            {
+                Fill(Add(prefab, type));
+            }
+            return prefab;
+        }
+
+        // The parts a component's serialized fields point at (objects, components), as blank children.
+        private static void Fill(Component component)
+        {
+            for (var t = component.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
+            {
+                foreach (var field in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                {
+                    if ((!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)) || field.IsInitOnly
+                        || (UnityEngine.Object)(field.GetValue(component) as UnityEngine.Object) != null)
+                    {
+                        continue;
+                    }
+                    if (field.FieldType == typeof(GameObject))
+                    {
+                        field.SetValue(component, StartObjects.Child(component.gameObject, field.Name));
+                    }
+                    else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract && field.FieldType != typeof(Transform))
+                    {
+                        field.SetValue(component, Add(StartObjects.Child(component.gameObject, field.Name), field.FieldType));
+                    }
+                }
+            }
+        }
+
+        // A prefab that is instantiated as it is, not through the pool, is stored active.
+        public static void Store(string path, GameObject prefab)
+        {
+            prefab.SetActive(true);
+            Resources.AddPlaceholder(path, prefab);
+        }
+
+        // A component as the engine's serializer loads it: no serialized array, list, string or plain serializable
+        // class is left null.
+        public static Component Add(GameObject gameObject, Type type)
+        {
+            var component = gameObject.AddComponent(type);
+            for (var t = type; t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
+            {
+                foreach (var field in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                {
+                    if ((!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)) || field.IsInitOnly || field.GetValue(component) != null)
+                    {
+                        continue;
+                    }
+                    var fieldType = field.FieldType;
+                    if (fieldType.IsArray)
+                    {
+                        field.SetValue(component, Array.CreateInstance(fieldType.GetElementType(), 0));
+                    }
+                    else if (fieldType == typeof(string))
+                    {
+                        field.SetValue(component, string.Empty);
+                    }
+                    else if (!typeof(UnityEngine.Object).IsAssignableFrom(fieldType) && !fieldType.IsAbstract && !fieldType.IsInterface
+                        && (fieldType.IsDefined(typeof(SerializableAttribute), false) || (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>)))
+                        && fieldType.GetConstructor(Type.EmptyTypes) != null)
+                    {
+                        field.SetValue(component, Activator.CreateInstance(fieldType));
+                    }
+                }
+            }
+            return component;
+        }
+
+        private static Component Fader(GameObject parent, string name)
+        {
+            var music = StartObjects.Child(parent, name);
+            var fader = Add(music, typeof(SoundFader));
+            StartObjects.Set(fader, "_audioSource", music.AddComponent<AudioSource>());
+            return fader;
+        }
+
+        private static MapPoint MapPoint(GameObject root, int id, Vector3 position)
+        {
+            var point = (MapPoint)Add(StartObjects.Child(root, "Point" + id), typeof(MapPoint));
+            point.transform.position = position;
+            point.Id = id;
+            return point;
+        }
+    }
+}
