@@ -49,10 +49,28 @@ namespace Example
             StartObjects.Set(gameOver, "_camera", camera.GetComponent<Camera>());
             StartObjects.Set(gameOver, "_pvpGameOverController", Add(battle, typeof(PvpGameOverController)));
             var defeat = Add(battle, typeof(PveDefeatGameOverController));
-            StartObjects.Set(defeat, "_moveCameraToPoint", Add(camera, typeof(MoveCameraToPoint)));
+            var moveCamera = Add(camera, typeof(MoveCameraToPoint));
+            StartObjects.Set(moveCamera, "_camera", camera.GetComponent<Camera>());
+            StartObjects.Set(defeat, "_moveCameraToPoint", moveCamera);
             StartObjects.Set(gameOver, "_pveDefeatGameOverController", defeat);
             Add(battle, typeof(PlayerController));
             battle.SetActive(true);
+
+            // The screens the fight opens: its splash, the resurrect offer, the defeat splash and the rewards, blank.
+            var ui = new GameObject("UI");
+            ui.SetActive(false);
+            var manager = ui.AddComponent<UIManager>();
+            var settings = ScriptableObject.CreateInstance<global::UI.ScreenSettings>();
+            settings.PreloadedScreens = new List<ScreenType>();
+            settings.Screens = new List<UIManager.ScreenData>();
+            foreach (var type in new[] { ScreenType.FightLoad, ScreenType.FightLoadBigImage, ScreenType.Resurrect, ScreenType.PveDefeatLoading,
+                ScreenType.MissionRewardPveNew, ScreenType.TerrorRewardsPve, ScreenType.BaseDefenceRewards })
+            {
+                var element = new UIManager.ScreenElementData(StartObjects.Prefab(type.ToString(), typeof(Canvas)));
+                settings.Screens.Add(new UIManager.ScreenData { ScreenType = type, ScreenElements = new[] { element } });
+            }
+            StartObjects.Set(manager, "_screenSettings", settings);
+            ui.SetActive(true);
 
             // The player's circle: players stand on it facing its anchor.
             var movement = (PlayerMovementManager)Add(new GameObject("PlayerMovementManager"), typeof(PlayerMovementManager));

@@ -100,7 +100,21 @@ namespace GameServer
                 userInfo["ec"] = "userInfo";
                 reply["ev"] = new List<object> { userInfo };
             }
-            Program.Log("socket: {0} sq={1} uniqid={2}: rs true{3}", rc, reply["sq"], Get(command, "uniqid"), rc == "auth" ? " and userInfo" : "");
+            // A local fight's finish: its fight_finish event with the outcome sent, and no reward.
+            var result = rc == "finishFight" && command.ContainsKey("result") ? command["result"] as Dictionary<string, object> : null;
+            if (result != null)
+            {
+                var finish = new Dictionary<string, object> { {"ec", "fight_finish"} };
+                foreach (string key in new[] { "fightId", "winner" })
+                {
+                    if (result.ContainsKey(key))
+                    {
+                        finish[key] = result[key] is int ? (long)(int)result[key] : result[key];
+                    }
+                }
+                reply["ev"] = new List<object> { finish };
+            }
+            Program.Log("socket: {0} sq={1} uniqid={2}: rs true{3}", rc, reply["sq"], Get(command, "uniqid"), rc == "auth" ? " and userInfo" : result != null ? " and fight_finish, winner " + Get(result, "winner") : "");
 
             var body = new MemoryStream();
             Amf3.Write(body, reply);

@@ -75,7 +75,7 @@ namespace Game.Tests.Network
         public void MissionFromTheStartRunsToItsResult()
         {
             var seen = new List<object>();
-            Run(storage => storage.Missions[2], "Server.startOffline", s => s.Exists(o => o is ScreenType && (ScreenType)o == ScreenType.MissionDefeat), seen);
+            Run(storage => storage.Missions[2], "Server.startOffline", s => s.Exists(o => o is ScreenType && (ScreenType)o == ScreenType.PveDefeatLoading), seen);
             Assert.Contains(seen, o => o is FightFinishInfo);
         }
     }
