@@ -11,6 +11,7 @@ using GamePlay.Bezier;
 using GamePlay.GameOver;
 using Network;
 using Prototype.Rendering;
+using UI.Screens.FightExit;
 using UnityEngine;
 
 namespace Example
@@ -47,6 +48,10 @@ namespace Example
             StartObjects.Set(screens, "_defeatSoundFader", Fader(battle, "DefeatMusic"));
             var gameOver = (GameOverController)Add(battle, typeof(GameOverController));
             StartObjects.Set(gameOver, "_camera", camera.GetComponent<Camera>());
+            foreach (var curve in new[] { "_positionCurve", "_fadeCurve", "_returnTimeScale" })
+            {
+                StartObjects.Set(gameOver, curve, AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            }
             StartObjects.Set(gameOver, "_pvpGameOverController", Add(battle, typeof(PvpGameOverController)));
             var defeat = Add(battle, typeof(PveDefeatGameOverController));
             var moveCamera = Add(camera, typeof(MoveCameraToPoint));
@@ -64,11 +69,16 @@ namespace Example
             settings.PreloadedScreens = new List<ScreenType>();
             settings.Screens = new List<UIManager.ScreenData>();
             foreach (var type in new[] { ScreenType.FightLoad, ScreenType.FightLoadBigImage, ScreenType.Resurrect, ScreenType.PveDefeatLoading,
-                ScreenType.MissionRewardPveNew, ScreenType.TerrorRewardsPve, ScreenType.BaseDefenceRewards })
+                ScreenType.MissionRewardPveNew, ScreenType.TerrorRewardsPve, ScreenType.BaseDefenceRewards, ScreenType.ResultPvp })
             {
-                var element = new UIManager.ScreenElementData(StartObjects.Prefab(type.ToString(), typeof(Canvas)));
-                settings.Screens.Add(new UIManager.ScreenData { ScreenType = type, ScreenElements = new[] { element } });
+                settings.Screens.Add(Screen(type, StartObjects.Prefab(type.ToString(), typeof(Canvas))));
             }
+            // The exit splash, whose load command takes the game back to Base.
+            var exit = StartObjects.Prefab("FightExit", typeof(Canvas), typeof(CanvasGroup), typeof(Animator), typeof(MecanimEventBroadcaster), typeof(SplashAnimation));
+            var exitScreen = Add(exit, typeof(FightExitScreen));
+            StartObjects.Set(exitScreen, "_animator", exit.GetComponent<Animator>());
+            Fill(exitScreen);
+            settings.Screens.Add(Screen(ScreenType.FightExit, exit));
             StartObjects.Set(manager, "_screenSettings", settings);
             ui.SetActive(true);
 
@@ -127,6 +137,11 @@ namespace Example
             }
             Resources.AddPlaceholder(path, prefab);
             return prefab;
+        }
+
+        private static UIManager.ScreenData Screen(ScreenType type, GameObject prefab)
+        {
+            return new UIManager.ScreenData { ScreenType = type, ScreenElements = new[] { new UIManager.ScreenElementData(prefab) } };
         }
 
         // A prefab that a scene object's field points at, its parts blank children.

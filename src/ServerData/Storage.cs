@@ -522,9 +522,9 @@ namespace ServerData
         }
 
         /// <summary>
-        /// Ids are checked in a fixed order: terrors, missions, mine fights, PvP fights, then base
-        /// fights. If one id exists in several tables, the earlier kind wins; null means none has
-        /// it.
+        /// Ids are checked in a fixed order: terrors, missions, mine fights, PvP fights, base fights,
+        /// then citadel attacks. If one id exists in several tables, the earlier kind wins; null
+        /// means none has it.
         /// </summary>
         public ILocalGame GetLocalGame(int id)
         {
@@ -552,6 +552,12 @@ namespace ServerData
             if (BaseFights.TryGetValue(id, out result))
             {
                 return result;
+            }
+
+            CitadelAttacks citadelAttack;
+            if (CitadelAttacks.TryGetValue(id, out citadelAttack))
+            {
+                return citadelAttack;
             }
 
             return null;

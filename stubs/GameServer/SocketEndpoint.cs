@@ -14,11 +14,13 @@ namespace GameServer
 
         private readonly TcpListener _listener;
         private readonly string _userFile;
+        private readonly string _answers;
 
         public SocketEndpoint(int port, string userFile)
         {
             _listener = new TcpListener(IPAddress.Parse(Program.Host), port);
             _userFile = userFile;
+            _answers = Path.Combine(Path.GetDirectoryName(userFile), "answers");
             UserId = Convert.ToString(Program.ReadJsonFile(userFile)["uid"]);
         }
 
@@ -99,6 +101,12 @@ namespace GameServer
                 var userInfo = Program.ReadJsonFile(_userFile);
                 userInfo["ec"] = "userInfo";
                 reply["ev"] = new List<object> { userInfo };
+            }
+            // A command's data, where data/answers has a file for it.
+            string answer = Path.Combine(_answers, rc + ".json");
+            if (File.Exists(answer))
+            {
+                reply["data"] = Program.ReadJsonFile(answer);
             }
             // A local fight's finish: its fight_finish event with the outcome sent, and no reward.
             var result = rc == "finishFight" && command.ContainsKey("result") ? command["result"] as Dictionary<string, object> : null;

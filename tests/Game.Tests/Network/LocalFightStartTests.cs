@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Threading;
 using Example;
 using GameServer;
+using Network;
 using ServerData;
 using ServerSide;
 using ServerSide.Responces;
@@ -28,8 +29,9 @@ namespace Game.Tests.Network
         }
 
         // The start (example/) against the stand-in server until Base, then the local game that `pick` takes from
-        // the storage is started with `start`'s event, as the game starts it; runs until `done` or 60 s.
-        static void Run(Func<Storage, ILocalGame> pick, string start, Func<List<object>, bool> done, List<object> seen)
+        // the storage is started with `start`'s event, as the game starts it (`win`: the console's KillEnemies cheat
+        // once it plays); runs until `done` or 60 s. `seen` gets the fight's finish, the screens opened and the scenes.
+        static void Run(Func<Storage, ILocalGame> pick, string start, bool win, Func<List<object>, bool> done, List<object> seen)
         {
             EngineLoop.Reset();
             CommandsStreams.ResetChans();
@@ -46,15 +48,23 @@ namespace Game.Tests.Network
                 StartObjects.LoadFirstScene();
                 var watch = Stopwatch.StartNew();
                 bool started = false;
+                bool playing = false;
+                SceneManager.sceneLoaded += (scene, mode) => seen.Add(scene.name);
                 while (watch.Elapsed < TimeSpan.FromSeconds(60) && !done(seen))
                 {
                     EngineLoop.RunFrame(0.05f);
                     Thread.Sleep(2);
+                    if (playing && win && UnityEngine.Object.FindObjectOfType<Server>().Games[0].Players.TrueForAll(p => p.CurrentUnit != null))
+                    {
+                        win = false;
+                        CommandsStreams.Main.OnNext("Connector.sendMessage", (short)1086, CheatData.Create(CheatData.CheatCode.KillEnemies));
+                    }
                     if (!started && SceneManager.GetActiveScene().name == "Base")
                     {
                         started = true;
                         CommandsStreams.Main.Subscribe<FightFinishInfo>("AuthServer.FightFinish", info => seen.Add(info));
                         CommandsStreams.Main.Subscribe<ScreenType>(UIManager.EVENT_SCREEN_OPENED, type => seen.Add(type));
+                        CommandsStreams.Main.Subscribe<StartGameData>("Connector.startGame", data => playing = true);
                         CommandsStreams.Main.OnNext(start, pick(Storage.GetStorage()));
                     }
                 }
@@ -75,8 +85,35 @@ namespace Game.Tests.Network
         public void MissionFromTheStartRunsToItsResult()
         {
             var seen = new List<object>();
-            Run(storage => storage.Missions[2], "Server.startOffline", s => s.Exists(o => o is ScreenType && (ScreenType)o == ScreenType.PveDefeatLoading), seen);
+            Run(storage => storage.Missions[2], "Server.startOffline", false, s => s.Exists(o => o is ScreenType && (ScreenType)o == ScreenType.PveDefeatLoading), seen);
             Assert.Contains(seen, o => o is FightFinishInfo);
+        }
+
+        // The globe's other local fights, each won through the console's cheat: the finish reaches the server and
+        // its answer, and the kind's reward screen opens (an enemy base is a base fight with its base's id).
+        [Theory]
+        [InlineData("terror", ScreenType.TerrorRewardsPve)]
+        [InlineData("mine", ScreenType.MissionRewardPveNew)]
+        [InlineData("enemyBase", ScreenType.BaseDefenceRewards)]
+        [InlineData("citadel", ScreenType.TerrorRewardsPve)]
+        public void LocalFightRunsToItsReward(string kind, ScreenType reward)
+        {
+            var seen = new List<object>();
+            Func<Storage, ILocalGame> pick = storage => kind == "terror" ? storage.Terrors[3]
+                : kind == "mine" ? storage.MineFights[4]
+                : kind == "enemyBase" ? storage.BaseFights[5].SetUserData(1, null, 7)
+                : (ILocalGame)storage.CitadelAttacks[6];
+            Run(pick, "Server.startOffline", true, s => s.Exists(o => o is ScreenType && (ScreenType)o == reward), seen);
+            Assert.True(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
+        }
+
+        // The base-defence test (the polygon's button) runs its fight and returns to Base with no reward screen.
+        [Fact]
+        public void BaseDefenceTestReturnsToBase()
+        {
+            var seen = new List<object>();
+            Run(storage => storage.BaseDefenseSettings.FightId.SetUserData(-1, null, -1), "Server.startBaseDefenceOffline", true,
+                s => s.IndexOf("Base") < s.LastIndexOf("Base") && s.Contains("CoreGameplay"), seen);
         }
     }
 }
