@@ -48,6 +48,7 @@ namespace Example
             StartObjects.Set(screens, "_defeatSoundFader", Fader(battle, "DefeatMusic"));
             var gameOver = (GameOverController)Add(battle, typeof(GameOverController));
             StartObjects.Set(gameOver, "_camera", camera.GetComponent<Camera>());
+            StartObjects.Set(gameOver, "_gameOverCameraPrefab", Asset("GameOverCamera", typeof(GameOverCameraManager)).GetComponent<GameOverCameraManager>());
             foreach (var curve in new[] { "_positionCurve", "_fadeCurve", "_returnTimeScale" })
             {
                 StartObjects.Set(gameOver, curve, AnimationCurve.Linear(0f, 0f, 1f, 1f));
@@ -69,7 +70,7 @@ namespace Example
             settings.PreloadedScreens = new List<ScreenType>();
             settings.Screens = new List<UIManager.ScreenData>();
             foreach (var type in new[] { ScreenType.FightLoad, ScreenType.FightLoadBigImage, ScreenType.Resurrect, ScreenType.PveDefeatLoading,
-                ScreenType.MissionRewardPveNew, ScreenType.TerrorRewardsPve, ScreenType.BaseDefenceRewards, ScreenType.ResultPvp })
+                ScreenType.MissionRewardPveNew, ScreenType.TerrorRewardsPve, ScreenType.BaseDefenceRewards, ScreenType.ResultPvp, ScreenType.GameOver })
             {
                 settings.Screens.Add(Screen(type, StartObjects.Prefab(type.ToString(), typeof(Canvas))));
             }

@@ -43,13 +43,23 @@ namespace Game.Tests.Network
             http.Start();
             socket.Start();
             AuthServer.AuthUrl = "http://127.0.0.1:" + httpPort + "/proj/auth.php?format=js";
+            var exceptions = new List<string>();
+            UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, LoadSceneMode> loaded = (scene, mode) => seen.Add(scene.name);
+            Application.LogCallback logged = (condition, stackTrace, type) =>
+            {
+                if (condition.Contains("Exception"))
+                {
+                    exceptions.Add(condition);
+                }
+            };
             try
             {
                 StartObjects.LoadFirstScene();
                 var watch = Stopwatch.StartNew();
                 bool started = false;
                 bool playing = false;
-                SceneManager.sceneLoaded += (scene, mode) => seen.Add(scene.name);
+                SceneManager.sceneLoaded += loaded;
+                Application.logMessageReceived += logged;
                 while (watch.Elapsed < TimeSpan.FromSeconds(60) && !done(seen))
                 {
                     EngineLoop.RunFrame(0.05f);
@@ -69,9 +79,12 @@ namespace Game.Tests.Network
                     }
                 }
                 Assert.True(done(seen), string.Join(", ", seen));
+                Assert.Empty(exceptions);
             }
             finally
             {
+                SceneManager.sceneLoaded -= loaded;
+                Application.logMessageReceived -= logged;
                 StartObjects.Stop();
                 http.Stop();
                 socket.Stop();
