@@ -83,7 +83,12 @@ namespace Example
             StartObjects.Set(manager, "_screenSettings", settings);
             ui.SetActive(true);
 
-            // The player's circle: players stand on it facing its anchor.
+            CreatePlayerCircle();
+        }
+
+        // The player's circle: players stand on it facing its anchor.
+        public static void CreatePlayerCircle()
+        {
             var movement = (PlayerMovementManager)Add(new GameObject("PlayerMovementManager"), typeof(PlayerMovementManager));
             StartObjects.Set(movement, "_anchor", new GameObject("Anchor").transform);
             var target = new GameObject("Target").transform;

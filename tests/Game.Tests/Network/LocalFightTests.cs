@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Balance;
-using GamePlay;
-using GamePlay.Bezier;
+using Example;
 using Network;
 using Network.Client;
 using ResourceManagment;
@@ -20,7 +19,7 @@ namespace Game.Tests.Network
         // one enemy bot in the wave, their units and logic. Quotes are written as ' here.
         static readonly string[][] Tables =
         {
-            new[] { "scenes", @"{'scenes':{'1':{'id':1,'name':'TestArena','title':'','musicPrefabPath':'','picture':'',
+            new[] { "scenes", @"{'scenes':{'1':{'id':1,'name':'Arena','title':'','musicPrefabPath':'','picture':'',
                 'info':'{\'Main\':{\'waves\':[{\'isMoveToNextPoint\':false,\'destructibles\':[]}],\'mapPoints\':[]}}'}}}" },
             new[] { "units", @"{'units':{
                 '1':{'id':1,'title':'Hero','description':'','picture':'','prefabPath':'Units/Hero','weaponPrefab':'','psiCapsulePrefab':'','portrait':''},
@@ -48,7 +47,7 @@ namespace Game.Tests.Network
             new[] { "psiSettings", @"{'psiSettings':{'psiItem':1}}" },
             new[] { "fightSettings", @"{'fightSettings':{'heroVelocity':5}}" },
             new[] { "missions", @"{'missions':{'1':{'id':1,'title':'Test','loadingDescription':'','loadingPicture':'','picture':'','bossIcon':'','fights':[
-                {'scene':'TestArena','sceneKey':'Main','loadingPicture':'','camPoint':'','waves':[{'bots':[{'bot':2,'count':1}],'maxBots':1,'activePoints':['1']}]}]},
+                {'scene':'Arena','sceneKey':'Main','loadingPicture':'','camPoint':'','waves':[{'bots':[{'bot':2,'count':1}],'maxBots':1,'activePoints':['1']}]}]},
                 '2':{'id':2,'title':'First','loadingDescription':'','loadingPicture':'','picture':'','bossIcon':'','fights':[]}}}" },
             new[] { "settings", @"{'settings':{'firstMission':2}}" },
         };
@@ -57,69 +56,6 @@ namespace Game.Tests.Network
         static void SetField(object target, string name, object value)
         {
             target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-        }
-
-        // A prefab as the editor saves it, kept inactive (so not awake) until the pool wakes a copy.
-        static GameObject Prefab(string path, params Type[] components)
-        {
-            var prefab = new GameObject(path);
-            prefab.SetActive(false);
-            foreach (var type in components)
-            {
-                Add(prefab, type);
-            }
-            Resources.AddPlaceholder(path, prefab);
-            return prefab;
-        }
-
-        // A prefab that is instantiated as it is, not through the pool, is stored active.
-        static void Store(string path, GameObject prefab)
-        {
-            prefab.SetActive(true);
-            Resources.AddPlaceholder(path, prefab);
-        }
-
-        // A component as the engine's serializer loads it: no serialized array, list, string or
-        // plain serializable class is left null.
-        static Component Add(GameObject gameObject, Type type)
-        {
-            var component = gameObject.AddComponent(type);
-            for (var t = type; t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
-            {
-                foreach (var field in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
-                {
-                    if ((!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)) || field.IsInitOnly || field.GetValue(component) != null)
-                    {
-                        continue;
-                    }
-                    var fieldType = field.FieldType;
-                    if (fieldType.IsArray)
-                    {
-                        field.SetValue(component, Array.CreateInstance(fieldType.GetElementType(), 0));
-                    }
-                    else if (fieldType == typeof(string))
-                    {
-                        field.SetValue(component, string.Empty);
-                    }
-                    else if (!typeof(UnityEngine.Object).IsAssignableFrom(fieldType) && !fieldType.IsAbstract && !fieldType.IsInterface
-                        && (fieldType.IsDefined(typeof(SerializableAttribute), false) || (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>)))
-                        && fieldType.GetConstructor(Type.EmptyTypes) != null)
-                    {
-                        field.SetValue(component, Activator.CreateInstance(fieldType));
-                    }
-                }
-            }
-            return component;
-        }
-
-        static MapPoint MapPoint(GameObject root, int id, Vector3 position)
-        {
-            var pointObject = new GameObject("Point" + id);
-            pointObject.transform.SetParent(root.transform, false);
-            pointObject.transform.position = position;
-            var point = (MapPoint)Add(pointObject, typeof(MapPoint));
-            point.Id = id;
-            return point;
         }
 
         static Storage CreateStorage(string heroLogic, string enemyLogic)
@@ -143,38 +79,9 @@ namespace Game.Tests.Network
             var storage = CreateStorage(heroLogic, enemyLogic);
             CommandsStreams.Main.Subscribe<Action<Storage, AuthServer>>("AuthServerBehaviour.getStorageAndServer", callback => callback(storage, null));
 
-            // The fight's logic layer: the enemy comes out of map point 1 onto its neighbour 2, in
-            // front of the players.
-            var logic = new GameObject("Logic");
-            logic.SetActive(false);
-            Add(logic, typeof(SpawnObject));
-            var spawn = MapPoint(logic, 1, new Vector3(0f, 0f, 12f));
-            spawn.SpawnPoint = true;
-            SetField(spawn, "_botsList", new List<string> { "Enemy" });
-            spawn.Neighbors.Add(MapPoint(logic, 2, new Vector3(0f, 0f, 10f)));
-            Store("Scenes/TestArena_Main_World.prefab", logic);
-            var @static = new GameObject("Static");
-            Add(@static, typeof(SpawnObject));
-            Store("Scenes/TestArena__World.prefab", @static);
-
-            Prefab("Fx/Trajectory");
-            Prefab("Units/Hero", typeof(Animator), typeof(Unit));
-            Prefab("Units/Enemy", typeof(Animator), typeof(Unit));
-
-            // The gameplay scene's player circle: players stand on it facing its anchor.
-            var movement = new GameObject("PlayerMovementManager").AddComponent<PlayerMovementManager>();
-            SetField(movement, "_anchor", new GameObject("Anchor").transform);
-            var target = new GameObject("Target").transform;
-            target.position = new Vector3(0f, 0f, -10f);
-            SetField(movement, "_target", target);
-            SetField(movement, "_angleRange", 30f);
-            foreach (var side in new[] { "_leftSpline", "_rightSpline" })
-            {
-                var splines = new RunoutSplines();
-                SetField(splines, "_playerSpline", new GameObject("PlayerSpline").AddComponent<BezierSpline>());
-                SetField(splines, "_allySpline", new GameObject("AllySpline").AddComponent<BezierSpline>());
-                SetField(movement, side, splines);
-            }
+            // The fight's art and the gameplay scene's player circle, as the start makes them.
+            FightScene.RegisterArt();
+            FightScene.CreatePlayerCircle();
 
             var server = new GameObject("Server").AddComponent<Server>();
             SetField(server, "_storage", storage);
