@@ -133,7 +133,7 @@ namespace Example
         }
 
         // A prefab as the editor saves it, kept inactive (so not awake) until the pool wakes a copy.
-        public static GameObject Prefab(string path, params Type[] components)
+        private static GameObject Prefab(string path, params Type[] components)
         {
             var prefab = new GameObject(path);
             prefab.SetActive(false);
@@ -186,7 +186,7 @@ namespace Example
         }
 
         // A prefab that is instantiated as it is, not through the pool, is stored active.
-        public static void Store(string path, GameObject prefab)
+        private static void Store(string path, GameObject prefab)
         {
             prefab.SetActive(true);
             Resources.AddPlaceholder(path, prefab);
@@ -194,7 +194,7 @@ namespace Example
 
         // A component as the engine's serializer loads it: no serialized array, list, string or plain serializable
         // class is left null.
-        public static Component Add(GameObject gameObject, Type type)
+        private static Component Add(GameObject gameObject, Type type)
         {
             var component = gameObject.AddComponent(type);
             for (var t = type; t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
