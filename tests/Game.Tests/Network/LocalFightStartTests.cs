@@ -72,7 +72,14 @@ namespace Game.Tests.Network
                     if (!started && SceneManager.GetActiveScene().name == "Base")
                     {
                         started = true;
-                        CommandsStreams.Main.Subscribe<FightFinishInfo>("AuthServer.FightFinish", info => seen.Add(info));
+                        // A finish the game resends from its cache at the start is not this fight's.
+                        CommandsStreams.Main.Subscribe<FightFinishInfo>("AuthServer.FightFinish", info =>
+                        {
+                            if (SceneManager.GetActiveScene().name == Server.GAMEPLAY_SCENE)
+                            {
+                                seen.Add(info);
+                            }
+                        });
                         CommandsStreams.Main.Subscribe<ScreenType>(UIManager.EVENT_SCREEN_OPENED, type => seen.Add(type));
                         CommandsStreams.Main.Subscribe<StartGameData>("Connector.startGame", data => playing = true);
                         CommandsStreams.Main.OnNext(start, pick(Storage.GetStorage()));
@@ -99,7 +106,7 @@ namespace Game.Tests.Network
         {
             var seen = new List<object>();
             Run(storage => storage.Missions[2], "Server.startOffline", false, s => s.Exists(o => o is ScreenType && (ScreenType)o == ScreenType.PveDefeatLoading), seen);
-            Assert.Contains(seen, o => o is FightFinishInfo);
+            Assert.False(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
         }
 
         // The globe's other local fights, each won through the console's cheat: the finish reaches the server and
