@@ -62,14 +62,14 @@ namespace Example
             Add(battle, typeof(PlayerController));
             battle.SetActive(true);
 
-            // The screens the fight opens: its splash, the resurrect offer, the defeat splash and the rewards, blank.
+            // The screens the fight opens: its splash, game over, the defeat splash and the rewards, blank.
             var ui = new GameObject("UI");
             ui.SetActive(false);
             var manager = ui.AddComponent<UIManager>();
             var settings = ScriptableObject.CreateInstance<global::UI.ScreenSettings>();
             settings.PreloadedScreens = new List<ScreenType>();
             settings.Screens = new List<UIManager.ScreenData>();
-            foreach (var type in new[] { ScreenType.FightLoad, ScreenType.FightLoadBigImage, ScreenType.Resurrect, ScreenType.PveDefeatLoading,
+            foreach (var type in new[] { ScreenType.FightLoad, ScreenType.FightLoadBigImage, ScreenType.PveDefeatLoading,
                 ScreenType.MissionRewardPveNew, ScreenType.TerrorRewardsPve, ScreenType.BaseDefenceRewards, ScreenType.ResultPvp, ScreenType.GameOver })
             {
                 settings.Screens.Add(Screen(type, StartObjects.Prefab(type.ToString(), typeof(Canvas))));
