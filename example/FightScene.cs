@@ -12,6 +12,7 @@ using GamePlay.GameOver;
 using Network;
 using Prototype.Rendering;
 using UI.Screens.FightExit;
+using UI.Screens.FightLoad;
 using UnityEngine;
 
 namespace Example
@@ -69,17 +70,15 @@ namespace Example
             var settings = ScriptableObject.CreateInstance<global::UI.ScreenSettings>();
             settings.PreloadedScreens = new List<ScreenType>();
             settings.Screens = new List<UIManager.ScreenData>();
-            foreach (var type in new[] { ScreenType.FightLoad, ScreenType.FightLoadBigImage, ScreenType.PveDefeatLoading,
-                ScreenType.MissionRewardPveNew, ScreenType.TerrorRewardsPve, ScreenType.BaseDefenceRewards, ScreenType.ResultPvp, ScreenType.GameOver })
+            foreach (var type in new[] { ScreenType.MissionRewardPveNew, ScreenType.TerrorRewardsPve, ScreenType.BaseDefenceRewards, ScreenType.ResultPvp, ScreenType.GameOver })
             {
                 settings.Screens.Add(Screen(type, StartObjects.Prefab(type.ToString(), typeof(Canvas))));
             }
-            // The exit splash, whose load command takes the game back to Base.
-            var exit = StartObjects.Prefab("FightExit", typeof(Canvas), typeof(CanvasGroup), typeof(Animator), typeof(MecanimEventBroadcaster), typeof(SplashAnimation));
-            var exitScreen = Add(exit, typeof(FightExitScreen));
-            StartObjects.Set(exitScreen, "_animator", exit.GetComponent<Animator>());
-            Fill(exitScreen);
-            settings.Screens.Add(Screen(ScreenType.FightExit, exit));
+            // The splashes: the fight's, the defeat's and the exit's, whose load command takes the game back to Base.
+            settings.Screens.Add(Screen(ScreenType.FightLoad, Splash(typeof(FightLoadScreen))));
+            settings.Screens.Add(Screen(ScreenType.FightLoadBigImage, Splash(typeof(FightLoadScreenBigImage))));
+            settings.Screens.Add(Screen(ScreenType.PveDefeatLoading, Splash(typeof(PveDefeatSplashScreen))));
+            settings.Screens.Add(Screen(ScreenType.FightExit, Splash(typeof(FightExitScreen))));
             StartObjects.Set(manager, "_screenSettings", settings);
             ui.SetActive(true);
 
@@ -142,6 +141,20 @@ namespace Example
                 Add(prefab, type);
             }
             Resources.AddPlaceholder(path, prefab);
+            return prefab;
+        }
+
+        // A splash screen with the engine's part of its animator, its parts blank children.
+        private static GameObject Splash(Type screen)
+        {
+            var prefab = StartObjects.Prefab(screen.Name, typeof(Canvas), typeof(CanvasGroup), typeof(Animator), typeof(MecanimEventBroadcaster), typeof(SplashAnimation));
+            var component = Add(prefab, screen);
+            var animator = screen.GetField("_animator", BindingFlags.Instance | BindingFlags.NonPublic);
+            if (animator != null)
+            {
+                animator.SetValue(component, prefab.GetComponent<Animator>());
+            }
+            Fill(component);
             return prefab;
         }
 
