@@ -145,7 +145,7 @@ namespace Example
         }
 
         // A splash screen with the engine's part of its animator, its parts blank children.
-        private static GameObject Splash(Type screen)
+        internal static GameObject Splash(Type screen)
         {
             var prefab = StartObjects.Prefab(screen.Name, typeof(Canvas), typeof(CanvasGroup), typeof(Animator), typeof(MecanimEventBroadcaster), typeof(SplashAnimation));
             var component = Add(prefab, screen);
