@@ -103,8 +103,8 @@ namespace Example
             }
         }
 
-        // The fight's art as the fight loads it from Resources: the units, the map's logic and static layers and the
-        // trajectory of the data's fights.
+        // The fight's art as the fight loads it from Resources: the units, the weapon, the map's logic and static layers
+        // and the trajectory of the data's fights.
         public static void RegisterArt()
         {
             // The logic layer: the enemy comes out of map point 1 onto its neighbour 2, in front of the players.
