@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Example;
+using GameServer;
+using Network;
+using ServerData;
+using ServerSide;
+using ServerSide.Responces;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests.Network
+{
+    public class LocalFightStartTests
+    {
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        // The start (example/) against the stand-in server until Base, then the local game that `pick` takes from
+        // the storage is started with `start`'s event, as the game starts it (`win`: the console's KillEnemies cheat
+        // once it plays); runs until `done` or 60 s. `seen` gets the fight's finish, the screens opened and the scenes.
+        static void Run(Func<Storage, ILocalGame> pick, string start, bool win, Func<List<object>, bool> done, List<object> seen)
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            int httpPort = FreePort();
+            int socketPort = FreePort();
+            string data = Path.Combine(AppContext.BaseDirectory, "data");
+            var http = new HttpEndpoint(httpPort, socketPort, data);
+            var socket = new SocketEndpoint(socketPort, Path.Combine(data, "user.json"));
+            http.Start();
+            socket.Start();
+            AuthServer.AuthUrl = "http://127.0.0.1:" + httpPort + "/proj/auth.php?format=js";
+            var exceptions = new List<string>();
+            UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, LoadSceneMode> loaded = (scene, mode) => seen.Add(scene.name);
+            Application.LogCallback logged = (condition, stackTrace, type) =>
+            {
+                if (condition.Contains("Exception"))
+                {
+                    exceptions.Add(condition);
+                }
+            };
+            try
+            {
+                StartObjects.LoadFirstScene();
+                var watch = Stopwatch.StartNew();
+                bool started = false;
+                bool playing = false;
+                SceneManager.sceneLoaded += loaded;
+                Application.logMessageReceived += logged;
+                while (watch.Elapsed < TimeSpan.FromSeconds(60) && !done(seen))
+                {
+                    EngineLoop.RunFrame(0.05f);
+                    Thread.Sleep(2);
+                    if (playing && win && UnityEngine.Object.FindObjectOfType<Server>().Games[0].Players.TrueForAll(p => p.CurrentUnit != null))
+                    {
+                        win = false;
+                        CommandsStreams.Main.OnNext("Connector.sendMessage", (short)1086, CheatData.Create(CheatData.CheatCode.KillEnemies));
+                    }
+                    if (!started && SceneManager.GetActiveScene().name == "Base")
+                    {
+                        started = true;
+                        // A finish the game resends from its cache at the start is not this fight's.
+                        CommandsStreams.Main.Subscribe<FightFinishInfo>("AuthServer.FightFinish", info =>
+                        {
+                            if (SceneManager.GetActiveScene().name == Server.GAMEPLAY_SCENE)
+                            {
+                                seen.Add(info);
+                            }
+                        });
+                        CommandsStreams.Main.Subscribe<ScreenType>(UIManager.EVENT_SCREEN_OPENED, type => seen.Add(type));
+                        CommandsStreams.Main.Subscribe<StartGameData>("Connector.startGame", data => playing = true);
+                        CommandsStreams.Main.OnNext(start, pick(Storage.GetStorage()));
+                    }
+                }
+                Assert.True(done(seen), string.Join(", ", seen));
+                Assert.Empty(exceptions);
+            }
+            finally
+            {
+                SceneManager.sceneLoaded -= loaded;
+                Application.logMessageReceived -= logged;
+                StartObjects.Stop();
+                http.Stop();
+                socket.Stop();
+                EngineLoop.Reset();
+            }
+        }
+
+        // A mission started as its splash screen starts it: the enemy kills the player, the fight's finish reaches
+        // the server and its answer, and the defeat screen opens.
+        [Fact]
+        public void MissionFromTheStartRunsToItsResult()
+        {
+            var seen = new List<object>();
+            Run(storage => storage.Missions[2], "Server.startOffline", false, s => s.Exists(o => o is ScreenType && (ScreenType)o == ScreenType.PveDefeatLoading), seen);
+            Assert.False(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
+        }
+
+        // The globe's other local fights, each won through the console's cheat: the finish reaches the server and
+        // its answer, and the kind's reward screen opens (an enemy base is a base fight with its base's id).
+        [Theory]
+        [InlineData("terror", ScreenType.TerrorRewardsPve)]
+        [InlineData("mine", ScreenType.MissionRewardPveNew)]
+        [InlineData("enemyBase", ScreenType.BaseDefenceRewards)]
+        [InlineData("citadel", ScreenType.TerrorRewardsPve)]
+        public void LocalFightRunsToItsReward(string kind, ScreenType reward)
+        {
+            var seen = new List<object>();
+            Func<Storage, ILocalGame> pick = storage => kind == "terror" ? storage.Terrors[3]
+                : kind == "mine" ? storage.MineFights[4]
+                : kind == "enemyBase" ? storage.BaseFights[5].SetUserData(1, null, 7)
+                : (ILocalGame)storage.CitadelAttacks[6];
+            Run(pick, "Server.startOffline", true, s => s.Exists(o => o is ScreenType && (ScreenType)o == reward), seen);
+            Assert.True(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
+        }
+
+        // The base-defence test (the polygon's button) runs its fight and returns to Base with no reward screen.
+        [Fact]
+        public void BaseDefenceTestReturnsToBase()
+        {
+            var seen = new List<object>();
+            Run(storage => storage.BaseDefenseSettings.FightId.SetUserData(-1, null, -1), "Server.startBaseDefenceOffline", true,
+                s => s.IndexOf("Base") < s.LastIndexOf("Base") && s.Contains("CoreGameplay"), seen);
+        }
+    }
+}
