@@ -80,43 +80,17 @@ namespace Example
             StartObjects.AddResources(Path.Combine(AppContext.BaseDirectory, "Resources"));
             var wrapper = new GameObject("ConsoleWrapper", typeof(ServerSide.ConsoleWrapper));
             new GameObject("AuthServer", typeof(AuthServerBehaviour)).transform.SetParent(wrapper.transform);
+            StartObjects.CreateQualitySettings(wrapper);
             new GameObject("Server", typeof(Network.Server));
             new GameObject("FightResources", typeof(FightResources));
 
-            // The fight's logic layer of the scene "Arena" (key "Main"): the enemy comes out of map point 1 onto its
-            // neighbour 2, in front of the players; and the scene's static layer.
-            GameObject logic = StartObjects.Prefab("Scenes/Arena_Main_World.prefab");
-            Add(logic, typeof(SpawnObject));
-            MapPoint spawn = MapPoint(logic, 1, new Vector3(0f, 0f, 12f));
-            spawn.SpawnPoint = true;
-            StartObjects.Set(spawn, "_botsList", new List<string> { "Enemy" });
-            spawn.Neighbors.Add(MapPoint(logic, 2, new Vector3(0f, 0f, 10f)));
-            Resources.AddPlaceholder("Scenes/Arena_Main_World.prefab", logic);
-            GameObject @static = StartObjects.Prefab("Scenes/Arena__World.prefab");
-            Add(@static, typeof(SpawnObject));
-            Resources.AddPlaceholder("Scenes/Arena__World.prefab", @static);
-            UnitPrefab("Fx/Trajectory");
-            UnitPrefab("Units/Hero", typeof(Animator), typeof(Unit));
-            UnitPrefab("Units/Enemy", typeof(Animator), typeof(Unit));
-
-            // The gameplay scene's player circle: players stand on it facing its anchor.
-            var movement = new GameObject("PlayerMovementManager").AddComponent<PlayerMovementManager>();
-            StartObjects.Set(movement, "_anchor", new GameObject("Anchor").transform);
-            var target = new GameObject("Target").transform;
-            target.position = new Vector3(0f, 0f, -10f);
-            StartObjects.Set(movement, "_target", target);
-            StartObjects.Set(movement, "_angleRange", 30f);
-            foreach (string side in new[] { "_leftSpline", "_rightSpline" })
-            {
-                var splines = new RunoutSplines();
-                StartObjects.Set(splines, "_playerSpline", new GameObject("PlayerSpline").AddComponent<BezierSpline>());
-                StartObjects.Set(splines, "_allySpline", new GameObject("AllySpline").AddComponent<BezierSpline>());
-                StartObjects.Set(movement, side, splines);
-            }
+            // The fight's art and the gameplay scene's player circle.
+            FightScene.RegisterArt();
+            FightScene.CreatePlayerCircle();
         }
 
         // The tool's one settings entry: a few games of the game server's mission 2, its one fight, played by bot 1 with
-        // the rifles 13 and 14 in co-op (so without a companion of the user's).
+        // the weapons 13 and 14 in co-op (so without a companion of the user's).
         private static AutotestGameSettings BalanceAutotestSettings()
         {
             var player = ScriptableObject.CreateInstance<PlayerInfoSettings>();
@@ -140,60 +114,6 @@ namespace Example
                 CountStarts = 3,
                 SelectedGame = new SelectedGame { Type = SelectedGame.GameType.Mission, GameId = 2 }
             };
-        }
-
-        // A unit's prefab, kept inactive (so not awake) until the pool wakes a copy.
-        private static void UnitPrefab(string path, params Type[] components)
-        {
-            GameObject prefab = StartObjects.Prefab(path);
-            prefab.SetActive(false);
-            foreach (Type type in components)
-            {
-                Add(prefab, type);
-            }
-            Resources.AddPlaceholder(path, prefab);
-        }
-
-        private static MapPoint MapPoint(GameObject root, int id, Vector3 position)
-        {
-            GameObject pointObject = StartObjects.Child(root, "Point" + id);
-            pointObject.transform.position = position;
-            var point = (MapPoint)Add(pointObject, typeof(MapPoint));
-            point.Id = id;
-            return point;
-        }
-
-        // A component as the engine's serializer loads it: no serialized array, list, string or plain serializable
-        // class is left null.
-        private static Component Add(GameObject gameObject, Type type)
-        {
-            Component component = gameObject.AddComponent(type);
-            for (Type t = type; t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
-            {
-                foreach (FieldInfo field in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
-                {
-                    if ((!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)) || field.IsInitOnly || field.GetValue(component) != null)
-                    {
-                        continue;
-                    }
-                    Type fieldType = field.FieldType;
-                    if (fieldType.IsArray)
-                    {
-                        field.SetValue(component, Array.CreateInstance(fieldType.GetElementType(), 0));
-                    }
-                    else if (fieldType == typeof(string))
-                    {
-                        field.SetValue(component, string.Empty);
-                    }
-                    else if (!typeof(UnityEngine.Object).IsAssignableFrom(fieldType) && !fieldType.IsAbstract && !fieldType.IsInterface
-                        && (fieldType.IsDefined(typeof(SerializableAttribute), false) || (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>)))
-                        && fieldType.GetConstructor(Type.EmptyTypes) != null)
-                    {
-                        field.SetValue(component, Activator.CreateInstance(fieldType));
-                    }
-                }
-            }
-            return component;
         }
     }
 
