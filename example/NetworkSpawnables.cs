@@ -21,6 +21,7 @@ namespace Example
             StartObjects.Child(logic, "Point1").AddComponent<MapPoint>().Id = 1;
             Spawnable(spawnables, "Scenes/TestArena__World.prefab", typeof(SpawnObject), typeof(UnityEngine.Networking.NetworkIdentity), typeof(ConnectionIdentity));
             Spawnable(spawnables, "Units/Hero", typeof(Animator), typeof(Unit));
+            Spawnable(spawnables, "Weapons/Gun", typeof(Weapon));
             Resources.AddPlaceholder("Fx/Trajectory", StartObjects.Prefab("Trajectory"));
             Resources.AddPlaceholder(SpawnableObjects.RESOURCE_PATH, spawnables);
         }
