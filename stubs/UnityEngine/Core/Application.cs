@@ -110,15 +110,23 @@ namespace UnityEngine
             s_legacyLogCallback = null;
         }
 
+        // As the engine does, an exception in a log callback is written out and does not reach the code that logged.
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
-            if (logMessageReceived != null)
+            try
             {
-                logMessageReceived(condition, stackTrace, type);
+                if (logMessageReceived != null)
+                {
+                    logMessageReceived(condition, stackTrace, type);
+                }
+                if (s_legacyLogCallback != null)
+                {
+                    s_legacyLogCallback(condition, stackTrace, type);
+                }
             }
-            if (s_legacyLogCallback != null)
+            catch (Exception e)
             {
-                s_legacyLogCallback(condition, stackTrace, type);
+                Console.WriteLine("Exception in a log callback: " + e);
             }
         }
     }
