@@ -75,7 +75,16 @@ namespace Example
             }
             else if (line.StartsWith("click "))
             {
-                EngineLoop.Click(line.Substring("click ".Length));
+                string label = line.Substring("click ".Length);
+                EngineLoop.Click(label);
+                // A tap on a shown screen's button of that name, as the engine's input hands it to the button.
+                foreach (UnityEngine.UI.Button button in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>())
+                {
+                    if (button.name == label && button.isActiveAndEnabled)
+                    {
+                        button.onClick.Invoke();
+                    }
+                }
             }
             else if (line.Length > 0)
             {
