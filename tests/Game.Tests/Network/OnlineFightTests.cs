@@ -378,6 +378,7 @@ namespace Game.Tests.Network
             finally
             {
                 SceneManager.sceneLoaded -= OnGameplayLoaded;
+                NetworkClient.allClients.ToList().ForEach(client => client.Shutdown());
                 StopFightServerProcess(fightServer);
                 EngineLoop.Reset();
             }
