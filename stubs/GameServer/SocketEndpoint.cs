@@ -34,9 +34,15 @@ namespace GameServer
             new Thread(Listen) { IsBackground = true }.Start();
         }
 
+        // A stopped server drops its connections.
         public void Stop()
         {
             _listener.Stop();
+            lock (Clients)
+            {
+                Clients.ForEach(client => client.Close());
+                Clients.Clear();
+            }
         }
 
         private void Listen()

@@ -52,6 +52,8 @@ namespace UnityEngine
             ResumeCoroutines(Coroutine.WaitKind.Frame);
             CallMessage("LateUpdate");
             RunInvokes();
+            // A scene asked for loads after this frame's destructions, as the engine loads it in the next frame.
+            RunDestroys();
             SceneManager.CompletePendingLoads();
             if (!s_launched)
             {
