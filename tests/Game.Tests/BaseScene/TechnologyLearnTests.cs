@@ -1,12 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using BaseScene;
 using Example;
-using GameServer;
 using ServerSide;
 using UI.Screens.TechnologiesList;
 using UnityEngine;
@@ -17,15 +14,6 @@ namespace Game.Tests.BaseScene
 {
     public class TechnologyLearnTests
     {
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         static bool RunFramesUntil(Func<bool> done)
         {
             var watch = Stopwatch.StartNew();
@@ -45,16 +33,10 @@ namespace Game.Tests.BaseScene
         {
             EngineLoop.Reset();
             CommandsStreams.ResetChans();
-            int httpPort = FreePort();
-            int socketPort = FreePort();
             string user = Path.GetTempFileName();
             File.WriteAllText(user, "{\"uid\": 1, \"name\": \"Player\", \"technology\": {\"1\": {\"studyTime\": " +
                                     (DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 2) + "}}}");
-            var http = new HttpEndpoint(httpPort, socketPort, Path.Combine(AppContext.BaseDirectory, "data"));
-            var socket = new SocketEndpoint(socketPort, user);
-            http.Start();
-            socket.Start();
-            AuthServer.AuthUrl = "http://127.0.0.1:" + httpPort + "/proj/auth.php?format=js";
+            var standIn = new StandInServer(user);
             TextWriter console = Console.Out;
             var log = new StringWriter();
             TextWriter logWriter = TextWriter.Synchronized(log);
@@ -68,13 +50,7 @@ namespace Game.Tests.BaseScene
                     Directory.Delete(storageCache, true);
                 }
                 StartObjects.LoadFirstScene();
-                // The app's bundled storage with the technology table.
-                string config = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources/Storage/ru/config.json.txt"));
-                if (!config.Contains("templates/technology.json"))
-                {
-                    config = config.Replace("\"templates\": {", "\"templates\": {\"shr/je/templates/technology.json?1\": {\"md5\": \"1\"},");
-                }
-                Resources.AddPlaceholder("Storage/ru/config.json", new TextAsset(config));
+                // The bundled technology table: a study of two seconds.
                 Resources.AddPlaceholder("Storage/ru/Templates/technology.json", new TextAsset(
                     "{\"technology\": {\"1\": {\"id\": 1, \"title\": \"Armor\", \"duration\": {\"value\": 2}}}}"));
                 UserInfo userInfo = null;
@@ -88,7 +64,6 @@ namespace Game.Tests.BaseScene
                 }));
                 var technology = userInfo.Technologies.Find(t => t.Id == 1);
                 Assert.Equal(UserInfo.Technology.StateE.Learning, technology.State.CurrentValue);
-                new GameObject("TechnologyLearnController", typeof(TechnologyLearnController));
 
                 Assert.True(RunFramesUntil(() => technology.State.CurrentValue == UserInfo.Technology.StateE.ReadyForReceive));
                 TechnologyHandler.TakeTechnology(technology);
@@ -111,8 +86,7 @@ namespace Game.Tests.BaseScene
                     UnityEngine.Object.Destroy(auth.gameObject);
                     EngineLoop.RunFrame();
                 }
-                http.Stop();
-                socket.Stop();
+                standIn.Dispose();
                 EngineLoop.Reset();
                 File.Delete(user);
             }

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Example;
-using GameServer;
 using Network;
 using ServerData;
 using ServerSide;
@@ -19,15 +16,6 @@ namespace Game.Tests.Network
 {
     public class LocalFightStartTests
     {
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         // The start (example/) against the stand-in server until Base, then the local game that `pick` takes from
         // the storage is started with `start`'s event, as the game starts it (`win`: the console's KillEnemies cheat
         // once it plays); runs until `done` or 60 s. `seen` gets the fight's finish, the screens opened and the scenes.
@@ -35,14 +23,7 @@ namespace Game.Tests.Network
         {
             EngineLoop.Reset();
             CommandsStreams.ResetChans();
-            int httpPort = FreePort();
-            int socketPort = FreePort();
-            string data = Path.Combine(AppContext.BaseDirectory, "data");
-            var http = new HttpEndpoint(httpPort, socketPort, data);
-            var socket = new SocketEndpoint(socketPort, Path.Combine(data, "user.json"));
-            http.Start();
-            socket.Start();
-            AuthServer.AuthUrl = "http://127.0.0.1:" + httpPort + "/proj/auth.php?format=js";
+            var standIn = new StandInServer();
             var exceptions = new List<string>();
             UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, LoadSceneMode> loaded = (scene, mode) => seen.Add(scene.name);
             Application.LogCallback logged = (condition, stackTrace, type) =>
@@ -93,8 +74,7 @@ namespace Game.Tests.Network
                 SceneManager.sceneLoaded -= loaded;
                 Application.logMessageReceived -= logged;
                 StartObjects.Stop();
-                http.Stop();
-                socket.Stop();
+                standIn.Dispose();
                 EngineLoop.Reset();
             }
         }

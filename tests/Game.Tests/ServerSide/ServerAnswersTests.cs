@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text.Json.Nodes;
 using System.Threading;
@@ -31,7 +29,7 @@ namespace Game.Tests.ServerSide
         readonly string _data = Path.Combine(Path.GetTempPath(), "w17-answers-" + Guid.NewGuid().ToString("N"));
         readonly List<string> _errors = new List<string>();
         readonly List<GameCommandBase> _sent = new List<GameCommandBase>();
-        readonly int _httpPort = FreePort();
+        readonly int _httpPort = StandInServer.FreePort();
         HttpEndpoint _http;
         SocketEndpoint _socket;
 
@@ -74,15 +72,6 @@ namespace Game.Tests.ServerSide
             }
         }
 
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint) listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         static void RunFramesUntil(Func<bool> done, double seconds = 10)
         {
             var clock = Stopwatch.StartNew();
@@ -113,7 +102,7 @@ namespace Game.Tests.ServerSide
             EngineLoop.Reset();
             CommandsStreams.ResetChans();
             CommandsStreams.Main.Subscribe<GameCommandBase>(AuthServerBehaviour.EVENT_SEND_COMMAND, _sent.Add);
-            int socketPort = FreePort();
+            int socketPort = StandInServer.FreePort();
             _http = new HttpEndpoint(_httpPort, socketPort, _data);
             _socket = new SocketEndpoint(socketPort, Path.Combine(_data, "user.json"));
             _http.Start();

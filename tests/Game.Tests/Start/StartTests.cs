@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Example;
-using GameServer;
 using ServerSide;
 using UnityEngine;
 using UnityEngine.Events;
@@ -32,15 +29,6 @@ namespace Game.Tests.Start
             Assert.Equal(ScreenType.Base, UIManager.GetTopScreen());
         }
 
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         // The start, end to end: the first scene's objects as example/ makes them, against the stand-in server, run
         // frame by frame until the server's user info has arrived, the Base scene is loaded and its Base screen open;
         // then a restart sent by the server goes through ProxyScene and Loading back to the Base screen, with one
@@ -50,14 +38,7 @@ namespace Game.Tests.Start
         {
             EngineLoop.Reset();
             CommandsStreams.ResetChans();
-            int httpPort = FreePort();
-            int socketPort = FreePort();
-            string data = Path.Combine(AppContext.BaseDirectory, "data");
-            var http = new HttpEndpoint(httpPort, socketPort, data);
-            var socket = new SocketEndpoint(socketPort, Path.Combine(data, "user.json"));
-            http.Start();
-            socket.Start();
-            AuthServer.AuthUrl = "http://127.0.0.1:" + httpPort + "/proj/auth.php?format=js";
+            var standIn = new StandInServer();
             var scenes = new List<string>();
             UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => scenes.Add(scene.name);
             SceneManager.sceneLoaded += onLoaded;
@@ -86,8 +67,7 @@ namespace Game.Tests.Start
                     UnityEngine.Object.Destroy(auth.gameObject);
                     EngineLoop.RunFrame();
                 }
-                http.Stop();
-                socket.Stop();
+                standIn.Dispose();
                 EngineLoop.Reset();
             }
         }

@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Balance;
 using Example;
-using GameServer;
 using ServerSide;
 using ServerSide.Time;
 using UnityEngine;
@@ -17,15 +14,6 @@ namespace Game.Tests.Tools
 {
     public class BalanceAutotestTests
     {
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         // The balance autotest's scene as example/ makes it, against the stand-in server: once signed in, the tool
         // plays its settings' games of the server's mission to the end and logs their statistics.
         [Fact]
@@ -33,14 +21,7 @@ namespace Game.Tests.Tools
         {
             EngineLoop.Reset();
             CommandsStreams.ResetChans();
-            int httpPort = FreePort();
-            int socketPort = FreePort();
-            string data = Path.Combine(AppContext.BaseDirectory, "data");
-            var http = new HttpEndpoint(httpPort, socketPort, data);
-            var socket = new SocketEndpoint(socketPort, Path.Combine(data, "user.json"));
-            http.Start();
-            socket.Start();
-            AuthServer.AuthUrl = "http://127.0.0.1:" + httpPort + "/proj/auth.php?format=js";
+            var standIn = new StandInServer();
             var messages = new List<string>();
             var errors = new List<string>();
             Application.LogCallback log = (message, stackTrace, type) =>
@@ -78,8 +59,7 @@ namespace Game.Tests.Tools
                     UnityEngine.Object.Destroy(auth.gameObject);
                     EngineLoop.RunFrame();
                 }
-                http.Stop();
-                socket.Stop();
+                standIn.Dispose();
                 EngineLoop.Reset();
             }
         }

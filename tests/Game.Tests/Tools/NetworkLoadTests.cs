@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
 using GameServer;
@@ -13,22 +11,13 @@ namespace Game.Tests.Tools
 {
     public class NetworkLoadTests
     {
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         // The network load test as it is run: the program's tool scene with "--count 2 --delay 1" against the stand-in
         // server, whose console shows each client's auth and its PvP search, and no third client a second later.
         [Fact]
         public void TwoClientsSignInAndSearchForPvp()
         {
-            int httpPort = FreePort();
-            int socketPort = FreePort();
+            int httpPort = StandInServer.FreePort();
+            int socketPort = StandInServer.FreePort();
             string data = Path.Combine(AppContext.BaseDirectory, "data");
             var http = new HttpEndpoint(httpPort, socketPort, data);
             var socket = new SocketEndpoint(socketPort, Path.Combine(data, "user.json"));
