@@ -205,36 +205,11 @@ namespace Example
             Resources.AddPlaceholder(path, prefab);
         }
 
-        // A component as the engine's serializer loads it: no serialized array, list, string or plain serializable
-        // class is left null.
+        // A component as the engine's serializer loads it.
         private static Component Add(GameObject gameObject, Type type)
         {
             var component = gameObject.AddComponent(type);
-            for (var t = type; t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
-            {
-                foreach (var field in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
-                {
-                    if ((!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)) || field.IsInitOnly || field.GetValue(component) != null)
-                    {
-                        continue;
-                    }
-                    var fieldType = field.FieldType;
-                    if (fieldType.IsArray)
-                    {
-                        field.SetValue(component, Array.CreateInstance(fieldType.GetElementType(), 0));
-                    }
-                    else if (fieldType == typeof(string))
-                    {
-                        field.SetValue(component, string.Empty);
-                    }
-                    else if (!typeof(UnityEngine.Object).IsAssignableFrom(fieldType) && !fieldType.IsAbstract && !fieldType.IsInterface
-                        && (fieldType.IsDefined(typeof(SerializableAttribute), false) || (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>)))
-                        && fieldType.GetConstructor(Type.EmptyTypes) != null)
-                    {
-                        field.SetValue(component, Activator.CreateInstance(fieldType));
-                    }
-                }
-            }
+            StartObjects.Deserialized(component, 3);
             return component;
         }
 

@@ -1,8 +1,6 @@
 // The engine's part of the online fights' art: the network spawnable-objects asset (Resources "SpawnableObjects") and the
 // blank placeholder prefabs the fight spawns, each carrying the asset id the asset lists it under.
 using System;
-using System.Collections.Generic;
-using System.Reflection;
 using Network;
 using UnityEngine;
 
@@ -10,8 +8,6 @@ namespace Example
 {
     public static class NetworkSpawnables
     {
-        private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-
         public static void Create()
         {
             var spawnables = ScriptableObject.CreateInstance<SpawnableObjects>();
@@ -30,44 +26,16 @@ namespace Example
         {
             GameObject prefab = StartObjects.Prefab(path);
             string assetId = (spawnables.Objects.Count + 1).ToString("x32");
-            StartObjects.Set(Serialized(prefab.AddComponent<AssetId>()), "_assetId", assetId);
+            StartObjects.Set(prefab.AddComponent<AssetId>(), "_assetId", assetId);
             foreach (Type component in components)
             {
-                Serialized(prefab.AddComponent(component));
+                StartObjects.Deserialized(prefab.AddComponent(component), 3);
             }
             var item = new SpawnableObjects.Item { Path = path };
             StartObjects.Set(item, "_assetId", assetId);
             spawnables.Objects.Add(item);
             Resources.AddPlaceholder(path, prefab);
             return prefab;
-        }
-
-        // A component as the engine's serializer loads it: no serialized array, list or string is left null.
-        private static Component Serialized(Component component)
-        {
-            for (Type type = component.GetType(); type != typeof(MonoBehaviour) && type != null; type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(Fields))
-                {
-                    if ((!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)) || field.IsInitOnly || field.GetValue(component) != null)
-                    {
-                        continue;
-                    }
-                    if (field.FieldType.IsArray)
-                    {
-                        field.SetValue(component, Array.CreateInstance(field.FieldType.GetElementType(), 0));
-                    }
-                    else if (field.FieldType == typeof(string))
-                    {
-                        field.SetValue(component, string.Empty);
-                    }
-                    else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
-                    {
-                        field.SetValue(component, Activator.CreateInstance(field.FieldType));
-                    }
-                }
-            }
-            return component;
         }
     }
 }

@@ -9,8 +9,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Common.Timer;
-using GamePlay;
-using GamePlay.Bezier;
+using Example;
 using MiniJSON;
 using Tools.NetworkTest;
 using Network;
@@ -61,50 +60,6 @@ namespace Game.Tests.Network
             target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
         }
 
-        static GameObject Spawnable(SpawnableObjects spawnables, string path, bool active, params Type[] components)
-        {
-            var prefab = new GameObject(path);
-            prefab.SetActive(active);
-            var assetId = (spawnables.Objects.Count + 1).ToString("x32");
-            SetField(prefab.AddComponent<AssetId>(), "_assetId", assetId);
-            foreach (var type in components)
-            {
-                Serialized(prefab.AddComponent(type));
-            }
-            var item = new SpawnableObjects.Item { Path = path };
-            SetField(item, "_assetId", assetId);
-            spawnables.Objects.Add(item);
-            Resources.AddPlaceholder(path, prefab);
-            return prefab;
-        }
-
-        // A component as the engine's serializer loads it: no serialized array, list or string is left null.
-        static void Serialized(Component component)
-        {
-            for (var t = component.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
-            {
-                foreach (var field in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
-                {
-                    if ((!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)) || field.IsInitOnly || field.GetValue(component) != null)
-                    {
-                        continue;
-                    }
-                    if (field.FieldType.IsArray)
-                    {
-                        field.SetValue(component, Array.CreateInstance(field.FieldType.GetElementType(), 0));
-                    }
-                    else if (field.FieldType == typeof(string))
-                    {
-                        field.SetValue(component, string.Empty);
-                    }
-                    else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
-                    {
-                        field.SetValue(component, Activator.CreateInstance(field.FieldType));
-                    }
-                }
-            }
-        }
-
         // The fight server as `-server -local` starts it: its storage, the scene objects its games
         // read (the players' circle), the arena and unit prefabs, its UNet server and control channel.
         static Server StartFightServer()
@@ -115,28 +70,10 @@ namespace Game.Tests.Network
                 storage.AddFileText(table[0], table[1].Replace('\'', '"'));
             }
 
-            // The arena layers and the unit, listed in the network spawnable-objects asset under their asset ids.
-            var spawnables = ScriptableObject.CreateInstance<SpawnableObjects>();
-            var logic = Spawnable(spawnables, "Scenes/TestArena_Main_World.prefab", true, typeof(SpawnObject));
-            var point = new GameObject("Point1");
-            point.transform.SetParent(logic.transform, false);
-            point.AddComponent<MapPoint>().Id = 1;
-            Spawnable(spawnables, "Scenes/TestArena__World.prefab", true, typeof(SpawnObject));
-            Spawnable(spawnables, "Units/Hero", false, typeof(Animator), typeof(Unit));
-            Resources.AddPlaceholder("Fx/Trajectory", new GameObject("Trajectory"));
-            Resources.AddPlaceholder(SpawnableObjects.RESOURCE_PATH, spawnables);
-
-            var movement = new GameObject("PlayerMovementManager").AddComponent<PlayerMovementManager>();
-            SetField(movement, "_anchor", new GameObject("Anchor").transform);
-            SetField(movement, "_target", new GameObject("Target").transform);
-            SetField(movement, "_angleRange", 30f);
-            foreach (var side in new[] { "_leftSpline", "_rightSpline" })
-            {
-                var splines = new RunoutSplines();
-                SetField(splines, "_playerSpline", new GameObject("PlayerSpline").AddComponent<BezierSpline>());
-                SetField(splines, "_allySpline", new GameObject("AllySpline").AddComponent<BezierSpline>());
-                SetField(movement, side, splines);
-            }
+            // The arena layers and the unit in the network spawnable-objects asset, and the players' circle, as the
+            // start makes them for the fight server.
+            NetworkSpawnables.Create();
+            FightScene.CreatePlayerCircle();
 
             var server = new GameObject("Server").AddComponent<Server>();
             SetField(server, "_storage", storage);
