@@ -1,12 +1,8 @@
 // The engine's part of a tool scene: the tool's object and the scene objects its serialized fields point at.
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using Balance;
 using Balance.Settings;
-using GamePlay;
-using GamePlay.Bezier;
 using Network;
 using ResourceManagment;
 using Tools.GlobeHexEditor;
