@@ -29,8 +29,7 @@ namespace UI
 
         private bool IsGlobeScreenVisible()
         {
-            // This always returns false, so IsAvailable only ever carries false.
-            return false;
+            return UIManager.IsGlobeOpened();
         }
 
         /// <summary>
