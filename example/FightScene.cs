@@ -154,7 +154,7 @@ namespace Example
             {
                 animator.SetValue(component, prefab.GetComponent<Animator>());
             }
-            Fill(component);
+            FightPrepare.Filled(prefab);
             return prefab;
         }
 
@@ -175,7 +175,7 @@ namespace Example
         }
 
         // The parts a component's serialized fields point at (objects, components), as blank children.
-        private static void Fill(Component component)
+        internal static void Fill(Component component)
         {
             for (var t = component.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
             {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using Assets.Scripts.Common;
 using Example;
 using Network;
 using ServerData;
@@ -16,10 +17,10 @@ namespace Game.Tests.Network
 {
     public class LocalFightStartTests
     {
-        // The start (example/) against the stand-in server until Base, then the local game that `pick` takes from
-        // the storage is started with `start`'s event, as the game starts it (`win`: the console's KillEnemies cheat
-        // once it plays); runs until `done` or 60 s. `seen` gets the fight's finish, the screens opened and the scenes.
-        static void Run(Func<Storage, ILocalGame> pick, string start, bool win, Func<List<object>, bool> done, List<object> seen)
+        // The start (example/) against the stand-in server until Base, then `start` with the storage and a tap on each
+        // of `clicks`, the buttons' names, as each comes on (`win`: the console's KillEnemies cheat once the fight
+        // plays); runs until `done` or 60 s. `seen` gets the fight's finish, the screens opened and the scenes.
+        static void Run(Action<Storage> start, string[] clicks, bool win, Func<List<object>, bool> done, List<object> seen)
         {
             EngineLoop.Reset();
             CommandsStreams.ResetChans();
@@ -39,12 +40,25 @@ namespace Game.Tests.Network
                 var watch = Stopwatch.StartNew();
                 bool started = false;
                 bool playing = false;
+                int clicked = 0;
                 SceneManager.sceneLoaded += loaded;
                 Application.logMessageReceived += logged;
                 while (watch.Elapsed < TimeSpan.FromSeconds(60) && !done(seen))
                 {
                     EngineLoop.RunFrame(0.05f);
                     Thread.Sleep(2);
+                    if (started && clicked < clicks.Length)
+                    {
+                        foreach (UnityEngine.UI.Button button in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>())
+                        {
+                            if (button.name == clicks[clicked] && button.isActiveAndEnabled)
+                            {
+                                clicked++;
+                                button.onClick.Invoke();
+                                break;
+                            }
+                        }
+                    }
                     if (playing && win && UnityEngine.Object.FindObjectOfType<Server>().Games[0].Players.TrueForAll(p => p.CurrentUnit != null))
                     {
                         win = false;
@@ -63,7 +77,7 @@ namespace Game.Tests.Network
                         });
                         CommandsStreams.Main.Subscribe<ScreenType>(UIManager.EVENT_SCREEN_OPENED, type => seen.Add(type));
                         CommandsStreams.Main.Subscribe<StartGameData>("Connector.startGame", data => playing = true);
-                        CommandsStreams.Main.OnNext(start, pick(Storage.GetStorage()));
+                        start(Storage.GetStorage());
                     }
                 }
                 Assert.True(done(seen), string.Join(", ", seen));
@@ -79,18 +93,21 @@ namespace Game.Tests.Network
             }
         }
 
-        // A mission started as its splash screen starts it: the enemy kills the player, the fight's finish reaches
-        // the server and its answer, and the defeat screen opens.
+        // A mission started by hand: its fight in the debug console's list ("Arena 1") opens its prepare screen, whose
+        // ready button starts it through its splash; the enemy kills the player, the fight's finish reaches the
+        // server and its answer, and the defeat screen opens.
         [Fact]
         public void MissionFromTheStartRunsToItsResult()
         {
             var seen = new List<object>();
-            Run(storage => storage.Missions[2], "Server.startOffline", false, s => s.Exists(o => o is ScreenType && (ScreenType)o == ScreenType.PveDefeatLoading), seen);
+            Run(storage => { }, new[] { "Arena 1", "Ready" }, false, s => s.Exists(o => o is ScreenType && (ScreenType)o == ScreenType.PveDefeatLoading), seen);
+            Assert.Contains(ScreenType.MissionPrepare, seen);
             Assert.False(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
         }
 
-        // The globe's other local fights, each won through the console's cheat: the finish reaches the server and
-        // its answer, and the kind's reward screen opens (an enemy base is a base fight with its base's id).
+        // The globe's other local fights, each started from its prepare screen as the globe opens it and won through
+        // the console's cheat: the finish reaches the server and its answer, and the kind's reward screen opens (an
+        // enemy base is a base fight with its base's id).
         [Theory]
         [InlineData("terror", ScreenType.TerrorRewardsPve)]
         [InlineData("mine", ScreenType.MissionRewardPveNew)]
@@ -99,11 +116,17 @@ namespace Game.Tests.Network
         public void LocalFightRunsToItsReward(string kind, ScreenType reward)
         {
             var seen = new List<object>();
-            Func<Storage, ILocalGame> pick = storage => kind == "terror" ? storage.Terrors[3]
-                : kind == "mine" ? storage.MineFights[4]
-                : kind == "enemyBase" ? storage.BaseFights[5].SetUserData(1, null, 7)
-                : (ILocalGame)storage.CitadelAttacks[6];
-            Run(pick, "Server.startOffline", true, s => s.Exists(o => o is ScreenType && (ScreenType)o == reward), seen);
+            Func<Storage, ILocalGame> pick = storage =>
+            {
+                // A mine fight is an attack on the user's mine 1, whose resource its splash shows.
+                storage.MineFights[4].MineId = 1;
+                return kind == "terror" ? storage.Terrors[3]
+                    : kind == "mine" ? storage.MineFights[4]
+                    : kind == "enemyBase" ? storage.BaseFights[5].SetUserData(1, null, 7)
+                    : (ILocalGame)storage.CitadelAttacks[6];
+            };
+            Run(storage => UIManager.OpenScreen(ScreenType.MissionPrepare, Utils.WrapToContext(UserInfo.GetUserInfo(), storage, pick(storage)), true),
+                new[] { "Ready" }, true, s => s.Exists(o => o is ScreenType && (ScreenType)o == reward), seen);
             Assert.True(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
         }
 
@@ -112,7 +135,8 @@ namespace Game.Tests.Network
         public void BaseDefenceTestReturnsToBase()
         {
             var seen = new List<object>();
-            Run(storage => storage.BaseDefenseSettings.FightId.SetUserData(-1, null, -1), "Server.startBaseDefenceOffline", true,
+            Run(storage => CommandsStreams.Main.OnNext("Server.startBaseDefenceOffline", (ILocalGame)storage.BaseDefenseSettings.FightId.SetUserData(-1, null, -1)),
+                new string[0], true,
                 s => s.IndexOf("Base") < s.LastIndexOf("Base") && s.Contains("CoreGameplay"), seen);
         }
     }

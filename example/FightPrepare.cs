@@ -1,0 +1,91 @@
+// The engine's part of the fight prepare screen (ScreenType.MissionPrepare), which the console's fight list, the globe
+// and the PvP entry open in Base: its prefab made with the game's own classes, its parts blank children.
+using System.Collections.Generic;
+using UI;
+using UI.Screens.FightPrepare;
+using UI.Screens.FightPrepare.Coop;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Example
+{
+    public static class FightPrepare
+    {
+        public static GameObject Prefab()
+        {
+            var prefab = StartObjects.Prefab("FightPrepareScreen", typeof(RectTransform), typeof(Animator), typeof(CanvasGroup));
+            var screen = prefab.AddComponent<FightPrepareScreen>();
+            StartObjects.Deserialized(screen, 3);
+            // The ready button, whose onClick the prefab points at the screen's OnButtonOKClick.
+            var ready = StartObjects.Child(prefab, "Ready", typeof(Image), typeof(Button)).AddComponent<PersistentClick>();
+            ready.Target = screen;
+            ready.Method = "OnButtonOKClick";
+            StartObjects.Set(screen, "_readyButton", ready.GetComponent<Button>());
+            // The weapon and the companion selection lists, shown over the screen; the weapon list holds the weapon
+            // container (the recommended kinds and their lists).
+            var weapons = StartObjects.Child(prefab, "WeaponSelection", typeof(RectTransform));
+            StartObjects.Set(screen, "_selectionSlots", new List<GameObject> { weapons, StartObjects.Child(prefab, "CompanionSelection", typeof(RectTransform)) });
+            var container = Part<WeaponContainer>(weapons, "WeaponContainer");
+            StartObjects.Set(container, "_fraction", new WeaponContainer.FractionView
+            {
+                Name = StartObjects.Child(container.gameObject, "FractionName", typeof(Text)).GetComponent<Text>(),
+                Icon = StartObjects.Child(container.gameObject, "FractionIcon", typeof(Image)).GetComponent<Image>()
+            });
+            StartObjects.Set(screen, "_weaponContainer", container);
+            // The two weapon slots' toggles, which follow the coop controller's state.
+            var coop = Part<CoopController>(prefab, "CoopController");
+            StartObjects.Set(screen, "_coopController", coop);
+            var toggles = new List<FightPrepareWeaponToogle>();
+            for (int slot = 0; slot < 2; slot++)
+            {
+                var toggle = Part<FightPrepareWeaponToogle>(prefab, "WeaponToggle" + slot);
+                StartObjects.Set(toggle, "_slot", slot);
+                StartObjects.Set(toggle, "_coopController", coop);
+                toggles.Add(toggle);
+            }
+            StartObjects.Set(screen, "_weaponSelectionToogles", toggles);
+            // The consumables: the list in its scroll and the item each owned consumable gets.
+            var scroll = StartObjects.Child(prefab, "ConsumableScroll", typeof(RectTransform));
+            StartObjects.Set(screen, "_consumableList", StartObjects.Child(scroll, "ConsumableList", typeof(RectTransform)).transform);
+            var item = StartObjects.Prefab("FightPrepareConsumableItem", typeof(RectTransform), typeof(Animator), typeof(CanvasGroup));
+            var image = StartObjects.Child(item, "Image", typeof(Image), typeof(ImageOutline));
+            StartObjects.Set(item.AddComponent<FightPrepareConsumableItem>(), "_image", image.GetComponent<Image>());
+            Filled(item);
+            StartObjects.Set(screen, "_consumableItem", item);
+            // The enemies panel's list.
+            var enemies = new EnemiesList();
+            var enemy = StartObjects.Prefab("EnemyItem", typeof(RectTransform));
+            StartObjects.Set(enemies, "_enemyItem", enemy.AddComponent<EnemyItem>());
+            Filled(enemy);
+            StartObjects.Set(enemies, "_enemiesGrid", StartObjects.Child(prefab, "EnemiesGrid", typeof(RectTransform)).GetComponent<RectTransform>());
+            StartObjects.Set(screen, "_enemiesList", enemies);
+            // The rest (labels, animators, the store panel, the coop toggle, the PvP controller, the energy indicator,
+            // the drag listeners) are blank children.
+            Filled(prefab);
+            return prefab;
+        }
+
+        // A child with the component, as the engine's serializer loads it.
+        private static T Part<T>(GameObject parent, string name) where T : Component
+        {
+            var component = StartObjects.Child(parent, name).AddComponent<T>();
+            StartObjects.Deserialized(component, 3);
+            return component;
+        }
+
+        // The game's components under the object, and the parts theirs point at, get their parts as blank children.
+        internal static void Filled(GameObject go)
+        {
+            for (int depth = 0; depth < 3; depth++)
+            {
+                foreach (var behaviour in go.GetComponentsInChildren<MonoBehaviour>(true))
+                {
+                    if (behaviour.GetType().Assembly == typeof(FightPrepareScreen).Assembly)
+                    {
+                        FightScene.Fill(behaviour);
+                    }
+                }
+            }
+        }
+    }
+}
