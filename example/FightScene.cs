@@ -61,6 +61,7 @@ namespace Example
             StartObjects.Set(defeat, "_moveCameraToPoint", moveCamera);
             StartObjects.Set(gameOver, "_pveDefeatGameOverController", defeat);
             Add(battle, typeof(PlayerController));
+            FightHud.Create(battle);
             battle.SetActive(true);
 
             // The screens the fight opens: its splash, game over, the defeat splash and the rewards, blank.
@@ -126,7 +127,9 @@ namespace Example
             Store("Scenes/Arena__World.prefab", @static);
 
             Prefab("Fx/Trajectory");
-            Prefab("Weapons/Gun", typeof(Weapon));
+            // The gun shoots from its muzzle.
+            var gun = Prefab("Weapons/Gun", typeof(Weapon));
+            gun.GetComponent<Weapon>().FireBones = new[] { StartObjects.Child(gun, "Muzzle").transform };
             Prefab("Units/Hero", typeof(Animator), typeof(Unit));
             Prefab("Units/Enemy", typeof(Animator), typeof(Unit));
         }
@@ -175,7 +178,7 @@ namespace Example
         }
 
         // The parts a component's serialized fields point at (objects, components), as blank children.
-        private static void Fill(Component component)
+        internal static void Fill(Component component)
         {
             for (var t = component.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
             {
@@ -206,7 +209,7 @@ namespace Example
         }
 
         // A component as the engine's serializer loads it.
-        private static Component Add(GameObject gameObject, Type type)
+        internal static Component Add(GameObject gameObject, Type type)
         {
             var component = gameObject.AddComponent(type);
             StartObjects.Deserialized(component, 3);

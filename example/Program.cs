@@ -4,6 +4,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace Example
 {
@@ -36,8 +37,8 @@ namespace Example
             {
                 EngineLoop.Click(args[click + 1]);
             }
-            // Console lines reach the engine between frames: "pause", "resume", "click <label>". Without a console the
-            // reader just ends.
+            // Console lines reach the engine between frames: "pause", "resume", "click <label>", "press <label>",
+            // "release <label>". Without a console the reader just ends.
             new Thread(ReadLines) { IsBackground = true }.Start();
             while (!Quitting)
             {
@@ -86,9 +87,30 @@ namespace Example
                     }
                 }
             }
+            else if (line.StartsWith("press ") || line.StartsWith("release "))
+            {
+                // A touch held on a control of that name until its release, as the engine's input hands it to the
+                // control's event trigger.
+                string label = line.Substring(line.IndexOf(' ') + 1);
+                foreach (EventTrigger trigger in UnityEngine.Object.FindObjectsOfType<EventTrigger>())
+                {
+                    if (trigger.name == label && trigger.isActiveAndEnabled)
+                    {
+                        var pointer = new PointerEventData(EventSystem.current);
+                        if (line.StartsWith("press "))
+                        {
+                            trigger.OnPointerDown(pointer);
+                        }
+                        else
+                        {
+                            trigger.OnPointerUp(pointer);
+                        }
+                    }
+                }
+            }
             else if (line.Length > 0)
             {
-                Console.WriteLine("Console: pause, resume or click <label>");
+                Console.WriteLine("Console: pause, resume, click <label>, press <label> or release <label>");
             }
         }
     }

@@ -63,6 +63,11 @@ namespace UnityEngine.EventSystems
             Execute(EventTriggerType.PointerDown, eventData);
         }
 
+        public virtual void OnPointerUp(PointerEventData eventData)
+        {
+            Execute(EventTriggerType.PointerUp, eventData);
+        }
+
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             Execute(EventTriggerType.PointerClick, eventData);

@@ -4,6 +4,7 @@ namespace UnityEngine.EventSystems
     public enum EventTriggerType
     {
         PointerDown = 2,
+        PointerUp = 3,
         PointerClick = 4,
         Drag = 5,
         Scroll = 7,
