@@ -19,7 +19,7 @@ namespace Game.Tests.Network
         // The start (example/) against the stand-in server until Base, then the local game that `pick` takes from
         // the storage is started with `start`'s event, as the game starts it (`win`: the console's KillEnemies cheat
         // once it plays); runs until `done` or 60 s. `seen` gets the fight's finish, the screens opened and the scenes.
-        static void Run(Func<Storage, ILocalGame> pick, string start, bool win, Func<List<object>, bool> done, List<object> seen)
+        internal static void Run(Func<Storage, ILocalGame> pick, string start, bool win, Func<List<object>, bool> done, List<object> seen)
         {
             EngineLoop.Reset();
             CommandsStreams.ResetChans();

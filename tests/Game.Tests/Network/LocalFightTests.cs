@@ -9,6 +9,7 @@ using ResourceManagment;
 using ServerData;
 using ServerSide;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests.Network
@@ -126,6 +127,53 @@ namespace Game.Tests.Network
             Assert.False(loser.Alive);
             Assert.Equal(0, loser.Health);
             Assert.Equal(winner.FullHealth, winner.Health);
+        }
+
+        // The player holds the fight HUD's fire button (as the start makes it) in a mission started from the start:
+        // the press reaches the local game through the player's controller, the weapon spends ammo and its count
+        // comes back to the client; after the release the weapon reloads.
+        [Fact]
+        public void FireButtonSpendsAmmoInALocalFight()
+        {
+            EventTrigger fire = null;
+            Player player = null;
+            var counts = new List<int>();
+            var spent = 0;
+            var frames = 0;
+            LocalFightStartTests.Run(storage => storage.Missions[2], Server.EVENT_START_OFFLINE, false, seen =>
+            {
+                if (fire == null)
+                {
+                    var server = UnityEngine.Object.FindObjectOfType<Server>();
+                    var button = GameObject.Find("FireButton");
+                    // Pressed once the player sits at its point after the intro, when the HUD shows.
+                    player = button == null || server.Games.Count == 0 ? null : server.Games[0].Players.Find(p => p.Type == Player.PlayerType.Player);
+                    if (player == null || player.CurrentState != player.SitState)
+                    {
+                        return false;
+                    }
+                    CommandsStreams.Main.Subscribe<AmmoCountData>("Connector.ammoCountChanged", data =>
+                    {
+                        if (data.WeaponIndex == 0)
+                        {
+                            counts.Add(data.Ammo);
+                        }
+                    });
+                    fire = button.GetComponent<EventTrigger>();
+                    fire.OnPointerDown(new PointerEventData(EventSystem.current));
+                }
+                if (frames < 40 && ++frames == 20)
+                {
+                    spent = player.Weapons[0].Ammo;
+                    fire.OnPointerUp(new PointerEventData(EventSystem.current));
+                }
+                return frames == 40;
+            }, new List<object>());
+
+            Assert.True(spent < player.Weapons[0].Capacity, "ammo " + spent);
+            Assert.Equal(spent, counts[counts.Count - 1]);
+            Assert.False(player.FirePressed);
+            Assert.Equal(player.Weapons[0].Capacity, player.Weapons[0].Ammo);
         }
     }
 }
