@@ -21,7 +21,7 @@ namespace Game.Tests.Network
         // The start (example/) against the stand-in server until Base, then `start` with the storage and a tap on each
         // of `clicks`, the buttons' names, as each comes on (`win`: the console's KillEnemies cheat once the fight
         // plays); runs until `done` or 60 s. `seen` gets the fight's finish, the screens opened and the scenes.
-        static void Run(Action<Storage> start, string[] clicks, bool win, Func<List<object>, bool> done, List<object> seen)
+        internal static void Run(Action<Storage> start, string[] clicks, bool win, Func<List<object>, bool> done, List<object> seen)
         {
             EngineLoop.Reset();
             CommandsStreams.ResetChans();
