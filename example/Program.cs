@@ -50,7 +50,15 @@ namespace Example
                 string line;
                 while (_lines.TryDequeue(out line))
                 {
-                    Apply(line);
+                    // The engine's input logs an exception of the control it hands a touch to, and goes on.
+                    try
+                    {
+                        Apply(line);
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                    }
                 }
                 EngineLoop.RunFrame();
                 Thread.Sleep(15);
