@@ -62,6 +62,9 @@ namespace Example
             StartObjects.Set(gameOver, "_pveDefeatGameOverController", defeat);
             Add(battle, typeof(PlayerController));
             battle.SetActive(true);
+            // The arena's light, which its scene holds (the scene's bundle is art, missing here): an online fight copies
+            // it before it tells the fight server the arena is loaded, and the map's layers come later, spawned by it.
+            MapLight(new GameObject("ShadowSource"));
 
             // The screens the fight opens: its splash, game over, the defeat splash and the rewards, blank.
             var ui = new GameObject("UI");
@@ -119,16 +122,20 @@ namespace Example
             var @static = new GameObject("Static");
             Add(@static, typeof(SpawnObject));
             // The map's light, which the fight copies without shadows.
-            var shadow = StartObjects.Child(@static, "ShadowSource");
-            shadow.AddComponent<Camera>();
-            shadow.AddComponent<Light>();
-            Add(shadow, typeof(ShadowSource));
+            MapLight(StartObjects.Child(@static, "ShadowSource"));
             Store("Scenes/Arena__World.prefab", @static);
 
             Prefab("Fx/Trajectory");
             Prefab("Weapons/Gun", typeof(Weapon));
             Prefab("Units/Hero", typeof(Animator), typeof(Unit));
             Prefab("Units/Enemy", typeof(Animator), typeof(Unit));
+        }
+
+        private static void MapLight(GameObject shadow)
+        {
+            shadow.AddComponent<Camera>();
+            shadow.AddComponent<Light>();
+            Add(shadow, typeof(ShadowSource));
         }
 
         // A prefab as the editor saves it, kept inactive (so not awake) until the pool wakes a copy.

@@ -159,7 +159,8 @@ namespace GameServer
                 var fightStart = new Dictionary<string, object>
                 {
                     { "authKey", member["authKey"] }, { "fightId", Convert.ToString(data["fightId"]) }, { "fightType", data["fightType"] },
-                    { "server", new Dictionary<string, object> { { "client_host", _fightHost }, { "client_port", (long)_fightClientPort } } }
+                    { "server", new Dictionary<string, object> { { "client_host", _fightHost }, { "client_port", (long)_fightClientPort } } },
+                    { "leaveRatingDelta", 0L }
                 };
                 Program.Log("matchmaking: fight_start {0} ({1}) to {2}", data["fightId"], data["fightType"], member["id"]);
                 SocketEndpoint.Push(Event("fight_start", fightStart), players[i]);
