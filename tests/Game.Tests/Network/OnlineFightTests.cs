@@ -23,8 +23,8 @@ namespace Game.Tests.Network
 {
     public class OnlineFightTests
     {
-        const int ClientPort = 8865;
-        const int ControlPort = 8866;
+        static readonly int ClientPort = StandInServer.FreePort();
+        static readonly int ControlPort = StandInServer.FreePort();
 
         // The plainest data of one PvP arena: size 1 plays pvp fight 1 on TestArena, whose one wave
         // brings no bot; the people and the server's bots come from the start request. Quotes are
@@ -269,63 +269,61 @@ namespace Game.Tests.Network
             }
         }
 
-        // The game's client on a PvP fight_start: after its countdown it connects once to the
-        // fight server with its auth key (a second connection is answered errorWrongAuthKey).
+        // The game's own client from its start to a PvP fight's game over: signed in at the stand-in server, it sends the
+        // PvP search as the fight prepare screen's ready button does; the stand-in's matchmaking pairs it with the fight
+        // server's bot 1, has the headless fight server start the fight and pushes fight_start; after its countdown the
+        // client connects once with its auth key, loads CoreGameplay and the arena, and the arena's timer ends the fight
+        // with the client's game over and its PvP result screen.
         [Fact]
-        public void GameClientConnectsOnceToAPvpFight()
+        public void GameClientPlaysAMatchedPvpFightToItsGameOver()
         {
             EngineLoop.Reset();
             CommandsStreams.ResetChans();
             var output = new StringBuilder();
             var fightServer = StartFightServerProcess(output);
+            var standIn = new StandInServer();
+            GameServer.Program.Matchmaking = new GameServer.Matchmaking("127.0.0.1:" + ClientPort, ControlPort,
+                Path.Combine(AppContext.BaseDirectory, "data", "user.json"), "1");
+            var seen = new List<object>();
             try
             {
-                var client = new GameObject("Server").AddComponent<Server>();
-                // The gameplay scene that the client loads once connected holds the Connector.
-                SceneManager.sceneLoaded += OnGameplayLoaded;
-                EngineLoop.RunFrame();
-                // The timers' coroutine runner is made once per process: an earlier test's reset
-                // has dropped it, so the countdown gets a live one.
-                var starter = typeof(Server).GetField("_pvpStarter", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
-                var timer = (Dispatchable)typeof(PvpStarter).GetField("_timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(starter);
-                timer.CoroutinesRunner = new GameObject("TimersDispatcher").AddComponent<TimersDispatcher>();
-                var answer = StartPvp();
-                var data = (Dictionary<string, object>)answer["data"];
-                var user = (Dictionary<string, object>)((List<object>)data["users"])[0];
-                CommandsStreams.Main.OnNext("PvpController.startPvpSearch");
-                CommandsStreams.Main.OnNext("Connector.fightAuthKey", global::ServerSide.Responces.FightMatchingInfo.Create(new Dictionary<string, object>
-                {
-                    { "authKey", user["authKey"] }, { "fightId", data["fightId"].ToString() }, { "fightType", data["fightType"] },
-                    { "server", new Dictionary<string, object> { { "client_host", "127.0.0.1" }, { "client_port", ClientPort } } },
-                }));
-                string log = string.Empty;
-                DateTime? added = null;
-                for (var started = DateTime.UtcNow; (DateTime.UtcNow - started).TotalSeconds < 15 && (added == null || (DateTime.UtcNow - added.Value).TotalSeconds < 1); Thread.Sleep(20))
+                StartObjects.LoadFirstScene();
+                var watch = Stopwatch.StartNew();
+                var searched = false;
+                while (watch.Elapsed < TimeSpan.FromSeconds(60) && !seen.Contains(ScreenType.ResultPvp))
                 {
                     EngineLoop.RunFrame(0.02f);
-                    lock (output) log = output.ToString();
-                    if (added == null && log.Contains("Player u1 was addded"))
+                    Thread.Sleep(10);
+                    if (!searched && SceneManager.GetActiveScene().name == "Base" && UIManager.GetTopScreen() == ScreenType.Base)
                     {
-                        added = DateTime.UtcNow;
+                        searched = true;
+                        // The timers' coroutine runner is made once per process: an earlier test's reset has dropped
+                        // it, so the countdown gets a live one.
+                        var starter = typeof(Server).GetField("_pvpStarter", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(UnityEngine.Object.FindObjectOfType<Server>());
+                        var timer = (Dispatchable)typeof(PvpStarter).GetField("_timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(starter);
+                        timer.CoroutinesRunner = new GameObject("TimersDispatcher").AddComponent<TimersDispatcher>();
+                        CommandsStreams.Main.Subscribe<GameOverData>("Connector.gameOver", data => seen.Add(data));
+                        CommandsStreams.Main.Subscribe<ScreenType>(UIManager.EVENT_SCREEN_OPENED, type => seen.Add(type));
+                        CommandsStreams.Main.OnNext(global::UI.Screens.FightPrepare.Pvp.PvpController.EVENT_START_PVP_SEARCH);
+                        CommandsStreams.Main.OnNext("AuthServerBehaviour.sendCommand", (global::ServerSide.Commands.GameCommandBase)new global::ServerSide.Commands.FreePvpSearchCommand());
                     }
                 }
-                Assert.True(1 == Regex.Matches(log, "Player u1 was addded").Count, log);
+
+                string log;
+                lock (output) log = output.ToString();
+                Assert.True(seen.Contains(ScreenType.ResultPvp), log);
+                Assert.Equal(GameMode.PVP, seen.OfType<GameOverData>().Single().Mode);
+                Assert.Single(Regex.Matches(log, "Player 1-1 was addded"));
                 Assert.DoesNotContain("errorWrongAuthKey", log);
             }
             finally
             {
-                SceneManager.sceneLoaded -= OnGameplayLoaded;
+                GameServer.Program.Matchmaking = null;
+                StartObjects.Stop();
                 NetworkClient.allClients.ToList().ForEach(client => client.Shutdown());
                 StopFightServerProcess(fightServer);
+                standIn.Dispose();
                 EngineLoop.Reset();
-            }
-        }
-
-        static void OnGameplayLoaded(UnityEngine.SceneManagement.Scene scene, LoadSceneMode mode)
-        {
-            if (scene.name == Server.GAMEPLAY_SCENE)
-            {
-                new GameObject("Connector").AddComponent<Connector>();
             }
         }
     }
