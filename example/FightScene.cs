@@ -65,6 +65,8 @@ namespace Example
             // The arena's light, which its scene holds (the scene's bundle is art, missing here): an online fight copies
             // it before it tells the fight server the arena is loaded, and the map's layers come later, spawned by it.
             MapLight(new GameObject("ShadowSource"));
+            // The fight's statistics, which report an online fight's end to the game's server (statFight).
+            Add(new GameObject("BattleFpsStat"), typeof(Tools.PerformanceStats.BattleFpsStat));
 
             // The screens the fight opens: its splash, game over, the defeat splash and the rewards, blank.
             var ui = new GameObject("UI");
@@ -82,6 +84,12 @@ namespace Example
             settings.Screens.Add(Screen(ScreenType.FightLoadBigImage, Splash(typeof(FightLoadScreenBigImage))));
             settings.Screens.Add(Screen(ScreenType.PveDefeatLoading, Splash(typeof(PveDefeatSplashScreen))));
             settings.Screens.Add(Screen(ScreenType.FightExit, Splash(typeof(FightExitScreen))));
+            // A PvP fight's result (its screen type as the class names it), whose Next button takes the game back to Base.
+            var pvpResult = Asset("PvpResultDetailsScreen", typeof(Canvas), typeof(global::UI.Screens.MissionRewardsPvP.PvpResultDetailsScreen));
+            var next = StartObjects.Child(pvpResult, "Next", typeof(UnityEngine.UI.Button)).AddComponent<PersistentClick>();
+            next.Target = pvpResult.GetComponent<global::UI.Screens.MissionRewardsPvP.PvpResultDetailsScreen>();
+            next.Method = "OnNextClick";
+            settings.Screens.Add(Screen(ScreenType.ApplicationPermissions, pvpResult));
             StartObjects.Set(manager, "_screenSettings", settings);
             ui.SetActive(true);
 

@@ -1,10 +1,13 @@
 // Stand-in for the game server's matchmaking: pairs the clients that search a PvP or coop fight, asks the fight server's control channel to start it and pushes the fight_start it answers to them.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
+using System.Threading;
 
 namespace GameServer
 {
@@ -25,17 +28,32 @@ namespace GameServer
         private Dictionary<string, object> _coop;
         private Stream[] _coopPair;
         private int _nextFightId = 1;
+        private readonly Dictionary<string, Dictionary<string, Stream>> _fights = new Dictionary<string, Dictionary<string, Stream>>();
+        private readonly Dictionary<Stream, Dictionary<string, object>> _bonusLogs = new Dictionary<Stream, Dictionary<string, object>>();
+        private readonly BlockingCollection<Dictionary<string, object>> _proxyAnswers = new BlockingCollection<Dictionary<string, object>>();
+        private TcpListener _proxyListener;
+        private StreamWriter _proxy;
+        private readonly string _bonusLogFile;
 
         // fightServer: the fight server's host and UNet port ("127.0.0.1:8861"); controlPort: its control channel;
         // pvpBot: a bot id that a lone PvP search is paired with at once, or null to wait for a second client.
-        public Matchmaking(string fightServer, int controlPort, string userFile, string pvpBot)
+        // proxyPort: when above 0, the fight server (run without -local, "-port <proxyPort>") connects here as to its proxy:
+        // the start requests go that way, and the fight_finish it reports reaches the players.
+        public Matchmaking(string fightServer, int controlPort, string userFile, string pvpBot, int proxyPort = 0)
         {
+            if (proxyPort > 0)
+            {
+                _proxyListener = new TcpListener(IPAddress.Loopback, proxyPort);
+                _proxyListener.Start();
+                new Thread(ServeProxy) { IsBackground = true }.Start();
+            }
             _pvpBot = pvpBot;
             string[] parts = fightServer.Split(':');
             _fightHost = parts[0];
             _fightClientPort = int.Parse(parts[1]);
             _fightControlPort = controlPort;
             _userFile = userFile;
+            _bonusLogFile = Path.Combine(Path.GetDirectoryName(userFile), "fightBonusLog.json");
         }
 
         // Hears each command of a client before its reply goes out, so the events it pushes come first.
@@ -66,6 +84,16 @@ namespace GameServer
                         Stream first = _pvpSearch;
                         _pvpSearch = null;
                         StartFight(PvpMode, 1, 1, new[] { first, client }, new[] { false, false });
+                        break;
+                    case "statFight":
+                        // The client's report of an online fight's end: the reply carries the fight's bonus log (its reward).
+                        foreach (Dictionary<string, Stream> fight in _fights.Values)
+                        {
+                            if (fight.ContainsValue(client))
+                            {
+                                _bonusLogs[client] = Program.ReadJsonFile(_bonusLogFile);
+                            }
+                        }
                         break;
                     case "coopSearch":
                         _coopSearch = client;
@@ -140,7 +168,8 @@ namespace GameServer
                 { "fightId", fightId }, { "sizeId", sizeId }, { "mode", mode }, { "fightIndex", fightIndex },
                 { "user_id", UserId(players[0]) }, { "users", users }
             };
-            Program.Log("matchmaking: start request for fight {0} to the fight server's control channel {1}:{2}", fightId, _fightHost, _fightControlPort);
+            Program.Log("matchmaking: start request for fight {0} to the fight server's {1}", fightId,
+                _proxyListener != null ? "proxy channel" : "control channel " + _fightHost + ":" + _fightControlPort);
             Dictionary<string, object> answer;
             try
             {
@@ -153,9 +182,12 @@ namespace GameServer
             }
             var data = (Dictionary<string, object>)answer["data"];
             var answered = (List<object>)data["users"];
+            var fight = new Dictionary<string, Stream>();
+            _fights[Convert.ToString(data["fightId"])] = fight;
             for (int i = 0; i < players.Length; i++)
             {
                 var member = (Dictionary<string, object>)answered[i];
+                fight[Convert.ToString(member["id"])] = players[i];
                 var fightStart = new Dictionary<string, object>
                 {
                     { "authKey", member["authKey"] }, { "fightId", Convert.ToString(data["fightId"]) }, { "fightType", data["fightType"] },
@@ -169,6 +201,20 @@ namespace GameServer
 
         private Dictionary<string, object> Request(Dictionary<string, object> request)
         {
+            if (_proxyListener != null)
+            {
+                Dictionary<string, object> answer;
+                if (_proxy == null)
+                {
+                    throw new IOException("no fight server has connected");
+                }
+                _proxy.WriteLine(JsonSerializer.Serialize(request));
+                if (!_proxyAnswers.TryTake(out answer, 10000))
+                {
+                    throw new IOException("no answer");
+                }
+                return answer;
+            }
             using (var control = new TcpClient(_fightHost, _fightControlPort))
             {
                 NetworkStream stream = control.GetStream();
@@ -196,6 +242,107 @@ namespace GameServer
                     {
                     }
                 }
+            }
+        }
+
+        // The fight server's proxy channel: one JSON object a line each way. It registers (server_start), answers each start
+        // request with fight_start and reports each fight's end with fight_finish.
+        private void ServeProxy()
+        {
+            while (true)
+            {
+                TcpClient fightServer;
+                try
+                {
+                    fightServer = _proxyListener.AcceptTcpClient();
+                }
+                catch (SocketException)
+                {
+                    return;
+                }
+                using (fightServer)
+                using (var reader = new StreamReader(fightServer.GetStream()))
+                {
+                    _proxy = new StreamWriter(fightServer.GetStream()) { AutoFlush = true };
+                    string line;
+                    while ((line = ReadLine(reader)) != null)
+                    {
+                        if (line.Trim().Length == 0)
+                        {
+                            continue;
+                        }
+                        var message = (Dictionary<string, object>)Program.FromJson(JsonDocument.Parse(line).RootElement);
+                        string ev = Convert.ToString(message["event"]);
+                        if (ev == "fight_start")
+                        {
+                            _proxyAnswers.Add(message);
+                        }
+                        else if (ev == "fight_finish")
+                        {
+                            Finish((Dictionary<string, object>)message["data"]);
+                        }
+                        else
+                        {
+                            Program.Log("matchmaking: fight server {0} {1}", ev, JsonSerializer.Serialize(message["data"]));
+                        }
+                    }
+                    _proxy = null;
+                }
+            }
+        }
+
+        private static string ReadLine(StreamReader reader)
+        {
+            try
+            {
+                return reader.ReadLine();
+            }
+            catch (IOException)
+            {
+                return null;
+            }
+        }
+
+        // A fight's end as the fight server reports it: each person gets fight_finish with the outcome.
+        private void Finish(Dictionary<string, object> data)
+        {
+            lock (_lock)
+            {
+                Dictionary<string, Stream> fight;
+                if (!_fights.TryGetValue(Convert.ToString(data["fightId"]), out fight))
+                {
+                    return;
+                }
+                foreach (Dictionary<string, object> user in (List<object>)data["users"])
+                {
+                    Stream client;
+                    if (!fight.TryGetValue(Convert.ToString(user["id"]), out client))
+                    {
+                        continue;
+                    }
+                    bool winner = user.ContainsKey("winner") && (bool)user["winner"];
+                    var finish = new Dictionary<string, object>
+                    {
+                        { "fightId", Convert.ToString(data["fightId"]) }, { "sizeId", data["sizeId"] }, { "winner", winner ? 1L : 0L },
+                        { "rating", user["rating"] }, { "ratingDelta", 0L }, { "killsCount", user["killsCount"] }, { "payload", user["payload"] }
+                    };
+                    Program.Log("matchmaking: fight_finish {0} to {1}, winner {2}", data["fightId"], user["id"], winner);
+                    SocketEndpoint.Push(Event("fight_finish", finish), client);
+                }
+            }
+        }
+
+        // The bonus log that the reply to a client's statFight carries.
+        public Dictionary<string, object> TakeBonusLog(Stream client)
+        {
+            lock (_lock)
+            {
+                Dictionary<string, object> bonusLog;
+                if (_bonusLogs.TryGetValue(client, out bonusLog))
+                {
+                    _bonusLogs.Remove(client);
+                }
+                return bonusLog;
             }
         }
 

@@ -15,7 +15,8 @@ namespace GameServer
         public static Matchmaking Matchmaking;
 
         // Arguments: --http-port 8780 --socket-port 8781 --data <folder>, and where a fight server runs:
-        // --fight-server 127.0.0.1:<UNet port> --fight-control <control channel port> [--pvp-bot <bot id>].
+        // --fight-server 127.0.0.1:<UNet port> --fight-control <control channel port> [--pvp-bot <bot id>], or instead of
+        // --fight-control, --fight-proxy <port> that the fight server run without -local connects to.
         public static void Main(string[] args)
         {
             int httpPort = int.Parse(Argument(args, "--http-port", "8780"));
@@ -25,7 +26,8 @@ namespace GameServer
             string fightServer = Argument(args, "--fight-server", null);
             if (fightServer != null)
             {
-                Matchmaking = new Matchmaking(fightServer, int.Parse(Argument(args, "--fight-control", "7777")), Path.Combine(data, "user.json"), Argument(args, "--pvp-bot", null));
+                Matchmaking = new Matchmaking(fightServer, int.Parse(Argument(args, "--fight-control", "7777")), Path.Combine(data, "user.json"), Argument(args, "--pvp-bot", null),
+                    int.Parse(Argument(args, "--fight-proxy", "0")));
             }
             var socket = new SocketEndpoint(socketPort, Path.Combine(data, "user.json"));
             var http = new HttpEndpoint(httpPort, socketPort, data);

@@ -86,6 +86,12 @@ namespace GameServer
                         var command = (Dictionary<string, object>)Amf3.Read(body);
                         var reply = Reply(command);
                         Program.Matchmaking?.Hear(command, stream);
+                        var bonusLog = Program.Matchmaking?.TakeBonusLog(stream);
+                        if (bonusLog != null)
+                        {
+                            ((Dictionary<string, object>)reply["data"])["bonusLog"] = bonusLog;
+                            Program.Log("socket: the fight's bonus log goes with that reply");
+                        }
                         Send(stream, reply);
                     }
                 }
