@@ -245,6 +245,14 @@ namespace GameServer
             }
         }
 
+        public void Stop()
+        {
+            if (_proxyListener != null)
+            {
+                _proxyListener.Stop();
+            }
+        }
+
         // The fight server's proxy channel: one JSON object a line each way. It registers (server_start), answers each start
         // request with fight_start and reports each fight's end with fight_finish.
         private void ServeProxy()
@@ -256,7 +264,7 @@ namespace GameServer
                 {
                     fightServer = _proxyListener.AcceptTcpClient();
                 }
-                catch (SocketException)
+                catch (Exception e) when (e is SocketException || e is InvalidOperationException)
                 {
                     return;
                 }

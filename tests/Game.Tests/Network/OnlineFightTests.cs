@@ -173,12 +173,13 @@ namespace Game.Tests.Network
             }
         }
 
-        // The headless fight server as its user runs it, in its own process; its console goes to output.
-        static Process StartFightServerProcess(StringBuilder output)
+        // The headless fight server as its user runs it, in its own process; its console goes to output. With -local it
+        // listens on its control port; without, it connects there to its proxy.
+        static Process StartFightServerProcess(StringBuilder output, string local = "-local ")
         {
             var fightServer = new Process
             {
-                StartInfo = new ProcessStartInfo("dotnet", "Example.dll -server -local -port " + ControlPort + " -client-port " + ClientPort)
+                StartInfo = new ProcessStartInfo("dotnet", "Example.dll -server " + local + "-port " + ControlPort + " -client-port " + ClientPort)
                 {
                     WorkingDirectory = AppContext.BaseDirectory, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
                 }
@@ -269,32 +270,38 @@ namespace Game.Tests.Network
             }
         }
 
-        // The game's own client from its start to a PvP fight's game over: signed in at the stand-in server, it sends the
-        // PvP search as the fight prepare screen's ready button does; the stand-in's matchmaking pairs it with the fight
-        // server's bot 1, has the headless fight server start the fight and pushes fight_start; after its countdown the
-        // client connects once with its auth key, loads CoreGameplay and the arena, and the arena's timer ends the fight
-        // with the client's game over and its PvP result screen.
+        // The game's own client from its start through a PvP fight and back to Base: signed in at the stand-in server, it
+        // sends the PvP search as the fight prepare screen's ready button does; the stand-in's matchmaking (the fight
+        // server's proxy) pairs it with the fight server's bot 1, has the headless fight server start the fight and pushes
+        // fight_start; after its countdown the client connects once, loads CoreGameplay and the arena, the arena's timer
+        // ends the fight with the game over and the fight server's fight_finish, and the result screen's Next button takes
+        // the client back to Base.
         [Fact]
-        public void GameClientPlaysAMatchedPvpFightToItsGameOver()
+        public void GameClientPlaysAMatchedPvpFightAndReturnsToBase()
         {
             EngineLoop.Reset();
             CommandsStreams.ResetChans();
             var output = new StringBuilder();
-            var fightServer = StartFightServerProcess(output);
             var standIn = new StandInServer();
-            GameServer.Program.Matchmaking = new GameServer.Matchmaking("127.0.0.1:" + ClientPort, ControlPort,
-                Path.Combine(AppContext.BaseDirectory, "data", "user.json"), "1");
+            GameServer.Program.Matchmaking = new GameServer.Matchmaking("127.0.0.1:" + ClientPort, 0,
+                Path.Combine(AppContext.BaseDirectory, "data", "user.json"), "1", ControlPort);
+            var fightServer = StartFightServerProcess(output, "");
             var seen = new List<object>();
+            UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, LoadSceneMode> loaded = (scene, mode) => seen.Add(scene.name);
             try
             {
                 StartObjects.LoadFirstScene();
                 var watch = Stopwatch.StartNew();
                 var searched = false;
-                while (watch.Elapsed < TimeSpan.FromSeconds(60) && !seen.Contains(ScreenType.ResultPvp))
+                Func<bool> back = () => seen.Contains(ScreenType.ResultPvp) && seen.LastIndexOf("Base") > seen.IndexOf(Server.GAMEPLAY_SCENE)
+                    && UIManager.GetTopScreen() == ScreenType.Base;
+                while (watch.Elapsed < TimeSpan.FromSeconds(60) && !back())
                 {
                     EngineLoop.RunFrame(0.02f);
                     Thread.Sleep(10);
-                    if (!searched && SceneManager.GetActiveScene().name == "Base" && UIManager.GetTopScreen() == ScreenType.Base)
+                    bool registered;
+                    lock (output) registered = output.ToString().Contains("Start server on clients port");
+                    if (!searched && registered && SceneManager.GetActiveScene().name == "Base" && UIManager.GetTopScreen() == ScreenType.Base)
                     {
                         searched = true;
                         // The timers' coroutine runner is made once per process: an earlier test's reset has dropped
@@ -303,21 +310,31 @@ namespace Game.Tests.Network
                         var timer = (Dispatchable)typeof(PvpStarter).GetField("_timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(starter);
                         timer.CoroutinesRunner = new GameObject("TimersDispatcher").AddComponent<TimersDispatcher>();
                         CommandsStreams.Main.Subscribe<GameOverData>("Connector.gameOver", data => seen.Add(data));
+                        CommandsStreams.Main.Subscribe<global::ServerSide.Responces.FightFinishInfo>("AuthServer.FightFinish", info => seen.Add(info));
+                        SceneManager.sceneLoaded += loaded;
                         CommandsStreams.Main.Subscribe<ScreenType>(UIManager.EVENT_SCREEN_OPENED, type => seen.Add(type));
                         CommandsStreams.Main.OnNext(global::UI.Screens.FightPrepare.Pvp.PvpController.EVENT_START_PVP_SEARCH);
                         CommandsStreams.Main.OnNext("AuthServerBehaviour.sendCommand", (global::ServerSide.Commands.GameCommandBase)new global::ServerSide.Commands.FreePvpSearchCommand());
+                    }
+                    // The PvP result (its screen type as the class names it): the user taps Next.
+                    if (UIManager.GetTopScreen() == ScreenType.ApplicationPermissions)
+                    {
+                        UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().Single(button => button.name == "Next" && button.isActiveAndEnabled).onClick.Invoke();
                     }
                 }
 
                 string log;
                 lock (output) log = output.ToString();
-                Assert.True(seen.Contains(ScreenType.ResultPvp), log);
+                Assert.True(back(), string.Join(", ", seen) + Environment.NewLine + log);
                 Assert.Equal(GameMode.PVP, seen.OfType<GameOverData>().Single().Mode);
+                Assert.Equal("1", seen.OfType<global::ServerSide.Responces.FightFinishInfo>().Single().FightId);
                 Assert.Single(Regex.Matches(log, "Player 1-1 was addded"));
                 Assert.DoesNotContain("errorWrongAuthKey", log);
             }
             finally
             {
+                SceneManager.sceneLoaded -= loaded;
+                GameServer.Program.Matchmaking.Stop();
                 GameServer.Program.Matchmaking = null;
                 StartObjects.Stop();
                 NetworkClient.allClients.ToList().ForEach(client => client.Shutdown());
