@@ -1,4 +1,4 @@
-// Stand-in for the game server's matchmaking: pairs the clients that search a PvP or coop fight, asks the fight server's control channel to start it and pushes the fight_start it answers to them.
+// Stand-in for the game server's matchmaking: pairs the clients that search a PvP or coop fight, asks the fight server (its control channel, or as its proxy) to start it and pushes the fight_start it answers, and as the proxy the fight's fight_finish, to them.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
