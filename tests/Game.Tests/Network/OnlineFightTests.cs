@@ -286,6 +286,9 @@ namespace Game.Tests.Network
             GameServer.Program.Matchmaking = new GameServer.Matchmaking("127.0.0.1:" + ClientPort, 0,
                 Path.Combine(AppContext.BaseDirectory, "data", "user.json"), "1", ControlPort);
             var fightServer = StartFightServerProcess(output, "");
+            // The spawnables asset is kept once per process: an earlier test's scene without it (a local game's) leaves
+            // an empty one, so the client pool reads the asset this start makes.
+            typeof(SpawnableObjects).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             var seen = new List<object>();
             UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, LoadSceneMode> loaded = (scene, mode) => seen.Add(scene.name);
             try
