@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Threading;
 using Assets.Scripts.Common;
 using Example;
@@ -9,7 +8,6 @@ using Network;
 using ServerData;
 using ServerSide;
 using ServerSide.Responces;
-using UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -129,24 +127,6 @@ namespace Game.Tests.Network
             Run(storage => UIManager.OpenScreen(ScreenType.MissionPrepare, Utils.WrapToContext(UserInfo.GetUserInfo(), storage, pick(storage)), true),
                 new[] { "Ready" }, true, s => s.Exists(o => o is ScreenType && (ScreenType)o == reward), seen);
             Assert.True(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
-        }
-
-        // The same screen in its PvP mode, as the PvP entry opens it: its ready button sends the PvP search, which
-        // the server hears.
-        [Fact]
-        public void PvpPrepareReadySendsTheSearch()
-        {
-            var console = Console.Out;
-            var serverLog = new StringWriter();
-            Console.SetOut(TextWriter.Synchronized(serverLog));
-            try
-            {
-                Run(storage => PvpScreenShower.Show(), new[] { "Ready" }, false, s => serverLog.ToString().Contains("socket: pvpSearch sq=pvpSearch"), new List<object>());
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
         }
 
         // The base-defence test (the polygon's button) runs its fight and returns to Base with no reward screen.

@@ -270,8 +270,8 @@ namespace Game.Tests.Network
             }
         }
 
-        // The game's own client from its start through a PvP fight and back to Base: signed in at the stand-in server, it
-        // sends the PvP search as the fight prepare screen's ready button does; the stand-in's matchmaking (the fight
+        // The game's own client from its start through a PvP fight and back to Base: signed in at the stand-in server, the user
+        // taps the Base screen's globe, the league button over it and the PvP prepare screen's Ready (the search); the stand-in's matchmaking (the fight
         // server's proxy) pairs it with the fight server's bot 1, has the headless fight server start the fight and pushes
         // fight_start; after its countdown the client connects once, loads CoreGameplay and the arena, the arena's timer
         // ends the fight with the game over and the fight server's fight_finish, and the result screen's Next button takes
@@ -296,6 +296,8 @@ namespace Game.Tests.Network
                 StartObjects.LoadFirstScene();
                 var watch = Stopwatch.StartNew();
                 var searched = false;
+                // The user's taps: the globe, the league button over it (the PvP prepare screen) and its Ready (the search).
+                var clicks = new Queue<string>(new[] { "GlobeButton", "LeagueButton", "Ready" });
                 Func<bool> back = () => seen.Contains(ScreenType.ResultPvp) && seen.LastIndexOf("Base") > seen.IndexOf(Server.GAMEPLAY_SCENE)
                     && UIManager.GetTopScreen() == ScreenType.Base;
                 while (watch.Elapsed < TimeSpan.FromSeconds(60) && !back())
@@ -316,8 +318,13 @@ namespace Game.Tests.Network
                         CommandsStreams.Main.Subscribe<global::ServerSide.Responces.FightFinishInfo>("AuthServer.FightFinish", info => seen.Add(info));
                         SceneManager.sceneLoaded += loaded;
                         CommandsStreams.Main.Subscribe<ScreenType>(UIManager.EVENT_SCREEN_OPENED, type => seen.Add(type));
-                        CommandsStreams.Main.OnNext(global::UI.Screens.FightPrepare.Pvp.PvpController.EVENT_START_PVP_SEARCH);
-                        CommandsStreams.Main.OnNext("AuthServerBehaviour.sendCommand", (global::ServerSide.Commands.GameCommandBase)new global::ServerSide.Commands.FreePvpSearchCommand());
+                    }
+                    var tap = clicks.Count == 0 || !searched ? null
+                        : UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().FirstOrDefault(button => button.name == clicks.Peek() && button.isActiveAndEnabled);
+                    if (tap != null)
+                    {
+                        clicks.Dequeue();
+                        tap.onClick.Invoke();
                     }
                     // The PvP result (its screen type as the class names it): the user taps Next.
                     if (UIManager.GetTopScreen() == ScreenType.ApplicationPermissions)
