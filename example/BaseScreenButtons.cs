@@ -34,8 +34,8 @@ namespace Example
         {
             GameObject prefab = StartObjects.Prefab("GlobeScreen", typeof(RectTransform), typeof(RawImage), typeof(Animator));
             var screen = prefab.AddComponent<global::UI.Screens.BaseMission.GlobeScreen>();
-            StartObjects.Set(screen, "_closeButton", StartObjects.Child(prefab, "Close", typeof(Button)));
             StartObjects.Set(screen, "_actualButtonCG", StartObjects.Child(prefab, "Actual", typeof(CanvasGroup)).GetComponent<CanvasGroup>());
+            Globe.Screen(prefab);
             return prefab;
         }
 

@@ -1,0 +1,128 @@
+// The engine's part of the globe: Base's GlobeUI object (the globe, its cameras and its point prefabs) and the parts of
+// the globe screen its code reads, made with the game's own classes. Each point prefab carries the collider a tap's
+// ray hits.
+using System;
+using System.Collections.Generic;
+using UI.Screens.BaseMission;
+using UI.Screens.Globe;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Example
+{
+    internal static class Globe
+    {
+        // The globe, which the globe screen shows: a point prefab per point kind (a terror's by its complexity, a mine's
+        // by its resource), the globe's cameras, animators, drones and helicopter radius.
+        internal static void Create()
+        {
+            StartObjects.Create<GlobeUIController>("GlobeUI", globe =>
+            {
+                var points = new List<GlobeUIController.PointItem>();
+                foreach (ServerData.GlobePoints.TypeE type in Enum.GetValues(typeof(ServerData.GlobePoints.TypeE)))
+                {
+                    points.Add(new GlobeUIController.PointItem { Type = type, PointPrefab = Point("GlobePoint_" + type) });
+                }
+                StartObjects.Set(globe, "_pointItems", points.ToArray());
+                var terrors = new List<GlobeUIController.TerrorPointItem>();
+                for (int level = 1; level <= 3; level++)
+                {
+                    terrors.Add(new GlobeUIController.TerrorPointItem { TerrorLevel = level, PointPrefab = Point("GlobePoint_terror" + level, typeof(TerrorPoint)) });
+                }
+                StartObjects.Set(globe, "_terrorPointItems", terrors.ToArray());
+                var mine = new MinePointPrefab();
+                GameObject minePoint = Point("GlobePoint_mine1", typeof(GlobeMinePoint));
+                StartObjects.Set(minePoint.GetComponent<GlobeMinePoint>(), "_animator", minePoint.GetComponent<Animator>());
+                GameObject bar = StartObjects.Child(minePoint, "RoundBar", typeof(MeshRenderer));
+                bar.GetComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
+                StartObjects.Set(minePoint.GetComponent<GlobeMinePoint>(), "_roundBar", bar.GetComponent<MeshRenderer>());
+                StartObjects.Set(mine, "prefab", minePoint);
+                StartObjects.Set(mine, "resourceCode", 1);
+                StartObjects.Set(globe, "_minePointPrefabs", new List<MinePointPrefab> { mine });
+                StartObjects.Set(globe, "_stashPoint", Point("_stashPoint"));
+                StartObjects.Set(globe, "_enemyBasePoint", Point("_enemyBasePoint", typeof(GlobeEnemyBasePoint)));
+                StartObjects.Set(globe, "_inactivePoint", Point("_inactivePoint"));
+                StartObjects.Set(globe, "_root", StartObjects.Child(globe.gameObject, "Root"));
+                StartObjects.Set(globe, "_globe", StartObjects.Child(globe.gameObject, "Globe"));
+                StartObjects.Set(globe, "_orangeGlobe", StartObjects.Child(globe.gameObject, "OrangeGlobe"));
+                StartObjects.Set(globe, "_camera", StartObjects.Child(globe.gameObject, "GlobeCamera", typeof(Camera)).GetComponent<Camera>());
+                StartObjects.Set(globe, "_mainCamera", new GameObject("Main Camera", typeof(Camera)).GetComponent<Camera>());
+                StartObjects.Set(globe, "_targetAnimator", StartObjects.Child(globe.gameObject, "Target", typeof(Animator)).GetComponent<Animator>());
+                StartObjects.Set(globe, "_ringsAnimator", StartObjects.Child(globe.gameObject, "Rings", typeof(Animator)).GetComponent<Animator>());
+                GameObject drones = StartObjects.Child(globe.gameObject, "Drones");
+                var dronesController = drones.AddComponent<FlyingDronesController>();
+                StartObjects.Set(dronesController, "_flyingDrone", StartObjects.Prefab("FlyingDrone", typeof(FlyingDrone)).GetComponent<FlyingDrone>());
+                var paths = StartObjects.Child(drones, "Paths").AddComponent<DronePathsContainer>();
+                StartObjects.Set(paths, "_dronePathLineRenderer", StartObjects.Prefab("DronePath", typeof(LineRenderer)).GetComponent<LineRenderer>());
+                StartObjects.Set(paths, "_pathHeight", new AnimationCurve());
+                StartObjects.Set(dronesController, "_pathsContainer", paths);
+                StartObjects.Set(globe, "_flyingDronesController", dronesController);
+                GameObject radius = StartObjects.Child(globe.gameObject, "HelicopterRadius");
+                StartObjects.Set(radius.AddComponent<HelicopterRadiusEffect>(), "_effectRenderer", radius.AddComponent<MeshRenderer>());
+                radius.GetComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
+                StartObjects.Set(globe, "_helicopterRadius", radius.GetComponent<HelicopterRadiusEffect>());
+                globe.gameObject.AddComponent<global::UI.GlobeRefresher>();
+            });
+        }
+
+        // The globe screen's parts: its close button (onClick OnBack), the fight button that follows the selected point
+        // (onClick OnFight) and the touch on the globe's image (pointer down and up call OnTouch).
+        internal static void Screen(GameObject prefab)
+        {
+            var screen = prefab.GetComponent<GlobeScreen>();
+            GameObject close = StartObjects.Child(prefab, "Close", typeof(Button));
+            Clicked(close, screen, "OnBack");
+            StartObjects.Set(screen, "_closeButton", close);
+            GameObject fight = StartObjects.Child(prefab, "FightButton", typeof(RectTransform), typeof(Image), typeof(Button));
+            StartObjects.Set(fight.AddComponent<FightButtonController>(), "_label", StartObjects.Child(fight, "Label", typeof(Text)).GetComponent<Text>());
+            Clicked(fight, fight.GetComponent<FightButtonController>(), "OnFight");
+            prefab.AddComponent<EventTrigger>();
+            prefab.AddComponent<GlobeTouch>();
+        }
+
+        private static void Clicked(GameObject button, Component target, string method)
+        {
+            var click = button.AddComponent<PersistentClick>();
+            click.Target = target;
+            click.Method = method;
+        }
+
+        // A point's prefab: its animator, its GlobePoint and the collider that a tap's ray hits; a copy is named after
+        // its point.
+        private static GameObject Point(string name, params Type[] components)
+        {
+            GameObject prefab = StartObjects.Prefab(name, typeof(Animator), typeof(GlobePoint), typeof(SphereCollider), typeof(GlobePointName));
+            foreach (Type component in components)
+            {
+                prefab.AddComponent(component);
+            }
+            return prefab;
+        }
+    }
+
+    // The name a user taps a globe point by: its point's name in the data ("Arena"); the copies of a prefab are all
+    // named "<prefab>(Clone)".
+    internal class GlobePointName : MonoBehaviour
+    {
+        private void Start()
+        {
+            name = GetComponent<GlobePoint>().Data.Name;
+        }
+    }
+
+    // The editor's persistent calls of the globe screen's event trigger: a touch on the globe's image, down and up.
+    internal class GlobeTouch : MonoBehaviour
+    {
+        private void Awake()
+        {
+            var screen = GetComponent<GlobeScreen>();
+            foreach (var touch in new[] { EventTriggerType.PointerDown, EventTriggerType.PointerUp })
+            {
+                var entry = new EventTrigger.Entry { eventID = touch };
+                entry.callback.AddListener(data => screen.OnTouch(touch == EventTriggerType.PointerDown));
+                GetComponent<EventTrigger>().triggers.Add(entry);
+            }
+        }
+    }
+}
