@@ -12,7 +12,7 @@ namespace Example
     internal static class FightHud
     {
         // The fire button in the movement container, whose fire input it is: a press fires the current weapon
-        // until the release, through the player's controller; the button shows the weapon's ammo.
+        // until the release, through the player's controller; the button shows the weapon's ammo. The pause button.
         internal static void Create(GameObject battle)
         {
             var hud = battle.transform.Find("Hud").gameObject;
@@ -28,6 +28,24 @@ namespace Example
             var trigger = fire.AddComponent<EventTrigger>();
             Entry(trigger, EventTriggerType.PointerDown, button.OnFireDown, player.FireDown);
             Entry(trigger, EventTriggerType.PointerUp, button.OnFireUp, player.FireUp);
+            // The pause button, shown once the fight starts, opens the pause screen, whose Exit leaves the fight.
+            var pause = (PauseButtonController)FightScene.Add(StartObjects.Child(hud, "Pause"), typeof(PauseButtonController));
+            pause.PauseButton = StartObjects.Child(pause.gameObject, "PauseButton", typeof(Image), typeof(Button));
+            pause.PauseButton.SetActive(false);
+            Clicked(pause.PauseButton, pause, "OnClick");
+            pause.PauseScreen = StartObjects.Child(pause.gameObject, "PauseScreen", typeof(Animator));
+            pause.PauseScreen.SetActive(false);
+            var exit = StartObjects.Child(pause.PauseScreen, "Exit", typeof(Image), typeof(Button));
+            StartObjects.Set(pause, "_exitButton", StartObjects.Child(exit, "Label", typeof(Text)).GetComponent<Text>());
+            Clicked(exit, pause, "ExitFromMission");
+            FightScene.Fill(pause);
+        }
+
+        private static void Clicked(GameObject button, Component target, string method)
+        {
+            var click = button.AddComponent<PersistentClick>();
+            click.Target = target;
+            click.Method = method;
         }
 
         // An event trigger's entry with the calls the editor saves on it.

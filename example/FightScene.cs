@@ -68,6 +68,8 @@ namespace Example
             MapLight(new GameObject("ShadowSource"));
             // The fight's statistics, which report an online fight's end to the game's server (statFight).
             Add(new GameObject("BattleFpsStat"), typeof(Tools.PerformanceStats.BattleFpsStat));
+            // The first mission's frame rate, sent to the game's server (setDevice point_1_fps) after that mission.
+            Add(new GameObject("FirstBattleFpsStat"), typeof(Tools.PerformanceStats.FirstBattleFpsStat));
 
             // The screens the fight opens: its splash, game over, the defeat splash and the rewards, blank.
             var ui = new GameObject("UI");
