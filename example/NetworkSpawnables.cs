@@ -17,7 +17,9 @@ namespace Example
             StartObjects.Child(logic, "Point1").AddComponent<MapPoint>().Id = 1;
             Spawnable(spawnables, "Scenes/TestArena__World.prefab", typeof(SpawnObject), typeof(UnityEngine.Networking.NetworkIdentity), typeof(ConnectionIdentity));
             Spawnable(spawnables, "Units/Hero", typeof(Animator), typeof(Unit));
-            Spawnable(spawnables, "Weapons/Gun", typeof(Weapon));
+            // The gun shoots from its muzzle.
+            GameObject gun = Spawnable(spawnables, "Weapons/Gun", typeof(Weapon));
+            gun.GetComponent<Weapon>().FireBones = new[] { StartObjects.Child(gun, "Muzzle").transform };
             Resources.AddPlaceholder("Fx/Trajectory", StartObjects.Prefab("Trajectory"));
             Resources.AddPlaceholder(SpawnableObjects.RESOURCE_PATH, spawnables);
         }

@@ -24,7 +24,7 @@ namespace GameServer
         private readonly object _lock = new object();
         private readonly List<Stream> _clients = new List<Stream>();
         private Stream _pvpSearch;
-        private Stream _coopSearch;
+        private readonly Dictionary<Stream, Dictionary<string, object>> _coopSearches = new Dictionary<Stream, Dictionary<string, object>>();
         private Dictionary<string, object> _coop;
         private Stream[] _coopPair;
         private int _nextFightId = 1;
@@ -95,30 +95,59 @@ namespace GameServer
                             }
                         }
                         break;
+                    case "pvpLeave":
+                        if (_pvpSearch == client)
+                        {
+                            _pvpSearch = null;
+                            Program.Log("matchmaking: pvp search of {0} left", UserId(client));
+                        }
+                        break;
+                    case "coopCancel":
+                        // A search or a confirmed pair that the client leaves is no longer matched.
+                        _coopSearches.Remove(client);
+                        if (_coopPair != null && Array.IndexOf(_coopPair, client) >= 0)
+                        {
+                            _coopPair = null;
+                        }
+                        Program.Log("matchmaking: coop of {0} cancelled", UserId(client));
+                        break;
                     case "coopSearch":
-                        _coopSearch = client;
-                        _coop = new Dictionary<string, object>
+                        var coop = new Dictionary<string, object>
                         {
                             { "state", "search" }, { "userId", UserId(client) }, { "terrorId", ToLong(command, "terrorId") },
                             { "fightIndex", ToLong(command, "fightIndex") }, { "searchTime", Now() + 60 }, { "user", User(client) }
                         };
-                        Program.Log("matchmaking: coop search of {0} for terror {1}", UserId(client), _coop["terrorId"]);
-                        SocketEndpoint.Push(Event("userInfo", new Dictionary<string, object> { { "coop", _coop } }), client);
+                        _coopSearches[client] = coop;
+                        Program.Log("matchmaking: coop search of {0} for terror {1}", UserId(client), coop["terrorId"]);
+                        SocketEndpoint.Push(Event("userInfo", new Dictionary<string, object> { { "coop", coop } }), client);
                         foreach (Stream other in _clients)
                         {
                             if (other != client)
                             {
-                                SocketEndpoint.Push(Event("coopSearch", _coop), other);
+                                SocketEndpoint.Push(Event("coopSearch", coop), other);
                             }
                         }
                         break;
                     case "coopConfirm":
-                        if (_coopSearch == null || _coopSearch == client)
+                        // The search that the confirmed coop names (its userId).
+                        object confirm;
+                        command.TryGetValue("coop", out confirm);
+                        Stream searcher = null;
+                        foreach (KeyValuePair<Stream, Dictionary<string, object>> search in _coopSearches)
+                        {
+                            if (search.Key != client && confirm is Dictionary<string, object>
+                                && Convert.ToString(search.Value["userId"]) == Convert.ToString(((Dictionary<string, object>)confirm)["userId"]))
+                            {
+                                searcher = search.Key;
+                            }
+                        }
+                        if (searcher == null)
                         {
                             return;
                         }
-                        _coopPair = new[] { _coopSearch, client };
-                        _coopSearch = null;
+                        _coop = _coopSearches[searcher];
+                        _coopSearches.Remove(searcher);
+                        _coopPair = new[] { searcher, client };
                         var confirmed = new Dictionary<string, object>(_coop)
                         {
                             ["state"] = "confirm", ["allyId"] = UserId(client), ["confirmTime"] = Now(), ["ally"] = User(client)

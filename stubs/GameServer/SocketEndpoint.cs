@@ -164,7 +164,8 @@ namespace GameServer
                 userInfo["ec"] = "userInfo";
                 reply["ev"] = new List<object> { userInfo };
             }
-            // A local fight's finish: its fight_finish event with the outcome sent, and no reward.
+            // A local fight's finish: its fight_finish event with the outcome sent, and on a win the reward's bonus log
+            // (data/fightBonusLog.json).
             var result = rc == "finishFight" && command.ContainsKey("result") ? command["result"] as Dictionary<string, object> : null;
             if (result != null)
             {
@@ -175,6 +176,10 @@ namespace GameServer
                     {
                         finish[key] = result[key] is int ? (long)(int)result[key] : result[key];
                     }
+                }
+                if (Get(result, "winner") == "1")
+                {
+                    finish["bonusLog"] = Program.ReadJsonFile(Path.Combine(Path.GetDirectoryName(_userFile), "fightBonusLog.json"));
                 }
                 reply["ev"] = new List<object> { finish };
             }
