@@ -1,5 +1,6 @@
 // The engine's part of the fight prepare screen (ScreenType.MissionPrepare), which the console's fight list, the globe
-// and the PvP entry open in Base: its prefab made with the game's own classes, its parts blank children.
+// and the PvP entry open in Base: its prefab made with the game's own classes, its parts blank children; and the coop
+// invitation banner, whose acceptance opens it.
 using System.Collections.Generic;
 using UI;
 using UI.Screens.FightPrepare;
@@ -74,6 +75,22 @@ namespace Example
             // the drag listeners) are blank children.
             Filled(prefab);
             return prefab;
+        }
+
+        // The coop and PvP invitation banner over Base's screens; a tap on it (CoopInvite) accepts the invitation shown.
+        public static void CreateCoopPvpNotifier()
+        {
+            StartObjects.Create<CoopPvpNotifier>("CoopPvpNotifier", notifier =>
+            {
+                notifier.gameObject.AddComponent<Common.LegacyAnimator.LegacyAnimator>();
+                StartObjects.Set(notifier, "_userName", StartObjects.Child(notifier.gameObject, "UserName", typeof(Text)).GetComponent<Text>());
+                var stars = ScriptableObject.CreateInstance<global::UI.Screens.BaseMission.StarsSettings>();
+                StartObjects.Deserialized(stars, 1);
+                StartObjects.Set(notifier, "_starsSettings", stars);
+                var invite = StartObjects.Child(notifier.gameObject, "CoopInvite", typeof(Image), typeof(Button)).AddComponent<PersistentClick>();
+                invite.Target = notifier;
+                invite.Method = "OnClick";
+            });
         }
 
         // A child with the component, as the engine's serializer loads it.

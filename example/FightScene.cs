@@ -241,7 +241,7 @@ namespace Example
             return fader;
         }
 
-        private static MapPoint MapPoint(GameObject root, int id, Vector3 position)
+        internal static MapPoint MapPoint(GameObject root, int id, Vector3 position)
         {
             var point = (MapPoint)Add(StartObjects.Child(root, "Point" + id), typeof(MapPoint));
             point.transform.position = position;

@@ -1,6 +1,7 @@
 // The engine's part of the online fights' art: the network spawnable-objects asset (Resources "SpawnableObjects") and the
 // blank placeholder prefabs the fight spawns, each carrying the asset id the asset lists it under.
 using System;
+using System.Collections.Generic;
 using Network;
 using UnityEngine;
 
@@ -11,12 +12,17 @@ namespace Example
         public static void Create()
         {
             var spawnables = ScriptableObject.CreateInstance<SpawnableObjects>();
-            // The PvP arena of the fight tables (TestArena, key Main): its logic layer with one map point and its static
-            // layer, shared by the server's games; the unit the players and bots are made of.
+            // The PvP and coop arena of the fight tables (TestArena, key Main): its logic layer (the coop terror's enemy
+            // comes out of map point 1 onto its neighbour 2) and its static layer, shared by the server's games; the units
+            // the players and bots are made of.
             GameObject logic = Spawnable(spawnables, "Scenes/TestArena_Main_World.prefab", typeof(SpawnObject));
-            StartObjects.Child(logic, "Point1").AddComponent<MapPoint>().Id = 1;
+            MapPoint spawn = FightScene.MapPoint(logic, 1, new Vector3(0f, 0f, 12f));
+            spawn.SpawnPoint = true;
+            StartObjects.Set(spawn, "_botsList", new List<string> { "Enemy" });
+            spawn.Neighbors.Add(FightScene.MapPoint(logic, 2, new Vector3(0f, 0f, 10f)));
             Spawnable(spawnables, "Scenes/TestArena__World.prefab", typeof(SpawnObject), typeof(UnityEngine.Networking.NetworkIdentity), typeof(ConnectionIdentity));
             Spawnable(spawnables, "Units/Hero", typeof(Animator), typeof(Unit));
+            Spawnable(spawnables, "Units/Enemy", typeof(Animator), typeof(Unit));
             // The gun shoots from its muzzle.
             GameObject gun = Spawnable(spawnables, "Weapons/Gun", typeof(Weapon));
             gun.GetComponent<Weapon>().FireBones = new[] { StartObjects.Child(gun, "Muzzle").transform };

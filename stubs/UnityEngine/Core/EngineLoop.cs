@@ -137,13 +137,22 @@ namespace UnityEngine
             s_pollers.Add(poll);
         }
 
+        // An exception out of a poll (a network message's handler) is logged and the frame goes on, as the engine does
+        // with one out of a script's callback.
         private static void Poll()
         {
             foreach (Func<bool> poll in s_pollers.ToArray())
             {
-                if (poll())
+                try
                 {
-                    s_pollers.Remove(poll);
+                    if (poll())
+                    {
+                        s_pollers.Remove(poll);
+                    }
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
                 }
             }
         }
