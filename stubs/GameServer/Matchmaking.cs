@@ -117,6 +117,18 @@ namespace GameServer
                             { "state", "search" }, { "userId", UserId(client) }, { "terrorId", ToLong(command, "terrorId") },
                             { "fightIndex", ToLong(command, "fightIndex") }, { "searchTime", Now() + 60 }, { "user", User(client) }
                         };
+                        // A search of a terror fight that another client already searches finds that search: the searcher is
+                        // told of it (its coop), for an ally to confirm.
+                        foreach (KeyValuePair<Stream, Dictionary<string, object>> open in _coopSearches)
+                        {
+                            if (open.Key != client && (long)open.Value["terrorId"] == (long)coop["terrorId"]
+                                && (long)open.Value["fightIndex"] == (long)coop["fightIndex"])
+                            {
+                                Program.Log("matchmaking: coop search of {0} finds the search of {1}", UserId(client), open.Value["userId"]);
+                                SocketEndpoint.Push(Event("userInfo", new Dictionary<string, object> { { "coop", open.Value } }), client);
+                                return;
+                            }
+                        }
                         _coopSearches[client] = coop;
                         Program.Log("matchmaking: coop search of {0} for terror {1}", UserId(client), coop["terrorId"]);
                         SocketEndpoint.Push(Event("userInfo", new Dictionary<string, object> { { "coop", coop } }), client);
