@@ -2,6 +2,7 @@
 // frames until the game quits.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -12,6 +13,7 @@ namespace Example
     {
         internal static bool Quitting;
         private static bool _quitAsked;
+        private static bool _paused;
         private static readonly ConcurrentQueue<string> _lines = new ConcurrentQueue<string>();
 
         public static void Main(string[] args)
@@ -38,7 +40,8 @@ namespace Example
                 EngineLoop.Click(args[click + 1]);
             }
             // Console lines reach the engine between frames: "pause", "resume", "click <label>", "press <label>",
-            // "release <label>". Without a console the reader just ends.
+            // "release <label>", "tap <name>", "back", "type <name> <text>", "notification". Without a console the reader
+            // just ends.
             new Thread(ReadLines) { IsBackground = true }.Start();
             while (!Quitting)
             {
@@ -76,11 +79,13 @@ namespace Example
             }
         }
 
-        private static void Apply(string line)
+        // One console line, as the phone's user does it.
+        public static void Apply(string line)
         {
             if (line == "pause" || line == "resume")
             {
-                EngineLoop.Pause(line == "pause");
+                _paused = line == "pause";
+                EngineLoop.Pause(_paused);
             }
             else if (line.StartsWith("click "))
             {
@@ -116,9 +121,50 @@ namespace Example
                     }
                 }
             }
+            else if (line.StartsWith("tap "))
+            {
+                // A tap on a scene object (no UI button): the engine hands the touch to it and its collider.
+                if (!EngineLoop.Tap(line.Substring("tap ".Length)))
+                {
+                    Console.WriteLine("No object " + line.Substring("tap ".Length));
+                }
+            }
+            else if (line == "back")
+            {
+                // The phone's back button.
+                EngineLoop.PressKey(KeyCode.Escape);
+            }
+            else if (line.StartsWith("type ") && line.IndexOf(' ', "type ".Length) > 0)
+            {
+                // Typing into the input field of that name (the field's object or its row), ended with the keyboard's done.
+                int space = line.IndexOf(' ', "type ".Length);
+                string name = line.Substring("type ".Length, space - "type ".Length);
+                if (!EngineLoop.Type(name, line.Substring(space + 1)))
+                {
+                    Console.WriteLine("No input field " + name);
+                }
+            }
+            else if (line == "notification")
+            {
+                // A tap on the first planned notification: the app comes to the foreground and MRGS reports the tap to
+                // the delegate the game set.
+                MRGS.MRGSNotificationManager manager = MRGS.MRGSNotificationManager.getInstance();
+                List<MRGS.MRGSNotificationManager.MRGSLocalNotification> planned = manager.getLocalNotifications();
+                if (planned.Count == 0 || manager.Delegate == null)
+                {
+                    Console.WriteLine("No planned notification");
+                    return;
+                }
+                if (_paused)
+                {
+                    Apply("resume");
+                }
+                manager.Delegate.onClickNotification(planned[0]);
+            }
             else if (line.Length > 0)
             {
-                Console.WriteLine("Console: pause, resume, click <label>, press <label> or release <label>");
+                Console.WriteLine("Console: pause, resume, click <label>, press <label>, release <label>, tap <name>, back, "
+                    + "type <name> <text> or notification");
             }
         }
     }

@@ -1,5 +1,5 @@
 // Stand-in for the engine's player loop: live objects, one frame of messages and coroutines, end-of-frame destruction,
-// and the host's pause, resume and GUI clicks.
+// and the host's pause, resume, GUI clicks, taps, keys and typing.
 using System;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
@@ -41,6 +41,7 @@ namespace UnityEngine
         public static void RunFrame(float deltaTime = 1f / 60f)
         {
             Time.BeginFrame(deltaTime);
+            Input.BeginFrame();
             Poll();
             CallStarts();
             while (Time.NextFixedStep())
@@ -48,6 +49,7 @@ namespace UnityEngine
                 CallMessage("FixedUpdate");
                 ResumeCoroutines(Coroutine.WaitKind.FixedUpdate);
             }
+            Input.SendMouseEvents();
             CallMessage("Update");
             ResumeCoroutines(Coroutine.WaitKind.Frame);
             CallMessage("LateUpdate");
@@ -85,6 +87,7 @@ namespace UnityEngine
             s_pollers.Clear();
             s_launched = false;
             s_click = null;
+            Input.Reset();
             Time.Reset();
             Application.ResetLogCallbacks();
             SceneManager.Reset();
@@ -104,6 +107,39 @@ namespace UnityEngine
         public static void Click(string label)
         {
             s_click = label;
+        }
+
+        // The host taps the named live object (a name or a path): its touch begins on the next frame and ends on the one
+        // after, and the rays of those frames hit its collider. False when there is no such object.
+        public static bool Tap(string name)
+        {
+            GameObject target = FindGameObject(name);
+            if (target == null)
+            {
+                return false;
+            }
+            Input.Tap(target);
+            return true;
+        }
+
+        // The host presses a key (the phone's back button is Escape): GetKeyDown answers true for it on the next frame.
+        public static void PressKey(KeyCode key)
+        {
+            Input.PressKey(key);
+        }
+
+        // The host types the text into the input field of the named live object (or of its first child that has one).
+        // False when there is none.
+        public static bool Type(string name, string text)
+        {
+            GameObject target = FindGameObject(name);
+            UI.InputField field = target != null ? target.GetComponentInChildren<UI.InputField>() : null;
+            if (field == null)
+            {
+                return false;
+            }
+            field.Type(text);
+            return true;
         }
 
         internal static bool TakeClick(string label)

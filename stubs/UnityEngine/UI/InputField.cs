@@ -1,4 +1,5 @@
-// Stand-in for the engine's UnityEngine.UI.InputField: holds its text, limit and focus; a new text raises onValueChanged.
+// Stand-in for the engine's UnityEngine.UI.InputField: holds its text, limit and focus; a new text raises onValueChanged;
+// the host types into it.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -144,6 +145,33 @@ namespace UnityEngine.UI
             }
             _hasFocus = false;
             m_OnEndEdit.Invoke(m_Text);
+        }
+
+        // The host's typing: the field takes the focus with its text selected; each character (through onValidateInput,
+        // within the limit) replaces the selection or follows the last and raises onValueChanged; done ends the edit.
+        internal void Type(string value)
+        {
+            ActivateInputField();
+            if (!_hasFocus)
+            {
+                return;
+            }
+            string typed = string.Empty;
+            if (value.Length == 0)
+            {
+                SetText(typed, true);
+            }
+            foreach (char added in value)
+            {
+                char c = m_OnValidateInput != null ? m_OnValidateInput(typed, typed.Length, added) : added;
+                if (c == '\0' || (m_CharacterLimit > 0 && typed.Length >= m_CharacterLimit))
+                {
+                    continue;
+                }
+                typed += c;
+                SetText(typed, true);
+            }
+            DeactivateInputField();
         }
 
         public override void OnSelect(BaseEventData eventData)

@@ -9,6 +9,8 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using Xunit;
+using BottomConroller = UI.BottomConroller;
+using BaseSceneType = UI.BottomConroller.BaseSceneType;
 
 namespace Game.Tests.Start
 {
@@ -67,6 +69,41 @@ namespace Game.Tests.Start
                     UnityEngine.Object.Destroy(auth.gameObject);
                     EngineLoop.RunFrame();
                 }
+                standIn.Dispose();
+                EngineLoop.Reset();
+            }
+        }
+
+        // A tap on a planned notification: `pause` plans them (the first is the workshop's production), and
+        // `notification` brings the app back and hands the tap to OpenBaseOnClickNotification, which opens Base's
+        // workshop room.
+        [Fact]
+        public void NotificationTapOpensItsBaseRoom()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            var standIn = new StandInServer();
+            bool baseLoaded = false;
+            CommandsStreams.Main.Subscribe<bool>(global::UI.ConnectionScreensController.EVENT_BASE_LOADED, firstTime => baseLoaded = true);
+            try
+            {
+                StartObjects.LoadFirstScene();
+                RunUntilBaseScreen();
+                for (int frame = 0; frame < 600 && !baseLoaded; frame++)
+                {
+                    EngineLoop.RunFrame();
+                }
+                Assert.Equal(BaseSceneType.Center, BottomConroller.GetCurrentScene());
+
+                Program.Apply("pause");
+                Assert.NotEmpty(MRGS.MRGSNotificationManager.getInstance().getLocalNotifications());
+                Program.Apply("notification");
+
+                Assert.Equal(BaseSceneType.Production, BottomConroller.GetCurrentScene());
+            }
+            finally
+            {
+                StartObjects.Stop();
                 standIn.Dispose();
                 EngineLoop.Reset();
             }

@@ -1,4 +1,5 @@
 using System.Linq;
+using Example;
 using Tools.GlobeHexEditor;
 using UnityEngine;
 using Xunit;
@@ -60,6 +61,33 @@ namespace Game.Tests.Tools
             Assert.Empty(grid.Hexes);
             Assert.False(hex.IsAddedHex);
             Assert.True(grid.HasHex(hex));
+        }
+    
+        // The editor's scene from the start: "Add new grid" puts a grid with its hex [0,0] on the globe, and a tap on its
+        // potential neighbour [0,1] adds that hex, with its own neighbours ([0,2]).
+        [Fact]
+        public void EditorAddsAGridAndTheTappedHex()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            try
+            {
+                ToolScenes.Start(typeof(GlobeEditor));
+                Program.Apply("click Add new grid");
+                EngineLoop.RunFrame();
+                Program.Apply("tap Hex [0,1]");
+                EngineLoop.RunFrame();
+                EngineLoop.RunFrame();
+
+                var grid = Object.FindObjectOfType<GlobeEditorGrid>();
+                Assert.Equal(new[] { "Hex [0,0]", "Hex [0,1]" }, grid.Hexes.Select(hex => hex.name));
+                Assert.True(grid.HasHex(0, 2));
+            }
+            finally
+            {
+                EngineLoop.Reset();
+                CommandsStreams.ResetChans();
+            }
         }
     }
 }
