@@ -62,7 +62,7 @@ namespace Game.Tests.Tools
             Assert.False(hex.IsAddedHex);
             Assert.True(grid.HasHex(hex));
         }
-    
+
         // The editor's scene from the start: "Add new grid" puts a grid with its hex [0,0] on the globe, and a tap on its
         // potential neighbour [0,1] adds that hex, with its own neighbours ([0,2]).
         [Fact]
