@@ -67,7 +67,7 @@ namespace Example
         }
 
         // The globe screen's parts: its close button (onClick OnBack), the fight button that follows the selected point
-        // (onClick OnFight) and the touch on the globe's image (pointer down and up call OnTouch).
+        // (onClick OnFight) and the touch area over the globe's image (GlobeTouch: pointer down and up call OnTouch).
         internal static void Screen(GameObject prefab)
         {
             var screen = prefab.GetComponent<GlobeScreen>();
@@ -77,8 +77,7 @@ namespace Example
             GameObject fight = StartObjects.Child(prefab, "FightButton", typeof(RectTransform), typeof(Image), typeof(Button));
             StartObjects.Set(fight.AddComponent<FightButtonController>(), "_label", StartObjects.Child(fight, "Label", typeof(Text)).GetComponent<Text>());
             Clicked(fight, fight.GetComponent<FightButtonController>(), "OnFight");
-            prefab.AddComponent<EventTrigger>();
-            prefab.AddComponent<GlobeTouch>();
+            StartObjects.Child(prefab, "GlobeTouch", typeof(RectTransform), typeof(Image), typeof(EventTrigger), typeof(GlobeTouch));
         }
 
         private static void Clicked(GameObject button, Component target, string method)
@@ -111,12 +110,12 @@ namespace Example
         }
     }
 
-    // The editor's persistent calls of the globe screen's event trigger: a touch on the globe's image, down and up.
+    // The editor's persistent calls of the event trigger over the globe's image: a touch on the globe, down and up.
     internal class GlobeTouch : MonoBehaviour
     {
         private void Awake()
         {
-            var screen = GetComponent<GlobeScreen>();
+            var screen = GetComponentInParent<GlobeScreen>();
             foreach (var touch in new[] { EventTriggerType.PointerDown, EventTriggerType.PointerUp })
             {
                 var entry = new EventTrigger.Entry { eventID = touch };
