@@ -1,5 +1,7 @@
-// The Base screen's buttons to the globe and to the league/PvP: the globe screen they open and the top panel with the
-// league button, one element that the Base and globe screens share (so the same button goes to PvP over the globe).
+// The Base screen's buttons (the HUD): the globe button and the globe screen it opens, the task panel, the Futuris and
+// helicopter offer widgets and the coop store's button; the top panel with the league, profile, settings and bank
+// buttons, one element that the Base and globe screens share (so the same league button goes to PvP over the globe).
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -17,6 +19,7 @@ namespace Example
             var opener = globe.AddComponent<global::UI.OpenScreenOnClick>();
             StartObjects.Set(opener, "_initWithEmptyContext", true);
             Clicked(opener, ScreenType.GlobeScreen);
+            Hud(baseScreen.ScreenElements[0].ScreenElementPrefab);
             baseScreen.ScreenElements = new[] { baseScreen.ScreenElements[0], topPanel };
             settings.Screens.Add(new UIManager.ScreenData { ScreenType = ScreenType.GlobeScreen, ScreenElements = new[] { new UIManager.ScreenElementData(GlobeScreen()), topPanel } });
         }
@@ -27,7 +30,38 @@ namespace Example
             GameObject panel = StartObjects.Prefab("TopPanel", typeof(RectTransform));
             GameObject league = StartObjects.Child(panel, "LeagueButton", typeof(Image), typeof(Button));
             Clicked(league.AddComponent<global::UI.OpenLeagueScreenOrPvpOnClick>(), ScreenType.LeagueScreen);
+            Clicked(StartObjects.Child(panel, "ProfileButton", typeof(Image), typeof(Button)).AddComponent<global::UI.OpenScreenOnClick>(), ScreenType.PlayerProfile);
+            Clicked(StartObjects.Child(panel, "SettingsButton", typeof(Image), typeof(Button)).AddComponent<global::UI.OpenScreenOnClick>(), ScreenType.Settings);
+            // The bank opens with a context, without which UIManager skips its set-up.
+            var bank = StartObjects.Child(panel, "BankButton", typeof(Image), typeof(Button)).AddComponent<global::UI.Screens.Bank.OpenBankOnClick>();
+            typeof(global::UI.OpenScreenOnClick).GetField("_initWithEmptyContext", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(bank, true);
+            Clicked(bank, ScreenType.Bank);
             return panel;
+        }
+
+        // The Base screen's own widgets, each a button whose onClick the prefab points at its handler: the oldest task's
+        // panel, the Futuris slot and the helicopter offer, shown on the Base screen only; the coop store.
+        private static void Hud(GameObject screen)
+        {
+            var onBase = new List<ScreenType> { ScreenType.Base };
+            var task = Widget<global::UI.Screens.Tasks.TaskPanel>(screen, "TaskPanel", "OnClick");
+            StartObjects.Set(task, "_showOnScreens", onBase);
+            var futuris = Widget<global::UI.Futuris.FuturisSlotView>(screen, "FuturisSlot", "OnButtonClick");
+            StartObjects.Set(futuris, "_showOnScreens", onBase);
+            Widget<global::UI.Screens.SpecialOffers.HelicopterOfferButton>(screen, "HelicopterOfferButton", "ShowHelicopterOfferScreen");
+            Clicked(StartObjects.Child(screen, "CoopStoreButton", typeof(Image), typeof(Button)).AddComponent<global::UI.OpenScreenOnClick>(), ScreenType.CoopStore);
+        }
+
+        private static T Widget<T>(GameObject screen, string name, string method) where T : Component
+        {
+            GameObject go = StartObjects.Child(screen, name, typeof(RectTransform), typeof(Animator), typeof(Image), typeof(Button));
+            var widget = go.AddComponent<T>();
+            StartObjects.Deserialized(widget, 3);
+            FightScene.Fill(widget);
+            var click = go.AddComponent<PersistentClick>();
+            click.Target = widget;
+            click.Method = method;
+            return widget;
         }
 
         private static GameObject GlobeScreen()

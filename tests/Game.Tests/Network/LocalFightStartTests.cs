@@ -129,13 +129,13 @@ namespace Game.Tests.Network
             Assert.True(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
         }
 
-        // The base-defence test (the polygon's button) runs its fight and returns to Base with no reward screen.
+        // The base-defence test from the polygon: its holographic table opens the base-defence menu, whose test button
+        // gets the base's fight config from the server and runs its fight, which returns to Base with no reward screen.
         [Fact]
         public void BaseDefenceTestReturnsToBase()
         {
             var seen = new List<object>();
-            Run(storage => CommandsStreams.Main.OnNext("Server.startBaseDefenceOffline", (ILocalGame)storage.BaseDefenseSettings.FightId.SetUserData(-1, null, -1)),
-                new string[0], true,
+            Run(storage => { }, new[] { "PolygonButton", "HolographicTable", "BaseDefenceTest" }, true,
                 s => s.IndexOf("Base") < s.LastIndexOf("Base") && s.Contains("CoreGameplay"), seen);
         }
     }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using BaseScene;
+using Game.Tests.Network;
 using ServerData;
 using ServerSide;
 using UI;
@@ -97,6 +98,105 @@ namespace Game.Tests.UI
             Assert.True(center.activeSelf);
             Assert.False(lab.activeSelf);
             Assert.Equal("Center", source.clip.name);
+        }
+
+        // From the start, a user taps the Base screen's HUD and then, room by room (its bottom button first), each room's
+        // objects: each opener asks for its screen, with the context the screen reads where it takes one (the screens
+        // themselves are another job's; the user comes back to the Base screen after each HUD screen). The story that
+        // the Base's load starts has begun, and the room's music still plays after the switches.
+        [Fact]
+        public void HudAndRoomObjectsOpenTheirScreens()
+        {
+            var taps = new[]
+            {
+                new KeyValuePair<string, ScreenType?>("TaskPanel", ScreenType.Tasks),
+                new KeyValuePair<string, ScreenType?>("FuturisSlot", ScreenType.FuturisScreen),
+                new KeyValuePair<string, ScreenType?>("ProfileButton", ScreenType.PlayerProfile),
+                new KeyValuePair<string, ScreenType?>("SettingsButton", ScreenType.Settings),
+                new KeyValuePair<string, ScreenType?>("BankButton", ScreenType.Bank),
+                new KeyValuePair<string, ScreenType?>("CoopStoreButton", ScreenType.CoopStore),
+                new KeyValuePair<string, ScreenType?>("ChestDrone", ScreenType.ChestScreen),
+                new KeyValuePair<string, ScreenType?>("IncomingDialog", ScreenType.Dialog),
+                new KeyValuePair<string, ScreenType?>("HqButton", null),
+                new KeyValuePair<string, ScreenType?>("MailTerminal", ScreenType.MailScreen),
+                new KeyValuePair<string, ScreenType?>("KnowledgeDatabaseTerminal", ScreenType.KnowledgeDatabase),
+                new KeyValuePair<string, ScreenType?>("OffersTerminal", ScreenType.SpecialOffers),
+                new KeyValuePair<string, ScreenType?>("ProfileHologram", ScreenType.PlayerProfile),
+                new KeyValuePair<string, ScreenType?>("LabButton", null),
+                new KeyValuePair<string, ScreenType?>("Technologies", ScreenType.Laboratory),
+                new KeyValuePair<string, ScreenType?>("Reactor", ScreenType.GetResourcePopup),
+                new KeyValuePair<string, ScreenType?>("ProductionButton", null),
+                new KeyValuePair<string, ScreenType?>("Production", ScreenType.WeaponProduction),
+                new KeyValuePair<string, ScreenType?>("WeaponUpgrade", ScreenType.WeaponUpgradeSelect),
+                new KeyValuePair<string, ScreenType?>("ArmorUpgrade", ScreenType.ArmorUpgrade),
+                new KeyValuePair<string, ScreenType?>("HangarButton", null),
+                new KeyValuePair<string, ScreenType?>("Drones", ScreenType.DronesInfo),
+                new KeyValuePair<string, ScreenType?>("Helicopters", ScreenType.Helicopters),
+                new KeyValuePair<string, ScreenType?>("AirDefence", ScreenType.AirDefenceScreen),
+                new KeyValuePair<string, ScreenType?>("Craft", ScreenType.CraftScreen),
+                new KeyValuePair<string, ScreenType?>("PsiCapsule", ScreenType.PsiCapsuleScreen),
+                new KeyValuePair<string, ScreenType?>("PolygonButton", null),
+                new KeyValuePair<string, ScreenType?>("HolographicTable", ScreenType.BaseDefenceMenu)
+            };
+            var asked = new List<KeyValuePair<ScreenType, object>>();
+            int tapped = 0;
+            int waited = 0;
+            AudioSource music = null;
+            bool playing = false;
+            bool story = false;
+            LocalFightStartTests.Run(storage =>
+            {
+                CommandsStreams.Main.Subscribe<ScreenType, bool>(UIManager.EVENT_OPEN_SCREEN, (type, hide) => asked.Add(new KeyValuePair<ScreenType, object>(type, null)));
+                CommandsStreams.Main.Subscribe<ScreenType, bool, object>(UIManager.EVENT_OPEN_SCREEN_WITH_CONTEXT, (type, hide, context) => asked.Add(new KeyValuePair<ScreenType, object>(type, context)));
+                // A user who has seen the HQ movie, so the HQ button shows the room at once.
+                UserInfo.GetUserInfo().KeyValue[UserInfo.HQ_MOVIE_KEY] = "1";
+            }, new string[0], false, seen =>
+            {
+                if (tapped == 0 && UIManager.GetTopScreen() != ScreenType.Base)
+                {
+                    return false;
+                }
+                // Each tap waits for its opener's screen (the chest's comes with the server's answer).
+                ScreenType? screen = tapped == 0 ? null : taps[tapped - 1].Value;
+                if (screen != null && !asked.Exists(a => a.Key == screen.Value) && ++waited < 500)
+                {
+                    return false;
+                }
+                Assert.True(screen == null || asked.Exists(a => a.Key == screen.Value), tapped == 0 ? "" : taps[tapped - 1].Key);
+                if (tapped == taps.Length)
+                {
+                    music = UnityEngine.Object.FindObjectOfType<BaseBackgroundMusic>().GetComponent<AudioSource>();
+                    playing = music.isPlaying;
+                    story = UserInfo.GetUserInfo().Tutorials.ContainsKey("Base");
+                    return true;
+                }
+                if (tapped > 0 && tapped <= 6)
+                {
+                    UIManager.OpenScreen(ScreenType.Base, null, true);
+                }
+                waited = 0;
+                var target = GameObject.Find(taps[tapped].Key);
+                if (target.GetComponent<Button>() != null)
+                {
+                    Assert.True(target.GetComponent<Button>().isActiveAndEnabled, taps[tapped].Key);
+                    target.GetComponent<Button>().onClick.Invoke();
+                }
+                else
+                {
+                    target.SendMessage("OnMouseDown");
+                }
+                tapped++;
+                return false;
+            }, new List<object>());
+
+            Func<ScreenType, object> context = type => asked.FindLast(a => a.Key == type).Value;
+            Assert.NotNull(context(ScreenType.Bank));
+            Assert.NotNull(context(ScreenType.Tasks));
+            Assert.Equal(2, Assets.Scripts.Common.Utils.GetFromContext<Dialogs>(context(ScreenType.Dialog)).Id);
+            Assert.Contains("DISTANCE", (object[])context(ScreenType.CraftScreen));
+            Assert.True(story);
+            Assert.Equal("Polygon", music.clip.name);
+            Assert.True(playing);
         }
     }
 }

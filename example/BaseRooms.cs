@@ -1,0 +1,151 @@
+// The engine's part of the Base scene's rooms: each room's objects as the scene holds them under the room's SceneEnabler,
+// made with the game's own classes and their parts blank children. Each is a named object that a tap reaches: a button
+// whose onClick the scene points at its handler, or a collider that the engine hands the touch (OnMouseDown). Also the
+// polygon's base-defence menu and the story the StoryController holds.
+using System;
+using System.Collections.Generic;
+using BaseScene;
+using Common.LegacyAnimator;
+using UI;
+using UI.Polygon;
+using UI.Screens.CompanionsProfile;
+using UI.Screens.Helicopters;
+using UI.Screens.KnowledgeDatabase;
+using UI.Screens.Mail;
+using UI.Screens.Mine.Drones;
+using UI.Screens.PlayerProfile;
+using UI.Screens.PlayerProfile.Weapons;
+using UI.Screens.PsiCapsule;
+using UI.Screens.SpecialOffers;
+using UI.Screens.Story;
+using UI.Screens.TechnologiesList;
+using UI.Screens.WeaponProduction.ProductionHud;
+using UnityEngine;
+using UnityEngine.UI;
+using BaseSceneType = UI.BottomConroller.BaseSceneType;
+
+namespace Example
+{
+    internal static class BaseRooms
+    {
+        // The room's objects under one root, which the room's SceneEnabler shows while the room is on.
+        public static GameObject Objects(BaseSceneType room)
+        {
+            var root = new GameObject(room + "Objects");
+            root.SetActive(false);
+            switch (room)
+            {
+                case BaseSceneType.Center:
+                    // The drone with the ad chest, and the incoming dialogs' holograms (the center's, as its notifications
+                    // say): a view per character and the notifier.
+                    Tapped<ChestDroneController>(root, "ChestDrone", "OnClick");
+                    var dialogs = Opener<IncomingDialogManager>(root, "IncomingDialog", ScreenType.Dialog);
+                    var views = new List<IncomingDialogManager.CharacterView>();
+                    foreach (ServerData.IncomingDialog.HologramCharacterE character in Enum.GetValues(typeof(ServerData.IncomingDialog.HologramCharacterE)))
+                    {
+                        views.Add(new IncomingDialogManager.CharacterView { Character = character, View = StartObjects.Child(dialogs.gameObject, character + "View") });
+                    }
+                    StartObjects.Set(dialogs, "_characterViews", views);
+                    break;
+                case BaseSceneType.Hq:
+                    // The terminals, each with its opener; the hologram of the player's profile, tapped on its collider.
+                    Terminal<MailTerminalHudController>(root, "MailTerminal", ScreenType.MailScreen);
+                    Terminal<KnowledgeDatabaseHudController>(root, "KnowledgeDatabaseTerminal", ScreenType.KnowledgeDatabase);
+                    Terminal<OffersTerminalHudController>(root, "OffersTerminal", ScreenType.SpecialOffers);
+                    StartObjects.Child(root, "ProfileHologram", typeof(BoxCollider)).AddComponent<TapOnCollider>().Screen = ScreenType.PlayerProfile;
+                    break;
+                case BaseSceneType.Lab:
+                    Opener<TechnologyHandler>(root, "Technologies", ScreenType.Laboratory);
+                    StartObjects.Child(root, "LabResearchHud").AddComponent<LabResearchHudController>();
+                    Opener<OpenReactor>(root, "Reactor", ScreenType.Reactor);
+                    break;
+                case BaseSceneType.Production:
+                    Opener<ProductionButtonClickHandler>(root, "Production", ScreenType.WeaponProduction);
+                    // The stack of produced items: its item prefab, and a decoration shown while it holds items.
+                    var stack = StartObjects.Child(root, "ProductionHudStack");
+                    StartObjects.Child(stack, "Background", typeof(Image));
+                    GameObject item = StartObjects.Prefab("ProductionHudStackItem", typeof(RectTransform));
+                    StartObjects.Set(stack.AddComponent<ProductionHudStack>(), "_productionHudStackItemPrefab", item.AddComponent<ProductionHudStackItem>());
+                    FightPrepare.Filled(item);
+                    Opener<WeaponUpgradeHandler>(root, "WeaponUpgrade", ScreenType.WeaponUpgradeSelect);
+                    Opener<OpenScreenOnClick>(root, "ArmorUpgrade", ScreenType.ArmorUpgrade);
+                    break;
+                case BaseSceneType.Hangar:
+                    Opener<HangarDroneHandler>(root, "Drones", ScreenType.DronesInfo);
+                    Opener<CompanionsScreenOpenOnClick>(root, "Companions", ScreenType.CompanionsProfile);
+                    Opener<OpenScreenOnClick>(root, "Helicopters", ScreenType.Helicopters);
+                    Opener<OpenScreenOnClick>(root, "AirDefence", ScreenType.AirDefenceScreen);
+                    // The crafting of helicopter mods of one skill, showing the best crafted one.
+                    StartObjects.Set(Tapped<OpenCraftScreenButton>(root, "Craft", "OpenScreen"), "_skillName", "DISTANCE");
+                    Opener<OpenScreenOnClick>(root, "PsiCapsule", ScreenType.PsiCapsuleScreen).gameObject.AddComponent<PsiCapsuleScreenListener>();
+                    break;
+                case BaseSceneType.Polygon:
+                    // The holographic table, whose tap opens the base-defence menu through the polygon's manager.
+                    Tapped<TableTouchHandler>(root, "HolographicTable", "OnClick");
+                    new GameObject("PolygonManager", typeof(PolygonManager));
+                    break;
+            }
+            foreach (MonoBehaviour behaviour in root.GetComponentsInChildren<MonoBehaviour>(true))
+            {
+                StartObjects.Deserialized(behaviour, 3);
+            }
+            FightPrepare.Filled(root);
+            root.SetActive(true);
+            return root;
+        }
+
+        // The polygon's base-defence menu (ScreenType.BaseDefenceMenu): the test button, from which its test controller
+        // starts the base-defence test, and its close button.
+        public static GameObject DefenceMenu()
+        {
+            GameObject prefab = StartObjects.Prefab("BaseDefenceMenu", typeof(RectTransform), typeof(Animator));
+            var menu = prefab.AddComponent<BaseDefenceMenu>();
+            var settings = new BaseDefenceTestController.BaseDefenceTestControllerSettings();
+            StartObjects.Set(settings, "_button", StartObjects.Child(prefab, "BaseDefenceTest", typeof(Image), typeof(Button)).GetComponent<Button>());
+            StartObjects.Set(menu, "_testControllerSettings", settings);
+            var close = StartObjects.Child(prefab, "Close", typeof(Image), typeof(Button)).AddComponent<PersistentClick>();
+            close.Target = menu;
+            close.Method = "OnCloseClick";
+            return prefab;
+        }
+
+        // The story controller's stories: one that the Base's first load starts, a dialog.
+        public static void Stories(StoryController controller)
+        {
+            var story = new StoryController.Story();
+            StartObjects.Deserialized(story, 3);
+            story.Identifier = "Base";
+            var dialog = new StoryController.StoryItem { StoryItemType = StoryController.StoryItemTypeE.Dialog };
+            StartObjects.Deserialized(dialog, 3);
+            dialog.StoryItemDialog.DialogCode = "Base";
+            dialog.StoryItemDialog.Description = "Base dialog";
+            story.StoryItems.Add(dialog);
+            StartObjects.Set(controller, "_stories", new List<StoryController.Story> { story });
+            StartObjects.Set(controller.gameObject.AddComponent<OpenStoryOnStart>(), "_identifier", story.Identifier);
+        }
+
+        // A terminal: its badge controller on a legacy animator, and the opener of its screen.
+        private static void Terminal<T>(GameObject root, string name, ScreenType screen) where T : Component
+        {
+            Opener<OpenScreenOnClick>(root, name, screen).gameObject.AddComponent<LegacyAnimator>().gameObject.AddComponent<T>();
+        }
+
+        private static T Opener<T>(GameObject root, string name, ScreenType screen) where T : OpenScreenOnClick
+        {
+            T opener = Tapped<T>(root, name, "OnClick");
+            opener.Screen = screen;
+            return opener;
+        }
+
+        // A button whose onClick calls the component's method.
+        private static T Tapped<T>(GameObject root, string name, string method) where T : Component
+        {
+            GameObject go = StartObjects.Child(root, name, typeof(RectTransform), typeof(Animator), typeof(Image), typeof(Button));
+            var component = go.AddComponent<T>();
+            var click = go.AddComponent<PersistentClick>();
+            click.Target = component;
+            click.Method = method;
+            return component;
+        }
+    }
+}
