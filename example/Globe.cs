@@ -64,6 +64,44 @@ namespace Example
                 StartObjects.Set(globe, "_helicopterRadius", radius.GetComponent<HelicopterRadiusEffect>());
                 globe.gameObject.AddComponent<global::UI.GlobeRefresher>();
             });
+            AssaultView();
+        }
+
+        // The terror assault's scene, which its screen shows: the view with its camera, the enemies' leader (its
+        // capsule model, which the globe's selection of a terror point preloads) and the cut scene with the player's
+        // placeholder; the cut scene's clip and the leader's last clip end with their animation events.
+        private static void AssaultView()
+        {
+            GameObject capsule = StartObjects.Prefab("Units/EnemyCapsule", typeof(Animator), typeof(ClipEnd));
+            capsule.GetComponent<ClipEnd>().StartedBy = new[] { "Death", "Attack" };
+            capsule.GetComponent<ClipEnd>().Message = "EventHandler";
+            capsule.GetComponent<ClipEnd>().Argument = "TerrorAssaultBotSceneFinished";
+            Resources.AddPlaceholder("Units/EnemyCapsule", capsule);
+            StartObjects.Create<global::UI.Screens.FightPrepare.Assault.TerrorAssaultView>("TerrorAssaultView", view =>
+            {
+                StartObjects.Set(view, "_backgroundLoader", StartObjects.Child(view.gameObject, "Background", typeof(global::UI.Screens.FightPrepare.BackgroundLoader))
+                    .GetComponent<global::UI.Screens.FightPrepare.BackgroundLoader>());
+                GameObject leader = StartObjects.Child(view.gameObject, "Leader", typeof(global::UI.Screens.FightPrepare.Transition.TransitionBotModelLoader));
+                StartObjects.Set(leader.GetComponent<global::UI.Screens.FightPrepare.Transition.TransitionBotModelLoader>(), "_modelPlaceholder",
+                    StartObjects.Child(leader, "Placeholder").transform);
+                StartObjects.Set(view, "_leaderBot", leader.GetComponent<global::UI.Screens.FightPrepare.Transition.TransitionBotModelLoader>());
+                var preloader = view.gameObject.AddComponent<global::UI.Screens.FightPrepare.Assault.TerrorAssaultBotsPreloader>();
+                StartObjects.Set(preloader, "_leaderLoader", leader.GetComponent<global::UI.Screens.FightPrepare.Transition.TransitionBotModelLoader>());
+                GameObject camera = StartObjects.Child(view.gameObject, "Camera", typeof(Camera), typeof(Animator));
+                StartObjects.Set(view, "_camera", camera.GetComponent<Camera>());
+                StartObjects.Set(view, "_cameraAnimator", camera.GetComponent<Animator>());
+                GameObject cutScene = StartObjects.Child(view.gameObject, "CutScene", typeof(Animator), typeof(global::UI.Screens.FightPrepare.Assault.TerrorAssaultCutSceneController), typeof(ClipEnd));
+                cutScene.GetComponent<Animator>().enabled = false;
+                cutScene.GetComponent<ClipEnd>().Message = "OnAnimationFinish";
+                var controller = cutScene.GetComponent<global::UI.Screens.FightPrepare.Assault.TerrorAssaultCutSceneController>();
+                StartObjects.Set(controller, "_animator", cutScene.GetComponent<Animator>());
+                GameObject player = StartObjects.Child(cutScene, "PlayerPlaceholder");
+                StartObjects.Child(player, "Player", typeof(Animator));
+                StartObjects.Set(controller, "_blakePlaceholder", player);
+                StartObjects.Set(view, "_cutSceneController", controller);
+                StartObjects.Set(view, "_emissionStarter", StartObjects.Child(view.gameObject, "Emission", typeof(global::UI.Screens.FightPrepare.Assault.TerrorAssaultEmissionStarter))
+                    .GetComponent<global::UI.Screens.FightPrepare.Assault.TerrorAssaultEmissionStarter>());
+            });
         }
 
         // The globe screen's parts: its close button (onClick OnBack), the fight button that follows the selected point
@@ -121,6 +159,41 @@ namespace Example
                 var entry = new EventTrigger.Entry { eventID = touch };
                 entry.callback.AddListener(data => screen.OnTouch(touch == EventTriggerType.PointerDown));
                 GetComponent<EventTrigger>().triggers.Add(entry);
+            }
+        }
+    }
+
+    // The engine's part of an animator's one-shot clip: it plays once the animator is on and, if it has them, one of the
+    // bool parameters that start it is set; a second later it ends with its animation event, a message to its object.
+    internal class ClipEnd : MonoBehaviour
+    {
+        public string[] StartedBy = new string[0];
+        public string Message;
+        public string Argument;
+        private float _played = -1f;
+
+        private void Update()
+        {
+            var animator = GetComponent<Animator>();
+            if (!animator.enabled || (StartedBy.Length > 0 && !Array.Exists(StartedBy, animator.GetBool)))
+            {
+                _played = -1f;
+                return;
+            }
+            if (_played < 0f)
+            {
+                _played = 0f;
+            }
+            else if (_played < 1f && (_played += Time.deltaTime) >= 1f)
+            {
+                if (Argument == null)
+                {
+                    gameObject.SendMessage(Message);
+                }
+                else
+                {
+                    gameObject.SendMessage(Message, Argument);
+                }
             }
         }
     }
