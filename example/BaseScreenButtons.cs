@@ -22,6 +22,8 @@ namespace Example
             Hud(baseScreen.ScreenElements[0].ScreenElementPrefab);
             baseScreen.ScreenElements = new[] { baseScreen.ScreenElements[0], topPanel };
             settings.Screens.Add(new UIManager.ScreenData { ScreenType = ScreenType.GlobeScreen, ScreenElements = new[] { new UIManager.ScreenElementData(GlobeScreen()), topPanel } });
+            // The UIManager's own panel over the screens, whose animator a terror assault's cut scene hides.
+            StartObjects.Set(manager, "_topPanel", StartObjects.Child(manager.gameObject, "UITopPanel", typeof(RectTransform), typeof(Common.LegacyAnimator.LegacyAnimator)).transform);
         }
 
         // The top panel: the league button (OpenLeagueScreenOrPvpOnClick on the button's object, its onClick calling OnClick).

@@ -3,6 +3,7 @@
 // ray hits.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UI.Screens.BaseMission;
 using UI.Screens.Globe;
 using UnityEngine;
@@ -79,7 +80,9 @@ namespace Example
             Resources.AddPlaceholder("Units/EnemyCapsule", capsule);
             StartObjects.Create<global::UI.Screens.FightPrepare.Assault.TerrorAssaultView>("TerrorAssaultView", view =>
             {
-                StartObjects.Set(view, "_backgroundLoader", StartObjects.Child(view.gameObject, "Background", typeof(global::UI.Screens.FightPrepare.BackgroundLoader))
+                // The transition view's own fields.
+                FieldInfo background = typeof(global::UI.Screens.FightPrepare.Transition.TransitionView).GetField("_backgroundLoader", BindingFlags.Instance | BindingFlags.NonPublic);
+                background.SetValue(view, StartObjects.Child(view.gameObject, "Background", typeof(global::UI.Screens.FightPrepare.BackgroundLoader))
                     .GetComponent<global::UI.Screens.FightPrepare.BackgroundLoader>());
                 GameObject leader = StartObjects.Child(view.gameObject, "Leader", typeof(global::UI.Screens.FightPrepare.Transition.TransitionBotModelLoader));
                 StartObjects.Set(leader.GetComponent<global::UI.Screens.FightPrepare.Transition.TransitionBotModelLoader>(), "_modelPlaceholder",
@@ -88,7 +91,7 @@ namespace Example
                 var preloader = view.gameObject.AddComponent<global::UI.Screens.FightPrepare.Assault.TerrorAssaultBotsPreloader>();
                 StartObjects.Set(preloader, "_leaderLoader", leader.GetComponent<global::UI.Screens.FightPrepare.Transition.TransitionBotModelLoader>());
                 GameObject camera = StartObjects.Child(view.gameObject, "Camera", typeof(Camera), typeof(Animator));
-                StartObjects.Set(view, "_camera", camera.GetComponent<Camera>());
+                background.DeclaringType.GetField("_camera", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, camera.GetComponent<Camera>());
                 StartObjects.Set(view, "_cameraAnimator", camera.GetComponent<Animator>());
                 GameObject cutScene = StartObjects.Child(view.gameObject, "CutScene", typeof(Animator), typeof(global::UI.Screens.FightPrepare.Assault.TerrorAssaultCutSceneController), typeof(ClipEnd));
                 cutScene.GetComponent<Animator>().enabled = false;
