@@ -1,4 +1,5 @@
-// The editor's persistent onClick call of a prefab's button: a method of a component in the same copy, by name.
+// The editor's persistent onClick call of a prefab's button (or onValueChanged call of its toggle): a method of a component
+// in the same copy, by name, with the object argument the editor gave it, if any.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -8,10 +9,19 @@ namespace Example
     {
         public Component Target;
         public string Method;
+        public Object Argument;
 
         private void Awake()
         {
-            GetComponent<Button>().onClick.AddListener(() => Target.GetType().GetMethod(Method).Invoke(Target, null));
+            UnityEngine.Events.UnityAction call = () => Target.GetType().GetMethod(Method).Invoke(Target, Argument == null ? null : new object[] { Argument });
+            if (GetComponent<Toggle>() != null)
+            {
+                GetComponent<Toggle>().onValueChanged.AddListener(isOn => call());
+            }
+            else
+            {
+                GetComponent<Button>().onClick.AddListener(call);
+            }
         }
     }
 }

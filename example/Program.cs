@@ -94,6 +94,14 @@ namespace Example
                         button.onClick.Invoke();
                     }
                 }
+                // A tap on a shown toggle of that name flips it.
+                foreach (UnityEngine.UI.Toggle toggle in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Toggle>())
+                {
+                    if (toggle.name == label && toggle.isActiveAndEnabled)
+                    {
+                        toggle.isOn = !toggle.isOn;
+                    }
+                }
             }
             else if (line.StartsWith("press ") || line.StartsWith("release "))
             {

@@ -363,6 +363,12 @@ public class AuthServerBehaviour : MonoBehaviour
 	/// </summary>
 	void OnDestroy()
 	{
+		// The log capture's last save asks this behaviour for the time while its server is still there; a restart
+		// has already reset the channels, so it is answered on the new one too.
+		using (CommandsStreams.Main.Subscribe<Action<TimeManager>>(EVENT_GET_TIME_MANAGER, OnGetTimeManager))
+		{
+			Tools.Logger.LogManagerProvider.Dispose();
+		}
 		SceneManager.activeSceneChanged -= OnActiveSceneChanged;
 
 		if (_server.CurrentValue != null)
@@ -382,7 +388,6 @@ public class AuthServerBehaviour : MonoBehaviour
 		Utils.DisposeAndSetNull(ref _subscriptions);
 		Utils.DisposeAndSetNull(ref _mrgsServiceController);
 		Utils.DisposeAndSetNull(ref _assetsLoader);
-		Tools.Logger.LogManagerProvider.Dispose();
 	}
 
 	void OnConnect()

@@ -241,7 +241,6 @@ namespace UI
             Vector2 resolution = QualitySettingsController.GetResolution(true);
 
             _consolePresetController = this.GetComponentInChildren<ConsolePresetController>(true);
-            _consolePresetController.Init();
         }
 
         public static bool ShowPlayerDamageLabels { get; private set; }
@@ -364,6 +363,7 @@ namespace UI
             // This adds click listeners and instantiates list items. Running it again would
             // duplicate both, so it must stay in this one-time path.
             UpdateDynamicTabsContent();
+            _consolePresetController.Init();
 
             // ReSharper disable 4 PossibleNullReferenceException
             _userInfo.AllWeapons.Subscribe(OnWeaponsChanged);

@@ -100,7 +100,8 @@ namespace GameServer
             {
                 body = Template(parts[1], parts[3]);
             }
-            // shr/g/<platform folder>/<file>: the asset-bundle info.json, from data/bundles.
+            // shr/g/<platform folder>/<file>: the asset-bundle manifest, info.json (each bundle's hash and size) and the bundles, from
+            // data/bundles.
             else if (parts.Length == 4 && parts[0] == "shr" && parts[1] == "g" && File.Exists(Path.Combine(_data, "bundles", parts[2], parts[3])))
             {
                 body = File.ReadAllBytes(Path.Combine(_data, "bundles", parts[2], parts[3]));

@@ -10,6 +10,7 @@ namespace UnityEngine
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
         private static LogCallback s_legacyLogCallback;
+        private static bool s_packed;
         private static readonly List<string> s_openedUrls = new List<string>();
 
         public static event LogCallback logMessageReceived;
@@ -48,22 +49,27 @@ namespace UnityEngine
             get { return Folder("persistent"); }
         }
 
-        // The app package, as on Android: an archive whose assets are a blank asset-bundle manifest and an empty built-in list.
+        // The app package, as on Android: an archive whose assets are the app's streaming assets (StreamingAssets/ beside the
+        // program: the asset-bundle manifest and the built-in list), packed once a run as the app installed.
         public static string dataPath
         {
             get
             {
                 string path = Path.Combine(Path.GetDirectoryName(persistentDataPath), "base.apk");
-                if (!File.Exists(path))
+                if (!s_packed)
                 {
-                    using (var archive = System.IO.Compression.ZipFile.Open(path, System.IO.Compression.ZipArchiveMode.Create))
+                    s_packed = true;
+                    string assets = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+                    string packing = path + "." + Environment.ProcessId;
+                    File.Delete(packing);
+                    using (var archive = System.IO.Compression.ZipFile.Open(packing, System.IO.Compression.ZipArchiveMode.Create))
                     {
-                        archive.CreateEntry("assets/AndroidAssets");
-                        using (var writer = new StreamWriter(archive.CreateEntry("assets/builtIn.json").Open()))
+                        foreach (string file in Directory.GetFiles(assets))
                         {
-                            writer.Write("{\"list\":[]}");
+                            System.IO.Compression.ZipFileExtensions.CreateEntryFromFile(archive, file, "assets/" + Path.GetFileName(file));
                         }
                     }
+                    File.Move(packing, path, true);
                 }
                 return path;
             }

@@ -1,4 +1,5 @@
-// Stand-in for the engine's UnityEngine.AssetBundle: a bundle read from memory is blank; it holds only an empty manifest.
+// Stand-in for the engine's UnityEngine.AssetBundle: a bundle read from memory is blank; a manifest bundle's bytes are its
+// manifest's plain form.
 using System;
 using System.Collections.Generic;
 
@@ -6,8 +7,11 @@ namespace UnityEngine
 {
     public class AssetBundle : Object
     {
-        private AssetBundle()
+        private readonly byte[] _binary;
+
+        private AssetBundle(byte[] binary)
         {
+            _binary = binary;
         }
 
         public static AssetBundle LoadFromFile(string path)
@@ -24,7 +28,7 @@ namespace UnityEngine
 
         public static AssetBundle LoadFromMemory(byte[] binary)
         {
-            return binary == null ? null : new AssetBundle();
+            return binary == null ? null : new AssetBundle(binary);
         }
 
         public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles()
@@ -49,7 +53,7 @@ namespace UnityEngine
 
         public T LoadAsset<T>(string name) where T : Object
         {
-            return typeof(T) == typeof(AssetBundleManifest) ? (T)(Object)new AssetBundleManifest() : null;
+            return typeof(T) == typeof(AssetBundleManifest) ? (T)(Object)new AssetBundleManifest(System.Text.Encoding.UTF8.GetString(_binary)) : null;
         }
 
         public AssetBundleRequest LoadAssetAsync(string name)

@@ -1,5 +1,6 @@
 // Stand-in for the engine's UnityEngine.SceneManagement.SceneManager: records loaded scenes and raises their events.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
@@ -150,7 +151,9 @@ namespace UnityEngine.SceneManagement
                     Unload(handle);
                 }
             }
-            Scene scene = new Scene(AddScene(load.Name));
+            // As the engine finds a build's scene by its name in any case, a scene loaded before keeps its own name.
+            string name = s_names.Values.FirstOrDefault(known => string.Equals(known, load.Name, System.StringComparison.OrdinalIgnoreCase));
+            Scene scene = new Scene(AddScene(name ?? load.Name));
             Time.LevelLoaded();
             if (load.Mode == LoadSceneMode.Single)
             {

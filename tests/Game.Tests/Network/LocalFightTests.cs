@@ -87,7 +87,8 @@ namespace Game.Tests.Network
             var server = new GameObject("Server").AddComponent<Server>();
             SetField(server, "_storage", storage);
             // The game's loader, with a manifest that lists no bundle: prefabs come from Resources.
-            var manifest = (AssetBundleManifest)Activator.CreateInstance(typeof(AssetBundleManifest), true);
+            var manifest = (AssetBundleManifest)Activator.CreateInstance(typeof(AssetBundleManifest),
+                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new object[] { "" }, null);
             CommandsStreams.Main.Subscribe<Action<AssetBundleManifest>>(AssetsLoader.EVENT_GET_MANIFEST, answer => answer(manifest));
             server.CreateResourceManager();
             EngineLoop.RunFrame();

@@ -25,7 +25,8 @@ namespace Game.Tests.Tools
             EngineLoop.Reset();
             CommandsStreams.ResetChans();
             // AssetsLoader's answer: a manifest that lists no bundle.
-            var manifest = (AssetBundleManifest)Activator.CreateInstance(typeof(AssetBundleManifest), true);
+            var manifest = (AssetBundleManifest)Activator.CreateInstance(typeof(AssetBundleManifest),
+                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new object[] { "" }, null);
             CommandsStreams.Main.Subscribe<Action<AssetBundleManifest>>(AssetsLoader.EVENT_GET_MANIFEST, answer => answer(manifest));
             var launcher = new GameObject("play_cons_rocketLauncher_g1_prefab");
             Resources.AddPlaceholder(Unit.LAUNCHER_PREFAB_PATH, launcher);

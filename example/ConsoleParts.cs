@@ -1,0 +1,93 @@
+// The debug console's parts that its prefab holds beside the fields StartObjects fills: a named button for each of its
+// actions, its toggles, its tab buttons and the import/export tab, and the names a user clicks its lists' buttons by.
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Example
+{
+    internal static class ConsoleParts
+    {
+        // Each action's button is named after it; a cheat's button shows the cheat's state in its label.
+        internal static void Add(global::UI.ConsoleManager console, global::UI.ConsolePushNotifications pushNotifications)
+        {
+            foreach (string action in new[] { "WinFight", "KillAllBots", "GiveAllOffers", "UnlockAllMissions", "GetAllEquipment", "AddResources" })
+            {
+                Button(console.gameObject, action, console, action);
+            }
+            Button(console.gameObject, "StartNewGame", console, "OnStartNewGameClick");
+            console.ImmortalButtonLabel = Button(console.gameObject, "ImmortalMode", console, "ImmortalMode");
+            console.OneShotButtonLabel = Button(console.gameObject, "OneShotMode", console, "OneShotMode");
+            console.BlankShotButtonLabel = Button(console.gameObject, "BlankShotMode", console, "BlankShotMode");
+            console.EndlessAmmoButtonLabel = Button(console.gameObject, "EndlessAmmo", console, "EndlessAmmoButton");
+            Button(console.gameObject, "ShowAllPushNotifications", pushNotifications, "ShowAllPushNotifications");
+            Toggle(console, "_showPlayerDamageToogle", "OnShowPlayerDamageLabelsToogle");
+            Toggle(console, "_increaseDamageLabelsSize", "OnIncreaseDamageLabelsSizeToogle");
+            Toggle(console, "_logBulletHitsToogle", null);
+        }
+
+        // The import/export tab: the dump's name, the export button and a button per dump of the user's.
+        internal static GameObject ImportTab(global::UI.ConsoleManager console)
+        {
+            GameObject tab = StartObjects.Child(console.gameObject, "ImportExportTab", typeof(RectTransform));
+            var import = tab.AddComponent<global::UI.ConsoleImportUserTab>();
+            StartObjects.Set(import, "_savingDumpName", StartObjects.Child(tab, "DumpName", typeof(InputField)).GetComponent<InputField>());
+            StartObjects.Set(import, "_buttonsGrid", StartObjects.Child(tab, "Dumps", typeof(RectTransform)).transform);
+            GameObject dump = StartObjects.Prefab("DumpButton", typeof(Image), typeof(Button), typeof(ButtonName));
+            Text label = StartObjects.Child(dump, "Label", typeof(Text)).GetComponent<Text>();
+            StartObjects.Set(dump.AddComponent<global::UI.UserDumpButton>(), "_buttonName", label);
+            Click(dump, dump.GetComponent<global::UI.UserDumpButton>(), "OnClick");
+            StartObjects.Set(import, "_dumpButton", dump.GetComponent<global::UI.UserDumpButton>());
+            Button(tab, "Export", import, "ExportDump");
+            return tab;
+        }
+
+        // A tab's button, which shows its tab.
+        internal static GameObject TabButton(global::UI.ConsoleManager console, string name, GameObject tab)
+        {
+            GameObject button = StartObjects.Child(console.gameObject, name, typeof(Image), typeof(Button));
+            StartObjects.Child(button, "Label", typeof(Text));
+            Click(button, console, "SetActiveTab").Argument = tab;
+            return button;
+        }
+
+        internal static PersistentClick Click(GameObject button, Component target, string method)
+        {
+            var click = button.AddComponent<PersistentClick>();
+            click.Target = target;
+            click.Method = method;
+            return click;
+        }
+
+        private static Text Button(GameObject parent, string name, Component target, string method)
+        {
+            GameObject button = StartObjects.Child(parent, name, typeof(Image), typeof(Button));
+            Click(button, target, method);
+            return StartObjects.Child(button, "Label", typeof(Text)).GetComponent<Text>();
+        }
+
+        private static void Toggle(global::UI.ConsoleManager console, string field, string method)
+        {
+            GameObject toggle = StartObjects.Child(console.gameObject, field.TrimStart('_'), typeof(Toggle));
+            if (method != null)
+            {
+                Click(toggle, console, method);
+            }
+            StartObjects.Set(console, field, toggle.GetComponent<Toggle>());
+        }
+    }
+
+    // The name a user clicks a console list's button by: its label's text (a preset's title, a dump's name, a row's title),
+    // or for a row without one its row's name, numbered in its list (the money editor's rows show only an icon); the
+    // copies of a prefab are all named "...(Clone)", and a pooled copy shows another item later.
+    internal class ButtonName : MonoBehaviour
+    {
+        public Transform Row;
+
+        private void Update()
+        {
+            Transform row = Row != null ? Row : transform;
+            string label = row.GetComponentInChildren<Text>(true).text;
+            name = label.Length > 0 ? label : row.name.EndsWith("(Clone)") ? row.name.Replace("(Clone)", " " + (row.GetSiblingIndex() + 1)) : row.name;
+        }
+    }
+}
