@@ -8,22 +8,44 @@ using ServerSide;
 namespace Game.Tests
 {
     // The game server's stand-in on free ports of this machine, with its data folder as the test's output holds it (or
-    // another user file), and the client's auth URL pointed at it.
+    // another data folder or user file), and the client's auth URL pointed at it. Its HTTP port is the same for the
+    // whole run: the game's log uploader keeps the address of the first server it uploads to.
     sealed class StandInServer : IDisposable
     {
+        internal static readonly int HttpPort = FreePort();
+
+        // The dev tools' fixed host (which the dumps' importer reads once) is this server too.
+        static StandInServer()
+        {
+            Environment.SetEnvironmentVariable("GAME_DEV_URL", "http://127.0.0.1:" + HttpPort + "/");
+        }
+
         readonly HttpEndpoint _http;
         readonly SocketEndpoint _socket;
 
-        public StandInServer(string user = null)
+        public StandInServer(string user = null, string data = null)
         {
-            string data = Path.Combine(AppContext.BaseDirectory, "data");
-            int httpPort = FreePort();
+            data = data ?? Path.Combine(AppContext.BaseDirectory, "data");
+            int httpPort = HttpPort;
             int socketPort = FreePort();
             _http = new HttpEndpoint(httpPort, socketPort, data);
             _socket = new SocketEndpoint(socketPort, user ?? Path.Combine(data, "user.json"));
             _http.Start();
             _socket.Start();
             AuthServer.AuthUrl = "http://127.0.0.1:" + httpPort + "/proj/auth.php?format=js";
+        }
+
+        // A copy of the data folder that a test's server may write over (an import, a dump, an uploaded log).
+        public static string DataCopy()
+        {
+            string from = Path.Combine(AppContext.BaseDirectory, "data");
+            string copy = Path.Combine(Path.GetTempPath(), "standin-data-" + Guid.NewGuid().ToString("N"));
+            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(copy, Path.GetRelativePath(from, file))));
+                File.Copy(file, Path.Combine(copy, Path.GetRelativePath(from, file)));
+            }
+            return copy;
         }
 
         public static int FreePort()

@@ -17,13 +17,14 @@ namespace Game.Tests.Network
     public class LocalFightStartTests
     {
         // The start (example/) against the stand-in server until Base, then `start` with the storage and a tap on each
-        // of `clicks`, the buttons' names, as each comes on (`win`: the console's KillEnemies cheat once the fight
-        // plays); runs until `done` or 60 s. `seen` gets the fight's finish, the screens opened and the scenes.
-        internal static void Run(Action<Storage> start, string[] clicks, bool win, Func<List<object>, bool> done, List<object> seen)
+        // of `clicks`, the buttons' names, as each comes on (`win`: a tap on the console's KillAllBots once the fight
+        // plays); runs until `done` or 60 s, against the server's `data` if given. `seen` gets the fight's finish, the
+        // screens opened and the scenes.
+        internal static void Run(Action<Storage> start, string[] clicks, bool win, Func<List<object>, bool> done, List<object> seen, string data = null)
         {
             EngineLoop.Reset();
             CommandsStreams.ResetChans();
-            var standIn = new StandInServer();
+            var standIn = new StandInServer(data: data);
             var exceptions = new List<string>();
             UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, LoadSceneMode> loaded = (scene, mode) => seen.Add(scene.name);
             Application.LogCallback logged = (condition, stackTrace, type) =>
@@ -61,7 +62,7 @@ namespace Game.Tests.Network
                     if (playing && win && UnityEngine.Object.FindObjectOfType<Server>().Games[0].Players.TrueForAll(p => p.CurrentUnit != null))
                     {
                         win = false;
-                        CommandsStreams.Main.OnNext("Connector.sendMessage", (short)1086, CheatData.Create(CheatData.CheatCode.KillEnemies));
+                        Array.Find(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(), b => b.name == "KillAllBots").onClick.Invoke();
                     }
                     if (!started && SceneManager.GetActiveScene().name == "Base")
                     {

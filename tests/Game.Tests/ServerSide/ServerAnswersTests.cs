@@ -29,7 +29,7 @@ namespace Game.Tests.ServerSide
         readonly string _data = Path.Combine(Path.GetTempPath(), "w17-answers-" + Guid.NewGuid().ToString("N"));
         readonly List<string> _errors = new List<string>();
         readonly List<GameCommandBase> _sent = new List<GameCommandBase>();
-        readonly int _httpPort = StandInServer.FreePort();
+        readonly int _httpPort = StandInServer.HttpPort;
         HttpEndpoint _http;
         SocketEndpoint _socket;
 
@@ -253,47 +253,6 @@ namespace Game.Tests.ServerSide
             Assert.Empty(_errors);
             Assert.True(string.IsNullOrEmpty(loader.error), loader.error);
             Assert.Equal(File.ReadAllBytes(Path.Combine(_data, "files/shr/audio/letter.wav")), loader.bytes);
-        }
-
-        [Fact]
-        public void PresetLoadedRestartsTheGameWithItsUser()
-        {
-            Start();
-            var presets = new GameObject("Presets").AddComponent<ConsolePresetController>();
-            var container = presets.gameObject.AddComponent<ContainerManager>();
-            var prefab = new GameObject("PresetButton", typeof(Text));
-            Set(prefab.AddComponent<ConsolePresetButton>(), "_label", prefab.GetComponent<Text>());
-            Set(container, "_container", new GameObject("List"));
-            Set(container, "_itemPrefab", prefab);
-            Set(presets, "_container", container);
-            var loaded = new List<string>();
-            SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
-
-            presets.Init();
-            RunFramesUntil(() => container.Objects.Count > 0);
-            container.Objects.Single().GetComponent<ConsolePresetButton>().OnClick();
-            RunFramesUntil(() => loaded.Contains("Base") && UserInfo.GetUserInfo() != null, 30);
-
-            Assert.Equal(new[] {"ProxyScene", "Loading", "Base"}, loaded);
-            Assert.Equal(100000, UserInfo.GetUserInfo().Money.Find(money => money.Code == "1").Count.CurrentValue);
-        }
-
-        [Fact]
-        public void ExportedDumpIsListed()
-        {
-            Environment.SetEnvironmentVariable("GAME_DEV_URL", "http://127.0.0.1:" + _httpPort + "/");
-            Start();
-            var importer = new UserDumpImporter();
-            List<string> dumps = null;
-
-            importer.Export("mine", 1);
-            RunFramesUntil(() => File.Exists(Path.Combine(_data, "dumps", "mine.json")));
-            importer.GetAllDumps(1, list => dumps = list);
-            RunFramesUntil(() => dumps != null);
-            Environment.SetEnvironmentVariable("GAME_DEV_URL", null);
-
-            Assert.Empty(_errors);
-            Assert.Equal(new[] {"mine"}, dumps);
         }
 
         [Fact]

@@ -15,7 +15,7 @@ namespace Game.Tests.Start
     public class StartTests
     {
         // Runs frames until the Base scene shows its Base screen, for at most 30 s.
-        static void RunUntilBaseScreen()
+        internal static void RunUntilBaseScreen()
         {
             var watch = Stopwatch.StartNew();
             do
@@ -27,6 +27,24 @@ namespace Game.Tests.Start
                 && (SceneManager.GetActiveScene().name != "Base" || UIManager.GetTopScreen() != ScreenType.Base));
             Assert.Equal("Base", SceneManager.GetActiveScene().name);
             Assert.Equal(ScreenType.Base, UIManager.GetTopScreen());
+        }
+
+        // Runs frames until `done`, for at most 30 s.
+        internal static void RunUntil(Func<bool> done)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done() && watch.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                EngineLoop.RunFrame();
+                Thread.Sleep(5);
+            }
+        }
+
+        // Runs frames until the game leaves Base for a restart, then until the Base screen again.
+        internal static void RunUntilRestartedToBaseScreen()
+        {
+            RunUntil(() => SceneManager.GetActiveScene().name != "Base");
+            RunUntilBaseScreen();
         }
 
         // The start, end to end: the first scene's objects as example/ makes them, against the stand-in server, run

@@ -1,8 +1,10 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using ServerSide;
 using ServerSide.UserInfoComponents;
+using Game.Tests.Start;
 using Tools.Logger;
 using UnityEngine;
 using Xunit;
@@ -94,6 +96,51 @@ namespace Game.Tests.Tools
             finally
             {
                 manager.Dispose();
+            }
+        }
+
+        // The dev log capture from the start, for the server's user with the client log on: after a restart (a reset
+        // through Loading) the app's pause still saves the logged lines, and the start after the next restart uploads
+        // them to the server.
+        [Fact]
+        public void AfterARestartAPauseSavesTheLogsAndTheNextStartUploadsThem()
+        {
+            // An earlier start's log capture is ended (and its lines dropped) first.
+            Signin();
+            LogManagerProvider.Dispose();
+            Array.ForEach(SavedLogs(), file => file.Delete());
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            string data = StandInServer.DataCopy();
+            var standIn = new StandInServer(data: data);
+            try
+            {
+                Example.StartObjects.LoadFirstScene();
+                StartTests.RunUntilBaseScreen();
+                CommandsStreams.Main.OnNext(RestartGameController.EVENT_RESTART_GAME);
+                StartTests.RunUntilRestartedToBaseScreen();
+                StartTests.RunUntil(() => SavedLogs().Length == 0);
+
+                Debug.Log("a line before the pause");
+                EngineLoop.Pause(true);
+                EngineLoop.Pause(false);
+                var saved = Assert.Single(SavedLogs());
+                // The uploader waits a second after each file (a start's upload is skipped while one runs), and a save in
+                // the same second would write over this one.
+                Thread.Sleep(1000);
+
+                CommandsStreams.Main.OnNext(RestartGameController.EVENT_RESTART_GAME);
+                StartTests.RunUntilRestartedToBaseScreen();
+                StartTests.RunUntil(() => SavedLogs().Length == 0);
+                Assert.False(File.Exists(saved.FullName));
+                Assert.Contains(Directory.GetFiles(Path.Combine(data, "logs")), log => File.ReadAllText(log).Contains("a line before the pause"));
+            }
+            finally
+            {
+                Example.StartObjects.Stop();
+                standIn.Dispose();
+                EngineLoop.Reset();
+                Directory.Delete(data, true);
             }
         }
 

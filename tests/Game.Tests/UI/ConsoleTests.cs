@@ -1,0 +1,75 @@
+using System;
+using System.IO;
+using Example;
+using Game.Tests.Start;
+using ServerSide;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests.UI
+{
+    public class ConsoleTests
+    {
+        // Runs frames until a shown button of that name is there, and taps it.
+        static void Tap(string name)
+        {
+            Button button = null;
+            StartTests.RunUntil(() => (button = Array.Find(UnityEngine.Object.FindObjectsOfType<Button>(), b => b.name == name && b.isActiveAndEnabled)) != null);
+            Assert.NotNull(button);
+            button.onClick.Invoke();
+        }
+
+        static int Money()
+        {
+            return AuthServerBehaviour.GetAuthServer().CurrentValue.UserInfo.CurrentValue.GetMoneyCount("1");
+        }
+
+        // The debug console from the start: its preset button imports the server's preset, and the game restarts as that
+        // user; its import/export tab exports the user as a dump, lists it and imports it (here with its money edited
+        // on the server), and the game starts again from the first scene as the dump's user.
+        [Fact]
+        public void APresetAndAnExportedDumpImportAndTheGameRestartsAsThatUser()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            string data = StandInServer.DataCopy();
+            var standIn = new StandInServer(data: data);
+            try
+            {
+                StartObjects.LoadFirstScene();
+                StartTests.RunUntilBaseScreen();
+                Assert.Equal(1000, Money());
+
+                Tap("Rich player");
+                StartTests.RunUntilRestartedToBaseScreen();
+                Assert.Equal(100000, Money());
+
+                Tap("ImportExportButton");
+                Tap("Export");
+                string dump = Path.Combine(data, "dumps", "USER-1-.json");
+                StartTests.RunUntil(() => File.Exists(dump));
+                File.WriteAllText(dump, File.ReadAllText(dump).Replace("\"1\": 100000", "\"1\": 7"));
+                Tap("CommonButton");
+                Tap("ImportExportButton");
+                Tap("USER-1-");
+                StartTests.RunUntilRestartedToBaseScreen();
+                Assert.Equal(7, Money());
+                Assert.Single(UnityEngine.Object.FindObjectsOfType<global::UI.ConsoleManager>());
+            }
+            finally
+            {
+                StartObjects.Stop();
+                var auth = UnityEngine.Object.FindObjectOfType<AuthServerBehaviour>();
+                if (auth != null)
+                {
+                    UnityEngine.Object.Destroy(auth.gameObject);
+                    EngineLoop.RunFrame();
+                }
+                standIn.Dispose();
+                EngineLoop.Reset();
+                Directory.Delete(data, true);
+            }
+        }
+    }
+}
