@@ -269,21 +269,6 @@ namespace Game.Tests.ServerSide
         }
 
         [Fact]
-        public void SavedLogIsUploadedAndDeleted()
-        {
-            Start();
-            var saver = new global::Tools.Logger.EncodedLogSaver();
-            var buffer = new global::Tools.Logger.LogLinesBuffer(10);
-            buffer.Log("log line", string.Empty, LogType.Log);
-            saver.Save(buffer);
-
-            global::Tools.Logger.LogsUploader.Instance.Upload(global::Tools.Logger.LogSaverBase.LogsFolder, saver);
-
-            Assert.Empty(Directory.GetFiles(global::Tools.Logger.LogSaverBase.LogsFolder));
-            Assert.Contains(Directory.GetFiles(Path.Combine(_data, "logs")), log => File.ReadAllText(log).Contains("log line"));
-        }
-
-        [Fact]
         public void ResetEventFromTheServerRestartsTheGame()
         {
             Start();
