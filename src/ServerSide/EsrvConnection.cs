@@ -134,6 +134,7 @@ namespace ServerSide
                 {typeof(TerrorSelectBonusCommand), new Handlers.TerrorSelectBonusCommandHanler()},
                 {typeof(ProductionTakeItemCommand),new Handlers.ProductionTakeItemHandler()},
                 {typeof(SetBaseSlotCommand),new Handlers.SetBaseSlotHandler()},
+                {typeof(BuyItemMerge), new Handlers.BuyItemMergeHandler()},
              {typeof(BuyoutMineCommand),new Handlers.BuyoutMineHandler() }
         };
 

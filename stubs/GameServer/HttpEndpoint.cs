@@ -199,8 +199,9 @@ namespace GameServer
             }
         }
 
-        // client_api.php: the actions answered from data/client_api/<action>.json (League:users, User:presets, ...), the user
-        // dumps (data/dumps) and presets (data/presets) that become data/user.json, and the uploaded logs (data/logs).
+        // client_api.php: the actions answered from data/client_api/<action>.json (User:presets, ...), the league's players
+        // (data/users.json), the user dumps (data/dumps) and presets (data/presets) that become data/user.json, and the
+        // uploaded logs (data/logs).
         private string ClientApi(NameValueCollection query)
         {
             string action = query["action"] ?? "";
@@ -222,6 +223,9 @@ namespace GameServer
                         : query["data[preset_id]"] != null ? Path.Combine(_data, "presets", Path.GetFileName(query["data[preset_id]"]) + ".json")
                         : Path.Combine(dumps, Path.GetFileName(query["data[file_name]"]) + ".json");
                     File.WriteAllText(user, from == null ? query["data[json_data]"] : File.ReadAllText(from));
+                    break;
+                case "League:users":
+                    answer = JsonSerializer.Serialize(Answers.LeagueUsers(_data, query["data[uid]"], query["data[top]"]));
                     break;
                 case "Service:uploadLog":
                     Directory.CreateDirectory(Path.Combine(_data, "logs"));

@@ -67,6 +67,7 @@ namespace GameServer
             Program.Log("socket: client {0} connected", client.Client.RemoteEndPoint);
             using (client)
             using (NetworkStream stream = client.GetStream())
+            using (var answers = new Answers(Path.GetDirectoryName(_userFile), ev => Push(ev, stream)))
             {
                 lock (Clients)
                 {
@@ -84,7 +85,7 @@ namespace GameServer
                             break;
                         }
                         var command = (Dictionary<string, object>)Amf3.Read(body);
-                        var reply = Reply(command);
+                        var reply = Reply(command, answers);
                         Program.Matchmaking?.Hear(command, stream);
                         var bonusLog = Program.Matchmaking?.TakeBonusLog(stream);
                         if (bonusLog != null)
@@ -135,8 +136,8 @@ namespace GameServer
         }
 
         // The answer of a command: data/answers/<rc>.json when present (its keys, e.g. data and ev, go into the reply as
-        // they are), else an empty data.
-        private Dictionary<string, object> Reply(Dictionary<string, object> command)
+        // they are), else an empty data; the Base jobs' answers are computed from the request (Answers).
+        private Dictionary<string, object> Reply(Dictionary<string, object> command, Answers answers)
         {
             string rc = Get(command, "rc");
             var reply = new Dictionary<string, object>
@@ -163,6 +164,7 @@ namespace GameServer
                 var userInfo = Program.ReadJsonFile(_userFile);
                 userInfo["ec"] = "userInfo";
                 reply["ev"] = new List<object> { userInfo };
+                answers.SignIn();
             }
             // A local fight's finish: its fight_finish event with the outcome sent, and no reward.
             var result = rc == "finishFight" && command.ContainsKey("result") ? command["result"] as Dictionary<string, object> : null;
@@ -178,6 +180,8 @@ namespace GameServer
                 }
                 reply["ev"] = new List<object> { finish };
             }
+            answers.Told(reply);
+            answers.Answer(rc, command, reply);
             Program.Log("socket: {0} sq={1} uniqid={2}: rs true{3}", rc, reply["sq"], Get(command, "uniqid"),
                 rc == "auth" ? " and userInfo" : result != null ? " and fight_finish, winner " + Get(result, "winner")
                 : File.Exists(answer ?? "") ? " and answers/" + rc + ".json" : "");

@@ -134,13 +134,9 @@ namespace Game.Tests.ServerSide
             Assert.Equal(100, ((BonusMoneyInfo) rewards.Items.Single()).Value);
         }
 
-        [Fact]
-        public void PromoCodeAppliedOpensItsRewards()
+        // The promo popup with a code typed into its three parts.
+        PromoPopupScreen PromoPopup(params string[] code)
         {
-            Start();
-            object[] opened = null;
-            CommandsStreams.Main.Subscribe<ScreenType, bool, object>(UIManager.EVENT_OPEN_SCREEN_WITH_CONTEXT,
-                (type, hide, context) => opened = type == ScreenType.PromoRewards ? (object[]) context : opened);
             var screen = new GameObject("PromoPopup");
             screen.SetActive(false);
             var popup = screen.AddComponent<PromoPopupScreen>();
@@ -148,7 +144,7 @@ namespace Game.Tests.ServerSide
             Set(popup, "_animatorApplyButton", new GameObject("Apply").AddComponent<Animator>());
             Set(popup, "_animatorPasteButton", new GameObject("Paste").AddComponent<Animator>());
             Set(popup, "_errorText", popup.gameObject.AddComponent<Text>());
-            var parts = new[] {"ABCD", "EFGH", "IJKL"}.Select(text =>
+            var parts = code.Select(text =>
             {
                 var part = new GameObject("Part").AddComponent<InputField>();
                 part.text = text;
@@ -156,6 +152,17 @@ namespace Game.Tests.ServerSide
             }).ToArray();
             Set(popup, "_promoParts", parts);
             screen.SetActive(true);
+            return popup;
+        }
+
+        [Fact]
+        public void PromoCodeAppliedOpensItsRewards()
+        {
+            Start();
+            object[] opened = null;
+            CommandsStreams.Main.Subscribe<ScreenType, bool, object>(UIManager.EVENT_OPEN_SCREEN_WITH_CONTEXT,
+                (type, hide, context) => opened = type == ScreenType.PromoRewards ? (object[]) context : opened);
+            var popup = PromoPopup("ABCD", "EFGH", "IJKL");
 
             popup.OnApplyButtonClicked();
             RunFramesUntil(() => opened != null);
@@ -163,6 +170,23 @@ namespace Game.Tests.ServerSide
             Assert.Empty(_errors);
             Assert.Equal(1, SentCount(UsePromoCode.EVENT));
             Assert.Single(((BonusLogInfo) opened[0]).Items);
+        }
+
+        // A code the server refuses: the popup shows the rejection and keeps its Apply button off until the code changes.
+        [Fact]
+        public void WrongPromoCodeIsRefused()
+        {
+            Start();
+            var popup = PromoPopup("ABCD", "EFGH", "XXXX");
+
+            popup.OnApplyButtonClicked();
+            RunFramesUntil(() => !AuthServer.Get().HasCommandInQueue(UsePromoCode.EVENT) && popup.GetComponent<Text>().text.Length > 0);
+            popup.OnApplyButtonClicked();
+            RunFramesUntil(() => false, 0.5);
+
+            Assert.Contains("Promo_code_reject", popup.GetComponent<Text>().text);
+            Assert.True(popup.GetComponent<Animator>().GetBool("isWrong"));
+            Assert.Equal(1, SentCount(UsePromoCode.EVENT));
         }
 
         [Fact]
@@ -187,6 +211,8 @@ namespace Game.Tests.ServerSide
         [Fact]
         public void TaskInfoAnswerIsKeptForTheTask()
         {
+            // No other player has done the task, so the answer lists no one and the view needs no player rows.
+            EditData("users.json", users => users["users"]["2"]["tasks"] = new JsonArray());
             var userInfo = Start();
             var item = new GameObject("Task", typeof(Animator)).AddComponent<TaskListItem>();
             Set(item, "_titleLabel", item.gameObject.AddComponent<Text>());
@@ -317,8 +343,25 @@ namespace Game.Tests.ServerSide
             var buffer = new global::Tools.Logger.LogLinesBuffer(10);
             buffer.Log("log line", string.Empty, LogType.Log);
             saver.Save(buffer);
-
-            global::Tools.Logger.LogsUploader.Instance.Upload(global::Tools.Logger.LogSaverBase.LogsFolder, saver);
+            // The uploader keeps the address it was first made with (the run's first start, the user's client log being
+            // on): the data is served there too. It takes one upload at a time, so this one goes once the start's upload
+            // (of the logs an earlier run left) is over.
+            var uploads = new Uri((string) typeof(global::Tools.Logger.LogsUploader).GetField("_url", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(global::Tools.Logger.LogsUploader.Instance)).Port;
+            var uploadServer = uploads != _httpPort ? new HttpEndpoint(uploads, 0, _data) : null;
+            uploadServer?.Start();
+            try
+            {
+                RunFramesUntil(() =>
+                {
+                    global::Tools.Logger.LogsUploader.Instance.Upload(global::Tools.Logger.LogSaverBase.LogsFolder, saver);
+                    return Directory.GetFiles(global::Tools.Logger.LogSaverBase.LogsFolder).Length == 0;
+                });
+            }
+            finally
+            {
+                uploadServer?.Stop();
+            }
 
             Assert.Empty(Directory.GetFiles(global::Tools.Logger.LogSaverBase.LogsFolder));
             Assert.Contains(Directory.GetFiles(Path.Combine(_data, "logs")), log => File.ReadAllText(log).Contains("log line"));

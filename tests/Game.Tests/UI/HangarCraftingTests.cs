@@ -54,7 +54,8 @@ namespace Game.Tests.UI
         }
 
         // The hangar's craft screen: the row of the DISTANCE recipe, filled by its Initialize, and its craft button
-        // with three lower mods and the price owned: the merge goes to the server.
+        // with three lower mods and the price owned: the merge goes to the server, and its handler applies the craft at
+        // once (the mods and the price spent, the higher mod added) and reports its success to the row.
         [Fact]
         public void CraftRowSendsTheMergeOfItsRecipe()
         {
@@ -70,7 +71,11 @@ namespace Game.Tests.UI
                 {"money", new Dictionary<string, object> {{"1", 500}}}
             });
             var sent = new List<GameCommandBase>();
-            CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", sent.Add);
+            CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", command =>
+            {
+                sent.Add(command);
+                authServer.Handle(command, false);
+            });
 
             var go = new GameObject("CraftRow");
             go.SetActive(false);
@@ -94,6 +99,11 @@ namespace Game.Tests.UI
             var merge = Assert.IsType<BuyItemMerge>(Assert.Single(sent));
             Assert.Equal("buyItemMerge", merge.CommandEvent);
             Assert.Equal(30, merge.RecipeId);
+            var userInfo = authServer.UserInfo.CurrentValue;
+            Assert.Equal(0, userInfo.Items.Find(item => item.Id == 20).Count.CurrentValue);
+            Assert.Equal(1, userInfo.Items.Find(item => item.Id == 21).Count.CurrentValue);
+            Assert.Equal(400, userInfo.GetMoneyCount("1"));
+            Assert.True(go.GetComponent<Animator>().GetBool("Evolve"));
         }
     }
 }

@@ -1,0 +1,580 @@
+// Stand-in for the game server's rules behind the Base jobs' answers: each computed from its request, the data's tables and the signed-in user.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+
+namespace GameServer
+{
+    // One esrv connection's user as the answers have left it (data/user.json again at each auth, then each change an
+    // answer or an answer file's userInfoUpdate tells the client), and the answers that carry a job's result: the data
+    // and the user's update (a userInfoUpdate event with the changed parts), or the error the client reads.
+    public class Answers : IDisposable
+    {
+        private readonly string _data;
+        private readonly Action<Dictionary<string, object>> _push;
+        private readonly object _lock = new object();
+        private readonly Timer _productionTimer;
+        private Dictionary<string, object> _user = new Dictionary<string, object>();
+
+        // data: the data folder; push: sends an event to this connection's client (a production slot's end).
+        public Answers(string data, Action<Dictionary<string, object>> push)
+        {
+            _data = data;
+            _push = push;
+            _productionTimer = new Timer(_ => CompleteProduction(), null, 1000, 1000);
+        }
+
+        public void Dispose()
+        {
+            _productionTimer.Dispose();
+        }
+
+        // The user that the auth sends, as data/user.json holds it.
+        public void SignIn()
+        {
+            lock (_lock)
+            {
+                _user = Program.ReadJsonFile(Path.Combine(_data, "user.json"));
+            }
+        }
+
+        // What the client was told by a userInfoUpdate of an answer file (the globe's terrors).
+        public void Told(Dictionary<string, object> reply)
+        {
+            object events;
+            if (!reply.TryGetValue("ev", out events) || !(events is List<object>))
+            {
+                return;
+            }
+            lock (_lock)
+            {
+                foreach (var ev in ((List<object>)events).OfType<Dictionary<string, object>>().Where(ev => Str(ev, "ec") == "userInfoUpdate"))
+                {
+                    foreach (KeyValuePair<string, object> pair in ev.Where(pair => pair.Key != "ec"))
+                    {
+                        _user[pair.Key] = pair.Value;
+                    }
+                }
+            }
+        }
+
+        // Fills the reply of a command whose result the answer carries (the socket's log line after it says what it
+        // holds); a command that the plain answer does is left as it is.
+        public void Answer(string rc, Dictionary<string, object> command, Dictionary<string, object> reply)
+        {
+            var data = (Dictionary<string, object>)reply["data"];
+            var update = new Dictionary<string, object>();
+            string error;
+            lock (_lock)
+            {
+                switch (rc)
+                {
+                    case "updateData":
+                        error = UpdateData(command, update);
+                        break;
+                    case "setName":
+                        _user["name"] = Str(command, "name");
+                        update["name"] = _user["name"];
+                        error = null;
+                        break;
+                    case "getUserInfo":
+                        error = UserInfo(Str(command, "userId"), data);
+                        break;
+                    case "usePromoCode":
+                        error = PromoCode(Str(command, "code"), data, update);
+                        break;
+                    case "chestOpen":
+                    case "chestBuy":
+                    case "chestEvent":
+                        error = Chest(rc, Int(command, "chestId"), rc == "chestBuy" ? Int(command, "count") : 1, data, update);
+                        break;
+                    case "storeItems":
+                    case "storeUpdate":
+                        error = Store(Int(command, "storeId"), rc == "storeUpdate", update);
+                        break;
+                    case "taskInfo":
+                        data["users"] = TaskUsers(Int(command, "taskId"));
+                        error = null;
+                        break;
+                    case "terrorAssault":
+                        error = TerrorAssault(Int(command, "objectId"), data, update);
+                        break;
+                    case "doCompanionPatrol":
+                    case "cancelCompanionPatrol":
+                        error = Patrol(Int(command, "companionId"), rc == "doCompanionPatrol" ? Int(command, "pointId") : 0, update);
+                        break;
+                    case "helicopterUpgrade":
+                        error = HelicopterUpgrade(update);
+                        break;
+                    case "airDefenseUpgrade":
+                    case "airDefenseSkillsUpgrade":
+                        error = AirDefenseUpgrade(rc == "airDefenseUpgrade", update);
+                        break;
+                    case "buyItemMerge":
+                        error = ItemMerge(Int(command, "recipeId"), update);
+                        break;
+                    case "psiCapsuleBuy":
+                        error = PsiCapsuleBuy(Int(command, "psiCapsuleId"), update);
+                        break;
+                    case "productionAdd":
+                    case "productionCancel":
+                    case "productionAcceletate":
+                        Production(rc, command);
+                        return;
+                    default:
+                        return;
+                }
+            }
+            if (error != null)
+            {
+                reply["err"] = error;
+                Program.Log("socket: {0}: err {1}", rc, error);
+                return;
+            }
+            Program.Log("socket: {0}: {1}{2}", rc, data.Count > 0 ? "data " + string.Join(", ", data.Keys) : "no data",
+                update.Count > 0 ? ", the user's update " + string.Join(", ", update.Keys) : "");
+            if (update.Count > 0)
+            {
+                update["ec"] = "userInfoUpdate";
+                reply["ev"] = new List<object> { update };
+            }
+        }
+
+        // The debug console's edits: the money, skills, items, missions, tasks, technologies and terrors' cooldown sent.
+        private string UpdateData(Dictionary<string, object> command, Dictionary<string, object> update)
+        {
+            foreach (string key in new[] { "money", "skills", "tasks", "technology" })
+            {
+                var sent = command.ContainsKey(key) ? command[key] as Dictionary<string, object> : null;
+                if (sent != null)
+                {
+                    foreach (KeyValuePair<string, object> pair in sent)
+                    {
+                        Dict(_user, key)[pair.Key] = pair.Value is double ? (object)(long)Math.Round((double)pair.Value) : pair.Value;
+                    }
+                    update[key] = _user[key];
+                }
+            }
+            foreach (string key in new[] { "items", "missions", "terrorsCooldown" })
+            {
+                if (command.ContainsKey(key) && command[key] != null)
+                {
+                    _user[key] = command[key];
+                    update[key] = _user[key];
+                }
+            }
+            return null;
+        }
+
+        // data/users.json: the players' profiles by uid, as the profile screen reads them.
+        private string UserInfo(string uid, Dictionary<string, object> data)
+        {
+            var user = Users(_data).Where(pair => pair.Key == uid).Select(pair => pair.Value).FirstOrDefault();
+            if (user == null)
+            {
+                return "ERROR_USER_NOT_FOUND";
+            }
+            foreach (KeyValuePair<string, object> pair in user.Where(pair => pair.Key != "tasks"))
+            {
+                data[pair.Key] = pair.Value;
+            }
+            return null;
+        }
+
+        // data/promoCodes.json: each listed code with the bonus (of the bonuses table) it gives.
+        private string PromoCode(string code, Dictionary<string, object> data, Dictionary<string, object> update)
+        {
+            var codes = Dict(Program.ReadJsonFile(Path.Combine(_data, "promoCodes.json")), "promoCodes");
+            if (code == null || !codes.ContainsKey(code))
+            {
+                return "ERROR_PROMOCODE_NOT_FOUND";
+            }
+            var bonus = Dict(Table("bonuses"), Str((Dictionary<string, object>)codes[code], "bonus"));
+            data["bonusLog"] = Give(List(bonus, "elements").Select(element => Dict((Dictionary<string, object>)element, "data")), update);
+            return null;
+        }
+
+        // A chest's rewards (its rows of chestItems, an item or money each), bought at its open price per chest, or free
+        // (open, or by a video) and then closed for its cooldown.
+        private string Chest(string rc, int chestId, int count, Dictionary<string, object> data, Dictionary<string, object> update)
+        {
+            var chest = Row("chests", chestId);
+            if (chest == null)
+            {
+                return "ERROR_CHEST_NOT_FOUND";
+            }
+            if (rc == "chestBuy")
+            {
+                var price = Dict(chest, "openPrice");
+                if (!Spend(new[] { Price(Int(price, "moneyType"), Int(price, "money") * count) }, update))
+                {
+                    return "ERROR_NOT_ENOUGH_MONEY";
+                }
+            }
+            else
+            {
+                var userChest = Dict(Dict(_user, "chests"), chestId.ToString());
+                userChest["availableAt"] = Now() + Int(chest, "cooldown") * 60;
+                update["chests"] = _user["chests"];
+            }
+            var rows = Table("chestItems").Values.OfType<Dictionary<string, object>>().Where(row => Int(row, "chestId") == chestId).ToList();
+            data["bonusLog"] = Give(Enumerable.Repeat(rows, count).SelectMany(row => row).Select(row => Int(row, "itemId") > 0
+                ? new Dictionary<string, object> { {"choice", "item"}, {"id", row["itemId"]}, {"count", row["count"]} }
+                : new Dictionary<string, object> { {"choice", "money"}, {"moneyType", row["moneyType"]}, {"money", row["count"]} }), update);
+            return null;
+        }
+
+        // A store's slots: the store items of its group (a store item's group is the store's id), one a slot; a paid
+        // update at the store's reset price, which grows by its step with each of the day's updates.
+        private string Store(int storeId, bool paid, Dictionary<string, object> update)
+        {
+            var store = Row("stores", storeId);
+            if (store == null)
+            {
+                return "ERROR_STORE_NOT_FOUND";
+            }
+            var userStore = Dict(Dict(_user, "stores"), storeId.ToString());
+            if (paid)
+            {
+                var resetPrice = Dict(store, "resetPrice");
+                if (!Spend(new[] { Price(Int(resetPrice, "moneyType"), Int(resetPrice, "money") + Int(resetPrice, "step") * Int(userStore, "updatesCount")) }, update))
+                {
+                    return "ERROR_NOT_ENOUGH_MONEY";
+                }
+                userStore["updatesCount"] = (long)Int(userStore, "updatesCount") + 1;
+            }
+            int slot = 0;
+            userStore["slots"] = Table("storeItems").Values.OfType<Dictionary<string, object>>().Where(item => Int(item, "group") == storeId)
+                .ToDictionary(item => (++slot).ToString(), item => (object)new Dictionary<string, object> { {"storeItemId", item["id"]} });
+            userStore["nextUpdate"] = Now() + 86400;
+            update["stores"] = new Dictionary<string, object> { {storeId.ToString(), userStore} };
+            return null;
+        }
+
+        // client_api's League:users: the players of data/users.json in the league of the given uid, or the given number of
+        // the best, as the league screen reads them.
+        public static Dictionary<string, object> LeagueUsers(string data, string uid, string top)
+        {
+            var users = Users(data).ToList();
+            var league = users.Where(pair => pair.Key == uid).Select(pair => Str(pair.Value, "league")).FirstOrDefault();
+            var list = top != null ? users.OrderByDescending(pair => Int(pair.Value, "rating")).Take(int.Parse(top)) : users.Where(pair => Str(pair.Value, "league") == league);
+            return new Dictionary<string, object>
+            {
+                {"data", new Dictionary<string, object>
+                {
+                    {"list", list.Select(pair => new[] { "rating", "avatar", "level", "country", "name" }.ToDictionary(key => key, key => Str(pair.Value, key))
+                        .Concat(new[] { new KeyValuePair<string, string>("uid", pair.Key) }).ToDictionary(row => row.Key, row => (object)row.Value)).ToList()}
+                }}
+            };
+        }
+
+        // The players of data/users.json who have done the task, by uid.
+        private Dictionary<string, object> TaskUsers(int taskId)
+        {
+            return Users(_data).Where(pair => List(pair.Value, "tasks").Any(task => Convert.ToInt32(task) == taskId)).ToDictionary(pair => pair.Key,
+                pair => (object)new Dictionary<string, object>
+                {
+                    {"uid", pair.Key}, {"name", pair.Value["name"]}, {"avatar", pair.Value["avatar"]}, {"country", pair.Value["country"]}, {"league", pair.Value["league"]}
+                });
+        }
+
+        // The assault of a terror point the globe shows: it wins, at the assault's start cost, with the point's reward, and
+        // the point is gone.
+        private string TerrorAssault(int terrorId, Dictionary<string, object> data, Dictionary<string, object> update)
+        {
+            var terrors = Dict(_user, "terrors");
+            var point = terrors.FirstOrDefault(pair => Int((Dictionary<string, object>)pair.Value, "terrorId") == terrorId);
+            if (point.Key == null)
+            {
+                return "ERROR_TERROR_NOT_FOUND";
+            }
+            if (!Spend(List(Dict(Table("energySettings"), "startCost"), "assault").OfType<Dictionary<string, object>>(), update))
+            {
+                return "ERROR_NOT_ENOUGH_MONEY";
+            }
+            terrors.Remove(point.Key);
+            update["terrors"] = terrors;
+            data["win"] = 1L;
+            data["bonusLog"] = Give(new[] { Dict((Dictionary<string, object>)point.Value, "reward") }, update);
+            return null;
+        }
+
+        // A companion the user has sent to patrol a globe sector (from now), or called back (sector 0).
+        private string Patrol(int companionId, int pointId, Dictionary<string, object> update)
+        {
+            var items = Dict(_user, "items");
+            if (!items.ContainsKey(companionId.ToString()))
+            {
+                return "ERROR_ITEM_NOT_FOUND";
+            }
+            var companion = Dict(items, companionId.ToString());
+            companion["patrolPoint"] = (long)pointId;
+            companion["patrolTimeStart"] = pointId > 0 ? Now() : 0L;
+            update["items"] = items;
+            return null;
+        }
+
+        // The next helicopter (by level) at its price.
+        private string HelicopterUpgrade(Dictionary<string, object> update)
+        {
+            var next = Next("helicopters", Int(_user, "helicopter"));
+            if (next == null)
+            {
+                return "ERROR_HELICOPTER_MAX";
+            }
+            if (!Spend(List(next, "price").OfType<Dictionary<string, object>>(), update))
+            {
+                return "ERROR_NOT_ENOUGH_MONEY";
+            }
+            _user["helicopter"] = next["id"];
+            update["helicopter"] = next["id"];
+            return null;
+        }
+
+        // The air defense's next level (skill AIR_DEFENSE_LEVEL) at its upgrade price, or its evolution to the next air
+        // defense (by level) at that one's price, from level 1.
+        private string AirDefenseUpgrade(bool evolution, Dictionary<string, object> update)
+        {
+            var current = Row("airDefense", Int(_user, "airDefense")) ?? Next("airDefense", 0);
+            var next = evolution ? Next("airDefense", Int(current, "id")) : current;
+            if (next == null)
+            {
+                return "ERROR_AIR_DEFENSE_MAX";
+            }
+            if (!Spend(List(next, evolution ? "price" : "upgradePrice").OfType<Dictionary<string, object>>(), update))
+            {
+                return "ERROR_NOT_ENOUGH_MONEY";
+            }
+            var skills = Dict(_user, "skills");
+            skills["AIR_DEFENSE_LEVEL"] = evolution ? 1L : (long)Int(skills, "AIR_DEFENSE_LEVEL") + 1;
+            update["skills"] = new Dictionary<string, object> { {"AIR_DEFENSE_LEVEL", skills["AIR_DEFENSE_LEVEL"]} };
+            if (evolution)
+            {
+                _user["airDefense"] = next["id"];
+                update["airDefense"] = next["id"];
+            }
+            return null;
+        }
+
+        // A recipe's craft: its items and buy price spent, its outcome given.
+        private string ItemMerge(int recipeId, Dictionary<string, object> update)
+        {
+            var recipe = Row("itemRecipes", recipeId);
+            if (recipe == null)
+            {
+                return "ERROR_RECIPE_NOT_FOUND";
+            }
+            var items = Dict(_user, "items");
+            var needed = Dict(recipe, "items");
+            if (needed.Any(pair => !items.ContainsKey(pair.Key) || Int(Dict(items, pair.Key), "count") < Convert.ToInt32(pair.Value)))
+            {
+                return "ERROR_NOT_ENOUGH_ITEMS";
+            }
+            if (!Spend(List(recipe, "buyPrice").OfType<Dictionary<string, object>>(), update))
+            {
+                return "ERROR_NOT_ENOUGH_MONEY";
+            }
+            foreach (KeyValuePair<string, object> pair in needed)
+            {
+                Dict(items, pair.Key)["count"] = (long)Int(Dict(items, pair.Key), "count") - Convert.ToInt32(pair.Value);
+            }
+            Give(new[] { new Dictionary<string, object> { {"choice", "item"}, {"id", recipe["outcomeItem"]}, {"count", recipe["outcomeCount"]} } }, update);
+            return null;
+        }
+
+        // A psi capsule's next level at that level's price.
+        private string PsiCapsuleBuy(int capsuleId, Dictionary<string, object> update)
+        {
+            var capsule = Row("psiCapsule", capsuleId);
+            var levels = capsule != null ? List(capsule, "levels") : new List<object>();
+            var capsules = Dict(_user, "psiCapsule");
+            int level = Int(capsules, capsuleId.ToString());
+            if (level >= levels.Count)
+            {
+                return "ERROR_PSI_CAPSULE_MAX";
+            }
+            if (!Spend(List((Dictionary<string, object>)levels[level], "price").OfType<Dictionary<string, object>>(), update))
+            {
+                return "ERROR_NOT_ENOUGH_MONEY";
+            }
+            capsules[capsuleId.ToString()] = (long)level + 1;
+            update["psiCapsule"] = capsules;
+            return null;
+        }
+
+        // The user's production slots as the client's own handlers keep them: an added item queued after the last slot
+        // (or from its start time) for the item's produce time; a cancelled or accelerated slot gone, the later ones
+        // moved up by the time it had left.
+        private void Production(string rc, Dictionary<string, object> command)
+        {
+            var slots = Dict(_user, "production");
+            long now = Now();
+            if (rc == "productionAdd")
+            {
+                long start = slots.Count > 0 ? slots.Values.Max(slot => Int((Dictionary<string, object>)slot, "timeEnd")) : Int(command, "startTime");
+                int id = slots.Count > 0 ? slots.Keys.Max(key => int.Parse(key)) + 1 : 1;
+                slots[id.ToString()] = new Dictionary<string, object>
+                {
+                    {"itemId", (long)Int(command, "itemId")}, {"timeStart", start}, {"timeEnd", start + Int(Row("items", Int(command, "itemId")), "produceTime")}
+                };
+                return;
+            }
+            var removed = Dict(slots, Str(command, "slotId"));
+            slots.Remove(Str(command, "slotId"));
+            long timeStart = Int(removed, "timeStart");
+            long left = Int(removed, "timeEnd") - Math.Max(timeStart, now);
+            foreach (var slot in slots.Values.OfType<Dictionary<string, object>>().Where(slot => Int(slot, "timeStart") >= timeStart))
+            {
+                slot["timeStart"] = (long)Int(slot, "timeStart") - left;
+                slot["timeEnd"] = (long)Int(slot, "timeEnd") - left;
+            }
+        }
+
+        // A slot whose time has ended: its item is ready to take (productionComplete with the slots left).
+        private void CompleteProduction()
+        {
+            Dictionary<string, object> ev;
+            lock (_lock)
+            {
+                var slots = Dict(_user, "production");
+                var ended = slots.Where(pair => Int((Dictionary<string, object>)pair.Value, "timeEnd") <= Now()).ToList();
+                if (ended.Count == 0)
+                {
+                    return;
+                }
+                var completed = Dict(_user, "productionCompleted");
+                foreach (KeyValuePair<string, object> slot in ended)
+                {
+                    slots.Remove(slot.Key);
+                    completed[slot.Key] = slot.Value;
+                }
+                ev = new Dictionary<string, object>
+                {
+                    {"ec", "productionComplete"},
+                    {"data", new Dictionary<string, object> { {"production", slots}, {"productionCompleted", completed} }}
+                };
+            }
+            _push(ev);
+        }
+
+        // Rewards (bonus elements: money or an item) given to the user: its bonus log, and the money or items in the update.
+        private Dictionary<string, object> Give(IEnumerable<Dictionary<string, object>> rewards, Dictionary<string, object> update)
+        {
+            var bonusLog = new Dictionary<string, object>();
+            foreach (var reward in rewards)
+            {
+                var entry = new Dictionary<string, object>(reward);
+                if (Str(reward, "choice") == "money")
+                {
+                    var money = Dict(_user, "money");
+                    string code = Str(reward, "moneyType");
+                    money[code] = (long)Int(money, code) + Int(reward, "money");
+                    entry["sum"] = reward["money"];
+                    update["money"] = money;
+                }
+                else if (Str(reward, "choice") == "item")
+                {
+                    var item = Dict(Dict(_user, "items"), Str(reward, "id"));
+                    item["count"] = (long)Int(item, "count") + Int(reward, "count");
+                    update["items"] = _user["items"];
+                }
+                else
+                {
+                    continue;
+                }
+                bonusLog[(bonusLog.Count + 1).ToString()] = entry;
+            }
+            return bonusLog;
+        }
+
+        // Prices ({moneyType, money}) paid from the user's money, or false when it is short.
+        private bool Spend(IEnumerable<Dictionary<string, object>> prices, Dictionary<string, object> update)
+        {
+            var money = Dict(_user, "money");
+            var total = prices.GroupBy(price => Str(price, "moneyType")).ToDictionary(group => group.Key, group => group.Sum(price => Int(price, "money")));
+            if (total.Any(pair => Int(money, pair.Key) < pair.Value))
+            {
+                return false;
+            }
+            foreach (KeyValuePair<string, int> pair in total.Where(pair => pair.Value > 0))
+            {
+                money[pair.Key] = (long)Int(money, pair.Key) - pair.Value;
+                update["money"] = money;
+            }
+            return true;
+        }
+
+        private static Dictionary<string, object> Price(int moneyType, int money)
+        {
+            return new Dictionary<string, object> { {"moneyType", (long)moneyType}, {"money", (long)money} };
+        }
+
+        private static IEnumerable<KeyValuePair<string, Dictionary<string, object>>> Users(string data)
+        {
+            return Dict(Program.ReadJsonFile(Path.Combine(data, "users.json")), "users")
+                .Select(pair => new KeyValuePair<string, Dictionary<string, object>>(pair.Key, (Dictionary<string, object>)pair.Value));
+        }
+
+        // A table of data/templates as the client reads it: its rows by id, or a settings table's one object.
+        private Dictionary<string, object> Table(string name)
+        {
+            string file = Path.Combine(_data, "templates", name + ".json");
+            return File.Exists(file) ? Dict(Program.ReadJsonFile(file), name) : new Dictionary<string, object>();
+        }
+
+        private Dictionary<string, object> Row(string table, int id)
+        {
+            object row;
+            return Table(table).TryGetValue(id.ToString(), out row) ? row as Dictionary<string, object> : null;
+        }
+
+        // The row of a table with the lowest level above the given row's.
+        private Dictionary<string, object> Next(string table, int id)
+        {
+            var row = Row(table, id);
+            int level = row != null ? Int(row, "level") : int.MinValue;
+            return Table(table).Values.OfType<Dictionary<string, object>>().Where(next => Int(next, "level") > level)
+                .OrderBy(next => Int(next, "level")).FirstOrDefault();
+        }
+
+        private static long Now()
+        {
+            return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        }
+
+        // The object under a key, made (and kept) when there is none.
+        private static Dictionary<string, object> Dict(Dictionary<string, object> parent, string key)
+        {
+            object value;
+            if (key == null || !parent.TryGetValue(key, out value) || !(value is Dictionary<string, object>))
+            {
+                value = new Dictionary<string, object>();
+                if (key != null)
+                {
+                    parent[key] = value;
+                }
+            }
+            return (Dictionary<string, object>)value;
+        }
+
+        private static List<object> List(Dictionary<string, object> parent, string key)
+        {
+            object value;
+            return parent.TryGetValue(key, out value) && value is List<object> ? (List<object>)value : new List<object>();
+        }
+
+        private static int Int(Dictionary<string, object> parent, string key)
+        {
+            object value;
+            return parent != null && parent.TryGetValue(key, out value) && value != null ? Convert.ToInt32(value) : 0;
+        }
+
+        private static string Str(Dictionary<string, object> parent, string key)
+        {
+            object value;
+            return parent.TryGetValue(key, out value) && value != null ? Convert.ToString(value) : null;
+        }
+    }
+}
