@@ -133,8 +133,10 @@ namespace GameServer
                 Program.Log("socket: {0}: err {1}", rc, error);
                 return;
             }
+            // The update's values, but for the whole lists (items, terrors, ...) that it sends again.
             Program.Log("socket: {0}: {1}{2}", rc, data.Count > 0 ? "data " + string.Join(", ", data.Keys) : "no data",
-                update.Count > 0 ? ", the user's update " + string.Join(", ", update.Keys) : "");
+                update.Count > 0 ? ", the user's update " + System.Text.Json.JsonSerializer.Serialize(update.ToDictionary(pair => pair.Key,
+                    pair => pair.Key == "items" || pair.Key == "terrors" || pair.Key == "missions" ? "..." : pair.Value)) : "");
             if (update.Count > 0)
             {
                 update["ec"] = "userInfoUpdate";
