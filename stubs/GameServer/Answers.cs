@@ -60,8 +60,8 @@ namespace GameServer
             }
         }
 
-        // Fills the reply of a command whose result the answer carries (the socket's log line after it says what it
-        // holds); a command that the plain answer does is left as it is.
+        // Fills (and logs) the reply of a command whose result the answer carries; a command that the plain answer does is
+        // left as it is.
         public void Answer(string rc, Dictionary<string, object> command, Dictionary<string, object> reply)
         {
             var data = (Dictionary<string, object>)reply["data"];
