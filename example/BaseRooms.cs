@@ -76,7 +76,7 @@ namespace Example
                     Opener<OpenScreenOnClick>(root, "Helicopters", ScreenType.Helicopters);
                     Opener<OpenScreenOnClick>(root, "AirDefence", ScreenType.AirDefenceScreen);
                     // The crafting of helicopter mods of one skill, showing the best crafted one.
-                    StartObjects.Set(Tapped<OpenCraftScreenButton>(root, "Craft", "OpenScreen"), "_skillName", "DISTANCE");
+                    StartObjects.Set(Tapped<OpenCraftScreenButton>(root, "Craft", "OpenScreen"), "_skillName", "HELICOPTER_DISTANCE");
                     Opener<OpenScreenOnClick>(root, "PsiCapsule", ScreenType.PsiCapsuleScreen).gameObject.AddComponent<PsiCapsuleScreenListener>();
                     break;
                 case BaseSceneType.Polygon:

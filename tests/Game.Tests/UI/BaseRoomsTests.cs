@@ -193,7 +193,7 @@ namespace Game.Tests.UI
             Assert.NotNull(context(ScreenType.Bank));
             Assert.NotNull(context(ScreenType.Tasks));
             Assert.Equal(2, Assets.Scripts.Common.Utils.GetFromContext<Dialogs>(context(ScreenType.Dialog)).Id);
-            Assert.Contains("DISTANCE", (object[])context(ScreenType.CraftScreen));
+            Assert.Contains("HELICOPTER_DISTANCE", (object[])context(ScreenType.CraftScreen));
             Assert.True(story);
             Assert.Equal("Polygon", music.clip.name);
             Assert.True(playing);
