@@ -69,17 +69,14 @@ namespace Example
             // The fight's statistics, which report an online fight's end to the game's server (statFight).
             Add(new GameObject("BattleFpsStat"), typeof(Tools.PerformanceStats.BattleFpsStat));
 
-            // The screens the fight opens: its splash, game over, the defeat splash and the rewards, blank.
+            // The screens the fight opens: its splashes and the PvP result made here, the rest (game over, the rewards,
+            // the popups) by their classes.
             var ui = new GameObject("UI");
             ui.SetActive(false);
             var manager = ui.AddComponent<UIManager>();
             var settings = ScriptableObject.CreateInstance<global::UI.ScreenSettings>();
             settings.PreloadedScreens = new List<ScreenType>();
             settings.Screens = new List<UIManager.ScreenData>();
-            foreach (var type in new[] { ScreenType.MissionRewardPveNew, ScreenType.TerrorRewardsPve, ScreenType.BaseDefenceRewards, ScreenType.ResultPvp, ScreenType.GameOver })
-            {
-                settings.Screens.Add(Screen(type, StartObjects.Prefab(type.ToString(), typeof(Canvas))));
-            }
             // The splashes: the fight's, the defeat's and the exit's, whose load command takes the game back to Base.
             settings.Screens.Add(Screen(ScreenType.FightLoad, Splash(typeof(FightLoadScreen))));
             settings.Screens.Add(Screen(ScreenType.FightLoadBigImage, Splash(typeof(FightLoadScreenBigImage))));
@@ -92,6 +89,7 @@ namespace Example
             next.Method = "OnNextClick";
             settings.Screens.Add(Screen(ScreenType.ApplicationPermissions, pvpResult));
             StartObjects.Set(manager, "_screenSettings", settings);
+            Screens.Add(manager, true);
             ui.SetActive(true);
 
             CreatePlayerCircle();

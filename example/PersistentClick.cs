@@ -11,7 +11,7 @@ namespace Example
 
         private void Awake()
         {
-            GetComponent<Button>().onClick.AddListener(() => Target.GetType().GetMethod(Method).Invoke(Target, null));
+            GetComponent<Button>().onClick.AddListener(() => Target.GetType().GetMethod(Method, System.Type.EmptyTypes).Invoke(Target, null));
         }
     }
 }

@@ -90,7 +90,6 @@ public enum ScreenType
     MissionDefeat,
     MissionInfo,
     MissionPrepare,
-    MissionPrepareScreen,
     MissionRewardPveNew,
     MissionRewardsPve,
     MissionRewardsPvp,
@@ -123,7 +122,6 @@ public enum ScreenType
     PopupSetUsername,
     Premium,
     PremiumPopup,
-    PrepareForTerrorAssault,
     PromoPopup,
     PromoRewards,
     PsiCapsuleScreen,
@@ -165,6 +163,7 @@ public enum ScreenType
     TechnologyStudyInfo,
     TechnologyTree,
     TerrorAssault,
+    PrepareForTerrorAssault = TerrorAssault,
     TerrorAssaultResult,
     TerrorInfo,
     TerrorRewardsPve,
@@ -187,5 +186,6 @@ public enum ScreenType
     WeaponProduction,
     WeaponUpgrade,
     WeaponUpgradeSelect,
-    XsiInfoPopup
+    XsiInfoPopup,
+    MissionPrepareScreen = MissionPrepare
 }

@@ -164,7 +164,7 @@ namespace GameServer
                 userInfo["ec"] = "userInfo";
                 reply["ev"] = new List<object> { userInfo };
             }
-            // A local fight's finish: its fight_finish event with the outcome sent, and no reward.
+            // A local fight's finish: its fight_finish event with the outcome sent and, on a win, the fight's bonus log.
             var result = rc == "finishFight" && command.ContainsKey("result") ? command["result"] as Dictionary<string, object> : null;
             if (result != null)
             {
@@ -175,6 +175,10 @@ namespace GameServer
                     {
                         finish[key] = result[key] is int ? (long)(int)result[key] : result[key];
                     }
+                }
+                if (result.ContainsKey("winner") && Convert.ToInt32(result["winner"]) == 1)
+                {
+                    finish["bonusLog"] = Program.ReadJsonFile(Path.Combine(Path.GetDirectoryName(_userFile), "fightBonusLog.json"));
                 }
                 reply["ev"] = new List<object> { finish };
             }

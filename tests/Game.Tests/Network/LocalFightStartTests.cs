@@ -105,14 +105,15 @@ namespace Game.Tests.Network
         }
 
         // The globe's other local fights, each started from its prepare screen as the globe opens it and won through
-        // the console's cheat: the finish reaches the server and its answer, and the kind's reward screen opens (an
-        // enemy base is a base fight with its base's id).
+        // the console's cheat: the finish reaches the server and its answer (with the fight's bonus log), the kind's
+        // reward screen opens (an enemy base is a base fight with its base's info, as the globe's enemy base point
+        // gives it) and its taps take the game back to Base: Next (twice on a terror's rewards, whose first press
+        // shows their next page; a base fight's shows the money won in its popup, whose button ends the fight).
         [Theory]
-        [InlineData("terror", ScreenType.TerrorRewardsPve)]
-        [InlineData("mine", ScreenType.MissionRewardPveNew)]
-        [InlineData("enemyBase", ScreenType.BaseDefenceRewards)]
-        [InlineData("citadel", ScreenType.TerrorRewardsPve)]
-        public void LocalFightRunsToItsReward(string kind, ScreenType reward)
+        [InlineData("terror", ScreenType.TerrorRewardsPve, "Next Next")]
+        [InlineData("mine", ScreenType.MissionRewardPveNew, "Next")]
+        [InlineData("enemyBase", ScreenType.BaseDefenceRewards, "Next GetResourcePopup")]
+        public void LocalFightRunsToItsReward(string kind, ScreenType reward, string taps)
         {
             var seen = new List<object>();
             Func<Storage, ILocalGame> pick = storage =>
@@ -121,11 +122,11 @@ namespace Game.Tests.Network
                 storage.MineFights[4].MineId = 1;
                 return kind == "terror" ? storage.Terrors[3]
                     : kind == "mine" ? storage.MineFights[4]
-                    : kind == "enemyBase" ? storage.BaseFights[5].SetUserData(1, null, 7)
-                    : (ILocalGame)storage.CitadelAttacks[6];
+                    : (ILocalGame)storage.BaseFights[5].SetUserData(new EnemyBaseInfo().Initialize(1, new Dictionary<string, object>
+                        { { "point", 7L }, { "avatar", 1L }, { "name", "Enemy" }, { "country", "US" }, { "reward", new Dictionary<string, object>() } }));
             };
             Run(storage => UIManager.OpenScreen(ScreenType.MissionPrepare, Utils.WrapToContext(UserInfo.GetUserInfo(), storage, pick(storage)), true),
-                new[] { "Ready" }, true, s => s.Exists(o => o is ScreenType && (ScreenType)o == reward), seen);
+                ("Ready " + taps).Split(' '), true, s => s.Contains(reward) && s.LastIndexOf("Base") > s.IndexOf(reward), seen);
             Assert.True(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
         }
 

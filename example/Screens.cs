@@ -1,0 +1,384 @@
+// The engine's part of the screens that the scenes' screen settings list: each class marked [UiScreen] as a blank
+// placeholder prefab with the parts its code reads, and a button for each handler its prefab's buttons call,
+// registered in the UIManager of the scene that opens it.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UI;
+using UI.Screens;
+using UI.Screens.Bank;
+using UI.Screens.BaseDefence;
+using UI.Screens.Chests;
+using UI.Screens.Common;
+using UI.Screens.CompanionsProfile;
+using UI.Screens.Dialog;
+using UI.Screens.Helicopters;
+using UI.Screens.KnowledgeDatabase;
+using UI.Screens.Mail;
+using UI.Screens.Mine;
+using UI.Screens.Mine.Drones;
+using UI.Screens.MissionRewards;
+using UI.Screens.PlayerProfile;
+using UI.Screens.PsiCapsule;
+using UI.Screens.Quests;
+using UI.Screens.SpecialOffers;
+using UI.Screens.Tasks;
+using UI.Screens.TechnologiesList;
+using UI.Screens.WeaponProduction;
+using UI.Screens.WeaponUpgrade;
+using UIExtension.Controllers;
+using UIExtension.Mono;
+using UnityEngine;
+using UnityEngine.UI;
+using League = UI.Screens.LeagueScreen.LeagueScreen;
+
+namespace Example
+{
+    internal static class Screens
+    {
+        // The screens only the fight opens (CoreGameplay); Base opens the rest.
+        private static readonly ScreenType[] FightOnly =
+        {
+            ScreenType.GameOver, ScreenType.ResultPvp, ScreenType.Resurrect, ScreenType.SurrenderPopup, ScreenType.IntroMovie,
+            ScreenType.MissionRewardPveNew, ScreenType.BaseDefenceRewards, ScreenType.MissionDefeat, ScreenType.CoopVictory,
+            ScreenType.FightReconnectScreen, ScreenType.CutScenePanel, ScreenType.BlurScreen, ScreenType.DuelResult
+        };
+
+        // The screens both open: a terror assault's rewards (in Base) and the popups a fight's reward screens open.
+        private static readonly ScreenType[] AlsoInFight =
+        {
+            ScreenType.TerrorRewardsPve, ScreenType.ResourceInfoPopup, ScreenType.TechnologyInfoPopup, ScreenType.HelicopterInfoPopup,
+            ScreenType.ItemInfoPopup, ScreenType.WeaponInfoPopup, ScreenType.ArmorInfoPopup, ScreenType.CompanionInfoPopup,
+            ScreenType.QuestItemInfoPopup, ScreenType.ContrabandInformation, ScreenType.NewLeague, ScreenType.PvpDailyRewards,
+            ScreenType.PvpChallengeReward, ScreenType.GetResourcePopup, ScreenType.ScienceProgressPopup, ScreenType.OkWindowPopup
+        };
+
+        // Where two classes claim one type, the one that takes the context the type's openers pass: the item offers'
+        // view takes an offer or a recipe's item (Item.cs opens the armor offer with no offer), the drone reward
+        // point screen a stash's globe point as it takes a failed terror's, and the permissions popup its actions.
+        private static readonly Dictionary<ScreenType, Type> Chosen = new Dictionary<ScreenType, Type>
+        {
+            { ScreenType.WeaponOfferScreen, typeof(ItemOfferView) },
+            { ScreenType.ArmorOfferScreen, typeof(ItemOfferView) },
+            { ScreenType.CompanionOfferScreen, typeof(ItemOfferView) },
+            { ScreenType.StashScreen, typeof(DroneRewardPointScreen) },
+            { ScreenType.ApplicationPermissions, typeof(ApplicationPermissionsPopup) }
+        };
+
+        // The row class that each list's row prefab holds (the list reads it from each copy of its row).
+        private static readonly Dictionary<Type, Type> Rows = new Dictionary<Type, Type>
+        {
+            { typeof(ChestScreen), typeof(PopupItemView) },
+            { typeof(CompanionUpgradeVirtualList), typeof(CompanionItemInList) },
+            { typeof(PlayerProfileList), typeof(ProfileScreenListItem) },
+            { typeof(SpecialOffersScreen), typeof(SpecialOfferListItem) },
+            { typeof(BaseDefenceHistoryScreen), typeof(BaseDefenceHistoryScreenItem) },
+            { typeof(CraftScreen), typeof(CraftRow) },
+            { typeof(PsiCapsuleScreen), typeof(PsiCapsuleItem) },
+            { typeof(MailScreen), typeof(MailListItem) },
+            { typeof(TechnologiesScreen), typeof(TechnologyInList) },
+            { typeof(WeaponUpgradeSelectScreen), typeof(WeaponSelectItem) }
+        };
+
+        // The row class that each container's row prefab holds, by the container's field (its holder's class and name).
+        private static readonly Dictionary<string, Type> ContainerRows = new Dictionary<string, Type>
+        {
+            { "BankScreen._commonOffersContainer", typeof(ResourceOffer) },
+            { "BankScreen._oneTimeOffersContainer", typeof(ResourceOffer) },
+            { "DroneSelection._container", typeof(DroneItem) },
+            { "MailScreen._bonusesContainer", typeof(RewardSlotView) },
+            { "MailPopup._bonusesContainer", typeof(RewardSlotView) },
+            { "GetResourcePopup._itemsContainer", typeof(GetResourceItem) },
+            { "KnowledgeDatabaseView._directoriesContainerManager", typeof(KnowledgeDatabaseDirectoryView) },
+            { "KnowledgeDatabaseDirectoryView._itemsContainerManager", typeof(KnowledgeDatabaseItemView) },
+            { "TechnologyInfoScreen._profitsContainer", typeof(TechnologyBenefit) },
+            { "DialogScreen._phrasesContainer", typeof(DialogTextItemView) },
+            { "QuestPanel._rowsContainer", typeof(QuestPanelRow) },
+            { "PsiCapsuleScreen._fractionsButtons", typeof(FractionTabButton) },
+            { "PsiCapsuleUnitScreen._resourses", typeof(ResourceItem) },
+            { "HelicoptersScreen._priceContainer", typeof(ResourceItem) },
+            { "AirDefenceScreen._priceContainer", typeof(ResourceItem) },
+            { "BaseDefenceBarrack._priceContainer", typeof(ResourceItem) },
+            { "UpgradeItemWidget._priceContainer", typeof(ResourceItem) },
+            { "WeaponUpgradeButton._priceContainer", typeof(ResourceItem) },
+            { "WeaponProductionScreen._costContainer", typeof(ResourceItem) },
+            { "WeaponProductionScreen._totalCostContainer", typeof(ResourceItem) }
+        };
+
+        // The rest that the generic fill can't give: a row prefab's own parts, a list that must not be empty and the
+        // components a screen's code reads beside its parts.
+        private static readonly Dictionary<Type, Action<Component>> HandSet = new Dictionary<Type, Action<Component>>
+        {
+            {
+                // One tab, the user's league, its rows the league's users.
+                typeof(League), screen =>
+                {
+                    var list = (VirtualList)screen;
+                    Field<League.SelfInfo>(screen, "_selfInfo").DigitImages = Enumerable.Range(0, 3)
+                        .Select(digit => StartObjects.Child(screen.gameObject, "SelfDigit" + digit, typeof(Image)).GetComponent<Image>()).ToList();
+                    // The place's digits, blank art.
+                    var digits = ScriptableObject.CreateInstance<global::UI.Screens.LeagueScreen.LeagueIcons>();
+                    StartObjects.Deserialized(digits, 1);
+                    StartObjects.Set(digits, "Settings", Enumerable.Range(0, 10).Select(digit => new global::UI.Screens.LeagueScreen.LeagueIcons.DigitSetting
+                        { Digit = digit.ToString(), Image = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero) }).ToList());
+                    StartObjects.Set(screen, "_leagueDigitSettings", digits);
+                    Part(screen.gameObject, typeof(ListItemsMovement));
+                    Part(list.ScrollRect.gameObject, typeof(ScrollRectSnap));
+                    StartObjects.Set(screen, "_tabs", new List<League.TabInfo>
+                    {
+                        new League.TabInfo
+                        {
+                            Button = StartObjects.Child(screen.gameObject, "MyLeagueTab", typeof(Animator)), ShowSelfPosition = true,
+                            TabType = League.TabType.MyLeague,
+                            ItemPrefab = Prefab(typeof(global::UI.Screens.LeagueScreen.LeagueUserRow))
+                        }
+                    });
+                }
+            },
+            {
+                // One tab, all weapons.
+                typeof(WeaponUpgradeSelectScreen), screen => StartObjects.Set(screen, "_tabs", new[]
+                {
+                    new WeaponUpgradeSelectScreen.Tab { TabButtonAnimator = StartObjects.Child(screen.gameObject, "AllTab", typeof(Animator)).GetComponent<Animator>() }
+                })
+            },
+            {
+                // The production list's rows of three cells, and one tab, all items.
+                typeof(WeaponProductionScreen), screen =>
+                {
+                    StartObjects.Set(screen, "_tabs", new[] { new WeaponProductionScreen.Tab
+                        { Button = (ProductionTabButtonView)Part(StartObjects.Child(screen.gameObject, "AllTab"), typeof(ProductionTabButtonView)) } });
+                    var list = (VirtualList)Part(screen.gameObject, typeof(WeaponProductionVirtualList));
+                    list.ScrollRect = StartObjects.Child(screen.gameObject, "ProductionScroll", typeof(RectTransform)).GetComponent<RectTransform>();
+                    var row = StartObjects.Prefab("ProductionRow", typeof(RectTransform));
+                    for (int cell = 0; cell < 3; cell++)
+                    {
+                        Part(StartObjects.Child(row, "Cell" + cell), typeof(ProductionItemInList));
+                    }
+                    list.Item = Completed(row);
+                }
+            },
+            {
+                // The letterbox's two strips.
+                typeof(CutScenePanel), screen => StartObjects.Set(screen, "_strips", new[] { "TopStrip", "BottomStrip" }
+                    .Select(strip => StartObjects.Child(screen.gameObject, strip, typeof(RectTransform)).GetComponent<RectTransform>()).ToArray())
+            },
+            { typeof(TaskScreen), screen => StartObjects.Set(screen.GetComponent<ContainerManager>(), "_itemPrefab", Prefab(typeof(TaskListItem))) },
+            { typeof(MailScreen), screen => Part(Field<Component>(screen, "_mailTextScrollRect").gameObject, typeof(ScrollRectPositionResetter)) },
+            {
+                typeof(PsiCapsuleUnitScreen), screen =>
+                {
+                    Part(Field<Component>(screen, "_rawImage").gameObject, typeof(TouchDragBroadcaster));
+                    Part(Field<Component>(screen, "_rawImage").gameObject, typeof(TouchPinchBroadcaster));
+                }
+            }
+        };
+
+        // The engine's messages and the serializer's and disposal's calls, which no button makes.
+        private static readonly string[] Messages =
+        {
+            "Awake", "Start", "Update", "LateUpdate", "FixedUpdate", "OnEnable", "OnDisable", "OnDestroy", "OnGUI", "OnValidate", "Reset",
+            "OnApplicationQuit", "OnBeforeSerialize", "OnAfterDeserialize", "Dispose"
+        };
+
+        // Adds to the scene's UIManager each screen it opens that it does not list yet.
+        public static void Add(UIManager manager, bool fight)
+        {
+            if (!fight)
+            {
+                CloseButton(manager.gameObject);
+            }
+            // The flags' art that the screens find by name: the teams' default flags, blank.
+            foreach (string flag in new[] { "EVB", "EVR" })
+            {
+                var sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
+                sprite.name = flag;
+                Resources.AddPlaceholder("UI/FlagsIcons/UI_FlagsSmall/" + flag, sprite);
+            }
+            var settings = (ScreenSettings)typeof(UIManager).GetField("_screenSettings", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager);
+            if (!fight)
+            {
+                // A parallel session's popup, which has no class of its own: its button quits, as the back key does on it.
+                var parallel = StartObjects.Prefab("ParallelSessionPopup", typeof(RectTransform), typeof(Animator));
+                var quit = StartObjects.Child(parallel, "Exit", typeof(Image), typeof(Button)).AddComponent<PersistentClick>();
+                quit.Target = parallel.AddComponent<ExitScreen>();
+                quit.Method = "ExitFromGame";
+                settings.Screens.Add(new UIManager.ScreenData { ScreenType = ScreenType.ParallelSessionPopup, ScreenElements = new[] { new UIManager.ScreenElementData(parallel) } });
+            }
+            foreach (Type type in typeof(UIManager).Assembly.GetTypes().Where(type => !type.IsDefined(typeof(ObsoleteAttribute), false)))
+            {
+                foreach (UiScreen screen in type.GetCustomAttributes(typeof(UiScreen), false))
+                {
+                    bool opened = fight ? FightOnly.Contains(screen.Type) || AlsoInFight.Contains(screen.Type) : !FightOnly.Contains(screen.Type);
+                    Type chosen;
+                    if (opened && (!Chosen.TryGetValue(screen.Type, out chosen) || chosen == type) && !settings.Screens.Exists(data => data.ScreenType == screen.Type))
+                    {
+                        settings.Screens.Add(new UIManager.ScreenData { ScreenType = screen.Type, ScreenElements = new[] { new UIManager.ScreenElementData(Prefab(type)) } });
+                    }
+                }
+            }
+        }
+
+        // The close button that Base shows over its screens (not over the Base and globe screens, which have their own).
+        private static void CloseButton(GameObject ui)
+        {
+            var close = StartObjects.Child(ui, "CloseButton", typeof(Image), typeof(Button));
+            close.SetActive(false);
+            var button = close.AddComponent<CloseButton>();
+            StartObjects.Set(button, "_hideOnScreens", new List<ScreenType> { ScreenType.Base, ScreenType.GlobeScreen });
+            button.OnAfterDeserialize();
+            var click = close.AddComponent<PersistentClick>();
+            click.Target = button;
+            click.Method = "OnClick";
+            close.SetActive(true);
+        }
+
+        // A screen's prefab: its class on a blank object, a button for each of its handlers (its public methods without
+        // arguments, which its buttons' persistent onClick calls name) named after what it does, and the parts its code
+        // reads as blank children. A list's row prefab is made the same way.
+        internal static GameObject Prefab(Type type)
+        {
+            var prefab = StartObjects.Prefab(type.Name, typeof(RectTransform), typeof(Animator), typeof(CanvasGroup));
+            var screen = FightScene.Add(prefab, type);
+            var names = new HashSet<string>();
+            foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if (method.DeclaringType.Assembly == type.Assembly && method.ReturnType == typeof(void) && method.GetParameters().Length == 0
+                    && !method.IsSpecialName && !Messages.Contains(method.Name))
+                {
+                    var click = StartObjects.Child(prefab, ButtonName(method.Name, type, names), typeof(Image), typeof(Button)).AddComponent<PersistentClick>();
+                    click.Target = screen;
+                    click.Method = method.Name;
+                }
+            }
+            FightPrepare.Filled(prefab);
+            foreach (MonoBehaviour part in prefab.GetComponentsInChildren<MonoBehaviour>(true).Where(part => part.GetType().Assembly == type.Assembly))
+            {
+                FillPlain(part.gameObject, part, 2);
+            }
+            Action<Component> handSet;
+            if (HandSet.TryGetValue(type, out handSet))
+            {
+                handSet(screen);
+            }
+            foreach (VirtualList list in prefab.GetComponentsInChildren<VirtualList>(true).Where(list => Rows.ContainsKey(list.GetType())))
+            {
+                list.Item = Prefab(Rows[list.GetType()]);
+            }
+            foreach (MonoBehaviour part in prefab.GetComponentsInChildren<MonoBehaviour>(true))
+            {
+                foreach (FieldInfo field in part.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+                    .Where(field => field.FieldType == typeof(ContainerManager) && ContainerRows.ContainsKey(field.DeclaringType.Name + "." + field.Name) && field.GetValue(part) != null))
+                {
+                    StartObjects.Set(field.GetValue(part), "_itemPrefab", Prefab(ContainerRows[field.DeclaringType.Name + "." + field.Name]));
+                }
+            }
+            return Completed(prefab);
+        }
+
+        // The generic rest of a prefab: the parts of its parts; each of the game's parts has its animator, and a part
+        // of an abstract engine kind (a layout group) is of its first concrete kind; a virtual list scrolls its content
+        // in its scroll rect, and every scroll rect has its viewport and content; all its parts are UI objects.
+        private static GameObject Completed(GameObject prefab)
+        {
+            FightPrepare.Filled(prefab);
+            foreach (MonoBehaviour part in prefab.GetComponentsInChildren<MonoBehaviour>(true).Where(part => part.GetType().Assembly == typeof(UIManager).Assembly))
+            {
+                if (part.GetComponent<Animator>() == null)
+                {
+                    part.gameObject.AddComponent<Animator>();
+                }
+                foreach (FieldInfo field in part.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+                    .Where(field => field.FieldType.IsAbstract && field.FieldType.Assembly == typeof(Component).Assembly && typeof(Component).IsAssignableFrom(field.FieldType)
+                        && (field.IsPublic || field.IsDefined(typeof(SerializeField), false)) && (UnityEngine.Object)(field.GetValue(part) as UnityEngine.Object) == null))
+                {
+                    Type kind = field.FieldType.Assembly.GetTypes().First(concrete => !concrete.IsAbstract && field.FieldType.IsAssignableFrom(concrete));
+                    field.SetValue(part, Part(StartObjects.Child(part.gameObject, field.Name), kind));
+                }
+                // A settings asset it points at is an asset with its own lists empty.
+                foreach (FieldInfo field in part.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+                    .Where(field => typeof(ScriptableObject).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract && field.FieldType.Assembly == typeof(UIManager).Assembly
+                        && (field.IsPublic || field.IsDefined(typeof(SerializeField), false)) && (UnityEngine.Object)(field.GetValue(part) as UnityEngine.Object) == null))
+                {
+                    var asset = ScriptableObject.CreateInstance(field.FieldType);
+                    StartObjects.Deserialized(asset, 1);
+                    field.SetValue(part, asset);
+                }
+            }
+            foreach (VirtualList list in prefab.GetComponentsInChildren<VirtualList>(true).Where(list => list.ScrollRect.GetComponent<ScrollRect>() == null))
+            {
+                list.ScrollRect.gameObject.AddComponent<ScrollRect>();
+            }
+            foreach (ScrollRect scroll in prefab.GetComponentsInChildren<ScrollRect>(true))
+            {
+                scroll.viewport = scroll.viewport ?? StartObjects.Child(scroll.gameObject, "Viewport", typeof(RectTransform)).GetComponent<RectTransform>();
+                scroll.content = scroll.content ?? StartObjects.Child(scroll.viewport.gameObject, "Content", typeof(RectTransform)).GetComponent<RectTransform>();
+            }
+            foreach (Transform part in prefab.GetComponentsInChildren<Transform>(true))
+            {
+                part.gameObject.AddComponent<RectTransform>();
+            }
+            return prefab;
+        }
+
+        // A component on a part, as the engine's serializer loads it.
+        private static Component Part(GameObject part, Type component)
+        {
+            return FightScene.Add(part, component);
+        }
+
+        private static T Field<T>(object target, string field)
+        {
+            return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+        }
+
+        // The parts that a component's serialized plain classes (settings, tabs) point at, as blank children.
+        private static void FillPlain(GameObject owner, object target, int depth)
+        {
+            foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                object value = field.GetValue(target);
+                if (depth == 0 || value == null || value is UnityEngine.Object || value.GetType().IsEnum || !value.GetType().IsSerializable || field.IsInitOnly
+                    || value.GetType().Assembly != typeof(UIManager).Assembly || (!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)))
+                {
+                    continue;
+                }
+                foreach (FieldInfo part in value.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    if ((!part.IsPublic && !part.IsDefined(typeof(SerializeField), false)) || (UnityEngine.Object)(part.GetValue(value) as UnityEngine.Object) != null
+                        || (part.FieldType != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(part.FieldType) || part.FieldType.IsAbstract)))
+                    {
+                        continue;
+                    }
+                    GameObject child = StartObjects.Child(owner, field.Name + part.Name);
+                    Component component = part.FieldType == typeof(GameObject) ? null : typeof(Transform).IsAssignableFrom(part.FieldType)
+                        ? child.AddComponent<RectTransform>() : FightScene.Add(child, part.FieldType);
+                    part.SetValue(value, component == null ? (object)child : component);
+                }
+                FillPlain(owner, value, depth - 1);
+                // A struct's filled copy goes back.
+                field.SetValue(target, value);
+            }
+        }
+
+        // The handler's name without its "On", "Click" and "Button" (OnButtonOKClick: OK, OnNextButtonClick: Next), the
+        // screen's name for its one OnClick, or the whole name where that is taken on the screen.
+        private static string ButtonName(string method, Type screen, HashSet<string> names)
+        {
+            string name = method == "OnClick" ? screen.Name : method.StartsWith("On") && method.Length > 2 && char.IsUpper(method[2]) ? method.Substring(2) : method;
+            foreach (string word in new[] { "Click", "Press", "Touch", "Button" })
+            {
+                if (name.Length > word.Length && name.EndsWith(word))
+                {
+                    name = name.Substring(0, name.Length - word.Length);
+                }
+                if (name.Length > word.Length && name.StartsWith(word) && char.IsUpper(name[word.Length]))
+                {
+                    name = name.Substring(word.Length);
+                }
+            }
+            return names.Add(name) ? name : method;
+        }
+    }
+}
