@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using UI;
 using UI.Screens;
+using UI.Screens.AnotherPlayerProfile;
 using UI.Screens.Bank;
 using UI.Screens.BaseDefence;
 using UI.Screens.Chests;
@@ -106,8 +107,8 @@ namespace Example
             { "WeaponProductionScreen._totalCostContainer", typeof(ResourceItem) }
         };
 
-        // The rest that the generic fill can't give: a row prefab's own parts, a list that must not be empty and the
-        // components a screen's code reads beside its parts.
+        // The rest that the generic fill can't give, by the screen's or part's class: a row prefab's own parts, a list
+        // that must not be empty and the components its code reads beside its parts.
         private static readonly Dictionary<Type, Action<Component>> HandSet = new Dictionary<Type, Action<Component>>
         {
             {
@@ -118,8 +119,7 @@ namespace Example
                     Field<League.SelfInfo>(screen, "_selfInfo").DigitImages = Enumerable.Range(0, 3)
                         .Select(digit => StartObjects.Child(screen.gameObject, "SelfDigit" + digit, typeof(Image)).GetComponent<Image>()).ToList();
                     // The place's digits, blank art.
-                    var digits = ScriptableObject.CreateInstance<global::UI.Screens.LeagueScreen.LeagueIcons>();
-                    StartObjects.Deserialized(digits, 1);
+                    var digits = Asset(typeof(global::UI.Screens.LeagueScreen.LeagueIcons));
                     StartObjects.Set(digits, "Settings", Enumerable.Range(0, 10).Select(digit => new global::UI.Screens.LeagueScreen.LeagueIcons.DigitSetting
                         { Digit = digit.ToString(), Image = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero) }).ToList());
                     StartObjects.Set(screen, "_leagueDigitSettings", digits);
@@ -164,6 +164,39 @@ namespace Example
                 typeof(CutScenePanel), screen => StartObjects.Set(screen, "_strips", new[] { "TopStrip", "BottomStrip" }
                     .Select(strip => StartObjects.Child(screen.gameObject, strip, typeof(RectTransform)).GetComponent<RectTransform>()).ToArray())
             },
+            {
+                // Another player's main page and armor page.
+                // (the main page's row and blank icon for each weapon kind whose share it shows).
+                typeof(AnotherPlayerProfileView), screen =>
+                {
+                    var main = (PageView)Part(StartObjects.Child(screen.gameObject, "MainPage"), typeof(AnotherPlayerProfileMainPageView));
+                    var armor = (PageView)Part(StartObjects.Child(screen.gameObject, "ArmorPage"), typeof(AnotherPlayerProfileArmorPageView));
+                    typeof(PageView).GetField("_pageType", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(armor, PageType.Other);
+                    StartObjects.Set(screen, "_pageViews", new List<PageView> { main, armor });
+                    var kinds = new[] { ServerData.WeaponKinds.submachine_gun, ServerData.WeaponKinds.shot_gun, ServerData.WeaponKinds.machine_gun, ServerData.WeaponKinds.sniper_rifle };
+                    var stats = Field<object>(main, "_weaponsStats");
+                    var views = Field<System.Collections.IList>(stats, "_weaponStatsViews");
+                    foreach (var kind in kinds)
+                    {
+                        var view = Activator.CreateInstance(views.GetType().GetGenericArguments()[0], true);
+                        StartObjects.Deserialized(view, 2);
+                        StartObjects.Set(view, "_weaponKind", kind);
+                        views.Add(view);
+                    }
+                    var icons = (GamePlay.WeaponIcons)Asset(typeof(GamePlay.WeaponIcons));
+                    icons.Icons = kinds.Select(kind => new GamePlay.WeaponIcons.WeaponIcon { Type = kind, Fill = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero) }).ToArray();
+                    StartObjects.Set(stats, "_weaponIcons", icons);
+                }
+            },
+            {
+                // The step's and discount's localized labels.
+                typeof(MultiUpgradeButton), button =>
+                {
+                    Part(Field<Component>(button, "_stepText").gameObject, typeof(SetPhrase));
+                    Part(Field<Component>(button, "_discountText").gameObject, typeof(SetPhrase));
+                }
+            },
+            { typeof(IntroMovieScreen), screen => StartObjects.Child(screen.gameObject, "Player", typeof(MediaPlayerCtrl)) },
             { typeof(TaskScreen), screen => StartObjects.Set(screen.GetComponent<ContainerManager>(), "_itemPrefab", Prefab(typeof(TaskListItem))) },
             { typeof(MailScreen), screen => Part(Field<Component>(screen, "_mailTextScrollRect").gameObject, typeof(ScrollRectPositionResetter)) },
             {
@@ -220,13 +253,14 @@ namespace Example
             }
         }
 
-        // The close button that Base shows over its screens (not over the Base and globe screens, which have their own).
+        // The close button that Base shows over its screens (not over the Base and globe screens, which have their own,
+        // nor over the loader while a screen waits for the server).
         private static void CloseButton(GameObject ui)
         {
             var close = StartObjects.Child(ui, "CloseButton", typeof(Image), typeof(Button));
             close.SetActive(false);
             var button = close.AddComponent<CloseButton>();
-            StartObjects.Set(button, "_hideOnScreens", new List<ScreenType> { ScreenType.Base, ScreenType.GlobeScreen });
+            StartObjects.Set(button, "_hideOnScreens", new List<ScreenType> { ScreenType.Base, ScreenType.GlobeScreen, ScreenType.Loader });
             button.OnAfterDeserialize();
             var click = close.AddComponent<PersistentClick>();
             click.Target = button;
@@ -253,15 +287,11 @@ namespace Example
                 }
             }
             FightPrepare.Filled(prefab);
-            foreach (MonoBehaviour part in prefab.GetComponentsInChildren<MonoBehaviour>(true).Where(part => part.GetType().Assembly == type.Assembly))
+            foreach (MonoBehaviour part in prefab.GetComponentsInChildren<MonoBehaviour>(true).Where(part => HandSet.ContainsKey(part.GetType())).ToList())
             {
-                FillPlain(part.gameObject, part, 2);
+                HandSet[part.GetType()](part);
             }
-            Action<Component> handSet;
-            if (HandSet.TryGetValue(type, out handSet))
-            {
-                handSet(screen);
-            }
+            FightPrepare.Filled(prefab);
             foreach (VirtualList list in prefab.GetComponentsInChildren<VirtualList>(true).Where(list => Rows.ContainsKey(list.GetType())))
             {
                 list.Item = Prefab(Rows[list.GetType()]);
@@ -274,12 +304,17 @@ namespace Example
                     StartObjects.Set(field.GetValue(part), "_itemPrefab", Prefab(ContainerRows[field.DeclaringType.Name + "." + field.Name]));
                 }
             }
+            foreach (MonoBehaviour part in prefab.GetComponentsInChildren<MonoBehaviour>(true).Where(part => part.GetType().Assembly == type.Assembly))
+            {
+                FillPlain(part.gameObject, part, 4);
+            }
             return Completed(prefab);
         }
 
-        // The generic rest of a prefab: the parts of its parts; each of the game's parts has its animator, and a part
-        // of an abstract engine kind (a layout group) is of its first concrete kind; a virtual list scrolls its content
-        // in its scroll rect, and every scroll rect has its viewport and content; all its parts are UI objects.
+        // The generic rest of a prefab: the parts of its parts; each of the game's parts has its animator, a part of an
+        // abstract engine kind (a layout group) is of its first concrete kind, and a settings asset it points at is
+        // blank; a virtual list scrolls its content in its scroll rect, and every scroll rect has its viewport and
+        // content; all its parts are UI objects.
         private static GameObject Completed(GameObject prefab)
         {
             FightPrepare.Filled(prefab);
@@ -289,21 +324,15 @@ namespace Example
                 {
                     part.gameObject.AddComponent<Animator>();
                 }
-                foreach (FieldInfo field in part.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
-                    .Where(field => field.FieldType.IsAbstract && field.FieldType.Assembly == typeof(Component).Assembly && typeof(Component).IsAssignableFrom(field.FieldType)
-                        && (field.IsPublic || field.IsDefined(typeof(SerializeField), false)) && (UnityEngine.Object)(field.GetValue(part) as UnityEngine.Object) == null))
+                foreach (FieldInfo field in Serialized(part.GetType()).Where(field => field.FieldType.IsAbstract && field.FieldType.Assembly == typeof(Component).Assembly
+                    && typeof(Component).IsAssignableFrom(field.FieldType) && (UnityEngine.Object)(field.GetValue(part) as UnityEngine.Object) == null))
                 {
                     Type kind = field.FieldType.Assembly.GetTypes().First(concrete => !concrete.IsAbstract && field.FieldType.IsAssignableFrom(concrete));
                     field.SetValue(part, Part(StartObjects.Child(part.gameObject, field.Name), kind));
                 }
-                // A settings asset it points at is an asset with its own lists empty.
-                foreach (FieldInfo field in part.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
-                    .Where(field => typeof(ScriptableObject).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract && field.FieldType.Assembly == typeof(UIManager).Assembly
-                        && (field.IsPublic || field.IsDefined(typeof(SerializeField), false)) && (UnityEngine.Object)(field.GetValue(part) as UnityEngine.Object) == null))
+                foreach (FieldInfo field in Serialized(part.GetType()).Where(field => IsAsset(field) && (UnityEngine.Object)(field.GetValue(part) as UnityEngine.Object) == null))
                 {
-                    var asset = ScriptableObject.CreateInstance(field.FieldType);
-                    StartObjects.Deserialized(asset, 1);
-                    field.SetValue(part, asset);
+                    field.SetValue(part, Asset(field.FieldType));
                 }
             }
             foreach (VirtualList list in prefab.GetComponentsInChildren<VirtualList>(true).Where(list => list.ScrollRect.GetComponent<ScrollRect>() == null))
@@ -322,6 +351,19 @@ namespace Example
             return prefab;
         }
 
+        // A settings asset that a part points at: an asset of the game's class with its own lists empty.
+        private static bool IsAsset(FieldInfo field)
+        {
+            return typeof(ScriptableObject).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract && field.FieldType.Assembly == typeof(UIManager).Assembly;
+        }
+
+        private static ScriptableObject Asset(Type type)
+        {
+            var asset = ScriptableObject.CreateInstance(type);
+            StartObjects.Deserialized(asset, 1);
+            return asset;
+        }
+
         // A component on a part, as the engine's serializer loads it.
         private static Component Part(GameObject part, Type component)
         {
@@ -333,32 +375,50 @@ namespace Example
             return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
         }
 
-        // The parts that a component's serialized plain classes (settings, tabs) point at, as blank children.
+        // The parts that a component's serialized plain classes (settings, tabs, page elements, and those its lists hold)
+        // point at, as blank children or blank settings assets.
         private static void FillPlain(GameObject owner, object target, int depth)
         {
-            foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            foreach (FieldInfo field in Serialized(target.GetType()).Where(field => depth > 0 && !field.IsInitOnly))
             {
                 object value = field.GetValue(target);
-                if (depth == 0 || value == null || value is UnityEngine.Object || value.GetType().IsEnum || !value.GetType().IsSerializable || field.IsInitOnly
-                    || value.GetType().Assembly != typeof(UIManager).Assembly || (!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)))
+                var list = value as System.Collections.IList;
+                foreach (object plain in (list != null ? list.Cast<object>() : new[] { value }).Where(plain => plain != null && !(plain is UnityEngine.Object)
+                    && !plain.GetType().IsEnum && plain.GetType().IsSerializable && plain.GetType().Assembly == typeof(UIManager).Assembly))
                 {
-                    continue;
-                }
-                foreach (FieldInfo part in value.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                {
-                    if ((!part.IsPublic && !part.IsDefined(typeof(SerializeField), false)) || (UnityEngine.Object)(part.GetValue(value) as UnityEngine.Object) != null
-                        || (part.FieldType != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(part.FieldType) || part.FieldType.IsAbstract)))
+                    foreach (FieldInfo part in Serialized(plain.GetType()).Where(part => (UnityEngine.Object)(part.GetValue(plain) as UnityEngine.Object) == null))
                     {
-                        continue;
+                        if (IsAsset(part))
+                        {
+                            part.SetValue(plain, Asset(part.FieldType));
+                        }
+                        else if (part.FieldType == typeof(GameObject) || (typeof(Component).IsAssignableFrom(part.FieldType) && !part.FieldType.IsAbstract))
+                        {
+                            GameObject child = StartObjects.Child(owner, field.Name + part.Name);
+                            part.SetValue(plain, part.FieldType == typeof(GameObject) ? (object)child
+                                : typeof(Transform).IsAssignableFrom(part.FieldType) ? child.AddComponent<RectTransform>() : FightScene.Add(child, part.FieldType));
+                        }
                     }
-                    GameObject child = StartObjects.Child(owner, field.Name + part.Name);
-                    Component component = part.FieldType == typeof(GameObject) ? null : typeof(Transform).IsAssignableFrom(part.FieldType)
-                        ? child.AddComponent<RectTransform>() : FightScene.Add(child, part.FieldType);
-                    part.SetValue(value, component == null ? (object)child : component);
+                    FillPlain(owner, plain, depth - 1);
+                    if (list == null)
+                    {
+                        // A struct's filled copy goes back.
+                        field.SetValue(target, plain);
+                    }
                 }
-                FillPlain(owner, value, depth - 1);
-                // A struct's filled copy goes back.
-                field.SetValue(target, value);
+            }
+        }
+
+        // The serialized fields of a script or plain class, its base classes' too.
+        private static IEnumerable<FieldInfo> Serialized(Type type)
+        {
+            for (; type != null && type != typeof(MonoBehaviour) && type != typeof(object) && type != typeof(ValueType); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .Where(field => field.IsPublic || field.IsDefined(typeof(SerializeField), false)))
+                {
+                    yield return field;
+                }
             }
         }
 

@@ -17,7 +17,7 @@ namespace Game.Tests.Network
     public class LocalFightStartTests
     {
         // The start (example/) against the stand-in server until Base, then `start` with the storage and a tap on each
-        // of `clicks`, the buttons' names, as each comes on (`win`: the console's KillEnemies cheat once the fight
+        // of `clicks`, the buttons' names, as each comes on (an exception or a screen no UIManager lists fails it) (`win`: the console's KillEnemies cheat once the fight
         // plays); runs until `done` or 60 s. `seen` gets the fight's finish, the screens opened and the scenes.
         internal static void Run(Action<Storage> start, string[] clicks, bool win, Func<List<object>, bool> done, List<object> seen)
         {
@@ -28,7 +28,7 @@ namespace Game.Tests.Network
             UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, LoadSceneMode> loaded = (scene, mode) => seen.Add(scene.name);
             Application.LogCallback logged = (condition, stackTrace, type) =>
             {
-                if (condition.Contains("Exception"))
+                if (condition.Contains("Exception") || condition.Contains("No such ScreenType"))
                 {
                     exceptions.Add(condition);
                 }
