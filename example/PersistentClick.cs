@@ -13,7 +13,7 @@ namespace Example
 
         private void Awake()
         {
-            UnityEngine.Events.UnityAction call = () => Target.GetType().GetMethod(Method).Invoke(Target, Argument == null ? null : new object[] { Argument });
+            UnityEngine.Events.UnityAction call = () => Target.GetType().GetMethod(Method, Argument == null ? System.Type.EmptyTypes : new[] { Argument.GetType() }).Invoke(Target, Argument == null ? null : new object[] { Argument });
             if (GetComponent<Toggle>() != null)
             {
                 GetComponent<Toggle>().onValueChanged.AddListener(isOn => call());
