@@ -100,7 +100,8 @@ namespace GameServer
             {
                 body = Template(parts[1], parts[3]);
             }
-            // shr/g/<platform folder>/<file>: the asset-bundle info.json, from data/bundles.
+            // shr/g/<platform folder>/<file>: the asset-bundle manifest, info.json (each bundle's hash and size) and the bundles, from
+            // data/bundles.
             else if (parts.Length == 4 && parts[0] == "shr" && parts[1] == "g" && File.Exists(Path.Combine(_data, "bundles", parts[2], parts[3])))
             {
                 body = File.ReadAllBytes(Path.Combine(_data, "bundles", parts[2], parts[3]));
@@ -199,8 +200,9 @@ namespace GameServer
             }
         }
 
-        // client_api.php: the actions answered from data/client_api/<action>.json (League:users, User:presets, ...), the user
-        // dumps (data/dumps) and presets (data/presets) that become data/user.json, and the uploaded logs (data/logs).
+        // client_api.php: the actions answered from data/client_api/<action>.json (User:presets, ...), the league's players
+        // (data/users.json), the user dumps (data/dumps) and presets (data/presets) that become data/user.json, and the
+        // uploaded logs (data/logs).
         private string ClientApi(NameValueCollection query)
         {
             string action = query["action"] ?? "";
@@ -222,6 +224,9 @@ namespace GameServer
                         : query["data[preset_id]"] != null ? Path.Combine(_data, "presets", Path.GetFileName(query["data[preset_id]"]) + ".json")
                         : Path.Combine(dumps, Path.GetFileName(query["data[file_name]"]) + ".json");
                     File.WriteAllText(user, from == null ? query["data[json_data]"] : File.ReadAllText(from));
+                    break;
+                case "League:users":
+                    answer = JsonSerializer.Serialize(Answers.LeagueUsers(_data, query["data[uid]"], query["data[top]"]));
                     break;
                 case "Service:uploadLog":
                     Directory.CreateDirectory(Path.Combine(_data, "logs"));

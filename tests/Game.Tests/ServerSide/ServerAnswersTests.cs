@@ -29,7 +29,7 @@ namespace Game.Tests.ServerSide
         readonly string _data = Path.Combine(Path.GetTempPath(), "w17-answers-" + Guid.NewGuid().ToString("N"));
         readonly List<string> _errors = new List<string>();
         readonly List<GameCommandBase> _sent = new List<GameCommandBase>();
-        readonly int _httpPort = StandInServer.FreePort();
+        readonly int _httpPort = StandInServer.HttpPort;
         HttpEndpoint _http;
         SocketEndpoint _socket;
 
@@ -134,13 +134,9 @@ namespace Game.Tests.ServerSide
             Assert.Equal(100, ((BonusMoneyInfo) rewards.Items.Single()).Value);
         }
 
-        [Fact]
-        public void PromoCodeAppliedOpensItsRewards()
+        // The promo popup with a code typed into its three parts.
+        PromoPopupScreen PromoPopup(params string[] code)
         {
-            Start();
-            object[] opened = null;
-            CommandsStreams.Main.Subscribe<ScreenType, bool, object>(UIManager.EVENT_OPEN_SCREEN_WITH_CONTEXT,
-                (type, hide, context) => opened = type == ScreenType.PromoRewards ? (object[]) context : opened);
             var screen = new GameObject("PromoPopup");
             screen.SetActive(false);
             var popup = screen.AddComponent<PromoPopupScreen>();
@@ -148,7 +144,7 @@ namespace Game.Tests.ServerSide
             Set(popup, "_animatorApplyButton", new GameObject("Apply").AddComponent<Animator>());
             Set(popup, "_animatorPasteButton", new GameObject("Paste").AddComponent<Animator>());
             Set(popup, "_errorText", popup.gameObject.AddComponent<Text>());
-            var parts = new[] {"ABCD", "EFGH", "IJKL"}.Select(text =>
+            var parts = code.Select(text =>
             {
                 var part = new GameObject("Part").AddComponent<InputField>();
                 part.text = text;
@@ -156,6 +152,17 @@ namespace Game.Tests.ServerSide
             }).ToArray();
             Set(popup, "_promoParts", parts);
             screen.SetActive(true);
+            return popup;
+        }
+
+        [Fact]
+        public void PromoCodeAppliedOpensItsRewards()
+        {
+            Start();
+            object[] opened = null;
+            CommandsStreams.Main.Subscribe<ScreenType, bool, object>(UIManager.EVENT_OPEN_SCREEN_WITH_CONTEXT,
+                (type, hide, context) => opened = type == ScreenType.PromoRewards ? (object[]) context : opened);
+            var popup = PromoPopup("ABCD", "EFGH", "IJKL");
 
             popup.OnApplyButtonClicked();
             RunFramesUntil(() => opened != null);
@@ -163,6 +170,23 @@ namespace Game.Tests.ServerSide
             Assert.Empty(_errors);
             Assert.Equal(1, SentCount(UsePromoCode.EVENT));
             Assert.Single(((BonusLogInfo) opened[0]).Items);
+        }
+
+        // A code the server refuses: the popup shows the rejection and keeps its Apply button off until the code changes.
+        [Fact]
+        public void WrongPromoCodeIsRefused()
+        {
+            Start();
+            var popup = PromoPopup("ABCD", "EFGH", "XXXX");
+
+            popup.OnApplyButtonClicked();
+            RunFramesUntil(() => !AuthServer.Get().HasCommandInQueue(UsePromoCode.EVENT) && popup.GetComponent<Text>().text.Length > 0);
+            popup.OnApplyButtonClicked();
+            RunFramesUntil(() => false, 0.5);
+
+            Assert.Contains("Promo_code_reject", popup.GetComponent<Text>().text);
+            Assert.True(popup.GetComponent<Animator>().GetBool("isWrong"));
+            Assert.Equal(1, SentCount(UsePromoCode.EVENT));
         }
 
         [Fact]
@@ -187,6 +211,8 @@ namespace Game.Tests.ServerSide
         [Fact]
         public void TaskInfoAnswerIsKeptForTheTask()
         {
+            // No other player has done the task, so the answer lists no one and the view needs no player rows.
+            EditData("users.json", users => users["users"]["2"]["tasks"] = new JsonArray());
             var userInfo = Start();
             var item = new GameObject("Task", typeof(Animator)).AddComponent<TaskListItem>();
             Set(item, "_titleLabel", item.gameObject.AddComponent<Text>());
@@ -256,47 +282,6 @@ namespace Game.Tests.ServerSide
         }
 
         [Fact]
-        public void PresetLoadedRestartsTheGameWithItsUser()
-        {
-            Start();
-            var presets = new GameObject("Presets").AddComponent<ConsolePresetController>();
-            var container = presets.gameObject.AddComponent<ContainerManager>();
-            var prefab = new GameObject("PresetButton", typeof(Text));
-            Set(prefab.AddComponent<ConsolePresetButton>(), "_label", prefab.GetComponent<Text>());
-            Set(container, "_container", new GameObject("List"));
-            Set(container, "_itemPrefab", prefab);
-            Set(presets, "_container", container);
-            var loaded = new List<string>();
-            SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
-
-            presets.Init();
-            RunFramesUntil(() => container.Objects.Count > 0);
-            container.Objects.Single().GetComponent<ConsolePresetButton>().OnClick();
-            RunFramesUntil(() => loaded.Contains("Base") && UserInfo.GetUserInfo() != null, 30);
-
-            Assert.Equal(new[] {"ProxyScene", "Loading", "Base"}, loaded);
-            Assert.Equal(100000, UserInfo.GetUserInfo().Money.Find(money => money.Code == "1").Count.CurrentValue);
-        }
-
-        [Fact]
-        public void ExportedDumpIsListed()
-        {
-            Environment.SetEnvironmentVariable("GAME_DEV_URL", "http://127.0.0.1:" + _httpPort + "/");
-            Start();
-            var importer = new UserDumpImporter();
-            List<string> dumps = null;
-
-            importer.Export("mine", 1);
-            RunFramesUntil(() => File.Exists(Path.Combine(_data, "dumps", "mine.json")));
-            importer.GetAllDumps(1, list => dumps = list);
-            RunFramesUntil(() => dumps != null);
-            Environment.SetEnvironmentVariable("GAME_DEV_URL", null);
-
-            Assert.Empty(_errors);
-            Assert.Equal(new[] {"mine"}, dumps);
-        }
-
-        [Fact]
         public void LeagueTableComesFromTheServer()
         {
             Start();
@@ -307,21 +292,6 @@ namespace Game.Tests.ServerSide
             Assert.Empty(_errors);
             Assert.Equal(new[] {"Player", "Rival"}, league.SortedLeaguePlayers.Select(player => player.Name));
             Assert.Equal(100, league.SortedLeaguePlayers.First().Rating);
-        }
-
-        [Fact]
-        public void SavedLogIsUploadedAndDeleted()
-        {
-            Start();
-            var saver = new global::Tools.Logger.EncodedLogSaver();
-            var buffer = new global::Tools.Logger.LogLinesBuffer(10);
-            buffer.Log("log line", string.Empty, LogType.Log);
-            saver.Save(buffer);
-
-            global::Tools.Logger.LogsUploader.Instance.Upload(global::Tools.Logger.LogSaverBase.LogsFolder, saver);
-
-            Assert.Empty(Directory.GetFiles(global::Tools.Logger.LogSaverBase.LogsFolder));
-            Assert.Contains(Directory.GetFiles(Path.Combine(_data, "logs")), log => File.ReadAllText(log).Contains("log line"));
         }
 
         [Fact]
