@@ -197,6 +197,8 @@ namespace Example
                 }
             },
             { typeof(IntroMovieScreen), screen => StartObjects.Child(screen.gameObject, "Player", typeof(MediaPlayerCtrl)) },
+            // The reward's fade-out, which a terror's rewards turn off.
+            { typeof(TerrorRewardsScreen), screen => Part(Field<Component>(screen, "_missionReward").gameObject, typeof(FadeOutHorizontalScrollItem)) },
             { typeof(TaskScreen), screen => StartObjects.Set(screen.GetComponent<ContainerManager>(), "_itemPrefab", Prefab(typeof(TaskListItem))) },
             { typeof(MailScreen), screen => Part(Field<Component>(screen, "_mailTextScrollRect").gameObject, typeof(ScrollRectPositionResetter)) },
             {

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using System.Threading;
 using Assets.Scripts.Common;
 using Example;
@@ -16,10 +18,12 @@ namespace Game.Tests.Network
 {
     public class LocalFightStartTests
     {
-        // The start (example/) against the stand-in server until Base, then `start` with the storage and a tap on each
-        // of `clicks`, the buttons' names, as each comes on (an exception or a screen no UIManager lists fails it) (`win`: a tap on the console's KillAllBots once the fight
-        // plays); runs until `done` or 60 s, against the server's `data` if given. `seen` gets the fight's finish, the
-        // screens opened and the scenes.
+        // The start (example/) against the stand-in server until Base, then `start` with the storage and each of `clicks`
+        // in turn, half a second after the one before and not while the fight's result banner is over the screens: a
+        // button's name, tapped as it comes on, or a console line ("tap Arena", "press GlobeTouch") once its object is
+        // there (an exception or a screen no UIManager lists fails it)
+        // (`win`: a tap on the console's KillAllBots once the fight plays); runs until `done` or 60 s, against the
+        // server's `data` if given. `seen` gets the fight's finish, the screens opened and the scenes.
         internal static void Run(Action<Storage> start, string[] clicks, bool win, Func<List<object>, bool> done, List<object> seen, string data = null)
         {
             EngineLoop.Reset();
@@ -41,19 +45,29 @@ namespace Game.Tests.Network
                 bool started = false;
                 bool playing = false;
                 int clicked = 0;
+                int frame = 0;
+                int next = 0;
                 SceneManager.sceneLoaded += loaded;
                 Application.logMessageReceived += logged;
                 while (watch.Elapsed < TimeSpan.FromSeconds(60) && !done(seen))
                 {
                     EngineLoop.RunFrame(0.05f);
                     Thread.Sleep(2);
-                    if (started && clicked < clicks.Length)
+                    if (started && clicked < clicks.Length && ++frame >= next && UIManager.GetTopScreen() != ScreenType.ResultPvp)
                     {
+                        string step = clicks[clicked];
+                        if ((step.StartsWith("tap ") || step.StartsWith("press ")) && GameObject.Find(step.Substring(step.IndexOf(' ') + 1)) != null)
+                        {
+                            clicked++;
+                            next = frame + 10;
+                            Program.Apply(step);
+                        }
                         foreach (UnityEngine.UI.Button button in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>())
                         {
-                            if (button.name == clicks[clicked] && button.isActiveAndEnabled)
+                            if (button.name == step && button.isActiveAndEnabled)
                             {
                                 clicked++;
+                                next = frame + 10;
                                 button.onClick.Invoke();
                                 break;
                             }
@@ -105,30 +119,62 @@ namespace Game.Tests.Network
             Assert.False(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
         }
 
-        // The globe's other local fights, each started from its prepare screen as the globe opens it and won through
-        // the console's cheat: the finish reaches the server and its answer (with the fight's bonus log), the kind's
-        // reward screen opens (an enemy base is a base fight with its base's info, as the globe's enemy base point
-        // gives it) and its taps take the game back to Base: Next (twice on a terror's rewards, whose first press
-        // shows their next page; a base fight's shows the money won in its popup, whose button ends the fight).
+        // The globe's local fights, each from its point in Base: the globe button, a touch on the globe, a tap on the
+        // point (it is selected and its info screen opens) and a second tap (its fight: a terror and the user's attacked
+        // mine open their assault screen first, whose right button goes on to the prepare screen), then the prepare
+        // screen's Ready; won through the console's cheat: the finish reaches the server and its answer (with the
+        // fight's bonus log), the kind's reward screen opens and its taps take the game back to Base: Next (twice on a
+        // terror's rewards, whose first press shows their next page; a base fight's shows the money won in its popup,
+        // whose button ends the fight).
         [Theory]
-        [InlineData("terror", ScreenType.TerrorRewardsPve, "Next Next")]
-        [InlineData("mine", ScreenType.MissionRewardPveNew, "Next")]
-        [InlineData("enemyBase", ScreenType.BaseDefenceRewards, "Next GetResourcePopup")]
-        public void LocalFightRunsToItsReward(string kind, ScreenType reward, string taps)
+        [InlineData("Arena", ScreenType.MissionRewardPveNew, "Ready Next")]
+        [InlineData("Terror", ScreenType.TerrorRewardsPve, "Right Ready Next Next")]
+        [InlineData("Mine", ScreenType.MissionRewardPveNew, "Right Ready Next")]
+        [InlineData("EnemyBase", ScreenType.BaseDefenceRewards, "Ready Next GetResourcePopup")]
+        public void GlobePointsFightRunsToItsReward(string point, ScreenType reward, string taps)
         {
             var seen = new List<object>();
-            Func<Storage, ILocalGame> pick = storage =>
-            {
-                // A mine fight is an attack on the user's mine 1, whose resource its splash shows.
-                storage.MineFights[4].MineId = 1;
-                return kind == "terror" ? storage.Terrors[3]
-                    : kind == "mine" ? storage.MineFights[4]
-                    : (ILocalGame)storage.BaseFights[5].SetUserData(new EnemyBaseInfo().Initialize(1, new Dictionary<string, object>
-                        { { "point", 7L }, { "avatar", 1L }, { "name", "Enemy" }, { "country", "US" }, { "reward", new Dictionary<string, object>() } }));
-            };
-            Run(storage => UIManager.OpenScreen(ScreenType.MissionPrepare, Utils.WrapToContext(UserInfo.GetUserInfo(), storage, pick(storage)), true),
-                ("Ready " + taps).Split(' '), true, s => s.Contains(reward) && s.LastIndexOf("Base") > s.IndexOf(reward), seen);
+            Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap " + point, "tap " + point }.Concat(taps.Split(' ')).ToArray(), true,
+                s => s.Contains(reward) && s.LastIndexOf("Base") > s.IndexOf(reward), seen);
             Assert.True(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
+        }
+
+        // A terror's quick assault from its point: the assault screen's Assault sends it, the stand-in answers its win
+        // with the terror's reward, the assault's cut scene plays to its result and the rewards, whose Next closes them;
+        // the assault screen's Close takes the game back to the Base screen.
+        [Fact]
+        public void TerrorAssaultFromTheGlobeRunsToItsReward()
+        {
+            var seen = new List<object>();
+            Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap Terror", "tap Terror", "Assault", "Next", "Close" }, false,
+                s => s.Contains(ScreenType.TerrorRewardsPve) && UIManager.GetTopScreen() == ScreenType.Base, seen);
+            Assert.Contains(ScreenType.TerrorAssaultResult, seen);
+        }
+
+        // A mission from the globe left through the pause screen: the pause button, once the fight plays, opens it and
+        // its Exit leaves the fight to Base through the exit splash.
+        [Fact]
+        public void FightLeftThroughThePauseScreenReturnsToBase()
+        {
+            var seen = new List<object>();
+            Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap Arena", "tap Arena", "Ready", "PauseButton", "Exit" }, false,
+                s => s.Contains(ScreenType.FightExit) && s.LastIndexOf("Base") > s.IndexOf("CoreGameplay"), seen);
+            Assert.DoesNotContain(seen, o => o is FightFinishInfo);
+        }
+
+        // A user without energy (money 3) taps a mission's Ready, which costs 5: the restore-energy popup opens and no
+        // fight starts.
+        [Fact]
+        public void StartWithoutEnergyOpensRestoreEnergyPopup()
+        {
+            string data = StandInServer.DataCopy();
+            string user = Path.Combine(data, "user.json");
+            File.WriteAllText(user, File.ReadAllText(user).Replace("\"3\": 100", "\"3\": 0"));
+            var seen = new List<object>();
+            Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap Arena", "tap Arena", "Ready" }, false,
+                s => s.Contains(ScreenType.RestoreEnergyPopup), seen, data);
+            Assert.DoesNotContain(ScreenType.FightLoad, seen);
+            Directory.Delete(data, true);
         }
 
         // The base-defence test from the polygon: its holographic table opens the base-defence menu, whose test button
