@@ -90,6 +90,11 @@ namespace Example
             next.Target = pvpResult.GetComponent<global::UI.Screens.MissionRewardsPvP.PvpResultDetailsScreen>();
             next.Method = "OnNextClick";
             settings.Screens.Add(Screen(ScreenType.ApplicationPermissions, pvpResult));
+            // A coop fight's result for its host and for its ally, which no class names: the terror's rewards, whose coop
+            // panel shows the partner and whose Next takes the game back to Base.
+            var coopResult = Screens.Prefab(typeof(global::UI.Screens.MissionRewards.TerrorRewardsScreen));
+            settings.Screens.Add(Screen(ScreenType.CoopScreen, coopResult));
+            settings.Screens.Add(Screen(ScreenType.CoopScreenMember, coopResult));
             StartObjects.Set(manager, "_screenSettings", settings);
             Screens.Add(manager, true);
             ui.SetActive(true);

@@ -353,5 +353,116 @@ namespace Game.Tests.Network
                 EngineLoop.Reset();
             }
         }
+
+        // The game's own client and a load-test client play a coop terror to its end: the user taps the globe, the coop
+        // terror's point twice, its assault screen's Right and the prepare screen's Ready (a coop search); the network
+        // load test's coop search finds it and hands it to its ally, which confirms and starts it; the stand-in (the
+        // fight server's proxy) has the fight server start the fight, whose enemy ends it, and the client's result
+        // (its defeat splash, or the coop result's Next) takes it back to Base.
+        [Fact]
+        public void GameClientPlaysACoopTerrorWithALoadTestAllyToItsEnd()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            var output = new StringBuilder();
+            var standIn = new StandInServer();
+            GameServer.Program.Matchmaking = new GameServer.Matchmaking("127.0.0.1:" + ClientPort, 0,
+                Path.Combine(AppContext.BaseDirectory, "data", "user.json"), null, ControlPort);
+            var fightServer = StartFightServerProcess(output, "");
+            Process loadTest = null;
+            typeof(SpawnableObjects).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            var seen = new List<object>();
+            UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, LoadSceneMode> loaded = (scene, mode) => seen.Add(scene.name);
+            try
+            {
+                StartObjects.LoadFirstScene();
+                var watch = Stopwatch.StartNew();
+                var started = false;
+                var steps = new Queue<string>(new[] { "GlobeButton", "press GlobeTouch", "tap CoopArena", "tap CoopArena", "Right", "Ready" });
+                var next = TimeSpan.Zero;
+                Func<bool> back = () => seen.OfType<GameOverData>().Any() && seen.LastIndexOf("Base") > seen.IndexOf(Server.GAMEPLAY_SCENE)
+                    && UIManager.GetTopScreen() == ScreenType.Base;
+                while (watch.Elapsed < TimeSpan.FromSeconds(90) && !back())
+                {
+                    EngineLoop.RunFrame(0.02f);
+                    Thread.Sleep(10);
+                    bool registered;
+                    lock (output) registered = output.ToString().Contains("Start server on clients port");
+                    if (!started && registered && SceneManager.GetActiveScene().name == "Base" && UIManager.GetTopScreen() == ScreenType.Base)
+                    {
+                        started = true;
+                        var starter = typeof(Server).GetField("_pvpStarter", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(UnityEngine.Object.FindObjectOfType<Server>());
+                        var timer = (Dispatchable)typeof(PvpStarter).GetField("_timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(starter);
+                        timer.CoroutinesRunner = new GameObject("TimersDispatcher").AddComponent<TimersDispatcher>();
+                        CommandsStreams.Main.Subscribe<GameOverData>("Connector.gameOver", data => seen.Add(data));
+                        SceneManager.sceneLoaded += loaded;
+                        CommandsStreams.Main.Subscribe<ScreenType>(UIManager.EVENT_SCREEN_OPENED, type => seen.Add(type));
+                    }
+                    // The user's steps, half a second apart: a console line once its object is there, a button once it shows.
+                    if (started && steps.Count > 0 && watch.Elapsed > next)
+                    {
+                        string step = steps.Peek();
+                        bool line = step.StartsWith("tap ") || step.StartsWith("press ");
+                        var button = line ? null : UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().FirstOrDefault(b => b.name == step && b.isActiveAndEnabled);
+                        if (line ? GameObject.Find(step.Substring(step.IndexOf(' ') + 1)) != null : button != null)
+                        {
+                            steps.Dequeue();
+                            next = watch.Elapsed + TimeSpan.FromSeconds(0.5);
+                            if (line)
+                            {
+                                Program.Apply(step);
+                            }
+                            else
+                            {
+                                button.onClick.Invoke();
+                            }
+                        }
+                    }
+                    // Once the user searches, the network load test searches the same terror with a client and its ally.
+                    if (steps.Count == 0 && loadTest == null && watch.Elapsed > next)
+                    {
+                        var start = new ProcessStartInfo("dotnet")
+                        {
+                            ArgumentList = { Path.Combine(AppContext.BaseDirectory, "Example.dll"), "-scene", "Tools.NetworkTest.TestClientController",
+                                "--terrorId", "1", "--fightIndex", "1", "--count", "1", "--delay", "0" },
+                            WorkingDirectory = AppContext.BaseDirectory, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
+                        };
+                        start.Environment["GAME_AUTH_URL"] = "http://127.0.0.1:" + StandInServer.HttpPort + "/proj/auth.php?format=js";
+                        start.Environment["GAME_SERVER_IP"] = "127.0.0.1";
+                        loadTest = Process.Start(start);
+                        loadTest.BeginOutputReadLine();
+                        loadTest.BeginErrorReadLine();
+                    }
+                    // The coop result, if the fight's end shows it: the user taps its Next.
+                    if (UIManager.GetTopScreen() == ScreenType.CoopScreen || UIManager.GetTopScreen() == ScreenType.CoopScreenMember)
+                    {
+                        UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().FirstOrDefault(b => b.name == "Next" && b.isActiveAndEnabled)?.onClick.Invoke();
+                    }
+                }
+
+                string log;
+                lock (output) log = output.ToString();
+                Assert.True(back(), string.Join(", ", seen) + Environment.NewLine + log);
+                Assert.Equal(GameMode.COOP, seen.OfType<GameOverData>().First().Mode);
+                Assert.Single(Regex.Matches(log, "Player 1-1 was addded"));
+                Assert.Contains("FightStarted id: 1, type: COOP", log);
+            }
+            finally
+            {
+                SceneManager.sceneLoaded -= loaded;
+                if (loadTest != null)
+                {
+                    loadTest.Kill(true);
+                    loadTest.WaitForExit(5000);
+                }
+                GameServer.Program.Matchmaking.Stop();
+                GameServer.Program.Matchmaking = null;
+                StartObjects.Stop();
+                NetworkClient.allClients.ToList().ForEach(client => client.Shutdown());
+                StopFightServerProcess(fightServer);
+                standIn.Dispose();
+                EngineLoop.Reset();
+            }
+        }
     }
 }
