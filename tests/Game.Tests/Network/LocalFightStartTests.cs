@@ -19,11 +19,10 @@ namespace Game.Tests.Network
     public class LocalFightStartTests
     {
         // The start (example/) against the stand-in server until Base, then `start` with the storage and each of `clicks`
-        // in turn, half a second after the one before and not while the fight's result banner is over the screens: a
-        // button's name, tapped as it comes on, or a console line ("tap Arena", "press GlobeTouch") once its object is
-        // there (an exception or a screen no UIManager lists fails it)
-        // (`win`: a tap on the console's KillAllBots once the fight plays); runs until `done` or 60 s, against the
-        // server's `data` if given. `seen` gets the fight's finish, the screens opened and the scenes.
+        // in turn, not while the fight's result banner or the assets' loading screen is over the screens: a button's
+        // name, tapped as it comes on, or a console line ("tap Arena", "press GlobeTouch") once its object is there, the
+        // next step half a second later (an exception or a screen no UIManager lists fails it) (`win`: a tap on the
+        // console's KillAllBots once the fight plays); runs until `done` or 60 s, against the server's `data` if given. `seen` gets the fight's finish, the screens opened and the scenes.
         internal static void Run(Action<Storage> start, string[] clicks, bool win, Func<List<object>, bool> done, List<object> seen, string data = null)
         {
             EngineLoop.Reset();
@@ -53,7 +52,8 @@ namespace Game.Tests.Network
                 {
                     EngineLoop.RunFrame(0.05f);
                     Thread.Sleep(2);
-                    if (started && clicked < clicks.Length && ++frame >= next && UIManager.GetTopScreen() != ScreenType.ResultPvp)
+                    if (started && clicked < clicks.Length && ++frame >= next && UIManager.GetTopScreen() != ScreenType.ResultPvp
+                        && !ResourceManagment.AssetsLoader.IsLoading())
                     {
                         string step = clicks[clicked];
                         if ((step.StartsWith("tap ") || step.StartsWith("press ")) && GameObject.Find(step.Substring(step.IndexOf(' ') + 1)) != null)
@@ -67,7 +67,6 @@ namespace Game.Tests.Network
                             if (button.name == step && button.isActiveAndEnabled)
                             {
                                 clicked++;
-                                next = frame + 10;
                                 button.onClick.Invoke();
                                 break;
                             }

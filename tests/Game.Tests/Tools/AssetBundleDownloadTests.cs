@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using Game.Tests.Network;
 using ResourceManagment;
 using ServerData;
@@ -13,9 +14,10 @@ namespace Game.Tests.Tools
 {
     public class AssetBundleDownloadTests
     {
-        // The server's bundle "arena" (the fight scene's, named in the app's manifest) from the start: the console's fight
-        // button asks for the fight's bundles, the one not cached downloads, and the fight loads it from the cache; a
-        // second start finds it cached, and once the server's hash of it changes, the next start downloads it again.
+        // The server's bundle "arena" (the fight scene's, named in the app's manifest) from the start: Base asks for the
+        // bundles of the globe's mission and terrors, the one not cached downloads, and the console's fight loads it from
+        // the cache; a second start finds it cached, and once the server's hash of it changes, the next start downloads
+        // it again.
         [Fact]
         public void TheFightsBundleDownloadsOnceIsLoadedByTheFightAndDownloadsAgainWhenItsHashChanges()
         {
@@ -25,16 +27,12 @@ namespace Game.Tests.Tools
             {
                 Directory.Delete(cache, true);
             }
-            // The loader logs each bundle it downloads (each start drops the log callbacks, so it is heard from Base on).
-            var downloads = new List<string>();
-            Application.LogCallback logged = (condition, stackTrace, type) =>
-            {
-                if (condition == "Try load arena")
-                {
-                    downloads.Add(condition);
-                }
-            };
-            Action<Storage> hear = storage => Application.logMessageReceived += logged;
+            // The stand-in's console shows each download of the bundle.
+            var console = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(output));
+            Func<int> downloads = () => Regex.Matches(output.ToString(), "http GET /shr/g/AndroidAssets/arena:").Count;
+            Action<Storage> hear = storage => { };
             try
             {
                 bool loadedInFight = false;
@@ -44,7 +42,7 @@ namespace Game.Tests.Tools
                     loadedInFight |= SceneManager.GetActiveScene().name == "CoreGameplay" && AssetsLoader.GetAssetBundle("arena") != null;
                     return s.Exists(o => o is ScreenType && (ScreenType)o == ScreenType.MissionRewardPveNew);
                 }, seen, data);
-                Assert.Single(downloads);
+                Assert.Equal(1, downloads());
                 Assert.True(loadedInFight);
                 Assert.Equal("blank\n", File.ReadAllText(Path.Combine(cache, "arena")));
 
@@ -53,7 +51,7 @@ namespace Game.Tests.Tools
                 {
                     LocalFightStartTests.Run(hear, new[] { "Arena 1" }, false,
                         s => s.Contains(ScreenType.MissionPrepare) && !AssetsLoader.IsLoading(), new List<object>(), data);
-                    Assert.Equal(expected, downloads.Count);
+                    Assert.Equal(expected, downloads());
                     string info = Path.Combine(data, "bundles", AssetsLoader.ANDROID_ASSETS_FOLDER, AssetsLoader.INFO_FILENAME);
                     File.WriteAllText(info, File.ReadAllText(info).Replace("\"hash\": \"", "\"hash\": \"0"));
                 }
@@ -61,6 +59,7 @@ namespace Game.Tests.Tools
             }
             finally
             {
+                Console.SetOut(console);
                 Directory.Delete(data, true);
             }
         }
