@@ -75,6 +75,8 @@ namespace Example
             // the popups) by their classes.
             var ui = new GameObject("UI");
             ui.SetActive(false);
+            // The canvas's scaler, whose reference resolution sizes a screen's model view.
+            ui.AddComponent<UnityEngine.UI.CanvasScaler>();
             var manager = ui.AddComponent<UIManager>();
             var settings = ScriptableObject.CreateInstance<global::UI.ScreenSettings>();
             settings.PreloadedScreens = new List<ScreenType>();
