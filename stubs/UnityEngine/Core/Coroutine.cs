@@ -15,7 +15,8 @@ namespace UnityEngine
             EndOfFrame,
             FixedUpdate,
             Coroutine,
-            Operation
+            Operation,
+            Custom
         }
 
         internal readonly MonoBehaviour _owner;
@@ -27,6 +28,7 @@ namespace UnityEngine
         private float _resumeTime;
         private Coroutine _waitingFor;
         private AsyncOperation _operation;
+        private CustomYieldInstruction _custom;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
@@ -62,6 +64,8 @@ namespace UnityEngine
                     return phase == WaitKind.Frame && _waitingFor._done;
                 case WaitKind.Operation:
                     return phase == WaitKind.Frame && _operation.isDone;
+                case WaitKind.Custom:
+                    return phase == WaitKind.Frame && !_custom.keepWaiting;
                 default:
                     return false;
             }
@@ -99,6 +103,13 @@ namespace UnityEngine
                     continue;
                 }
                 object current = top.Current;
+                // A custom instruction suspends the routine, which the frame's pass after Update resumes once it is over.
+                _custom = current as CustomYieldInstruction;
+                if (_custom != null)
+                {
+                    _wait = WaitKind.Custom;
+                    return;
+                }
                 IEnumerator nested = current as IEnumerator;
                 if (nested != null)
                 {
