@@ -1,6 +1,7 @@
 // The Base screen's buttons (the HUD): the globe button and the globe screen it opens, the task panel, the Futuris and
-// helicopter offer widgets and the coop store's button; the top panel with the league, profile, settings and bank
-// buttons, one element that the Base and globe screens share (so the same league button goes to PvP over the globe).
+// helicopter offer widgets, the offer buttons and the coop store's button; the top panel with the league, profile,
+// settings and bank buttons, one element that the Base and globe screens share (so the same league button goes to PvP
+// over the globe).
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -40,7 +41,8 @@ namespace Example
         }
 
         // The Base screen's own widgets, each a button whose onClick the prefab points at its handler: the oldest task's
-        // panel, the Futuris slot and the helicopter offer, shown on the Base screen only; the coop store.
+        // panel, the Futuris slot and the helicopter offer, shown on the Base screen only; the offer buttons; the coop
+        // store.
         private static void Hud(GameObject screen)
         {
             var onBase = new List<ScreenType> { ScreenType.Base };
@@ -49,12 +51,27 @@ namespace Example
             var futuris = Widget<global::UI.Futuris.FuturisSlotView>(screen, "FuturisSlot", "OnButtonClick");
             StartObjects.Set(futuris, "_showOnScreens", onBase);
             Widget<global::UI.Screens.SpecialOffers.HelicopterOfferButton>(screen, "HelicopterOfferButton", "ShowHelicopterOfferScreen");
-            Clicked(StartObjects.Child(screen, "CoopStoreButton", typeof(Image), typeof(Button)).AddComponent<global::UI.OpenScreenOnClick>(), ScreenType.CoopStore);
+            // The offer buttons' row: its controller shows a copy of the widget prefab for each running offer.
+            var offers = StartObjects.Child(screen, "OfferButtons", typeof(RectTransform)).AddComponent<global::UI.Screens.SpecialOffers.OfferButtonsController>();
+            StartObjects.Set(offers, "_offerButtonsParent", offers.GetComponent<RectTransform>());
+            StartObjects.Set(offers, "_offerButton", Widget<global::UI.Screens.SpecialOffers.SpecialOfferWidget>(StartObjects.Prefab("SpecialOfferWidget"), "OnClick"));
+            // The coop store takes its store in its set-up, which UIManager skips without a context.
+            var coopStore = StartObjects.Child(screen, "CoopStoreButton", typeof(Image), typeof(Button)).AddComponent<global::UI.OpenScreenOnClick>();
+            StartObjects.Set(coopStore, "_initWithEmptyContext", true);
+            Clicked(coopStore, ScreenType.CoopStore);
         }
 
         private static T Widget<T>(GameObject screen, string name, string method) where T : Component
         {
-            GameObject go = StartObjects.Child(screen, name, typeof(RectTransform), typeof(Animator), typeof(Image), typeof(Button));
+            return Widget<T>(StartObjects.Child(screen, name), method);
+        }
+
+        private static T Widget<T>(GameObject go, string method) where T : Component
+        {
+            foreach (System.Type part in new[] { typeof(RectTransform), typeof(Animator), typeof(Image), typeof(Button) })
+            {
+                go.AddComponent(part);
+            }
             var widget = go.AddComponent<T>();
             StartObjects.Deserialized(widget, 3);
             FightScene.Fill(widget);

@@ -118,6 +118,9 @@ namespace GameServer
                     case "psiCapsuleBuy":
                         error = PsiCapsuleBuy(Int(command, "psiCapsuleId"), update);
                         break;
+                    case "debugGiveAllOffers":
+                        error = GiveAllOffers(update);
+                        break;
                     case "productionAdd":
                     case "productionCancel":
                     case "productionAcceletate":
@@ -167,6 +170,17 @@ namespace GameServer
                     update[key] = _user[key];
                 }
             }
+            return null;
+        }
+
+        // The debug console's offers: each offer of the table active for the user from now, its discount for a day.
+        private string GiveAllOffers(Dictionary<string, object> update)
+        {
+            foreach (string offer in Table("offers").Keys)
+            {
+                Dict(_user, "offers")[offer] = new Dictionary<string, object> { {"status", 2L}, {"createTime", Now()}, {"discountTime", Now() + 86400} };
+            }
+            update["offers"] = _user["offers"];
             return null;
         }
 
