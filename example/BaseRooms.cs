@@ -72,7 +72,10 @@ namespace Example
                     break;
                 case BaseSceneType.Hangar:
                     Opener<HangarDroneHandler>(root, "Drones", ScreenType.DronesInfo);
-                    Opener<CompanionsScreenOpenOnClick>(root, "Companions", ScreenType.CompanionsProfile);
+                    // The companions' screen selects its companion in its set-up, which UIManager skips without a
+                    // context.
+                    var companions = Opener<CompanionsScreenOpenOnClick>(root, "Companions", ScreenType.CompanionsProfile);
+                    typeof(OpenScreenOnClick).GetField("_initWithEmptyContext", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(companions, true);
                     Opener<OpenScreenOnClick>(root, "Helicopters", ScreenType.Helicopters);
                     Opener<OpenScreenOnClick>(root, "AirDefence", ScreenType.AirDefenceScreen);
                     // The crafting of helicopter mods of one skill, showing the best crafted one.

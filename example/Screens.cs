@@ -196,7 +196,46 @@ namespace Example
                     Part(Field<Component>(button, "_discountText").gameObject, typeof(SetPhrase));
                 }
             },
-            { typeof(IntroMovieScreen), screen => StartObjects.Child(screen.gameObject, "Player", typeof(MediaPlayerCtrl)) },
+            {
+                // The movie's player; the opening clip starts the movie, the clip after the titles readies the screen's
+                // removal.
+                typeof(IntroMovieScreen), screen =>
+                {
+                    StartObjects.Child(screen.gameObject, "Player", typeof(MediaPlayerCtrl));
+                    ClipEvent.Add(screen, null, "PlayVideo");
+                    ClipEvent.Add(screen, "Go2Scene", "OnIntroReadyForRemoving");
+                }
+            },
+            {
+                // The player's info tab, with its button that edits the name.
+                typeof(PlayerProfileScreen), screen =>
+                {
+                    GameObject tab = StartObjects.Child(screen.gameObject, "InfoTab");
+                    Clicked(StartObjects.Child(tab, "ShowEditNamePopup"), Part(tab, typeof(PlayerProfileTab)), "ShowEditNamePopup");
+                }
+            },
+            {
+                // The button to the promo code's popup.
+                typeof(global::UI.Screens.Settings.SettingsScreen), screen =>
+                {
+                    GameObject button = StartObjects.Child(screen.gameObject, "PromoButton");
+                    var promo = button.AddComponent<OpenScreenOnClick>();
+                    promo.Screen = ScreenType.PromoPopup;
+                    Clicked(button, promo, "OnClick");
+                }
+            },
+            {
+                // The code's three parts, each a field with its placeholder.
+                typeof(PromoPopupScreen), screen => StartObjects.Set(screen, "_promoParts", Enumerable.Range(0, 3).Select(part =>
+                {
+                    var field = StartObjects.Child(screen.gameObject, "PromoPart" + part, typeof(InputField)).GetComponent<InputField>();
+                    field.placeholder = StartObjects.Child(field.gameObject, "Placeholder", typeof(Text)).GetComponent<Text>();
+                    return field;
+                }).ToArray())
+            },
+            { typeof(ChestScreen), screen => Part(screen.gameObject, typeof(ListItemsMovement)) },
+            // The fade-out's end, which its state's broadcaster tells the screen.
+            { typeof(DialogScreen), screen => ClipEvent.Add(screen, "ExitDialog", null, "DialogScreen.eventOnFadeOutFinish") },
             { typeof(TaskScreen), screen => StartObjects.Set(screen.GetComponent<ContainerManager>(), "_itemPrefab", Prefab(typeof(TaskListItem))) },
             { typeof(MailScreen), screen => Part(Field<Component>(screen, "_mailTextScrollRect").gameObject, typeof(ScrollRectPositionResetter)) },
             {
@@ -298,7 +337,7 @@ namespace Example
             }
             foreach (MonoBehaviour part in prefab.GetComponentsInChildren<MonoBehaviour>(true))
             {
-                foreach (FieldInfo field in part.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+                foreach (FieldInfo field in Serialized(part.GetType())
                     .Where(field => field.FieldType == typeof(ContainerManager) && ContainerRows.ContainsKey(field.DeclaringType.Name + "." + field.Name) && field.GetValue(part) != null))
                 {
                     StartObjects.Set(field.GetValue(part), "_itemPrefab", Prefab(ContainerRows[field.DeclaringType.Name + "." + field.Name]));
@@ -362,6 +401,16 @@ namespace Example
             var asset = ScriptableObject.CreateInstance(type);
             StartObjects.Deserialized(asset, 1);
             return asset;
+        }
+
+        // A button whose onClick the prefab points at a handler.
+        private static void Clicked(GameObject button, Component target, string method)
+        {
+            button.AddComponent<Image>();
+            button.AddComponent<Button>();
+            var click = button.AddComponent<PersistentClick>();
+            click.Target = target;
+            click.Method = method;
         }
 
         // A component on a part, as the engine's serializer loads it.
