@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Game.Tests.Network;
+using ServerSide;
+using ServerSide.UserInfoComponents;
+using UI;
+using UI.Screens.Chests;
+using UI.Screens.CompanionsProfile;
+using UI.Screens.FightPrepare.Coop.Shop;
+using UI.Screens.PlayerProfile;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests.UI
+{
+    public class BaseJobsTests
+    {
+        static T Field<T>(object target, string name, Type type = null)
+        {
+            return (T)(type ?? target.GetType()).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+        }
+
+        static T Shown<T>() where T : Component
+        {
+            return UnityEngine.Object.FindObjectOfType<T>();
+        }
+
+        static int Money(string code)
+        {
+            return UserInfo.GetUserInfo().Money.Find(money => money.Code == code).Count.CurrentValue;
+        }
+
+        static float Music()
+        {
+            float volume;
+            Field<UnityEngine.Audio.AudioMixer>(Shown<global::BaseScene.SoundManager>(), "_audioMixer").GetFloat("MusicVolume", out volume);
+            return volume;
+        }
+
+        // From the start's Base screen, each step once its condition holds: a tap on the shown button of that name, or
+        // "type <field> <text>" into that input field.
+        static void Taps(params KeyValuePair<Func<List<object>, bool>, string>[] steps)
+        {
+            int step = 0;
+            var seen = new List<object>();
+            LocalFightStartTests.Run(storage => { }, new string[0], false, s =>
+            {
+                if (step == steps.Length || !steps[step].Key(s))
+                {
+                    return step == steps.Length;
+                }
+                string[] tap = steps[step].Value.Split(' ');
+                if (tap[0] == "type")
+                {
+                    Assert.True(EngineLoop.Type(tap[1], tap[2]), steps[step].Value);
+                    step++;
+                }
+                else if (UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == steps[step].Value && b.isActiveAndEnabled) is Button button)
+                {
+                    step++;
+                    button.onClick.Invoke();
+                }
+                return false;
+            }, seen);
+        }
+
+        static KeyValuePair<Func<List<object>, bool>, string> When(Func<List<object>, bool> ready, string tap)
+        {
+            return new KeyValuePair<Func<List<object>, bool>, string>(ready, tap);
+        }
+
+        // Once the story that the Base's load starts (its dialog) has finished.
+        static KeyValuePair<Func<List<object>, bool>, string> First(string tap)
+        {
+            return When(seen => UIManager.GetTopScreen() == ScreenType.Base && UserInfo.GetUserInfo().Tutorials.ContainsKey("Base"), tap);
+        }
+
+        static KeyValuePair<Func<List<object>, bool>, string> OnTop(ScreenType screen, string tap)
+        {
+            return When(seen => UIManager.GetTopScreen() == screen, tap);
+        }
+
+        // The Base screen's HUD: the debug console's GiveAllOffers makes the data's offer active, its button comes on the
+        // HUD and opens the offer's screen; the profile's info tab edits the name (setName), which the tab shows; the
+        // settings' promo button opens the promo popup, where a wrong code is refused with the client's error and a
+        // listed one gives its bonus and the rewards screen.
+        [Fact]
+        public void HudOffersNameAndPromoCodes()
+        {
+            string refused = null;
+            int money = 0;
+            Func<bool> promoReady = () => Shown<PromoPopupScreen>() != null
+                && Field<InputField[]>(Shown<PromoPopupScreen>(), "_promoParts")[0].onValidateInput != null;
+            Taps(
+                First("GiveAllOffers"),
+                When(seen => true, "SpecialOfferWidget(Clone)"),
+                When(seen => seen.Contains(ScreenType.WeaponOfferScreen), "CloseButton"),
+                OnTop(ScreenType.Base, "ProfileButton"),
+                When(seen => true, "ShowEditNamePopup"),
+                OnTop(ScreenType.PopupSetUsername, "type _inputField Neo"),
+                When(seen => true, "Confirm"),
+                When(seen => Field<Text>(Shown<PlayerProfileTab>(), "_name").text == "Neo", "CloseButton"),
+                OnTop(ScreenType.Base, "SettingsButton"),
+                When(seen => true, "PromoButton"),
+                When(seen => promoReady(), "type PromoPart0 WRON"),
+                When(seen => true, "type PromoPart1 GCOD"),
+                When(seen => true, "type PromoPart2 E123"),
+                When(seen => true, "ApplyButtonClicked"),
+                When(seen => (refused = Field<Text>(Shown<PromoPopupScreen>(), "_errorText").text) != "", "type PromoPart0 ABCD"),
+                When(seen => (money = Money("1")) > 0, "type PromoPart1 EFGH"),
+                When(seen => true, "type PromoPart2 IJKL"),
+                When(seen => true, "ApplyButtonClicked"),
+                When(seen => seen.Contains(ScreenType.PromoRewards), "CloseButton"));
+            Assert.False(string.IsNullOrEmpty(refused));
+            Assert.Equal("Neo", UserInfo.GetUserInfo().Name.CurrentValue);
+            Assert.Equal(money + 100, Money("1"));
+        }
+
+        // The rooms and the HUD's store: the HQ movie plays with the music off and ends, the music back on (0 dB); the chest
+        // drone's chest opens (chestEvent) and is bought again on its screen (chestBuy), whose list shows the rewards (the
+        // drone then offers the bank); the companions' screen shows the user's companion; the coop store's paid update
+        // (storeUpdate) spends its price and shows the store's items.
+        [Fact]
+        public void HqMovieChestCompanionsAndStore()
+        {
+            float silenced = 0f;
+            float music = 0f;
+            float money = 0;
+            Taps(
+                First("HqButton"),
+                When(seen =>
+                {
+                    bool playing = UIManager.GetOpenedScreens().Contains(ScreenType.HQMovie);
+                    silenced = playing ? Math.Min(silenced, Music()) : silenced;
+                    return seen.Contains(ScreenType.HQMovie) && !playing && (music = Music()) > silenced;
+                }, "CenterButton"),
+                When(seen => true, "ChestDrone"),
+                When(seen => Shown<ChestScreen>() != null && Field<object>(Shown<ChestScreen>(), "_rewards") != null && (money = Money("2")) > 0, "BuyChest"),
+                When(seen => Money("2") < money && Shown<ChestScreen>().VisibleItemsTransform.Any(), "CloseButton"),
+                OnTop(ScreenType.Bank, "CloseButton"),
+                OnTop(ScreenType.Base, "HangarButton"),
+                When(seen => true, "Companions"),
+                When(seen => Shown<CompanionsProfileScreen>() != null && Field<CompanionInfo>(Shown<CompanionsProfileScreen>(), "_selectedCompanion") != null, "CloseButton"),
+                OnTop(ScreenType.Base, "CoopStoreButton"),
+                When(seen => (money = Money("2")) > 0, "UpdateStore"),
+                When(seen => Money("2") < money && Field<List<StoreItem>>(Shown<CoopStore>(), "_shownItems", typeof(BaseStoreScreen)).Count > 0, "CloseButton"));
+            Assert.Equal(-80f, silenced);
+            Assert.Equal(0f, music);
+        }
+    }
+}
