@@ -12,7 +12,7 @@ namespace GameServer
         private const int MinInt = -(1 << 28);
         private const int MaxInt = (1 << 28) - 1;
 
-        // The plain values of a reply: null, bool, string, long, double, IDictionary (keyed array), IEnumerable (dense array).
+        // The plain values of a reply: null, bool, string, long or int, double, IDictionary (keyed array), IEnumerable (dense array).
         // Strings are written inline.
         public static void Write(Stream s, object value)
         {
@@ -29,9 +29,9 @@ namespace GameServer
                 s.WriteByte(0x06);
                 WriteString(s, (string)value);
             }
-            else if (value is long)
+            else if (value is long || value is int)
             {
-                long n = (long)value;
+                long n = Convert.ToInt64(value);
                 if (n >= MinInt && n <= MaxInt)
                 {
                     s.WriteByte(0x04);

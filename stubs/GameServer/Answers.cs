@@ -7,7 +7,7 @@ using System.Threading;
 
 namespace GameServer
 {
-    // One esrv connection's user as the answers have left it (data/user.json again at each auth, then each change an
+    // One esrv connection's user as the answers have left it (the user file again at each auth, then each change an
     // answer or an answer file's userInfoUpdate tells the client), and the answers that carry a job's result: the data
     // and the user's update (a userInfoUpdate event with the changed parts), or the error the client reads.
     public class Answers : IDisposable
@@ -31,12 +31,12 @@ namespace GameServer
             _productionTimer.Dispose();
         }
 
-        // The user that the auth sends, as data/user.json holds it.
-        public void SignIn()
+        // The user that the auth sends, as its user file (data/user.json) holds it.
+        public void SignIn(string userFile)
         {
             lock (_lock)
             {
-                _user = Program.ReadJsonFile(Path.Combine(_data, "user.json"));
+                _user = Program.ReadJsonFile(userFile);
             }
         }
 

@@ -164,7 +164,7 @@ namespace GameServer
                 var userInfo = Program.ReadJsonFile(_userFile);
                 userInfo["ec"] = "userInfo";
                 reply["ev"] = new List<object> { userInfo };
-                answers.SignIn();
+                answers.SignIn(_userFile);
             }
             // A local fight's finish: its fight_finish event with the outcome sent and, on a win, the fight's bonus log.
             var result = rc == "finishFight" && command.ContainsKey("result") ? command["result"] as Dictionary<string, object> : null;
