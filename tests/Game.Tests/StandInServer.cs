@@ -26,6 +26,12 @@ namespace Game.Tests
         public StandInServer(string user = null, string data = null)
         {
             data = data ?? Path.Combine(AppContext.BaseDirectory, "data");
+            // The logs an earlier test's game saved as it ended are not this test's: its start would upload them on a
+            // thread that runs on past its end.
+            if (Directory.Exists(global::Tools.Logger.LogSaverBase.LogsFolder))
+            {
+                Array.ForEach(Directory.GetFiles(global::Tools.Logger.LogSaverBase.LogsFolder), File.Delete);
+            }
             int httpPort = HttpPort;
             int socketPort = FreePort();
             _http = new HttpEndpoint(httpPort, socketPort, data);

@@ -51,7 +51,7 @@ namespace Game.Tests.Network
                     {
                         foreach (UnityEngine.UI.Button button in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>())
                         {
-                            if (button.name == clicks[clicked] && button.isActiveAndEnabled)
+                            if (button.name == clicks[clicked] && button.isActiveAndEnabled && OnTop(button))
                             {
                                 clicked++;
                                 button.onClick.Invoke();
@@ -91,6 +91,22 @@ namespace Game.Tests.Network
                 standIn.Dispose();
                 EngineLoop.Reset();
             }
+        }
+
+        // A screen's button is tapped while its screen (its outermost) is the top one, as the user sees it (a banner over it,
+        // as the victory's over a reward, goes first); a button on no screen (the console's, the rooms') at once.
+        static bool OnTop(Component button)
+        {
+            global::UI.Screens.UiScreen[] screen = null;
+            for (Transform part = button.transform; part != null; part = part.parent)
+            {
+                foreach (MonoBehaviour component in part.GetComponents<MonoBehaviour>())
+                {
+                    var types = (global::UI.Screens.UiScreen[])component.GetType().GetCustomAttributes(typeof(global::UI.Screens.UiScreen), false);
+                    screen = types.Length > 0 ? types : screen;
+                }
+            }
+            return screen == null || Array.Exists(screen, type => type.Type == UIManager.GetTopScreen());
         }
 
         // A mission started by hand: its fight in the debug console's list ("Arena 1") opens its prepare screen, whose
