@@ -4,6 +4,7 @@
 // polygon's base-defence menu and the story the StoryController holds.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using BaseScene;
 using Common.LegacyAnimator;
 using UI;
@@ -37,9 +38,11 @@ namespace Example
             {
                 case BaseSceneType.Center:
                     // The drone with the ad chest, and the incoming dialogs' holograms (the center's, as its notifications
-                    // say): a view per character and the notifier.
+                    // say): a view per character and the notifier; the center's hologram, which a waiting dialog turns off.
                     Tapped<ChestDroneController>(root, "ChestDrone", "OnClick");
+                    var hologram = StartObjects.Child(root, "Hologram").AddComponent<HologramController>();
                     var dialogs = Opener<IncomingDialogManager>(root, "IncomingDialog", ScreenType.Dialog);
+                    StartObjects.Set(dialogs, "_hologramController", hologram);
                     var views = new List<IncomingDialogManager.CharacterView>();
                     foreach (ServerData.IncomingDialog.HologramCharacterE character in Enum.GetValues(typeof(ServerData.IncomingDialog.HologramCharacterE)))
                     {
@@ -130,10 +133,13 @@ namespace Example
             Opener<OpenScreenOnClick>(root, name, screen).gameObject.AddComponent<LegacyAnimator>().gameObject.AddComponent<T>();
         }
 
+        // An opener opens its screen with an empty context, without which UIManager skips the screen's set-up (a room's
+        // screen reads its data there: the drones', the companions', the armor's, ...).
         private static T Opener<T>(GameObject root, string name, ScreenType screen) where T : OpenScreenOnClick
         {
             T opener = Tapped<T>(root, name, "OnClick");
             opener.Screen = screen;
+            typeof(OpenScreenOnClick).GetField("_initWithEmptyContext", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(opener, true);
             return opener;
         }
 

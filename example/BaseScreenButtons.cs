@@ -49,7 +49,10 @@ namespace Example
             var futuris = Widget<global::UI.Futuris.FuturisSlotView>(screen, "FuturisSlot", "OnButtonClick");
             StartObjects.Set(futuris, "_showOnScreens", onBase);
             Widget<global::UI.Screens.SpecialOffers.HelicopterOfferButton>(screen, "HelicopterOfferButton", "ShowHelicopterOfferScreen");
-            Clicked(StartObjects.Child(screen, "CoopStoreButton", typeof(Image), typeof(Button)).AddComponent<global::UI.OpenScreenOnClick>(), ScreenType.CoopStore);
+            // The coop store, like the bank, opens with a context, without which UIManager skips its set-up.
+            var coopStore = StartObjects.Child(screen, "CoopStoreButton", typeof(Image), typeof(Button)).AddComponent<global::UI.OpenScreenOnClick>();
+            StartObjects.Set(coopStore, "_initWithEmptyContext", true);
+            Clicked(coopStore, ScreenType.CoopStore);
         }
 
         private static T Widget<T>(GameObject screen, string name, string method) where T : Component

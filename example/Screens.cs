@@ -96,9 +96,11 @@ namespace Example
             { "TechnologyInfoScreen._profitsContainer", typeof(TechnologyBenefit) },
             { "DialogScreen._phrasesContainer", typeof(DialogTextItemView) },
             { "QuestPanel._rowsContainer", typeof(QuestPanelRow) },
+            { "TaskListItem._players", typeof(TaskInfoUserRow) },
             { "PsiCapsuleScreen._fractionsButtons", typeof(FractionTabButton) },
             { "PsiCapsuleUnitScreen._resourses", typeof(ResourceItem) },
             { "HelicoptersScreen._priceContainer", typeof(ResourceItem) },
+            { "DroneUpgradeScreen._priceContainer", typeof(ResourceItem) },
             { "AirDefenceScreen._priceContainer", typeof(ResourceItem) },
             { "BaseDefenceBarrack._priceContainer", typeof(ResourceItem) },
             { "UpgradeItemWidget._priceContainer", typeof(ResourceItem) },
@@ -197,6 +199,22 @@ namespace Example
                 }
             },
             { typeof(IntroMovieScreen), screen => StartObjects.Child(screen.gameObject, "Player", typeof(MediaPlayerCtrl)) },
+            { typeof(ChestScreen), screen => Part(screen.gameObject, typeof(ListItemsMovement)) },
+            { typeof(DialogScreen), screen => screen.gameObject.AddComponent<DialogFadeOut>() },
+            { typeof(DroneItem), item => Part(item.gameObject, typeof(global::UI.Screens.Story.TutorialButton)) },
+            {
+                // A weapon's row: its icon's button, named after the weapon's title.
+                typeof(WeaponSelectItem), row =>
+                {
+                    var button = StartObjects.Child(row.gameObject, "WeaponIcon", typeof(Image), typeof(Button), typeof(ButtonName));
+                    button.GetComponent<ButtonName>().Row = Field<Component>(row, "_title").transform;
+                    var click = button.AddComponent<PersistentClick>();
+                    click.Target = row.GetComponent<global::UI.Screens.PlayerProfile.Weapons.WeaponIcon>();
+                    click.Method = "OnClick";
+                }
+            },
+            // The selected drone's upgrade (the screen's upgrade mode).
+            { typeof(DronesScreen), screen => Part(StartObjects.Child(screen.gameObject, "DroneUpgrade"), typeof(DroneUpgradeScreen)) },
             { typeof(TaskScreen), screen => StartObjects.Set(screen.GetComponent<ContainerManager>(), "_itemPrefab", Prefab(typeof(TaskListItem))) },
             { typeof(MailScreen), screen => Part(Field<Component>(screen, "_mailTextScrollRect").gameObject, typeof(ScrollRectPositionResetter)) },
             {
@@ -298,7 +316,7 @@ namespace Example
             }
             foreach (MonoBehaviour part in prefab.GetComponentsInChildren<MonoBehaviour>(true))
             {
-                foreach (FieldInfo field in part.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+                foreach (FieldInfo field in Serialized(part.GetType())
                     .Where(field => field.FieldType == typeof(ContainerManager) && ContainerRows.ContainsKey(field.DeclaringType.Name + "." + field.Name) && field.GetValue(part) != null))
                 {
                     StartObjects.Set(field.GetValue(part), "_itemPrefab", Prefab(ContainerRows[field.DeclaringType.Name + "." + field.Name]));
@@ -307,6 +325,18 @@ namespace Example
             foreach (MonoBehaviour part in prefab.GetComponentsInChildren<MonoBehaviour>(true).Where(part => part.GetType().Assembly == type.Assembly))
             {
                 FillPlain(part.gameObject, part, 4);
+            }
+            // A part's own buttons: each of its click handlers (On...Click), a button on the part.
+            foreach (MonoBehaviour part in prefab.GetComponentsInChildren<MonoBehaviour>(true).Where(part => part != screen && part.GetType().Assembly == type.Assembly).ToList())
+            {
+                foreach (MethodInfo method in part.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(method => method.GetParameters().Length == 0
+                    && method.ReturnType == typeof(void) && method.Name.StartsWith("On") && method.Name.EndsWith("Click")
+                    && !part.GetComponentsInChildren<PersistentClick>(true).Any(click => click.Target == part && click.Method == method.Name)))
+                {
+                    var click = StartObjects.Child(part.gameObject, ButtonName(method.Name, part.GetType(), names), typeof(Image), typeof(Button)).AddComponent<PersistentClick>();
+                    click.Target = part;
+                    click.Method = method.Name;
+                }
             }
             return Completed(prefab);
         }
@@ -320,6 +350,8 @@ namespace Example
             FightPrepare.Filled(prefab);
             foreach (MonoBehaviour part in prefab.GetComponentsInChildren<MonoBehaviour>(true).Where(part => part.GetType().Assembly == typeof(UIManager).Assembly))
             {
+                // A part added for another's RequireComponent (a stat row's delta value) is loaded as the others are.
+                StartObjects.Deserialized(part, 3);
                 if (part.GetComponent<Animator>() == null)
                 {
                     part.gameObject.AddComponent<Animator>();
@@ -423,10 +455,10 @@ namespace Example
         }
 
         // The handler's name without its "On", "Click" and "Button" (OnButtonOKClick: OK, OnNextButtonClick: Next), the
-        // screen's name for its one OnClick, or the whole name where that is taken on the screen.
+        // screen's (or part's) name for its one OnClick or OnButtonClick, or the whole name where that is taken on the screen.
         private static string ButtonName(string method, Type screen, HashSet<string> names)
         {
-            string name = method == "OnClick" ? screen.Name : method.StartsWith("On") && method.Length > 2 && char.IsUpper(method[2]) ? method.Substring(2) : method;
+            string name = method == "OnClick" || method == "OnButtonClick" ? screen.Name : method.StartsWith("On") && method.Length > 2 && char.IsUpper(method[2]) ? method.Substring(2) : method;
             foreach (string word in new[] { "Click", "Press", "Touch", "Button" })
             {
                 if (name.Length > word.Length && name.EndsWith(word))

@@ -192,11 +192,34 @@ namespace Game.Tests.UI
             Func<ScreenType, object> context = type => asked.FindLast(a => a.Key == type).Value;
             Assert.NotNull(context(ScreenType.Bank));
             Assert.NotNull(context(ScreenType.Tasks));
-            Assert.Equal(2, Assets.Scripts.Common.Utils.GetFromContext<Dialogs>(context(ScreenType.Dialog)).Id);
+            // The incoming dialog's Dialog (with its close callback; the story's dialog, rolled back by the taps, may come again).
+            Assert.Contains(asked, a => a.Key == ScreenType.Dialog && Assets.Scripts.Common.Utils.GetFromContext<Action>(a.Value) != null
+                && Assets.Scripts.Common.Utils.GetFromContext<Dialogs>(a.Value).Id == 2);
             Assert.Contains("HELICOPTER_DISTANCE", (object[])context(ScreenType.CraftScreen));
             Assert.True(story);
             Assert.Equal("Polygon", music.clip.name);
             Assert.True(playing);
+        }
+
+        // From the start, the HUD's and the rooms' screens do their main action and show the server's answer: the coop
+        // store's update (its price spent), the armor's, a weapon's, the drone's and the companion's upgrades, the psi
+        // capsule's, the air defence's and the helicopter's.
+        [Fact]
+        public void RoomScreensDoTheirMainAction()
+        {
+            UserInfo user = null;
+            LocalFightStartTests.Run(storage => user = UserInfo.GetUserInfo(), new[]
+            {
+                "CoopStoreButton", "UpdateStore", "CloseButton", "ProductionButton", "ArmorUpgrade", "Upgrade", "CloseButton",
+                "WeaponUpgrade", "Rifle", "Upgrade", "CloseButton", "CloseButton", "HangarButton", "Drones", "Upgrade", "CloseButton",
+                "Companions", "Upgrade", "CloseButton", "AirDefence", "Buy", "CloseButton", "PsiCapsule", "Upgrade", "CloseButton",
+                "CloseButton", "Helicopters", "Buy"
+            }, false, seen => user != null && user.GetMoney(2).Count.CurrentValue == 45
+                && user.Armors.Find(armor => armor.Id == 10).GetSkillLevel("LEVEL") == 1
+                && user.AllWeapons.Find(weapon => weapon.Id == 11).GetSkillLevel("WEAPON_DAMAGE") == 1
+                && user.Drones.DroneInfos[0].Level == 2 && user.Companions[0].GetSkillLevel("LEVEL") == 1
+                && user.Statistics.PsiCapsuleLevels.ContainsKey(1) && user.GetSkill("AIR_DEFENSE_LEVEL").CurrentValue == 2
+                && user.HelicopterId.CurrentValue == 2, new List<object>());
         }
     }
 }
