@@ -55,7 +55,7 @@ namespace Example
             var offers = StartObjects.Child(screen, "OfferButtons", typeof(RectTransform)).AddComponent<global::UI.Screens.SpecialOffers.OfferButtonsController>();
             StartObjects.Set(offers, "_offerButtonsParent", offers.GetComponent<RectTransform>());
             StartObjects.Set(offers, "_offerButton", Widget<global::UI.Screens.SpecialOffers.SpecialOfferWidget>(StartObjects.Prefab("SpecialOfferWidget"), "OnClick"));
-            // The coop store takes its store in its set-up, which UIManager skips without a context.
+            // The coop store, like the bank, opens with a context, without which UIManager skips its set-up.
             var coopStore = StartObjects.Child(screen, "CoopStoreButton", typeof(Image), typeof(Button)).AddComponent<global::UI.OpenScreenOnClick>();
             StartObjects.Set(coopStore, "_initWithEmptyContext", true);
             Clicked(coopStore, ScreenType.CoopStore);
