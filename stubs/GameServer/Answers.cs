@@ -7,7 +7,7 @@ using System.Threading;
 
 namespace GameServer
 {
-    // One esrv connection's user as the answers have left it (data/user.json again at each auth, then each change an
+    // One esrv connection's user as the answers have left it (the user file again at each auth, then each change an
     // answer or an answer file's userInfoUpdate tells the client), and the answers that carry a job's result: the data
     // and the user's update (a userInfoUpdate event with the changed parts), or the error the client reads.
     public class Answers : IDisposable
@@ -31,12 +31,12 @@ namespace GameServer
             _productionTimer.Dispose();
         }
 
-        // The user that the auth sends, as data/user.json holds it.
-        public void SignIn()
+        // The user that the auth sends, as its user file (data/user.json) holds it.
+        public void SignIn(string userFile)
         {
             lock (_lock)
             {
-                _user = Program.ReadJsonFile(Path.Combine(_data, "user.json"));
+                _user = Program.ReadJsonFile(userFile);
             }
         }
 
@@ -118,6 +118,9 @@ namespace GameServer
                     case "psiCapsuleBuy":
                         error = PsiCapsuleBuy(Int(command, "psiCapsuleId"), update);
                         break;
+                    case "debugGiveAllOffers":
+                        error = GiveAllOffers(update);
+                        break;
                     case "productionAdd":
                     case "productionCancel":
                     case "productionAcceletate":
@@ -167,6 +170,17 @@ namespace GameServer
                     update[key] = _user[key];
                 }
             }
+            return null;
+        }
+
+        // The debug console's offers: each offer of the table active for the user from now, its discount for a day.
+        private string GiveAllOffers(Dictionary<string, object> update)
+        {
+            foreach (string offer in Table("offers").Keys)
+            {
+                Dict(_user, "offers")[offer] = new Dictionary<string, object> { {"status", 2L}, {"createTime", Now()}, {"discountTime", Now() + 86400} };
+            }
+            update["offers"] = _user["offers"];
             return null;
         }
 

@@ -19,10 +19,11 @@ namespace Game.Tests.Network
     public class LocalFightStartTests
     {
         // The start (example/) against the stand-in server until Base, then `start` with the storage and each of `clicks`
-        // in turn, not while the fight's result banner or the assets' loading screen is over the screens: a button's
-        // name, tapped as it comes on, or a console line ("tap Arena", "press GlobeTouch") once its object is there, the
-        // next step half a second later (an exception or a screen no UIManager lists fails it) (`win`: a tap on the
-        // console's KillAllBots once the fight plays); runs until `done` or 60 s, against the server's `data` if given. `seen` gets the fight's finish, the screens opened and the scenes.
+        // in turn, not while the assets' loading screen is over the screens: a button's name, tapped as it comes on, or
+        // a console line ("tap Arena", "press GlobeTouch") once its object is there, the next step half a second later
+        // (an exception or a screen no UIManager lists fails it) (`win`: a tap on the console's KillAllBots once the
+        // fight plays); runs until `done` or 60 s, against the server's `data` if given. `seen` gets the fight's finish,
+        // the screens opened and the scenes.
         internal static void Run(Action<Storage> start, string[] clicks, bool win, Func<List<object>, bool> done, List<object> seen, string data = null)
         {
             EngineLoop.Reset();
@@ -52,8 +53,7 @@ namespace Game.Tests.Network
                 {
                     EngineLoop.RunFrame(0.05f);
                     Thread.Sleep(2);
-                    if (started && clicked < clicks.Length && ++frame >= next && UIManager.GetTopScreen() != ScreenType.ResultPvp
-                        && !ResourceManagment.AssetsLoader.IsLoading())
+                    if (started && clicked < clicks.Length && ++frame >= next && !ResourceManagment.AssetsLoader.IsLoading())
                     {
                         string step = clicks[clicked];
                         if ((step.StartsWith("tap ") || step.StartsWith("press ")) && GameObject.Find(step.Substring(step.IndexOf(' ') + 1)) != null)
@@ -64,7 +64,7 @@ namespace Game.Tests.Network
                         }
                         foreach (UnityEngine.UI.Button button in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>())
                         {
-                            if (button.name == step && button.isActiveAndEnabled)
+                            if (button.name == step && button.isActiveAndEnabled && OnTop(button))
                             {
                                 clicked++;
                                 button.onClick.Invoke();
@@ -104,6 +104,22 @@ namespace Game.Tests.Network
                 standIn.Dispose();
                 EngineLoop.Reset();
             }
+        }
+
+        // A screen's button is tapped while its screen (its outermost) is the top one, as the user sees it (a banner over it,
+        // as the victory's over a reward, goes first); a button on no screen (the console's, the rooms') at once.
+        static bool OnTop(Component button)
+        {
+            global::UI.Screens.UiScreen[] screen = null;
+            for (Transform part = button.transform; part != null; part = part.parent)
+            {
+                foreach (MonoBehaviour component in part.GetComponents<MonoBehaviour>())
+                {
+                    var types = (global::UI.Screens.UiScreen[])component.GetType().GetCustomAttributes(typeof(global::UI.Screens.UiScreen), false);
+                    screen = types.Length > 0 ? types : screen;
+                }
+            }
+            return screen == null || Array.Exists(screen, type => type.Type == UIManager.GetTopScreen());
         }
 
         // A mission started by hand: its fight in the debug console's list ("Arena 1") opens its prepare screen, whose
