@@ -118,6 +118,9 @@ namespace GameServer
                     case "psiCapsuleBuy":
                         error = PsiCapsuleBuy(Int(command, "psiCapsuleId"), update);
                         break;
+                    case "setDevice":
+                        Program.Log("socket: setDevice: the device's stats {0}", System.Text.Json.JsonSerializer.Serialize(command["data"]));
+                        return;
                     case "debugGiveAllOffers":
                         error = GiveAllOffers(update);
                         break;

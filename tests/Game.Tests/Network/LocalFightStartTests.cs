@@ -9,6 +9,7 @@ using Example;
 using Network;
 using ServerData;
 using ServerSide;
+using ServerSide.Commands;
 using ServerSide.Responces;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -122,16 +123,21 @@ namespace Game.Tests.Network
             return screen == null || Array.Exists(screen, type => type.Type == UIManager.GetTopScreen());
         }
 
-        // A mission started by hand: its fight in the debug console's list ("Arena 1") opens its prepare screen, whose
-        // ready button starts it through its splash; the enemy kills the player, the fight's finish reaches the
-        // server and its answer, and the defeat screen opens.
+        // A mission started by hand: its fight in the debug console's list (the data's first mission, "First mission 1")
+        // opens its prepare screen, whose ready button starts it through its splash and the intro movie; the enemy kills
+        // the player, the fight's finish reaches the server and its answer, the first mission's frame rate goes to the
+        // server (setDevice point_1_fps), and the defeat screen opens.
         [Fact]
         public void MissionFromTheStartRunsToItsResult()
         {
             var seen = new List<object>();
-            Run(storage => { }, new[] { "Arena 1", "Ready" }, false, s => s.Exists(o => o is ScreenType && (ScreenType)o == ScreenType.PveDefeatLoading), seen);
+            Run(storage => CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", command => seen.Add(command)),
+                new[] { "First mission 1", "Ready" }, false,
+                s => s.Exists(o => o is ScreenType && (ScreenType)o == ScreenType.PveDefeatLoading) && s.Exists(o => o is SetDeviceStatsCommand), seen);
             Assert.Contains(ScreenType.MissionPrepare, seen);
+            Assert.Contains(ScreenType.IntroMovie, seen);
             Assert.False(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
+            Assert.True(((SetDeviceStatsCommand)seen.Find(o => o is SetDeviceStatsCommand)).Data.ContainsKey("point_1_fps"));
         }
 
         // The globe's local fights, each from its point in Base: the globe button, a touch on the globe, a tap on the
