@@ -160,9 +160,10 @@ namespace GameServer
                         _coop = _coopSearches[searcher];
                         _coopSearches.Remove(searcher);
                         _coopPair = new[] { searcher, client };
+                        // Its confirmTime, as the search's searchTime, is when it runs out: the ally has till then to start it.
                         var confirmed = new Dictionary<string, object>(_coop)
                         {
-                            ["state"] = "confirm", ["allyId"] = UserId(client), ["confirmTime"] = Now(), ["ally"] = User(client)
+                            ["state"] = "confirm", ["allyId"] = UserId(client), ["confirmTime"] = Now() + 60, ["ally"] = User(client)
                         };
                         Program.Log("matchmaking: coop of {0} confirmed by {1}", _coop["userId"], UserId(client));
                         SocketEndpoint.Push(Event("coopConfirmed", confirmed), _coopPair[0]);
