@@ -1,7 +1,9 @@
-// The engine's part of a screen's animator controller: the clip that a trigger starts (or, without a trigger, the clip
-// its default state plays once the screen shows) plays for a second and ends with its event, a message to the screen's
-// scripts (an animation event) or an event on the main command stream (the state's MecanimSMBEventBroadcaster).
-using System.Collections;
+// The engine's part of an animator's clip that ends in an event: the clip that a trigger starts (or, without a trigger,
+// the clip it plays once its animator is on and, if it has them, one of the bool parameters that start it is set, as a
+// screen's default state once the screen shows) plays for a second and ends with its event, a message to its object's
+// scripts (an animation event, with its argument if it has one) or an event on the main command stream (the state's
+// MecanimSMBEventBroadcaster).
+using System;
 using UnityEngine;
 
 namespace Example
@@ -11,38 +13,55 @@ namespace Example
         private const float ClipLength = 1f;
 
         public string Trigger;
+        public string[] StartedBy = new string[0];
         public string Message;
+        public string Argument;
         public string StreamEvent;
+        private float _played = -1f;
 
+        // An animator starts again from its default state when its object shows.
         private void OnEnable()
         {
-            if (Trigger == null)
-            {
-                StartCoroutine(Play());
-            }
+            _played = -1f;
         }
 
-        // The transition that the trigger starts takes it.
         private void Update()
         {
             var animator = GetComponent<Animator>();
-            if (Trigger != null && animator.GetBool(Trigger))
+            if (!string.IsNullOrEmpty(Trigger))
             {
-                animator.ResetTrigger(Trigger);
-                StartCoroutine(Play());
+                // The transition that the trigger starts takes it.
+                if (animator.GetBool(Trigger))
+                {
+                    animator.ResetTrigger(Trigger);
+                    _played = 0f;
+                    return;
+                }
             }
-        }
-
-        private IEnumerator Play()
-        {
-            yield return new WaitForSeconds(ClipLength);
-            if (Message != null)
+            else if (!animator.enabled || (StartedBy.Length > 0 && !Array.Exists(StartedBy, animator.GetBool)))
             {
-                gameObject.SendMessage(Message);
+                _played = -1f;
+                return;
             }
-            else
+            else if (_played < 0f)
             {
-                CommandsStreams.Main.OnNext(StreamEvent);
+                _played = 0f;
+                return;
+            }
+            if (_played >= 0f && _played < ClipLength && (_played += Time.deltaTime) >= ClipLength)
+            {
+                if (string.IsNullOrEmpty(Message))
+                {
+                    CommandsStreams.Main.OnNext(StreamEvent);
+                }
+                else if (string.IsNullOrEmpty(Argument))
+                {
+                    gameObject.SendMessage(Message);
+                }
+                else
+                {
+                    gameObject.SendMessage(Message, Argument);
+                }
             }
         }
 

@@ -73,10 +73,10 @@ namespace Example
         // placeholder; the cut scene's clip and the leader's last clip end with their animation events.
         private static void AssaultView()
         {
-            GameObject capsule = StartObjects.Prefab("Units/EnemyCapsule", typeof(Animator), typeof(ClipEnd));
-            capsule.GetComponent<ClipEnd>().StartedBy = new[] { "Death", "Attack" };
-            capsule.GetComponent<ClipEnd>().Message = "EventHandler";
-            capsule.GetComponent<ClipEnd>().Argument = "TerrorAssaultBotSceneFinished";
+            GameObject capsule = StartObjects.Prefab("Units/EnemyCapsule", typeof(Animator), typeof(ClipEvent));
+            capsule.GetComponent<ClipEvent>().StartedBy = new[] { "Death", "Attack" };
+            capsule.GetComponent<ClipEvent>().Message = "EventHandler";
+            capsule.GetComponent<ClipEvent>().Argument = "TerrorAssaultBotSceneFinished";
             Resources.AddPlaceholder("Units/EnemyCapsule", capsule);
             StartObjects.Create<global::UI.Screens.FightPrepare.Assault.TerrorAssaultView>("TerrorAssaultView", view =>
             {
@@ -93,9 +93,9 @@ namespace Example
                 GameObject camera = StartObjects.Child(view.gameObject, "Camera", typeof(Camera), typeof(Animator));
                 background.DeclaringType.GetField("_camera", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, camera.GetComponent<Camera>());
                 StartObjects.Set(view, "_cameraAnimator", camera.GetComponent<Animator>());
-                GameObject cutScene = StartObjects.Child(view.gameObject, "CutScene", typeof(Animator), typeof(global::UI.Screens.FightPrepare.Assault.TerrorAssaultCutSceneController), typeof(ClipEnd));
+                GameObject cutScene = StartObjects.Child(view.gameObject, "CutScene", typeof(Animator), typeof(global::UI.Screens.FightPrepare.Assault.TerrorAssaultCutSceneController), typeof(ClipEvent));
                 cutScene.GetComponent<Animator>().enabled = false;
-                cutScene.GetComponent<ClipEnd>().Message = "OnAnimationFinish";
+                cutScene.GetComponent<ClipEvent>().Message = "OnAnimationFinish";
                 var controller = cutScene.GetComponent<global::UI.Screens.FightPrepare.Assault.TerrorAssaultCutSceneController>();
                 StartObjects.Set(controller, "_animator", cutScene.GetComponent<Animator>());
                 GameObject player = StartObjects.Child(cutScene, "PlayerPlaceholder");
@@ -162,41 +162,6 @@ namespace Example
                 var entry = new EventTrigger.Entry { eventID = touch };
                 entry.callback.AddListener(data => screen.OnTouch(touch == EventTriggerType.PointerDown));
                 GetComponent<EventTrigger>().triggers.Add(entry);
-            }
-        }
-    }
-
-    // The engine's part of an animator's one-shot clip: it plays once the animator is on and, if it has them, one of the
-    // bool parameters that start it is set; a second later it ends with its animation event, a message to its object.
-    internal class ClipEnd : MonoBehaviour
-    {
-        public string[] StartedBy = new string[0];
-        public string Message;
-        public string Argument;
-        private float _played = -1f;
-
-        private void Update()
-        {
-            var animator = GetComponent<Animator>();
-            if (!animator.enabled || (StartedBy.Length > 0 && !Array.Exists(StartedBy, animator.GetBool)))
-            {
-                _played = -1f;
-                return;
-            }
-            if (_played < 0f)
-            {
-                _played = 0f;
-            }
-            else if (_played < 1f && (_played += Time.deltaTime) >= 1f)
-            {
-                if (Argument == null)
-                {
-                    gameObject.SendMessage(Message);
-                }
-                else
-                {
-                    gameObject.SendMessage(Message, Argument);
-                }
             }
         }
     }

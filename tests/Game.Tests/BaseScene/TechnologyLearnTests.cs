@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using BaseScene;
 using Example;
+using Game.Tests.Start;
 using ServerSide;
 using UI.Screens.TechnologiesList;
 using UnityEngine;
@@ -25,7 +26,7 @@ namespace Game.Tests.BaseScene
             return done();
         }
 
-        // Lab research from the start: the server's user studies a technology that ends in two seconds; the lab's
+        // Lab research from the start: the server's user (past the first mission, so the start goes to Base) studies a technology that ends in two seconds; the lab's
         // TechnologyLearnController marks it ready once the study time has passed (in the foreground, with the server's
         // time), and taking it sends completeTechnology to the server, which logs each command it answers.
         [Fact]
@@ -34,7 +35,7 @@ namespace Game.Tests.BaseScene
             EngineLoop.Reset();
             CommandsStreams.ResetChans();
             string user = Path.GetTempFileName();
-            File.WriteAllText(user, "{\"uid\": 1, \"name\": \"Player\", \"technology\": {\"1\": {\"studyTime\": " +
+            File.WriteAllText(user, "{\"uid\": 1, \"name\": \"Player\", \"missions\": {\"1\": 1}, \"technology\": {\"1\": {\"studyTime\": " +
                                     (DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 2) + "}}}");
             var standIn = new StandInServer(user);
             TextWriter console = Console.Out;
@@ -79,15 +80,7 @@ namespace Game.Tests.BaseScene
             finally
             {
                 Console.SetOut(console);
-                StartObjects.Stop();
-                var auth = UnityEngine.Object.FindObjectOfType<AuthServerBehaviour>();
-                if (auth != null)
-                {
-                    UnityEngine.Object.Destroy(auth.gameObject);
-                    EngineLoop.RunFrame();
-                }
-                standIn.Dispose();
-                EngineLoop.Reset();
+                StartTests.Stop(standIn);
                 File.Delete(user);
             }
         }

@@ -270,45 +270,38 @@ namespace Game.Tests.Network
             }
         }
 
-        // The game's own client from its start through a PvP fight and back to Base: signed in at the stand-in server, the user
-        // taps the Base screen's globe, the league button over it and the PvP prepare screen's Ready (the search); the stand-in's matchmaking (the fight
-        // server's proxy) pairs it with the fight server's bot 1, has the headless fight server start the fight and pushes
-        // fight_start; after its countdown the client connects once, loads CoreGameplay and the arena, the arena's timer
-        // ends the fight with the game over and the fight server's fight_finish, and the result screen's Next button takes
-        // the client back to Base.
-        [Fact]
-        public void GameClientPlaysAMatchedPvpFightAndReturnsToBase()
+        // The game's own client from its start against the stand-in server, whose matchmaking (the fight server's proxy,
+        // with `pvpBot` the bot a lone PvP search is paired with) has the headless fight server, run as its user runs it,
+        // start the fights: once the fight server is up and the Base screen shows, `seen` gets the game overs, the fights'
+        // finishes, the scenes and the screens, and `step` (the user's taps) runs after each frame, until `done` (which must
+        // come within `seconds`). Returns the fight server's console.
+        static string RunGameClient(string pvpBot, int seconds, List<object> seen, Func<bool> done, Action step)
         {
             EngineLoop.Reset();
             CommandsStreams.ResetChans();
             var output = new StringBuilder();
             var standIn = new StandInServer();
             GameServer.Program.Matchmaking = new GameServer.Matchmaking("127.0.0.1:" + ClientPort, 0,
-                Path.Combine(AppContext.BaseDirectory, "data", "user.json"), "1", ControlPort);
+                Path.Combine(AppContext.BaseDirectory, "data", "user.json"), pvpBot, ControlPort);
             var fightServer = StartFightServerProcess(output, "");
             // The spawnables asset is kept once per process: an earlier test's scene without it (a local game's) leaves
             // an empty one, so the client pool reads the asset this start makes.
             typeof(SpawnableObjects).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            var seen = new List<object>();
             UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, LoadSceneMode> loaded = (scene, mode) => seen.Add(scene.name);
             try
             {
                 StartObjects.LoadFirstScene();
                 var watch = Stopwatch.StartNew();
-                var searched = false;
-                // The user's taps: the globe, the league button over it (the PvP prepare screen) and its Ready (the search).
-                var clicks = new Queue<string>(new[] { "GlobeButton", "LeagueButton", "Ready" });
-                Func<bool> back = () => seen.Contains(ScreenType.ResultPvp) && seen.LastIndexOf("Base") > seen.IndexOf(Server.GAMEPLAY_SCENE)
-                    && UIManager.GetTopScreen() == ScreenType.Base;
-                while (watch.Elapsed < TimeSpan.FromSeconds(60) && !back())
+                var started = false;
+                while (watch.Elapsed < TimeSpan.FromSeconds(seconds) && !done())
                 {
                     EngineLoop.RunFrame(0.02f);
                     Thread.Sleep(10);
                     bool registered;
                     lock (output) registered = output.ToString().Contains("Start server on clients port");
-                    if (!searched && registered && SceneManager.GetActiveScene().name == "Base" && UIManager.GetTopScreen() == ScreenType.Base)
+                    if (!started && registered && SceneManager.GetActiveScene().name == "Base" && UIManager.GetTopScreen() == ScreenType.Base)
                     {
-                        searched = true;
+                        started = true;
                         // The timers' coroutine runner is made once per process: an earlier test's reset has dropped
                         // it, so the countdown gets a live one.
                         var starter = typeof(Server).GetField("_pvpStarter", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(UnityEngine.Object.FindObjectOfType<Server>());
@@ -319,27 +312,16 @@ namespace Game.Tests.Network
                         SceneManager.sceneLoaded += loaded;
                         CommandsStreams.Main.Subscribe<ScreenType>(UIManager.EVENT_SCREEN_OPENED, type => seen.Add(type));
                     }
-                    var tap = clicks.Count == 0 || !searched ? null
-                        : UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().FirstOrDefault(button => button.name == clicks.Peek() && button.isActiveAndEnabled);
-                    if (tap != null)
+                    if (started)
                     {
-                        clicks.Dequeue();
-                        tap.onClick.Invoke();
-                    }
-                    // The PvP result (its screen type as the class names it): the user taps Next.
-                    if (UIManager.GetTopScreen() == ScreenType.ApplicationPermissions)
-                    {
-                        UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().Single(button => button.name == "Next" && button.isActiveAndEnabled).onClick.Invoke();
+                        step();
                     }
                 }
 
                 string log;
                 lock (output) log = output.ToString();
-                Assert.True(back(), string.Join(", ", seen) + Environment.NewLine + log);
-                Assert.Equal(GameMode.PVP, seen.OfType<GameOverData>().Single().Mode);
-                Assert.Equal("1", seen.OfType<global::ServerSide.Responces.FightFinishInfo>().Single().FightId);
-                Assert.Single(Regex.Matches(log, "Player 1-1 was addded"));
-                Assert.DoesNotContain("errorWrongAuthKey", log);
+                Assert.True(done(), string.Join(", ", seen) + Environment.NewLine + log);
+                return log;
             }
             finally
             {
@@ -354,6 +336,41 @@ namespace Game.Tests.Network
             }
         }
 
+        // The game's own client from its start through a PvP fight and back to Base: signed in at the stand-in server, the user
+        // taps the Base screen's globe, the league button over it and the PvP prepare screen's Ready (the search); the stand-in's matchmaking (the fight
+        // server's proxy) pairs it with the fight server's bot 1, has the headless fight server start the fight and pushes
+        // fight_start; after its countdown the client connects once, loads CoreGameplay and the arena, the arena's timer
+        // ends the fight with the game over and the fight server's fight_finish, and the result screen's Next button takes
+        // the client back to Base.
+        [Fact]
+        public void GameClientPlaysAMatchedPvpFightAndReturnsToBase()
+        {
+            var seen = new List<object>();
+            // The user's taps: the globe, the league button over it (the PvP prepare screen) and its Ready (the search).
+            var clicks = new Queue<string>(new[] { "GlobeButton", "LeagueButton", "Ready" });
+            string log = RunGameClient("1", 60, seen, () => seen.Contains(ScreenType.ResultPvp) && seen.LastIndexOf("Base") > seen.IndexOf(Server.GAMEPLAY_SCENE)
+                && UIManager.GetTopScreen() == ScreenType.Base, () =>
+            {
+                var tap = clicks.Count == 0 ? null
+                    : UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().FirstOrDefault(button => button.name == clicks.Peek() && button.isActiveAndEnabled);
+                if (tap != null)
+                {
+                    clicks.Dequeue();
+                    tap.onClick.Invoke();
+                }
+                // The PvP result (its screen type as the class names it): the user taps Next.
+                if (UIManager.GetTopScreen() == ScreenType.ApplicationPermissions)
+                {
+                    UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().Single(button => button.name == "Next" && button.isActiveAndEnabled).onClick.Invoke();
+                }
+            });
+
+            Assert.Equal(GameMode.PVP, seen.OfType<GameOverData>().Single().Mode);
+            Assert.Equal("1", seen.OfType<global::ServerSide.Responces.FightFinishInfo>().Single().FightId);
+            Assert.Single(Regex.Matches(log, "Player 1-1 was addded"));
+            Assert.DoesNotContain("errorWrongAuthKey", log);
+        }
+
         // The game's own client and a load-test client play a coop terror to its end: the user taps the globe, the coop
         // terror's point twice, its assault screen's Right and the prepare screen's Ready (a coop search); the network
         // load test's coop search finds it and hands it to its ally, which confirms and starts it; the stand-in (the
@@ -362,44 +379,18 @@ namespace Game.Tests.Network
         [Fact]
         public void GameClientPlaysACoopTerrorWithALoadTestAllyToItsEnd()
         {
-            EngineLoop.Reset();
-            CommandsStreams.ResetChans();
-            var output = new StringBuilder();
-            var standIn = new StandInServer();
-            GameServer.Program.Matchmaking = new GameServer.Matchmaking("127.0.0.1:" + ClientPort, 0,
-                Path.Combine(AppContext.BaseDirectory, "data", "user.json"), null, ControlPort);
-            var fightServer = StartFightServerProcess(output, "");
-            Process loadTest = null;
-            typeof(SpawnableObjects).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             var seen = new List<object>();
-            UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, LoadSceneMode> loaded = (scene, mode) => seen.Add(scene.name);
+            Process loadTest = null;
+            var watch = Stopwatch.StartNew();
+            var steps = new Queue<string>(new[] { "GlobeButton", "press GlobeTouch", "tap CoopArena", "tap CoopArena", "Right", "Ready" });
+            var next = TimeSpan.Zero;
             try
             {
-                StartObjects.LoadFirstScene();
-                var watch = Stopwatch.StartNew();
-                var started = false;
-                var steps = new Queue<string>(new[] { "GlobeButton", "press GlobeTouch", "tap CoopArena", "tap CoopArena", "Right", "Ready" });
-                var next = TimeSpan.Zero;
-                Func<bool> back = () => seen.OfType<GameOverData>().Any() && seen.LastIndexOf("Base") > seen.IndexOf(Server.GAMEPLAY_SCENE)
-                    && UIManager.GetTopScreen() == ScreenType.Base;
-                while (watch.Elapsed < TimeSpan.FromSeconds(90) && !back())
+                string log = RunGameClient(null, 90, seen, () => seen.OfType<GameOverData>().Any() && seen.LastIndexOf("Base") > seen.IndexOf(Server.GAMEPLAY_SCENE)
+                    && UIManager.GetTopScreen() == ScreenType.Base, () =>
                 {
-                    EngineLoop.RunFrame(0.02f);
-                    Thread.Sleep(10);
-                    bool registered;
-                    lock (output) registered = output.ToString().Contains("Start server on clients port");
-                    if (!started && registered && SceneManager.GetActiveScene().name == "Base" && UIManager.GetTopScreen() == ScreenType.Base)
-                    {
-                        started = true;
-                        var starter = typeof(Server).GetField("_pvpStarter", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(UnityEngine.Object.FindObjectOfType<Server>());
-                        var timer = (Dispatchable)typeof(PvpStarter).GetField("_timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(starter);
-                        timer.CoroutinesRunner = new GameObject("TimersDispatcher").AddComponent<TimersDispatcher>();
-                        CommandsStreams.Main.Subscribe<GameOverData>("Connector.gameOver", data => seen.Add(data));
-                        SceneManager.sceneLoaded += loaded;
-                        CommandsStreams.Main.Subscribe<ScreenType>(UIManager.EVENT_SCREEN_OPENED, type => seen.Add(type));
-                    }
                     // The user's steps, half a second apart: a console line once its object is there, a button once it shows.
-                    if (started && steps.Count > 0 && watch.Elapsed > next)
+                    if (steps.Count > 0 && watch.Elapsed > next)
                     {
                         string step = steps.Peek();
                         bool line = step.StartsWith("tap ") || step.StartsWith("press ");
@@ -438,30 +429,19 @@ namespace Game.Tests.Network
                     {
                         UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().FirstOrDefault(b => b.name == "Next" && b.isActiveAndEnabled)?.onClick.Invoke();
                     }
-                }
+                });
 
-                string log;
-                lock (output) log = output.ToString();
-                Assert.True(back(), string.Join(", ", seen) + Environment.NewLine + log);
                 Assert.Equal(GameMode.COOP, seen.OfType<GameOverData>().First().Mode);
                 Assert.Single(Regex.Matches(log, "Player 1-1 was addded"));
                 Assert.Contains("FightStarted id: 1, type: COOP", log);
             }
             finally
             {
-                SceneManager.sceneLoaded -= loaded;
                 if (loadTest != null)
                 {
                     loadTest.Kill(true);
                     loadTest.WaitForExit(5000);
                 }
-                GameServer.Program.Matchmaking.Stop();
-                GameServer.Program.Matchmaking = null;
-                StartObjects.Stop();
-                NetworkClient.allClients.ToList().ForEach(client => client.Shutdown());
-                StopFightServerProcess(fightServer);
-                standIn.Dispose();
-                EngineLoop.Reset();
             }
         }
     }

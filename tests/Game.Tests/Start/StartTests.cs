@@ -49,6 +49,21 @@ namespace Game.Tests.Start
             RunUntilBaseScreen();
         }
 
+        // A start-driven test's end: the start's objects stopped, the auth server (which lives on across scenes) destroyed
+        // in a frame of its own, the stand-in server stopped and every live object dropped.
+        internal static void Stop(StandInServer standIn)
+        {
+            StartObjects.Stop();
+            var auth = UnityEngine.Object.FindObjectOfType<AuthServerBehaviour>();
+            if (auth != null)
+            {
+                UnityEngine.Object.Destroy(auth.gameObject);
+                EngineLoop.RunFrame();
+            }
+            standIn.Dispose();
+            EngineLoop.Reset();
+        }
+
         // The start, end to end: the first scene's objects as example/ makes them, against the stand-in server, run
         // frame by frame until the server's user info has arrived, the Base scene is loaded and its Base screen open;
         // then a restart sent by the server goes through ProxyScene and Loading back to the Base screen, with one
@@ -80,15 +95,7 @@ namespace Game.Tests.Start
             finally
             {
                 SceneManager.sceneLoaded -= onLoaded;
-                StartObjects.Stop();
-                var auth = UnityEngine.Object.FindObjectOfType<AuthServerBehaviour>();
-                if (auth != null)
-                {
-                    UnityEngine.Object.Destroy(auth.gameObject);
-                    EngineLoop.RunFrame();
-                }
-                standIn.Dispose();
-                EngineLoop.Reset();
+                Stop(standIn);
             }
         }
 

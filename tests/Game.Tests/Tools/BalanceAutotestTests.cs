@@ -5,6 +5,7 @@ using System.IO;
 using System.Threading;
 using Balance;
 using Example;
+using Game.Tests.Start;
 using ServerSide;
 using ServerSide.Time;
 using UnityEngine;
@@ -52,15 +53,7 @@ namespace Game.Tests.Tools
             {
                 Application.logMessageReceived -= log;
                 GameTime.Instance.SetTimeEngine(new UnityTime());
-                StartObjects.Stop();
-                var auth = UnityEngine.Object.FindObjectOfType<AuthServerBehaviour>();
-                if (auth != null)
-                {
-                    UnityEngine.Object.Destroy(auth.gameObject);
-                    EngineLoop.RunFrame();
-                }
-                standIn.Dispose();
-                EngineLoop.Reset();
+                StartTests.Stop(standIn);
             }
         }
     }

@@ -59,15 +59,7 @@ namespace Game.Tests.UI
             }
             finally
             {
-                StartObjects.Stop();
-                var auth = UnityEngine.Object.FindObjectOfType<AuthServerBehaviour>();
-                if (auth != null)
-                {
-                    UnityEngine.Object.Destroy(auth.gameObject);
-                    EngineLoop.RunFrame();
-                }
-                standIn.Dispose();
-                EngineLoop.Reset();
+                StartTests.Stop(standIn);
                 Directory.Delete(data, true);
             }
         }
