@@ -14,6 +14,7 @@ namespace GameServer
     {
         private readonly string _data;
         private readonly Action<Dictionary<string, object>> _push;
+        private static readonly Random Roll = new Random();
         private readonly object _lock = new object();
         private readonly Timer _productionTimer;
         private Dictionary<string, object> _user = new Dictionary<string, object>();
@@ -299,8 +300,9 @@ namespace GameServer
                 });
         }
 
-        // The assault of a terror point the globe shows: it wins, at the assault's start cost, with the point's reward, and
-        // the point is gone.
+        // The assault of a terror point the globe shows, at the assault's start cost: the game's server rolls it against the
+        // user's chance, which the stand-in takes from the point's own `assaultChance` (in percent, 100 without it). A win
+        // gives the point's reward, and the point is gone.
         private string TerrorAssault(int terrorId, Dictionary<string, object> data, Dictionary<string, object> update)
         {
             var terrors = Dict(_user, "terrors");
@@ -313,10 +315,16 @@ namespace GameServer
             {
                 return "ERROR_NOT_ENOUGH_MONEY";
             }
+            var terror = (Dictionary<string, object>)point.Value;
+            if (Roll.Next(100) >= (terror.ContainsKey("assaultChance") ? Int(terror, "assaultChance") : 100))
+            {
+                data["win"] = 0L;
+                return null;
+            }
             terrors.Remove(point.Key);
             update["terrors"] = terrors;
             data["win"] = 1L;
-            data["bonusLog"] = Give(new[] { Dict((Dictionary<string, object>)point.Value, "reward") }, update);
+            data["bonusLog"] = Give(new[] { Dict(terror, "reward") }, update);
             return null;
         }
 

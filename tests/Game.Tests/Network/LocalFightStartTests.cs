@@ -172,6 +172,21 @@ namespace Game.Tests.Network
             Assert.Contains(ScreenType.TerrorAssaultResult, seen);
         }
 
+        // A lost quick assault (the terror point's chance 0 in the server's data): the result shows a defeat, no rewards
+        // open, and the globe shows the failed terror.
+        [Fact]
+        public void TerrorAssaultLostShowsTheFailedTerror()
+        {
+            string data = StandInServer.DataCopy();
+            string points = Path.Combine(data, "answers", "generateOperateInfoPoints.json");
+            File.WriteAllText(points, File.ReadAllText(points).Replace("\"dpsLocation\": 10,", "\"dpsLocation\": 10, \"assaultChance\": 0,"));
+            var seen = new List<object>();
+            Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap Terror", "tap Terror", "Assault" }, false,
+                s => s.Contains(ScreenType.TerrorAssaultResult) && s.IndexOf(ScreenType.FailedTerrorScreen) > s.IndexOf(ScreenType.TerrorAssaultResult), seen, data);
+            Assert.DoesNotContain(ScreenType.TerrorRewardsPve, seen);
+            Directory.Delete(data, true);
+        }
+
         // A mission from the globe left through the pause screen: the pause button, once the fight plays, opens it and
         // its Exit leaves the fight to Base through the exit splash.
         [Fact]
