@@ -1,7 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using BaseScene;
 using Example;
 using Game.Tests.Start;
@@ -15,20 +13,10 @@ namespace Game.Tests.BaseScene
 {
     public class TechnologyLearnTests
     {
-        static bool RunFramesUntil(Func<bool> done)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!done() && watch.Elapsed < TimeSpan.FromSeconds(30))
-            {
-                EngineLoop.RunFrame();
-                Thread.Sleep(5);
-            }
-            return done();
-        }
-
-        // Lab research from the start: the server's user (past the first mission, so the start goes to Base) studies a technology that ends in two seconds; the lab's
-        // TechnologyLearnController marks it ready once the study time has passed (in the foreground, with the server's
-        // time), and taking it sends completeTechnology to the server, which logs each command it answers.
+        // Lab research from the start: the server's user (past the first mission, so the start goes to Base) studies a
+        // technology that ends in two seconds; the lab's TechnologyLearnController marks it ready once the study time has
+        // passed (in the foreground, with the server's time), and taking it sends completeTechnology to the server, which
+        // logs each command it answers.
         [Fact]
         public void StudiedTechnologyBecomesReadyAndIsCompleted()
         {
@@ -55,7 +43,7 @@ namespace Game.Tests.BaseScene
                 Resources.AddPlaceholder("Storage/ru/Templates/technology.json", new TextAsset(
                     "{\"technology\": {\"1\": {\"id\": 1, \"title\": \"Armor\", \"duration\": {\"value\": 2}}}}"));
                 UserInfo userInfo = null;
-                Assert.True(RunFramesUntil(() =>
+                Assert.True(StartTests.RunUntil(() =>
                 {
                     var server = AuthServerBehaviour.GetAuthServer();
                     userInfo = server != null && server.CurrentValue != null && server.CurrentValue.UserInfoReceived.CurrentValue
@@ -66,10 +54,10 @@ namespace Game.Tests.BaseScene
                 var technology = userInfo.Technologies.Find(t => t.Id == 1);
                 Assert.Equal(UserInfo.Technology.StateE.Learning, technology.State.CurrentValue);
 
-                Assert.True(RunFramesUntil(() => technology.State.CurrentValue == UserInfo.Technology.StateE.ReadyForReceive));
+                Assert.True(StartTests.RunUntil(() => technology.State.CurrentValue == UserInfo.Technology.StateE.ReadyForReceive));
                 TechnologyHandler.TakeTechnology(technology);
                 Assert.Equal(UserInfo.Technology.StateE.Learned, technology.State.CurrentValue);
-                Assert.True(RunFramesUntil(() =>
+                Assert.True(StartTests.RunUntil(() =>
                 {
                     lock (logWriter)
                     {

@@ -31,8 +31,8 @@ namespace Game.Tests.Start
             Assert.Equal(ScreenType.Base, UIManager.GetTopScreen());
         }
 
-        // Runs frames until `done`, for at most 30 s.
-        internal static void RunUntil(Func<bool> done)
+        // Runs frames until `done`, for at most 30 s; returns whether it came.
+        internal static bool RunUntil(Func<bool> done)
         {
             var watch = Stopwatch.StartNew();
             while (!done() && watch.Elapsed < TimeSpan.FromSeconds(30))
@@ -40,6 +40,7 @@ namespace Game.Tests.Start
                 EngineLoop.RunFrame();
                 Thread.Sleep(5);
             }
+            return done();
         }
 
         // Runs frames until the game leaves Base for a restart, then until the Base screen again.

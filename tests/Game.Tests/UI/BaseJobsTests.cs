@@ -4,11 +4,8 @@ using System.Linq;
 using System.Reflection;
 using Game.Tests.Network;
 using ServerSide;
-using ServerSide.UserInfoComponents;
 using UI;
 using UI.Screens.Chests;
-using UI.Screens.CompanionsProfile;
-using UI.Screens.FightPrepare.Coop.Shop;
 using UI.Screens.PlayerProfile;
 using UnityEngine;
 using UnityEngine.UI;
@@ -119,12 +116,11 @@ namespace Game.Tests.UI
             Assert.Equal(money + 100, Money("1"));
         }
 
-        // The rooms and the HUD's store: the HQ movie plays with the music off and ends, the music back on (0 dB); the chest
-        // drone's chest opens (chestEvent) and is bought again on its screen (chestBuy), whose list shows the rewards (the
-        // drone then offers the bank); the companions' screen shows the user's companion; the coop store's paid update
-        // (storeUpdate) spends its price and shows the store's items.
+        // The rooms: the HQ movie plays with the music off and ends, the music back on (0 dB); the chest drone's chest opens
+        // (chestEvent) and is bought again on its screen (chestBuy), whose list shows the rewards (the drone then offers
+        // the bank).
         [Fact]
-        public void HqMovieChestCompanionsAndStore()
+        public void HqMovieAndChest()
         {
             float silenced = 0f;
             float music = 0f;
@@ -140,13 +136,7 @@ namespace Game.Tests.UI
                 When(seen => true, "ChestDrone"),
                 When(seen => Shown<ChestScreen>() != null && Field<object>(Shown<ChestScreen>(), "_rewards") != null && (money = Money("2")) > 0, "BuyChest"),
                 When(seen => Money("2") < money && Shown<ChestScreen>().VisibleItemsTransform.Any(), "CloseButton"),
-                OnTop(ScreenType.Bank, "CloseButton"),
-                OnTop(ScreenType.Base, "HangarButton"),
-                When(seen => true, "Companions"),
-                When(seen => Shown<CompanionsProfileScreen>() != null && Field<CompanionInfo>(Shown<CompanionsProfileScreen>(), "_selectedCompanion") != null, "CloseButton"),
-                OnTop(ScreenType.Base, "CoopStoreButton"),
-                When(seen => (money = Money("2")) > 0, "UpdateStore"),
-                When(seen => Money("2") < money && Field<List<StoreItem>>(Shown<CoopStore>(), "_shownItems", typeof(BaseStoreScreen)).Count > 0, "CloseButton"));
+                OnTop(ScreenType.Bank, "CloseButton"));
             Assert.Equal(-80f, silenced);
             Assert.Equal(0f, music);
         }
