@@ -107,27 +107,18 @@ namespace UnityEngine
             s_tapped = null;
         }
 
-        // OnMouseDown as the touch begins, OnMouseUp and OnMouseUpAsButton as it ends, on the hit collider's scripts.
+        // OnMouseDown on the hit collider's scripts as the touch begins.
         internal static void SendMouseEvents()
         {
-            if (s_touches.Length == 0 || s_tappedCollider == null)
+            if (s_touches.Length == 0 || s_touches[0].phase != TouchPhase.Began || s_tappedCollider == null)
             {
                 return;
             }
             foreach (MonoBehaviour behaviour in s_tappedCollider.GetComponents<MonoBehaviour>())
             {
-                if (!behaviour.isActiveAndEnabled)
-                {
-                    continue;
-                }
-                if (s_touches[0].phase == TouchPhase.Began)
+                if (behaviour.isActiveAndEnabled)
                 {
                     Messages.Call(behaviour, "OnMouseDown");
-                }
-                else
-                {
-                    Messages.Call(behaviour, "OnMouseUp");
-                    Messages.Call(behaviour, "OnMouseUpAsButton");
                 }
             }
         }

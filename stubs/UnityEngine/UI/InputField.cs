@@ -157,10 +157,6 @@ namespace UnityEngine.UI
                 return;
             }
             string typed = string.Empty;
-            if (value.Length == 0)
-            {
-                SetText(typed, true);
-            }
             foreach (char added in value)
             {
                 char c = m_OnValidateInput != null ? m_OnValidateInput(typed, typed.Length, added) : added;
