@@ -141,6 +141,7 @@ namespace Game.Tests.UI
             var asked = new List<KeyValuePair<ScreenType, object>>();
             int tapped = 0;
             int waited = 0;
+            int from = 0;
             AudioSource music = null;
             bool playing = false;
             bool story = false;
@@ -156,13 +157,14 @@ namespace Game.Tests.UI
                 {
                     return false;
                 }
-                // Each tap waits for its opener's screen (the chest's comes with the server's answer).
+                // Each tap waits for its opener's screen, asked after the tap (the chest's comes with the server's answer).
                 ScreenType? screen = tapped == 0 ? null : taps[tapped - 1].Value;
-                if (screen != null && !asked.Exists(a => a.Key == screen.Value) && ++waited < 500)
+                bool opened = screen == null || asked.FindIndex(from, a => a.Key == screen.Value) >= 0;
+                if (!opened && ++waited < 500)
                 {
                     return false;
                 }
-                Assert.True(screen == null || asked.Exists(a => a.Key == screen.Value), tapped == 0 ? "" : taps[tapped - 1].Key);
+                Assert.True(opened, tapped == 0 ? "" : taps[tapped - 1].Key);
                 if (tapped == taps.Length)
                 {
                     music = UnityEngine.Object.FindObjectOfType<BaseBackgroundMusic>().GetComponent<AudioSource>();
@@ -175,6 +177,7 @@ namespace Game.Tests.UI
                     UIManager.OpenScreen(ScreenType.Base, null, true);
                 }
                 waited = 0;
+                from = asked.Count;
                 var target = GameObject.Find(taps[tapped].Key);
                 if (target.GetComponent<Button>() != null)
                 {
@@ -183,7 +186,7 @@ namespace Game.Tests.UI
                 }
                 else
                 {
-                    target.SendMessage("OnMouseDown");
+                    Example.Program.Apply("tap " + taps[tapped].Key);
                 }
                 tapped++;
                 return false;
