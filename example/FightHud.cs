@@ -32,20 +32,13 @@ namespace Example
             var pause = (PauseButtonController)FightScene.Add(StartObjects.Child(hud, "Pause"), typeof(PauseButtonController));
             pause.PauseButton = StartObjects.Child(pause.gameObject, "PauseButton", typeof(Image), typeof(Button));
             pause.PauseButton.SetActive(false);
-            Clicked(pause.PauseButton, pause, "OnClick");
+            ConsoleParts.Click(pause.PauseButton, pause, "OnClick");
             pause.PauseScreen = StartObjects.Child(pause.gameObject, "PauseScreen", typeof(Animator));
             pause.PauseScreen.SetActive(false);
             var exit = StartObjects.Child(pause.PauseScreen, "Exit", typeof(Image), typeof(Button));
             StartObjects.Set(pause, "_exitButton", StartObjects.Child(exit, "Label", typeof(Text)).GetComponent<Text>());
-            Clicked(exit, pause, "ExitFromMission");
+            ConsoleParts.Click(exit, pause, "ExitFromMission");
             FightScene.Fill(pause);
-        }
-
-        private static void Clicked(GameObject button, Component target, string method)
-        {
-            var click = button.AddComponent<PersistentClick>();
-            click.Target = target;
-            click.Method = method;
         }
 
         // An event trigger's entry with the calls the editor saves on it.

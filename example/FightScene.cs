@@ -130,10 +130,7 @@ namespace Example
             var logic = new GameObject("Logic");
             logic.SetActive(false);
             Add(logic, typeof(SpawnObject));
-            var spawn = MapPoint(logic, 1, new Vector3(0f, 0f, 12f));
-            spawn.SpawnPoint = true;
-            StartObjects.Set(spawn, "_botsList", new List<string> { "Enemy" });
-            spawn.Neighbors.Add(MapPoint(logic, 2, new Vector3(0f, 0f, 10f)));
+            EnemyPoints(logic);
             Store("Scenes/Arena_Main_World.prefab", logic);
             var @static = new GameObject("Static");
             Add(@static, typeof(SpawnObject));
@@ -246,7 +243,16 @@ namespace Example
             return fader;
         }
 
-        internal static MapPoint MapPoint(GameObject root, int id, Vector3 position)
+        // A logic layer's map points: the enemy's spawn point and the point it walks to.
+        internal static void EnemyPoints(GameObject logic)
+        {
+            var spawn = MapPoint(logic, 1, new Vector3(0f, 0f, 12f));
+            spawn.SpawnPoint = true;
+            StartObjects.Set(spawn, "_botsList", new List<string> { "Enemy" });
+            spawn.Neighbors.Add(MapPoint(logic, 2, new Vector3(0f, 0f, 10f)));
+        }
+
+        private static MapPoint MapPoint(GameObject root, int id, Vector3 position)
         {
             var point = (MapPoint)Add(StartObjects.Child(root, "Point" + id), typeof(MapPoint));
             point.transform.position = position;

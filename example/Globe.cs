@@ -81,8 +81,9 @@ namespace Example
             StartObjects.Create<global::UI.Screens.FightPrepare.Assault.TerrorAssaultView>("TerrorAssaultView", view =>
             {
                 // The transition view's own fields.
-                FieldInfo background = typeof(global::UI.Screens.FightPrepare.Transition.TransitionView).GetField("_backgroundLoader", BindingFlags.Instance | BindingFlags.NonPublic);
-                background.SetValue(view, StartObjects.Child(view.gameObject, "Background", typeof(global::UI.Screens.FightPrepare.BackgroundLoader))
+                Type transition = typeof(global::UI.Screens.FightPrepare.Transition.TransitionView);
+                transition.GetField("_backgroundLoader", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view,
+                    StartObjects.Child(view.gameObject, "Background", typeof(global::UI.Screens.FightPrepare.BackgroundLoader))
                     .GetComponent<global::UI.Screens.FightPrepare.BackgroundLoader>());
                 GameObject leader = StartObjects.Child(view.gameObject, "Leader", typeof(global::UI.Screens.FightPrepare.Transition.TransitionBotModelLoader));
                 StartObjects.Set(leader.GetComponent<global::UI.Screens.FightPrepare.Transition.TransitionBotModelLoader>(), "_modelPlaceholder",
@@ -91,7 +92,7 @@ namespace Example
                 var preloader = view.gameObject.AddComponent<global::UI.Screens.FightPrepare.Assault.TerrorAssaultBotsPreloader>();
                 StartObjects.Set(preloader, "_leaderLoader", leader.GetComponent<global::UI.Screens.FightPrepare.Transition.TransitionBotModelLoader>());
                 GameObject camera = StartObjects.Child(view.gameObject, "Camera", typeof(Camera), typeof(Animator));
-                background.DeclaringType.GetField("_camera", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, camera.GetComponent<Camera>());
+                transition.GetField("_camera", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, camera.GetComponent<Camera>());
                 StartObjects.Set(view, "_cameraAnimator", camera.GetComponent<Animator>());
                 GameObject cutScene = StartObjects.Child(view.gameObject, "CutScene", typeof(Animator), typeof(global::UI.Screens.FightPrepare.Assault.TerrorAssaultCutSceneController), typeof(ClipEvent));
                 cutScene.GetComponent<Animator>().enabled = false;
@@ -113,19 +114,12 @@ namespace Example
         {
             var screen = prefab.GetComponent<GlobeScreen>();
             GameObject close = StartObjects.Child(prefab, "Close", typeof(Button));
-            Clicked(close, screen, "OnBack");
+            ConsoleParts.Click(close, screen, "OnBack");
             StartObjects.Set(screen, "_closeButton", close);
             GameObject fight = StartObjects.Child(prefab, "FightButton", typeof(RectTransform), typeof(Image), typeof(Button));
             StartObjects.Set(fight.AddComponent<FightButtonController>(), "_label", StartObjects.Child(fight, "Label", typeof(Text)).GetComponent<Text>());
-            Clicked(fight, fight.GetComponent<FightButtonController>(), "OnFight");
+            ConsoleParts.Click(fight, fight.GetComponent<FightButtonController>(), "OnFight");
             StartObjects.Child(prefab, "GlobeTouch", typeof(RectTransform), typeof(Image), typeof(EventTrigger), typeof(GlobeTouch));
-        }
-
-        private static void Clicked(GameObject button, Component target, string method)
-        {
-            var click = button.AddComponent<PersistentClick>();
-            click.Target = target;
-            click.Method = method;
         }
 
         // A point's prefab: its animator, its GlobePoint and the collider that a tap's ray hits; a copy is named after

@@ -1,7 +1,6 @@
 // The engine's part of the online fights' art: the network spawnable-objects asset (Resources "SpawnableObjects") and the
 // blank placeholder prefabs the fight spawns, each carrying the asset id the asset lists it under.
 using System;
-using System.Collections.Generic;
 using Network;
 using UnityEngine;
 
@@ -16,10 +15,7 @@ namespace Example
             // comes out of map point 1 onto its neighbour 2) and its static layer, shared by the server's games; the units
             // the players and bots are made of.
             GameObject logic = Spawnable(spawnables, "Scenes/TestArena_Main_World.prefab", typeof(SpawnObject));
-            MapPoint spawn = FightScene.MapPoint(logic, 1, new Vector3(0f, 0f, 12f));
-            spawn.SpawnPoint = true;
-            StartObjects.Set(spawn, "_botsList", new List<string> { "Enemy" });
-            spawn.Neighbors.Add(FightScene.MapPoint(logic, 2, new Vector3(0f, 0f, 10f)));
+            FightScene.EnemyPoints(logic);
             Spawnable(spawnables, "Scenes/TestArena__World.prefab", typeof(SpawnObject), typeof(UnityEngine.Networking.NetworkIdentity), typeof(ConnectionIdentity));
             Spawnable(spawnables, "Units/Hero", typeof(Animator), typeof(Unit));
             Spawnable(spawnables, "Units/Enemy", typeof(Animator), typeof(Unit));
