@@ -60,18 +60,12 @@ namespace Example
             Filled(enemy);
             StartObjects.Set(enemies, "_enemiesGrid", StartObjects.Child(prefab, "EnemiesGrid", typeof(RectTransform)).GetComponent<RectTransform>());
             StartObjects.Set(screen, "_enemiesList", enemies);
-            // The store panel of a consumable, whose Buy button buys it.
-            var store = Part<StorePanel>(prefab, "StorePanel");
-            var buy = StartObjects.Child(store.gameObject, "Buy", typeof(Image), typeof(Button)).AddComponent<PersistentClick>();
-            buy.Target = store;
-            buy.Method = "OnBuy";
-            StartObjects.Set(screen, "_storePanel", store);
             // The PvP countdown's digits, blank art where its view loads them.
             var digits = ScriptableObject.CreateInstance<global::UI.Screens.FightPrepare.Pvp.TimerDigits>();
             var digit = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
             StartObjects.Set(digits, "_digitSprites", new[] { digit, digit, digit, digit, digit, digit, digit, digit, digit, digit });
             Resources.AddPlaceholder("UI/Icons/TimerDigits", digits);
-            // The rest (labels, animators, the coop toggle, the PvP controller, the energy indicator,
+            // The rest (labels, animators, the store panel, the coop toggle, the PvP controller, the energy indicator,
             // the drag listeners) are blank children.
             Filled(prefab);
             return prefab;
@@ -87,9 +81,7 @@ namespace Example
                 var stars = ScriptableObject.CreateInstance<global::UI.Screens.BaseMission.StarsSettings>();
                 StartObjects.Deserialized(stars, 1);
                 StartObjects.Set(notifier, "_starsSettings", stars);
-                var invite = StartObjects.Child(notifier.gameObject, "CoopInvite", typeof(Image), typeof(Button)).AddComponent<PersistentClick>();
-                invite.Target = notifier;
-                invite.Method = "OnClick";
+                ConsoleParts.Click(StartObjects.Child(notifier.gameObject, "CoopInvite", typeof(Image), typeof(Button)), notifier, "OnClick");
             });
         }
 
