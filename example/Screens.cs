@@ -102,7 +102,6 @@ namespace Example
             { "HelicoptersScreen._priceContainer", typeof(ResourceItem) },
             { "DroneUpgradeScreen._priceContainer", typeof(ResourceItem) },
             { "AirDefenceScreen._priceContainer", typeof(ResourceItem) },
-            { "BaseDefenceBarrack._priceContainer", typeof(ResourceItem) },
             { "UpgradeItemWidget._priceContainer", typeof(ResourceItem) },
             { "WeaponUpgradeButton._priceContainer", typeof(ResourceItem) },
             { "WeaponProductionScreen._costContainer", typeof(ResourceItem) },
@@ -125,8 +124,8 @@ namespace Example
                     StartObjects.Set(digits, "Settings", Enumerable.Range(0, 10).Select(digit => new global::UI.Screens.LeagueScreen.LeagueIcons.DigitSetting
                         { Digit = digit.ToString(), Image = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero) }).ToList());
                     StartObjects.Set(screen, "_leagueDigitSettings", digits);
-                    Part(screen.gameObject, typeof(ListItemsMovement));
-                    Part(list.ScrollRect.gameObject, typeof(ScrollRectSnap));
+                    FightScene.Add(screen.gameObject, typeof(ListItemsMovement));
+                    FightScene.Add(list.ScrollRect.gameObject, typeof(ScrollRectSnap));
                     StartObjects.Set(screen, "_tabs", new List<League.TabInfo>
                     {
                         new League.TabInfo
@@ -150,13 +149,13 @@ namespace Example
                 typeof(WeaponProductionScreen), screen =>
                 {
                     StartObjects.Set(screen, "_tabs", new[] { new WeaponProductionScreen.Tab
-                        { Button = (ProductionTabButtonView)Part(StartObjects.Child(screen.gameObject, "AllTab"), typeof(ProductionTabButtonView)) } });
-                    var list = (VirtualList)Part(screen.gameObject, typeof(WeaponProductionVirtualList));
+                        { Button = (ProductionTabButtonView)FightScene.Add(StartObjects.Child(screen.gameObject, "AllTab"), typeof(ProductionTabButtonView)) } });
+                    var list = (VirtualList)FightScene.Add(screen.gameObject, typeof(WeaponProductionVirtualList));
                     list.ScrollRect = StartObjects.Child(screen.gameObject, "ProductionScroll", typeof(RectTransform)).GetComponent<RectTransform>();
                     var row = StartObjects.Prefab("ProductionRow", typeof(RectTransform));
                     for (int cell = 0; cell < 3; cell++)
                     {
-                        Part(StartObjects.Child(row, "Cell" + cell), typeof(ProductionItemInList));
+                        FightScene.Add(StartObjects.Child(row, "Cell" + cell), typeof(ProductionItemInList));
                     }
                     list.Item = Completed(row);
                 }
@@ -167,12 +166,12 @@ namespace Example
                     .Select(strip => StartObjects.Child(screen.gameObject, strip, typeof(RectTransform)).GetComponent<RectTransform>()).ToArray())
             },
             {
-                // Another player's main page and armor page.
-                // (the main page's row and blank icon for each weapon kind whose share it shows).
+                // Another player's main page and armor page (the main page's row and blank icon for each weapon kind
+                // whose share it shows).
                 typeof(AnotherPlayerProfileView), screen =>
                 {
-                    var main = (PageView)Part(StartObjects.Child(screen.gameObject, "MainPage"), typeof(AnotherPlayerProfileMainPageView));
-                    var armor = (PageView)Part(StartObjects.Child(screen.gameObject, "ArmorPage"), typeof(AnotherPlayerProfileArmorPageView));
+                    var main = (PageView)FightScene.Add(StartObjects.Child(screen.gameObject, "MainPage"), typeof(AnotherPlayerProfileMainPageView));
+                    var armor = (PageView)FightScene.Add(StartObjects.Child(screen.gameObject, "ArmorPage"), typeof(AnotherPlayerProfileArmorPageView));
                     typeof(PageView).GetField("_pageType", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(armor, PageType.Other);
                     StartObjects.Set(screen, "_pageViews", new List<PageView> { main, armor });
                     var kinds = new[] { ServerData.WeaponKinds.submachine_gun, ServerData.WeaponKinds.shot_gun, ServerData.WeaponKinds.machine_gun, ServerData.WeaponKinds.sniper_rifle };
@@ -194,8 +193,8 @@ namespace Example
                 // The step's and discount's localized labels.
                 typeof(MultiUpgradeButton), button =>
                 {
-                    Part(Field<Component>(button, "_stepText").gameObject, typeof(SetPhrase));
-                    Part(Field<Component>(button, "_discountText").gameObject, typeof(SetPhrase));
+                    FightScene.Add(Field<Component>(button, "_stepText").gameObject, typeof(SetPhrase));
+                    FightScene.Add(Field<Component>(button, "_discountText").gameObject, typeof(SetPhrase));
                 }
             },
             {
@@ -209,13 +208,13 @@ namespace Example
                 }
             },
             // The reward's fade-out, which a terror's rewards turn off.
-            { typeof(TerrorRewardsScreen), screen => Part(Field<Component>(screen, "_missionReward").gameObject, typeof(FadeOutHorizontalScrollItem)) },
+            { typeof(TerrorRewardsScreen), screen => FightScene.Add(Field<Component>(screen, "_missionReward").gameObject, typeof(FadeOutHorizontalScrollItem)) },
             {
                 // The player's info tab, with its button that edits the name.
                 typeof(PlayerProfileScreen), screen =>
                 {
                     GameObject tab = StartObjects.Child(screen.gameObject, "InfoTab");
-                    Clicked(StartObjects.Child(tab, "ShowEditNamePopup"), Part(tab, typeof(PlayerProfileTab)), "ShowEditNamePopup");
+                    Clicked(StartObjects.Child(tab, "ShowEditNamePopup"), FightScene.Add(tab, typeof(PlayerProfileTab)), "ShowEditNamePopup");
                 }
             },
             {
@@ -237,30 +236,28 @@ namespace Example
                     return field;
                 }).ToArray())
             },
-            { typeof(ChestScreen), screen => Part(screen.gameObject, typeof(ListItemsMovement)) },
+            { typeof(ChestScreen), screen => FightScene.Add(screen.gameObject, typeof(ListItemsMovement)) },
             // The fade-out's end, which its state's broadcaster tells the screen.
             { typeof(DialogScreen), screen => ClipEvent.Add(screen, "ExitDialog", null, "DialogScreen.eventOnFadeOutFinish") },
-            { typeof(DroneItem), item => Part(item.gameObject, typeof(global::UI.Screens.Story.TutorialButton)) },
+            { typeof(DroneItem), item => FightScene.Add(item.gameObject, typeof(global::UI.Screens.Story.TutorialButton)) },
             {
                 // A weapon's row: its icon's button, named after the weapon's title.
                 typeof(WeaponSelectItem), row =>
                 {
-                    var button = StartObjects.Child(row.gameObject, "WeaponIcon", typeof(Image), typeof(Button), typeof(ButtonName));
+                    var button = StartObjects.Child(row.gameObject, "WeaponIcon", typeof(ButtonName));
                     button.GetComponent<ButtonName>().Row = Field<Component>(row, "_title").transform;
-                    var click = button.AddComponent<PersistentClick>();
-                    click.Target = row.GetComponent<global::UI.Screens.PlayerProfile.Weapons.WeaponIcon>();
-                    click.Method = "OnClick";
+                    Clicked(button, row.GetComponent<global::UI.Screens.PlayerProfile.Weapons.WeaponIcon>(), "OnClick");
                 }
             },
             // The selected drone's upgrade (the screen's upgrade mode).
-            { typeof(DronesScreen), screen => Part(StartObjects.Child(screen.gameObject, "DroneUpgrade"), typeof(DroneUpgradeScreen)) },
+            { typeof(DronesScreen), screen => FightScene.Add(StartObjects.Child(screen.gameObject, "DroneUpgrade"), typeof(DroneUpgradeScreen)) },
             { typeof(TaskScreen), screen => StartObjects.Set(screen.GetComponent<ContainerManager>(), "_itemPrefab", Prefab(typeof(TaskListItem))) },
-            { typeof(MailScreen), screen => Part(Field<Component>(screen, "_mailTextScrollRect").gameObject, typeof(ScrollRectPositionResetter)) },
+            { typeof(MailScreen), screen => FightScene.Add(Field<Component>(screen, "_mailTextScrollRect").gameObject, typeof(ScrollRectPositionResetter)) },
             {
                 typeof(PsiCapsuleUnitScreen), screen =>
                 {
-                    Part(Field<Component>(screen, "_rawImage").gameObject, typeof(TouchDragBroadcaster));
-                    Part(Field<Component>(screen, "_rawImage").gameObject, typeof(TouchPinchBroadcaster));
+                    FightScene.Add(Field<Component>(screen, "_rawImage").gameObject, typeof(TouchDragBroadcaster));
+                    FightScene.Add(Field<Component>(screen, "_rawImage").gameObject, typeof(TouchPinchBroadcaster));
                 }
             }
         };
@@ -291,9 +288,7 @@ namespace Example
             {
                 // A parallel session's popup, which has no class of its own: its button quits, as the back key does on it.
                 var parallel = StartObjects.Prefab("ParallelSessionPopup", typeof(RectTransform), typeof(Animator));
-                var quit = StartObjects.Child(parallel, "Exit", typeof(Image), typeof(Button)).AddComponent<PersistentClick>();
-                quit.Target = parallel.AddComponent<ExitScreen>();
-                quit.Method = "ExitFromGame";
+                Clicked(StartObjects.Child(parallel, "Exit"), parallel.AddComponent<ExitScreen>(), "ExitFromGame");
                 settings.Screens.Add(new UIManager.ScreenData { ScreenType = ScreenType.ParallelSessionPopup, ScreenElements = new[] { new UIManager.ScreenElementData(parallel) } });
             }
             foreach (Type type in typeof(UIManager).Assembly.GetTypes().Where(type => !type.IsDefined(typeof(ObsoleteAttribute), false)))
@@ -338,9 +333,7 @@ namespace Example
                 if (method.DeclaringType.Assembly == type.Assembly && method.ReturnType == typeof(void) && method.GetParameters().Length == 0
                     && !method.IsSpecialName && !Messages.Contains(method.Name))
                 {
-                    var click = StartObjects.Child(prefab, ButtonName(method.Name, type, names), typeof(Image), typeof(Button)).AddComponent<PersistentClick>();
-                    click.Target = screen;
-                    click.Method = method.Name;
+                    Clicked(StartObjects.Child(prefab, ButtonName(method.Name, type, names)), screen, method.Name);
                 }
             }
             FightPrepare.Filled(prefab);
@@ -372,9 +365,7 @@ namespace Example
                     && method.ReturnType == typeof(void) && method.Name.StartsWith("On") && method.Name.EndsWith("Click")
                     && !part.GetComponentsInChildren<PersistentClick>(true).Any(click => click.Target == part && click.Method == method.Name)))
                 {
-                    var click = StartObjects.Child(part.gameObject, ButtonName(method.Name, part.GetType(), names), typeof(Image), typeof(Button)).AddComponent<PersistentClick>();
-                    click.Target = part;
-                    click.Method = method.Name;
+                    Clicked(StartObjects.Child(part.gameObject, ButtonName(method.Name, part.GetType(), names)), part, method.Name);
                 }
             }
             return Completed(prefab);
@@ -399,7 +390,7 @@ namespace Example
                     && typeof(Component).IsAssignableFrom(field.FieldType) && (UnityEngine.Object)(field.GetValue(part) as UnityEngine.Object) == null))
                 {
                     Type kind = field.FieldType.Assembly.GetTypes().First(concrete => !concrete.IsAbstract && field.FieldType.IsAssignableFrom(concrete));
-                    field.SetValue(part, Part(StartObjects.Child(part.gameObject, field.Name), kind));
+                    field.SetValue(part, FightScene.Add(StartObjects.Child(part.gameObject, field.Name), kind));
                 }
                 foreach (FieldInfo field in Serialized(part.GetType()).Where(field => IsAsset(field) && (UnityEngine.Object)(field.GetValue(part) as UnityEngine.Object) == null))
                 {
@@ -443,12 +434,6 @@ namespace Example
             var click = button.AddComponent<PersistentClick>();
             click.Target = target;
             click.Method = method;
-        }
-
-        // A component on a part, as the engine's serializer loads it.
-        private static Component Part(GameObject part, Type component)
-        {
-            return FightScene.Add(part, component);
         }
 
         private static T Field<T>(object target, string field)
