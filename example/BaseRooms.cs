@@ -75,10 +75,7 @@ namespace Example
                     break;
                 case BaseSceneType.Hangar:
                     Opener<HangarDroneHandler>(root, "Drones", ScreenType.DronesInfo);
-                    // The companions' screen selects its companion in its set-up, which UIManager skips without a
-                    // context.
-                    var companions = Opener<CompanionsScreenOpenOnClick>(root, "Companions", ScreenType.CompanionsProfile);
-                    typeof(OpenScreenOnClick).GetField("_initWithEmptyContext", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(companions, true);
+                    Opener<CompanionsScreenOpenOnClick>(root, "Companions", ScreenType.CompanionsProfile);
                     Opener<OpenScreenOnClick>(root, "Helicopters", ScreenType.Helicopters);
                     Opener<OpenScreenOnClick>(root, "AirDefence", ScreenType.AirDefenceScreen);
                     // The crafting of helicopter mods of one skill, showing the best crafted one.

@@ -34,9 +34,10 @@ namespace Example
             StartObjects.Set(import, "_buttonsGrid", StartObjects.Child(tab, "Dumps", typeof(RectTransform)).transform);
             GameObject dump = StartObjects.Prefab("DumpButton", typeof(Image), typeof(Button), typeof(ButtonName));
             Text label = StartObjects.Child(dump, "Label", typeof(Text)).GetComponent<Text>();
-            StartObjects.Set(dump.AddComponent<global::UI.UserDumpButton>(), "_buttonName", label);
-            Click(dump, dump.GetComponent<global::UI.UserDumpButton>(), "OnClick");
-            StartObjects.Set(import, "_dumpButton", dump.GetComponent<global::UI.UserDumpButton>());
+            var dumpButton = dump.AddComponent<global::UI.UserDumpButton>();
+            StartObjects.Set(dumpButton, "_buttonName", label);
+            Click(dump, dumpButton, "OnClick");
+            StartObjects.Set(import, "_dumpButton", dumpButton);
             Button(tab, "Export", import, "ExportDump");
             return tab;
         }
