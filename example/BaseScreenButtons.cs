@@ -27,7 +27,8 @@ namespace Example
             StartObjects.Set(manager, "_topPanel", StartObjects.Child(manager.gameObject, "UITopPanel", typeof(RectTransform), typeof(Common.LegacyAnimator.LegacyAnimator)).transform);
         }
 
-        // The top panel: the league button (OpenLeagueScreenOrPvpOnClick on the button's object, its onClick calling OnClick).
+        // The top panel: the league button (OpenLeagueScreenOrPvpOnClick on the button's object, its onClick calling OnClick),
+        // the profile, settings and bank buttons.
         private static GameObject TopPanel()
         {
             GameObject panel = StartObjects.Prefab("TopPanel", typeof(RectTransform));
@@ -43,7 +44,7 @@ namespace Example
         }
 
         // The Base screen's own widgets, each a button whose onClick the prefab points at its handler: the oldest task's
-        // panel, the Futuris slot and the helicopter offer, shown on the Base screen only; the offer buttons; the coop
+        // panel and the Futuris slot, shown on the Base screen only; the helicopter offer; the offer buttons; the coop
         // store.
         private static void Hud(GameObject screen)
         {
