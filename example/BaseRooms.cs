@@ -106,9 +106,7 @@ namespace Example
             var settings = new BaseDefenceTestController.BaseDefenceTestControllerSettings();
             StartObjects.Set(settings, "_button", StartObjects.Child(prefab, "BaseDefenceTest", typeof(Image), typeof(Button)).GetComponent<Button>());
             StartObjects.Set(menu, "_testControllerSettings", settings);
-            var close = StartObjects.Child(prefab, "Close", typeof(Image), typeof(Button)).AddComponent<PersistentClick>();
-            close.Target = menu;
-            close.Method = "OnCloseClick";
+            ConsoleParts.Click(StartObjects.Child(prefab, "Close", typeof(Image), typeof(Button)), menu, "OnCloseClick");
             return prefab;
         }
 
@@ -148,9 +146,7 @@ namespace Example
         {
             GameObject go = StartObjects.Child(root, name, typeof(RectTransform), typeof(Animator), typeof(Image), typeof(Button));
             var component = go.AddComponent<T>();
-            var click = go.AddComponent<PersistentClick>();
-            click.Target = component;
-            click.Method = method;
+            ConsoleParts.Click(go, component, method);
             return component;
         }
     }

@@ -78,9 +78,7 @@ namespace Example
             var widget = go.AddComponent<T>();
             StartObjects.Deserialized(widget, 3);
             FightScene.Fill(widget);
-            var click = go.AddComponent<PersistentClick>();
-            click.Target = widget;
-            click.Method = method;
+            ConsoleParts.Click(go, widget, method);
             return widget;
         }
 

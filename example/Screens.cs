@@ -314,9 +314,7 @@ namespace Example
             var button = close.AddComponent<CloseButton>();
             StartObjects.Set(button, "_hideOnScreens", new List<ScreenType> { ScreenType.Base, ScreenType.GlobeScreen, ScreenType.Loader });
             button.OnAfterDeserialize();
-            var click = close.AddComponent<PersistentClick>();
-            click.Target = button;
-            click.Method = "OnClick";
+            ConsoleParts.Click(close, button, "OnClick");
             close.SetActive(true);
         }
 
@@ -431,9 +429,7 @@ namespace Example
         {
             button.AddComponent<Image>();
             button.AddComponent<Button>();
-            var click = button.AddComponent<PersistentClick>();
-            click.Target = target;
-            click.Method = method;
+            ConsoleParts.Click(button, target, method);
         }
 
         private static T Field<T>(object target, string field)
