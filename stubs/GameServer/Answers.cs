@@ -44,14 +44,9 @@ namespace GameServer
         // What the client was told by a userInfoUpdate of an answer file (the globe's terrors).
         public void Told(Dictionary<string, object> reply)
         {
-            object events;
-            if (!reply.TryGetValue("ev", out events) || !(events is List<object>))
-            {
-                return;
-            }
             lock (_lock)
             {
-                foreach (var ev in ((List<object>)events).OfType<Dictionary<string, object>>().Where(ev => Str(ev, "ec") == "userInfoUpdate"))
+                foreach (var ev in List(reply, "ev").OfType<Dictionary<string, object>>().Where(ev => Str(ev, "ec") == "userInfoUpdate"))
                 {
                     foreach (KeyValuePair<string, object> pair in ev.Where(pair => pair.Key != "ec"))
                     {
@@ -102,10 +97,6 @@ namespace GameServer
                     case "terrorAssault":
                         error = TerrorAssault(Int(command, "objectId"), data, update);
                         break;
-                    case "doCompanionPatrol":
-                    case "cancelCompanionPatrol":
-                        error = Patrol(Int(command, "companionId"), rc == "doCompanionPatrol" ? Int(command, "pointId") : 0, update);
-                        break;
                     case "helicopterUpgrade":
                         error = HelicopterUpgrade(update);
                         break;
@@ -126,7 +117,6 @@ namespace GameServer
                         error = GiveAllOffers(update);
                         break;
                     case "productionAdd":
-                    case "productionCancel":
                     case "productionAcceletate":
                         Production(rc, command);
                         return;
@@ -284,8 +274,8 @@ namespace GameServer
             {
                 {"data", new Dictionary<string, object>
                 {
-                    {"list", list.Select(pair => new[] { "rating", "avatar", "level", "country", "name" }.ToDictionary(key => key, key => Str(pair.Value, key))
-                        .Concat(new[] { new KeyValuePair<string, string>("uid", pair.Key) }).ToDictionary(row => row.Key, row => (object)row.Value)).ToList()}
+                    {"list", list.Select(pair => new[] { "uid", "rating", "avatar", "level", "country", "name" }
+                        .ToDictionary(key => key, key => (object)(key == "uid" ? pair.Key : Str(pair.Value, key)))).ToList()}
                 }}
             };
         }
@@ -311,7 +301,7 @@ namespace GameServer
             {
                 return "ERROR_TERROR_NOT_FOUND";
             }
-            if (!Spend(List(Dict(Table("energySettings"), "startCost"), "assault").OfType<Dictionary<string, object>>(), update))
+            if (!Spend(List(Dict(Table("energySettings"), "startCost"), "assault"), update))
             {
                 return "ERROR_NOT_ENOUGH_MONEY";
             }
@@ -328,21 +318,6 @@ namespace GameServer
             return null;
         }
 
-        // A companion the user has sent to patrol a globe sector (from now), or called back (sector 0).
-        private string Patrol(int companionId, int pointId, Dictionary<string, object> update)
-        {
-            var items = Dict(_user, "items");
-            if (!items.ContainsKey(companionId.ToString()))
-            {
-                return "ERROR_ITEM_NOT_FOUND";
-            }
-            var companion = Dict(items, companionId.ToString());
-            companion["patrolPoint"] = (long)pointId;
-            companion["patrolTimeStart"] = pointId > 0 ? Now() : 0L;
-            update["items"] = items;
-            return null;
-        }
-
         // The next helicopter (by level) at its price.
         private string HelicopterUpgrade(Dictionary<string, object> update)
         {
@@ -351,7 +326,7 @@ namespace GameServer
             {
                 return "ERROR_HELICOPTER_MAX";
             }
-            if (!Spend(List(next, "price").OfType<Dictionary<string, object>>(), update))
+            if (!Spend(List(next, "price"), update))
             {
                 return "ERROR_NOT_ENOUGH_MONEY";
             }
@@ -370,7 +345,7 @@ namespace GameServer
             {
                 return "ERROR_AIR_DEFENSE_MAX";
             }
-            if (!Spend(List(next, evolution ? "price" : "upgradePrice").OfType<Dictionary<string, object>>(), update))
+            if (!Spend(List(next, evolution ? "price" : "upgradePrice"), update))
             {
                 return "ERROR_NOT_ENOUGH_MONEY";
             }
@@ -399,7 +374,7 @@ namespace GameServer
             {
                 return "ERROR_NOT_ENOUGH_ITEMS";
             }
-            if (!Spend(List(recipe, "buyPrice").OfType<Dictionary<string, object>>(), update))
+            if (!Spend(List(recipe, "buyPrice"), update))
             {
                 return "ERROR_NOT_ENOUGH_MONEY";
             }
@@ -422,7 +397,7 @@ namespace GameServer
             {
                 return "ERROR_PSI_CAPSULE_MAX";
             }
-            if (!Spend(List((Dictionary<string, object>)levels[level], "price").OfType<Dictionary<string, object>>(), update))
+            if (!Spend(List((Dictionary<string, object>)levels[level], "price"), update))
             {
                 return "ERROR_NOT_ENOUGH_MONEY";
             }
@@ -432,8 +407,8 @@ namespace GameServer
         }
 
         // The user's production slots as the client's own handlers keep them: an added item queued after the last slot
-        // (or from its start time) for the item's produce time; a cancelled or accelerated slot gone, the later ones
-        // moved up by the time it had left.
+        // (or from its start time) for the item's produce time; an accelerated slot gone, the later ones moved up by the
+        // time it had left.
         private void Production(string rc, Dictionary<string, object> command)
         {
             var slots = Dict(_user, "production");
@@ -517,10 +492,10 @@ namespace GameServer
         }
 
         // Prices ({moneyType, money}) paid from the user's money, or false when it is short.
-        private bool Spend(IEnumerable<Dictionary<string, object>> prices, Dictionary<string, object> update)
+        private bool Spend(IEnumerable<object> prices, Dictionary<string, object> update)
         {
             var money = Dict(_user, "money");
-            var total = prices.GroupBy(price => Str(price, "moneyType")).ToDictionary(group => group.Key, group => group.Sum(price => Int(price, "money")));
+            var total = prices.OfType<Dictionary<string, object>>().GroupBy(price => Str(price, "moneyType")).ToDictionary(group => group.Key, group => group.Sum(price => Int(price, "money")));
             if (total.Any(pair => Int(money, pair.Key) < pair.Value))
             {
                 return false;
