@@ -178,7 +178,7 @@ namespace GameServer
                         finish[key] = result[key] is int ? (long)(int)result[key] : result[key];
                     }
                 }
-                if (result.ContainsKey("winner") && Convert.ToInt32(result["winner"]) == 1)
+                if (Get(result, "winner") == "1")
                 {
                     finish["bonusLog"] = Program.ReadJsonFile(Path.Combine(Path.GetDirectoryName(_userFile), "fightBonusLog.json"));
                 }
