@@ -97,6 +97,10 @@ namespace GameServer
                     case "terrorAssault":
                         error = TerrorAssault(Int(command, "objectId"), data, update);
                         break;
+                    case "doCompanionPatrol":
+                    case "cancelCompanionPatrol":
+                        error = Patrol(Int(command, "companionId"), rc == "doCompanionPatrol" ? Int(command, "pointId") : 0, update);
+                        break;
                     case "helicopterUpgrade":
                         error = HelicopterUpgrade(update);
                         break;
@@ -315,6 +319,21 @@ namespace GameServer
             update["terrors"] = terrors;
             data["win"] = 1L;
             data["bonusLog"] = Give(new[] { Dict(terror, "reward") }, update);
+            return null;
+        }
+
+        // A companion the user has sent to patrol a globe sector (from now), or called back (sector 0).
+        private string Patrol(int companionId, int pointId, Dictionary<string, object> update)
+        {
+            var items = Dict(_user, "items");
+            if (!items.ContainsKey(companionId.ToString()))
+            {
+                return "ERROR_ITEM_NOT_FOUND";
+            }
+            var companion = Dict(items, companionId.ToString());
+            companion["patrolPoint"] = (long)pointId;
+            companion["patrolTimeStart"] = pointId > 0 ? Now() : 0L;
+            update["items"] = items;
             return null;
         }
 
