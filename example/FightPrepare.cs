@@ -60,12 +60,20 @@ namespace Example
             Filled(enemy);
             StartObjects.Set(enemies, "_enemiesGrid", StartObjects.Child(prefab, "EnemiesGrid", typeof(RectTransform)).GetComponent<RectTransform>());
             StartObjects.Set(screen, "_enemiesList", enemies);
+            // A consumable slot (the grenade launcher's), whose tap shows the store panel of its item, and the panel's Buy
+            // button, which buys it.
+            var launcher = StartObjects.Child(prefab, "Launcher", typeof(Image), typeof(Button), typeof(Animator));
+            StartObjects.Set(launcher.AddComponent<FightPrepareConsumableButton>(), "_type", ConsumableType.Launcher);
+            ConsoleParts.Click(launcher, launcher.GetComponent<FightPrepareConsumableButton>(), "OnClick");
+            var store = Part<StorePanel>(prefab, "StorePanel");
+            ConsoleParts.Click(StartObjects.Child(store.gameObject, "Buy", typeof(Image), typeof(Button)), store, "OnBuy");
+            StartObjects.Set(screen, "_storePanel", store);
             // The PvP countdown's digits, blank art where its view loads them.
             var digits = ScriptableObject.CreateInstance<global::UI.Screens.FightPrepare.Pvp.TimerDigits>();
             var digit = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
             StartObjects.Set(digits, "_digitSprites", new[] { digit, digit, digit, digit, digit, digit, digit, digit, digit, digit });
             Resources.AddPlaceholder("UI/Icons/TimerDigits", digits);
-            // The rest (labels, animators, the store panel, the coop toggle, the PvP controller, the energy indicator,
+            // The rest (labels, animators, the coop toggle, the PvP controller, the energy indicator,
             // the drag listeners) are blank children.
             Filled(prefab);
             return prefab;

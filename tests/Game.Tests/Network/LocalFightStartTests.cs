@@ -213,6 +213,19 @@ namespace Game.Tests.Network
             Directory.Delete(data, true);
         }
 
+        // The prepare screen's store panel: the grenade launcher's slot shows the data's store item (10 launchers at 10 %
+        // off, 90 PvP money), and its Buy buys them (itemBuy): the user, who had none, owns 10 and has 10 of its 100 PvP
+        // money left.
+        [Fact]
+        public void PrepareScreenStorePanelBuysTheSlotsItem()
+        {
+            var seen = new List<object>();
+            Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap Arena", "tap Arena", "Launcher", "Buy" }, false,
+                s => s.Contains(ScreenType.MissionPrepare)
+                    && UserInfo.GetUserInfo().Items.Find(info => info.Id == 22 && info.Count.CurrentValue == 10) != null, seen);
+            Assert.Equal(10, UserInfo.GetUserInfo().Money.Find(money => money.Code == "20").Count.CurrentValue);
+        }
+
         // The base-defence test from the polygon: its holographic table opens the base-defence menu, whose test button
         // gets the base's fight config from the server and runs its fight, which returns to Base with no reward screen.
         [Fact]
