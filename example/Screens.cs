@@ -252,6 +252,15 @@ namespace Example
             // The selected drone's upgrade (the screen's upgrade mode).
             { typeof(DronesScreen), screen => FightScene.Add(StartObjects.Child(screen.gameObject, "DroneUpgrade"), typeof(DroneUpgradeScreen)) },
             { typeof(TaskScreen), screen => StartObjects.Set(screen.GetComponent<ContainerManager>(), "_itemPrefab", Prefab(typeof(TaskListItem))) },
+            {
+                // A missing resource's row: its count and its money's icon.
+                typeof(NotEnoughResourcesWindow), screen =>
+                {
+                    var row = StartObjects.Prefab("ResourceRow", typeof(RectTransform), typeof(Text));
+                    StartObjects.Child(row, "Icon", typeof(Image));
+                    StartObjects.Set(Field<ContainerManager>(screen, "_resources"), "_itemPrefab", row);
+                }
+            },
             { typeof(MailScreen), screen => FightScene.Add(Field<Component>(screen, "_mailTextScrollRect").gameObject, typeof(ScrollRectPositionResetter)) },
             {
                 typeof(PsiCapsuleUnitScreen), screen =>
