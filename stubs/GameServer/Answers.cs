@@ -10,7 +10,7 @@ namespace GameServer
     // One esrv connection's user as the answers have left it (the user file again at each auth, then each change an
     // answer or an answer file's userInfoUpdate tells the client), and the answers that carry a job's result: the data
     // and the user's update (a userInfoUpdate event with the changed parts), or the error the client reads.
-    public class Answers : IDisposable
+    public partial class Answers : IDisposable
     {
         private readonly string _data;
         private readonly Action<Dictionary<string, object>> _push;
@@ -56,8 +56,8 @@ namespace GameServer
             }
         }
 
-        // Fills (and logs) the reply of a command whose result the answer carries; a command that the plain answer does is
-        // left as it is.
+        // Fills (and logs) the reply of a command whose result the answer carries; a command whose result the client's handler
+        // computes is applied to the user (Commands.cs), its plain answer left as it is.
         public void Answer(string rc, Dictionary<string, object> command, Dictionary<string, object> reply)
         {
             var data = (Dictionary<string, object>)reply["data"];
@@ -120,11 +120,11 @@ namespace GameServer
                     case "debugGiveAllOffers":
                         error = GiveAllOffers(update);
                         break;
-                    case "productionAdd":
-                    case "productionAcceletate":
-                        Production(rc, command);
-                        return;
+                    case "productionTakeItem":
+                        error = TakeProduced(Str(command, "itemId"), update);
+                        break;
                     default:
+                        Command(rc, command);
                         return;
                 }
             }
@@ -426,14 +426,18 @@ namespace GameServer
         }
 
         // The user's production slots as the client's own handlers keep them: an added item queued after the last slot
-        // (or from its start time) for the item's produce time; an accelerated slot gone, the later ones moved up by the
-        // time it had left.
-        private void Production(string rc, Dictionary<string, object> command)
+        // (or from its start time) for the item's produce time, at its produce price; an accelerated slot gone for its
+        // time left in gems, its item given, the later ones moved up by the time it had left.
+        private void Production(string rc, Dictionary<string, object> command, Dictionary<string, object> update)
         {
             var slots = Dict(_user, "production");
             long now = Now();
             if (rc == "productionAdd")
             {
+                if (!Spend(List(Row("items", Int(command, "itemId")), "producePrice"), update))
+                {
+                    return;
+                }
                 long start = slots.Count > 0 ? slots.Values.Max(slot => Int((Dictionary<string, object>)slot, "timeEnd")) : Int(command, "startTime");
                 int id = slots.Count > 0 ? slots.Keys.Max(key => int.Parse(key)) + 1 : 1;
                 slots[id.ToString()] = new Dictionary<string, object>
@@ -443,9 +447,14 @@ namespace GameServer
                 return;
             }
             var removed = Dict(slots, Str(command, "slotId"));
-            slots.Remove(Str(command, "slotId"));
             long timeStart = Int(removed, "timeStart");
             long left = Int(removed, "timeEnd") - Math.Max(timeStart, now);
+            if (!Spend(new[] { TimeCost(left) }, update))
+            {
+                return;
+            }
+            slots.Remove(Str(command, "slotId"));
+            Give(new[] { Reward("item", removed["itemId"], 1L) }, update);
             foreach (var slot in slots.Values.OfType<Dictionary<string, object>>().Where(slot => Int(slot, "timeStart") >= timeStart))
             {
                 slot["timeStart"] = (long)Int(slot, "timeStart") - left;
@@ -453,7 +462,7 @@ namespace GameServer
             }
         }
 
-        // A slot whose time has ended: its item is ready to take (productionComplete with the slots left).
+        // A slot whose time has ended: its item is ready to take (productionComplete with the slots left and the items to take).
         private void CompleteProduction()
         {
             Dictionary<string, object> ev;
@@ -470,11 +479,12 @@ namespace GameServer
                 {
                     slots.Remove(slot.Key);
                     completed[slot.Key] = slot.Value;
+                    Add(Dict(_user, "productionItems"), Str((Dictionary<string, object>)slot.Value, "itemId"), 1);
                 }
                 ev = new Dictionary<string, object>
                 {
                     {"ec", "productionComplete"},
-                    {"data", new Dictionary<string, object> { {"production", slots}, {"productionCompleted", completed} }}
+                    {"data", new Dictionary<string, object> { {"production", slots}, {"productionCompleted", completed}, {"productionItems", _user["productionItems"]} }}
                 };
             }
             _push(ev);

@@ -1,0 +1,276 @@
+// Stand-in for the game server's side of the commands whose result the client's own handlers compute (EsrvConnection.CreateCommandsHandlers): the same spending and giving applied to the stand-in's user, from the same tables.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace GameServer
+{
+    public partial class Answers
+    {
+        // A command whose client handler has changed the client's user already (it sends none that its checks refuse):
+        // the same change to the stand-in's user, at the same price; the plain answer tells the client nothing more.
+        private void Command(string rc, Dictionary<string, object> command)
+        {
+            var update = new Dictionary<string, object>();
+            var items = Dict(_user, "items");
+            string id = Str(command, "itemId");
+            var row = Row("items", Int(command, "itemId"));
+            switch (rc)
+            {
+                case "offerBuy":
+                    var offers = Dict(_user, "offers");
+                    bool discounted = Int(Dict(offers, Str(command, "offerId")), "discountTime") > Now();
+                    offers.Remove(Str(command, "offerId"));
+                    row = Row("offers", Int(command, "offerId"));
+                    Pay(List(row, discounted ? "discountPrice" : "price"), List(row, "bonus"), update);
+                    break;
+                case "storeBuy":
+                    // The citadel's store at the best discount of the reputations the user has reached, the coop store at the
+                    // last of its discounts whose buy count the user's buys have reached; bought money up to the storage's capacity.
+                    int storeId = Int(command, "storeId");
+                    var userStore = Dict(Dict(_user, "stores"), storeId.ToString());
+                    var slot = Dict(Dict(userStore, "slots"), Str(command, "slotId"));
+                    var citadel = Table("citadelSettings");
+                    var skills = Dict(_user, "skills");
+                    double percent = storeId == Int(citadel, "store") ? List(citadel, "reputations").OfType<Dictionary<string, object>>()
+                        .Where(tier => Int(skills, "CITADEL_REPUTATION") >= Int(tier, "reputation")).Select(tier => Int(tier, "discount")).DefaultIfEmpty(0).Max()
+                        : storeId == Int(Table("economicSettings"), "coopStore") ? Math.Round(100 * List(Row("stores", storeId), "discounts").OfType<Dictionary<string, object>>()
+                        .TakeWhile(tier => Int(userStore, "buyCount") >= Int(tier, "buyCount")).Select(tier => Convert.ToDouble(tier["discount"])).LastOrDefault()) : 0;
+                    row = Row("storeItems", Int(slot, "storeItemId"));
+                    string money = Str(row, "money");
+                    if (Pay(new[] { Price(Int(row, "priceType"), (int)Math.Ceiling(Int(row, "price") * (1 - percent / 100))) }, new[] { Int(row, "item") > 0
+                        ? Reward("item", row["item"], row["count"]) : Reward("money", money, Math.Min(Int(Dict(_user, "money"), money) + Int(row, "count"), Capacity(money)) - Int(Dict(_user, "money"), money)) }, update))
+                    {
+                        slot["boughtTime"] = Now();
+                        Add(skills, "CITADEL_REPUTATION", Int(citadel, "reputationsForStoreOperations"));
+                    }
+                    break;
+                case "itemBuy":
+                    int count = Int(command, "count");
+                    var discounts = Dict(row, "buyDiscount");
+                    string from = discounts.Keys.LastOrDefault(key => int.Parse(key) <= count);
+                    double discount = from != null ? Convert.ToDouble(discounts[from]) : 0;
+                    Pay(Prices(List(row, "buyPrice"), price => (int)Math.Ceiling(Int(price, "money") * count * (1 - discount / 100))),
+                        new[] { Reward("item", row["id"], count) }, update);
+                    break;
+                case "itemSkillUpgrade":
+                    string skillId = Str(command, "skillId");
+                    var skill = List(row, "skills").OfType<Dictionary<string, object>>().FirstOrDefault(s => Str(s, "skill") == skillId);
+                    var upgrades = Dict(Dict(items, id), "skillsUpgrades");
+                    int level = Int(upgrades, skillId), max = Int(skill, "levelMax");
+                    if (skill == null || level >= max)
+                    {
+                        break;
+                    }
+                    // A multi-upgrade (its step sent) costs its levels' prices in gems, less the multi-upgrade discount.
+                    var economic = Table("economicSettings");
+                    bool multi = command.ContainsKey("step");
+                    int step = multi ? Math.Min(Int(economic, "maxStepSkillUpgrade"), max - level) : 1;
+                    var prices = Enumerable.Range(level, step).SelectMany(at => Prices(List(skill, "price"), price => Int(price, "moneyMin") + at * Int(price, "step"))).ToList();
+                    if (Spend(multi ? new[] { Price(2, (int)Math.Ceiling((1 - Int(economic, "multiSkillUpgradeDiscount") / 100f)
+                        * prices.Sum(price => Int((Dictionary<string, object>)price, "money") * Cost(Int((Dictionary<string, object>)price, "moneyType"))))) } : prices, update))
+                    {
+                        Add(upgrades, skillId, Math.Max(1, step));
+                        update["items"] = items;
+                    }
+                    break;
+                case "itemSet":
+                    string type = Str(Dict(row, "type"), "choice"), kind = Str(Dict(Dict(row, "type"), "properties"), "choice");
+                    Dict(_user, "slots")[type == "companion" || type == "armor" ? type : kind == "grenade" || kind == "firstAidKit" ? kind : "grenadeLauncher"] = row["id"];
+                    update["slots"] = _user["slots"];
+                    break;
+                case "weaponExpBuy":
+                    Add(Dict(items, id), "exp", Int(command, "value"));
+                    update["items"] = items;
+                    break;
+                case "studyTechnology":
+                case "accelerateTechnology":
+                    var technology = Dict(Dict(_user, "technology"), Str(command, "technologyId"));
+                    row = Row("technology", Int(command, "technologyId"));
+                    // A technology seen at a discount (status 3 or 4) costs the economic settings' technology discount less.
+                    int off = Int(technology, "status") == 3 || Int(technology, "status") == 4 ? Int(Table("economicSettings"), "technologyDiscount") : 0;
+                    if (Spend(rc == "accelerateTechnology" ? new[] { TimeCost(Int(technology, "studyTime") - Now()) }
+                        : Prices(List(row, "price"), price => (int)Math.Floor((1 - off / 100f) * Int(price, "money"))), update))
+                    {
+                        technology["studyTime"] = rc == "accelerateTechnology" ? Now() : (long)Int(command, "startTime") + Int(Dict(row, "duration"), "value");
+                        technology["bonusGiven"] = rc == "accelerateTechnology";
+                        update["technology"] = _user["technology"];
+                    }
+                    break;
+                case "reactorCollect":
+                    var reactor = Dict(Dict(_user, "buildings"), "reactor");
+                    Give(new[] { Reward("money", 1L, (long)Collected(reactor)) }, update);
+                    reactor["collected"] = 0L;
+                    reactor["start"] = Now();
+                    break;
+                case "buildingsBuild":
+                    row = Table("buildings").Values.OfType<Dictionary<string, object>>()
+                        .FirstOrDefault(building => Str(Dict(building, "meta"), "choice") == Str(command, "type") && Int(building, "level") == Int(command, "level"));
+                    if (row != null && Spend(List(row, "price"), update))
+                    {
+                        var building = Dict(Dict(_user, "buildings"), Str(command, "type"));
+                        building["id"] = row["id"];
+                        if (Str(command, "type") == "reactor")
+                        {
+                            // The reactor keeps what it has made so far (up to the new capacity) and starts again from now.
+                            building["collected"] = (long)Collected(building);
+                            building["start"] = Now();
+                        }
+                        update["buildings"] = _user["buildings"];
+                    }
+                    break;
+                case "droneUpgrade":
+                    // A new drone (the next level of none) costs the mines settings' buying price of the drones' count plus one, in money 4.
+                    var drones = Dict(_user, "drones");
+                    string droneSlot = Str(command, "droneSlotId");
+                    bool buy = !drones.ContainsKey(droneSlot);
+                    int next = buy ? 1 : Int(Dict(drones, droneSlot), "level") + 1;
+                    row = Table("drones").Values.OfType<Dictionary<string, object>>().FirstOrDefault(drone => Int(drone, "level") == next);
+                    if (row != null && Spend(buy ? new[] { Price(4, Int(Dict(Table("minesSettings"), "dronesBuyPrices"), (drones.Count + 1).ToString())) } : List(row, "price"), update))
+                    {
+                        Dict(drones, droneSlot)["level"] = (long)next;
+                        update["drones"] = drones;
+                    }
+                    break;
+                case "questFinish":
+                    var quest = Dict(Dict(_user, "quests"), Str(command, "questId"));
+                    quest["status"] = 4L;
+                    Give(Dict(quest, "reward").Values.OfType<Dictionary<string, object>>(), update);
+                    update["quests"] = _user["quests"];
+                    break;
+                case "getLetterBonus":
+                    var letters = Dict(_user, "letters");
+                    var letter = Dict(letters, Str(command, "letterId"));
+                    if (Dict(letter, "bonus").Count > 0)
+                    {
+                        Give(Dict(letter, "bonus").Values.OfType<Dictionary<string, object>>(), update);
+                        letter["bonusGiven"] = true;
+                        if (letter.ContainsKey("deleteAfterReading") && Convert.ToBoolean(letter["deleteAfterReading"]))
+                        {
+                            letters.Remove(Str(command, "letterId"));
+                        }
+                        update["letters"] = letters;
+                    }
+                    break;
+                case "knowledgeBaseRead":
+                    var read = Dict(_user, "knowledgeBase");
+                    row = Row("knowledgeBase", Int(command, "knowledgeBaseId"));
+                    if (row != null && !read.ContainsKey(Str(command, "knowledgeBaseId")))
+                    {
+                        read[Str(command, "knowledgeBaseId")] = 0L;
+                        Give(List(row, "bonus").OfType<Dictionary<string, object>>(), update);
+                        update["knowledgeBase"] = read;
+                    }
+                    break;
+                case "bankBuy":
+                    var moneyPrice = (Dictionary<string, object>)List(Table("energySettings"), "moneyPrices")[Int(command, "priceId") - 1];
+                    Pay(new[] { Price(Int(moneyPrice, "priceType"), Int(moneyPrice, "price")) }, new[] { Reward("money", moneyPrice["moneyType"], moneyPrice["money"]) }, update);
+                    break;
+                case "buyMoney":
+                    // Each money bought at its money type's cost in gems for what the storage's capacity takes of it, all rounded up once.
+                    var values = Dict(command, "values");
+                    var userMoney = Dict(_user, "money");
+                    Pay(new[] { Price(2, (int)Math.Ceiling(values.Sum(pair => (Math.Min(Capacity(pair.Key), Int(userMoney, pair.Key) + Convert.ToInt32(pair.Value))
+                        - Int(userMoney, pair.Key)) * Cost(int.Parse(pair.Key))))) }, values.Select(pair => Reward("money", pair.Key, pair.Value)), update);
+                    break;
+                case "bankVideoBonus":
+                    Give(List(Row("bankItems", Int(command, "bankItemId")), "bonus").OfType<Dictionary<string, object>>(), update);
+                    Dict(Dict(_user, "bankPayments"), Str(command, "bankItemId"))["time"] = Now();
+                    update["bankPayments"] = _user["bankPayments"];
+                    break;
+                case "buyoutMine":
+                    var mine = Dict(Dict(_user, "mines"), Str(command, "mineId"));
+                    if (Spend(new[] { mine["buyoutPrice"] }, update))
+                    {
+                        mine["attackTimeStart"] = 0L;
+                        update["mines"] = _user["mines"];
+                    }
+                    break;
+                case "productionAdd":
+                case "productionAcceletate":
+                    Production(rc, command, update);
+                    break;
+                case "productionClearCompleted":
+                    Dict(_user, "productionCompleted").Clear();
+                    update["productionCompleted"] = _user["productionCompleted"];
+                    break;
+            }
+            if (update.Count > 0)
+            {
+                Program.Log("socket: {0}: the user changed as the client's handler changed it: {1}", rc, System.Text.Json.JsonSerializer.Serialize(
+                    update.ToDictionary(pair => pair.Key, pair => pair.Key == "money" ? pair.Value : "...")));
+            }
+        }
+
+        // The produced item the client takes: its count of the user's productionItems given, and the item gone from there.
+        private string TakeProduced(string itemId, Dictionary<string, object> update)
+        {
+            var produced = Dict(_user, "productionItems");
+            if (itemId == null || !produced.ContainsKey(itemId))
+            {
+                return "ERROR_ITEM_NOT_FOUND";
+            }
+            Give(new[] { Reward("item", long.Parse(itemId), produced[itemId]) }, update);
+            produced.Remove(itemId);
+            update["productionItems"] = produced;
+            return null;
+        }
+
+        // Prices paid and rewards (bonus elements) given, or nothing when the money is short.
+        private bool Pay(IEnumerable<object> prices, IEnumerable<object> rewards, Dictionary<string, object> update)
+        {
+            if (!Spend(prices, update))
+            {
+                return false;
+            }
+            Give(rewards.OfType<Dictionary<string, object>>(), update);
+            return true;
+        }
+
+        // A table's prices ({moneyType, ...} each) at the money the given rule reads from each.
+        private static List<object> Prices(List<object> prices, Func<Dictionary<string, object>, int> money)
+        {
+            return prices.OfType<Dictionary<string, object>>().Select(price => (object)Price(Int(price, "moneyType"), money(price))).ToList();
+        }
+
+        private static Dictionary<string, object> Reward(string choice, object id, object count)
+        {
+            return choice == "item" ? new Dictionary<string, object> { {"choice", "item"}, {"id", id}, {"count", count} }
+                : new Dictionary<string, object> { {"choice", "money"}, {"moneyType", id}, {"money", count} };
+        }
+
+        private static void Add(Dictionary<string, object> parent, string key, int value)
+        {
+            parent[key] = (long)Int(parent, key) + value;
+        }
+
+        // The storage building's capacity for a money (no limit without one).
+        private int Capacity(string moneyType)
+        {
+            var resource = List(Dict(Row("buildings", Int(Dict(Dict(_user, "buildings"), "storage"), "id")), "meta"), "resources")
+                .OfType<Dictionary<string, object>>().FirstOrDefault(res => Str(res, "moneyType") == moneyType);
+            return resource != null ? Int(resource, "capacity") : int.MaxValue;
+        }
+
+        // A money type's cost in gems.
+        private double Cost(int moneyType)
+        {
+            var row = Row("moneyTypes", moneyType);
+            return row != null && row.ContainsKey("cost") ? Convert.ToDouble(row["cost"]) : 0;
+        }
+
+        // The gems a wait costs: its hours at the economic settings' time cost, rounded up, from 1 to the most it may cost.
+        private object TimeCost(long seconds)
+        {
+            var economic = Table("economicSettings");
+            return Price(2, Math.Max(Math.Min((int)Math.Ceiling(seconds / 3600.0 * Int(economic, "timeCost")), Int(economic, "timeCostMax")), 1));
+        }
+
+        // What the reactor (its building's income per hour since its start, and what it had) holds, up to its capacity.
+        private int Collected(Dictionary<string, object> reactor)
+        {
+            var meta = Dict(Row("buildings", Int(reactor, "id")), "meta");
+            return Math.Min((int)Math.Floor(Int(meta, "incomeResourcePerHour") * (Now() - Int(reactor, "start")) / 3600.0) + Int(reactor, "collected"), Int(meta, "capacity"));
+        }
+    }
+}
