@@ -88,6 +88,8 @@ namespace Example
             var screen = prefab.AddComponent<global::UI.Screens.BaseMission.GlobeScreen>();
             StartObjects.Set(screen, "_actualButtonCG", StartObjects.Child(prefab, "Actual", typeof(CanvasGroup)).GetComponent<CanvasGroup>());
             Globe.Screen(prefab);
+            // The quest panel, whose rows take a completed quest's reward.
+            Screens.Prefab(typeof(global::UI.Screens.Quests.QuestPanel)).transform.SetParent(prefab.transform, false);
             return prefab;
         }
 

@@ -237,6 +237,8 @@ namespace Example
                 }).ToArray())
             },
             { typeof(ChestScreen), screen => FightScene.Add(screen.gameObject, typeof(ListItemsMovement)) },
+            // The diff's fade after an animated step (the reactor's).
+            { typeof(SlicedProgressbar), bar => Field<Component>(bar, "_diff").gameObject.AddComponent<CanvasGroup>() },
             // The fade-out's end, which its state's broadcaster tells the screen.
             { typeof(DialogScreen), screen => ClipEvent.Add(screen, "ExitDialog", null, "DialogScreen.eventOnFadeOutFinish") },
             { typeof(DroneItem), item => FightScene.Add(item.gameObject, typeof(global::UI.Screens.Story.TutorialButton)) },
@@ -315,13 +317,14 @@ namespace Example
         }
 
         // The close button that Base shows over its screens (not over the Base and globe screens, which have their own,
-        // nor over the loader while a screen waits for the server).
+        // nor over the loader while a screen waits for the server, nor over the connection's screens, where back quits).
         private static void CloseButton(GameObject ui)
         {
             var close = StartObjects.Child(ui, "CloseButton", typeof(Image), typeof(Button));
             close.SetActive(false);
             var button = close.AddComponent<CloseButton>();
-            StartObjects.Set(button, "_hideOnScreens", new List<ScreenType> { ScreenType.Base, ScreenType.GlobeScreen, ScreenType.Loader });
+            StartObjects.Set(button, "_hideOnScreens", new List<ScreenType> { ScreenType.Base, ScreenType.GlobeScreen, ScreenType.Loader,
+                ScreenType.ParallelSessionPopup, ScreenType.LostConnection, ScreenType.TechWork });
             button.OnAfterDeserialize();
             ConsoleParts.Click(close, button, "OnClick");
             close.SetActive(true);

@@ -183,7 +183,7 @@ namespace UI
 
             // The bank is closed first so FlowScreen opens it fresh.
             UIManager.CloseScreen(ScreenType.Bank);
-            UIManager.FlowScreen(ScreenType.Bank, null, false, () =>
+            UIManager.FlowScreen(ScreenType.Bank, new object(), false, () =>
             {
                 SetDroneState(false);
                 ResetFlags();

@@ -114,6 +114,9 @@ namespace GameServer
                     case "psiCapsuleBuy":
                         error = PsiCapsuleBuy(Int(command, "psiCapsuleId"), update);
                         break;
+                    case "premiumDailyBonusGet":
+                        error = PremiumDailyBonus(update);
+                        break;
                     case "setDevice":
                         Program.Log("socket: setDevice: the device's stats {0}", System.Text.Json.JsonSerializer.Serialize(command["data"]));
                         return;
@@ -422,6 +425,22 @@ namespace GameServer
             }
             capsules[capsuleId.ToString()] = (long)level + 1;
             update["psiCapsule"] = capsules;
+            return null;
+        }
+
+        // The premium's daily bonus (premiumSettings' dailyBonus), due while the premium lasts and its update time has passed;
+        // then due again at the next day's start (settings' dayStartOffset).
+        private string PremiumDailyBonus(Dictionary<string, object> update)
+        {
+            var premium = Dict(_user, "premium");
+            if (Int(premium, "timeEnd") <= Now() || Int(premium, "dailyBonusUpdate") > Now())
+            {
+                return "ERROR_PREMIUM_DAILY_BONUS_NOT_AVAILABLE";
+            }
+            Give(List(Table("premiumSettings"), "dailyBonus").OfType<Dictionary<string, object>>(), update);
+            long offset = Int(Table("settings"), "dayStartOffset");
+            premium["dailyBonusUpdate"] = (Now() - offset) / 86400 * 86400 + 86400 + offset;
+            update["premium"] = premium;
             return null;
         }
 

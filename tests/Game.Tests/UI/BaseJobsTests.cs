@@ -39,7 +39,7 @@ namespace Game.Tests.UI
 
         // From the start's Base screen, each step once its condition holds: a tap on the shown button of that name, or
         // "type <field> <text>" into that input field.
-        static void Taps(params KeyValuePair<Func<List<object>, bool>, string>[] steps)
+        internal static void Taps(params KeyValuePair<Func<List<object>, bool>, string>[] steps)
         {
             int step = 0;
             var seen = new List<object>();
@@ -64,24 +64,25 @@ namespace Game.Tests.UI
             }, seen);
         }
 
-        static KeyValuePair<Func<List<object>, bool>, string> When(Func<List<object>, bool> ready, string tap)
+        internal static KeyValuePair<Func<List<object>, bool>, string> When(Func<List<object>, bool> ready, string tap)
         {
             return new KeyValuePair<Func<List<object>, bool>, string>(ready, tap);
         }
 
         // Once the story that the Base's load starts (its dialog) has finished.
-        static KeyValuePair<Func<List<object>, bool>, string> First(string tap)
+        internal static KeyValuePair<Func<List<object>, bool>, string> First(string tap)
         {
             return When(seen => UIManager.GetTopScreen() == ScreenType.Base && UserInfo.GetUserInfo().Tutorials.ContainsKey("Base"), tap);
         }
 
-        static KeyValuePair<Func<List<object>, bool>, string> OnTop(ScreenType screen, string tap)
+        internal static KeyValuePair<Func<List<object>, bool>, string> OnTop(ScreenType screen, string tap)
         {
             return When(seen => UIManager.GetTopScreen() == screen, tap);
         }
 
-        // The Base screen's HUD: the debug console's GiveAllOffers makes the data's offer active, its button comes on the
-        // HUD and opens the offer's screen; the profile's info tab edits the name (setName), which the tab shows; the
+        // The Base screen's HUD: the premium's daily gems button takes the bonus (premiumDailyBonusGet, the next one
+        // tomorrow); the debug console's GiveAllOffers makes the data's offer active, its button comes on the HUD and opens
+        // the offer's screen; the profile's info tab edits the name (setName), which the tab shows; the
         // settings' promo button opens the promo popup, where a wrong code is refused with the client's error and a
         // listed one gives its bonus and the rewards screen.
         [Fact]
@@ -92,7 +93,9 @@ namespace Game.Tests.UI
             Func<bool> promoReady = () => Shown<PromoPopupScreen>() != null
                 && Field<InputField[]>(Shown<PromoPopupScreen>(), "_promoParts")[0].onValidateInput != null;
             Taps(
-                First("GiveAllOffers"),
+                First("SpecialOfferWidget(Clone)"),
+                When(seen => UserInfo.GetUserInfo().PremiumInfo.DailyBonusUpdate.CurrentValue > global::ServerSide.UserInfoComponents.TimeManager.Get().Now, "GetResourcePopup"),
+                When(seen => true, "GiveAllOffers"),
                 When(seen => true, "SpecialOfferWidget(Clone)"),
                 When(seen => seen.Contains(ScreenType.WeaponOfferScreen), "CloseButton"),
                 OnTop(ScreenType.Base, "ProfileButton"),

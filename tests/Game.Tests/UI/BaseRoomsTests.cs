@@ -197,7 +197,7 @@ namespace Game.Tests.UI
             Assert.NotNull(context(ScreenType.Tasks));
             // The incoming dialog's Dialog (with its close callback; the story's dialog, rolled back by the taps, may come again).
             Assert.Contains(asked, a => a.Key == ScreenType.Dialog && Assets.Scripts.Common.Utils.GetFromContext<Action>(a.Value) != null
-                && Assets.Scripts.Common.Utils.GetFromContext<Dialogs>(a.Value).Id == 2);
+                && Assets.Scripts.Common.Utils.GetFromContext<Dialogs>(a.Value).Id == 3);
             Assert.Contains("HELICOPTER_DISTANCE", (object[])context(ScreenType.CraftScreen));
             Assert.True(story);
             Assert.Equal("Polygon", music.clip.name);

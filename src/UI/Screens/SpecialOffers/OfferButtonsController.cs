@@ -1,7 +1,11 @@
+using System;
 using Assets.Scripts.Common;
+using Common.Scheduler;
+using ServerData;
 using ServerSide;
 using ServerSide.UserInfoComponents;
 using UI.Screens.Common;
+using UI.Screens.Mail;
 using UnityEngine;
 using Yarx;
 
@@ -9,7 +13,8 @@ namespace UI.Screens.SpecialOffers
 {
     /// <summary>
     /// The offer buttons of the base screen: a widget for each active offer whose discount runs,
-    /// revealed one at a time by the shower, and released once its offer ends.
+    /// revealed one at a time by the shower, and released once its offer ends; the premium offer
+    /// and the premium's daily gems while their state says so.
     /// </summary>
     public class OfferButtonsController : MonoBehaviour
     {
@@ -18,11 +23,35 @@ namespace UI.Screens.SpecialOffers
         [SerializeField] private float _showingTimeout;
 
         private OfferButtonShower _offerButtonShower;
+        private PremiumButtonStateController _premiumState;
+        private ChestEventButtonStateController _chestEventState;
         private CompositeDisposable _subscriptions;
+        private IDisposable _chestEventSubscription;
 
+        /// <summary>
+        /// The chest event's end is told from Awake to OnDestroy, so the chest screens over the
+        /// base screen hear it while this row is hidden.
+        /// </summary>
         private void Awake()
         {
             _offerButtonShower = new OfferButtonShower(new MonoBehaviourPool<SpecialOfferWidget>(_offerButton, _offerButtonsParent), _showingTimeout);
+            var scheduler = SchedulerBehaviour.GetScheduler();
+            _premiumState = new PremiumButtonStateController(Storage.GetStorage().Settings.DayStartOffset, scheduler, UserInfo.GetUserInfo().PremiumInfo);
+            _chestEventState = new ChestEventButtonStateController(scheduler);
+            _chestEventSubscription = _chestEventState.ShouldShowChestEventOffer.Subscribe((active, wasActive) =>
+            {
+                if (wasActive && !active)
+                {
+                    CommandsStreams.Main.OnNext("OfferButtonsController.ChestEventFinished");
+                }
+            });
+        }
+
+        private void OnDestroy()
+        {
+            Utils.DisposeAndSetNull(ref _chestEventSubscription);
+            Utils.DisposeAndSetNull(ref _chestEventState);
+            Utils.DisposeAndSetNull(ref _premiumState);
         }
 
         private void OnEnable()
@@ -30,7 +59,10 @@ namespace UI.Screens.SpecialOffers
             _subscriptions = new CompositeDisposable
             {
                 CommandsStreams.Main.Subscribe(ServerSide.UserInfoComponents.SpecialOffers.EVENT_OFFERS_UPDATED, UpdateOffers),
-                CommandsStreams.Main.Subscribe(SpecialOfferWidget.EVENT_OFFER_EXPIRED, _offerButtonShower.HideAllExpired)
+                CommandsStreams.Main.Subscribe(SpecialOfferWidget.EVENT_OFFER_EXPIRED, _offerButtonShower.HideAllExpired),
+                _premiumState.ShouldShowPremiumOffer.Subscribe(show => Show(new OfferAdapter(OfferButtonType.Premium, null, DateTime.MinValue), show)),
+                _premiumState.ShouldShowDailyBonus.Subscribe(show => Show(new OfferAdapter(OfferButtonType.DailyGemsReward, null, DateTime.MinValue),
+                    show && PremiumController.ShouldShowDailyReward()))
             };
             UpdateOffers();
         }
@@ -53,15 +85,19 @@ namespace UI.Screens.SpecialOffers
         {
             foreach (SpecialOfferInfo offer in UserInfo.GetUserInfo().SpecialOffers.Offers)
             {
-                var offerButton = new OfferAdapter(OfferButtonType.SimpleOffer, offer, offer.StartTime);
-                if (offer.IsActive && offer.IsDiscountActive && !OffersUtils.IsHelicopterBonus(offer))
-                {
-                    _offerButtonShower.ShowWithAnimation(offerButton);
-                }
-                else
-                {
-                    _offerButtonShower.RemoveOffer(offerButton);
-                }
+                Show(new OfferAdapter(OfferButtonType.SimpleOffer, offer, offer.StartTime), offer.IsActive && offer.IsDiscountActive && !OffersUtils.IsHelicopterBonus(offer));
+            }
+        }
+
+        private void Show(OfferAdapter offerButton, bool show)
+        {
+            if (show)
+            {
+                _offerButtonShower.ShowWithAnimation(offerButton);
+            }
+            else
+            {
+                _offerButtonShower.RemoveOffer(offerButton);
             }
         }
     }

@@ -1,0 +1,49 @@
+using ServerSide;
+using ServerSide.UserInfoComponents;
+using Xunit;
+using static Game.Tests.UI.BaseJobsTests;
+
+namespace Game.Tests.Start
+{
+    public class BasePathsTests
+    {
+        // From the start's Base, the paths the data and the start's parts open, each step once the last one's result
+        // shows: the globe's quest panel (questFinish, the quest rewarded), the incoming dialog (its own dialog
+        // completed), the chest drone's bank (Buy, VideoOffer), the task's jump to its production, the reactor's upgrade
+        // (its bar's animation), the letter's bonus and an unread knowledge record (knowledgeBaseRead).
+        [Fact]
+        public void BasePathsReachTheirResults()
+        {
+            var user = UserInfo.GetUserInfo;
+            Taps(
+                First("GlobeButton"),
+                When(seen => true, "TakeReward"),
+                When(seen => user().Quests.QuestInfos[0].Status.CurrentValue == QuestInfoBase.StatusType.Rewarded, "GetResourcePopup"),
+                OnTop(ScreenType.BaseInfo, "Close"),
+                OnTop(ScreenType.Base, "IncomingDialog"),
+                When(seen => user().CompletedDialogs.IsCompleted(3), "ChestDrone"),
+                OnTop(ScreenType.ChestScreen, "CloseButton"),
+                OnTop(ScreenType.Bank, "Buy"),
+                When(seen => true, "VideoOffer"),
+                OnTop(ScreenType.GetResourcePopup, "GetResourcePopup"),
+                OnTop(ScreenType.Bank, "CloseButton"),
+                OnTop(ScreenType.Base, "TaskPanel"),
+                OnTop(ScreenType.Tasks, "GoToGoal"),
+                OnTop(ScreenType.WeaponProduction, "CloseButton"),
+                OnTop(ScreenType.Base, "LabButton"),
+                When(seen => true, "Reactor"),
+                OnTop(ScreenType.GetResourcePopup, "GetResourcePopup"),
+                OnTop(ScreenType.Base, "Reactor"),
+                OnTop(ScreenType.Reactor, "BuyUpgrade"),
+                When(seen => user().Buildings.ReactorController.GetCurrentLevel() == 2, "CloseButton"),
+                OnTop(ScreenType.Base, "HqButton"),
+                When(seen => true, "MailTerminal"),
+                OnTop(ScreenType.MailScreen, "Letter"),
+                When(seen => user().Letters[0].IsBonusGiven.CurrentValue, "GetResourcePopup"),
+                OnTop(ScreenType.MailScreen, "CloseButton"),
+                OnTop(ScreenType.Base, "KnowledgeDatabaseTerminal"),
+                OnTop(ScreenType.KnowledgeDatabase, "Select"),
+                When(seen => user().KnowledgeBaseItems.Count == 1, "GetResourcePopup"));
+        }
+    }
+}
