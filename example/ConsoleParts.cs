@@ -10,7 +10,7 @@ namespace Example
         // Each action's button is named after it; a cheat's button shows the cheat's state in its label.
         internal static void Add(global::UI.ConsoleManager console, global::UI.ConsolePushNotifications pushNotifications)
         {
-            foreach (string action in new[] { "WinFight", "KillAllBots", "GiveAllOffers", "UnlockAllMissions", "GetAllEquipment", "AddResources" })
+            foreach (string action in new[] { "WinFight", "KillAllBots", "GiveAllOffers", "UnlockAllMissions", "GetAllEquipment", "AddResources", "RefreshGlobe" })
             {
                 Button(console.gameObject, action, console, action);
             }

@@ -7,14 +7,27 @@ using System.Threading;
 
 namespace GameServer
 {
-    // One esrv connection's user as the answers have left it (the user file again at each auth, then each change an
-    // answer or an answer file's userInfoUpdate tells the client), and the answers that carry a job's result: the data
-    // and the user's update (a userInfoUpdate event with the changed parts), or the error the client reads.
+    // One esrv connection's user as the answers have left it (its device's, kept for the server's run: the user file at
+    // the device's first auth, then each change an answer or an answer file's userInfoUpdate tells the client), and the
+    // answers that carry a job's result: the data and the user's update (a userInfoUpdate event with the changed parts),
+    // or the error the client reads.
     public class Answers : IDisposable
     {
         private readonly string _data;
         private readonly Action<Dictionary<string, object>> _push;
         private static readonly Random Roll = new Random();
+        // Each device's user (by the key its auth gave it) as the answers have left it in this run of the server.
+        private static readonly Dictionary<string, Dictionary<string, object>> Kept = new Dictionary<string, Dictionary<string, object>>();
+        // The plain "keep this" commands as their client handlers keep them: the user's key each writes, and the command's
+        // keys of its entry (none: the key's own value) and of the value (none: true; an empty text takes the entry out).
+        private static readonly Dictionary<string, string[]> Keeps = new Dictionary<string, string[]>
+        {
+            {"setValue", new[] { "values", "key", "value" }}, {"setTutorial", new[] { "tutorials", "group", "step" }},
+            {"dialogComplete", new[] { "dialogs", "dialogId", null }}, {"setAvatar", new[] { "avatar", null, "avatarId" }},
+            {"showPushNotification", new[] { "pushDisableSettings", "type", "state" }},
+            {"setPushDisableSettings", new[] { "pushDisableSettings", "key", "value" }},
+            {"lastConsumablesSet", new[] { "lastConsumables", null, "items" }}
+        };
         private readonly object _lock = new object();
         private readonly Timer _productionTimer;
         private Dictionary<string, object> _user = new Dictionary<string, object>();
@@ -32,16 +45,38 @@ namespace GameServer
             _productionTimer.Dispose();
         }
 
-        // The user that the auth sends, as its user file (data/user.json) holds it.
-        public void SignIn(string userFile)
+        // The user that the auth sends: the device's as this run of the server keeps it, or at its first auth as its user
+        // file (data/user.json) holds it.
+        public Dictionary<string, object> SignIn(string userFile, string device)
         {
             lock (_lock)
+            lock (Kept)
             {
-                _user = Program.ReadJsonFile(userFile);
+                if (!Kept.TryGetValue(device, out _user))
+                {
+                    _user = Kept[device] = Program.ReadJsonFile(userFile);
+                }
+                return new Dictionary<string, object>(_user);
             }
         }
 
-        // What the client was told by a userInfoUpdate of an answer file (the globe's terrors).
+        // A device's user (or every device's: a new run, an import) read again from the user file at its next auth.
+        public static void Forget(string device = null)
+        {
+            lock (Kept)
+            {
+                if (device != null)
+                {
+                    Kept.Remove(device);
+                }
+                else
+                {
+                    Kept.Clear();
+                }
+            }
+        }
+
+        // What the client was told by a userInfoUpdate of an answer file.
         public void Told(Dictionary<string, object> reply)
         {
             lock (_lock)
@@ -71,9 +106,22 @@ namespace GameServer
                         error = UpdateData(command, update);
                         break;
                     case "setName":
-                        _user["name"] = Str(command, "name");
-                        update["name"] = _user["name"];
-                        error = null;
+                        error = SetName(Str(command, "name"), update);
+                        break;
+                    case "setValue":
+                    case "setTutorial":
+                    case "dialogComplete":
+                    case "setAvatar":
+                    case "showPushNotification":
+                    case "setPushDisableSettings":
+                    case "lastConsumablesSet":
+                        error = Keep(Keeps[rc], command);
+                        break;
+                    case "lastSelectedWeaponSet":
+                        error = LastWeapon(Int(command, "itemId"));
+                        break;
+                    case "generateOperateInfoPoints":
+                        error = Terrors(update);
                         break;
                     case "getUserInfo":
                         error = UserInfo(Str(command, "userId"), data);
@@ -171,6 +219,65 @@ namespace GameServer
             return null;
         }
 
+        // The name, unless another player of data/users.json holds it.
+        private string SetName(string name, Dictionary<string, object> update)
+        {
+            if (Users(_data).Any(pair => pair.Key != Str(_user, "uid") && Str(pair.Value, "name") == name))
+            {
+                return "ERROR_NAME_ISNT_UNIQUE";
+            }
+            _user["name"] = name;
+            update["name"] = name;
+            return null;
+        }
+
+        // A plain "keep this" command's value (a list as an object by index, as the client reads it back) in the user.
+        private string Keep(string[] keep, Dictionary<string, object> command)
+        {
+            object value = keep[2] != null ? command[keep[2]] : true;
+            var list = value as List<object>;
+            value = list != null ? Enumerable.Range(0, list.Count).ToDictionary(i => i.ToString(), i => list[i]) : value;
+            var entries = keep[1] != null ? Dict(_user, keep[0]) : _user;
+            string entry = keep[1] != null ? Str(command, keep[1]) : keep[0];
+            if ("".Equals(value))
+            {
+                entries.Remove(entry);
+            }
+            else
+            {
+                entries[entry] = value;
+            }
+            return null;
+        }
+
+        // The weapon last selected of its kind (the weapon type's, by the item's kind).
+        private string LastWeapon(int itemId)
+        {
+            string kind = Str(Dict(Row("items", itemId) ?? new Dictionary<string, object>(), "type"), "kind");
+            var type = Table("weaponTypes").Values.OfType<Dictionary<string, object>>().FirstOrDefault(row => Str(row, "kind") == kind);
+            if (type == null)
+            {
+                return "ERROR_ITEM_NOT_FOUND";
+            }
+            Dict(_user, "lastSelectedWeapons")[Str(type, "type")] = (long)itemId;
+            return null;
+        }
+
+        // The globe's terrors: the user's, or at the start of a period (terrorsSettings) each terror of the table on the
+        // globe's point that its row gives (with the point's reward), until the period's end (the terrors' cooldown).
+        private string Terrors(Dictionary<string, object> update)
+        {
+            if (!_user.ContainsKey("terrors") || Int(_user, "terrorsCooldown") <= Now())
+            {
+                _user["terrors"] = Table("terrors").Values.OfType<Dictionary<string, object>>().Where(terror => terror.ContainsKey("globePoint"))
+                    .ToDictionary(terror => Str(terror, "id"), terror => (object)new Dictionary<string, object>(Dict(terror, "globePoint")) { ["terrorId"] = terror["id"] });
+                _user["terrorsCooldown"] = Now() + Int(Table("terrorsSettings"), "period");
+            }
+            update["terrors"] = _user["terrors"];
+            update["terrorsCooldown"] = _user["terrorsCooldown"];
+            return null;
+        }
+
         // The debug console's offers: each offer of the table active for the user from now, its discount for a day.
         private string GiveAllOffers(Dictionary<string, object> update)
         {
@@ -197,7 +304,7 @@ namespace GameServer
             return null;
         }
 
-        // data/promoCodes.json: each listed code with the bonus (of the bonuses table) it gives.
+        // data/promoCodes.json: each listed code with the bonus (of the bonuses table) it gives, once to a user.
         private string PromoCode(string code, Dictionary<string, object> data, Dictionary<string, object> update)
         {
             var codes = Dict(Program.ReadJsonFile(Path.Combine(_data, "promoCodes.json")), "promoCodes");
@@ -205,13 +312,18 @@ namespace GameServer
             {
                 return "ERROR_PROMOCODE_NOT_FOUND";
             }
+            if (Dict(_user, "usedPromoCodes").ContainsKey(code))
+            {
+                return "ERROR_PROMOCODE_YOU_USED";
+            }
+            Dict(_user, "usedPromoCodes")[code] = Now();
             var bonus = Dict(Table("bonuses"), Str((Dictionary<string, object>)codes[code], "bonus"));
             data["bonusLog"] = Give(List(bonus, "elements").Select(element => Dict((Dictionary<string, object>)element, "data")), update);
             return null;
         }
 
         // A chest's rewards (its rows of chestItems, an item or money each), bought at its open price per chest, or free
-        // (open, or by a video) and then closed for its cooldown.
+        // (open, or by a video; not in its cooldown) and then closed for its cooldown.
         private string Chest(string rc, int chestId, int count, Dictionary<string, object> data, Dictionary<string, object> update)
         {
             var chest = Row("chests", chestId);
@@ -230,6 +342,10 @@ namespace GameServer
             else
             {
                 var userChest = Dict(Dict(_user, "chests"), chestId.ToString());
+                if (Int(userChest, "availableAt") > Now())
+                {
+                    return "ERROR_CHEST_NOT_AVAILABLE";
+                }
                 userChest["availableAt"] = Now() + Int(chest, "cooldown") * 60;
                 update["chests"] = _user["chests"];
             }

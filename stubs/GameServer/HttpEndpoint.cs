@@ -138,7 +138,8 @@ namespace GameServer
             {
             }
             // The devices it knows, one a line in data/devices.txt: register adds the device, flushAuth forgets it, and a
-            // device it does not know is answered register.
+            // device it does not know is answered register. A registered or forgotten device's user is read again from the
+            // user file; the esrv key that the answer gives is the device's.
             string devicesFile = Path.Combine(_data, "devices.txt");
             var devices = new HashSet<string>(File.Exists(devicesFile) ? File.ReadAllLines(devicesFile) : new string[0]);
             if (action == "register" || action == "flushAuth")
@@ -147,6 +148,7 @@ namespace GameServer
                 {
                     File.WriteAllLines(devicesFile, devices);
                 }
+                Answers.Forget(device);
             }
             string answer = devices.Contains(device) ? "connect_esrv" : "register";
             Program.Log("auth request, action {0}: answer {1}{2}", action, answer, answer == "connect_esrv" ? " to " + Program.Host + ":" + _socketPort : "");
@@ -156,7 +158,7 @@ namespace GameServer
                 {"action", answer},
                 {"cid", SocketEndpoint.UserId},
                 {"eid", 1},
-                {"key", SocketEndpoint.SessionKey},
+                {"key", device},
                 {"host", Program.Host},
                 {"port", _socketPort},
                 {"http", root + "/esrv"},
@@ -201,8 +203,8 @@ namespace GameServer
         }
 
         // client_api.php: the actions answered from data/client_api/<action>.json (User:presets, ...), the league's players
-        // (data/users.json), the user dumps (data/dumps) and presets (data/presets) that become data/user.json, and the
-        // uploaded logs (data/logs).
+        // (data/users.json), the user dumps (data/dumps) and presets (data/presets) that become data/user.json (a missing one
+        // is refused, rs false), and the uploaded logs (data/logs).
         private string ClientApi(NameValueCollection query)
         {
             string action = query["action"] ?? "";
@@ -223,7 +225,13 @@ namespace GameServer
                     string from = query["data[json_data]"] != null ? null
                         : query["data[preset_id]"] != null ? Path.Combine(_data, "presets", Path.GetFileName(query["data[preset_id]"]) + ".json")
                         : Path.Combine(dumps, Path.GetFileName(query["data[file_name]"]) + ".json");
+                    if (from != null && !File.Exists(from))
+                    {
+                        answer = "{\"rs\": false}";
+                        break;
+                    }
                     File.WriteAllText(user, from == null ? query["data[json_data]"] : File.ReadAllText(from));
+                    Answers.Forget();
                     break;
                 case "League:users":
                     answer = JsonSerializer.Serialize(Answers.LeagueUsers(_data, query["data[uid]"], query["data[top]"]));

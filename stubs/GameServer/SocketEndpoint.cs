@@ -10,8 +10,6 @@ namespace GameServer
 {
     public class SocketEndpoint
     {
-        public const string SessionKey = "local";
-
         private static readonly List<Stream> Clients = new List<Stream>();
 
         private readonly TcpListener _listener;
@@ -24,6 +22,7 @@ namespace GameServer
             _userFile = userFile;
             _answers = Path.Combine(Path.GetDirectoryName(userFile), "answers");
             UserId = Convert.ToString(Program.ReadJsonFile(userFile)["uid"]);
+            Answers.Forget();
         }
 
         public static string UserId { get; private set; }
@@ -161,10 +160,9 @@ namespace GameServer
             }
             if (rc == "auth")
             {
-                var userInfo = Program.ReadJsonFile(_userFile);
+                var userInfo = answers.SignIn(_userFile, Get(command, "key") ?? "");
                 userInfo["ec"] = "userInfo";
                 reply["ev"] = new List<object> { userInfo };
-                answers.SignIn(_userFile);
             }
             // A local fight's finish: its fight_finish event with the outcome sent and, on a win, the fight's bonus log.
             var result = rc == "finishFight" && command.ContainsKey("result") ? command["result"] as Dictionary<string, object> : null;

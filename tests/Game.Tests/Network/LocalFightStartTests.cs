@@ -178,8 +178,8 @@ namespace Game.Tests.Network
         public void TerrorAssaultLostShowsTheFailedTerror()
         {
             string data = StandInServer.DataCopy();
-            string points = Path.Combine(data, "answers", "generateOperateInfoPoints.json");
-            File.WriteAllText(points, File.ReadAllText(points).Replace("\"dpsLocation\": 10,", "\"dpsLocation\": 10, \"assaultChance\": 0,"));
+            string terrors = Path.Combine(data, "templates", "terrors.json");
+            File.WriteAllText(terrors, File.ReadAllText(terrors).Replace("\"dpsLocation\": 10,", "\"dpsLocation\": 10, \"assaultChance\": 0,"));
             var seen = new List<object>();
             Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap Terror", "tap Terror", "Assault" }, false,
                 s => s.Contains(ScreenType.TerrorAssaultResult) && s.IndexOf(ScreenType.FailedTerrorScreen) > s.IndexOf(ScreenType.TerrorAssaultResult), seen, data);

@@ -140,5 +140,50 @@ namespace Game.Tests.UI
             Assert.Equal(-80f, silenced);
             Assert.Equal(0f, music);
         }
+
+        // The server's refusals as the game shows them: the chest drone's chest, in its cooldown once opened, asked again by
+        // its screen's video (the ad controller logs the error); the promo code used a second time (the popup's "used"
+        // message); a name another player holds (the NOT_UNIQUE_NAME notification).
+        [Fact]
+        public void ChestInCooldownUsedPromoCodeAndTakenNameAreRefused()
+        {
+            var errors = new List<string>();
+            Application.LogCallback logged = (condition, stackTrace, type) => errors.Add(type == LogType.Error ? condition : null);
+            Func<bool> promoReady = () => Shown<PromoPopupScreen>() != null
+                && Field<InputField[]>(Shown<PromoPopupScreen>(), "_promoParts")[0].onValidateInput != null;
+            string used = null;
+            // The log is heard from the start's engine run on (a new run drops the callbacks).
+            Taps(
+                First("ChestDrone"),
+                When(seen =>
+                {
+                    Application.logMessageReceived -= logged;
+                    Application.logMessageReceived += logged;
+                    return Shown<ChestScreen>() != null && Field<object>(Shown<ChestScreen>(), "_rewards") != null;
+                }, "OpenByVideo"),
+                When(seen => errors.Contains("ERROR_CHEST_NOT_AVAILABLE"), "CloseButton"),
+                OnTop(ScreenType.Bank, "CloseButton"),
+                OnTop(ScreenType.Base, "SettingsButton"),
+                When(seen => true, "PromoButton"),
+                When(seen => promoReady(), "type PromoPart0 ABCD"),
+                When(seen => true, "type PromoPart1 EFGH"),
+                When(seen => true, "type PromoPart2 IJKL"),
+                When(seen => true, "ApplyButtonClicked"),
+                When(seen => seen.Contains(ScreenType.PromoRewards), "CloseButton"),
+                OnTop(ScreenType.Settings, "PromoButton"),
+                When(seen => promoReady(), "type PromoPart0 ABCD"),
+                When(seen => true, "type PromoPart1 EFGH"),
+                When(seen => true, "type PromoPart2 IJKL"),
+                When(seen => true, "ApplyButtonClicked"),
+                When(seen => (used = Field<Text>(Shown<PromoPopupScreen>(), "_errorText").text) != "", "CloseButton"),
+                OnTop(ScreenType.Settings, "CloseButton"),
+                OnTop(ScreenType.Base, "ProfileButton"),
+                When(seen => true, "ShowEditNamePopup"),
+                OnTop(ScreenType.PopupSetUsername, "type _inputField Rival"),
+                When(seen => true, "Confirm"),
+                When(seen => seen.Contains(ScreenType.Notification), "CloseButton"));
+            Assert.Contains("Promo_code_used", used);
+            Assert.Equal("Player", UserInfo.GetUserInfo().Name.CurrentValue);
+        }
     }
 }
