@@ -50,7 +50,7 @@ namespace Example
             StartObjects.Set(screen, "_consumableList", StartObjects.Child(scroll, "ConsumableList", typeof(RectTransform)).transform);
             var item = StartObjects.Prefab("FightPrepareConsumableItem", typeof(RectTransform), typeof(Animator), typeof(CanvasGroup));
             var image = StartObjects.Child(item, "Image", typeof(Image), typeof(ImageOutline));
-            StartObjects.Set(item.AddComponent<FightPrepareConsumableItem>(), "_image", image.GetComponent<Image>());
+            StartObjects.Set(FightScene.Add(item, typeof(FightPrepareConsumableItem)), "_image", image.GetComponent<Image>());
             Filled(item);
             StartObjects.Set(screen, "_consumableItem", item);
             // The enemies panel's list.
