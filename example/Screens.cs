@@ -239,7 +239,14 @@ namespace Example
             { typeof(ChestScreen), screen => FightScene.Add(screen.gameObject, typeof(ListItemsMovement)) },
             // The fade-out's end, which its state's broadcaster tells the screen.
             { typeof(DialogScreen), screen => ClipEvent.Add(screen, "ExitDialog", null, "DialogScreen.eventOnFadeOutFinish") },
-            { typeof(DroneItem), item => FightScene.Add(item.gameObject, typeof(global::UI.Screens.Story.TutorialButton)) },
+            {
+                // A drone's row: its button (onClick Select), which selects, sends or unloads the drone.
+                typeof(DroneItem), item =>
+                {
+                    FightScene.Add(item.gameObject, typeof(global::UI.Screens.Story.TutorialButton));
+                    Clicked(StartObjects.Child(item.gameObject, "Drone"), item, "Select");
+                }
+            },
             {
                 // A weapon's row: its icon's button, named after the weapon's title.
                 typeof(WeaponSelectItem), row =>

@@ -10,7 +10,7 @@ namespace GameServer
     // One esrv connection's user as the answers have left it (the user file again at each auth, then each change an
     // answer or an answer file's userInfoUpdate tells the client), and the answers that carry a job's result: the data
     // and the user's update (a userInfoUpdate event with the changed parts), or the error the client reads.
-    public class Answers : IDisposable
+    public partial class Answers : IDisposable
     {
         private readonly string _data;
         private readonly Action<Dictionary<string, object>> _push;
@@ -97,6 +97,20 @@ namespace GameServer
                     case "terrorAssault":
                         error = TerrorAssault(Int(command, "objectId"), data, update);
                         break;
+                    case "startFight":
+                        error = Spend(List(Dict(Table("energySettings"), "startCost"), Str(Dict(command, "result"), "fightType")), update) ? null : "ERROR_NOT_ENOUGH_MONEY";
+                        break;
+                    case "finishFight":
+                        error = FinishFight(Dict(command, "result"), reply, update);
+                        break;
+                    case "minesCollect":
+                    case "stashSendDrone":
+                    case "failedTerrorSendDrone":
+                        error = SendDrone(rc, command, update);
+                        break;
+                    case "droneCollect":
+                        error = DroneCollect(command, data, update);
+                        break;
                     case "doCompanionPatrol":
                     case "cancelCompanionPatrol":
                         error = Patrol(Int(command, "companionId"), rc == "doCompanionPatrol" ? Int(command, "pointId") : 0, update);
@@ -141,7 +155,7 @@ namespace GameServer
             if (update.Count > 0)
             {
                 update["ec"] = "userInfoUpdate";
-                reply["ev"] = new List<object> { update };
+                reply["ev"] = new List<object>(List(reply, "ev")) { update };
             }
         }
 

@@ -166,7 +166,7 @@ namespace GameServer
                 reply["ev"] = new List<object> { userInfo };
                 answers.SignIn(_userFile);
             }
-            // A local fight's finish: its fight_finish event with the outcome sent and, on a win, the fight's bonus log.
+            // A local fight's finish: its fight_finish event with the outcome sent (a win's bonus log is the answer's, Answers).
             var result = rc == "finishFight" && command.ContainsKey("result") ? command["result"] as Dictionary<string, object> : null;
             if (result != null)
             {
@@ -177,10 +177,6 @@ namespace GameServer
                     {
                         finish[key] = result[key] is int ? (long)(int)result[key] : result[key];
                     }
-                }
-                if (Get(result, "winner") == "1")
-                {
-                    finish["bonusLog"] = Program.ReadJsonFile(Path.Combine(Path.GetDirectoryName(_userFile), "fightBonusLog.json"));
                 }
                 reply["ev"] = new List<object> { finish };
             }

@@ -1,0 +1,139 @@
+// Stand-in for the game server's rules behind the local fights' rewards, the mines and the drones.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace GameServer
+{
+    public partial class Answers
+    {
+        // A won local fight's reward, its bonus log in the fight_finish event: a mission's or mine fight's bonusWin (of the
+        // bonuses table), a terror point's or enemy base's own reward. A won mine fight frees the mine.
+        private string FinishFight(Dictionary<string, object> result, Dictionary<string, object> reply, Dictionary<string, object> update)
+        {
+            if (Int(result, "winner") != 1)
+            {
+                return null;
+            }
+            string kind = Str(result, "fightType");
+            int id = Int(result, kind == "mission" ? "missionId" : "objectId");
+            var rewards = kind == "terror" ? Find(_user, "terrors")?.Values.OfType<Dictionary<string, object>>().Where(point => Int(point, "terrorId") == id).Select(point => Dict(point, "reward"))
+                : kind == "base" ? Find(Find(Find(_user, "enemyBases"), id.ToString()), "reward")?.Values.OfType<Dictionary<string, object>>()
+                : List(Row("bonuses", Int(Row(kind == "mission" ? "missions" : "mineFights", id), "bonusWin")) ?? new Dictionary<string, object>(), "elements")
+                    .Select(element => Dict((Dictionary<string, object>)element, "data"));
+            var mine = Find(Find(_user, "mines"), Str(result, "mineId") ?? "");
+            if (mine != null)
+            {
+                mine["attackTimeStart"] = 0L;
+                update["mines"] = _user["mines"];
+            }
+            List(reply, "ev").OfType<Dictionary<string, object>>().First(ev => Str(ev, "ec") == "fight_finish")["bonusLog"] = Give(rewards ?? Enumerable.Empty<Dictionary<string, object>>(), update);
+            return null;
+        }
+
+        // A drone sent from its start time to a mine (minesCollect: it takes what the mine has mined, up to the drone's
+        // capacity), a stash (its reward) or a failed terror (its bonus and coefficient): there and back at the drone's speed
+        // over the point's distance.
+        private string SendDrone(string rc, Dictionary<string, object> command, Dictionary<string, object> update)
+        {
+            string kind = rc == "minesCollect" ? "mine" : rc == "stashSendDrone" ? "stash" : "failedTerror";
+            string points = Points(kind);
+            var point = Find(Dict(_user, points), Str(command, kind + "Id") ?? "");
+            var drone = Find(Dict(_user, "drones"), Str(command, "droneSlotId") ?? "");
+            var settings = Table("minesSettings");
+            var row = Table("drones").Values.OfType<Dictionary<string, object>>().FirstOrDefault(type => Int(type, "level") == Int(drone, "level"));
+            if (point == null || drone == null || row == null)
+            {
+                return "ERROR_DRONE_NOT_FOUND";
+            }
+            var skills = Dict(_user, "skills");
+            if (kind == "mine")
+            {
+                var resource = List(settings, "resources").OfType<Dictionary<string, object>>().FirstOrDefault(money => Int(money, "moneyType") == Int(point, "type"));
+                if (resource == null || Int(point, "start") == 0)
+                {
+                    return "ERROR_MINE_NOT_BOUGHT";
+                }
+                // The mine's count as the client's MinedCountUpdater has it: mined at its speed per hour since its start.
+                int mined = (int)Math.Min(Math.Min(Int(point, "collected") + Int(skills, Str(resource, "speedSkill")) * (Now() - Int(point, "start")) / 3600.0,
+                    Int(skills, Str(resource, "capacitySkill"))), Int(point, "value"));
+                int count = (int)Math.Min(mined, Math.Round(Int(row, "capacity") * (1 + Int(skills, "DRONE_CAPACITY") / 100.0), 5));
+                point["collected"] = (long)(mined - count);
+                point["start"] = Now();
+                point["value"] = (long)(Int(point, "value") - count);
+                drone["value"] = (long)count;
+                drone["moneyType"] = point["type"];
+                update[points] = _user[points];
+            }
+            else
+            {
+                drone[kind == "stash" ? "stashReward" : "failedTerrorData"] = kind == "stash" ? point["reward"] : point;
+            }
+            drone[kind + "Id"] = (long)Int(command, kind + "Id");
+            double hours = Int(Row("globePoints", Int(point, "point")), "distance")
+                / Math.Round(Int(row, "speed") * (1 + Int(skills, "DRONE_SPEED") / 100.0) * Int(settings, "speedMultiplier"));
+            drone["flightToPointTime"] = Int(command, "startTime") + (long)(hours * 3600);
+            drone["flightTime"] = Int(command, "startTime") + (long)(hours * 7200);
+            update["drones"] = _user["drones"];
+            return null;
+        }
+
+        // The cargo of the drones sent (all without a list) that are back from their flights, credited: a mine's resource, a
+        // stash's reward (its last part only with premium, as the client shows it) or a failed terror's bonus by its
+        // coefficient; the stash or failed terror is gone.
+        private string DroneCollect(Dictionary<string, object> command, Dictionary<string, object> data, Dictionary<string, object> update)
+        {
+            var drones = Dict(_user, "drones");
+            var rewards = new List<Dictionary<string, object>>();
+            object sent;
+            command.TryGetValue("droneSlotIds", out sent);
+            foreach (string slot in ((sent as List<object>)?.Select(Convert.ToString) ?? drones.Keys).ToList())
+            {
+                var drone = Find(drones, slot);
+                if (drone == null || Int(drone, "flightTime") > Now())
+                {
+                    continue;
+                }
+                if (Int(drone, "value") > 0)
+                {
+                    rewards.Add(new Dictionary<string, object> { {"choice", "money"}, {"moneyType", drone["moneyType"]}, {"money", drone["value"]} });
+                }
+                var stash = Find(drone, "stashReward")?.Values.OfType<Dictionary<string, object>>().ToList();
+                rewards.AddRange(stash?.Take(Int(Find(_user, "premium"), "timeEnd") > Now() ? stash.Count : stash.Count - 1) ?? Enumerable.Empty<Dictionary<string, object>>());
+                var failed = Find(drone, "failedTerrorData");
+                foreach (var bonus in Find(failed, "bonus")?.Values.OfType<Dictionary<string, object>>() ?? Enumerable.Empty<Dictionary<string, object>>())
+                {
+                    var part = new Dictionary<string, object>(bonus);
+                    foreach (string key in new[] { "money", "count" }.Where(bonus.ContainsKey))
+                    {
+                        part[key] = (long)Math.Floor(Int(bonus, key) * Convert.ToDouble(failed["failRewardCoef"]));
+                    }
+                    rewards.Add(part);
+                }
+                string target = new[] { "stash", "failedTerror" }.FirstOrDefault(kind => drone.ContainsKey(kind + "Id"));
+                if (target != null)
+                {
+                    Dict(_user, Points(target)).Remove(Str(drone, target + "Id"));
+                    update[Points(target)] = _user[Points(target)];
+                }
+                drones[slot] = new Dictionary<string, object> { {"level", drone["level"]} };
+            }
+            data["bonusLog"] = Give(rewards, update);
+            update["drones"] = drones;
+            return null;
+        }
+
+        // The user's points of a drone's target kind.
+        private static string Points(string kind)
+        {
+            return kind == "mine" ? "mines" : kind == "stash" ? "stashes" : "failedTerrors";
+        }
+
+        // The object under a key of an object, or null (unlike Dict, nothing is made).
+        private static Dictionary<string, object> Find(Dictionary<string, object> parent, string key)
+        {
+            object value;
+            return parent != null && parent.TryGetValue(key, out value) ? value as Dictionary<string, object> : null;
+        }
+    }
+}
