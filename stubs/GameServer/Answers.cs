@@ -145,6 +145,20 @@ namespace GameServer
                     case "terrorAssault":
                         error = TerrorAssault(Int(command, "objectId"), data, update);
                         break;
+                    case "startFight":
+                        error = Spend(List(Dict(Table("energySettings"), "startCost"), Str(Dict(command, "result"), "fightType")), update) ? null : "ERROR_NOT_ENOUGH_MONEY";
+                        break;
+                    case "finishFight":
+                        error = FinishFight(Dict(command, "result"), reply, update);
+                        break;
+                    case "minesCollect":
+                    case "stashSendDrone":
+                    case "failedTerrorSendDrone":
+                        error = SendDrone(rc, command, update);
+                        break;
+                    case "droneCollect":
+                        error = DroneCollect(command, data, update);
+                        break;
                     case "doCompanionPatrol":
                     case "cancelCompanionPatrol":
                         error = Patrol(Int(command, "companionId"), rc == "doCompanionPatrol" ? Int(command, "pointId") : 0, update);
@@ -192,7 +206,7 @@ namespace GameServer
             if (update.Count > 0)
             {
                 update["ec"] = "userInfoUpdate";
-                reply["ev"] = new List<object> { update };
+                reply["ev"] = new List<object>(List(reply, "ev")) { update };
             }
         }
 
