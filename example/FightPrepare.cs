@@ -79,7 +79,8 @@ namespace Example
             return prefab;
         }
 
-        // The coop and PvP invitation banner over Base's screens; a tap on it (CoopInvite) accepts the invitation shown.
+        // The coop and PvP invitation banner over Base's screens; a tap on it (CoopInvite) accepts the invitation shown, and
+        // reaches it only while the banner shows.
         public static void CreateCoopPvpNotifier()
         {
             StartObjects.Create<CoopPvpNotifier>("CoopPvpNotifier", notifier =>
@@ -89,7 +90,9 @@ namespace Example
                 var stars = ScriptableObject.CreateInstance<global::UI.Screens.BaseMission.StarsSettings>();
                 StartObjects.Deserialized(stars, 1);
                 StartObjects.Set(notifier, "_starsSettings", stars);
-                ConsoleParts.Click(StartObjects.Child(notifier.gameObject, "CoopInvite", typeof(Image), typeof(Button)), notifier, "OnClick");
+                var invite = StartObjects.Child(notifier.gameObject, "CoopInvite", typeof(Image), typeof(Button));
+                ConsoleParts.Click(invite, notifier, "OnClick");
+                invite.AddComponent<ShownWhileEnabled>().Owner = notifier;
             });
         }
 

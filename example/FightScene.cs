@@ -54,7 +54,9 @@ namespace Example
             {
                 StartObjects.Set(gameOver, curve, AnimationCurve.Linear(0f, 0f, 1f, 1f));
             }
-            StartObjects.Set(gameOver, "_pvpGameOverController", Add(battle, typeof(PvpGameOverController)));
+            var pvpGameOver = Add(battle, typeof(PvpGameOverController));
+            StartObjects.Set(pvpGameOver, "_fadeCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            StartObjects.Set(gameOver, "_pvpGameOverController", pvpGameOver);
             var defeat = Add(battle, typeof(PveDefeatGameOverController));
             var moveCamera = Add(camera, typeof(MoveCameraToPoint));
             StartObjects.Set(moveCamera, "_camera", camera.GetComponent<Camera>());
@@ -88,6 +90,8 @@ namespace Example
             settings.Screens.Add(Screen(ScreenType.FightExit, Splash(typeof(FightExitScreen))));
             // A PvP fight's result (its screen type as the class names it), whose Next button takes the game back to Base.
             var pvpResult = Asset("PvpResultDetailsScreen", typeof(Canvas), typeof(global::UI.Screens.MissionRewardsPvP.PvpResultDetailsScreen));
+            // Its rating bar's parts: the labels and the bar's widths.
+            Fill(pvpResult.GetComponentInChildren<global::UI.Screens.MissionRewards.RatingProgressbar>(true));
             var next = StartObjects.Child(pvpResult, "Next", typeof(UnityEngine.UI.Button)).AddComponent<PersistentClick>();
             next.Target = pvpResult.GetComponent<global::UI.Screens.MissionRewardsPvP.PvpResultDetailsScreen>();
             next.Method = "OnNextClick";
@@ -104,21 +108,26 @@ namespace Example
             CreatePlayerCircle();
         }
 
-        // The player's circle: players stand on it facing its anchor.
+        // The players' circles, one a side (a PvP's second team stands on Red's, across the anchor): players stand on it
+        // facing its anchor. Blue's comes last, the one that answers a lookup with no side.
         public static void CreatePlayerCircle()
         {
-            var movement = (PlayerMovementManager)Add(new GameObject("PlayerMovementManager"), typeof(PlayerMovementManager));
-            StartObjects.Set(movement, "_anchor", new GameObject("Anchor").transform);
-            var target = new GameObject("Target").transform;
-            target.position = new Vector3(0f, 0f, -10f);
-            StartObjects.Set(movement, "_target", target);
-            StartObjects.Set(movement, "_angleRange", 30f);
-            foreach (var side in new[] { "_leftSpline", "_rightSpline" })
+            foreach (var group in new[] { Groups.Red, Groups.Blue })
             {
-                var splines = new RunoutSplines();
-                StartObjects.Set(splines, "_playerSpline", new GameObject("PlayerSpline").AddComponent<BezierSpline>());
-                StartObjects.Set(splines, "_allySpline", new GameObject("AllySpline").AddComponent<BezierSpline>());
-                StartObjects.Set(movement, side, splines);
+                var movement = (PlayerMovementManager)Add(new GameObject("PlayerMovementManager"), typeof(PlayerMovementManager));
+                StartObjects.Set(movement, "_group", group);
+                StartObjects.Set(movement, "_anchor", new GameObject("Anchor").transform);
+                var target = new GameObject("Target").transform;
+                target.position = new Vector3(0f, 0f, group == Groups.Blue ? -10f : 10f);
+                StartObjects.Set(movement, "_target", target);
+                StartObjects.Set(movement, "_angleRange", 30f);
+                foreach (var side in new[] { "_leftSpline", "_rightSpline" })
+                {
+                    var splines = new RunoutSplines();
+                    StartObjects.Set(splines, "_playerSpline", new GameObject("PlayerSpline").AddComponent<BezierSpline>());
+                    StartObjects.Set(splines, "_allySpline", new GameObject("AllySpline").AddComponent<BezierSpline>());
+                    StartObjects.Set(movement, side, splines);
+                }
             }
         }
 

@@ -252,6 +252,12 @@ namespace Example
             // The selected drone's upgrade (the screen's upgrade mode).
             { typeof(DronesScreen), screen => FightScene.Add(StartObjects.Child(screen.gameObject, "DroneUpgrade"), typeof(DroneUpgradeScreen)) },
             { typeof(TaskScreen), screen => StartObjects.Set(screen.GetComponent<ContainerManager>(), "_itemPrefab", Prefab(typeof(TaskListItem))) },
+            // The PvP challenge's rows of places one to three.
+            { typeof(global::UI.Screens.PvpChallenge.PvpChallenge), screen => StartObjects.Set(screen, "_rows",
+                Enumerable.Range(0, 3).Select(place => new global::UI.Screens.PvpChallenge.PvpChallenge.Row()).ToList()) },
+            // The challenge reward's container beside it, a reward's row each.
+            { typeof(global::UI.Screens.PvpChallenge.PvpChallengeReward), screen => StartObjects.Set(FightScene.Add(screen.gameObject, typeof(ContainerManager)),
+                "_itemPrefab", Prefab(typeof(global::UI.Screens.Campaign.PvpDailyRewardView))) },
             {
                 // A missing resource's row: its count and its money's icon.
                 typeof(NotEnoughResourcesWindow), screen =>

@@ -284,6 +284,36 @@ namespace GameServer
             };
         }
 
+        // A PvP fight's result for the user, by the client's rules, in the user's update: the winner gains fightSettings'
+        // ratingBase times pvpSettings' ratingCoef.position1, the loser loses it times the loseCoef of his rating's league
+        // (the first whose ratingMax it does not pass), and the skills get the new RATING and its league as LEAGUE. A win
+        // adds a point to the day's pvpScore, and the pvpRewards whose score it reaches are the pvpDailyRewards received;
+        // while the user's pvpChallenge runs, the fight's place (1 the winner's, 2 the loser's) gives its challengeReward.
+        public static long PvpResult(string data, Dictionary<string, object> user, bool winner, Dictionary<string, object> update)
+        {
+            Func<string, Dictionary<string, object>> table = name => Dict(Program.ReadJsonFile(Path.Combine(data, "templates", name + ".json")), name);
+            Func<long, Dictionary<string, object>> league = rating => table("leagues").Values.OfType<Dictionary<string, object>>()
+                .OrderBy(row => Int(row, "ratingMax")).FirstOrDefault(row => rating <= Int(row, "ratingMax"));
+            Func<IEnumerable<object>, Dictionary<string, object>> byIndex = rows => rows.Select((row, i) => new { row, i }).ToDictionary(x => (x.i + 1).ToString(), x => x.row);
+            var skills = Dict(user, "skills");
+            double ratingBase = Convert.ToDouble(table("fightSettings")["ratingBase"]);
+            var before = league(Int(skills, "RATING"));
+            long delta = (long)Math.Round(winner ? ratingBase * Convert.ToDouble(Dict(table("pvpSettings"), "ratingCoef")["position1"])
+                : -ratingBase * (before != null ? Convert.ToDouble(before["loseCoef"]) : 1));
+            skills["RATING"] = Int(skills, "RATING") + delta;
+            skills["LEAGUE"] = (long)Int(league((long)skills["RATING"]) ?? before, "league");
+            update["skills"] = skills;
+            int score = Int(user, "pvpScore");
+            update["pvpScore"] = (long)score + (winner ? 1 : 0);
+            update["pvpDailyRewards"] = byIndex(List(table("pvpRewards"), "rewards").OfType<Dictionary<string, object>>()
+                .Where(reward => Int(reward, "score") > score && Int(reward, "score") <= (long)update["pvpScore"]));
+            if (Int(Dict(user, "pvpChallenge"), "timeEnd") > Now())
+            {
+                update["challengeReward"] = byIndex(List(Dict(table("pvpChallenges"), "rewards"), winner ? "place1" : "place2"));
+            }
+            return delta;
+        }
+
         // The players of data/users.json who have done the task, by uid.
         private Dictionary<string, object> TaskUsers(int taskId)
         {

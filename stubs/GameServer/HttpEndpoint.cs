@@ -27,6 +27,7 @@ namespace GameServer
         private readonly int _port;
         private readonly int _socketPort;
         private readonly string _data;
+        private readonly Dictionary<string, string> _cids = new Dictionary<string, string>();
 
         public HttpEndpoint(int port, int socketPort, string data)
         {
@@ -151,10 +152,20 @@ namespace GameServer
             string answer = devices.Contains(device) ? "connect_esrv" : "register";
             Program.Log("auth request, action {0}: answer {1}{2}", action, answer, answer == "connect_esrv" ? " to " + Program.Host + ":" + _socketPort : "");
             string root = "http://" + Program.Host + ":" + _port;
+            // Each device plays as its own player: the first as the user (its uid), each later one as <uid>-<n>, the id
+            // that its socket's auth sends and the matchmaking knows its connection by.
+            string cid;
+            lock (_cids)
+            {
+                if (!_cids.TryGetValue(device, out cid))
+                {
+                    _cids[device] = cid = _cids.Count == 0 ? SocketEndpoint.UserId : SocketEndpoint.UserId + "-" + (_cids.Count + 1);
+                }
+            }
             var reply = new Dictionary<string, object>
             {
                 {"action", answer},
-                {"cid", SocketEndpoint.UserId},
+                {"cid", cid},
                 {"eid", 1},
                 {"key", SocketEndpoint.SessionKey},
                 {"host", Program.Host},

@@ -22,7 +22,7 @@ namespace GameServer
         private readonly string _userFile;
         private readonly string _pvpBot;
         private readonly object _lock = new object();
-        private readonly List<Stream> _clients = new List<Stream>();
+        private readonly Dictionary<Stream, string> _clients = new Dictionary<Stream, string>();
         private Stream _pvpSearch;
         private readonly Dictionary<Stream, Dictionary<string, object>> _coopSearches = new Dictionary<Stream, Dictionary<string, object>>();
         private Dictionary<string, object> _coop;
@@ -57,18 +57,18 @@ namespace GameServer
         }
 
         // Hears each command of a client before its reply goes out, so the events it pushes come first.
-        public void Hear(Dictionary<string, object> command, Stream client)
+        public void Hear(Dictionary<string, object> command, Stream client, Dictionary<string, object> reply)
         {
             object rc;
             command.TryGetValue("rc", out rc);
             lock (_lock)
             {
-                if (!_clients.Contains(client))
-                {
-                    _clients.Add(client);
-                }
                 switch (Convert.ToString(rc))
                 {
+                    case "auth":
+                        // The connection's id: the cid that the auth gave it.
+                        _clients[client] = Convert.ToString(command["cid"]);
+                        break;
                     case "pvpSearch":
                         if (_pvpBot != null)
                         {
@@ -132,7 +132,7 @@ namespace GameServer
                         _coopSearches[client] = coop;
                         Program.Log("matchmaking: coop search of {0} for terror {1}", UserId(client), coop["terrorId"]);
                         SocketEndpoint.Push(Event("userInfo", new Dictionary<string, object> { { "coop", coop } }), client);
-                        foreach (Stream other in _clients)
+                        foreach (Stream other in _clients.Keys)
                         {
                             if (other != client)
                             {
@@ -153,8 +153,11 @@ namespace GameServer
                                 searcher = search.Key;
                             }
                         }
+                        // A search that another has confirmed first (or left) is gone: the error the client reads as "another helped".
                         if (searcher == null)
                         {
+                            reply["err"] = "ERROR_COOP_NOT_FOUND";
+                            Program.Log("matchmaking: coop confirmation of {0} finds no search: err {1}", UserId(client), reply["err"]);
                             return;
                         }
                         _coop = _coopSearches[searcher];
@@ -182,8 +185,8 @@ namespace GameServer
             }
         }
 
-        // The start request that the fight server's LocalClient reads, the people on one side (team 1) as a local PvP puts
-        // them; its fight_start answer goes to each player with their auth key.
+        // The start request that the fight server's LocalClient reads: a coop's people on one side (team 1), a PvP's first
+        // player on team 1 and the second (or the bot) on team 2; its fight_start answer goes to each player with their auth key.
         private void StartFight(long mode, long sizeId, long fightIndex, Stream[] players, bool[] isAlly, string botId = null)
         {
             int fightId = _nextFightId++;
@@ -191,7 +194,7 @@ namespace GameServer
             for (int i = 0; i < players.Length; i++)
             {
                 Dictionary<string, object> user = FightUser(players[i]);
-                user["team"] = 1L;
+                user["team"] = mode == PvpMode ? i + 1L : 1L;
                 user["isAlly"] = isAlly[i];
                 users.Add(user);
             }
@@ -201,7 +204,7 @@ namespace GameServer
                 Dictionary<string, object> bot = FightUser(players[0]);
                 bot["id"] = "bot-" + fightId;
                 bot["botId"] = botId;
-                bot["team"] = 1L;
+                bot["team"] = 2L;
                 bot["isAlly"] = false;
                 users.Add(bot);
             }
@@ -371,12 +374,23 @@ namespace GameServer
                         continue;
                     }
                     bool winner = user.ContainsKey("winner") && (bool)user["winner"];
+                    // A PvP fight's result for the user (its rating, league and rewards) is told first.
+                    var update = new Dictionary<string, object>();
+                    bool pvp = Convert.ToString(data["fightType"]) == "pvp";
+                    long ratingDelta = pvp ? Answers.PvpResult(Path.GetDirectoryName(_userFile), Program.ReadJsonFile(_userFile), winner, update) : 0;
+                    var skills = pvp ? (Dictionary<string, object>)update["skills"] : null;
+                    if (pvp)
+                    {
+                        SocketEndpoint.Push(Event("userInfoUpdate", update), client);
+                    }
                     var finish = new Dictionary<string, object>
                     {
                         { "fightId", Convert.ToString(data["fightId"]) }, { "sizeId", data["sizeId"] }, { "winner", winner ? 1L : 0L },
-                        { "rating", user["rating"] }, { "ratingDelta", 0L }, { "killsCount", user["killsCount"] }, { "payload", user["payload"] }
+                        { "rating", pvp ? skills["RATING"] : user["rating"] }, { "ratingDelta", ratingDelta }, { "killsCount", user["killsCount"] },
+                        { "payload", user["payload"] }
                     };
-                    Program.Log("matchmaking: fight_finish {0} to {1}, winner {2}", data["fightId"], user["id"], winner);
+                    Program.Log("matchmaking: fight_finish {0} to {1}, winner {2}{3}", data["fightId"], user["id"], winner,
+                        pvp ? ", rating " + skills["RATING"] + " (" + ratingDelta.ToString("+0;-0") + "), league " + skills["LEAGUE"] : "");
                     SocketEndpoint.Push(Event("fight_finish", finish), client);
                 }
             }
@@ -431,7 +445,7 @@ namespace GameServer
 
         private string UserId(Stream client)
         {
-            return SocketEndpoint.UserId + "-" + (_clients.IndexOf(client) + 1);
+            return _clients[client];
         }
 
         private static Dictionary<string, object> Event(string ec, Dictionary<string, object> fields)

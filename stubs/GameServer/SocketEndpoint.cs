@@ -86,7 +86,7 @@ namespace GameServer
                         }
                         var command = (Dictionary<string, object>)Amf3.Read(body);
                         var reply = Reply(command, answers);
-                        Program.Matchmaking?.Hear(command, stream);
+                        Program.Matchmaking?.Hear(command, stream, reply);
                         var bonusLog = Program.Matchmaking?.TakeBonusLog(stream);
                         if (bonusLog != null)
                         {
@@ -108,11 +108,12 @@ namespace GameServer
             Program.Log("socket: client disconnected");
         }
 
-        // Pushes one event ({ec, ...}) in an ev list to every connected client, or to the one given.
+        // Pushes one event ({ec, ...}) in an ev list to every connected client, or to the one given; its empty sq answers no command.
         public static void Push(Dictionary<string, object> ev, Stream client = null)
         {
             var message = new Dictionary<string, object>
             {
+                {"sq", ""},
                 {"tm", (double)DateTimeOffset.UtcNow.ToUnixTimeSeconds()},
                 {"ev", new List<object> { ev }}
             };

@@ -309,6 +309,7 @@ namespace Game.Tests.Network
                         timer.CoroutinesRunner = new GameObject("TimersDispatcher").AddComponent<TimersDispatcher>();
                         CommandsStreams.Main.Subscribe<GameOverData>("Connector.gameOver", data => seen.Add(data));
                         CommandsStreams.Main.Subscribe<global::ServerSide.Responces.FightFinishInfo>("AuthServer.FightFinish", info => seen.Add(info));
+                        CommandsStreams.Main.Subscribe<AcceptData>("Connector.contentLoad", accept => seen.Add(accept));
                         SceneManager.sceneLoaded += loaded;
                         CommandsStreams.Main.Subscribe<ScreenType>(UIManager.EVENT_SCREEN_OPENED, type => seen.Add(type));
                     }
@@ -339,8 +340,9 @@ namespace Game.Tests.Network
         // The game's own client from its start through a PvP fight and back to Base: signed in at the stand-in server, the user
         // taps the Base screen's globe, the league button over it and the PvP prepare screen's Ready (the search); the stand-in's matchmaking (the fight
         // server's proxy) pairs it with the fight server's bot 1, has the headless fight server start the fight and pushes
-        // fight_start; after its countdown the client connects once, loads CoreGameplay and the arena, the arena's timer
-        // ends the fight with the game over and the fight server's fight_finish, and the result screen's Next button takes
+        // fight_start; after its countdown the client connects once, loads CoreGameplay and the arena, where the user's side
+        // (team 1, Blue) and the bot's (team 2, Red) fight, the arena's timer ends the fight with Blue's win (the user's own
+        // game over and the fight server's fight_finish, with the rating's rise), and the result screen's Next button takes
         // the client back to Base.
         [Fact]
         public void GameClientPlaysAMatchedPvpFightAndReturnsToBase()
@@ -366,8 +368,13 @@ namespace Game.Tests.Network
             });
 
             Assert.Equal(GameMode.PVP, seen.OfType<GameOverData>().Single().Mode);
-            Assert.Equal("1", seen.OfType<global::ServerSide.Responces.FightFinishInfo>().Single().FightId);
-            Assert.Single(Regex.Matches(log, "Player 1-1 was addded"));
+            Assert.Equal(new[] { Groups.Blue, Groups.Red }, seen.OfType<AcceptData>().Single().Players.Select(player => player.Group).OrderBy(group => group));
+            Assert.Equal(GameOverData.Status.Victory, seen.OfType<GameOverData>().Single().CurrentStatus);
+            var finish = seen.OfType<global::ServerSide.Responces.FightFinishInfo>().Single();
+            Assert.Equal("1", finish.FightId);
+            Assert.True(finish.Winner);
+            Assert.Equal(20, finish.RatingDelta);
+            Assert.Single(Regex.Matches(log, "Player 1 was addded"));
             Assert.DoesNotContain("errorWrongAuthKey", log);
         }
 
@@ -432,7 +439,7 @@ namespace Game.Tests.Network
                 });
 
                 Assert.Equal(GameMode.COOP, seen.OfType<GameOverData>().First().Mode);
-                Assert.Single(Regex.Matches(log, "Player 1-1 was addded"));
+                Assert.Single(Regex.Matches(log, "Player 1 was addded"));
                 Assert.Contains("FightStarted id: 1, type: COOP", log);
             }
             finally
