@@ -91,8 +91,8 @@ namespace Example
                 StartObjects.Deserialized(stars, 1);
                 StartObjects.Set(notifier, "_starsSettings", stars);
                 var invite = StartObjects.Child(notifier.gameObject, "CoopInvite", typeof(Image), typeof(Button));
-                ConsoleParts.Click(invite, notifier, "OnClick");
-                invite.AddComponent<ShownWhileEnabled>().Owner = notifier;
+                invite.AddComponent<InviteBannerButton>().Notifier = notifier;
+                ConsoleParts.Click(invite, invite.GetComponent<InviteBannerButton>(), "OnClick");
             });
         }
 
