@@ -285,7 +285,7 @@ namespace GameServer
         }
 
         // A PvP fight's result for the user, by the client's rules, in the user's update: the winner gains fightSettings'
-        // ratingBase times pvpSettings' ratingCoef.position1, the loser loses it times the loseCoef of his rating's league
+        // ratingBase times pvpSettings' ratingCoef.position1, the loser loses it times the loseCoef of its rating's league
         // (the first whose ratingMax it does not pass), and the skills get the new RATING and its league as LEAGUE. A win
         // adds a point to the day's pvpScore, and the pvpRewards whose score it reaches are the pvpDailyRewards received;
         // while the user's pvpChallenge runs, the fight's place (1 the winner's, 2 the loser's) gives its challengeReward.
