@@ -3,6 +3,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -30,10 +31,10 @@ namespace GameServer
         private int _nextFightId = 1;
         private readonly Dictionary<string, Dictionary<string, Stream>> _fights = new Dictionary<string, Dictionary<string, Stream>>();
         private readonly Dictionary<Stream, Dictionary<string, object>> _bonusLogs = new Dictionary<Stream, Dictionary<string, object>>();
+        private readonly Dictionary<string, Dictionary<string, object>> _fightRewards = new Dictionary<string, Dictionary<string, object>>();
         private readonly BlockingCollection<Dictionary<string, object>> _proxyAnswers = new BlockingCollection<Dictionary<string, object>>();
         private TcpListener _proxyListener;
         private StreamWriter _proxy;
-        private readonly string _bonusLogFile;
 
         // fightServer: the fight server's host and UNet port ("127.0.0.1:8861"); controlPort: its control channel;
         // pvpBot: a bot id that a lone PvP search is paired with at once, or null to wait for a second client.
@@ -53,7 +54,6 @@ namespace GameServer
             _fightClientPort = int.Parse(parts[1]);
             _fightControlPort = controlPort;
             _userFile = userFile;
-            _bonusLogFile = Path.Combine(Path.GetDirectoryName(userFile), "fightBonusLog.json");
         }
 
         // Hears each command of a client before its reply goes out, so the events it pushes come first.
@@ -87,11 +87,11 @@ namespace GameServer
                         break;
                     case "statFight":
                         // The client's report of an online fight's end: the reply carries the fight's bonus log (its reward).
-                        foreach (Dictionary<string, Stream> fight in _fights.Values)
+                        foreach (KeyValuePair<string, Dictionary<string, Stream>> fight in _fights)
                         {
-                            if (fight.ContainsValue(client))
+                            if (fight.Value.ContainsValue(client))
                             {
-                                _bonusLogs[client] = Program.ReadJsonFile(_bonusLogFile);
+                                _bonusLogs[client] = _fightRewards[fight.Key];
                             }
                         }
                         break;
@@ -229,6 +229,7 @@ namespace GameServer
             var answered = (List<object>)data["users"];
             var fight = new Dictionary<string, Stream>();
             _fights[Convert.ToString(data["fightId"])] = fight;
+            _fightRewards[Convert.ToString(data["fightId"])] = FightReward(mode, sizeId);
             for (int i = 0; i < players.Length; i++)
             {
                 var member = (Dictionary<string, object>)answered[i];
@@ -394,6 +395,17 @@ namespace GameServer
                     SocketEndpoint.Push(Event("fight_finish", finish), client);
                 }
             }
+        }
+
+        // A fight's reward as a bonus log: its terror type's rewards (the coop terror's, or the arena's of the PvP size's rank).
+        private Dictionary<string, object> FightReward(long mode, long sizeId)
+        {
+            Func<string, object, Dictionary<string, object>> row = (table, id) => (Dictionary<string, object>)((Dictionary<string, object>)Program.ReadJsonFile(
+                Path.Combine(Path.GetDirectoryName(_userFile), "templates", table + ".json"))[table])[Convert.ToString(id)];
+            Dictionary<string, object> fight = mode == PvpMode
+                ? row("pvpFight", ((Dictionary<string, object>)((List<object>)row("pvpSizes", sizeId)["terrorsByRanks"])[0])["terror"]) : row("terrors", sizeId);
+            return ((Dictionary<string, object>)row("terrorsTypes", fight["type"])["rewards"]).Select((reward, i) => new { reward, i }).ToDictionary(x => (x.i + 1).ToString(),
+                x => (object)new Dictionary<string, object> { { "choice", "money" }, { "moneyType", long.Parse(x.reward.Key) }, { "money", x.reward.Value }, { "sum", x.reward.Value } });
         }
 
         // The bonus log that the reply to a client's statFight carries.
