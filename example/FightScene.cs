@@ -44,7 +44,8 @@ namespace Example
             }
             StartObjects.Set(battleManager, "_grenadeAiming", grenadeAiming);
             var screens = (ScreenManager)Add(battle, typeof(ScreenManager));
-            StartObjects.Set(screens, "_hud", Add(StartObjects.Child(battle, "Hud"), typeof(LegacyAnimator)));
+            var hud = StartObjects.Child(battle, "Hud", typeof(Animator));
+            StartObjects.Set(screens, "_hud", Add(hud, typeof(LegacyAnimator)));
             StartObjects.Set(screens, "_victorySoundFader", Fader(battle, "VictoryMusic"));
             StartObjects.Set(screens, "_defeatSoundFader", Fader(battle, "DefeatMusic"));
             var gameOver = (GameOverController)Add(battle, typeof(GameOverController));
@@ -60,7 +61,7 @@ namespace Example
             StartObjects.Set(moveCamera, "_camera", camera.GetComponent<Camera>());
             StartObjects.Set(defeat, "_moveCameraToPoint", moveCamera);
             StartObjects.Set(gameOver, "_pveDefeatGameOverController", defeat);
-            Add(battle, typeof(PlayerController));
+            ((PlayerController)Add(battle, typeof(PlayerController))).HudAnimator = hud.GetComponent<Animator>();
             FightHud.Create(battle);
             battle.SetActive(true);
             // The arena's light, which its scene holds (the scene's bundle is art, missing here): an online fight copies
