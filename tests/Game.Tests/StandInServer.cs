@@ -2,8 +2,11 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
 using GameServer;
 using ServerSide;
+using Tools.Logger;
 
 namespace Game.Tests
 {
@@ -27,12 +30,18 @@ namespace Game.Tests
         {
             data = data ?? Path.Combine(AppContext.BaseDirectory, "data");
             // The logs an earlier test's game saved as it ended are not this test's: its start would upload them on a
-            // thread that runs on past its end.
-            if (Directory.Exists(global::Tools.Logger.LogSaverBase.LogsFolder))
-            {
-                Array.ForEach(Directory.GetFiles(global::Tools.Logger.LogSaverBase.LogsFolder), File.Delete);
-            }
+            // thread that runs on past its end. They go once an earlier game's upload (such a thread, which holds the
+            // uploader's lock) is done with them, or it would read a file deleted under it. The uploader keeps the host
+            // that the auth names when it is first asked for.
             int httpPort = HttpPort;
+            AuthServer.DomainName = "127.0.0.1:" + httpPort + "/";
+            var uploading = (Mutex)typeof(LogsUploader).GetField("_mutex", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(LogsUploader.Instance);
+            uploading.WaitOne();
+            if (Directory.Exists(LogSaverBase.LogsFolder))
+            {
+                Array.ForEach(Directory.GetFiles(LogSaverBase.LogsFolder), File.Delete);
+            }
+            uploading.ReleaseMutex();
             int socketPort = FreePort();
             _http = new HttpEndpoint(httpPort, socketPort, data);
             _socket = new SocketEndpoint(socketPort, user ?? Path.Combine(data, "user.json"));
