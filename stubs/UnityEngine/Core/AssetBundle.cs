@@ -1,5 +1,5 @@
-// Stand-in for the engine's UnityEngine.AssetBundle: a bundle read from memory is blank; a manifest bundle's bytes are its
-// manifest's plain form.
+// Stand-in for the engine's UnityEngine.AssetBundle: a bundle read from memory holds no assets; a manifest bundle's bytes
+// are its manifest's plain form, a scene bundle's its scenes' paths.
 using System;
 using System.Collections.Generic;
 
@@ -41,9 +41,10 @@ namespace UnityEngine
             return new string[0];
         }
 
+        // A scene bundle's bytes list its scenes' paths, one a line.
         public string[] GetAllScenePaths()
         {
-            return new string[0];
+            return Array.FindAll(System.Text.Encoding.UTF8.GetString(_binary).Split('\n'), line => line.EndsWith(".unity"));
         }
 
         public Object LoadAsset(string name)

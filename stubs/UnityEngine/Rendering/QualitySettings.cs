@@ -1,4 +1,4 @@
-// Stand-in for the engine's UnityEngine.QualitySettings.
+// Stand-in for the engine's UnityEngine.QualitySettings: the project's quality levels, named as the game's tiers.
 namespace UnityEngine
 {
     public sealed class QualitySettings : Object
@@ -9,7 +9,7 @@ namespace UnityEngine
         {
         }
 
-        public static string[] names { get; } = { "Low", "Medium", "High" };
+        public static string[] names { get; } = { "Fastest", "Fast", "Good", "Ultra" };
 
         public static int GetQualityLevel()
         {

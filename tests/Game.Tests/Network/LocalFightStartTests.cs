@@ -20,8 +20,10 @@ namespace Game.Tests.Network
     public class LocalFightStartTests
     {
         // The start (example/) against the stand-in server until Base, then `start` with the storage and each of `clicks`
-        // in turn, not while the assets' loading screen is over the screens: a button's name, tapped as it comes on, or
-        // a console line ("tap Arena", "press GlobeTouch") once its object is there, the next step half a second later
+        // in turn, not while the assets' loading screen is over the screens nor while the globe refreshes its points (the
+        // start asks for them, the terrors' cooldown being over; a fight's tap meanwhile only shows a notification): a
+        // button's name, tapped as it comes on, or a console line ("tap Arena", "press GlobeTouch") once its object is
+        // there, the next step half a second later
         // (an exception or a screen no UIManager lists fails it) (`win`: a tap on the console's KillAllBots once the
         // fight plays); runs until `done` or 60 s, against the server's `data` if given. `seen` gets the fight's finish,
         // the screens opened and the scenes.
@@ -54,7 +56,8 @@ namespace Game.Tests.Network
                 {
                     EngineLoop.RunFrame(0.05f);
                     Thread.Sleep(2);
-                    if (started && clicked < clicks.Length && ++frame >= next && !ResourceManagment.AssetsLoader.IsLoading())
+                    if (started && clicked < clicks.Length && ++frame >= next && !ResourceManagment.AssetsLoader.IsLoading()
+                        && !global::UI.GlobeRefresher.GetProgressState())
                     {
                         string step = clicks[clicked];
                         if ((step.StartsWith("tap ") || step.StartsWith("press ")) && GameObject.Find(step.Substring(step.IndexOf(' ') + 1)) != null)
@@ -84,7 +87,7 @@ namespace Game.Tests.Network
                         // A finish the game resends from its cache at the start is not this fight's.
                         CommandsStreams.Main.Subscribe<FightFinishInfo>("AuthServer.FightFinish", info =>
                         {
-                            if (SceneManager.GetActiveScene().name == Server.GAMEPLAY_SCENE)
+                            if (SceneManager.GetSceneByName(Server.GAMEPLAY_SCENE).isLoaded)
                             {
                                 seen.Add(info);
                             }
@@ -125,18 +128,20 @@ namespace Game.Tests.Network
 
         // A mission started by hand: its fight in the debug console's list (the data's first mission, "First mission 1")
         // opens its prepare screen, whose ready button starts it through its splash and the intro movie; the enemy kills
-        // the player, the fight's finish reaches the server and its answer, the first mission's frame rate goes to the
+        // the player, whom the Resurrect screen's button (the data's one resurrection) brings back, and again; the fight's
+        // finish (with that resurrection) reaches the server and its answer, the first mission's frame rate goes to the
         // server (setDevice point_1_fps), and the defeat screen opens.
         [Fact]
         public void MissionFromTheStartRunsToItsResult()
         {
             var seen = new List<object>();
             Run(storage => CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", command => seen.Add(command)),
-                new[] { "First mission 1", "Ready" }, false,
+                new[] { "First mission 1", "Ready", "Resurrect" }, false,
                 s => s.Exists(o => o is ScreenType && (ScreenType)o == ScreenType.PveDefeatLoading) && s.Exists(o => o is SetDeviceStatsCommand), seen);
             Assert.Contains(ScreenType.MissionPrepare, seen);
             Assert.Contains(ScreenType.IntroMovie, seen);
             Assert.False(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
+            Assert.Equal(1, ((FinishFightCommand)seen.Find(o => o is FinishFightCommand)).Results["resurrections"]);
             Assert.True(((SetDeviceStatsCommand)seen.Find(o => o is SetDeviceStatsCommand)).Data.ContainsKey("point_1_fps"));
         }
 

@@ -16,8 +16,8 @@ namespace Game.Tests.Tools
     {
         // The server's bundle "arena" (the fight scene's, named in the app's manifest) from the start: Base asks for the
         // bundles of the globe's mission and terrors, the one not cached downloads, and the console's fight loads it from
-        // the cache; a second start finds it cached, and once the server's hash of it changes, the next start downloads
-        // it again.
+        // the cache and its scene (Arena) from it; a second start finds it cached, and once the server's hash of it
+        // changes, the next start downloads it again.
         [Fact]
         public void TheFightsBundleDownloadsOnceIsLoadedByTheFightAndDownloadsAgainWhenItsHashChanges()
         {
@@ -39,12 +39,12 @@ namespace Game.Tests.Tools
                 var seen = new List<object>();
                 LocalFightStartTests.Run(hear, new[] { "Arena 1", "Ready" }, true, s =>
                 {
-                    loadedInFight |= SceneManager.GetActiveScene().name == "CoreGameplay" && AssetsLoader.GetAssetBundle("arena") != null;
+                    loadedInFight |= SceneManager.GetActiveScene().name == "Arena" && AssetsLoader.GetAssetBundle("arena") != null;
                     return s.Exists(o => o is ScreenType && (ScreenType)o == ScreenType.MissionRewardPveNew);
                 }, seen, data);
                 Assert.Equal(1, downloads());
                 Assert.True(loadedInFight);
-                Assert.Equal("blank\n", File.ReadAllText(Path.Combine(cache, "arena")));
+                Assert.Equal("Assets/Scenes/Arena.unity\n", File.ReadAllText(Path.Combine(cache, "arena")));
 
                 // The fight button again, with the bundle cached, then with the server's new hash of it.
                 foreach (int expected in new[] { 1, 2 })
