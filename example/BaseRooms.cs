@@ -9,6 +9,7 @@ using BaseScene;
 using Common.LegacyAnimator;
 using UI;
 using UI.Polygon;
+using UI.Polygon.Platz;
 using UI.Screens.CompanionsProfile;
 using UI.Screens.Helicopters;
 using UI.Screens.KnowledgeDatabase;
@@ -22,6 +23,7 @@ using UI.Screens.Story;
 using UI.Screens.TechnologiesList;
 using UI.Screens.WeaponProduction.ProductionHud;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using BaseSceneType = UI.BottomConroller.BaseSceneType;
 
@@ -86,6 +88,23 @@ namespace Example
                     // The holographic table, whose tap opens the base-defence menu through the polygon's manager.
                     Tapped<TableTouchHandler>(root, "HolographicTable", "OnClick");
                     new GameObject("PolygonManager", typeof(PolygonManager));
+                    // The base's slots on the polygon's ground, each with the collider a tap's ray hits and the event
+                    // trigger whose click calls the click handler (on the canvas the polygon's camera sees), which opens
+                    // the slot nearest the touch and wakes after them (it collects them then); the base camera and the
+                    // polygon's, between which the camera manager switches.
+                    var handler = StartObjects.Child(root, "PlatzCanvas", typeof(Canvas), typeof(PlatzClickHandler)).GetComponent<PlatzClickHandler>();
+                    for (int i = 0; i < ServerSide.BaseInfo.QUANTITY; i++)
+                    {
+                        var slot = StartObjects.Child(root, "PlatzSlot" + (i + 1), typeof(BoxCollider), typeof(PlatzSlot), typeof(EventTrigger));
+                        slot.transform.position = new Vector3(2f * i, 0f, 0f);
+                        FightHud.Entry(slot.GetComponent<EventTrigger>(), EventTriggerType.PointerClick, handler.OnClick);
+                    }
+                    handler.transform.SetAsLastSibling();
+                    StartObjects.Create<ImageEffects.CameraManager>("CameraManager", cameras =>
+                    {
+                        StartObjects.Set(cameras, "_commonCamera", StartObjects.Child(cameras.gameObject, "BaseCamera", typeof(Camera)).GetComponent<Camera>());
+                        StartObjects.Set(cameras, "_polygonCamera", StartObjects.Child(cameras.gameObject, "PolygonCamera", typeof(Camera)).GetComponent<Camera>());
+                    });
                     break;
             }
             foreach (MonoBehaviour behaviour in root.GetComponentsInChildren<MonoBehaviour>(true))

@@ -42,7 +42,7 @@ namespace Example
         }
 
         // An event trigger's entry with the calls the editor saves on it.
-        private static void Entry(EventTrigger trigger, EventTriggerType type, params UnityAction[] calls)
+        internal static void Entry(EventTrigger trigger, EventTriggerType type, params UnityAction[] calls)
         {
             var entry = new EventTrigger.Entry { eventID = type };
             foreach (var call in calls)

@@ -252,6 +252,8 @@ namespace Example
             // The selected drone's upgrade (the screen's upgrade mode).
             { typeof(DronesScreen), screen => FightScene.Add(StartObjects.Child(screen.gameObject, "DroneUpgrade"), typeof(DroneUpgradeScreen)) },
             { typeof(TaskScreen), screen => StartObjects.Set(screen.GetComponent<ContainerManager>(), "_itemPrefab", Prefab(typeof(TaskListItem))) },
+            // A polygon slot's units, each a row the screen inits (its second tap sets it in the slot).
+            { typeof(global::UI.Polygon.Platz.PlatzSlotUnitScreen), screen => StartObjects.Set(screen.gameObject.AddComponent<ContainerManager>(), "_itemPrefab", Prefab(typeof(global::UI.Polygon.Platz.PlatzSlotUnitItemView))) },
             {
                 // A missing resource's row: its count and its money's icon.
                 typeof(NotEnoughResourcesWindow), screen =>

@@ -110,8 +110,17 @@ namespace UnityEngine
         // OnMouseDown on the hit collider's scripts as the touch begins.
         internal static void SendMouseEvents()
         {
-            if (s_touches.Length == 0 || s_touches[0].phase != TouchPhase.Began || s_tappedCollider == null)
+            if (s_touches.Length == 0 || s_tappedCollider == null)
             {
+                return;
+            }
+            // As the touch ends, the event system's physics raycaster hands the collider's event trigger the pointer's click.
+            if (s_touches[0].phase == TouchPhase.Ended)
+            {
+                foreach (EventSystems.EventTrigger trigger in s_tappedCollider.GetComponents<EventSystems.EventTrigger>())
+                {
+                    trigger.OnPointerClick(new EventSystems.PointerEventData(EventSystems.EventSystem.current));
+                }
                 return;
             }
             foreach (MonoBehaviour behaviour in s_tappedCollider.GetComponents<MonoBehaviour>())

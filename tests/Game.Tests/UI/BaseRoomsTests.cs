@@ -7,6 +7,7 @@ using BaseScene;
 using Game.Tests.Network;
 using ServerData;
 using ServerSide;
+using ServerSide.Commands;
 using UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -223,6 +224,17 @@ namespace Game.Tests.UI
                 && user.Drones.DroneInfos[0].Level == 2 && user.Companions[0].GetSkillLevel("LEVEL") == 1
                 && user.Statistics.PsiCapsuleLevels.ContainsKey(1) && user.GetSkill("AIR_DEFENSE_LEVEL").CurrentValue == 2
                 && user.HelicopterId.CurrentValue == 2, new List<object>());
+        }
+
+        // A tap on the polygon's first slot (the base level's one squad) opens its units' screen (the click handler takes
+        // the slot nearest the touch), whose unit's second tap sets it in the slot (setBaseSlot).
+        [Fact]
+        public void PolygonSlotSetsItsUnit()
+        {
+            var seen = new List<object>();
+            LocalFightStartTests.Run(storage => CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", command => seen.Add(command)),
+                new[] { "PolygonButton", "tap PlatzSlot1", "Second" }, false, s => s.Exists(o => o is SetBaseSlotCommand), seen);
+            Assert.Contains(ScreenType.PlatzSlotUnit, seen);
         }
     }
 }

@@ -20,6 +20,11 @@ namespace UI.Polygon.Platz
             // raycast.
             _polygonCamera = Utils.GetFromStream<Camera>("CameraManager.EventGetPolygonCamera", null);
             _slots = PlatzSlot.GetSlots();
+            // The slots are numbered in the order they answer, as the base's slots are.
+            for (var i = 0; i < _slots.Count; i++)
+            {
+                _slots[i].Init(i);
+            }
             var canvas = GetComponentInParent<Canvas>();
             canvas.worldCamera = _polygonCamera;
         }
