@@ -267,6 +267,8 @@ namespace Example
             // The challenge reward's container beside it, a reward's row each.
             { typeof(global::UI.Screens.PvpChallenge.PvpChallengeReward), screen => StartObjects.Set(FightScene.Add(screen.gameObject, typeof(ContainerManager)),
                 "_itemPrefab", Prefab(typeof(global::UI.Screens.Campaign.PvpDailyRewardView))) },
+            // A polygon slot's units, each a row the screen inits (its second tap sets it in the slot).
+            { typeof(global::UI.Polygon.Platz.PlatzSlotUnitScreen), screen => StartObjects.Set(screen.gameObject.AddComponent<ContainerManager>(), "_itemPrefab", Prefab(typeof(global::UI.Polygon.Platz.PlatzSlotUnitItemView))) },
             {
                 // A missing resource's row: its count and its money's icon.
                 typeof(NotEnoughResourcesWindow), screen =>
