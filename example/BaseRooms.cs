@@ -154,9 +154,14 @@ namespace Example
         // screen reads its data there: the drones', the companions', the armor's, ...).
         private static T Opener<T>(GameObject root, string name, ScreenType screen) where T : OpenScreenOnClick
         {
-            T opener = Tapped<T>(root, name, "OnClick");
+            return Opened(Tapped<T>(root, name, "OnClick"), screen, true);
+        }
+
+        // The opener's screen, and whether it opens with an empty context.
+        internal static T Opened<T>(T opener, ScreenType screen, bool emptyContext) where T : OpenScreenOnClick
+        {
             opener.Screen = screen;
-            typeof(OpenScreenOnClick).GetField("_initWithEmptyContext", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(opener, true);
+            typeof(OpenScreenOnClick).GetField("_initWithEmptyContext", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(opener, emptyContext);
             return opener;
         }
 

@@ -17,9 +17,7 @@ namespace Example
             UIManager.ScreenData baseScreen = settings.Screens.Find(screen => screen.ScreenType == ScreenType.Base);
             var topPanel = new UIManager.ScreenElementData(TopPanel());
             GameObject globe = StartObjects.Child(baseScreen.ScreenElements[0].ScreenElementPrefab, "GlobeButton", typeof(Image), typeof(Button));
-            var opener = globe.AddComponent<global::UI.OpenScreenOnClick>();
-            StartObjects.Set(opener, "_initWithEmptyContext", true);
-            Clicked(opener, ScreenType.GlobeScreen);
+            Clicked(globe.AddComponent<global::UI.OpenScreenOnClick>(), ScreenType.GlobeScreen, true);
             Hud(baseScreen.ScreenElements[0].ScreenElementPrefab);
             baseScreen.ScreenElements = new[] { baseScreen.ScreenElements[0], topPanel };
             settings.Screens.Add(new UIManager.ScreenData { ScreenType = ScreenType.GlobeScreen, ScreenElements = new[] { new UIManager.ScreenElementData(GlobeScreen()), topPanel } });
@@ -38,8 +36,7 @@ namespace Example
             Clicked(StartObjects.Child(panel, "SettingsButton", typeof(Image), typeof(Button)).AddComponent<global::UI.OpenScreenOnClick>(), ScreenType.Settings);
             // The bank opens with a context, without which UIManager skips its set-up.
             var bank = StartObjects.Child(panel, "BankButton", typeof(Image), typeof(Button)).AddComponent<global::UI.Screens.Bank.OpenBankOnClick>();
-            typeof(global::UI.OpenScreenOnClick).GetField("_initWithEmptyContext", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(bank, true);
-            Clicked(bank, ScreenType.Bank);
+            Clicked(bank, ScreenType.Bank, true);
             return panel;
         }
 
@@ -60,8 +57,7 @@ namespace Example
             StartObjects.Set(offers, "_offerButton", Widget<global::UI.Screens.SpecialOffers.SpecialOfferWidget>(StartObjects.Prefab("SpecialOfferWidget"), "OnClick"));
             // The coop store, like the bank, opens with a context, without which UIManager skips its set-up.
             var coopStore = StartObjects.Child(screen, "CoopStoreButton", typeof(Image), typeof(Button)).AddComponent<global::UI.OpenScreenOnClick>();
-            StartObjects.Set(coopStore, "_initWithEmptyContext", true);
-            Clicked(coopStore, ScreenType.CoopStore);
+            Clicked(coopStore, ScreenType.CoopStore, true);
         }
 
         private static T Widget<T>(GameObject screen, string name, string method) where T : Component
@@ -94,12 +90,9 @@ namespace Example
         }
 
         // The opener's screen, and the button's persistent onClick call of its OnClick.
-        private static void Clicked(global::UI.OpenScreenOnClick opener, ScreenType screen)
+        private static void Clicked(global::UI.OpenScreenOnClick opener, ScreenType screen, bool emptyContext = false)
         {
-            opener.Screen = screen;
-            var click = opener.gameObject.AddComponent<PersistentClick>();
-            click.Target = opener;
-            click.Method = "OnClick";
+            ConsoleParts.Click(opener.gameObject, BaseRooms.Opened(opener, screen, emptyContext), "OnClick");
         }
     }
 }

@@ -18,9 +18,7 @@ namespace Example
             var screen = prefab.AddComponent<FightPrepareScreen>();
             StartObjects.Deserialized(screen, 3);
             // The ready button, whose onClick the prefab points at the screen's OnButtonOKClick.
-            var ready = StartObjects.Child(prefab, "Ready", typeof(Image), typeof(Button)).AddComponent<PersistentClick>();
-            ready.Target = screen;
-            ready.Method = "OnButtonOKClick";
+            var ready = ConsoleParts.Click(StartObjects.Child(prefab, "Ready", typeof(Image), typeof(Button)), screen, "OnButtonOKClick");
             StartObjects.Set(screen, "_readyButton", ready.GetComponent<Button>());
             // The weapon and the companion selection lists, shown over the screen; the weapon list holds the weapon
             // container (the recommended kinds and their lists).

@@ -93,9 +93,7 @@ namespace Example
             var pvpResult = Asset("PvpResultDetailsScreen", typeof(Canvas), typeof(global::UI.Screens.MissionRewardsPvP.PvpResultDetailsScreen));
             // Its rating bar's parts: the labels and the bar's widths.
             Fill(pvpResult.GetComponentInChildren<global::UI.Screens.MissionRewards.RatingProgressbar>(true));
-            var next = StartObjects.Child(pvpResult, "Next", typeof(UnityEngine.UI.Button)).AddComponent<PersistentClick>();
-            next.Target = pvpResult.GetComponent<global::UI.Screens.MissionRewardsPvP.PvpResultDetailsScreen>();
-            next.Method = "OnNextClick";
+            ConsoleParts.Click(StartObjects.Child(pvpResult, "Next", typeof(UnityEngine.UI.Button)), pvpResult.GetComponent<global::UI.Screens.MissionRewardsPvP.PvpResultDetailsScreen>(), "OnNextClick");
             settings.Screens.Add(Screen(ScreenType.ApplicationPermissions, pvpResult));
             // A coop fight's result for its host and for its ally, which no class names: the terror's rewards, whose coop
             // panel shows the partner and whose Next takes the game back to Base.
