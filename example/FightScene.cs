@@ -212,9 +212,10 @@ namespace Example
                     {
                         field.SetValue(component, StartObjects.Child(component.gameObject, field.Name));
                     }
-                    else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract && field.FieldType != typeof(Transform))
+                    else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
                     {
-                        field.SetValue(component, Add(StartObjects.Child(component.gameObject, field.Name), field.FieldType));
+                        GameObject child = StartObjects.Child(component.gameObject, field.Name);
+                        field.SetValue(component, field.FieldType == typeof(Transform) ? child.transform : Add(child, field.FieldType));
                     }
                 }
             }

@@ -10,10 +10,16 @@ namespace Example
         public Component Target;
         public string Method;
         public Object Argument;
+        // Or the number it gave it (a tab's index).
+        public int? Number;
 
         private void Awake()
         {
-            UnityEngine.Events.UnityAction call = () => Target.GetType().GetMethod(Method, Argument == null ? System.Type.EmptyTypes : new[] { Argument.GetType() }).Invoke(Target, Argument == null ? null : new object[] { Argument });
+            UnityEngine.Events.UnityAction call = () =>
+            {
+                object argument = (object)Number ?? (Argument == null ? null : Argument);
+                Target.GetType().GetMethod(Method, argument == null ? System.Type.EmptyTypes : new[] { argument.GetType() }).Invoke(Target, argument == null ? null : new[] { argument });
+            };
             if (GetComponent<Toggle>() != null)
             {
                 GetComponent<Toggle>().onValueChanged.AddListener(isOn => call());

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UI;
+using UI.LocalNotifications;
 using UI.Screens;
 using UI.Screens.AnotherPlayerProfile;
 using UI.Screens.Bank;
@@ -23,6 +24,7 @@ using UI.Screens.MissionRewards;
 using UI.Screens.PlayerProfile;
 using UI.Screens.PsiCapsule;
 using UI.Screens.Quests;
+using UI.Screens.Settings;
 using UI.Screens.SpecialOffers;
 using UI.Screens.Tasks;
 using UI.Screens.TechnologiesList;
@@ -145,9 +147,10 @@ namespace Example
                 })
             },
             {
-                // The production list's rows of three cells, and one tab, all items.
+                // The production list's rows of three cells (each a button), the selected item's info, and one tab, all items.
                 typeof(WeaponProductionScreen), screen =>
                 {
+                    FightScene.Add(screen.gameObject, typeof(ProductionItemInfo));
                     StartObjects.Set(screen, "_tabs", new[] { new WeaponProductionScreen.Tab
                         { Button = (ProductionTabButtonView)FightScene.Add(StartObjects.Child(screen.gameObject, "AllTab"), typeof(ProductionTabButtonView)) } });
                     var list = (VirtualList)FightScene.Add(screen.gameObject, typeof(WeaponProductionVirtualList));
@@ -155,7 +158,10 @@ namespace Example
                     var row = StartObjects.Prefab("ProductionRow", typeof(RectTransform));
                     for (int cell = 0; cell < 3; cell++)
                     {
-                        FightScene.Add(StartObjects.Child(row, "Cell" + cell), typeof(ProductionItemInList));
+                        GameObject item = StartObjects.Child(row, "Cell" + cell);
+                        Component part = FightScene.Add(item, typeof(ProductionItemInList));
+                        FillPlain(item, part, 4);
+                        Clicked(item, part, "OnClick");
                     }
                     list.Item = Completed(row);
                 }
@@ -210,21 +216,46 @@ namespace Example
             // The reward's fade-out, which a terror's rewards turn off.
             { typeof(TerrorRewardsScreen), screen => FightScene.Add(Field<Component>(screen, "_missionReward").gameObject, typeof(FadeOutHorizontalScrollItem)) },
             {
-                // The player's info tab, with its button that edits the name.
+                // The player's info tab, with its buttons that edit the name and open the avatars, its armor tab, and the tabs'
+                // buttons (OpenTab with the tab's index).
                 typeof(PlayerProfileScreen), screen =>
                 {
                     GameObject tab = StartObjects.Child(screen.gameObject, "InfoTab");
-                    Clicked(StartObjects.Child(tab, "ShowEditNamePopup"), FightScene.Add(tab, typeof(PlayerProfileTab)), "ShowEditNamePopup");
+                    Component info = FightScene.Add(tab, typeof(PlayerProfileTab));
+                    Clicked(StartObjects.Child(tab, "ShowEditNamePopup"), info, "ShowEditNamePopup");
+                    Clicked(StartObjects.Child(tab, "ShowAvatarsPopup"), info, "ShowAvatarsPopup");
+                    FightScene.Add(StartObjects.Child(screen.gameObject, "ArmorTab"), typeof(global::UI.Screens.PlayerProfile.Armor.ProfileArmorTab));
+                    StartObjects.Set(screen, "_screenTabs", new[] { "InfoTabButton", "ArmorTabButton" }.Select((name, index) =>
+                    {
+                        GameObject button = StartObjects.Child(screen.gameObject, name);
+                        Clicked(button, screen, "OpenTab").Number = index;
+                        return (PlayerProfileScreenTab)FightScene.Add(button, typeof(PlayerProfileScreenTab));
+                    }).ToArray());
                 }
             },
             {
-                // The button to the promo code's popup.
+                // The button to the promo code's popup; the tabs (SelectTab with the tab's index) and their parts: the switches,
+                // the quality, frame rate and language, the time zone's button and the push notifications' list and switch.
                 typeof(global::UI.Screens.Settings.SettingsScreen), screen =>
                 {
                     GameObject button = StartObjects.Child(screen.gameObject, "PromoButton");
                     var promo = button.AddComponent<OpenScreenOnClick>();
                     promo.Screen = ScreenType.PromoPopup;
                     Clicked(button, promo, "OnClick");
+                    Component tabs = FightScene.Add(StartObjects.Child(screen.gameObject, "Tabs"), typeof(TabController));
+                    for (int index = 0; index < 3; index++)
+                    {
+                        Clicked(StartObjects.Child(tabs.gameObject, "Tab" + index), tabs, "SelectTab").Number = index;
+                    }
+                    foreach (Type part in new[] { typeof(SoundButton), typeof(MusicButton), typeof(VibroButton), typeof(ChangeQualityButton), typeof(ChangeFpsToggle), typeof(LanguageSelection) })
+                    {
+                        FightScene.Add(StartObjects.Child(tabs.gameObject, part.Name), part);
+                    }
+                    GameObject time = StartObjects.Child(tabs.gameObject, "TimeZone");
+                    Clicked(StartObjects.Child(time, "ChangeTime"), FightScene.Add(time, typeof(ChangeTimeInSettings)), "ChangeTime");
+                    var push = (PushNotificationsTab)FightScene.Add(StartObjects.Child(tabs.gameObject, "PushNotifications"), typeof(PushNotificationsTab));
+                    StartObjects.Set(push, "_notificationItemPrefab", Prefab(typeof(NotificationItem)).GetComponent<NotificationItem>());
+                    Clicked(StartObjects.Child(tabs.gameObject, "EnableOrDisableAllNotifications"), push, "EnableOrDisableAllNotifications");
                 }
             },
             {
@@ -262,6 +293,38 @@ namespace Example
                 }
             },
             { typeof(MailScreen), screen => FightScene.Add(Field<Component>(screen, "_mailTextScrollRect").gameObject, typeof(ScrollRectPositionResetter)) },
+            // The audio letter's button.
+            { typeof(AudioButton), button => Clicked(StartObjects.Child(button.gameObject, "Play"), button, "Play") },
+            {
+                // A weapon's two bonuses, each a button.
+                typeof(WeaponUpgradeScreen), screen => StartObjects.Set(screen, "_bonusItems", Enumerable.Range(0, 2).Select(slot =>
+                {
+                    GameObject item = StartObjects.Child(screen.gameObject, "Bonus" + slot);
+                    Component bonus = FightScene.Add(item, typeof(WeaponBonusItem));
+                    Clicked(item, bonus, "OnClick");
+                    return (WeaponBonusItem)bonus;
+                }).ToArray())
+            },
+            {
+                // The buttons' animators, which show whether they can be pressed.
+                typeof(ServerSide.UserInfoComponents.ExchangeWeaponExperience), screen =>
+                {
+                    foreach (string button in new[] { "_increaseButton", "_decreaseButton", "_buyButton" })
+                    {
+                        Field<GameObject>(screen, button).AddComponent<Animator>();
+                    }
+                }
+            },
+            // The avatars' template, which their pool copies.
+            { typeof(PlayerAvatar), avatar => avatar.gameObject.SetActive(false) },
+            {
+                // A store's row, a template that its pool copies, with its Buy button.
+                typeof(global::UI.Screens.FightPrepare.Coop.Shop.StoreItem), item =>
+                {
+                    Clicked(StartObjects.Child(item.gameObject, "Buy"), item, "Buy");
+                    item.gameObject.SetActive(false);
+                }
+            },
             {
                 typeof(PsiCapsuleUnitScreen), screen =>
                 {
@@ -434,11 +497,11 @@ namespace Example
         }
 
         // A button whose onClick the prefab points at a handler.
-        private static void Clicked(GameObject button, Component target, string method)
+        private static PersistentClick Clicked(GameObject button, Component target, string method)
         {
             button.AddComponent<Image>();
             button.AddComponent<Button>();
-            ConsoleParts.Click(button, target, method);
+            return ConsoleParts.Click(button, target, method);
         }
 
         private static T Field<T>(object target, string field)

@@ -57,9 +57,12 @@ namespace UnityEngine
             get { return new Texture2D(2, 2); }
         }
 
+        // A WAV's clip, its length from the header (channels, rate, sample size and data size); the samples stay unread.
         public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType)
         {
-            return null;
+            byte[] wav = bytes;
+            int channels = BitConverter.ToInt16(wav, 22);
+            return AudioClip.Create(url, BitConverter.ToInt32(wav, 40) * 8 / BitConverter.ToInt16(wav, 34) / channels, channels, BitConverter.ToInt32(wav, 24), false);
         }
 
         public static string UnEscapeURL(string s)

@@ -245,7 +245,7 @@ namespace Assets.Scripts.Common {
 
         public static int StringToInt(this string text)
         {
-            return int.Parse(text, CultureInfo.InvariantCulture);
+            return text.Length == 0 ? 0 : int.Parse(text, CultureInfo.InvariantCulture);
         }
 
         public static int ToInt(this string text)
