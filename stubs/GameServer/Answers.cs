@@ -90,6 +90,10 @@ namespace GameServer
                     case "storeUpdate":
                         error = Store(Int(command, "storeId"), rc == "storeUpdate", update);
                         break;
+                    case "storeBuy":
+                        var storeItem = Row("storeItems", Int(Dict(Dict(Dict(Dict(_user, "stores"), Str(command, "storeId")), "slots"), Str(command, "slotId")), "storeItemId"));
+                        error = Spend(new[] { Price(Int(storeItem, "priceType"), Int(storeItem, "price")) }, update) ? null : "ERROR_NOT_ENOUGH_MONEY";
+                        break;
                     case "taskInfo":
                         data["users"] = TaskUsers(Int(command, "taskId"));
                         error = null;

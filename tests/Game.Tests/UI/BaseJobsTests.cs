@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Game.Tests.Network;
 using ServerSide;
+using ServerSide.Commands;
 using UI;
 using UI.Screens.Chests;
 using UI.Screens.PlayerProfile;
@@ -43,7 +44,8 @@ namespace Game.Tests.UI
         {
             int step = 0;
             var seen = new List<object>();
-            LocalFightStartTests.Run(storage => { }, new string[0], false, s =>
+            LocalFightStartTests.Run(storage => CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", command => seen.Add(command.CommandEvent)),
+                new string[0], false, s =>
             {
                 if (step == steps.Length || !steps[step].Key(s))
                 {
@@ -78,6 +80,65 @@ namespace Game.Tests.UI
         static KeyValuePair<Func<List<object>, bool>, string> OnTop(ScreenType screen, string tap)
         {
             return When(seen => UIManager.GetTopScreen() == screen, tap);
+        }
+
+        static Func<List<object>, bool> Sent(string command)
+        {
+            return seen => seen.Contains(command);
+        }
+
+        // The screens' parts: the lab studies its technology and speeds it up; the production speeds up its slot and queues
+        // the item selected in its list; the profile's avatar is set; the settings' tabs change the time zone and the push
+        // notifications; the coop store's row is bought, and once more short of money; the rifle takes its first bonus, buys
+        // the experience of its second and upgrades its damage several levels at once; the reactor's collection shows RateUs.
+        [Fact]
+        public void ScreensPartsSendTheirCommands()
+        {
+            Taps(
+                First("LabButton"),
+                When(seen => true, "Technologies"),
+                OnTop(ScreenType.Laboratory, "TechnologyInList"),
+                OnTop(ScreenType.TechnologyInfo, "Learn"),
+                When(Sent("studyTechnology"), "Technologies"),
+                OnTop(ScreenType.TechnologyInfo, "LearningBoost"),
+                OnTop(ScreenType.TechnologyReady, "CloseButton"),
+                OnTop(ScreenType.Base, "ProductionButton"),
+                When(seen => true, "Production"),
+                OnTop(ScreenType.WeaponProduction, "ProductionAccelerate"),
+                When(seen => UserInfo.GetUserInfo().ProductionInfo.GetCurrentSlotInProduction() == null, "Cell0"),
+                When(Sent("productionAdd"), "CloseButton"),
+                OnTop(ScreenType.Base, "WeaponUpgrade"),
+                OnTop(ScreenType.WeaponUpgrade, "MultiUpgrade"),
+                When(Sent("itemSkillUpgrade"), "Bonus0"),
+                When(Sent("weaponBonusSet"), "CloseButton"),
+                OnTop(ScreenType.WeaponUpgrade, "Bonus1"),
+                OnTop(ScreenType.ExchangeWeaponExperience, "BuyWeaponExperience"),
+                When(Sent("weaponExpBuy"), "CloseButton"),
+                OnTop(ScreenType.WeaponUpgradeSelect, "CloseButton"),
+                OnTop(ScreenType.Base, "ProfileButton"),
+                When(seen => true, "ShowAvatarsPopup"),
+                OnTop(ScreenType.PlayerAvatars, "PlayerAvatar"),
+                When(Sent("setAvatar"), "CloseButton"),
+                OnTop(ScreenType.PlayerProfile, "CloseButton"),
+                OnTop(ScreenType.Base, "SettingsButton"),
+                When(seen => true, "Tab1"),
+                When(seen => true, "ChangeTime"),
+                OnTop(ScreenType.OkCancelPopup, "Ok"),
+                When(Sent("changeTimezone"), "Tab2"),
+                When(seen => true, "EnableOrDisableAllNotifications"),
+                When(Sent("setPushDisableSettings"), "NotificationItem"),
+                When(Sent("showPushNotification"), "CloseButton"),
+                OnTop(ScreenType.Base, "CoopStoreButton"),
+                When(seen => true, "Buy"),
+                When(Sent("storeBuy"), "CloseButton"),
+                OnTop(ScreenType.CoopStore, "UpdateStore"),
+                When(Sent("storeUpdate"), "Buy"),
+                OnTop(ScreenType.NotEnoughResources, "CloseButton"),
+                OnTop(ScreenType.CoopStore, "CloseButton"),
+                OnTop(ScreenType.Base, "LabButton"),
+                When(seen => true, "Reactor"),
+                OnTop(ScreenType.GetResourcePopup, "CloseButton"),
+                When(seen => seen.Contains(ScreenType.RateUsScreen), "Later"));
         }
 
         // The Base screen's HUD: the debug console's GiveAllOffers makes the data's offer active, its button comes on the
