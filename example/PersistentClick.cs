@@ -17,7 +17,7 @@ namespace Example
         {
             UnityEngine.Events.UnityAction call = () =>
             {
-                object argument = (object)Number ?? (Argument == null ? null : Argument);
+                object argument = Number ?? (object)Argument;
                 Target.GetType().GetMethod(Method, argument == null ? System.Type.EmptyTypes : new[] { argument.GetType() }).Invoke(Target, argument == null ? null : new[] { argument });
             };
             if (GetComponent<Toggle>() != null)

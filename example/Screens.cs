@@ -296,14 +296,14 @@ namespace Example
             // The audio letter's button.
             { typeof(AudioButton), button => Clicked(StartObjects.Child(button.gameObject, "Play"), button, "Play") },
             {
-                // A weapon's two bonuses, each a button.
-                typeof(WeaponUpgradeScreen), screen => StartObjects.Set(screen, "_bonusItems", Enumerable.Range(0, 2).Select(slot =>
+                // The weapon's bonus, a button.
+                typeof(WeaponUpgradeScreen), screen =>
                 {
-                    GameObject item = StartObjects.Child(screen.gameObject, "Bonus" + slot);
+                    GameObject item = StartObjects.Child(screen.gameObject, "Bonus");
                     Component bonus = FightScene.Add(item, typeof(WeaponBonusItem));
                     Clicked(item, bonus, "OnClick");
-                    return (WeaponBonusItem)bonus;
-                }).ToArray())
+                    StartObjects.Set(screen, "_bonusItems", new[] { (WeaponBonusItem)bonus });
+                }
             },
             {
                 // The buttons' animators, which show whether they can be pressed.

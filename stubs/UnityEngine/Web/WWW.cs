@@ -58,9 +58,14 @@ namespace UnityEngine
         }
 
         // A WAV's clip, its length from the header (channels, rate, sample size and data size); the samples stay unread.
+        // Nothing when no WAV came.
         public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType)
         {
             byte[] wav = bytes;
+            if (wav.Length < 44)
+            {
+                return null;
+            }
             int channels = BitConverter.ToInt16(wav, 22);
             return AudioClip.Create(url, BitConverter.ToInt32(wav, 40) * 8 / BitConverter.ToInt16(wav, 34) / channels, channels, BitConverter.ToInt32(wav, 24), false);
         }

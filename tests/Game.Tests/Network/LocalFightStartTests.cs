@@ -109,7 +109,7 @@ namespace Game.Tests.Network
 
         // A screen's button is tapped while its screen (its outermost) is the top one, as the user sees it (a banner over it,
         // as the victory's over a reward, goes first); a button on no screen (the console's, the rooms') at once.
-        static bool OnTop(Component button)
+        internal static bool OnTop(Component button)
         {
             global::UI.Screens.UiScreen[] screen = null;
             for (Transform part = button.transform; part != null; part = part.parent)

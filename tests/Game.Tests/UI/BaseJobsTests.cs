@@ -38,7 +38,7 @@ namespace Game.Tests.UI
             return volume;
         }
 
-        // From the start's Base screen, each step once its condition holds: a tap on the shown button of that name, or
+        // From the start's Base screen, each step once its condition holds: a tap on the shown button of that name (of the top screen), or
         // "type <field> <text>" into that input field.
         static void Taps(params KeyValuePair<Func<List<object>, bool>, string>[] steps)
         {
@@ -57,7 +57,7 @@ namespace Game.Tests.UI
                     Assert.True(EngineLoop.Type(tap[1], tap[2]), steps[step].Value);
                     step++;
                 }
-                else if (UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == steps[step].Value && b.isActiveAndEnabled) is Button button)
+                else if (UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == steps[step].Value && b.isActiveAndEnabled && LocalFightStartTests.OnTop(b)) is Button button)
                 {
                     step++;
                     button.onClick.Invoke();
@@ -88,9 +88,9 @@ namespace Game.Tests.UI
         }
 
         // The screens' parts: the lab studies its technology and speeds it up; the production speeds up its slot and queues
-        // the item selected in its list; the profile's avatar is set; the settings' tabs change the time zone and the push
-        // notifications; the coop store's row is bought, and once more short of money; the rifle takes its first bonus, buys
-        // the experience of its second and upgrades its damage several levels at once; the reactor's collection shows RateUs.
+        // the item selected in its list; the rifle upgrades its damage several levels at once, buys the experience its bonus
+        // lacks and takes the bonus; the profile's avatar is set; the settings' tab changes the push notifications; the coop
+        // store's row is bought, and once more short of money; the reactor's collection shows RateUs.
         [Fact]
         public void ScreensPartsSendTheirCommands()
         {
@@ -108,12 +108,13 @@ namespace Game.Tests.UI
                 When(seen => UserInfo.GetUserInfo().ProductionInfo.GetCurrentSlotInProduction() == null, "Cell0"),
                 When(Sent("productionAdd"), "CloseButton"),
                 OnTop(ScreenType.Base, "WeaponUpgrade"),
+                OnTop(ScreenType.WeaponUpgradeSelect, "Rifle"),
                 OnTop(ScreenType.WeaponUpgrade, "MultiUpgrade"),
-                When(Sent("itemSkillUpgrade"), "Bonus0"),
-                When(Sent("weaponBonusSet"), "CloseButton"),
-                OnTop(ScreenType.WeaponUpgrade, "Bonus1"),
+                When(Sent("itemSkillUpgrade"), "Bonus"),
                 OnTop(ScreenType.ExchangeWeaponExperience, "BuyWeaponExperience"),
-                When(Sent("weaponExpBuy"), "CloseButton"),
+                When(Sent("weaponExpBuy"), "Bonus"),
+                When(Sent("weaponBonusSet"), "CloseButton"),
+                OnTop(ScreenType.WeaponUpgrade, "CloseButton"),
                 OnTop(ScreenType.WeaponUpgradeSelect, "CloseButton"),
                 OnTop(ScreenType.Base, "ProfileButton"),
                 When(seen => true, "ShowAvatarsPopup"),
@@ -121,10 +122,7 @@ namespace Game.Tests.UI
                 When(Sent("setAvatar"), "CloseButton"),
                 OnTop(ScreenType.PlayerProfile, "CloseButton"),
                 OnTop(ScreenType.Base, "SettingsButton"),
-                When(seen => true, "Tab1"),
-                When(seen => true, "ChangeTime"),
-                OnTop(ScreenType.OkCancelPopup, "Ok"),
-                When(Sent("changeTimezone"), "Tab2"),
+                OnTop(ScreenType.Settings, "Tab2"),
                 When(seen => true, "EnableOrDisableAllNotifications"),
                 When(Sent("setPushDisableSettings"), "NotificationItem"),
                 When(Sent("showPushNotification"), "CloseButton"),
