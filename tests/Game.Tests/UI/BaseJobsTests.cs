@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Game.Tests.Network;
 using ServerSide;
+using ServerSide.Commands;
 using UI;
 using UI.Screens.Chests;
 using UI.Screens.PlayerProfile;
@@ -37,13 +38,14 @@ namespace Game.Tests.UI
             return volume;
         }
 
-        // From the start's Base screen, each step once its condition holds: a tap on the shown button of that name, or
+        // From the start's Base screen, each step once its condition holds: a tap on the shown button of that name (of the top screen), or
         // "type <field> <text>" into that input field.
         internal static void Taps(params KeyValuePair<Func<List<object>, bool>, string>[] steps)
         {
             int step = 0;
             var seen = new List<object>();
-            LocalFightStartTests.Run(storage => { }, new string[0], false, s =>
+            LocalFightStartTests.Run(storage => CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", command => seen.Add(command.CommandEvent)),
+                new string[0], false, s =>
             {
                 if (step == steps.Length || !steps[step].Key(s))
                 {
@@ -55,7 +57,7 @@ namespace Game.Tests.UI
                     Assert.True(EngineLoop.Type(tap[1], tap[2]), steps[step].Value);
                     step++;
                 }
-                else if (UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == steps[step].Value && b.isActiveAndEnabled) is Button button)
+                else if (UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == steps[step].Value && b.isActiveAndEnabled && LocalFightStartTests.OnTop(b)) is Button button)
                 {
                     step++;
                     button.onClick.Invoke();
@@ -78,6 +80,63 @@ namespace Game.Tests.UI
         internal static KeyValuePair<Func<List<object>, bool>, string> OnTop(ScreenType screen, string tap)
         {
             return When(seen => UIManager.GetTopScreen() == screen, tap);
+        }
+
+        static Func<List<object>, bool> Sent(string command)
+        {
+            return seen => seen.Contains(command);
+        }
+
+        // The screens' parts: the lab studies its technology and speeds it up; the production speeds up its slot and queues
+        // the item selected in its list; the rifle upgrades its damage several levels at once, buys the experience its bonus
+        // lacks and takes the bonus; the profile's avatar is set; the settings' tab changes the push notifications; the coop
+        // store's row is bought, and once more short of money; the reactor's collection shows RateUs.
+        [Fact]
+        public void ScreensPartsSendTheirCommands()
+        {
+            Taps(
+                First("LabButton"),
+                When(seen => true, "Technologies"),
+                OnTop(ScreenType.Laboratory, "TechnologyInList"),
+                OnTop(ScreenType.TechnologyInfo, "Learn"),
+                When(Sent("studyTechnology"), "Technologies"),
+                OnTop(ScreenType.TechnologyInfo, "LearningBoost"),
+                OnTop(ScreenType.TechnologyReady, "CloseButton"),
+                OnTop(ScreenType.Base, "ProductionButton"),
+                When(seen => true, "Production"),
+                OnTop(ScreenType.WeaponProduction, "ProductionAccelerate"),
+                When(seen => UserInfo.GetUserInfo().ProductionInfo.GetCurrentSlotInProduction() == null, "Cell0"),
+                When(Sent("productionAdd"), "CloseButton"),
+                OnTop(ScreenType.Base, "WeaponUpgrade"),
+                OnTop(ScreenType.WeaponUpgradeSelect, "Rifle"),
+                OnTop(ScreenType.WeaponUpgrade, "MultiUpgrade"),
+                When(Sent("itemSkillUpgrade"), "Bonus"),
+                OnTop(ScreenType.ExchangeWeaponExperience, "BuyWeaponExperience"),
+                When(Sent("weaponExpBuy"), "Bonus"),
+                When(Sent("weaponBonusSet"), "CloseButton"),
+                OnTop(ScreenType.WeaponUpgrade, "CloseButton"),
+                OnTop(ScreenType.WeaponUpgradeSelect, "CloseButton"),
+                OnTop(ScreenType.Base, "ProfileButton"),
+                When(seen => true, "ShowAvatarsPopup"),
+                OnTop(ScreenType.PlayerAvatars, "PlayerAvatar"),
+                When(Sent("setAvatar"), "CloseButton"),
+                OnTop(ScreenType.PlayerProfile, "CloseButton"),
+                OnTop(ScreenType.Base, "SettingsButton"),
+                OnTop(ScreenType.Settings, "Tab2"),
+                When(seen => true, "EnableOrDisableAllNotifications"),
+                When(Sent("setPushDisableSettings"), "NotificationItem"),
+                When(Sent("showPushNotification"), "CloseButton"),
+                OnTop(ScreenType.Base, "CoopStoreButton"),
+                When(seen => true, "Buy"),
+                When(Sent("storeBuy"), "CloseButton"),
+                OnTop(ScreenType.CoopStore, "UpdateStore"),
+                When(Sent("storeUpdate"), "Buy"),
+                OnTop(ScreenType.NotEnoughResources, "CloseButton"),
+                OnTop(ScreenType.CoopStore, "CloseButton"),
+                OnTop(ScreenType.Base, "LabButton"),
+                When(seen => true, "Reactor"),
+                OnTop(ScreenType.GetResourcePopup, "CloseButton"),
+                When(seen => seen.Contains(ScreenType.RateUsScreen), "Later"));
         }
 
         // The Base screen's HUD: the premium's daily gems button takes the bonus (premiumDailyBonusGet, the next one
