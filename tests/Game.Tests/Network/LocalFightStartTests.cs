@@ -123,7 +123,8 @@ namespace Game.Tests.Network
                     screen = types.Length > 0 ? types : screen;
                 }
             }
-            return screen == null || Array.Exists(screen, type => type.Type == UIManager.GetTopScreen());
+            // The globe's own buttons stay in reach under its points' info panels.
+            return screen == null || Array.Exists(screen, type => type.Type == UIManager.GetTopScreen() || type.Type == ScreenType.GlobeScreen && UIManager.IsGlobeOpened());
         }
 
         // A mission started by hand: its fight in the debug console's list (the data's first mission, "First mission 1")

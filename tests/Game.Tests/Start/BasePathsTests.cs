@@ -33,6 +33,7 @@ namespace Game.Tests.Start
                 OnTop(ScreenType.Base, "LabButton"),
                 When(seen => true, "Reactor"),
                 OnTop(ScreenType.GetResourcePopup, "GetResourcePopup"),
+                OnTop(ScreenType.RateUsScreen, "Later"),
                 OnTop(ScreenType.Base, "Reactor"),
                 OnTop(ScreenType.Reactor, "BuyUpgrade"),
                 When(seen => user().Buildings.ReactorController.GetCurrentLevel() == 2, "CloseButton"),
