@@ -68,7 +68,7 @@ namespace Example
             StartObjects.Set(screen, "_storePanel", store);
             // The PvP countdown's digits, blank art where its view loads them.
             var digits = ScriptableObject.CreateInstance<global::UI.Screens.FightPrepare.Pvp.TimerDigits>();
-            var digit = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
+            var digit = Screens.BlankSprite();
             StartObjects.Set(digits, "_digitSprites", new[] { digit, digit, digit, digit, digit, digit, digit, digit, digit, digit });
             Resources.AddPlaceholder("UI/Icons/TimerDigits", digits);
             // The rest (labels, animators, the coop toggle, the PvP controller, the energy indicator,

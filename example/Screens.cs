@@ -124,7 +124,7 @@ namespace Example
                     // The place's digits, blank art.
                     var digits = Asset(typeof(global::UI.Screens.LeagueScreen.LeagueIcons));
                     StartObjects.Set(digits, "Settings", Enumerable.Range(0, 10).Select(digit => new global::UI.Screens.LeagueScreen.LeagueIcons.DigitSetting
-                        { Digit = digit.ToString(), Image = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero) }).ToList());
+                        { Digit = digit.ToString(), Image = BlankSprite() }).ToList());
                     StartObjects.Set(screen, "_leagueDigitSettings", digits);
                     FightScene.Add(screen.gameObject, typeof(ListItemsMovement));
                     FightScene.Add(list.ScrollRect.gameObject, typeof(ScrollRectSnap));
@@ -191,7 +191,7 @@ namespace Example
                         views.Add(view);
                     }
                     var icons = (GamePlay.WeaponIcons)Asset(typeof(GamePlay.WeaponIcons));
-                    icons.Icons = kinds.Select(kind => new GamePlay.WeaponIcons.WeaponIcon { Type = kind, Fill = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero) }).ToArray();
+                    icons.Icons = kinds.Select(kind => new GamePlay.WeaponIcons.WeaponIcon { Type = kind, Fill = BlankSprite() }).ToArray();
                     StartObjects.Set(stats, "_weaponIcons", icons);
                 }
             },
@@ -368,7 +368,7 @@ namespace Example
             // The flags' art that the screens find by name: the teams' default flags, blank.
             foreach (string flag in new[] { "EVB", "EVR" })
             {
-                var sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
+                var sprite = BlankSprite();
                 sprite.name = flag;
                 Resources.AddPlaceholder("UI/FlagsIcons/UI_FlagsSmall/" + flag, sprite);
             }
@@ -406,6 +406,12 @@ namespace Example
             button.OnAfterDeserialize();
             ConsoleParts.Click(close, button, "OnClick");
             close.SetActive(true);
+        }
+
+        // Blank art: a sprite of one pixel.
+        internal static Sprite BlankSprite()
+        {
+            return Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
         }
 
         // A screen's prefab: its class on a blank object, a button for each of its handlers (its public methods without
