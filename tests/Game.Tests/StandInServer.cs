@@ -42,6 +42,8 @@ namespace Game.Tests
                 Array.ForEach(Directory.GetFiles(LogSaverBase.LogsFolder), File.Delete);
             }
             uploading.ReleaseMutex();
+            // Nor is an earlier game's bank controller, which lives as long as the app and keeps the products of its storage.
+            typeof(global::Tools.MRGS.MrgsBankController).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             int socketPort = FreePort();
             _http = new HttpEndpoint(httpPort, socketPort, data);
             _socket = new SocketEndpoint(socketPort, user ?? Path.Combine(data, "user.json"));
