@@ -8,7 +8,7 @@ using System.Threading;
 namespace GameServer
 {
     // One esrv connection's user as the answers have left it (its device's, kept for the server's run: the user file at
-    // the device's first auth, then each change an answer or an answer file's userInfoUpdate tells the client), and the
+    // the device's first auth, then each change an answer tells the client), and the
     // answers that carry a job's result: the data and the user's update (a userInfoUpdate event with the changed parts),
     // or the error the client reads.
     public partial class Answers : IDisposable
@@ -72,21 +72,6 @@ namespace GameServer
                 else
                 {
                     Kept.Clear();
-                }
-            }
-        }
-
-        // What the client was told by a userInfoUpdate of an answer file.
-        public void Told(Dictionary<string, object> reply)
-        {
-            lock (_lock)
-            {
-                foreach (var ev in List(reply, "ev").OfType<Dictionary<string, object>>().Where(ev => Str(ev, "ec") == "userInfoUpdate"))
-                {
-                    foreach (KeyValuePair<string, object> pair in ev.Where(pair => pair.Key != "ec"))
-                    {
-                        _user[pair.Key] = pair.Value;
-                    }
                 }
             }
         }
@@ -368,8 +353,7 @@ namespace GameServer
             }
             var rows = Table("chestItems").Values.OfType<Dictionary<string, object>>().Where(row => Int(row, "chestId") == chestId).ToList();
             data["bonusLog"] = Give(Enumerable.Repeat(rows, count).SelectMany(row => row).Select(row => Int(row, "itemId") > 0
-                ? new Dictionary<string, object> { {"choice", "item"}, {"id", row["itemId"]}, {"count", row["count"]} }
-                : new Dictionary<string, object> { {"choice", "money"}, {"moneyType", row["moneyType"]}, {"money", row["count"]} }), update);
+                ? Reward("item", row["itemId"], row["count"]) : Reward("money", row["moneyType"], row["count"])), update);
             return null;
         }
 
@@ -564,7 +548,7 @@ namespace GameServer
             {
                 Dict(items, pair.Key)["count"] = (long)Int(Dict(items, pair.Key), "count") - Convert.ToInt32(pair.Value);
             }
-            Give(new[] { new Dictionary<string, object> { {"choice", "item"}, {"id", recipe["outcomeItem"]}, {"count", recipe["outcomeCount"]} } }, update);
+            Give(new[] { Reward("item", recipe["outcomeItem"], recipe["outcomeCount"]) }, update);
             return null;
         }
 

@@ -96,7 +96,7 @@ namespace GameServer
                 }
                 if (Int(drone, "value") > 0)
                 {
-                    rewards.Add(new Dictionary<string, object> { {"choice", "money"}, {"moneyType", drone["moneyType"]}, {"money", drone["value"]} });
+                    rewards.Add(Reward("money", drone["moneyType"], drone["value"]));
                 }
                 var stash = Find(drone, "stashReward")?.Values.OfType<Dictionary<string, object>>().ToList();
                 rewards.AddRange(stash?.Take(Int(Find(_user, "premium"), "timeEnd") > Now() ? stash.Count : stash.Count - 1) ?? Enumerable.Empty<Dictionary<string, object>>());

@@ -14,13 +14,11 @@ namespace GameServer
 
         private readonly TcpListener _listener;
         private readonly string _userFile;
-        private readonly string _answers;
 
         public SocketEndpoint(int port, string userFile)
         {
             _listener = new TcpListener(IPAddress.Parse(Program.Host), port);
             _userFile = userFile;
-            _answers = Path.Combine(Path.GetDirectoryName(userFile), "answers");
             UserId = Convert.ToString(Program.ReadJsonFile(userFile)["uid"]);
             Answers.Forget();
         }
@@ -135,8 +133,7 @@ namespace GameServer
             Program.Log("socket: event {0} pushed to {1} client(s)", ev["ec"], clients.Count);
         }
 
-        // The answer of a command: data/answers/<rc>.json when present (its keys, e.g. data and ev, go into the reply as
-        // they are), else an empty data; the Base jobs' answers are computed from the request (Answers).
+        // The answer of a command: an empty data, and the Base jobs' answers computed from the request (Answers).
         private Dictionary<string, object> Reply(Dictionary<string, object> command, Answers answers)
         {
             string rc = Get(command, "rc");
@@ -150,14 +147,6 @@ namespace GameServer
             if (command.ContainsKey("uniqid"))
             {
                 reply["uniqid"] = Get(command, "uniqid");
-            }
-            string answer = rc != null ? Path.Combine(_answers, rc + ".json") : null;
-            if (answer != null && File.Exists(answer))
-            {
-                foreach (KeyValuePair<string, object> pair in Program.ReadJsonFile(answer))
-                {
-                    reply[pair.Key] = pair.Value;
-                }
             }
             if (rc == "auth")
             {
@@ -179,11 +168,9 @@ namespace GameServer
                 }
                 reply["ev"] = new List<object> { finish };
             }
-            answers.Told(reply);
             answers.Answer(rc, command, reply);
             Program.Log("socket: {0} sq={1} uniqid={2}: rs true{3}", rc, reply["sq"], Get(command, "uniqid"),
-                rc == "auth" ? " and userInfo" : result != null ? " and fight_finish, winner " + Get(result, "winner")
-                : File.Exists(answer ?? "") ? " and answers/" + rc + ".json" : "");
+                rc == "auth" ? " and userInfo" : result != null ? " and fight_finish, winner " + Get(result, "winner") : "");
             return reply;
         }
 
