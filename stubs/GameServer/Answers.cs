@@ -17,10 +17,10 @@ namespace GameServer
         private readonly Action<Dictionary<string, object>> _push;
         private static readonly Random Roll = new Random();
         // Each device's user (by the key its auth gave it) as the answers have left it in this run of the server.
-        private static readonly Dictionary<string, Dictionary<string, object>> Kept = new Dictionary<string, Dictionary<string, object>>();
+        private static readonly Dictionary<string, Dictionary<string, object>> DeviceUsers = new Dictionary<string, Dictionary<string, object>>();
         // The plain "keep this" commands as their client handlers keep them: the user's key each writes, and the command's
         // keys of its entry (none: the key's own value) and of the value (none: true; an empty text takes the entry out).
-        private static readonly Dictionary<string, string[]> Keeps = new Dictionary<string, string[]>
+        private static readonly Dictionary<string, string[]> KeepCommandFields = new Dictionary<string, string[]>
         {
             {"setValue", new[] { "values", "key", "value" }}, {"setTutorial", new[] { "tutorials", "group", "step" }},
             {"dialogComplete", new[] { "dialogs", "dialogId", null }}, {"setAvatar", new[] { "avatar", null, "avatarId" }},
@@ -50,11 +50,11 @@ namespace GameServer
         public Dictionary<string, object> SignIn(string userFile, string device)
         {
             lock (_lock)
-            lock (Kept)
+            lock (DeviceUsers)
             {
-                if (!Kept.TryGetValue(device, out _user))
+                if (!DeviceUsers.TryGetValue(device, out _user))
                 {
-                    _user = Kept[device] = Program.ReadJsonFile(userFile);
+                    _user = DeviceUsers[device] = Program.ReadJsonFile(userFile);
                 }
                 return new Dictionary<string, object>(_user);
             }
@@ -63,15 +63,15 @@ namespace GameServer
         // A device's user (or every device's: a new run, an import) read again from the user file at its next auth.
         public static void Forget(string device = null)
         {
-            lock (Kept)
+            lock (DeviceUsers)
             {
                 if (device != null)
                 {
-                    Kept.Remove(device);
+                    DeviceUsers.Remove(device);
                 }
                 else
                 {
-                    Kept.Clear();
+                    DeviceUsers.Clear();
                 }
             }
         }
@@ -100,7 +100,7 @@ namespace GameServer
                     case "showPushNotification":
                     case "setPushDisableSettings":
                     case "lastConsumablesSet":
-                        error = Keep(Keeps[rc], command);
+                        error = Keep(KeepCommandFields[rc], command);
                         break;
                     case "lastSelectedWeaponSet":
                         error = LastWeapon(Int(command, "itemId"));
