@@ -107,26 +107,21 @@ namespace Example
             CreatePlayerCircle();
         }
 
-        // The players' circles, one a side (a PvP's second team stands on Red's, across the anchor): players stand on it
-        // facing its anchor. Blue's comes last, the one that answers a lookup with no side.
+        // The player's circle: players stand on it facing its anchor.
         public static void CreatePlayerCircle()
         {
-            foreach (var group in new[] { Groups.Red, Groups.Blue })
+            var movement = (PlayerMovementManager)Add(new GameObject("PlayerMovementManager"), typeof(PlayerMovementManager));
+            StartObjects.Set(movement, "_anchor", new GameObject("Anchor").transform);
+            var target = new GameObject("Target").transform;
+            target.position = new Vector3(0f, 0f, -10f);
+            StartObjects.Set(movement, "_target", target);
+            StartObjects.Set(movement, "_angleRange", 30f);
+            foreach (var side in new[] { "_leftSpline", "_rightSpline" })
             {
-                var movement = (PlayerMovementManager)Add(new GameObject("PlayerMovementManager"), typeof(PlayerMovementManager));
-                StartObjects.Set(movement, "_group", group);
-                StartObjects.Set(movement, "_anchor", new GameObject("Anchor").transform);
-                var target = new GameObject("Target").transform;
-                target.position = new Vector3(0f, 0f, group == Groups.Blue ? -10f : 10f);
-                StartObjects.Set(movement, "_target", target);
-                StartObjects.Set(movement, "_angleRange", 30f);
-                foreach (var side in new[] { "_leftSpline", "_rightSpline" })
-                {
-                    var splines = new RunoutSplines();
-                    StartObjects.Set(splines, "_playerSpline", new GameObject("PlayerSpline").AddComponent<BezierSpline>());
-                    StartObjects.Set(splines, "_allySpline", new GameObject("AllySpline").AddComponent<BezierSpline>());
-                    StartObjects.Set(movement, side, splines);
-                }
+                var splines = new RunoutSplines();
+                StartObjects.Set(splines, "_playerSpline", new GameObject("PlayerSpline").AddComponent<BezierSpline>());
+                StartObjects.Set(splines, "_allySpline", new GameObject("AllySpline").AddComponent<BezierSpline>());
+                StartObjects.Set(movement, side, splines);
             }
         }
 

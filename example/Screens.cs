@@ -213,8 +213,8 @@ namespace Example
                     ClipEvent.Add(screen, "Go2Scene", "OnIntroReadyForRemoving");
                 }
             },
-            // The reward's fade-out, which a terror's rewards turn off.
-            { typeof(TerrorRewardsScreen), screen => FightScene.Add(Field<Component>(screen, "_missionReward").gameObject, typeof(FadeOutHorizontalScrollItem)) },
+            // The reward's fade-out, inactive as the scene holds it (a terror's rewards turn it off).
+            { typeof(TerrorRewardsScreen), screen => ((Behaviour)FightScene.Add(Field<Component>(screen, "_missionReward").gameObject, typeof(FadeOutHorizontalScrollItem))).enabled = false },
             {
                 // The player's info tab, with its buttons that edit the name and open the avatars, its armor tab, and the tabs'
                 // buttons (OpenTab with the tab's index).

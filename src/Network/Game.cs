@@ -1767,7 +1767,7 @@ namespace Network
 
         /// <summary>
         /// Second loading stage. Roots are spawned for all players, and then each non-enemy Blue
-        /// player (in PvP, each side's) gets a unit on a new map point of its side's circle.
+        /// player gets a unit on a new map point.
         /// </summary>
         public void SendWorldSecondStage()
         {
@@ -1799,15 +1799,15 @@ namespace Network
                 }
             }
 
-            List<Player> bluePlayers = _players.FindAll(player => player.Group == Groups.Blue || Mode == GameMode.PVP);
+            List<Player> bluePlayers = _players.FindAll(player => player.Group == Groups.Blue);
 
             // Map point ids for player units are assigned from 2048 upward, one per player.
             var id = 2048;
 
+            PlayerMovementManager playerMovementManager = PlayerMovementManager.Get();
             for (int i = 0; i < bluePlayers.Count; i++)
             {
                 Player player = bluePlayers[i];
-                PlayerMovementManager playerMovementManager = PlayerMovementManager.Get(player.Group);
                 if (player.Type == Player.PlayerType.Enemy)
                 {
                     continue;

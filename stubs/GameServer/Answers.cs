@@ -76,6 +76,25 @@ namespace GameServer
             }
         }
 
+        // A device's kept user read or changed from outside its connection (the matchmaking's online fights): the answers
+        // of that user run the change, or the default when the device has not signed in this run.
+        public static T DeviceUser<T>(string data, string device, Func<Answers, T> change)
+        {
+            lock (DeviceUsers)
+            {
+                Dictionary<string, object> user;
+                if (device == null || !DeviceUsers.TryGetValue(device, out user))
+                {
+                    return default(T);
+                }
+                using (var answers = new Answers(data, null))
+                {
+                    answers._user = user;
+                    return change(answers);
+                }
+            }
+        }
+
         // Fills (and logs) the reply of a command whose result the answer carries; a command whose result the client's handler
         // computes is applied to the user (Commands.cs), its plain answer left as it is.
         public void Answer(string rc, Dictionary<string, object> command, Dictionary<string, object> reply)
@@ -401,34 +420,89 @@ namespace GameServer
             };
         }
 
-        // A PvP fight's result for the user, by the client's rules, in the user's update: the winner gains fightSettings'
-        // ratingBase times pvpSettings' ratingCoef.position1, the loser loses it times the loseCoef of its rating's league
-        // (the first whose ratingMax it does not pass), and the skills get the new RATING and its league as LEAGUE. A win
-        // adds a point to the day's pvpScore, and the pvpRewards whose score it reaches are the pvpDailyRewards received;
-        // while the user's pvpChallenge runs, the fight's place (1 the winner's, 2 the loser's) gives its challengeReward.
-        public static long PvpResult(string data, Dictionary<string, object> user, bool winner, Dictionary<string, object> update)
+        // One player of an online fight's start request (its id in the fight), from the user: its name, looks, level, rating
+        // (the skill RATING), skills, weapons, last consumables, money, items and slots.
+        public Dictionary<string, object> FightUser(string id)
         {
-            Func<string, Dictionary<string, object>> table = name => Dict(Program.ReadJsonFile(Path.Combine(data, "templates", name + ".json")), name);
-            Func<long, Dictionary<string, object>> league = rating => table("leagues").Values.OfType<Dictionary<string, object>>()
-                .OrderBy(row => Int(row, "ratingMax")).FirstOrDefault(row => rating <= Int(row, "ratingMax"));
-            Func<IEnumerable<object>, Dictionary<string, object>> byIndex = rows => rows.Select((row, i) => new { row, i }).ToDictionary(x => (x.i + 1).ToString(), x => x.row);
-            var skills = Dict(user, "skills");
-            double ratingBase = Convert.ToDouble(table("fightSettings")["ratingBase"]);
-            var before = league(Int(skills, "RATING"));
-            long delta = (long)Math.Round(winner ? ratingBase * Convert.ToDouble(Dict(table("pvpSettings"), "ratingCoef")["position1"])
-                : -ratingBase * (before != null ? Convert.ToDouble(before["loseCoef"]) : 1));
-            skills["RATING"] = Int(skills, "RATING") + delta;
-            skills["LEAGUE"] = (long)Int(league((long)skills["RATING"]) ?? before, "league");
-            update["skills"] = skills;
-            int score = Int(user, "pvpScore");
-            update["pvpScore"] = (long)score + (winner ? 1 : 0);
-            update["pvpDailyRewards"] = byIndex(List(table("pvpRewards"), "rewards").OfType<Dictionary<string, object>>()
-                .Where(reward => Int(reward, "score") > score && Int(reward, "score") <= (long)update["pvpScore"]));
-            if (Int(Dict(user, "pvpChallenge"), "timeEnd") > Now())
+            var user = new Dictionary<string, object> { {"id", id}, {"botId", ""}, {"avatar", 0L}, {"rating", (long)Int(Dict(_user, "skills"), "RATING")} };
+            foreach (string key in new[] { "name", "country", "avatar", "level", "skills", "weapon", "lastConsumables", "money", "items", "slots" })
             {
-                update["challengeReward"] = byIndex(List(Dict(table("pvpChallenges"), "rewards"), winner ? "place1" : "place2"));
+                object value;
+                if (_user.TryGetValue(key, out value))
+                {
+                    user[key] = value;
+                }
+            }
+            foreach (string key in new[] { "skills", "weapon", "lastConsumables", "money" })
+            {
+                if (!user.ContainsKey(key))
+                {
+                    user[key] = new Dictionary<string, object>();
+                }
+            }
+            return user;
+        }
+
+        // The user as a coop's search and confirmation show it (by its id in the matchmaking).
+        public Dictionary<string, object> CoopUser(string id)
+        {
+            return new Dictionary<string, object> { {"uid", id}, {"name", _user["name"]}, {"country", _user["country"]} };
+        }
+
+        // What a PvP loss (a leave, or a death for good) costs, by the client's rule: fightSettings' ratingBase times the
+        // loseCoef of the user's rating's league (the first whose ratingMax it does not pass), or the whole base without one.
+        public long RatingLoss()
+        {
+            var league = League(Int(Dict(_user, "skills"), "RATING"));
+            return -(long)Math.Round(Convert.ToDouble(Table("fightSettings")["ratingBase"]) * (league != null ? Convert.ToDouble(league["loseCoef"]) : 1));
+        }
+
+        // A PvP fight's result for the user, by the client's rules (PvpResultDetailsScreen.GetPlayerRating), in the user and its
+        // update: a loser loses RatingLoss, a player who has not lost gains ratingBase times pvpSettings' ratingCoef of its
+        // place (1-3, by the fight's points); the skills RATING and its league as LEAGUE. A win adds a point to the day's
+        // pvpScore, and the pvpRewards whose score it reaches are the pvpDailyRewards received; while the user's pvpChallenge
+        // runs, the place gives its pvpChallenges reward as challengeReward. Both rewards are given.
+        public long PvpResult(int place, bool loser, bool winner, Dictionary<string, object> update)
+        {
+            Func<IEnumerable<Dictionary<string, object>>, Dictionary<string, object>> byIndex = rows => rows.Select((row, i) => new { row, i })
+                .ToDictionary(x => (x.i + 1).ToString(), x => (object)x.row);
+            Func<IEnumerable<Dictionary<string, object>>, IEnumerable<Dictionary<string, object>>> rewards = rows => rows.Select(row => Reward("money", row["moneyType"], row["amount"]));
+            var skills = Dict(_user, "skills");
+            var before = League(Int(skills, "RATING"));
+            long delta = loser ? RatingLoss() : (long)Math.Round(Convert.ToDouble(Table("fightSettings")["ratingBase"])
+                * Convert.ToDouble(Dict(Table("pvpSettings"), "ratingCoef")["position" + place]));
+            skills["RATING"] = Int(skills, "RATING") + delta;
+            skills["LEAGUE"] = (long)Int(League(Int(skills, "RATING")) ?? before, "league");
+            update["skills"] = new Dictionary<string, object> { {"RATING", skills["RATING"]}, {"LEAGUE", skills["LEAGUE"]} };
+            int score = Int(_user, "pvpScore");
+            _user["pvpScore"] = update["pvpScore"] = (long)score + (winner ? 1 : 0);
+            var daily = List(Table("pvpRewards"), "rewards").OfType<Dictionary<string, object>>()
+                .Where(reward => Int(reward, "score") > score && Int(reward, "score") <= Int(_user, "pvpScore")).ToList();
+            update["pvpDailyRewards"] = byIndex(daily);
+            Give(rewards(daily), update);
+            if (Int(Dict(_user, "pvpChallenge"), "timeEnd") > Now())
+            {
+                var challenge = List(Dict(Table("pvpChallenges"), "rewards"), "place" + place).OfType<Dictionary<string, object>>().ToList();
+                update["challengeReward"] = byIndex(challenge);
+                Give(rewards(challenge), update);
             }
             return delta;
+        }
+
+        // An online fight's reward, given to the user: its terror type's rewards (the coop terror's, or those of the PvP size's
+        // fight whose rank the given rating falls in, as PvpSizes.GetPvpFight takes it, else the first); its bonus log.
+        public Dictionary<string, object> FightReward(bool pvp, int sizeId, int rating, Dictionary<string, object> update)
+        {
+            var ranks = List(Row("pvpSizes", sizeId) ?? new Dictionary<string, object>(), "terrorsByRanks").OfType<Dictionary<string, object>>().ToList();
+            var fight = pvp ? Row("pvpFight", Int(ranks.FirstOrDefault(rank => rating >= Int(Dict(rank, "rank"), "min") && rating <= Int(Dict(rank, "rank"), "max"))
+                ?? ranks.First(), "terror")) : Row("terrors", sizeId);
+            return Give(Dict(Row("terrorsTypes", Int(fight, "type")), "rewards").Select(reward => Reward("money", long.Parse(reward.Key), reward.Value)), update);
+        }
+
+        // The league a rating is in: the first whose ratingMax it does not pass, or null.
+        private Dictionary<string, object> League(long rating)
+        {
+            return Table("leagues").Values.OfType<Dictionary<string, object>>().OrderBy(row => Int(row, "ratingMax")).FirstOrDefault(row => rating <= Int(row, "ratingMax"));
         }
 
         // The players of data/users.json who have done the task, by uid.

@@ -24,6 +24,7 @@ namespace GameServer
         private readonly string _pvpBot;
         private readonly object _lock = new object();
         private readonly Dictionary<Stream, string> _clients = new Dictionary<Stream, string>();
+        private readonly Dictionary<Stream, string> _devices = new Dictionary<Stream, string>();
         private Stream _pvpSearch;
         private readonly Dictionary<Stream, Dictionary<string, object>> _coopSearches = new Dictionary<Stream, Dictionary<string, object>>();
         private Dictionary<string, object> _coop;
@@ -31,7 +32,8 @@ namespace GameServer
         private int _nextFightId = 1;
         private readonly Dictionary<string, Dictionary<string, Stream>> _fights = new Dictionary<string, Dictionary<string, Stream>>();
         private readonly Dictionary<Stream, Dictionary<string, object>> _bonusLogs = new Dictionary<Stream, Dictionary<string, object>>();
-        private readonly Dictionary<string, Dictionary<string, object>> _fightRewards = new Dictionary<string, Dictionary<string, object>>();
+        private readonly Dictionary<Stream, Func<Answers, Dictionary<string, object>, Dictionary<string, object>>> _fightRewards =
+            new Dictionary<Stream, Func<Answers, Dictionary<string, object>, Dictionary<string, object>>>();
         private readonly BlockingCollection<Dictionary<string, object>> _proxyAnswers = new BlockingCollection<Dictionary<string, object>>();
         private TcpListener _proxyListener;
         private StreamWriter _proxy;
@@ -66,8 +68,9 @@ namespace GameServer
                 switch (Convert.ToString(rc))
                 {
                     case "auth":
-                        // The connection's id: the cid that the auth gave it.
+                        // The connection's id: the cid that the auth gave it; and its device, whose kept user it plays.
                         _clients[client] = Convert.ToString(command["cid"]);
+                        _devices[client] = Convert.ToString(command["key"]);
                         break;
                     case "pvpSearch":
                         if (_pvpBot != null)
@@ -86,13 +89,16 @@ namespace GameServer
                         StartFight(PvpMode, 1, 1, new[] { first, client }, new[] { false, false });
                         break;
                     case "statFight":
-                        // The client's report of an online fight's end: the reply carries the fight's bonus log (its reward).
-                        foreach (KeyValuePair<string, Dictionary<string, Stream>> fight in _fights)
+                        // The client's report of an online fight's end: the fight's reward is given to the user, and the reply
+                        // carries its bonus log and the user's update.
+                        Func<Answers, Dictionary<string, object>, Dictionary<string, object>> reward;
+                        if (_fightRewards.TryGetValue(client, out reward))
                         {
-                            if (fight.Value.ContainsValue(client))
-                            {
-                                _bonusLogs[client] = _fightRewards[fight.Key];
-                            }
+                            _fightRewards.Remove(client);
+                            var given = new Dictionary<string, object>();
+                            _bonusLogs[client] = Kept(client, answers => reward(answers, given));
+                            given["ec"] = "userInfoUpdate";
+                            reply["ev"] = new List<object>(reply.ContainsKey("ev") ? (List<object>)reply["ev"] : new List<object>()) { given };
                         }
                         break;
                     case "pvpLeave":
@@ -185,8 +191,8 @@ namespace GameServer
             }
         }
 
-        // The start request that the fight server's LocalClient reads: a coop's people on one side (team 1), a PvP's first
-        // player on team 1 and the second (or the bot) on team 2; its fight_start answer goes to each player with their auth key.
+        // The start request that the fight server's LocalClient reads, the people on one side (team 1) as a local PvP puts
+        // them; its fight_start answer goes to each player with their auth key.
         private void StartFight(long mode, long sizeId, long fightIndex, Stream[] players, bool[] isAlly, string botId = null)
         {
             int fightId = _nextFightId++;
@@ -194,7 +200,7 @@ namespace GameServer
             for (int i = 0; i < players.Length; i++)
             {
                 Dictionary<string, object> user = FightUser(players[i]);
-                user["team"] = mode == PvpMode ? i + 1L : 1L;
+                user["team"] = 1L;
                 user["isAlly"] = isAlly[i];
                 users.Add(user);
             }
@@ -204,7 +210,7 @@ namespace GameServer
                 Dictionary<string, object> bot = FightUser(players[0]);
                 bot["id"] = "bot-" + fightId;
                 bot["botId"] = botId;
-                bot["team"] = 2L;
+                bot["team"] = 1L;
                 bot["isAlly"] = false;
                 users.Add(bot);
             }
@@ -229,16 +235,18 @@ namespace GameServer
             var answered = (List<object>)data["users"];
             var fight = new Dictionary<string, Stream>();
             _fights[Convert.ToString(data["fightId"])] = fight;
-            _fightRewards[Convert.ToString(data["fightId"])] = FightReward(mode, sizeId);
             for (int i = 0; i < players.Length; i++)
             {
                 var member = (Dictionary<string, object>)answered[i];
                 fight[Convert.ToString(member["id"])] = players[i];
+                // The fight's reward, given at the client's statFight, is the one of the rating it starts with.
+                int rating = Convert.ToInt32(((Dictionary<string, object>)users[i])["rating"]);
+                _fightRewards[players[i]] = (answers, update) => answers.FightReward(mode == PvpMode, (int)sizeId, rating, update);
                 var fightStart = new Dictionary<string, object>
                 {
                     { "authKey", member["authKey"] }, { "fightId", Convert.ToString(data["fightId"]) }, { "fightType", data["fightType"] },
                     { "server", new Dictionary<string, object> { { "client_host", _fightHost }, { "client_port", (long)_fightClientPort } } },
-                    { "leaveRatingDelta", 0L }
+                    { "leaveRatingDelta", mode == PvpMode ? Kept(players[i], answers => answers.RatingLoss()) : 0L }
                 };
                 Program.Log("matchmaking: fight_start {0} ({1}) to {2}", data["fightId"], data["fightType"], member["id"]);
                 SocketEndpoint.Push(Event("fight_start", fightStart), players[i]);
@@ -357,7 +365,8 @@ namespace GameServer
             }
         }
 
-        // A fight's end as the fight server reports it: each person gets fight_finish with the outcome.
+        // A fight's end as the fight server reports it: each person gets fight_finish with the outcome, a PvP's player first
+        // its result (its rating, league and rewards) in its kept user and the user's update.
         private void Finish(Dictionary<string, object> data)
         {
             lock (_lock)
@@ -367,7 +376,9 @@ namespace GameServer
                 {
                     return;
                 }
-                foreach (Dictionary<string, object> user in (List<object>)data["users"])
+                var users = ((List<object>)data["users"]).Cast<Dictionary<string, object>>().ToList();
+                bool pvp = Convert.ToString(data["fightType"]) == "pvp";
+                foreach (Dictionary<string, object> user in users)
                 {
                     Stream client;
                     if (!fight.TryGetValue(Convert.ToString(user["id"]), out client))
@@ -375,10 +386,9 @@ namespace GameServer
                         continue;
                     }
                     bool winner = user.ContainsKey("winner") && (bool)user["winner"];
-                    // A PvP fight's result for the user (its rating, league and rewards) is told first.
+                    var loosed = ((List<object>)((Dictionary<string, object>)user["payload"])["loosedPlayersIds"]).Select(Convert.ToString).ToList();
                     var update = new Dictionary<string, object>();
-                    bool pvp = Convert.ToString(data["fightType"]) == "pvp";
-                    long ratingDelta = pvp ? Answers.PvpResult(Path.GetDirectoryName(_userFile), Program.ReadJsonFile(_userFile), winner, update) : 0;
+                    long ratingDelta = pvp ? Kept(client, answers => answers.PvpResult(Place(users, user, loosed), loosed.Contains(Convert.ToString(user["id"])), winner, update)) : 0;
                     var skills = pvp ? (Dictionary<string, object>)update["skills"] : null;
                     if (pvp)
                     {
@@ -391,21 +401,26 @@ namespace GameServer
                         { "payload", user["payload"] }
                     };
                     Program.Log("matchmaking: fight_finish {0} to {1}, winner {2}{3}", data["fightId"], user["id"], winner,
-                        pvp ? ", rating " + skills["RATING"] + " (" + ratingDelta.ToString("+0;-0") + "), league " + skills["LEAGUE"] : "");
+                        pvp ? ", points " + user["points"] + ", place " + Place(users, user, loosed) + ", rating " + skills["RATING"]
+                            + " (" + ratingDelta.ToString("+0;-0") + "), league " + skills["LEAGUE"] : "");
                     SocketEndpoint.Push(Event("fight_finish", finish), client);
                 }
             }
         }
 
-        // A fight's reward as a bonus log: its terror type's rewards (the coop terror's, or the arena's of the PvP size's rank).
-        private Dictionary<string, object> FightReward(long mode, long sizeId)
+        // A PvP player's place as its client ranks the side's (team 1's) players (PvpResultContext): by points, a loser's
+        // below every other's and the player first among equals, then places 1, 2, ... by the points down that order.
+        private static int Place(List<Dictionary<string, object>> users, Dictionary<string, object> owner, List<string> loosed)
         {
-            Func<string, object, Dictionary<string, object>> row = (table, id) => (Dictionary<string, object>)((Dictionary<string, object>)Program.ReadJsonFile(
-                Path.Combine(Path.GetDirectoryName(_userFile), "templates", table + ".json"))[table])[Convert.ToString(id)];
-            Dictionary<string, object> fight = mode == PvpMode
-                ? row("pvpFight", ((Dictionary<string, object>)((List<object>)row("pvpSizes", sizeId)["terrorsByRanks"])[0])["terror"]) : row("terrors", sizeId);
-            return ((Dictionary<string, object>)row("terrorsTypes", fight["type"])["rewards"]).Select((reward, i) => new { reward, i }).ToDictionary(x => (x.i + 1).ToString(),
-                x => (object)new Dictionary<string, object> { { "choice", "money" }, { "moneyType", long.Parse(x.reward.Key) }, { "money", x.reward.Value }, { "sum", x.reward.Value } });
+            Func<Dictionary<string, object>, long> points = user => Convert.ToInt64(user["points"]);
+            var sorted = users.Where(user => Convert.ToInt64(user["team"]) == 1)
+                .OrderByDescending(user => loosed.Contains(Convert.ToString(user["id"])) ? long.MinValue : points(user)).ThenBy(user => user == owner ? 0 : 1).ToList();
+            int place = 1;
+            for (int i = 1; i <= sorted.IndexOf(owner); i++)
+            {
+                place += points(sorted[i - 1]) != points(sorted[i]) ? 1 : 0;
+            }
+            return place;
         }
 
         // The bonus log that the reply to a client's statFight carries.
@@ -422,37 +437,21 @@ namespace GameServer
             }
         }
 
-        // One player of the start request, from the user's data; each connection is its own player.
+        // One player of the start request, from the device's kept user; each connection is its own player.
         private Dictionary<string, object> FightUser(Stream client)
         {
-            Dictionary<string, object> data = Program.ReadJsonFile(_userFile);
-            var user = new Dictionary<string, object> { { "id", UserId(client) }, { "botId", "" } };
-            foreach (string key in new[] { "name", "country", "avatar", "level", "rating", "skills", "weapon", "lastConsumables", "money", "items", "slots" })
-            {
-                object value;
-                if (data.TryGetValue(key, out value))
-                {
-                    user[key] = value;
-                }
-            }
-            foreach (string key in new[] { "skills", "weapon", "lastConsumables", "money" })
-            {
-                if (!user.ContainsKey(key))
-                {
-                    user[key] = new Dictionary<string, object>();
-                }
-            }
-            if (!user.ContainsKey("avatar"))
-            {
-                user["avatar"] = 0L;
-            }
-            return user;
+            return Kept(client, answers => answers.FightUser(UserId(client)));
         }
 
         private Dictionary<string, object> User(Stream client)
         {
-            Dictionary<string, object> data = Program.ReadJsonFile(_userFile);
-            return new Dictionary<string, object> { { "uid", UserId(client) }, { "name", data["name"] }, { "country", data["country"] } };
+            return Kept(client, answers => answers.CoopUser(UserId(client)));
+        }
+
+        // The connection's device's kept user, read or changed by its answers.
+        private T Kept<T>(Stream client, Func<Answers, T> change)
+        {
+            return Answers.DeviceUser(Path.GetDirectoryName(_userFile), _devices[client], change);
         }
 
         private string UserId(Stream client)

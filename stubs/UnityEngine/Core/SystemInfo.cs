@@ -1,4 +1,6 @@
-// Stand-in for the engine's UnityEngine.SystemInfo: plain values.
+// Stand-in for the engine's UnityEngine.SystemInfo: plain values, and the install's own device id (kept in its persistent folder).
+using System;
+using System.IO;
 
 namespace UnityEngine
 {
@@ -6,7 +8,15 @@ namespace UnityEngine
     {
         public static string deviceUniqueIdentifier
         {
-            get { return "00000000000000000000000000000000"; }
+            get
+            {
+                string file = Path.Combine(Application.persistentDataPath, "deviceUniqueIdentifier");
+                if (!File.Exists(file))
+                {
+                    File.WriteAllText(file, Guid.NewGuid().ToString("N"));
+                }
+                return File.ReadAllText(file);
+            }
         }
 
         public static BatteryStatus batteryStatus
