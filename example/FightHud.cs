@@ -12,7 +12,8 @@ namespace Example
     internal static class FightHud
     {
         // The fire button in the movement container, whose fire input it is: a press fires the current weapon
-        // until the release, through the player's controller; the button shows the weapon's ammo. The pause button.
+        // until the release, through the player's controller; the button shows the weapon's ammo. The pause button. The PvP
+        // score board.
         internal static void Create(GameObject battle)
         {
             var hud = battle.transform.Find("Hud").gameObject;
@@ -39,6 +40,15 @@ namespace Example
             StartObjects.Set(pause, "_exitButton", StartObjects.Child(exit, "Label", typeof(Text)).GetComponent<Text>());
             ConsoleParts.Click(exit, pause, "ExitFromMission");
             FightScene.Fill(pause);
+            // The PvP score board (a PvP fight shows it): a row a Blue player with its points, which the result screen places
+            // the players by.
+            var scores = (Network.Client.Scores.PvpScoreView)FightScene.Add(StartObjects.Child(hud, "PvpScores", typeof(RectTransform)),
+                typeof(Network.Client.Scores.PvpScoreView));
+            var row = Screens.Prefab(typeof(Network.Client.Scores.PvpScoreItem));
+            StartObjects.Set(FightScene.Add(row, typeof(PvpComboView)), "_itemsForHide", new System.Collections.Generic.List<GameObject>());
+            FightPrepare.Filled(row);
+            StartObjects.Set(scores, "_scoreItem", row.GetComponent<Network.Client.Scores.PvpScoreItem>());
+            StartObjects.Set(scores, "_scoreItemsParent", scores.GetComponent<RectTransform>());
         }
 
         // An event trigger's entry with the calls the editor saves on it.

@@ -97,6 +97,7 @@ namespace GameServer
                             _fightRewards.Remove(client);
                             var given = new Dictionary<string, object>();
                             _bonusLogs[client] = Kept(client, answers => reward(answers, given));
+                            Program.Log("matchmaking: the fight's reward for {0}: the user's update {1}", UserId(client), JsonSerializer.Serialize(given));
                             given["ec"] = "userInfoUpdate";
                             reply["ev"] = new List<object>(reply.ContainsKey("ev") ? (List<object>)reply["ev"] : new List<object>()) { given };
                         }
@@ -392,6 +393,7 @@ namespace GameServer
                     var skills = pvp ? (Dictionary<string, object>)update["skills"] : null;
                     if (pvp)
                     {
+                        Program.Log("matchmaking: fight {0}'s result for {1}: the user's update {2}", data["fightId"], user["id"], JsonSerializer.Serialize(update));
                         SocketEndpoint.Push(Event("userInfoUpdate", update), client);
                     }
                     var finish = new Dictionary<string, object>

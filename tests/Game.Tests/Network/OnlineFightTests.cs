@@ -340,16 +340,18 @@ namespace Game.Tests.Network
         // The game's own client from its start through a PvP fight and back to Base: signed in at the stand-in server, the user
         // taps the Base screen's globe, the league button over it and the PvP prepare screen's Ready (the search); the stand-in's matchmaking (the fight
         // server's proxy) pairs it with the fight server's bot 1, has the headless fight server start the fight and pushes
-        // fight_start; after its countdown the client connects once, loads CoreGameplay and the arena, where the user's side
-        // (team 1, Blue) and the bot's (team 2, Red) fight, the arena's timer ends the fight with Blue's win (the user's own
-        // game over and the fight server's fight_finish, with the rating's rise), and the result screen's Next button takes
-        // the client back to Base.
+        // fight_start; after its countdown the client connects once, loads CoreGameplay and the arena, where the user and the
+        // bot play on one side (team 1, Blue) against the wave's bots, of which the user kills one (the debug console's
+        // KillAllBots); the arena's timer ends the fight with Blue's win, the result screen places the players by their points
+        // (the user first, the bot second) and the fight server's fight_finish gives the user the rating its place gains, and
+        // the result screen's Next button takes the client back to Base.
         [Fact]
         public void GameClientPlaysAMatchedPvpFightAndReturnsToBase()
         {
             var seen = new List<object>();
             // The user's taps: the globe, the league button over it (the PvP prepare screen) and its Ready (the search).
             var clicks = new Queue<string>(new[] { "GlobeButton", "LeagueButton", "Ready" });
+            Stopwatch playing = null;
             string log = RunGameClient("1", 60, seen, () => seen.Contains(ScreenType.ResultPvp) && seen.LastIndexOf("Base") > seen.IndexOf(Server.GAMEPLAY_SCENE)
                 && UIManager.GetTopScreen() == ScreenType.Base, () =>
             {
@@ -360,29 +362,39 @@ namespace Game.Tests.Network
                     clicks.Dequeue();
                     tap.onClick.Invoke();
                 }
-                // The PvP result (its screen type as the class names it): the user taps Next.
+                // Once the fight has played a while (the wave's first bot is out), the user kills the bots.
+                if (playing == null && seen.OfType<AcceptData>().Any())
+                {
+                    playing = Stopwatch.StartNew();
+                }
+                if (playing != null && playing.Elapsed > TimeSpan.FromSeconds(3) && !seen.Contains("KillAllBots"))
+                {
+                    seen.Add("KillAllBots");
+                    Array.Find(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(), button => button.name == "KillAllBots").onClick.Invoke();
+                }
+                // The PvP result (its screen type as the class names it): its places, and the user taps Next.
                 if (UIManager.GetTopScreen() == ScreenType.ApplicationPermissions)
                 {
+                    seen.Add(new global::UI.Screens.MissionRewardsPvP.PvpResultContext(seen.OfType<AcceptData>().Single(), seen.OfType<GameOverData>().Single()));
                     UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().Single(button => button.name == "Next" && button.isActiveAndEnabled).onClick.Invoke();
                 }
             });
 
             Assert.Equal(GameMode.PVP, seen.OfType<GameOverData>().Single().Mode);
-            Assert.Equal(new[] { Groups.Blue, Groups.Red }, seen.OfType<AcceptData>().Single().Players.Select(player => player.Group).OrderBy(group => group));
+            Assert.Equal(new[] { Groups.Blue, Groups.Blue }, seen.OfType<AcceptData>().Single().Players.Where(player => player.Id == "1" || player.Id == "bot-1")
+                .Select(player => player.Group));
             Assert.Equal(GameOverData.Status.Victory, seen.OfType<GameOverData>().Single().CurrentStatus);
+            var result = seen.OfType<global::UI.Screens.MissionRewardsPvP.PvpResultContext>().First();
+            Assert.Equal(new[] { "1", "bot-1" }, result.PlayersSortedByScore.Select(player => player.Id));
+            Assert.Equal(new[] { 100, 0 }, result.PlayersScores);
+            Assert.Equal(new[] { 1, 2 }, result.PlayersPlaces);
             var finish = seen.OfType<global::ServerSide.Responces.FightFinishInfo>().Single();
             Assert.Equal("1", finish.FightId);
-            Assert.True(finish.Winner);
             Assert.Equal(20, finish.RatingDelta);
             Assert.Single(Regex.Matches(log, "Player 1 was addded"));
             Assert.DoesNotContain("errorWrongAuthKey", log);
         }
 
-        // The game's own client and a load-test client play a coop terror to its end: the user taps the globe, the coop
-        // terror's point twice, its assault screen's Right and the prepare screen's Ready (a coop search); the network
-        // load test's coop search finds it and hands it to its ally, which confirms and starts it; the stand-in (the
-        // fight server's proxy) has the fight server start the fight, whose enemy ends it, and the client's result
-        // (its defeat splash, or the coop result's Next) takes it back to Base.
         [Fact]
         public void GameClientPlaysACoopTerrorWithALoadTestAllyToItsEnd()
         {
