@@ -249,7 +249,8 @@ namespace GameServer
                     { "server", new Dictionary<string, object> { { "client_host", _fightHost }, { "client_port", (long)_fightClientPort } } },
                     { "leaveRatingDelta", mode == PvpMode ? Kept(players[i], answers => answers.RatingLoss()) : 0L }
                 };
-                Program.Log("matchmaking: fight_start {0} ({1}) to {2}", data["fightId"], data["fightType"], member["id"]);
+                Program.Log("matchmaking: fight_start {0} ({1}) to {2}{3}", data["fightId"], data["fightType"], member["id"],
+                    mode == PvpMode ? ", rating " + ((Dictionary<string, object>)users[i])["rating"] + ", leaveRatingDelta " + fightStart["leaveRatingDelta"] : "");
                 SocketEndpoint.Push(Event("fight_start", fightStart), players[i]);
             }
         }
