@@ -43,6 +43,8 @@ namespace Example
             // "release <label>", "tap <name>", "back", "type <name> <text>", "notification". Without a console the reader
             // just ends.
             new Thread(ReadLines) { IsBackground = true }.Start();
+            // Each frame is the time it took, as the engine's clock tells it.
+            var frameClock = System.Diagnostics.Stopwatch.StartNew();
             while (!Quitting)
             {
                 if (_quitAsked)
@@ -63,7 +65,9 @@ namespace Example
                         Debug.LogException(e);
                     }
                 }
-                EngineLoop.RunFrame();
+                float frameTime = (float)frameClock.Elapsed.TotalSeconds;
+                frameClock.Restart();
+                EngineLoop.RunFrame(frameTime);
                 Thread.Sleep(15);
             }
             // The engine's quit ends the process, with the threads the game still runs.

@@ -52,8 +52,16 @@ namespace Network
             done.WaitOne();
         }
 
+        /// <summary>
+        /// Starts the coroutine at once on the main thread; from another thread, in the next Update.
+        /// </summary>
         public void Invoke(IEnumerator routine)
         {
+            if (Thread.CurrentThread == _mainThread)
+            {
+                StartCoroutine(routine);
+                return;
+            }
             InvokeAsync(() => StartCoroutine(routine));
         }
 

@@ -1,7 +1,8 @@
-// Stand-in for the engine's UnityEngine.Networking.UnityWebRequest: sends with System.Net.Http, file:// reads the file.
+// Stand-in for the engine's UnityEngine.Networking.UnityWebRequest: sends with System.Net.Http, file:// reads the file, jar:file:// the app package's.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -139,6 +140,25 @@ namespace UnityEngine.Networking
 
         private async Task<Response> Run(CancellationToken token)
         {
+            // An app package's file (jar:file://<package>!/<entry>), as the engine reads one on Android.
+            int entry = url.IndexOf("!/", StringComparison.Ordinal);
+            if (url.StartsWith("jar:file://", StringComparison.Ordinal) && entry > 0)
+            {
+                using (ZipArchive package = ZipFile.OpenRead(url.Substring("jar:file://".Length, entry - "jar:file://".Length)))
+                using (var body = new MemoryStream())
+                {
+                    ZipArchiveEntry file = package.GetEntry(url.Substring(entry + 2));
+                    if (file == null)
+                    {
+                        throw new FileNotFoundException("No " + url);
+                    }
+                    using (Stream stream = file.Open())
+                    {
+                        await stream.CopyToAsync(body, token).ConfigureAwait(false);
+                    }
+                    return new Response { Code = 0, Body = body.ToArray() };
+                }
+            }
             Uri uri = new Uri(url);
             if (uri.IsFile)
             {

@@ -58,11 +58,12 @@ namespace UnityEngine
         }
 
         // A WAV's clip, its length from the header (channels, rate, sample size and data size); the samples stay unread.
-        // Nothing when no WAV came.
+        // Nothing when no WAV came (no RIFF/WAVE header, or no channels or sample size in it).
         public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType)
         {
             byte[] wav = bytes;
-            if (wav.Length < 44)
+            if (wav.Length < 44 || Encoding.ASCII.GetString(wav, 0, 4) != "RIFF" || Encoding.ASCII.GetString(wav, 8, 4) != "WAVE"
+                || BitConverter.ToInt16(wav, 22) <= 0 || BitConverter.ToInt16(wav, 34) <= 0)
             {
                 return null;
             }

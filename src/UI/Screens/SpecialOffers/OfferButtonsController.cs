@@ -27,6 +27,7 @@ namespace UI.Screens.SpecialOffers
         private ChestEventButtonStateController _chestEventState;
         private CompositeDisposable _subscriptions;
         private IDisposable _chestEventSubscription;
+        private IDisposable _eventsSubscription;
 
         /// <summary>
         /// The chest event's end is told from Awake to OnDestroy, so the chest screens over the
@@ -45,10 +46,12 @@ namespace UI.Screens.SpecialOffers
                     CommandsStreams.Main.OnNext("OfferButtonsController.ChestEventFinished");
                 }
             });
+            _eventsSubscription = CommandsStreams.Main.Subscribe(UserEvents.EVENT_EVENTS_UPDATED, _chestEventState.TryUpdateChestEventState);
         }
 
         private void OnDestroy()
         {
+            Utils.DisposeAndSetNull(ref _eventsSubscription);
             Utils.DisposeAndSetNull(ref _chestEventSubscription);
             Utils.DisposeAndSetNull(ref _chestEventState);
             Utils.DisposeAndSetNull(ref _premiumState);
