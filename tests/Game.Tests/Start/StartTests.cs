@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Example;
 using ServerSide;
+using ServerSide.UserInfoComponents;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
@@ -98,6 +100,84 @@ namespace Game.Tests.Start
                 SceneManager.sceneLoaded -= onLoaded;
                 Stop(standIn);
             }
+        }
+
+        // A chest event that the server pushes after the sign-in (a userInfoUpdate with the user's events; the data's event
+        // chest 3 and its event 1, templates the client downloads) ends on the client at its finish, by the server's time:
+        // the offer buttons tell ChestEventFinished, which closes the event chest's screens.
+        [Fact]
+        public void ChestEventPushedAfterSignInEndsAtItsFinish()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            string data = StandInServer.DataCopy();
+            File.WriteAllText(Path.Combine(data, "templates", "events.json"), "{\"events\": {\"1\": {\"id\": 1, \"image\": \"\"}}}");
+            string chests = Path.Combine(data, "templates", "chests.json");
+            File.WriteAllText(chests, File.ReadAllText(chests).Replace("\"chests\": {", "\"chests\": {\"3\": {\"id\": 3, \"title\": \"Event\", "
+                + "\"behaviour\": {\"choice\": \"event\", \"eventId\": 1}, \"openPrice\": {\"moneyType\": 2, \"money\": 10}},"));
+            string config = Path.Combine(data, "config.json");
+            File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), "chests.json\\?1\": {\\s*\"md5\": \"1\"",
+                "events.json?2\": {\"md5\": \"2\"}, \"shr/je/templates/chests.json?2\": {\"md5\": \"2\""));
+            var standIn = new StandInServer(data: data);
+            DateTime ended = DateTime.MinValue;
+            CommandsStreams.Main.Subscribe("OfferButtonsController.ChestEventFinished", () => ended = TimeManager.Get().Now);
+            try
+            {
+                StartObjects.LoadFirstScene();
+                RunUntilBaseScreen();
+                long finish = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3;
+                GameServer.SocketEndpoint.Push(new Dictionary<string, object>
+                {
+                    { "ec", "userInfoUpdate" },
+                    { "events", new Dictionary<string, object> { { "1", new Dictionary<string, object> { { "startTime", finish - 10 }, { "finishTime", finish } } } } }
+                });
+
+                Assert.True(RunUntil(() => ended != DateTime.MinValue));
+                Assert.True(ended >= Assets.Scripts.Common.Utils.CreateFromUnixTime(finish), ended.ToString("O"));
+            }
+            finally
+            {
+                Stop(standIn);
+                Directory.Delete(data, true);
+            }
+        }
+
+        // An audio letter's Play (HQ's mail terminal) sends its start and end (audioMessageStat: each a sync command that
+        // goes out at once and its queued copy): the connection stays, with no reply timeout left to reconnect once the
+        // settings' reconnectTimeout (10 s) is over.
+        [Fact]
+        public void AudioLettersPlayKeepsTheConnection()
+        {
+            var seen = new List<object>();
+            float loaded = 0f;
+            float played = 0f;
+            bool reconnected = false;
+            // The letter's audio from the stand-in, as the start's GAME_AUDIO_URL points at it.
+            Environment.SetEnvironmentVariable("GAME_AUDIO_URL", "http://127.0.0.1:" + StandInServer.HttpPort + "/");
+            try
+            {
+                Game.Tests.Network.LocalFightStartTests.Run(storage =>
+                {
+                    CommandsStreams.Main.Subscribe<global::ServerSide.Commands.GameCommandBase>("AuthServerBehaviour.sendCommandSync", command => seen.Add(command.CommandEvent));
+                    AuthServerBehaviour.GetAuthServer().CurrentValue.State.Subscribe(state => reconnected |= played > 0f && state != AuthServer.StateE.Connected);
+                }, new[] { "HqButton", "MailTerminal" }, false, s =>
+                {
+                    // Play, once the letter's clip has loaded (a tap while it loads is ignored) and the screens' commands are answered.
+                    loaded = loaded == 0f && Array.Exists(UnityEngine.Object.FindObjectsOfType<AudioSource>(), source => source.clip != null && source.clip.name.EndsWith("letter.wav")) ? Time.time : loaded;
+                    if (played == 0f && loaded > 0f && Time.time > loaded + 3f)
+                    {
+                        played = Time.time;
+                        Program.Apply("click Play");
+                    }
+                    return played > 0f && Time.time > played + 12f;
+                }, seen);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GAME_AUDIO_URL", null);
+            }
+            Assert.Equal(2, seen.FindAll(sent => "audioMessageStat".Equals(sent)).Count);
+            Assert.False(reconnected);
         }
 
         // A tap on a planned notification: `pause` plans them (the first is the workshop's production), and
