@@ -1,8 +1,8 @@
 // The engine's part of an animator's clip that ends in an event: the clip that a trigger starts (or, without a trigger,
-// the clip it plays once its animator is on and, if it has them, one of the bool parameters that start it is set, as a
-// screen's default state once the screen shows) plays for a second and ends with its event, a message to its object's
-// scripts (an animation event, with its argument if it has one) or an event on the main command stream (the state's
-// MecanimSMBEventBroadcaster).
+// the clip it plays once its animator is on and, if it has them, one of the bool parameters that start it is set and the
+// int parameter that starts it is not 0, as a screen's default state once the screen shows) plays for a second and ends
+// with its event, a message to its object's scripts (an animation event, with its argument if it has one) or an event on
+// the main command stream (the state's MecanimSMBEventBroadcaster).
 using System;
 using UnityEngine;
 
@@ -14,6 +14,7 @@ namespace Example
 
         public string Trigger;
         public string[] StartedBy = new string[0];
+        public string StartedByInteger;
         public string Message;
         public string Argument;
         public string StreamEvent;
@@ -38,7 +39,8 @@ namespace Example
                     return;
                 }
             }
-            else if (!animator.enabled || (StartedBy.Length > 0 && !Array.Exists(StartedBy, animator.GetBool)))
+            else if (!animator.enabled || (StartedBy.Length > 0 && !Array.Exists(StartedBy, animator.GetBool))
+                || (!string.IsNullOrEmpty(StartedByInteger) && animator.GetInteger(StartedByInteger) == 0))
             {
                 _played = -1f;
                 return;
@@ -65,12 +67,13 @@ namespace Example
             }
         }
 
-        internal static void Add(Component screen, string trigger, string message, string streamEvent = null)
+        internal static ClipEvent Add(Component screen, string trigger, string message, string streamEvent = null)
         {
             var clip = screen.gameObject.AddComponent<ClipEvent>();
             clip.Trigger = trigger;
             clip.Message = message;
             clip.StreamEvent = streamEvent;
+            return clip;
         }
     }
 }

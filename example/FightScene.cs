@@ -150,8 +150,18 @@ namespace Example
             // The gun shoots from its muzzle.
             var gun = Prefab("Weapons/Gun", typeof(Weapon));
             gun.GetComponent<Weapon>().FireBones = new[] { StartObjects.Child(gun, "Muzzle").transform };
-            Prefab("Units/Hero", typeof(Animator), typeof(Unit));
-            Prefab("Units/Enemy", typeof(Animator), typeof(Unit));
+            UnitAnimator(Prefab("Units/Hero", typeof(Animator), typeof(Unit)));
+            UnitAnimator(Prefab("Units/Enemy", typeof(Animator), typeof(Unit)));
+        }
+
+        // A unit's animator: the death trigger its controller declares, and the death clip that the trigger starts, which
+        // ends with its event to the unit ("Death", which the unit's player hears).
+        internal static void UnitAnimator(GameObject unit)
+        {
+            var animator = unit.GetComponent<Animator>();
+            animator.SetTrigger("Death");
+            animator.ResetTrigger("Death");
+            ClipEvent.Add(animator, "Death", "EventHandler").Argument = "Death";
         }
 
         private static void MapLight(GameObject shadow)

@@ -17,8 +17,8 @@ namespace Example
             GameObject logic = Spawnable(spawnables, "Scenes/TestArena_Main_World.prefab", typeof(SpawnObject));
             FightScene.EnemyPoints(logic);
             Spawnable(spawnables, "Scenes/TestArena__World.prefab", typeof(SpawnObject), typeof(UnityEngine.Networking.NetworkIdentity), typeof(ConnectionIdentity));
-            Spawnable(spawnables, "Units/Hero", typeof(Animator), typeof(Unit));
-            Spawnable(spawnables, "Units/Enemy", typeof(Animator), typeof(Unit));
+            FightScene.UnitAnimator(Spawnable(spawnables, "Units/Hero", typeof(Animator), typeof(Unit)));
+            FightScene.UnitAnimator(Spawnable(spawnables, "Units/Enemy", typeof(Animator), typeof(Unit)));
             // The gun shoots from its muzzle.
             GameObject gun = Spawnable(spawnables, "Weapons/Gun", typeof(Weapon));
             gun.GetComponent<Weapon>().FireBones = new[] { StartObjects.Child(gun, "Muzzle").transform };

@@ -273,6 +273,16 @@ namespace Example
             // The fade-out's end, which its state's broadcaster tells the screen.
             { typeof(DialogScreen), screen => ClipEvent.Add(screen, "ExitDialog", null, "DialogScreen.eventOnFadeOutFinish") },
             {
+                // The choice's clip (the agreement's or the time-out's), which ends with its event to the screen's broadcaster.
+                typeof(ResurrectScreen), screen =>
+                {
+                    screen.gameObject.AddComponent<MecanimEventBroadcaster>();
+                    ClipEvent clip = ClipEvent.Add(screen, null, "EventHandler");
+                    clip.Argument = "OnFinish";
+                    clip.StartedByInteger = "Choice";
+                }
+            },
+            {
                 // A drone's row: its button (onClick Select), which selects, sends or unloads the drone.
                 typeof(DroneItem), item =>
                 {

@@ -129,16 +129,42 @@ namespace Game.Tests.Network
 
         // A mission started by hand: its fight in the debug console's list (the data's first mission, "First mission 1")
         // opens its prepare screen, whose ready button starts it through its splash and the intro movie; the enemy kills
-        // the player, whom the Resurrect screen's button (the data's one resurrection) brings back, and again; the fight's
-        // finish (with that resurrection) reaches the server and its answer, the first mission's frame rate goes to the
-        // server (setDevice point_1_fps), and the defeat screen opens.
+        // the player (the HUD hides), whom the Resurrect screen's button (the data's one resurrection) brings back (the
+        // HUD shows, the screen closes), and again; the fight's finish (with that resurrection) reaches the server and its
+        // answer, the first mission's frame rate goes to the server (setDevice point_1_fps), and the defeat screen opens and
+        // takes the game to Base, the fight's objects made once.
         [Fact]
         public void MissionFromTheStartRunsToItsResult()
         {
             var seen = new List<object>();
-            Run(storage => CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", command => seen.Add(command)),
-                new[] { "First mission 1", "Ready", "Resurrect" }, false,
-                s => s.Exists(o => o is ScreenType && (ScreenType)o == ScreenType.PveDefeatLoading) && s.Exists(o => o is SetDeviceStatsCommand), seen);
+            int controllers = 0;
+            Run(storage =>
+                {
+                    CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", command => seen.Add(command));
+                    CommandsStreams.Main.Subscribe<ScreenType>(UIManager.EVENT_SCREEN_CLOSED, type => seen.Add("closed " + type));
+                },
+                new[] { "First mission 1", "Ready" }, false, s =>
+                {
+                    var players = UnityEngine.Object.FindObjectsOfType<PlayerController>();
+                    controllers = Math.Max(controllers, players.Length);
+                    // The HUD's first hiding and showing; Resurrect is tapped once the death has hidden it.
+                    bool hidden = s.Contains("hidden");
+                    if (players.Length > 0 && !s.Contains("shown") && players[0].HudAnimator.GetBool("isHidden") != hidden)
+                    {
+                        s.Add(hidden ? "shown" : "hidden");
+                    }
+                    if (hidden && !s.Contains("tapped") && UIManager.GetTopScreen() == ScreenType.Resurrect)
+                    {
+                        s.Add("tapped");
+                        Program.Apply("click Resurrect");
+                    }
+                    return s.Exists(o => o is SetDeviceStatsCommand) && s.LastIndexOf("Base") > s.IndexOf("CoreGameplay");
+                }, seen);
+            Assert.Equal(1, controllers);
+            int closed = seen.IndexOf("closed Resurrect");
+            Assert.True(seen.IndexOf("tapped") >= 0 && seen.IndexOf("tapped") < seen.IndexOf("shown") && seen.IndexOf("shown") < closed
+                && closed < seen.FindIndex(o => o is FinishFightCommand), string.Join(", ", seen));
+            Assert.Contains(ScreenType.PveDefeatLoading, seen);
             Assert.Contains(ScreenType.MissionPrepare, seen);
             Assert.Contains(ScreenType.IntroMovie, seen);
             Assert.False(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
