@@ -66,6 +66,11 @@ namespace Example
                     break;
                 case BaseSceneType.Production:
                     Opener<ProductionButtonClickHandler>(root, "Production", ScreenType.WeaponProduction);
+                    // The production's HUD: its label, timer and icon, and the legacy animator of its states.
+                    var hud = StartObjects.Child(root, "ProductionHud").AddComponent<ProductionHudController>();
+                    var states = new ProductionHudAnimator();
+                    StartObjects.Set(states, "_animator", StartObjects.Child(hud.gameObject, "ProductionAnimator", typeof(Animator)).AddComponent<LegacyAnimator>());
+                    StartObjects.Set(hud, "_productionAnimator", states);
                     // The stack of produced items: its item prefab, and a decoration shown while it holds items.
                     var stack = StartObjects.Child(root, "ProductionHudStack");
                     StartObjects.Child(stack, "Background", typeof(Image));

@@ -91,21 +91,19 @@ namespace Example
             {
                 string label = line.Substring("click ".Length);
                 EngineLoop.Click(label);
-                // A tap on a shown screen's button of that name, as the engine's input hands it to the button.
-                foreach (UnityEngine.UI.Button button in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>())
+                // A tap on the first shown button of that name, as the engine's input hands it to the button (a tap is on
+                // one button: a list's first row); else on the first shown toggle of that name, which flips it.
+                UnityEngine.UI.Button tapped = Array.Find(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(),
+                    button => button.name == label && button.isActiveAndEnabled);
+                UnityEngine.UI.Toggle flipped = Array.Find(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Toggle>(),
+                    toggle => toggle.name == label && toggle.isActiveAndEnabled);
+                if (tapped != null)
                 {
-                    if (button.name == label && button.isActiveAndEnabled)
-                    {
-                        button.onClick.Invoke();
-                    }
+                    tapped.onClick.Invoke();
                 }
-                // A tap on a shown toggle of that name flips it.
-                foreach (UnityEngine.UI.Toggle toggle in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Toggle>())
+                else if (flipped != null)
                 {
-                    if (toggle.name == label && toggle.isActiveAndEnabled)
-                    {
-                        toggle.isOn = !toggle.isOn;
-                    }
+                    flipped.isOn = !flipped.isOn;
                 }
             }
             else if (line.StartsWith("press ") || line.StartsWith("release "))

@@ -251,6 +251,8 @@ namespace Example
                     {
                         FightScene.Add(StartObjects.Child(tabs.gameObject, part.Name), part);
                     }
+                    // The frame-rate toggle's level, the high rate, which its tap sets.
+                    StartObjects.Set(tabs.GetComponentInChildren<ChangeFpsToggle>(true), "_fpsLevel", FpsTargetManager.FpsLevel.FpsMax);
                     GameObject time = StartObjects.Child(tabs.gameObject, "TimeZone");
                     Clicked(StartObjects.Child(time, "ChangeTime"), FightScene.Add(time, typeof(ChangeTimeInSettings)), "ChangeTime");
                     var push = (PushNotificationsTab)FightScene.Add(StartObjects.Child(tabs.gameObject, "PushNotifications"), typeof(PushNotificationsTab));
@@ -268,6 +270,17 @@ namespace Example
                 }).ToArray())
             },
             { typeof(ChestScreen), screen => FightScene.Add(screen.gameObject, typeof(ListItemsMovement)) },
+            {
+                // A profile row's equip button, which its animator's states show on an item not worn.
+                typeof(ProfileScreenListItem), row =>
+                {
+                    var shows = row.gameObject.AddComponent<StateShows>();
+                    shows.Animator = Field<Animator>(row, "_animator");
+                    shows.Parameter = "State";
+                    shows.States = new[] { (int)ProfileScreenListItem.State.Default, (int)ProfileScreenListItem.State.Selected };
+                    shows.Part = row.transform.Find("EquipItem").gameObject;
+                }
+            },
             // The diff's fade after an animated step (the reactor's).
             { typeof(SlicedProgressbar), bar => Field<Component>(bar, "_diff").gameObject.AddComponent<CanvasGroup>() },
             // The fade-out's end, which its state's broadcaster tells the screen.
@@ -405,14 +418,16 @@ namespace Example
         }
 
         // The close button that Base shows over its screens (not over the Base and globe screens, which have their own,
-        // nor over the loader while a screen waits for the server, nor over the connection's screens, where back quits).
+        // nor over the loader while a screen waits for the server, nor over the connection's screens, where back quits,
+        // nor over the others whose back the back key's controller sends itself: the dialog's skip, the HQ movie's, ...).
         private static void CloseButton(GameObject ui)
         {
             var close = StartObjects.Child(ui, "CloseButton", typeof(Image), typeof(Button));
             close.SetActive(false);
             var button = close.AddComponent<CloseButton>();
             StartObjects.Set(button, "_hideOnScreens", new List<ScreenType> { ScreenType.Base, ScreenType.GlobeScreen, ScreenType.Loader,
-                ScreenType.ParallelSessionPopup, ScreenType.LostConnection, ScreenType.TechWork });
+                ScreenType.ParallelSessionPopup, ScreenType.LostConnection, ScreenType.TechWork, ScreenType.Dialog, ScreenType.HQMovie,
+                ScreenType.CoopInvite, ScreenType.AssetsLoadingScreen, ScreenType.BaseDefenceMenu });
             button.OnAfterDeserialize();
             ConsoleParts.Click(close, button, "OnClick");
             close.SetActive(true);

@@ -146,6 +146,7 @@ namespace Game.Tests.UI
             AudioSource music = null;
             bool playing = false;
             bool story = false;
+            string productionTimer = "";
             LocalFightStartTests.Run(storage =>
             {
                 CommandsStreams.Main.Subscribe<ScreenType, bool>(UIManager.EVENT_OPEN_SCREEN, (type, hide) => asked.Add(new KeyValuePair<ScreenType, object>(type, null)));
@@ -154,6 +155,12 @@ namespace Game.Tests.UI
                 UserInfo.GetUserInfo().KeyValue[UserInfo.HQ_MOVIE_KEY] = "1";
             }, new string[0], false, seen =>
             {
+                // The Production room's HUD, shown with the room, counts down the user's item in production.
+                var productionHud = UnityEngine.Object.FindObjectOfType<global::UI.Screens.WeaponProduction.ProductionHud.ProductionHudController>();
+                if (productionHud != null && productionTimer == "")
+                {
+                    productionTimer = productionHud.transform.Find("_productionTimer").GetComponent<Text>().text;
+                }
                 if (tapped == 0 && UIManager.GetTopScreen() != ScreenType.Base)
                 {
                     return false;
@@ -201,6 +208,7 @@ namespace Game.Tests.UI
                 && Assets.Scripts.Common.Utils.GetFromContext<Dialogs>(a.Value).Id == 3);
             Assert.Contains("HELICOPTER_DISTANCE", (object[])context(ScreenType.CraftScreen));
             Assert.True(story);
+            Assert.NotEqual("", productionTimer);
             Assert.Equal("Polygon", music.clip.name);
             Assert.True(playing);
         }

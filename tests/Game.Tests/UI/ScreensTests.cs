@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Game.Tests.Network;
+using ServerSide.Commands;
 using Xunit;
 
 namespace Game.Tests.UI
@@ -14,6 +15,55 @@ namespace Game.Tests.UI
             var seen = new List<object>();
             LocalFightStartTests.Run(storage => { }, new[] { "LeagueButton", "CloseButton" }, false,
                 s => s.Contains(ScreenType.LeagueScreen) && UIManager.GetTopScreen() == ScreenType.Base, seen);
+        }
+
+        // The back key on the start's dialog (the Base story's) skips it, which the server hears (dialogComplete, skipped);
+        // on the HQ movie that HqButton then plays it ends the movie (movieStat skip).
+        [Fact]
+        public void BackSkipsTheDialogAndTheHqMovie()
+        {
+            var seen = new List<object>();
+            var backs = new List<ScreenType>();
+            LocalFightStartTests.Run(storage => CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", command => seen.Add(command)),
+                new string[0], false, s =>
+                {
+                    ScreenType top = UIManager.GetTopScreen();
+                    if ((top == ScreenType.Dialog || top == ScreenType.HQMovie) && !backs.Contains(top))
+                    {
+                        backs.Add(top);
+                        Example.Program.Apply("back");
+                    }
+                    else if (top == ScreenType.Base && backs.Count == 1 && s.Exists(o => o is DialogCompleteCommand))
+                    {
+                        backs.Add(top);
+                        Example.Program.Apply("click HqButton");
+                    }
+                    return s.Exists(o => o is MovieStatCommand && ((MovieStatCommand)o).Type == "skip");
+                }, seen);
+            Assert.Equal(1, ((DialogCompleteCommand)seen.Find(o => o is DialogCompleteCommand)).WasSkipped);
+        }
+
+        // The console's taps on the profile's armor tab: each `click EquipItem` taps one row's button, the one shown (the
+        // armor not worn), and sends one itemSet; then the settings' frame-rate toggle sets its rate (60).
+        [Fact]
+        public void ConsoleClickEquipsOneArmorAndTheFpsToggleSetsItsRate()
+        {
+            var seen = new List<object>();
+            var lines = new Queue<string>(new[] { "click EquipItem", "click EquipItem", "click CloseButton", "click SettingsButton", "click ChangeFpsToggle" });
+            int frame = 0;
+            LocalFightStartTests.Run(storage =>
+                {
+                    CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", command => seen.Add(command));
+                    UnityEngine.Application.targetFrameRate = -1;
+                }, new[] { "ProfileButton", "ArmorTabButton" }, false, s =>
+                {
+                    if (s.Contains(ScreenType.PlayerProfile) && lines.Count > 0 && ++frame % 20 == 0)
+                    {
+                        Example.Program.Apply(lines.Dequeue());
+                    }
+                    return lines.Count == 0 && UnityEngine.Application.targetFrameRate == 60;
+                }, seen);
+            Assert.Equal(2, seen.FindAll(o => o is ItemSetCommand).Count);
         }
     }
 }
