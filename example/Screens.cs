@@ -247,12 +247,21 @@ namespace Example
                     {
                         Clicked(StartObjects.Child(tabs.gameObject, "Tab" + index), tabs, "SelectTab").Number = index;
                     }
-                    foreach (Type part in new[] { typeof(SoundButton), typeof(MusicButton), typeof(VibroButton), typeof(ChangeQualityButton), typeof(ChangeFpsToggle), typeof(LanguageSelection) })
+                    foreach (Type part in new[] { typeof(SoundButton), typeof(MusicButton), typeof(VibroButton), typeof(ChangeQualityButton), typeof(LanguageSelection) })
                     {
                         FightScene.Add(StartObjects.Child(tabs.gameObject, part.Name), part);
                     }
-                    // The frame-rate toggle's level, the high rate, which its tap sets.
-                    StartObjects.Set(tabs.GetComponentInChildren<ChangeFpsToggle>(true), "_fpsLevel", FpsTargetManager.FpsLevel.FpsMax);
+                    // The frame-rate switch: a toggle of each level (ChangeFpsToggle30, ChangeFpsToggle60), whose tap sets
+                    // it, both on the switch's animator.
+                    var fpsSwitch = StartObjects.Child(tabs.gameObject, "FpsSwitch", typeof(Animator)).GetComponent<Animator>();
+                    foreach (FpsTargetManager.FpsLevel level in new[] { FpsTargetManager.FpsLevel.FpsMin, FpsTargetManager.FpsLevel.FpsMax })
+                    {
+                        GameObject toggle = StartObjects.Child(fpsSwitch.gameObject, typeof(ChangeFpsToggle).Name + (int)level);
+                        Component fps = FightScene.Add(toggle, typeof(ChangeFpsToggle));
+                        StartObjects.Set(fps, "_fpsLevel", level);
+                        StartObjects.Set(fps, "_animator", fpsSwitch);
+                        Clicked(toggle, fps, "OnClick");
+                    }
                     GameObject time = StartObjects.Child(tabs.gameObject, "TimeZone");
                     Clicked(StartObjects.Child(time, "ChangeTime"), FightScene.Add(time, typeof(ChangeTimeInSettings)), "ChangeTime");
                     var push = (PushNotificationsTab)FightScene.Add(StartObjects.Child(tabs.gameObject, "PushNotifications"), typeof(PushNotificationsTab));

@@ -44,24 +44,25 @@ namespace Game.Tests.UI
         }
 
         // The console's taps on the profile's armor tab: each `click EquipItem` taps one row's button, the one shown (the
-        // armor not worn), and sends one itemSet; then the settings' frame-rate toggle sets its rate (60).
+        // armor not worn), and sends one itemSet; then the settings' frame-rate toggle of 30 sets that rate.
         [Fact]
         public void ConsoleClickEquipsOneArmorAndTheFpsToggleSetsItsRate()
         {
             var seen = new List<object>();
-            var lines = new Queue<string>(new[] { "click EquipItem", "click EquipItem", "click CloseButton", "click SettingsButton", "click ChangeFpsToggle" });
+            var lines = new Queue<string>(new[] { "click EquipItem", "click EquipItem", "click CloseButton", "click SettingsButton", "click ChangeFpsToggle30" });
             int frame = 0;
             LocalFightStartTests.Run(storage =>
                 {
                     CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", command => seen.Add(command));
-                    UnityEngine.Application.targetFrameRate = -1;
+                    // Another rate than the toggle's, as an earlier tap of the other toggle keeps it.
+                    UnityEngine.Application.targetFrameRate = 60;
                 }, new[] { "ProfileButton", "ArmorTabButton" }, false, s =>
                 {
                     if (s.Contains(ScreenType.PlayerProfile) && lines.Count > 0 && ++frame % 20 == 0)
                     {
                         Example.Program.Apply(lines.Dequeue());
                     }
-                    return lines.Count == 0 && UnityEngine.Application.targetFrameRate == 60;
+                    return lines.Count == 0 && UnityEngine.Application.targetFrameRate == 30;
                 }, seen);
             Assert.Equal(2, seen.FindAll(o => o is ItemSetCommand).Count);
         }
