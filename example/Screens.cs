@@ -247,9 +247,20 @@ namespace Example
                     {
                         Clicked(StartObjects.Child(tabs.gameObject, "Tab" + index), tabs, "SelectTab").Number = index;
                     }
-                    foreach (Type part in new[] { typeof(SoundButton), typeof(MusicButton), typeof(VibroButton), typeof(ChangeQualityButton), typeof(ChangeFpsToggle), typeof(LanguageSelection) })
+                    foreach (Type part in new[] { typeof(SoundButton), typeof(MusicButton), typeof(VibroButton), typeof(ChangeQualityButton), typeof(LanguageSelection) })
                     {
                         FightScene.Add(StartObjects.Child(tabs.gameObject, part.Name), part);
+                    }
+                    // The frame-rate switch: a toggle of each level (ChangeFpsToggle30, ChangeFpsToggle60), whose tap sets
+                    // it, both on the switch's animator.
+                    var fpsSwitch = StartObjects.Child(tabs.gameObject, "FpsSwitch", typeof(Animator)).GetComponent<Animator>();
+                    foreach (FpsTargetManager.FpsLevel level in new[] { FpsTargetManager.FpsLevel.FpsMin, FpsTargetManager.FpsLevel.FpsMax })
+                    {
+                        GameObject toggle = StartObjects.Child(fpsSwitch.gameObject, typeof(ChangeFpsToggle).Name + (int)level);
+                        Component fps = FightScene.Add(toggle, typeof(ChangeFpsToggle));
+                        StartObjects.Set(fps, "_fpsLevel", level);
+                        StartObjects.Set(fps, "_animator", fpsSwitch);
+                        Clicked(toggle, fps, "OnClick");
                     }
                     GameObject time = StartObjects.Child(tabs.gameObject, "TimeZone");
                     Clicked(StartObjects.Child(time, "ChangeTime"), FightScene.Add(time, typeof(ChangeTimeInSettings)), "ChangeTime");
@@ -268,10 +279,31 @@ namespace Example
                 }).ToArray())
             },
             { typeof(ChestScreen), screen => FightScene.Add(screen.gameObject, typeof(ListItemsMovement)) },
+            {
+                // A profile row's equip button, which its animator's states show on an item not worn.
+                typeof(ProfileScreenListItem), row =>
+                {
+                    var shows = row.gameObject.AddComponent<StateShows>();
+                    shows.Animator = Field<Animator>(row, "_animator");
+                    shows.Parameter = "State";
+                    shows.States = new[] { (int)ProfileScreenListItem.State.Default, (int)ProfileScreenListItem.State.Selected };
+                    shows.Part = row.transform.Find("EquipItem").gameObject;
+                }
+            },
             // The diff's fade after an animated step (the reactor's).
             { typeof(SlicedProgressbar), bar => Field<Component>(bar, "_diff").gameObject.AddComponent<CanvasGroup>() },
             // The fade-out's end, which its state's broadcaster tells the screen.
             { typeof(DialogScreen), screen => ClipEvent.Add(screen, "ExitDialog", null, "DialogScreen.eventOnFadeOutFinish") },
+            {
+                // The choice's clip (the agreement's or the time-out's), which ends with its event to the screen's broadcaster.
+                typeof(ResurrectScreen), screen =>
+                {
+                    screen.gameObject.AddComponent<MecanimEventBroadcaster>();
+                    ClipEvent clip = ClipEvent.Add(screen, null, "EventHandler");
+                    clip.Argument = "OnFinish";
+                    clip.StartedByInteger = "Choice";
+                }
+            },
             {
                 // A drone's row: its button (onClick Select), which selects, sends or unloads the drone.
                 typeof(DroneItem), item =>
@@ -395,14 +427,16 @@ namespace Example
         }
 
         // The close button that Base shows over its screens (not over the Base and globe screens, which have their own,
-        // nor over the loader while a screen waits for the server, nor over the connection's screens, where back quits).
+        // nor over the loader while a screen waits for the server, nor over the connection's screens, where back quits,
+        // nor over the others whose back the back key's controller sends itself: the dialog's skip, the HQ movie's, ...).
         private static void CloseButton(GameObject ui)
         {
             var close = StartObjects.Child(ui, "CloseButton", typeof(Image), typeof(Button));
             close.SetActive(false);
             var button = close.AddComponent<CloseButton>();
             StartObjects.Set(button, "_hideOnScreens", new List<ScreenType> { ScreenType.Base, ScreenType.GlobeScreen, ScreenType.Loader,
-                ScreenType.ParallelSessionPopup, ScreenType.LostConnection, ScreenType.TechWork });
+                ScreenType.ParallelSessionPopup, ScreenType.LostConnection, ScreenType.TechWork, ScreenType.Dialog, ScreenType.HQMovie,
+                ScreenType.CoopInvite, ScreenType.AssetsLoadingScreen, ScreenType.BaseDefenceMenu });
             button.OnAfterDeserialize();
             ConsoleParts.Click(close, button, "OnClick");
             close.SetActive(true);
