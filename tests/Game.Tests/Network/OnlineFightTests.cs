@@ -451,6 +451,7 @@ namespace Game.Tests.Network
                 });
 
                 Assert.Equal(GameMode.COOP, seen.OfType<GameOverData>().First().Mode);
+                Assert.Contains("TestArena", seen);
                 Assert.Single(Regex.Matches(log, "Player 1 was addded"));
                 Assert.Contains("FightStarted id: 1, type: COOP", log);
             }
