@@ -215,6 +215,8 @@ namespace Example
             },
             // The reward's fade-out, which a terror's rewards turn off.
             { typeof(TerrorRewardsScreen), screen => FightScene.Add(Field<Component>(screen, "_missionReward").gameObject, typeof(FadeOutHorizontalScrollItem)) },
+            // Each reward row's fade-out, which the reward scroll sets up as the row comes.
+            { typeof(PvePvpRewardScreen), screen => FightScene.Add(Field<Component>(screen, "_rewardItem").gameObject, typeof(FadeOutHorizontalScrollItem)) },
             {
                 // The player's info tab, with its buttons that edit the name and open the avatars, its armor tab, and the tabs'
                 // buttons (OpenTab with the tab's index).
@@ -379,6 +381,12 @@ namespace Example
                 var parallel = StartObjects.Prefab("ParallelSessionPopup", typeof(RectTransform), typeof(Animator));
                 Clicked(StartObjects.Child(parallel, "Exit"), parallel.AddComponent<ExitScreen>(), "ExitFromGame");
                 settings.Screens.Add(new UIManager.ScreenData { ScreenType = ScreenType.ParallelSessionPopup, ScreenElements = new[] { new UIManager.ScreenElementData(parallel) } });
+                // An item's ability and kit popups, which have no class of their own either: blank, back closes them.
+                foreach (ScreenType popup in new[] { ScreenType.ItemAbility, ScreenType.ItemKit })
+                {
+                    settings.Screens.Add(new UIManager.ScreenData { ScreenType = popup, ScreenElements = new[]
+                        { new UIManager.ScreenElementData(StartObjects.Prefab(popup.ToString(), typeof(RectTransform), typeof(Animator))) } });
+                }
             }
             foreach (Type type in typeof(UIManager).Assembly.GetTypes().Where(type => !type.IsDefined(typeof(ObsoleteAttribute), false)))
             {

@@ -76,6 +76,16 @@ namespace GameServer
             }
         }
 
+        // A device's user as this run of the server keeps it, as JSON (null before its first auth).
+        public static string DeviceUser(string device)
+        {
+            lock (DeviceUsers)
+            {
+                Dictionary<string, object> user;
+                return device != null && DeviceUsers.TryGetValue(device, out user) ? System.Text.Json.JsonSerializer.Serialize(user) : null;
+            }
+        }
+
         // Fills (and logs) the reply of a command whose result the answer carries; a command whose result the client's handler
         // computes is applied to the user (Commands.cs), its plain answer left as it is.
         public void Answer(string rc, Dictionary<string, object> command, Dictionary<string, object> reply)
@@ -101,6 +111,12 @@ namespace GameServer
                     case "setPushDisableSettings":
                     case "lastConsumablesSet":
                         error = Keep(KeepCommandFields[rc], command);
+                        break;
+                    case "changeTimezone":
+                        error = ChangeTimezone(Int(command, "timezoneOffset"), update);
+                        break;
+                    case "baseGetFightConfig":
+                        error = BaseFightConfig(data);
                         break;
                     case "lastSelectedWeaponSet":
                         error = LastWeapon(Int(command, "itemId"));
@@ -134,7 +150,7 @@ namespace GameServer
                         error = Spend(List(Dict(Table("energySettings"), "startCost"), Str(Dict(command, "result"), "fightType")), update) ? null : "ERROR_NOT_ENOUGH_MONEY";
                         break;
                     case "finishFight":
-                        error = FinishFight(Dict(command, "result"), reply, update);
+                        error = FinishFight(Dict(command, "result"), data, update);
                         break;
                     case "minesCollect":
                     case "stashSendDrone":
@@ -239,6 +255,11 @@ namespace GameServer
             object value = keep[2] != null ? command[keep[2]] : true;
             var list = value as List<object>;
             value = list != null ? Enumerable.Range(0, list.Count).ToDictionary(i => i.ToString(), i => list[i]) : value;
+            if (keep[0] == "pushDisableSettings")
+            {
+                // As the client reads the push settings back: a type's state a bool, a quiet hours' value (sent as text) a number.
+                value = "".Equals(value) ? value : value is string ? (object)long.Parse((string)value) : Convert.ToBoolean(value);
+            }
             var entries = keep[1] != null ? Dict(_user, keep[0]) : _user;
             string entry = keep[1] != null ? Str(command, keep[1]) : keep[0];
             if ("".Equals(value))
@@ -249,6 +270,31 @@ namespace GameServer
             {
                 entries[entry] = value;
             }
+            return null;
+        }
+
+        // The time zone changed: its offset, and now as the change's time (the client's cooldown runs from it).
+        private string ChangeTimezone(int offset, Dictionary<string, object> update)
+        {
+            update["timezoneOffset"] = _user["timezoneOffset"] = (long)offset;
+            update["timezoneChangeTime"] = _user["timezoneChangeTime"] = Now();
+            return null;
+        }
+
+        // The base defence test's waves from the user's base slots: each slot with a unit is its wave (by the slot's number), of
+        // that unit at the user's level of it, as many as its squad holds.
+        private string BaseFightConfig(Dictionary<string, object> data)
+        {
+            var units = Dict(_user, "baseUnits").Values.OfType<Dictionary<string, object>>().ToList();
+            data["base"] = Dict(_user, "base").Where(pair => pair.Value is Dictionary<string, object>).ToDictionary(pair => pair.Key, pair =>
+            {
+                int unit = Int((Dictionary<string, object>)pair.Value, "unitId");
+                return (object)new Dictionary<string, object>
+                {
+                    {"unitId", (long)unit}, {"count", (long)Int(Row("baseUnits", unit), "squadUnitCnt")},
+                    {"level", (long)Int(units.FirstOrDefault(info => Int(info, "unitId") == unit), "level")}
+                };
+            });
             return null;
         }
 

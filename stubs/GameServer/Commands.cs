@@ -39,7 +39,7 @@ namespace GameServer
                     row = Row("storeItems", Int(slot, "storeItemId"));
                     string money = Str(row, "money");
                     if (Pay(new[] { Price(Int(row, "priceType"), (int)Math.Ceiling(Int(row, "price") * (1 - percent / 100))) }, new[] { Int(row, "item") > 0
-                        ? Reward("item", row["item"], row["count"]) : Reward("money", money, Math.Min(Int(Dict(_user, "money"), money) + Int(row, "count"), Capacity(money)) - Int(Dict(_user, "money"), money)) }, update))
+                        ? Reward("item", row["item"], row["count"]) : Reward("money", money, Room(money, Int(row, "count"))) }, update))
                     {
                         slot["boughtTime"] = Now();
                         Add(skills, "CITADEL_REPUTATION", Int(citadel, "reputationsForStoreOperations"));
@@ -80,8 +80,54 @@ namespace GameServer
                     update["slots"] = _user["slots"];
                     break;
                 case "weaponExpBuy":
-                    Add(Dict(items, id), "exp", Int(command, "value"));
+                    // The experience comes from the free experience of the weapon's kind: money 12-15 by its weapon type, as AdminInfo codes them.
+                    var weaponType = Table("weaponTypes").Values.OfType<Dictionary<string, object>>().FirstOrDefault(typeRow => Str(typeRow, "kind") == Str(Dict(row, "type"), "kind"));
+                    int freeExp = 12 + Array.IndexOf(new[] { "submachine_gun", "shot_gun", "machine_gun", "sniper_rifle" }, weaponType != null ? Str(weaponType, "type") : null);
+                    if (freeExp >= 12 && Spend(new[] { Price(freeExp, Int(command, "value")) }, update))
+                    {
+                        Add(Dict(items, id), "exp", Int(command, "value"));
+                        update["items"] = items;
+                    }
+                    break;
+                case "weaponBonusSet":
+                    Dict(Dict(items, id), "bonuses")[Str(command, "bonusIndex")] = true;
                     update["items"] = items;
+                    break;
+                case "completeTechnology":
+                    // Only a finished study (its study time passed, its bonus not yet given) is completed.
+                    var studied = Dict(Dict(_user, "technology"), Str(command, "technologyId"));
+                    if (Int(studied, "studyTime") > 0 && Int(studied, "studyTime") <= Now() && !Equals(studied.GetValueOrDefault("bonusGiven"), true))
+                    {
+                        studied["bonusGiven"] = true;
+                        update["technology"] = _user["technology"];
+                    }
+                    break;
+                case "setBaseSlot":
+                    // The slot left (unsetSlotId) emptied, then the slot given holds the unit; each 1-based, 0 for none.
+                    var baseSlots = Dict(_user, "base");
+                    if (Int(command, "unsetSlotId") > 0)
+                    {
+                        baseSlots[Str(command, "unsetSlotId")] = null;
+                    }
+                    if (Int(command, "slotId") > 0)
+                    {
+                        baseSlots[Str(command, "slotId")] = new Dictionary<string, object> { {"unitId", (long)Int(command, "unitId")} };
+                    }
+                    update["base"] = baseSlots;
+                    break;
+                case "readLetter":
+                    // A read letter is gone when it deletes after reading and its bonus (it has one) was given.
+                    var mail = Dict(_user, "letters");
+                    var opened = Find(mail, Str(command, "letterId"));
+                    if (opened != null)
+                    {
+                        opened["read"] = true;
+                        if (Equals(opened.GetValueOrDefault("deleteAfterReading"), true) && Dict(opened, "bonus").Count > 0 && Equals(opened.GetValueOrDefault("bonusGiven"), true))
+                        {
+                            mail.Remove(Str(command, "letterId"));
+                        }
+                        update["letters"] = mail;
+                    }
                     break;
                 case "studyTechnology":
                 case "accelerateTechnology":
@@ -169,9 +215,8 @@ namespace GameServer
                 case "buyMoney":
                     // Each money bought at its money type's cost in gems for what the storage's capacity takes of it, all rounded up once.
                     var values = Dict(command, "values");
-                    var userMoney = Dict(_user, "money");
-                    Pay(new[] { Price(2, (int)Math.Ceiling(values.Sum(pair => (Math.Min(Capacity(pair.Key), Int(userMoney, pair.Key) + Convert.ToInt32(pair.Value))
-                        - Int(userMoney, pair.Key)) * Cost(int.Parse(pair.Key))))) }, values.Select(pair => Reward("money", pair.Key, pair.Value)), update);
+                    Pay(new[] { Price(2, (int)Math.Ceiling(values.Sum(pair => Room(pair.Key, Convert.ToInt32(pair.Value)) * Cost(int.Parse(pair.Key))))) },
+                        values.Select(pair => Reward("money", pair.Key, pair.Value)), update);
                     break;
                 case "bankVideoBonus":
                     Give(List(Row("bankItems", Int(command, "bankItemId")), "bonus").OfType<Dictionary<string, object>>(), update);
@@ -244,12 +289,13 @@ namespace GameServer
             parent[key] = (long)Int(parent, key) + value;
         }
 
-        // The storage building's capacity for a money (no limit without one).
-        private int Capacity(string moneyType)
+        // What of a count of a money the storage building takes: up to its capacity for that money (no limit without one).
+        private int Room(string moneyType, int count)
         {
             var resource = List(Dict(Row("buildings", Int(Dict(Dict(_user, "buildings"), "storage"), "id")), "meta"), "resources")
                 .OfType<Dictionary<string, object>>().FirstOrDefault(res => Str(res, "moneyType") == moneyType);
-            return resource != null ? Int(resource, "capacity") : int.MaxValue;
+            int have = Int(Dict(_user, "money"), moneyType);
+            return (int)Math.Min((long)have + count, resource != null ? Int(resource, "capacity") : int.MaxValue) - have;
         }
 
         // A money type's cost in gems.

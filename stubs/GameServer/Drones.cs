@@ -7,27 +7,40 @@ namespace GameServer
 {
     public partial class Answers
     {
-        // A won local fight's reward, its bonus log in the fight_finish event: a mission's or mine fight's bonusWin (of the
-        // bonuses table), a terror point's or enemy base's own reward. A won mine fight frees the mine.
-        private string FinishFight(Dictionary<string, object> result, Dictionary<string, object> reply, Dictionary<string, object> update)
+        // A local fight's finish: what the fight spent (the result's money: a resurrection's price) paid from the user; a win's
+        // reward as the answer's bonus log, where the client reads it: a mission's or mine fight's bonusWin (of the bonuses
+        // table), a terror point's or enemy base's own reward. A win is kept: the mission's fights passed (the result's
+        // fightIndex), the mine freed, the terror point or enemy base gone.
+        private string FinishFight(Dictionary<string, object> result, Dictionary<string, object> data, Dictionary<string, object> update)
         {
+            Spend(Dict(result, "money").Select(pair => (object)Price(int.Parse(pair.Key), Convert.ToInt32(pair.Value))), update);
             if (Int(result, "winner") != 1)
             {
                 return null;
             }
             string kind = Str(result, "fightType");
             int id = Int(result, kind == "mission" ? "missionId" : "objectId");
-            var rewards = kind == "terror" ? Find(_user, "terrors")?.Values.OfType<Dictionary<string, object>>().Where(point => Int(point, "terrorId") == id).Select(point => Dict(point, "reward"))
+            var terror = (Find(_user, "terrors") ?? new Dictionary<string, object>()).Where(pair => kind == "terror" && Int((Dictionary<string, object>)pair.Value, "terrorId") == id).FirstOrDefault();
+            var rewards = kind == "terror" ? (terror.Key != null ? new[] { Dict((Dictionary<string, object>)terror.Value, "reward") } : null)
                 : kind == "base" ? Find(Find(Find(_user, "enemyBases"), id.ToString()), "reward")?.Values.OfType<Dictionary<string, object>>()
                 : List(Row("bonuses", Int(Row(kind == "mission" ? "missions" : "mineFights", id), "bonusWin")) ?? new Dictionary<string, object>(), "elements")
                     .Select(element => Dict((Dictionary<string, object>)element, "data"));
+            data["bonusLog"] = Give(rewards ?? Enumerable.Empty<Dictionary<string, object>>(), update);
+            string points = kind == "mission" ? "missions" : kind == "terror" ? "terrors" : kind == "base" ? "enemyBases" : "mines";
             var mine = Find(Find(_user, "mines"), Str(result, "mineId") ?? "");
-            if (mine != null)
+            if (kind == "mission")
+            {
+                Dict(_user, "missions")[id.ToString()] = (long)Math.Max(Int(Dict(_user, "missions"), id.ToString()), Int(result, "fightIndex"));
+            }
+            else if (kind == "mine" ? mine == null : !Dict(_user, points).Remove(kind == "terror" ? terror.Key ?? "" : id.ToString()))
+            {
+                return null;
+            }
+            else if (mine != null)
             {
                 mine["attackTimeStart"] = 0L;
-                update["mines"] = _user["mines"];
             }
-            List(reply, "ev").OfType<Dictionary<string, object>>().First(ev => Str(ev, "ec") == "fight_finish")["bonusLog"] = Give(rewards ?? Enumerable.Empty<Dictionary<string, object>>(), update);
+            update[points] = _user[points];
             return null;
         }
 

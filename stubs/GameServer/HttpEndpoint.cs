@@ -229,8 +229,14 @@ namespace GameServer
                     answer = JsonSerializer.Serialize(new Dictionary<string, object> { { "rs", true }, { "list", list } });
                     break;
                 case "User:export":
+                    // The kept state of the user whose uid the export names (its device's), or the user file before its first auth.
+                    string device;
+                    lock (_cids)
+                    {
+                        device = _cids.Where(pair => pair.Value == query["data[uid]"]).Select(pair => pair.Key).FirstOrDefault();
+                    }
                     Directory.CreateDirectory(dumps);
-                    File.Copy(user, Path.Combine(dumps, Path.GetFileName(query["data[file_name]"]) + ".json"), true);
+                    File.WriteAllText(Path.Combine(dumps, Path.GetFileName(query["data[file_name]"]) + ".json"), Answers.DeviceUser(device) ?? File.ReadAllText(user));
                     break;
                 case "User:import":
                     string from = query["data[json_data]"] != null ? null
