@@ -150,7 +150,7 @@ namespace GameServer
                         error = Spend(List(Dict(Table("energySettings"), "startCost"), Str(Dict(command, "result"), "fightType")), update) ? null : "ERROR_NOT_ENOUGH_MONEY";
                         break;
                     case "finishFight":
-                        error = FinishFight(Dict(command, "result"), data, update);
+                        error = FinishFight(Dict(command, "result"), reply, update);
                         break;
                     case "minesCollect":
                     case "stashSendDrone":
@@ -190,8 +190,12 @@ namespace GameServer
                         error = TakeProduced(Str(command, "itemId"), update);
                         break;
                     default:
-                        Command(rc, command);
-                        return;
+                        if (!Command(rc, command, update))
+                        {
+                            return;
+                        }
+                        error = null;
+                        break;
                 }
             }
             if (error != null)

@@ -8,10 +8,10 @@ namespace GameServer
     public partial class Answers
     {
         // A command whose client handler has changed the client's user already (it sends none that its checks refuse):
-        // the same change to the stand-in's user, at the same price; the plain answer tells the client nothing more.
-        private void Command(string rc, Dictionary<string, object> command)
+        // the same change to the stand-in's user, at the same price; the plain answer tells the client nothing more, but
+        // what its handler leaves to the server (true: the update is the answer's).
+        private bool Command(string rc, Dictionary<string, object> command, Dictionary<string, object> update)
         {
-            var update = new Dictionary<string, object>();
             var items = Dict(_user, "items");
             string id = Str(command, "itemId");
             var row = Row("items", Int(command, "itemId"));
@@ -85,8 +85,9 @@ namespace GameServer
                     int freeExp = 12 + Array.IndexOf(new[] { "submachine_gun", "shot_gun", "machine_gun", "sniper_rifle" }, weaponType != null ? Str(weaponType, "type") : null);
                     if (freeExp >= 12 && Spend(new[] { Price(freeExp, Int(command, "value")) }, update))
                     {
+                        // WeaponExpBuyHandler adds the weapon's experience; the free experience spent is the answer's.
                         Add(Dict(items, id), "exp", Int(command, "value"));
-                        update["items"] = items;
+                        return true;
                     }
                     break;
                 case "weaponBonusSet":
@@ -245,6 +246,7 @@ namespace GameServer
                 Program.Log("socket: {0}: the user changed as the client's handler changed it: {1}", rc, System.Text.Json.JsonSerializer.Serialize(
                     update.ToDictionary(pair => pair.Key, pair => pair.Key == "money" ? pair.Value : "...")));
             }
+            return false;
         }
 
         // The produced item the client takes: its count of the user's productionItems given, and the item gone from there.

@@ -8,11 +8,13 @@ namespace GameServer
     public partial class Answers
     {
         // A local fight's finish: what the fight spent (the result's money: a resurrection's price) paid from the user; a win's
-        // reward as the answer's bonus log, where the client reads it: a mission's or mine fight's bonusWin (of the bonuses
+        // reward as the bonus log of the answer (which the fight's screens read) and of its fight_finish event (which the
+        // terror's rewards read when the answer's is not theirs): a mission's or mine fight's bonusWin (of the bonuses
         // table), a terror point's or enemy base's own reward. A win is kept: the mission's fights passed (the result's
         // fightIndex), the mine freed, the terror point or enemy base gone.
-        private string FinishFight(Dictionary<string, object> result, Dictionary<string, object> data, Dictionary<string, object> update)
+        private string FinishFight(Dictionary<string, object> result, Dictionary<string, object> reply, Dictionary<string, object> update)
         {
+            var data = (Dictionary<string, object>)reply["data"];
             Spend(Dict(result, "money").Select(pair => (object)Price(int.Parse(pair.Key), Convert.ToInt32(pair.Value))), update);
             if (Int(result, "winner") != 1)
             {
@@ -26,6 +28,7 @@ namespace GameServer
                 : List(Row("bonuses", Int(Row(kind == "mission" ? "missions" : "mineFights", id), "bonusWin")) ?? new Dictionary<string, object>(), "elements")
                     .Select(element => Dict((Dictionary<string, object>)element, "data"));
             data["bonusLog"] = Give(rewards ?? Enumerable.Empty<Dictionary<string, object>>(), update);
+            List(reply, "ev").OfType<Dictionary<string, object>>().First(ev => Str(ev, "ec") == "fight_finish")["bonusLog"] = data["bonusLog"];
             string points = kind == "mission" ? "missions" : kind == "terror" ? "terrors" : kind == "base" ? "enemyBases" : "mines";
             var mine = Find(Find(_user, "mines"), Str(result, "mineId") ?? "");
             if (kind == "mission")
