@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Game.Tests.Network;
+using GameServer;
 using ServerSide;
 using ServerSide.Commands;
 using UI;
@@ -38,14 +40,29 @@ namespace Game.Tests.UI
             return volume;
         }
 
-        // From the start's Base screen, each step once its condition holds: a tap on the shown button of that name (of the top screen), or
-        // "type <field> <text>" into that input field.
+        // From the start's Base screen, each step once its condition holds: a tap on the shown button of that name (of the top screen),
+        // "type <field> <text>" into that input field, or "tap <object>" on that scene object. `seen` gets each command sent, and
+        // "<command> answered" once the server's answer reaches it.
         internal static void Taps(params KeyValuePair<Func<List<object>, bool>, string>[] steps)
+        {
+            TapsOn(null, steps);
+        }
+
+        // The same against the server's `data` (a copy that the test has changed).
+        internal static void TapsOn(string data, params KeyValuePair<Func<List<object>, bool>, string>[] steps)
         {
             int step = 0;
             var seen = new List<object>();
-            LocalFightStartTests.Run(storage => CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", command => seen.Add(command.CommandEvent)),
-                new string[0], false, s =>
+            LocalFightStartTests.Run(storage => CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", command =>
+            {
+                seen.Add(command.CommandEvent);
+                var answered = command.OnSuccess;
+                command.OnSuccess = reply =>
+                {
+                    answered?.Invoke(reply);
+                    seen.Add(command.CommandEvent + " answered");
+                };
+            }), new string[0], false, s =>
             {
                 if (step == steps.Length || !steps[step].Key(s))
                 {
@@ -57,13 +74,28 @@ namespace Game.Tests.UI
                     Assert.True(EngineLoop.Type(tap[1], tap[2]), steps[step].Value);
                     step++;
                 }
+                else if (tap[0] == "tap" && GameObject.Find(tap[1]) != null)
+                {
+                    step++;
+                    Example.Program.Apply(steps[step - 1].Value);
+                }
                 else if (UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == steps[step].Value && b.isActiveAndEnabled && LocalFightStartTests.OnTop(b)) is Button button)
                 {
                     step++;
                     button.onClick.Invoke();
                 }
                 return false;
-            }, seen);
+            }, seen, data);
+        }
+
+        // A copy of the server's data whose user has bought the premium (the bank's paid product, which no run starts with),
+        // its daily bonus due.
+        internal static string WithPremium()
+        {
+            string data = StandInServer.DataCopy();
+            string user = Path.Combine(data, "user.json");
+            File.WriteAllText(user, File.ReadAllText(user).Replace("\"uid\": 1,", "\"uid\": 1, \"premium\": {\"timeEnd\": 2000000000, \"dailyBonusUpdate\": 0},"));
+            return data;
         }
 
         internal static KeyValuePair<Func<List<object>, bool>, string> When(Func<List<object>, bool> ready, string tap)
@@ -89,11 +121,15 @@ namespace Game.Tests.UI
 
         // The screens' parts: the lab studies its technology and speeds it up; the production speeds up its slot and queues
         // the item selected in its list; the rifle upgrades its damage several levels at once, buys the experience its bonus
-        // lacks and takes the bonus; the profile's avatar is set; the settings' tab changes the push notifications; the coop
-        // store's row is bought, and once more short of money; the reactor's collection shows RateUs.
+        // lacks (the free experience spent) and takes the bonus; the profile's avatar is set; the settings' tab changes the
+        // push notifications and the time zone; the coop store's row (the grenade launcher, which the user lacks) is bought,
+        // and once more short of money; the polygon's first slot takes the base's unit, whose wave the base defence test
+        // then fights. After the server's reset the user has all that as set (the day's time zone change among it).
         [Fact]
         public void ScreensPartsSendTheirCommands()
         {
+            int reset = 0;
+            bool fromSlot = false;
             Taps(
                 First("LabButton"),
                 When(seen => true, "Technologies"),
@@ -112,7 +148,7 @@ namespace Game.Tests.UI
                 OnTop(ScreenType.WeaponUpgrade, "MultiUpgrade"),
                 When(Sent("itemSkillUpgrade"), "Bonus"),
                 OnTop(ScreenType.ExchangeWeaponExperience, "BuyWeaponExperience"),
-                When(Sent("weaponExpBuy"), "Bonus"),
+                When(seen => Money("12") < 100, "Bonus"),
                 When(Sent("weaponBonusSet"), "CloseButton"),
                 OnTop(ScreenType.WeaponUpgrade, "CloseButton"),
                 OnTop(ScreenType.WeaponUpgradeSelect, "CloseButton"),
@@ -125,18 +161,41 @@ namespace Game.Tests.UI
                 OnTop(ScreenType.Settings, "Tab2"),
                 When(seen => true, "EnableOrDisableAllNotifications"),
                 When(Sent("setPushDisableSettings"), "NotificationItem"),
-                When(Sent("showPushNotification"), "CloseButton"),
+                When(Sent("showPushNotification"), "ChangeTime"),
+                OnTop(ScreenType.OkCancelPopup, "Ok"),
+                When(Sent("changeTimezone answered"), "CloseButton"),
                 OnTop(ScreenType.Base, "CoopStoreButton"),
                 When(seen => true, "Buy"),
-                When(Sent("storeBuy"), "CloseButton"),
-                OnTop(ScreenType.CoopStore, "UpdateStore"),
+                When(seen => UserInfo.GetUserInfo().Items.Find(item => item.Id == 22) != null, "UpdateStore"),
                 When(Sent("storeUpdate"), "Buy"),
                 OnTop(ScreenType.NotEnoughResources, "CloseButton"),
                 OnTop(ScreenType.CoopStore, "CloseButton"),
-                OnTop(ScreenType.Base, "LabButton"),
-                When(seen => true, "Reactor"),
-                OnTop(ScreenType.GetResourcePopup, "CloseButton"),
-                When(seen => seen.Contains(ScreenType.RateUsScreen), "Later"));
+                OnTop(ScreenType.Base, "PolygonButton"),
+                When(seen => true, "tap PlatzSlot1"),
+                OnTop(ScreenType.PlatzSlotUnit, "Second"),
+                When(Sent("setBaseSlot"), "CloseButton"),
+                When(seen => true, "HolographicTable"),
+                When(seen => true, "BaseDefenceTest"),
+                When(seen => seen.Contains("baseGetFightConfig answered") && UnityEngine.Object.FindObjectOfType<global::Network.Server>()?.Games.Count > 0
+                    && UnityEngine.Object.FindObjectOfType<global::Network.Server>().Games[0].Players.TrueForAll(player => player.CurrentUnit != null), "KillAllBots"),
+                When(seen =>
+                {
+                    if (reset == 0 && seen.LastIndexOf("Base") > seen.IndexOf("CoreGameplay") && UIManager.GetTopScreen() == ScreenType.Base)
+                    {
+                        fromSlot = global::ServerData.Storage.GetStorage().BaseDefenseSettings.FightId.Fight.Data.Waves[0].Bots.Any(bot => bot.NotBlockWave);
+                        reset = seen.Count;
+                        SocketEndpoint.Push(new Dictionary<string, object> { {"ec", "reset"} });
+                    }
+                    return reset > 0 && seen.IndexOf("Loading", reset) > reset && UIManager.GetTopScreen() == ScreenType.Base;
+                }, "SettingsButton"));
+            Assert.True(fromSlot);
+            var user = UserInfo.GetUserInfo();
+            Assert.True(user.AllWeapons.Find(weapon => weapon.Item.Id == 11).Data.WeaponBonusStatuses.GetWeaponBonusStatus(1).CurrentValue);
+            Assert.Equal(UserInfo.Technology.StateE.Learned, user.Technologies.Find(technology => technology.Id == 1).State.CurrentValue);
+            Assert.Equal(1, user.Base.Slots[0].UnitId);
+            Assert.Contains(user.UserNotificationSettings.NotificationsStates.Values, state => !state.CurrentValue);
+            Assert.True(user.TimeZoneTimeChange.CurrentValue > 0);
+            Assert.Equal(50, Money("12"));
         }
 
         // The Base screen's HUD: the premium's daily gems button takes the bonus (premiumDailyBonusGet, the next one
