@@ -215,6 +215,14 @@ namespace Example
             },
             // The reward's fade-out, which a terror's rewards turn off.
             { typeof(TerrorRewardsScreen), screen => FightScene.Add(Field<Component>(screen, "_missionReward").gameObject, typeof(FadeOutHorizontalScrollItem)) },
+            {
+                // The offered item's ability row and kit row, each with its view.
+                typeof(ItemOfferView), screen =>
+                {
+                    FightScene.Add(Field<GameObject>(screen, "_abilityRow"), typeof(ItemAbilityRowView));
+                    FightScene.Add(Field<GameObject>(screen, "_bundleRow"), typeof(ItemKitRowView));
+                }
+            },
             // Each reward row's fade-out, which the reward scroll sets up as the row comes.
             { typeof(PvePvpRewardScreen), screen => FightScene.Add(Field<Component>(screen, "_rewardItem").gameObject, typeof(FadeOutHorizontalScrollItem)) },
             {

@@ -10,7 +10,8 @@ namespace Game.Tests.Start
         // From the start's Base, the paths the data and the start's parts open, each step once the last one's result
         // shows: the globe's quest panel (questFinish, the quest rewarded), the incoming dialog (its own dialog
         // completed), the chest drone's bank (Buy, VideoOffer), the task's jump to its production, the reactor's upgrade
-        // (its bar's animation), the letter's bonus and an unread knowledge record (knowledgeBaseRead).
+        // (its bar's animation, and the server's answer), the letter's bonus (its popup, which the answer opens) and an unread
+        // knowledge record (knowledgeBaseRead).
         [Fact]
         public void BasePathsReachTheirResults()
         {
@@ -36,11 +37,11 @@ namespace Game.Tests.Start
                 OnTop(ScreenType.RateUsScreen, "Later"),
                 OnTop(ScreenType.Base, "Reactor"),
                 OnTop(ScreenType.Reactor, "BuyUpgrade"),
-                When(seen => user().Buildings.ReactorController.GetCurrentLevel() == 2, "CloseButton"),
+                When(seen => seen.Contains("buildingsBuild answered") && user().Buildings.ReactorController.GetCurrentLevel() == 2, "CloseButton"),
                 OnTop(ScreenType.Base, "HqButton"),
                 When(seen => true, "MailTerminal"),
                 OnTop(ScreenType.MailScreen, "Letter"),
-                When(seen => user().Letters[0].IsBonusGiven.CurrentValue, "GetResourcePopup"),
+                OnTop(ScreenType.GetResourcePopup, "GetResourcePopup"),
                 OnTop(ScreenType.MailScreen, "CloseButton"),
                 OnTop(ScreenType.Base, "KnowledgeDatabaseTerminal"),
                 OnTop(ScreenType.KnowledgeDatabase, "Select"),

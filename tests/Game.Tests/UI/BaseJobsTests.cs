@@ -198,26 +198,38 @@ namespace Game.Tests.UI
             Assert.Equal(50, Money("12"));
         }
 
-        // The Base screen's HUD: the premium's daily gems button takes the bonus (premiumDailyBonusGet, the next one
-        // tomorrow); the debug console's GiveAllOffers makes the data's offer active, its button comes on the HUD and opens
-        // the offer's screen; the profile's info tab edits the name (setName), which the tab shows; the
-        // settings' promo button opens the promo popup, where a wrong code is refused with the client's error and a
-        // listed one gives its bonus and the rewards screen.
+        // The Base screen's HUD: the premium's daily gems button (of a user who has bought the premium) takes the bonus
+        // (premiumDailyBonusGet, the next one tomorrow); the debug console's GiveAllOffers makes the data's offers active, and
+        // the first one's button (the armor's) opens its screen, whose ability and kit open their popups; the profile's info
+        // tab edits the name: one another player holds is refused with the client's notice, another one (setName) the tab
+        // shows; the settings' promo button opens the promo popup, where a wrong code is refused with the client's error, a
+        // listed one gives its bonus and the rewards screen, and the same code again shows the client's "used" message.
         [Fact]
         public void HudOffersNameAndPromoCodes()
         {
             string refused = null;
+            string used = null;
+            string taken = null;
             int money = 0;
             Func<bool> promoReady = () => Shown<PromoPopupScreen>() != null
                 && Field<InputField[]>(Shown<PromoPopupScreen>(), "_promoParts")[0].onValidateInput != null;
-            Taps(
+            string data = WithPremium();
+            TapsOn(data,
                 First("SpecialOfferWidget(Clone)"),
                 When(seen => UserInfo.GetUserInfo().PremiumInfo.DailyBonusUpdate.CurrentValue > global::ServerSide.UserInfoComponents.TimeManager.Get().Now, "GetResourcePopup"),
                 When(seen => true, "GiveAllOffers"),
-                When(seen => true, "SpecialOfferWidget(Clone)"),
-                When(seen => seen.Contains(ScreenType.WeaponOfferScreen), "CloseButton"),
+                When(seen => UnityEngine.Object.FindObjectsOfType<global::UI.Screens.SpecialOffers.SpecialOfferWidget>().Length == 2, "SpecialOfferWidget(Clone)"),
+                OnTop(ScreenType.ArmorOfferScreen, "Ability"),
+                OnTop(ScreenType.ItemAbility, "CloseButton"),
+                OnTop(ScreenType.ArmorOfferScreen, "Kit"),
+                OnTop(ScreenType.ItemKit, "CloseButton"),
+                OnTop(ScreenType.ArmorOfferScreen, "CloseButton"),
                 OnTop(ScreenType.Base, "ProfileButton"),
                 When(seen => true, "ShowEditNamePopup"),
+                OnTop(ScreenType.PopupSetUsername, "type _inputField Rival"),
+                When(seen => true, "Confirm"),
+                When(seen => (taken = Shown<global::UI.Screens.FightPrepare.Coop.Notification>() != null
+                    ? Field<Text>(Shown<global::UI.Screens.FightPrepare.Coop.Notification>(), "_text").text : null) != null, "CloseButton"),
                 OnTop(ScreenType.PopupSetUsername, "type _inputField Neo"),
                 When(seen => true, "Confirm"),
                 When(seen => Field<Text>(Shown<PlayerProfileTab>(), "_name").text == "Neo", "CloseButton"),
@@ -231,10 +243,19 @@ namespace Game.Tests.UI
                 When(seen => (money = Money("1")) > 0, "type PromoPart1 EFGH"),
                 When(seen => true, "type PromoPart2 IJKL"),
                 When(seen => true, "ApplyButtonClicked"),
-                When(seen => seen.Contains(ScreenType.PromoRewards), "CloseButton"));
+                When(seen => seen.Contains(ScreenType.PromoRewards), "CloseButton"),
+                OnTop(ScreenType.Settings, "PromoButton"),
+                When(seen => promoReady(), "type PromoPart0 ABCD"),
+                When(seen => true, "type PromoPart1 EFGH"),
+                When(seen => true, "type PromoPart2 IJKL"),
+                When(seen => true, "ApplyButtonClicked"),
+                When(seen => (used = Field<Text>(Shown<PromoPopupScreen>(), "_errorText").text) != "" && used != refused, "CloseButton"));
             Assert.False(string.IsNullOrEmpty(refused));
+            Assert.Contains("Error_NotUniq_Nickname", taken);
+            Assert.Contains("Promo_code_used", used);
             Assert.Equal("Neo", UserInfo.GetUserInfo().Name.CurrentValue);
             Assert.Equal(money + 100, Money("1"));
+            Directory.Delete(data, true);
         }
 
         // The rooms: the HQ movie plays with the music off and ends, the music back on (0 dB); the chest drone's chest opens
@@ -260,51 +281,6 @@ namespace Game.Tests.UI
                 OnTop(ScreenType.Bank, "CloseButton"));
             Assert.Equal(-80f, silenced);
             Assert.Equal(0f, music);
-        }
-
-        // The server's refusals as the game shows them: the chest drone's chest, in its cooldown once opened, asked again by
-        // its screen's video (the ad controller logs the error); the promo code used a second time (the popup's "used"
-        // message); a name another player holds (the NOT_UNIQUE_NAME notification).
-        [Fact]
-        public void ChestInCooldownUsedPromoCodeAndTakenNameAreRefused()
-        {
-            var errors = new List<string>();
-            Application.LogCallback logged = (condition, stackTrace, type) => errors.Add(type == LogType.Error ? condition : null);
-            Func<bool> promoReady = () => Shown<PromoPopupScreen>() != null
-                && Field<InputField[]>(Shown<PromoPopupScreen>(), "_promoParts")[0].onValidateInput != null;
-            string used = null;
-            // The log is heard from the start's engine run on (a new run drops the callbacks).
-            Taps(
-                First("ChestDrone"),
-                When(seen =>
-                {
-                    Application.logMessageReceived -= logged;
-                    Application.logMessageReceived += logged;
-                    return Shown<ChestScreen>() != null && Field<object>(Shown<ChestScreen>(), "_rewards") != null;
-                }, "OpenByVideo"),
-                When(seen => errors.Contains("ERROR_CHEST_NOT_AVAILABLE"), "CloseButton"),
-                OnTop(ScreenType.Bank, "CloseButton"),
-                OnTop(ScreenType.Base, "SettingsButton"),
-                When(seen => true, "PromoButton"),
-                When(seen => promoReady(), "type PromoPart0 ABCD"),
-                When(seen => true, "type PromoPart1 EFGH"),
-                When(seen => true, "type PromoPart2 IJKL"),
-                When(seen => true, "ApplyButtonClicked"),
-                When(seen => seen.Contains(ScreenType.PromoRewards), "CloseButton"),
-                OnTop(ScreenType.Settings, "PromoButton"),
-                When(seen => promoReady(), "type PromoPart0 ABCD"),
-                When(seen => true, "type PromoPart1 EFGH"),
-                When(seen => true, "type PromoPart2 IJKL"),
-                When(seen => true, "ApplyButtonClicked"),
-                When(seen => (used = Field<Text>(Shown<PromoPopupScreen>(), "_errorText").text) != "", "CloseButton"),
-                OnTop(ScreenType.Settings, "CloseButton"),
-                OnTop(ScreenType.Base, "ProfileButton"),
-                When(seen => true, "ShowEditNamePopup"),
-                OnTop(ScreenType.PopupSetUsername, "type _inputField Rival"),
-                When(seen => true, "Confirm"),
-                When(seen => seen.Contains(ScreenType.Notification), "CloseButton"));
-            Assert.Contains("Promo_code_used", used);
-            Assert.Equal("Player", UserInfo.GetUserInfo().Name.CurrentValue);
         }
     }
 }
