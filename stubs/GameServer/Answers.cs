@@ -87,7 +87,7 @@ namespace GameServer
         }
 
         // Fills (and logs) the reply of a command whose result the answer carries; a command whose result the client's handler
-        // computes is applied to the user (Commands.cs), its plain answer left as it is.
+        // computes is applied to the user (Commands.cs), its plain answer left as it is but for what the handler leaves to the server.
         public void Answer(string rc, Dictionary<string, object> command, Dictionary<string, object> reply)
         {
             var data = (Dictionary<string, object>)reply["data"];
