@@ -223,8 +223,9 @@ namespace Example
                     FightScene.Add(Field<GameObject>(screen, "_bundleRow"), typeof(ItemKitRowView));
                 }
             },
-            // Each reward row's fade-out, which the reward scroll sets up as the row comes.
-            { typeof(PvePvpRewardScreen), screen => FightScene.Add(Field<Component>(screen, "_rewardItem").gameObject, typeof(FadeOutHorizontalScrollItem)) },
+            // Each reward row's fade-out, which the reward scroll sets up as the row comes (off on the rows' template, as the scene
+            // holds it).
+            { typeof(PvePvpRewardScreen), screen => ((Behaviour)FightScene.Add(Field<Component>(screen, "_rewardItem").gameObject, typeof(FadeOutHorizontalScrollItem))).enabled = false },
             {
                 // The player's info tab, with its buttons that edit the name and open the avatars, its armor tab, and the tabs'
                 // buttons (OpenTab with the tab's index).

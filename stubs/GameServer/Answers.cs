@@ -76,13 +76,13 @@ namespace GameServer
             }
         }
 
-        // A device's user as this run of the server keeps it, as JSON (null before its first auth).
+        // A device's user as this run of the server keeps it, as JSON laid out as the user file is (null before its first auth).
         public static string DeviceUser(string device)
         {
             lock (DeviceUsers)
             {
                 Dictionary<string, object> user;
-                return device != null && DeviceUsers.TryGetValue(device, out user) ? System.Text.Json.JsonSerializer.Serialize(user) : null;
+                return device != null && DeviceUsers.TryGetValue(device, out user) ? System.Text.Json.JsonSerializer.Serialize(user, new System.Text.Json.JsonSerializerOptions { WriteIndented = true }) : null;
             }
         }
 

@@ -40,7 +40,8 @@ namespace Game.Tests.UI
             return volume;
         }
 
-        // From the start's Base screen, each step once its condition holds: a tap on the shown button of that name (of the top screen),
+        // From the start's Base screen, each step once its condition holds: a tap on the shown button of that name (of the top screen
+        // before one on no screen),
         // "type <field> <text>" into that input field, or "tap <object>" on that scene object. `seen` gets each command sent, and
         // "<command> answered" once the server's answer reaches it.
         internal static void Taps(params KeyValuePair<Func<List<object>, bool>, string>[] steps)
@@ -79,7 +80,9 @@ namespace Game.Tests.UI
                     step++;
                     Example.Program.Apply(steps[step - 1].Value);
                 }
-                else if (UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == steps[step].Value && b.isActiveAndEnabled && LocalFightStartTests.OnTop(b)) is Button button)
+                else if (UnityEngine.Object.FindObjectsOfType<Button>().Where(b => b.name == steps[step].Value && b.isActiveAndEnabled && LocalFightStartTests.OnTop(b))
+                    .OrderBy(b => !OnScreen(b))
+                    .FirstOrDefault() is Button button)
                 {
                     step++;
                     button.onClick.Invoke();
@@ -96,6 +99,18 @@ namespace Game.Tests.UI
             string user = Path.Combine(data, "user.json");
             File.WriteAllText(user, File.ReadAllText(user).Replace("\"uid\": 1,", "\"uid\": 1, \"premium\": {\"timeEnd\": 2000000000, \"dailyBonusUpdate\": 0},"));
             return data;
+        }
+
+        static bool OnScreen(Component button)
+        {
+            for (Transform part = button.transform; part != null; part = part.parent)
+            {
+                if (part.GetComponents<MonoBehaviour>().Any(script => script.GetType().IsDefined(typeof(global::UI.Screens.UiScreen), false)))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         internal static KeyValuePair<Func<List<object>, bool>, string> When(Func<List<object>, bool> ready, string tap)
@@ -161,8 +176,8 @@ namespace Game.Tests.UI
                 OnTop(ScreenType.Settings, "Tab2"),
                 When(seen => true, "EnableOrDisableAllNotifications"),
                 When(Sent("setPushDisableSettings"), "NotificationItem"),
-                When(Sent("showPushNotification"), "ChangeTime"),
-                OnTop(ScreenType.OkCancelPopup, "Ok"),
+                When(Sent("showPushNotification answered"), "ChangeTime"),
+                When(seen => UIManager.GetTopScreen() == ScreenType.OkCancelPopup && Field<Action>(Shown<global::UI.Screens.OkCancelPopup>(), "_handler") != null, "Ok"),
                 When(Sent("changeTimezone answered"), "CloseButton"),
                 OnTop(ScreenType.Base, "CoopStoreButton"),
                 When(seen => true, "Buy"),
