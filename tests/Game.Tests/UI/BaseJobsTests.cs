@@ -144,6 +144,7 @@ namespace Game.Tests.UI
         public void ScreensPartsSendTheirCommands()
         {
             int reset = 0;
+            int settled = 0;
             bool fromSlot = false;
             Taps(
                 First("LabButton"),
@@ -195,7 +196,9 @@ namespace Game.Tests.UI
                     && UnityEngine.Object.FindObjectOfType<global::Network.Server>().Games[0].Players.TrueForAll(player => player.CurrentUnit != null), "KillAllBots"),
                 When(seen =>
                 {
-                    if (reset == 0 && seen.LastIndexOf("Base") > seen.IndexOf("CoreGameplay") && UIManager.GetTopScreen() == ScreenType.Base)
+                    // The reset once Base has settled after the fight (two seconds of frames).
+                    settled = seen.LastIndexOf("Base") > seen.IndexOf("CoreGameplay") && UIManager.GetTopScreen() == ScreenType.Base ? settled + 1 : 0;
+                    if (reset == 0 && settled > 40)
                     {
                         fromSlot = global::ServerData.Storage.GetStorage().BaseDefenseSettings.FightId.Fight.Data.Waves[0].Bots.Any(bot => bot.NotBlockWave);
                         reset = seen.Count;
