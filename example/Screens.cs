@@ -216,6 +216,17 @@ namespace Example
             // The reward's fade-out, inactive as the scene holds it (a terror's rewards turn it off).
             { typeof(TerrorRewardsScreen), screen => ((Behaviour)FightScene.Add(Field<Component>(screen, "_missionReward").gameObject, typeof(FadeOutHorizontalScrollItem))).enabled = false },
             {
+                // The offered item's ability row and kit row, each with its view.
+                typeof(ItemOfferView), screen =>
+                {
+                    FightScene.Add(Field<GameObject>(screen, "_abilityRow"), typeof(ItemAbilityRowView));
+                    FightScene.Add(Field<GameObject>(screen, "_bundleRow"), typeof(ItemKitRowView));
+                }
+            },
+            // Each reward row's fade-out, which the reward scroll sets up as the row comes (off on the rows' template, as the scene
+            // holds it).
+            { typeof(PvePvpRewardScreen), screen => ((Behaviour)FightScene.Add(Field<Component>(screen, "_rewardItem").gameObject, typeof(FadeOutHorizontalScrollItem))).enabled = false },
+            {
                 // The player's info tab, with its buttons that edit the name and open the avatars, its armor tab, and the tabs'
                 // buttons (OpenTab with the tab's index).
                 typeof(PlayerProfileScreen), screen =>
@@ -411,6 +422,12 @@ namespace Example
                 var parallel = StartObjects.Prefab("ParallelSessionPopup", typeof(RectTransform), typeof(Animator));
                 Clicked(StartObjects.Child(parallel, "Exit"), parallel.AddComponent<ExitScreen>(), "ExitFromGame");
                 settings.Screens.Add(new UIManager.ScreenData { ScreenType = ScreenType.ParallelSessionPopup, ScreenElements = new[] { new UIManager.ScreenElementData(parallel) } });
+                // An item's ability and kit popups, which have no class of their own either: blank, back closes them.
+                foreach (ScreenType popup in new[] { ScreenType.ItemAbility, ScreenType.ItemKit })
+                {
+                    settings.Screens.Add(new UIManager.ScreenData { ScreenType = popup, ScreenElements = new[]
+                        { new UIManager.ScreenElementData(StartObjects.Prefab(popup.ToString(), typeof(RectTransform), typeof(Animator))) } });
+                }
             }
             foreach (Type type in typeof(UIManager).Assembly.GetTypes().Where(type => !type.IsDefined(typeof(ObsoleteAttribute), false)))
             {

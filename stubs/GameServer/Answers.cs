@@ -95,8 +95,14 @@ namespace GameServer
             }
         }
 
+        // A device's user as this run of the server keeps it, as JSON laid out as the user file is (null before its first auth).
+        public static string DeviceUserJson(string data, string device)
+        {
+            return DeviceUser(data, device, answers => System.Text.Json.JsonSerializer.Serialize(answers._user, new System.Text.Json.JsonSerializerOptions { WriteIndented = true }));
+        }
+
         // Fills (and logs) the reply of a command whose result the answer carries; a command whose result the client's handler
-        // computes is applied to the user (Commands.cs), its plain answer left as it is.
+        // computes is applied to the user (Commands.cs), its plain answer left as it is but for what the handler leaves to the server.
         public void Answer(string rc, Dictionary<string, object> command, Dictionary<string, object> reply)
         {
             var data = (Dictionary<string, object>)reply["data"];
@@ -120,6 +126,12 @@ namespace GameServer
                     case "setPushDisableSettings":
                     case "lastConsumablesSet":
                         error = Keep(KeepCommandFields[rc], command);
+                        break;
+                    case "changeTimezone":
+                        error = ChangeTimezone(Int(command, "timezoneOffset"), update);
+                        break;
+                    case "baseGetFightConfig":
+                        error = BaseFightConfig(data);
                         break;
                     case "lastSelectedWeaponSet":
                         error = LastWeapon(Int(command, "itemId"));
@@ -193,8 +205,12 @@ namespace GameServer
                         error = TakeProduced(Str(command, "itemId"), update);
                         break;
                     default:
-                        Command(rc, command);
-                        return;
+                        if (!Command(rc, command, update))
+                        {
+                            return;
+                        }
+                        error = null;
+                        break;
                 }
             }
             if (error != null)
@@ -258,6 +274,11 @@ namespace GameServer
             object value = keep[2] != null ? command[keep[2]] : true;
             var list = value as List<object>;
             value = list != null ? Enumerable.Range(0, list.Count).ToDictionary(i => i.ToString(), i => list[i]) : value;
+            if (keep[0] == "pushDisableSettings")
+            {
+                // As the client reads the push settings back: a type's state a bool, a quiet hours' value (sent as text) a number.
+                value = "".Equals(value) ? value : value is string ? (object)long.Parse((string)value) : Convert.ToBoolean(value);
+            }
             var entries = keep[1] != null ? Dict(_user, keep[0]) : _user;
             string entry = keep[1] != null ? Str(command, keep[1]) : keep[0];
             if ("".Equals(value))
@@ -268,6 +289,31 @@ namespace GameServer
             {
                 entries[entry] = value;
             }
+            return null;
+        }
+
+        // The time zone changed: its offset, and now as the change's time (the client's cooldown runs from it).
+        private string ChangeTimezone(int offset, Dictionary<string, object> update)
+        {
+            update["timezoneOffset"] = _user["timezoneOffset"] = (long)offset;
+            update["timezoneChangeTime"] = _user["timezoneChangeTime"] = Now();
+            return null;
+        }
+
+        // The base defence test's waves from the user's base slots: each slot with a unit is its wave (by the slot's number), of
+        // that unit at the user's level of it, as many as its squad holds.
+        private string BaseFightConfig(Dictionary<string, object> data)
+        {
+            var units = Dict(_user, "baseUnits").Values.OfType<Dictionary<string, object>>().ToList();
+            data["base"] = Dict(_user, "base").Where(pair => pair.Value is Dictionary<string, object>).ToDictionary(pair => pair.Key, pair =>
+            {
+                int unit = Int((Dictionary<string, object>)pair.Value, "unitId");
+                return (object)new Dictionary<string, object>
+                {
+                    {"unitId", (long)unit}, {"count", (long)Int(Row("baseUnits", unit), "squadUnitCnt")},
+                    {"level", (long)Int(units.FirstOrDefault(info => Int(info, "unitId") == unit), "level")}
+                };
+            });
             return null;
         }
 

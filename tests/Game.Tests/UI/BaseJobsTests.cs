@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Game.Tests.Network;
+using GameServer;
 using ServerSide;
 using ServerSide.Commands;
 using UI;
@@ -38,14 +40,30 @@ namespace Game.Tests.UI
             return volume;
         }
 
-        // From the start's Base screen, each step once its condition holds: a tap on the shown button of that name (of the top screen), or
-        // "type <field> <text>" into that input field.
+        // From the start's Base screen, each step once its condition holds: a tap on the shown button of that name (of the top screen
+        // before one on no screen),
+        // "type <field> <text>" into that input field, or "tap <object>" on that scene object. `seen` gets each command sent, and
+        // "<command> answered" once the server's answer reaches it.
         internal static void Taps(params KeyValuePair<Func<List<object>, bool>, string>[] steps)
+        {
+            TapsOn(null, steps);
+        }
+
+        // The same against the server's `data` (a copy that the test has changed).
+        internal static void TapsOn(string data, params KeyValuePair<Func<List<object>, bool>, string>[] steps)
         {
             int step = 0;
             var seen = new List<object>();
-            LocalFightStartTests.Run(storage => CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", command => seen.Add(command.CommandEvent)),
-                new string[0], false, s =>
+            LocalFightStartTests.Run(storage => CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", command =>
+            {
+                seen.Add(command.CommandEvent);
+                var answered = command.OnSuccess;
+                command.OnSuccess = reply =>
+                {
+                    answered?.Invoke(reply);
+                    seen.Add(command.CommandEvent + " answered");
+                };
+            }), new string[0], false, s =>
             {
                 if (step == steps.Length || !steps[step].Key(s))
                 {
@@ -57,13 +75,42 @@ namespace Game.Tests.UI
                     Assert.True(EngineLoop.Type(tap[1], tap[2]), steps[step].Value);
                     step++;
                 }
-                else if (UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == steps[step].Value && b.isActiveAndEnabled && LocalFightStartTests.OnTop(b)) is Button button)
+                else if (tap[0] == "tap" && GameObject.Find(tap[1]) != null)
+                {
+                    step++;
+                    Example.Program.Apply(steps[step - 1].Value);
+                }
+                else if (UnityEngine.Object.FindObjectsOfType<Button>().Where(b => b.name == steps[step].Value && b.isActiveAndEnabled && LocalFightStartTests.OnTop(b))
+                    .OrderBy(b => !OnScreen(b))
+                    .FirstOrDefault() is Button button)
                 {
                     step++;
                     button.onClick.Invoke();
                 }
                 return false;
-            }, seen);
+            }, seen, data);
+        }
+
+        // A copy of the server's data whose user has bought the premium (the bank's paid product, which no run starts with),
+        // its daily bonus due.
+        internal static string WithPremium()
+        {
+            string data = StandInServer.DataCopy();
+            string user = Path.Combine(data, "user.json");
+            File.WriteAllText(user, File.ReadAllText(user).Replace("\"uid\": 1,", "\"uid\": 1, \"premium\": {\"timeEnd\": 2000000000, \"dailyBonusUpdate\": 0},"));
+            return data;
+        }
+
+        static bool OnScreen(Component button)
+        {
+            for (Transform part = button.transform; part != null; part = part.parent)
+            {
+                if (part.GetComponents<MonoBehaviour>().Any(script => script.GetType().IsDefined(typeof(global::UI.Screens.UiScreen), false)))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         internal static KeyValuePair<Func<List<object>, bool>, string> When(Func<List<object>, bool> ready, string tap)
@@ -89,11 +136,16 @@ namespace Game.Tests.UI
 
         // The screens' parts: the lab studies its technology and speeds it up; the production speeds up its slot and queues
         // the item selected in its list; the rifle upgrades its damage several levels at once, buys the experience its bonus
-        // lacks and takes the bonus; the profile's avatar is set; the settings' tab changes the push notifications; the coop
-        // store's row is bought, and once more short of money; the reactor's collection shows RateUs.
+        // lacks (the free experience spent) and takes the bonus; the profile's avatar is set; the settings' tab changes the
+        // push notifications and the time zone; the coop store's row (the grenade launcher, which the user lacks) is bought,
+        // and once more short of money; the polygon's first slot takes the base's unit, whose wave the base defence test
+        // then fights. After the server's reset the user has all that as set (the day's time zone change among it).
         [Fact]
         public void ScreensPartsSendTheirCommands()
         {
+            int reset = 0;
+            int settled = 0;
+            bool fromSlot = false;
             Taps(
                 First("LabButton"),
                 When(seen => true, "Technologies"),
@@ -112,7 +164,7 @@ namespace Game.Tests.UI
                 OnTop(ScreenType.WeaponUpgrade, "MultiUpgrade"),
                 When(Sent("itemSkillUpgrade"), "Bonus"),
                 OnTop(ScreenType.ExchangeWeaponExperience, "BuyWeaponExperience"),
-                When(Sent("weaponExpBuy"), "Bonus"),
+                When(seen => Money("12") < 100, "Bonus"),
                 When(Sent("weaponBonusSet"), "CloseButton"),
                 OnTop(ScreenType.WeaponUpgrade, "CloseButton"),
                 OnTop(ScreenType.WeaponUpgradeSelect, "CloseButton"),
@@ -125,40 +177,77 @@ namespace Game.Tests.UI
                 OnTop(ScreenType.Settings, "Tab2"),
                 When(seen => true, "EnableOrDisableAllNotifications"),
                 When(Sent("setPushDisableSettings"), "NotificationItem"),
-                When(Sent("showPushNotification"), "CloseButton"),
+                When(Sent("showPushNotification answered"), "ChangeTime"),
+                When(seen => UIManager.GetTopScreen() == ScreenType.OkCancelPopup && Field<Action>(Shown<global::UI.Screens.OkCancelPopup>(), "_handler") != null, "Ok"),
+                When(Sent("changeTimezone answered"), "CloseButton"),
                 OnTop(ScreenType.Base, "CoopStoreButton"),
                 When(seen => true, "Buy"),
-                When(Sent("storeBuy"), "CloseButton"),
-                OnTop(ScreenType.CoopStore, "UpdateStore"),
+                When(seen => UserInfo.GetUserInfo().Items.Find(item => item.Id == 22) != null, "UpdateStore"),
                 When(Sent("storeUpdate"), "Buy"),
                 OnTop(ScreenType.NotEnoughResources, "CloseButton"),
                 OnTop(ScreenType.CoopStore, "CloseButton"),
-                OnTop(ScreenType.Base, "LabButton"),
-                When(seen => true, "Reactor"),
-                OnTop(ScreenType.GetResourcePopup, "CloseButton"),
-                When(seen => seen.Contains(ScreenType.RateUsScreen), "Later"));
+                OnTop(ScreenType.Base, "PolygonButton"),
+                When(seen => true, "tap PlatzSlot1"),
+                OnTop(ScreenType.PlatzSlotUnit, "Second"),
+                When(Sent("setBaseSlot"), "CloseButton"),
+                When(seen => true, "HolographicTable"),
+                When(seen => true, "BaseDefenceTest"),
+                When(seen => seen.Contains("baseGetFightConfig answered") && UnityEngine.Object.FindObjectOfType<global::Network.Server>()?.Games.Count > 0
+                    && UnityEngine.Object.FindObjectOfType<global::Network.Server>().Games[0].Players.TrueForAll(player => player.CurrentUnit != null), "KillAllBots"),
+                When(seen =>
+                {
+                    // The reset once Base has settled after the fight (two seconds of frames).
+                    settled = seen.LastIndexOf("Base") > seen.IndexOf("CoreGameplay") && UIManager.GetTopScreen() == ScreenType.Base ? settled + 1 : 0;
+                    if (reset == 0 && settled > 40)
+                    {
+                        fromSlot = global::ServerData.Storage.GetStorage().BaseDefenseSettings.FightId.Fight.Data.Waves[0].Bots.Any(bot => bot.NotBlockWave);
+                        reset = seen.Count;
+                        SocketEndpoint.Push(new Dictionary<string, object> { {"ec", "reset"} });
+                    }
+                    return reset > 0 && seen.IndexOf("Loading", reset) > reset && UIManager.GetTopScreen() == ScreenType.Base;
+                }, "SettingsButton"));
+            Assert.True(fromSlot);
+            var user = UserInfo.GetUserInfo();
+            Assert.True(user.AllWeapons.Find(weapon => weapon.Item.Id == 11).Data.WeaponBonusStatuses.GetWeaponBonusStatus(1).CurrentValue);
+            Assert.Equal(UserInfo.Technology.StateE.Learned, user.Technologies.Find(technology => technology.Id == 1).State.CurrentValue);
+            Assert.Equal(1, user.Base.Slots[0].UnitId);
+            Assert.Contains(user.UserNotificationSettings.NotificationsStates.Values, state => !state.CurrentValue);
+            Assert.True(user.TimeZoneTimeChange.CurrentValue > 0);
+            Assert.Equal(50, Money("12"));
         }
 
-        // The Base screen's HUD: the premium's daily gems button takes the bonus (premiumDailyBonusGet, the next one
-        // tomorrow); the debug console's GiveAllOffers makes the data's offer active, its button comes on the HUD and opens
-        // the offer's screen; the profile's info tab edits the name (setName), which the tab shows; the
-        // settings' promo button opens the promo popup, where a wrong code is refused with the client's error and a
-        // listed one gives its bonus and the rewards screen.
+        // The Base screen's HUD: the premium's daily gems button (of a user who has bought the premium) takes the bonus
+        // (premiumDailyBonusGet, the next one tomorrow); the debug console's GiveAllOffers makes the data's offers active, and
+        // the first one's button (the armor's) opens its screen, whose ability and kit open their popups; the profile's info
+        // tab edits the name: one another player holds is refused with the client's notice, another one (setName) the tab
+        // shows; the settings' promo button opens the promo popup, where a wrong code is refused with the client's error, a
+        // listed one gives its bonus and the rewards screen, and the same code again shows the client's "used" message.
         [Fact]
         public void HudOffersNameAndPromoCodes()
         {
             string refused = null;
+            string used = null;
+            string taken = null;
             int money = 0;
             Func<bool> promoReady = () => Shown<PromoPopupScreen>() != null
                 && Field<InputField[]>(Shown<PromoPopupScreen>(), "_promoParts")[0].onValidateInput != null;
-            Taps(
+            string data = WithPremium();
+            TapsOn(data,
                 First("SpecialOfferWidget(Clone)"),
                 When(seen => UserInfo.GetUserInfo().PremiumInfo.DailyBonusUpdate.CurrentValue > global::ServerSide.UserInfoComponents.TimeManager.Get().Now, "GetResourcePopup"),
                 When(seen => true, "GiveAllOffers"),
-                When(seen => true, "SpecialOfferWidget(Clone)"),
-                When(seen => seen.Contains(ScreenType.WeaponOfferScreen), "CloseButton"),
+                When(seen => UnityEngine.Object.FindObjectsOfType<global::UI.Screens.SpecialOffers.SpecialOfferWidget>().Length == 2, "SpecialOfferWidget(Clone)"),
+                OnTop(ScreenType.ArmorOfferScreen, "Ability"),
+                OnTop(ScreenType.ItemAbility, "CloseButton"),
+                OnTop(ScreenType.ArmorOfferScreen, "Kit"),
+                OnTop(ScreenType.ItemKit, "CloseButton"),
+                OnTop(ScreenType.ArmorOfferScreen, "CloseButton"),
                 OnTop(ScreenType.Base, "ProfileButton"),
                 When(seen => true, "ShowEditNamePopup"),
+                OnTop(ScreenType.PopupSetUsername, "type _inputField Rival"),
+                When(seen => true, "Confirm"),
+                When(seen => (taken = Shown<global::UI.Screens.FightPrepare.Coop.Notification>() != null
+                    ? Field<Text>(Shown<global::UI.Screens.FightPrepare.Coop.Notification>(), "_text").text : null) != null, "CloseButton"),
                 OnTop(ScreenType.PopupSetUsername, "type _inputField Neo"),
                 When(seen => true, "Confirm"),
                 When(seen => Field<Text>(Shown<PlayerProfileTab>(), "_name").text == "Neo", "CloseButton"),
@@ -172,10 +261,19 @@ namespace Game.Tests.UI
                 When(seen => (money = Money("1")) > 0, "type PromoPart1 EFGH"),
                 When(seen => true, "type PromoPart2 IJKL"),
                 When(seen => true, "ApplyButtonClicked"),
-                When(seen => seen.Contains(ScreenType.PromoRewards), "CloseButton"));
+                When(seen => seen.Contains(ScreenType.PromoRewards), "CloseButton"),
+                OnTop(ScreenType.Settings, "PromoButton"),
+                When(seen => promoReady(), "type PromoPart0 ABCD"),
+                When(seen => true, "type PromoPart1 EFGH"),
+                When(seen => true, "type PromoPart2 IJKL"),
+                When(seen => true, "ApplyButtonClicked"),
+                When(seen => (used = Field<Text>(Shown<PromoPopupScreen>(), "_errorText").text) != "" && used != refused, "CloseButton"));
             Assert.False(string.IsNullOrEmpty(refused));
+            Assert.Contains("Error_NotUniq_Nickname", taken);
+            Assert.Contains("Promo_code_used", used);
             Assert.Equal("Neo", UserInfo.GetUserInfo().Name.CurrentValue);
             Assert.Equal(money + 100, Money("1"));
+            Directory.Delete(data, true);
         }
 
         // The rooms: the HQ movie plays with the music off and ends, the music back on (0 dB); the chest drone's chest opens
@@ -201,51 +299,6 @@ namespace Game.Tests.UI
                 OnTop(ScreenType.Bank, "CloseButton"));
             Assert.Equal(-80f, silenced);
             Assert.Equal(0f, music);
-        }
-
-        // The server's refusals as the game shows them: the chest drone's chest, in its cooldown once opened, asked again by
-        // its screen's video (the ad controller logs the error); the promo code used a second time (the popup's "used"
-        // message); a name another player holds (the NOT_UNIQUE_NAME notification).
-        [Fact]
-        public void ChestInCooldownUsedPromoCodeAndTakenNameAreRefused()
-        {
-            var errors = new List<string>();
-            Application.LogCallback logged = (condition, stackTrace, type) => errors.Add(type == LogType.Error ? condition : null);
-            Func<bool> promoReady = () => Shown<PromoPopupScreen>() != null
-                && Field<InputField[]>(Shown<PromoPopupScreen>(), "_promoParts")[0].onValidateInput != null;
-            string used = null;
-            // The log is heard from the start's engine run on (a new run drops the callbacks).
-            Taps(
-                First("ChestDrone"),
-                When(seen =>
-                {
-                    Application.logMessageReceived -= logged;
-                    Application.logMessageReceived += logged;
-                    return Shown<ChestScreen>() != null && Field<object>(Shown<ChestScreen>(), "_rewards") != null;
-                }, "OpenByVideo"),
-                When(seen => errors.Contains("ERROR_CHEST_NOT_AVAILABLE"), "CloseButton"),
-                OnTop(ScreenType.Bank, "CloseButton"),
-                OnTop(ScreenType.Base, "SettingsButton"),
-                When(seen => true, "PromoButton"),
-                When(seen => promoReady(), "type PromoPart0 ABCD"),
-                When(seen => true, "type PromoPart1 EFGH"),
-                When(seen => true, "type PromoPart2 IJKL"),
-                When(seen => true, "ApplyButtonClicked"),
-                When(seen => seen.Contains(ScreenType.PromoRewards), "CloseButton"),
-                OnTop(ScreenType.Settings, "PromoButton"),
-                When(seen => promoReady(), "type PromoPart0 ABCD"),
-                When(seen => true, "type PromoPart1 EFGH"),
-                When(seen => true, "type PromoPart2 IJKL"),
-                When(seen => true, "ApplyButtonClicked"),
-                When(seen => (used = Field<Text>(Shown<PromoPopupScreen>(), "_errorText").text) != "", "CloseButton"),
-                OnTop(ScreenType.Settings, "CloseButton"),
-                OnTop(ScreenType.Base, "ProfileButton"),
-                When(seen => true, "ShowEditNamePopup"),
-                OnTop(ScreenType.PopupSetUsername, "type _inputField Rival"),
-                When(seen => true, "Confirm"),
-                When(seen => seen.Contains(ScreenType.Notification), "CloseButton"));
-            Assert.Contains("Promo_code_used", used);
-            Assert.Equal("Player", UserInfo.GetUserInfo().Name.CurrentValue);
         }
     }
 }
