@@ -102,8 +102,8 @@ namespace Game.Tests.Start
             }
         }
 
-        // A chest event that the server pushes after the sign-in (a userInfoUpdate with the user's events; the data's event
-        // chest 3 and its event 1, templates the client downloads) ends on the client at its finish, by the server's time:
+        // A chest event that the server pushes after the sign-in of a user with none (a userInfoUpdate with the user's events;
+        // the data's event chest 3 and its event 1) ends on the client at its finish, by the server's time:
         // the offer buttons tell ChestEventFinished, which closes the event chest's screens.
         [Fact]
         public void ChestEventPushedAfterSignInEndsAtItsFinish()
@@ -111,13 +111,8 @@ namespace Game.Tests.Start
             EngineLoop.Reset();
             CommandsStreams.ResetChans();
             string data = StandInServer.DataCopy();
-            File.WriteAllText(Path.Combine(data, "templates", "events.json"), "{\"events\": {\"1\": {\"id\": 1, \"image\": \"\"}}}");
-            string chests = Path.Combine(data, "templates", "chests.json");
-            File.WriteAllText(chests, File.ReadAllText(chests).Replace("\"chests\": {", "\"chests\": {\"3\": {\"id\": 3, \"title\": \"Event\", "
-                + "\"behaviour\": {\"choice\": \"event\", \"eventId\": 1}, \"openPrice\": {\"moneyType\": 2, \"money\": 10}},"));
-            string config = Path.Combine(data, "config.json");
-            File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), "chests.json\\?1\": {\\s*\"md5\": \"1\"",
-                "events.json?2\": {\"md5\": \"2\"}, \"shr/je/templates/chests.json?2\": {\"md5\": \"2\""));
+            string user = Path.Combine(data, "user.json");
+            File.WriteAllText(user, Regex.Replace(File.ReadAllText(user), "\"events\":\\s*{\\s*\"1\":\\s*{[^}]*}\\s*},", ""));
             var standIn = new StandInServer(data: data);
             DateTime ended = DateTime.MinValue;
             CommandsStreams.Main.Subscribe("OfferButtonsController.ChestEventFinished", () => ended = TimeManager.Get().Now);
