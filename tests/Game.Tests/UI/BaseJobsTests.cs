@@ -138,14 +138,13 @@ namespace Game.Tests.UI
         // the item selected in its list; the rifle upgrades its damage several levels at once, buys the experience its bonus
         // lacks (the free experience spent) and takes the bonus; the profile's avatar is set; the settings' tab changes the
         // push notifications and the time zone; the coop store's row (the grenade launcher, which the user lacks) is bought,
-        // and once more short of money; the polygon's first slot takes the base's unit, whose wave the base defence test
-        // then fights. After the server's reset the user has all that as set (the day's time zone change among it).
+        // and once more short of money; the polygon's first slot takes the base's unit. After the server's reset the base
+        // defence test fights that unit's wave (a local fight after a restart), and the user has all that as set (the day's
+        // time zone change among it).
         [Fact]
         public void ScreensPartsSendTheirCommands()
         {
             int reset = 0;
-            int settled = 0;
-            bool fromSlot = false;
             Taps(
                 First("LabButton"),
                 When(seen => true, "Technologies"),
@@ -190,23 +189,21 @@ namespace Game.Tests.UI
                 When(seen => true, "tap PlatzSlot1"),
                 OnTop(ScreenType.PlatzSlotUnit, "Second"),
                 When(Sent("setBaseSlot"), "CloseButton"),
-                When(seen => true, "HolographicTable"),
-                When(seen => true, "BaseDefenceTest"),
-                When(seen => seen.Contains("baseGetFightConfig answered") && UnityEngine.Object.FindObjectOfType<global::Network.Server>()?.Games.Count > 0
-                    && UnityEngine.Object.FindObjectOfType<global::Network.Server>().Games[0].Players.TrueForAll(player => player.CurrentUnit != null), "KillAllBots"),
                 When(seen =>
                 {
-                    // The reset once Base has settled after the fight (two seconds of frames).
-                    settled = seen.LastIndexOf("Base") > seen.IndexOf("CoreGameplay") && UIManager.GetTopScreen() == ScreenType.Base ? settled + 1 : 0;
-                    if (reset == 0 && settled > 40)
+                    if (reset == 0)
                     {
-                        fromSlot = global::ServerData.Storage.GetStorage().BaseDefenseSettings.FightId.Fight.Data.Waves[0].Bots.Any(bot => bot.NotBlockWave);
                         reset = seen.Count;
                         SocketEndpoint.Push(new Dictionary<string, object> { {"ec", "reset"} });
                     }
-                    return reset > 0 && seen.IndexOf("Loading", reset) > reset && UIManager.GetTopScreen() == ScreenType.Base;
-                }, "SettingsButton"));
-            Assert.True(fromSlot);
+                    return seen.IndexOf("Loading", reset) > reset && UIManager.GetTopScreen() == ScreenType.Base;
+                }, "PolygonButton"),
+                When(seen => true, "HolographicTable"),
+                When(seen => true, "BaseDefenceTest"),
+                When(seen => UnityEngine.Object.FindObjectOfType<global::Network.Server>()?.Games.Count > 0
+                    && UnityEngine.Object.FindObjectOfType<global::Network.Server>().Games[0].Players.TrueForAll(player => player.CurrentUnit != null), "KillAllBots"),
+                When(seen => seen.LastIndexOf("Base") > seen.IndexOf("CoreGameplay") && UIManager.GetTopScreen() == ScreenType.Base, "SettingsButton"));
+            Assert.Contains(global::ServerData.Storage.GetStorage().BaseDefenseSettings.FightId.Fight.Data.Waves[0].Bots, bot => bot.NotBlockWave);
             var user = UserInfo.GetUserInfo();
             Assert.True(user.AllWeapons.Find(weapon => weapon.Item.Id == 11).Data.WeaponBonusStatuses.GetWeaponBonusStatus(1).CurrentValue);
             Assert.Equal(UserInfo.Technology.StateE.Learned, user.Technologies.Find(technology => technology.Id == 1).State.CurrentValue);
