@@ -96,7 +96,7 @@ namespace GameServer
                         {
                             _fightRewards.Remove(client);
                             var given = new Dictionary<string, object>();
-                            _bonusLogs[client] = Kept(client, answers => reward(answers, given));
+                            _bonusLogs[client] = KeptUser(client, answers => reward(answers, given));
                             Program.Log("matchmaking: the fight's reward for {0}: the user's update {1}", UserId(client), JsonSerializer.Serialize(given));
                             given["ec"] = "userInfoUpdate";
                             reply["ev"] = new List<object>(reply.ContainsKey("ev") ? (List<object>)reply["ev"] : new List<object>()) { given };
@@ -247,7 +247,7 @@ namespace GameServer
                 {
                     { "authKey", member["authKey"] }, { "fightId", Convert.ToString(data["fightId"]) }, { "fightType", data["fightType"] },
                     { "server", new Dictionary<string, object> { { "client_host", _fightHost }, { "client_port", (long)_fightClientPort } } },
-                    { "leaveRatingDelta", mode == PvpMode ? Kept(players[i], answers => answers.RatingLoss()) : 0L }
+                    { "leaveRatingDelta", mode == PvpMode ? KeptUser(players[i], answers => answers.RatingLoss()) : 0L }
                 };
                 Program.Log("matchmaking: fight_start {0} ({1}) to {2}{3}", data["fightId"], data["fightType"], member["id"],
                     mode == PvpMode ? ", rating " + ((Dictionary<string, object>)users[i])["rating"] + ", leaveRatingDelta " + fightStart["leaveRatingDelta"] : "");
@@ -390,7 +390,7 @@ namespace GameServer
                     bool winner = user.ContainsKey("winner") && (bool)user["winner"];
                     var loosed = ((List<object>)((Dictionary<string, object>)user["payload"])["loosedPlayersIds"]).Select(Convert.ToString).ToList();
                     var update = new Dictionary<string, object>();
-                    long ratingDelta = pvp ? Kept(client, answers => answers.PvpResult(Place(users, user, loosed), loosed.Contains(Convert.ToString(user["id"])), winner, update)) : 0;
+                    long ratingDelta = pvp ? KeptUser(client, answers => answers.PvpResult(Place(users, user, loosed), loosed.Contains(Convert.ToString(user["id"])), winner, update)) : 0;
                     var skills = pvp ? (Dictionary<string, object>)update["skills"] : null;
                     if (pvp)
                     {
@@ -443,16 +443,16 @@ namespace GameServer
         // One player of the start request, from the device's kept user; each connection is its own player.
         private Dictionary<string, object> FightUser(Stream client)
         {
-            return Kept(client, answers => answers.FightUser(UserId(client)));
+            return KeptUser(client, answers => answers.FightUser(UserId(client)));
         }
 
         private Dictionary<string, object> User(Stream client)
         {
-            return Kept(client, answers => answers.CoopUser(UserId(client)));
+            return KeptUser(client, answers => answers.CoopUser(UserId(client)));
         }
 
         // The connection's device's kept user, read or changed by its answers.
-        private T Kept<T>(Stream client, Func<Answers, T> change)
+        private T KeptUser<T>(Stream client, Func<Answers, T> change)
         {
             return Answers.DeviceUser(Path.GetDirectoryName(_userFile), _devices[client], change);
         }
