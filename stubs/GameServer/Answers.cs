@@ -46,8 +46,8 @@ namespace GameServer
         }
 
         // The user that the auth sends: the device's as this run of the server keeps it, or at its first auth as its user
-        // file (data/user.json) holds it.
-        public Dictionary<string, object> SignIn(string userFile, string device)
+        // file (data/user.json) holds it, with the id that the auth gave the device (cid) as its uid.
+        public Dictionary<string, object> SignIn(string userFile, string device, string cid)
         {
             lock (_lock)
             lock (DeviceUsers)
@@ -55,6 +55,7 @@ namespace GameServer
                 if (!DeviceUsers.TryGetValue(device, out _user))
                 {
                     _user = DeviceUsers[device] = Program.ReadJsonFile(userFile);
+                    _user["uid"] = long.Parse(cid);
                 }
                 return new Dictionary<string, object>(_user);
             }

@@ -154,14 +154,16 @@ namespace GameServer
             string answer = devices.Contains(device) ? "connect_esrv" : "register";
             Program.Log("auth request, action {0}: answer {1}{2}", action, answer, answer == "connect_esrv" ? " to " + Program.Host + ":" + _socketPort : "");
             string root = "http://" + Program.Host + ":" + _port;
-            // Each device plays as its own player: the first as the user (its uid), each later one as <uid>-<n>, the id
-            // that its socket's auth sends and the matchmaking knows its connection by.
+            // Each device plays as its own player: the first as the user (its uid), each later one as the next uid above every
+            // player's of data/users.json: the id that its socket's auth sends, its kept user's uid (the one its export names)
+            // and the matchmaking's id of its connection.
             string cid;
             lock (_cids)
             {
                 if (!_cids.TryGetValue(device, out cid))
                 {
-                    _cids[device] = cid = _cids.Count == 0 ? SocketEndpoint.UserId : SocketEndpoint.UserId + "-" + (_cids.Count + 1);
+                    var uids = Program.ReadJsonFile(Path.Combine(_data, "users.json"))["users"] as Dictionary<string, object>;
+                    _cids[device] = cid = _cids.Count == 0 ? SocketEndpoint.UserId : (uids.Keys.Append(SocketEndpoint.UserId).Max(long.Parse) + _cids.Count).ToString();
                 }
             }
             var reply = new Dictionary<string, object>

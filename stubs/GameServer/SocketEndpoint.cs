@@ -150,7 +150,7 @@ namespace GameServer
             }
             if (rc == "auth")
             {
-                var userInfo = answers.SignIn(_userFile, Get(command, "key") ?? "");
+                var userInfo = answers.SignIn(_userFile, Get(command, "key") ?? "", Get(command, "cid"));
                 userInfo["ec"] = "userInfo";
                 reply["ev"] = new List<object> { userInfo };
             }
