@@ -353,6 +353,7 @@ namespace Example
                 }
             },
             { typeof(MailScreen), screen => FightScene.Add(Field<Component>(screen, "_mailTextScrollRect").gameObject, typeof(ScrollRectPositionResetter)) },
+            { typeof(MailPopup), screen => FightScene.Add(Field<Component>(screen, "_mailTextScrollRect").gameObject, typeof(ScrollRectPositionResetter)) },
             // The audio letter's button.
             { typeof(AudioButton), button => Clicked(StartObjects.Child(button.gameObject, "Play"), button, "Play") },
             {

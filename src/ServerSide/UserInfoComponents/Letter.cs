@@ -107,6 +107,7 @@ namespace ServerSide.UserInfoComponents
             // read from the letter data itself.
             var newsId = JsonUtils.JsonGetInt("newsId", data, -1);
             NewsId = newsId;
+            Type = (TypeE)JsonUtils.JsonGetInt("type", data, 0);
             ServerData.News news = storage.News.GetValueAlways(newsId);
 
             Audiofiles audiofile = null;
