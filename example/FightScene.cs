@@ -150,13 +150,18 @@ namespace Example
         }
 
         // A unit's animator: the death trigger its controller declares, and the death clip that the trigger starts, which
-        // ends with its event to the unit ("Death", which the unit's player hears).
+        // ends with its event to the unit ("Death", which the unit's player hears); the PvP start's bool, whose intro clip
+        // ends with its event (PvpIntroEnded: the player leaves its intro state and the HUD is the fight's).
         internal static void UnitAnimator(GameObject unit)
         {
             var animator = unit.GetComponent<Animator>();
             animator.SetTrigger("Death");
             animator.ResetTrigger("Death");
             ClipEvent.Add(animator, "Death", "EventHandler").Argument = "Death";
+            animator.SetBool("PVPStart", false);
+            var intro = ClipEvent.Add(animator, null, "EventHandler");
+            intro.StartedBy = new[] { "PVPStart" };
+            intro.Argument = Unit.EVENT_END_PVP_INTRO;
         }
 
         private static void MapLight(GameObject shadow)

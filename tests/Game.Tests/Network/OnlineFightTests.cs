@@ -273,7 +273,7 @@ namespace Game.Tests.Network
         // The game's own client from its start against the stand-in server, whose matchmaking (the fight server's proxy,
         // with `pvpBot` the bot a lone PvP search is paired with) has the headless fight server, run as its user runs it,
         // start the fights: once the fight server is up and the Base screen shows, `seen` gets the game overs, the fights'
-        // finishes, the scenes and the screens, and `step` (the user's taps) runs after each frame, until `done` (which must
+        // finishes, the HUD's states, the scenes and the screens, and `step` (the user's taps) runs after each frame, until `done` (which must
         // come within `seconds`). Returns the fight server's console.
         static string RunGameClient(string pvpBot, int seconds, List<object> seen, Func<bool> done, Action step)
         {
@@ -310,6 +310,7 @@ namespace Game.Tests.Network
                         CommandsStreams.Main.Subscribe<GameOverData>("Connector.gameOver", data => seen.Add(data));
                         CommandsStreams.Main.Subscribe<global::ServerSide.Responces.FightFinishInfo>("AuthServer.FightFinish", info => seen.Add(info));
                         CommandsStreams.Main.Subscribe<AcceptData>("Connector.contentLoad", accept => seen.Add(accept));
+                        CommandsStreams.Main.Subscribe<HudStateData>("Connector.hudStateChanged", hud => seen.Add(hud.State));
                         SceneManager.sceneLoaded += loaded;
                         CommandsStreams.Main.Subscribe<ScreenType>(UIManager.EVENT_SCREEN_OPENED, type => seen.Add(type));
                     }
@@ -342,9 +343,10 @@ namespace Game.Tests.Network
         // server's proxy) pairs it with the fight server's bot 1, has the headless fight server start the fight and pushes
         // fight_start; after its countdown the client connects once, loads CoreGameplay and the arena, where the user and the
         // bot play on one side (team 1, Blue) against the wave's bots, of which the user kills one (the debug console's
-        // KillAllBots); the arena's timer ends the fight with Blue's win, the result screen places the players by their points
-        // (the user first, the bot second) and the fight server's fight_finish gives the user the rating its place gains, and
-        // the result screen's Next button takes the client back to Base.
+        // KillAllBots) and the bot, playing from its PvP intro's end, more; the arena's timer ends the fight with Blue's win,
+        // the result screen places the players by their points (the bot first, the user second) and the fight server's
+        // fight_finish gives the user the rating its place gains, and the result screen's Next button takes the client back
+        // to Base.
         [Fact]
         public void GameClientPlaysAMatchedPvpFightAndReturnsToBase()
         {
@@ -385,14 +387,51 @@ namespace Game.Tests.Network
                 .Select(player => player.Group));
             Assert.Equal(GameOverData.Status.Victory, seen.OfType<GameOverData>().Single().CurrentStatus);
             var result = seen.OfType<global::UI.Screens.MissionRewardsPvP.PvpResultContext>().First();
-            Assert.Equal(new[] { "1", "bot-1" }, result.PlayersSortedByScore.Select(player => player.Id));
-            Assert.Equal(new[] { 100, 0 }, result.PlayersScores);
+            Assert.Equal(new[] { "bot-1", "1" }, result.PlayersSortedByScore.Select(player => player.Id));
             Assert.Equal(new[] { 1, 2 }, result.PlayersPlaces);
             var finish = seen.OfType<global::ServerSide.Responces.FightFinishInfo>().Single();
             Assert.Equal("1", finish.FightId);
-            Assert.Equal(20, finish.RatingDelta);
+            Assert.Equal(10, finish.RatingDelta);
             Assert.Single(Regex.Matches(log, "Player 1 was addded"));
             Assert.DoesNotContain("errorWrongAuthKey", log);
+        }
+
+        // The user surrenders a PvP fight against the fight server's bot: once the fight plays (the PvP intro over, the HUD the
+        // fight's) the user taps the pause button, the pause screen's Exit (in PvP the surrender popup, which shows what a leave
+        // costs: fight_start's leaveRatingDelta) and the popup's Surrender. The client leaves the fight (its exit message, which
+        // the fight server hears as the player's leave) through the exit splash to Base, and the fight's end (the bot's game,
+        // left alone, stops) gives the user the loss: the rating falls by the leave's cost.
+        [Fact]
+        public void GameClientSurrendersAPvpFightAndLosesTheLeaveRating()
+        {
+            var seen = new List<object>();
+            var clicks = new Queue<string>(new[] { "GlobeButton", "LeagueButton", "Ready", "PauseButton", "Exit", "Surrender" });
+            var rating = 0;
+            string cost = null;
+            string log = RunGameClient("1", 60, seen, () => seen.OfType<global::ServerSide.Responces.FightFinishInfo>().Any()
+                && seen.LastIndexOf(ScreenType.Base) > seen.IndexOf(ScreenType.FightExit), () =>
+            {
+                var tap = clicks.Count == 0 || (clicks.Peek() == "PauseButton" && !seen.Contains(HudStateData.HudState.Game)) ? null
+                    : UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().FirstOrDefault(button => button.name == clicks.Peek() && button.isActiveAndEnabled);
+                if (tap != null)
+                {
+                    string click = clicks.Dequeue();
+                    rating = click == "Ready" ? global::ServerSide.UserInfo.GetUserInfo().Rating.CurrentValue : rating;
+                    if (click == "Surrender")
+                    {
+                        cost = ((UnityEngine.UI.Text)typeof(global::UI.Screens.SurrenderPopup).GetField("_ratingLabel", BindingFlags.NonPublic | BindingFlags.Instance)
+                            .GetValue(tap.GetComponentInParent<global::UI.Screens.SurrenderPopup>())).text;
+                    }
+                    tap.onClick.Invoke();
+                }
+            });
+
+            Assert.Equal(global::Assets.Scripts.Common.Utils.MINUS_CHAR + "10", cost);
+            Assert.True(seen.IndexOf(ScreenType.FightExit) > seen.IndexOf(ScreenType.SurrenderPopup), string.Join(", ", seen));
+            Assert.DoesNotContain(ScreenType.ResultPvp, seen);
+            Assert.Contains("Leave player (game) 1", log);
+            Assert.False(seen.OfType<global::ServerSide.Responces.FightFinishInfo>().Single().Winner);
+            Assert.Equal(rating - 10, global::ServerSide.UserInfo.GetUserInfo().Rating.CurrentValue);
         }
 
         [Fact]
