@@ -273,8 +273,8 @@ namespace Game.Tests.Network
         // The game's own client from its start against the stand-in server, whose matchmaking (the fight server's proxy,
         // with `pvpBot` the bot a lone PvP search is paired with) has the headless fight server, run as its user runs it,
         // start the fights: once the fight server is up and the Base screen shows, `seen` gets the game overs, the fights'
-        // finishes, the HUD's states, the scenes and the screens, and `step` (the user's taps) runs after each frame, until `done` (which must
-        // come within `seconds`). Returns the fight server's console.
+        // finishes, the HUD's states, the scenes and the screens, and `step` (the user's taps) runs after each frame, until
+        // `done` (which must come within `seconds`). Returns the fight server's console.
         static string RunGameClient(string pvpBot, int seconds, List<object> seen, Func<bool> done, Action step)
         {
             EngineLoop.Reset();
@@ -427,7 +427,7 @@ namespace Game.Tests.Network
             });
 
             Assert.Equal(global::Assets.Scripts.Common.Utils.MINUS_CHAR + "10", cost);
-            Assert.True(seen.IndexOf(ScreenType.FightExit) > seen.IndexOf(ScreenType.SurrenderPopup), string.Join(", ", seen));
+            Assert.InRange(seen.IndexOf(ScreenType.SurrenderPopup), 0, seen.IndexOf(ScreenType.FightExit));
             Assert.DoesNotContain(ScreenType.ResultPvp, seen);
             Assert.Contains("Leave player (game) 1", log);
             Assert.False(seen.OfType<global::ServerSide.Responces.FightFinishInfo>().Single().Winner);
