@@ -37,7 +37,8 @@ namespace UnityEngine
         }
 
         // Runs one frame: Start, FixedUpdate, Update, coroutines, LateUpdate, Invoke, OnGUI, end of frame, destruction.
-        // After the first frame's scene load the app is in the foreground: every script hears it, as at the engine's start.
+        // After the first frame's scene load the app has the focus: every script hears OnApplicationFocus(true), as at the
+        // engine's start.
         public static void RunFrame(float deltaTime = 1f / 60f)
         {
             Time.BeginFrame(deltaTime);
@@ -60,7 +61,7 @@ namespace UnityEngine
             if (!s_launched)
             {
                 s_launched = true;
-                Pause(false);
+                CallMessage("OnApplicationFocus", true);
             }
             CallGUI();
             ResumeCoroutines(Coroutine.WaitKind.EndOfFrame);
@@ -254,11 +255,13 @@ namespace UnityEngine
             }
         }
 
+        // A script starts once, after its Awake: it hears OnApplicationPause(false) (the app runs), then Start.
         private static void EnsureStarted(MonoBehaviour behaviour)
         {
             if (!behaviour._started && Runs(behaviour))
             {
                 behaviour._started = true;
+                Messages.Call(behaviour, "OnApplicationPause", false, true);
                 Messages.Call(behaviour, "Start");
             }
         }
