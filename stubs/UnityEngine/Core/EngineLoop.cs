@@ -27,7 +27,6 @@ namespace UnityEngine
         private static readonly List<PendingInvoke> s_invokes = new List<PendingInvoke>();
         private static readonly List<PendingDestroy> s_destroys = new List<PendingDestroy>();
         private static readonly List<Func<bool>> s_pollers = new List<Func<bool>>();
-        private static bool s_launched;
         private static string s_click;
         private static string s_guiClick;
 
@@ -37,14 +36,18 @@ namespace UnityEngine
         }
 
         // Runs one frame: Start, FixedUpdate, Update, coroutines, LateUpdate, Invoke, OnGUI, end of frame, destruction.
-        // After the first frame's scene load the app has the focus: every script hears OnApplicationFocus(true), as at the
-        // engine's start.
+        // In the frame after the first one's scene load, once that scene's scripts have started, the app has the focus:
+        // every script hears OnApplicationFocus(true), as at the engine's start.
         public static void RunFrame(float deltaTime = 1f / 60f)
         {
             Time.BeginFrame(deltaTime);
             Input.BeginFrame();
             Poll();
             CallStarts();
+            if (Time.frameCount == 2)
+            {
+                CallMessage("OnApplicationFocus", true);
+            }
             while (Time.NextFixedStep())
             {
                 CallMessage("FixedUpdate");
@@ -58,11 +61,6 @@ namespace UnityEngine
             // A scene asked for loads after this frame's destructions, as the engine loads it in the next frame.
             RunDestroys();
             SceneManager.CompletePendingLoads();
-            if (!s_launched)
-            {
-                s_launched = true;
-                CallMessage("OnApplicationFocus", true);
-            }
             CallGUI();
             ResumeCoroutines(Coroutine.WaitKind.EndOfFrame);
             RunDestroys();
@@ -86,7 +84,6 @@ namespace UnityEngine
             s_invokes.Clear();
             s_destroys.Clear();
             s_pollers.Clear();
-            s_launched = false;
             s_click = null;
             Input.Reset();
             Time.Reset();
