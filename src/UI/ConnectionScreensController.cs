@@ -78,6 +78,7 @@ namespace UI
 
             _pvpUnlockScreenController = new PvPUnlockScreenController();
             _specialOffersScreenController = new SpecialOffersScreenController();
+            _mailPopupController = new MailPopupController();
         }
 
         private void OnStartReconnect()
@@ -153,6 +154,7 @@ namespace UI
 
         private PvPUnlockScreenController _pvpUnlockScreenController;
         private SpecialOffersScreenController _specialOffersScreenController;
+        private MailPopupController _mailPopupController;
 
         private void OnConnectionStateChanged(AuthServer.StateE connectionState)
         {
@@ -311,6 +313,7 @@ namespace UI
             yield return _newItemsScreenController.ShowNewItemsFromPrefs(false, () => _newItemsScreenController.WasNewItemsShown = true);
             yield return _pvpUnlockScreenController.OpenAndAwaitScreenClose(() => { });
             yield return _specialOffersScreenController.OpenAndAwaitScreenClose(CallbackOnShownNewItems);
+            yield return _mailPopupController.OpenAndAwaitScreenClose(() => { });
 
             CommandsStreams.Main.OnNext<bool>("AssetsLoader.enableLoadingScreen", true);
 
