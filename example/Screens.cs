@@ -223,9 +223,16 @@ namespace Example
                     FightScene.Add(Field<GameObject>(screen, "_bundleRow"), typeof(ItemKitRowView));
                 }
             },
-            // Each reward row's fade-out, which the reward scroll sets up as the row comes (off on the rows' template, as the scene
-            // holds it).
-            { typeof(PvePvpRewardScreen), screen => ((Behaviour)FightScene.Add(Field<Component>(screen, "_rewardItem").gameObject, typeof(FadeOutHorizontalScrollItem))).enabled = false },
+            {
+                // Each reward row's fade-out, which the reward scroll sets up as the row comes (off on the rows' template, as the
+                // scene holds it); the rows' template, which their pool copies.
+                typeof(PvePvpRewardScreen), screen =>
+                {
+                    GameObject row = Field<Component>(screen, "_rewardItem").gameObject;
+                    ((Behaviour)FightScene.Add(row, typeof(FadeOutHorizontalScrollItem))).enabled = false;
+                    row.SetActive(false);
+                }
+            },
             {
                 // The player's info tab, with its buttons that edit the name and open the avatars, its armor tab, and the tabs'
                 // buttons (OpenTab with the tab's index).
