@@ -50,6 +50,8 @@ namespace Game.Tests
             _http.Start();
             _socket.Start();
             AuthServer.AuthUrl = "http://127.0.0.1:" + httpPort + "/proj/auth.php?format=js";
+            // The device has seen the launch's letter (the data's chest-event letter 2, shown once), as a device keeps it.
+            UnityEngine.PlayerPrefs.SetInt(global::UI.MailPopupController.PREFS_LETTER_SHOWN + "2", 1);
         }
 
         // A copy of the data folder that a test's server may write over (an import, a dump, an uploaded log).

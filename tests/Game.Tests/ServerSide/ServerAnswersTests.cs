@@ -266,7 +266,7 @@ namespace Game.Tests.ServerSide
             Environment.SetEnvironmentVariable("GAME_AUDIO_URL", "http://127.0.0.1:" + _httpPort + "/");
             Start();
             Environment.SetEnvironmentVariable("GAME_AUDIO_URL", null);
-            var letter = UserInfo.GetUserInfo().Letters.Single();
+            var letter = UserInfo.GetUserInfo().Letters.Single(mail => mail.AudioUrl != null);
             var go = new GameObject("AudioButton", typeof(Animator), typeof(AudioSource));
             var button = go.AddComponent<global::UI.Screens.Mail.AudioButton>();
             Set(button, "_animator", go.GetComponent<Animator>());

@@ -1,5 +1,11 @@
+using System.Collections.Generic;
+using System.Linq;
+using Game.Tests.Network;
 using ServerSide;
+using ServerSide.Commands;
 using ServerSide.UserInfoComponents;
+using UI;
+using UnityEngine;
 using Xunit;
 using static Game.Tests.UI.BaseJobsTests;
 
@@ -46,6 +52,30 @@ namespace Game.Tests.Start
                 OnTop(ScreenType.Base, "KnowledgeDatabaseTerminal"),
                 OnTop(ScreenType.KnowledgeDatabase, "Select"),
                 When(seen => user().KnowledgeBaseItems.Count == 1, "GetResourcePopup"));
+        }
+
+        // A new device (no shown letter): the launch shows the chest event's letter (MailPopup), whose Letter opens the
+        // event chest; its OpenChest shows the chest, and its BuySoloChest opens it on the server (chestOpen answered).
+        [Fact]
+        public void LaunchLetterOpensTheEventChest()
+        {
+            var seen = new List<object>();
+            LocalFightStartTests.Run(storage =>
+            {
+                PlayerPrefs.DeleteKey(MailPopupController.PREFS_LETTER_SHOWN + "2");
+                CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", command =>
+                {
+                    var answered = command.OnSuccess;
+                    command.OnSuccess = reply =>
+                    {
+                        answered?.Invoke(reply);
+                        seen.Add(command.CommandEvent + " answered");
+                    };
+                });
+            }, new[] { "Letter", "OpenChest", "CloseButton", "BuySoloChest" }, false, s => s.Contains("chestOpen answered"), seen);
+
+            Assert.Equal(new object[] { ScreenType.MailPopup, ScreenType.EventChest, ScreenType.ChestScreen, ScreenType.ChestScreen },
+                seen.Where(step => step is ScreenType).SkipWhile(step => !ScreenType.MailPopup.Equals(step)));
         }
     }
 }
