@@ -430,12 +430,13 @@ namespace Example
                 var parallel = StartObjects.Prefab("ParallelSessionPopup", typeof(RectTransform), typeof(Animator));
                 Clicked(StartObjects.Child(parallel, "Exit"), parallel.AddComponent<ExitScreen>(), "ExitFromGame");
                 settings.Screens.Add(new UIManager.ScreenData { ScreenType = ScreenType.ParallelSessionPopup, ScreenElements = new[] { new UIManager.ScreenElementData(parallel) } });
-                // An item's ability and kit popups, which have no class of their own either: blank, back closes them.
-                foreach (ScreenType popup in new[] { ScreenType.ItemAbility, ScreenType.ItemKit })
-                {
-                    settings.Screens.Add(new UIManager.ScreenData { ScreenType = popup, ScreenElements = new[]
-                        { new UIManager.ScreenElementData(StartObjects.Prefab(popup.ToString(), typeof(RectTransform), typeof(Animator))) } });
-                }
+                // An item's kit popup (its ability popup is filled as the other screens are): a kit item's row, its title
+                // and its icon.
+                var kit = Prefab(typeof(ItemKitScreen));
+                var kitRow = StartObjects.Prefab("KitItemRow", typeof(RectTransform), typeof(Text));
+                StartObjects.Child(kitRow, "Icon", typeof(Image));
+                StartObjects.Set(Field<ContainerManager>(kit.GetComponent<ItemKitScreen>(), "_items"), "_itemPrefab", kitRow);
+                settings.Screens.Add(new UIManager.ScreenData { ScreenType = ScreenType.ItemKit, ScreenElements = new[] { new UIManager.ScreenElementData(kit) } });
             }
             foreach (Type type in typeof(UIManager).Assembly.GetTypes().Where(type => !type.IsDefined(typeof(ObsoleteAttribute), false)))
             {
