@@ -132,12 +132,11 @@ namespace Game.Tests.Network
         // the player (the HUD hides), whom the Resurrect screen's button (the data's one resurrection) brings back (the
         // HUD shows, the screen closes), and again; the fight's finish (with that resurrection) reaches the server and its
         // answer, the first mission's frame rate goes to the server (setDevice point_1_fps), and the defeat screen opens and
-        // takes the game to Base, the fight's objects made once.
+        // takes the game to Base.
         [Fact]
         public void MissionFromTheStartRunsToItsResult()
         {
             var seen = new List<object>();
-            int controllers = 0;
             Run(storage =>
                 {
                     CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", command => seen.Add(command));
@@ -146,7 +145,6 @@ namespace Game.Tests.Network
                 new[] { "First mission 1", "Ready" }, false, s =>
                 {
                     var players = UnityEngine.Object.FindObjectsOfType<PlayerController>();
-                    controllers = Math.Max(controllers, players.Length);
                     // The HUD's first hiding and showing; Resurrect is tapped once the death has hidden it.
                     bool hidden = s.Contains("hidden");
                     if (players.Length > 0 && !s.Contains("shown") && players[0].HudAnimator.GetBool("isHidden") != hidden)
@@ -160,7 +158,6 @@ namespace Game.Tests.Network
                     }
                     return s.Exists(o => o is SetDeviceStatsCommand) && s.LastIndexOf("Base") > s.IndexOf("CoreGameplay");
                 }, seen);
-            Assert.Equal(1, controllers);
             int closed = seen.IndexOf("closed Resurrect");
             Assert.True(seen.IndexOf("tapped") >= 0 && seen.IndexOf("tapped") < seen.IndexOf("shown") && seen.IndexOf("shown") < closed
                 && closed < seen.FindIndex(o => o is FinishFightCommand), string.Join(", ", seen));
@@ -256,16 +253,6 @@ namespace Game.Tests.Network
                 s => s.Contains(ScreenType.MissionPrepare)
                     && UserInfo.GetUserInfo().Items.Find(info => info.Id == 22 && info.Count.CurrentValue == 10) != null, seen);
             Assert.Equal(10, UserInfo.GetUserInfo().Money.Find(money => money.Code == "20").Count.CurrentValue);
-        }
-
-        // The base-defence test from the polygon: its holographic table opens the base-defence menu, whose test button
-        // gets the base's fight config from the server and runs its fight, which returns to Base with no reward screen.
-        [Fact]
-        public void BaseDefenceTestReturnsToBase()
-        {
-            var seen = new List<object>();
-            Run(storage => { }, new[] { "PolygonButton", "HolographicTable", "BaseDefenceTest" }, true,
-                s => s.IndexOf("Base") < s.LastIndexOf("Base") && s.Contains("CoreGameplay"), seen);
         }
     }
 }

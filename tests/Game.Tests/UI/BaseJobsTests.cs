@@ -33,6 +33,11 @@ namespace Game.Tests.UI
             return UserInfo.GetUserInfo().Money.Find(money => money.Code == code).Count.CurrentValue;
         }
 
+        static int RifleExperience()
+        {
+            return UserInfo.GetUserInfo().AllWeapons.Find(weapon => weapon.Item.Id == 11).Data.WeaponExperience.CurrentValue;
+        }
+
         static float Music()
         {
             float volume;
@@ -136,7 +141,7 @@ namespace Game.Tests.UI
 
         // The screens' parts: the lab studies its technology and speeds it up; the production speeds up its slot and queues
         // the item selected in its list; the rifle upgrades its damage several levels at once, buys the experience its bonus
-        // lacks (the free experience spent) and takes the bonus; the profile's avatar is set; the settings' tab changes the
+        // lacks (weaponExpBuy: the rifle's experience grows) and takes the bonus; the profile's avatar is set; the settings' tab changes the
         // push notifications and the time zone; the coop store's row (the grenade launcher, which the user lacks) is bought,
         // and once more short of money; the polygon's first slot takes the base's unit. After the server's reset the base
         // defence test fights that unit's wave (a local fight after a restart), and the user has all that as set (the day's
@@ -145,6 +150,7 @@ namespace Game.Tests.UI
         public void ScreensPartsSendTheirCommands()
         {
             int reset = 0;
+            int experience = -1;
             Taps(
                 First("LabButton"),
                 When(seen => true, "Technologies"),
@@ -162,8 +168,8 @@ namespace Game.Tests.UI
                 OnTop(ScreenType.WeaponUpgradeSelect, "Rifle"),
                 OnTop(ScreenType.WeaponUpgrade, "MultiUpgrade"),
                 When(Sent("itemSkillUpgrade"), "Bonus"),
-                OnTop(ScreenType.ExchangeWeaponExperience, "BuyWeaponExperience"),
-                When(seen => Money("12") < 100, "Bonus"),
+                When(seen => UIManager.GetTopScreen() == ScreenType.ExchangeWeaponExperience && (experience = RifleExperience()) >= 0, "BuyWeaponExperience"),
+                When(seen => seen.Contains("weaponExpBuy") && RifleExperience() > experience, "Bonus"),
                 When(Sent("weaponBonusSet"), "CloseButton"),
                 OnTop(ScreenType.WeaponUpgrade, "CloseButton"),
                 OnTop(ScreenType.WeaponUpgradeSelect, "CloseButton"),
@@ -210,7 +216,7 @@ namespace Game.Tests.UI
             Assert.Equal(1, user.Base.Slots[0].UnitId);
             Assert.Contains(user.UserNotificationSettings.NotificationsStates.Values, state => !state.CurrentValue);
             Assert.True(user.TimeZoneTimeChange.CurrentValue > 0);
-            Assert.Equal(50, Money("12"));
+            Assert.True(RifleExperience() > experience);
         }
 
         // The Base screen's HUD: the premium's daily gems button (of a user who has bought the premium) takes the bonus
@@ -229,48 +235,54 @@ namespace Game.Tests.UI
             Func<bool> promoReady = () => Shown<PromoPopupScreen>() != null
                 && Field<InputField[]>(Shown<PromoPopupScreen>(), "_promoParts")[0].onValidateInput != null;
             string data = WithPremium();
-            TapsOn(data,
-                First("SpecialOfferWidget(Clone)"),
-                When(seen => UserInfo.GetUserInfo().PremiumInfo.DailyBonusUpdate.CurrentValue > global::ServerSide.UserInfoComponents.TimeManager.Get().Now, "GetResourcePopup"),
-                When(seen => true, "GiveAllOffers"),
-                When(seen => UnityEngine.Object.FindObjectsOfType<global::UI.Screens.SpecialOffers.SpecialOfferWidget>().Length == 2, "SpecialOfferWidget(Clone)"),
-                OnTop(ScreenType.ArmorOfferScreen, "Ability"),
-                OnTop(ScreenType.ItemAbility, "CloseButton"),
-                OnTop(ScreenType.ArmorOfferScreen, "Kit"),
-                OnTop(ScreenType.ItemKit, "CloseButton"),
-                OnTop(ScreenType.ArmorOfferScreen, "CloseButton"),
-                OnTop(ScreenType.Base, "ProfileButton"),
-                When(seen => true, "ShowEditNamePopup"),
-                OnTop(ScreenType.PopupSetUsername, "type _inputField Rival"),
-                When(seen => true, "Confirm"),
-                When(seen => (taken = Shown<global::UI.Screens.FightPrepare.Coop.Notification>() != null
-                    ? Field<Text>(Shown<global::UI.Screens.FightPrepare.Coop.Notification>(), "_text").text : null) != null, "CloseButton"),
-                OnTop(ScreenType.PopupSetUsername, "type _inputField Neo"),
-                When(seen => true, "Confirm"),
-                When(seen => Field<Text>(Shown<PlayerProfileTab>(), "_name").text == "Neo", "CloseButton"),
-                OnTop(ScreenType.Base, "SettingsButton"),
-                When(seen => true, "PromoButton"),
-                When(seen => promoReady(), "type PromoPart0 WRON"),
-                When(seen => true, "type PromoPart1 GCOD"),
-                When(seen => true, "type PromoPart2 E123"),
-                When(seen => true, "ApplyButtonClicked"),
-                When(seen => (refused = Field<Text>(Shown<PromoPopupScreen>(), "_errorText").text) != "", "type PromoPart0 ABCD"),
-                When(seen => (money = Money("1")) > 0, "type PromoPart1 EFGH"),
-                When(seen => true, "type PromoPart2 IJKL"),
-                When(seen => true, "ApplyButtonClicked"),
-                When(seen => seen.Contains(ScreenType.PromoRewards), "CloseButton"),
-                OnTop(ScreenType.Settings, "PromoButton"),
-                When(seen => promoReady(), "type PromoPart0 ABCD"),
-                When(seen => true, "type PromoPart1 EFGH"),
-                When(seen => true, "type PromoPart2 IJKL"),
-                When(seen => true, "ApplyButtonClicked"),
-                When(seen => (used = Field<Text>(Shown<PromoPopupScreen>(), "_errorText").text) != "" && used != refused, "CloseButton"));
-            Assert.False(string.IsNullOrEmpty(refused));
-            Assert.Contains("Error_NotUniq_Nickname", taken);
-            Assert.Contains("Promo_code_used", used);
-            Assert.Equal("Neo", UserInfo.GetUserInfo().Name.CurrentValue);
-            Assert.Equal(money + 100, Money("1"));
-            Directory.Delete(data, true);
+            try
+            {
+                TapsOn(data,
+                    First("SpecialOfferWidget(Clone)"),
+                    When(seen => UserInfo.GetUserInfo().PremiumInfo.DailyBonusUpdate.CurrentValue > global::ServerSide.UserInfoComponents.TimeManager.Get().Now, "GetResourcePopup"),
+                    When(seen => true, "GiveAllOffers"),
+                    When(seen => UnityEngine.Object.FindObjectsOfType<global::UI.Screens.SpecialOffers.SpecialOfferWidget>().Length == 2, "SpecialOfferWidget(Clone)"),
+                    OnTop(ScreenType.ArmorOfferScreen, "Ability"),
+                    OnTop(ScreenType.ItemAbility, "CloseButton"),
+                    OnTop(ScreenType.ArmorOfferScreen, "Kit"),
+                    OnTop(ScreenType.ItemKit, "CloseButton"),
+                    OnTop(ScreenType.ArmorOfferScreen, "CloseButton"),
+                    OnTop(ScreenType.Base, "ProfileButton"),
+                    When(seen => true, "ShowEditNamePopup"),
+                    OnTop(ScreenType.PopupSetUsername, "type _inputField Rival"),
+                    When(seen => true, "Confirm"),
+                    When(seen => (taken = Shown<global::UI.Screens.FightPrepare.Coop.Notification>() != null
+                        ? Field<Text>(Shown<global::UI.Screens.FightPrepare.Coop.Notification>(), "_text").text : null) != null, "CloseButton"),
+                    OnTop(ScreenType.PopupSetUsername, "type _inputField Neo"),
+                    When(seen => true, "Confirm"),
+                    When(seen => Field<Text>(Shown<PlayerProfileTab>(), "_name").text == "Neo", "CloseButton"),
+                    OnTop(ScreenType.Base, "SettingsButton"),
+                    When(seen => true, "PromoButton"),
+                    When(seen => promoReady(), "type PromoPart0 WRON"),
+                    When(seen => true, "type PromoPart1 GCOD"),
+                    When(seen => true, "type PromoPart2 E123"),
+                    When(seen => true, "ApplyButtonClicked"),
+                    When(seen => (refused = Field<Text>(Shown<PromoPopupScreen>(), "_errorText").text) != "", "type PromoPart0 ABCD"),
+                    When(seen => (money = Money("1")) > 0, "type PromoPart1 EFGH"),
+                    When(seen => true, "type PromoPart2 IJKL"),
+                    When(seen => true, "ApplyButtonClicked"),
+                    When(seen => seen.Contains(ScreenType.PromoRewards), "CloseButton"),
+                    OnTop(ScreenType.Settings, "PromoButton"),
+                    When(seen => promoReady(), "type PromoPart0 ABCD"),
+                    When(seen => true, "type PromoPart1 EFGH"),
+                    When(seen => true, "type PromoPart2 IJKL"),
+                    When(seen => true, "ApplyButtonClicked"),
+                    When(seen => (used = Field<Text>(Shown<PromoPopupScreen>(), "_errorText").text) != "" && used != refused, "CloseButton"));
+                Assert.False(string.IsNullOrEmpty(refused));
+                Assert.Equal("This name is already taken", taken);
+                Assert.Contains("Promo_code_used", used);
+                Assert.Equal("Neo", UserInfo.GetUserInfo().Name.CurrentValue);
+                Assert.Equal(money + 100, Money("1"));
+            }
+            finally
+            {
+                Directory.Delete(data, true);
+            }
         }
 
         // The rooms: the HQ movie plays with the music off and ends, the music back on (0 dB); the chest drone's chest opens

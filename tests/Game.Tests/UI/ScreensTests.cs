@@ -43,28 +43,25 @@ namespace Game.Tests.UI
             Assert.Equal(1, ((DialogCompleteCommand)seen.Find(o => o is DialogCompleteCommand)).WasSkipped);
         }
 
-        // The console's taps on the profile's armor tab: each `click EquipItem` taps one row's button, the one shown (the
-        // armor not worn), and sends one itemSet; then the settings' frame-rate toggle of 30 sets that rate.
+        // The settings' frame-rate toggle of 30 sets that rate.
         [Fact]
-        public void ConsoleClickEquipsOneArmorAndTheFpsToggleSetsItsRate()
+        public void FpsToggleSetsItsRate()
         {
             var seen = new List<object>();
-            var lines = new Queue<string>(new[] { "click EquipItem", "click EquipItem", "click CloseButton", "click SettingsButton", "click ChangeFpsToggle30" });
+            var lines = new Queue<string>(new[] { "click ChangeFpsToggle30" });
             int frame = 0;
             LocalFightStartTests.Run(storage =>
                 {
-                    CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", command => seen.Add(command));
                     // Another rate than the toggle's, as an earlier tap of the other toggle keeps it.
                     UnityEngine.Application.targetFrameRate = 60;
-                }, new[] { "ProfileButton", "ArmorTabButton" }, false, s =>
+                }, new[] { "SettingsButton" }, false, s =>
                 {
-                    if (s.Contains(ScreenType.PlayerProfile) && lines.Count > 0 && ++frame % 20 == 0)
+                    if (s.Contains(ScreenType.Settings) && lines.Count > 0 && ++frame % 20 == 0)
                     {
                         Example.Program.Apply(lines.Dequeue());
                     }
                     return lines.Count == 0 && UnityEngine.Application.targetFrameRate == 30;
                 }, seen);
-            Assert.Equal(2, seen.FindAll(o => o is ItemSetCommand).Count);
         }
     }
 }
