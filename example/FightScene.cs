@@ -2,6 +2,7 @@
 // fight's art as blank placeholders registered where the fight loads them.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Common.LegacyAnimator;
 using GamePlay;
@@ -93,6 +94,18 @@ namespace Example
             var pvpResult = Asset("PvpResultDetailsScreen", typeof(Canvas), typeof(global::UI.Screens.MissionRewardsPvP.PvpResultDetailsScreen));
             // Its rating bar's parts: the labels and the bar's widths.
             Fill(pvpResult.GetComponentInChildren<global::UI.Screens.MissionRewards.RatingProgressbar>(true));
+            // Its rows, one a place (1-3): a player's item (its parts and the places' numbers) and the name's label.
+            var result = pvpResult.GetComponent<global::UI.Screens.MissionRewardsPvP.PvpResultDetailsScreen>();
+            StartObjects.Set(result, "_players", Enumerable.Range(1, 3).Select(place =>
+            {
+                var row = Add(StartObjects.Child(pvpResult, "Player" + place), typeof(global::UI.Screens.MissionRewardsPvP.PvpPlayerItem));
+                FightPrepare.Filled(row.gameObject);
+                StartObjects.Set(row, "_numbers", Enumerable.Range(1, 3).Select(number => StartObjects.Child(row.gameObject, "Number" + number, typeof(UnityEngine.UI.Image))
+                    .GetComponent<UnityEngine.UI.Image>()).ToArray());
+                return (global::UI.Screens.MissionRewardsPvP.PvpPlayerItem)row;
+            }).ToArray());
+            StartObjects.Set(result, "_playersNames", Enumerable.Range(1, 3).Select(place => StartObjects.Child(pvpResult, "Name" + place, typeof(UnityEngine.UI.Text))
+                .GetComponent<UnityEngine.UI.Text>()).ToArray());
             ConsoleParts.Click(StartObjects.Child(pvpResult, "Next", typeof(UnityEngine.UI.Button)), pvpResult.GetComponent<global::UI.Screens.MissionRewardsPvP.PvpResultDetailsScreen>(), "OnNextClick");
             settings.Screens.Add(Screen(ScreenType.ApplicationPermissions, pvpResult));
             // A coop fight's result for its host and for its ally, which no class names: the terror's rewards, whose coop
