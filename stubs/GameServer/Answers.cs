@@ -164,6 +164,8 @@ namespace GameServer
                         break;
                     case "startFight":
                         error = Spend(List(Dict(Table("energySettings"), "startCost"), Str(Dict(command, "result"), "fightType")), update) ? null : "ERROR_NOT_ENOUGH_MONEY";
+                        // The reward a win gives, which the client shows after the fight; only the finish credits it.
+                        data["bonusLog"] = Give(WinRewards(Dict(command, "result"), out _), null);
                         break;
                     case "finishFight":
                         error = FinishFight(Dict(command, "result"), reply, update);
@@ -536,14 +538,16 @@ namespace GameServer
             return delta;
         }
 
-        // An online fight's reward, given to the user: its terror type's rewards (the coop terror's, or those of the PvP size's
-        // fight whose rank the given rating falls in, as PvpSizes.GetPvpFight takes it, else the first); its bonus log.
+        // An online fight's reward, given to the user: the coop terror's type's rewards, or the bonus (of the bonuses table)
+        // that the client ties to a fight, its battle's bonus, of the PvP size's fight whose rank the given rating falls in
+        // (as PvpSizes.GetPvpFight takes it, else the first), none without one; its bonus log.
         public Dictionary<string, object> FightReward(bool pvp, int sizeId, int rating, Dictionary<string, object> update)
         {
             var ranks = List(Row("pvpSizes", sizeId) ?? new Dictionary<string, object>(), "terrorsByRanks").OfType<Dictionary<string, object>>().ToList();
             var fight = pvp ? Row("pvpFight", Int(ranks.FirstOrDefault(rank => rating >= Int(Dict(rank, "rank"), "min") && rating <= Int(Dict(rank, "rank"), "max"))
                 ?? ranks.First(), "terror")) : Row("terrors", sizeId);
-            return Give(Dict(Row("terrorsTypes", Int(fight, "type")), "rewards").Select(reward => Reward("money", long.Parse(reward.Key), reward.Value)), update);
+            return Give(pvp ? List(Row("bonuses", Int(Dict(fight, "fight"), "bonus")) ?? new Dictionary<string, object>(), "elements").Select(element => Dict((Dictionary<string, object>)element, "data"))
+                : Dict(Row("terrorsTypes", Int(fight, "type")), "rewards").Select(reward => Reward("money", long.Parse(reward.Key), reward.Value)), update);
         }
 
         // The league a rating is in: the first whose ratingMax it does not pass, or null.
@@ -774,16 +778,19 @@ namespace GameServer
             _push(ev);
         }
 
-        // Rewards (bonus elements: money or an item) given to the user: its bonus log, and the money or items in the update.
+        // Rewards (bonus elements: money or an item) given to the user: its bonus log, and the money or items in the update
+        // (without an update, only the log: nothing is given).
         private Dictionary<string, object> Give(IEnumerable<Dictionary<string, object>> rewards, Dictionary<string, object> update)
         {
+            var user = update != null ? _user : new Dictionary<string, object>();
+            update = update ?? new Dictionary<string, object>();
             var bonusLog = new Dictionary<string, object>();
             foreach (var reward in rewards)
             {
                 var entry = new Dictionary<string, object>(reward);
                 if (Str(reward, "choice") == "money")
                 {
-                    var money = Dict(_user, "money");
+                    var money = Dict(user, "money");
                     string code = Str(reward, "moneyType");
                     money[code] = (long)Int(money, code) + Int(reward, "money");
                     entry["sum"] = reward["money"];
@@ -791,9 +798,9 @@ namespace GameServer
                 }
                 else if (Str(reward, "choice") == "item")
                 {
-                    var item = Dict(Dict(_user, "items"), Str(reward, "id"));
+                    var item = Dict(Dict(user, "items"), Str(reward, "id"));
                     item["count"] = (long)Int(item, "count") + Int(reward, "count");
-                    update["items"] = _user["items"];
+                    update["items"] = user["items"];
                 }
                 else
                 {

@@ -22,12 +22,8 @@ namespace GameServer
             }
             string kind = Str(result, "fightType");
             int id = Int(result, kind == "mission" ? "missionId" : "objectId");
-            var terror = (Find(_user, "terrors") ?? new Dictionary<string, object>()).Where(pair => kind == "terror" && Int((Dictionary<string, object>)pair.Value, "terrorId") == id).FirstOrDefault();
-            var rewards = kind == "terror" ? (terror.Key != null ? new[] { Dict((Dictionary<string, object>)terror.Value, "reward") } : null)
-                : kind == "base" ? Find(Find(Find(_user, "enemyBases"), id.ToString()), "reward")?.Values.OfType<Dictionary<string, object>>()
-                : List(Row("bonuses", Int(Row(kind == "mission" ? "missions" : "mineFights", id), "bonusWin")) ?? new Dictionary<string, object>(), "elements")
-                    .Select(element => Dict((Dictionary<string, object>)element, "data"));
-            data["bonusLog"] = Give(rewards ?? Enumerable.Empty<Dictionary<string, object>>(), update);
+            string terrorKey;
+            data["bonusLog"] = Give(WinRewards(result, out terrorKey), update);
             List(reply, "ev").OfType<Dictionary<string, object>>().First(ev => Str(ev, "ec") == "fight_finish")["bonusLog"] = data["bonusLog"];
             string points = kind == "mission" ? "missions" : kind == "terror" ? "terrors" : kind == "base" ? "enemyBases" : "mines";
             var mine = Find(Find(_user, "mines"), Str(result, "mineId") ?? "");
@@ -35,7 +31,7 @@ namespace GameServer
             {
                 Dict(_user, "missions")[id.ToString()] = (long)Math.Max(Int(Dict(_user, "missions"), id.ToString()), Int(result, "fightIndex"));
             }
-            else if (kind == "mine" ? mine == null : !Dict(_user, points).Remove(kind == "terror" ? terror.Key ?? "" : id.ToString()))
+            else if (kind == "mine" ? mine == null : !Dict(_user, points).Remove(kind == "terror" ? terrorKey ?? "" : id.ToString()))
             {
                 return null;
             }
@@ -45,6 +41,22 @@ namespace GameServer
             }
             update[points] = _user[points];
             return null;
+        }
+
+        // What a win of a local fight (its start's or finish's result: the fightType, the mission or object id) gives: a
+        // mission's or mine fight's bonusWin (of the bonuses table), a terror point's (its key in the user's terrors) or enemy
+        // base's own reward.
+        private IEnumerable<Dictionary<string, object>> WinRewards(Dictionary<string, object> result, out string terrorKey)
+        {
+            string kind = Str(result, "fightType");
+            int id = Int(result, kind == "mission" ? "missionId" : "objectId");
+            var terror = (Find(_user, "terrors") ?? new Dictionary<string, object>()).Where(pair => kind == "terror" && Int((Dictionary<string, object>)pair.Value, "terrorId") == id).FirstOrDefault();
+            terrorKey = terror.Key;
+            var rewards = kind == "terror" ? (terror.Key != null ? new[] { Dict((Dictionary<string, object>)terror.Value, "reward") } : null)
+                : kind == "base" ? Find(Find(Find(_user, "enemyBases"), id.ToString()), "reward")?.Values.OfType<Dictionary<string, object>>()
+                : List(Row("bonuses", Int(Row(kind == "mission" ? "missions" : "mineFights", id), "bonusWin")) ?? new Dictionary<string, object>(), "elements")
+                    .Select(element => Dict((Dictionary<string, object>)element, "data"));
+            return rewards ?? Enumerable.Empty<Dictionary<string, object>>();
         }
 
         // A drone sent from its start time to a mine (minesCollect: it takes what the mine has mined, up to the drone's
