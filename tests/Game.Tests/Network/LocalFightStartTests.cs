@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Assets.Scripts.Common;
 using Example;
@@ -178,18 +179,34 @@ namespace Game.Tests.Network
         // screen's Ready; won through the console's cheat: the finish reaches the server and its answer (with the
         // fight's bonus log), the kind's reward screen opens and its taps take the game back to Base: Next (twice on a
         // terror's rewards, whose first press shows their next page; a base fight's shows the money won in its popup,
-        // whose button ends the fight).
+        // whose button ends the fight). The reward's rows show the win's reward once: a mission's or mine's 100 (their
+        // bonusWin; the rows come one by one before the screen's buttons, so its Next is tapped once they show), and the
+        // money popup's row of an enemy base's 20 (capped by the helicopter's capacity, 10), its first shown by its
+        // animation's event, ShowFirstItem (a terror's row, its own reward, is not checked).
         [Theory]
-        [InlineData("Arena", ScreenType.MissionRewardPveNew, "Ready Next")]
-        [InlineData("Terror", ScreenType.TerrorRewardsPve, "Right Ready Next Next")]
-        [InlineData("Mine", ScreenType.MissionRewardPveNew, "Right Ready Next")]
-        [InlineData("EnemyBase", ScreenType.BaseDefenceRewards, "Ready Next GetResourcePopup")]
-        public void GlobePointsFightRunsToItsReward(string point, ScreenType reward, string taps)
+        [InlineData("Arena", ScreenType.MissionRewardPveNew, "Ready", "100")]
+        [InlineData("Terror", ScreenType.TerrorRewardsPve, "Right Ready Next Next", null)]
+        [InlineData("Mine", ScreenType.MissionRewardPveNew, "Right Ready", "100")]
+        [InlineData("EnemyBase", ScreenType.BaseDefenceRewards, "Ready Next ShowFirstItem GetResourcePopup", "10")]
+        public void GlobePointsFightRunsToItsReward(string point, ScreenType reward, string taps, string rows)
         {
             var seen = new List<object>();
-            Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap " + point, "tap " + point }.Concat(taps.Split(' ')).ToArray(), true,
-                s => s.Contains(reward) && s.LastIndexOf("Base") > s.IndexOf(reward), seen);
+            string shown = null;
+            Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap " + point, "tap " + point }.Concat(taps.Split(' ')).ToArray(), true, s =>
+            {
+                var values = UnityEngine.Object.FindObjectsOfType<global::UI.Screens.MissionRewards.MissionRewardItem>().Select(row => row.Reward.RewardCount)
+                    .Concat(UnityEngine.Object.FindObjectsOfType<global::UI.Screens.GetResourceItem>().Select(row =>
+                        ((global::ServerData.Money.MoneyStruct)typeof(global::UI.Screens.GetResourceItem).GetField("_money", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(row)).Money));
+                shown = values.Any() ? string.Join(" ", values) : shown;
+                var next = Array.Find(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(), button => button.name == "Next" && button.isActiveAndEnabled && OnTop(button));
+                if (reward == ScreenType.MissionRewardPveNew && shown != null && next != null)
+                {
+                    next.onClick.Invoke();
+                }
+                return s.Contains(reward) && s.LastIndexOf("Base") > s.IndexOf(reward);
+            }, seen);
             Assert.True(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
+            Assert.Equal(rows ?? shown, shown);
         }
 
         // A terror's quick assault from its point: the assault screen's Assault sends it, the stand-in answers its win

@@ -344,9 +344,9 @@ namespace Game.Tests.Network
         // fight_start; after its countdown the client connects once, loads CoreGameplay and the arena, where the user and the
         // bot play on one side (team 1, Blue) against the wave's bots, of which the user kills one (the debug console's
         // KillAllBots) and the bot, playing from its PvP intro's end, more; the arena's timer ends the fight with Blue's win,
-        // the result screen places the players by their points (the bot first, the user second) and the fight server's
-        // fight_finish gives the user the rating its place gains, and the result screen's Next button takes the client back
-        // to Base.
+        // the result screen's rows list both players, placed by their points (however many kills each made), the fight
+        // server's fight_finish gives the user the rating its place gains (ratingBase 20 times 1, 0.5, 0.25), which the
+        // user's row shows, and the result screen's Next button takes the client back to Base.
         [Fact]
         public void GameClientPlaysAMatchedPvpFightAndReturnsToBase()
         {
@@ -354,6 +354,7 @@ namespace Game.Tests.Network
             // The user's taps: the globe, the league button over it (the PvP prepare screen) and its Ready (the search).
             var clicks = new Queue<string>(new[] { "GlobeButton", "LeagueButton", "Ready" });
             Stopwatch playing = null;
+            List<Tuple<int, int, string, bool>> rows = null;
             string log = RunGameClient("1", 60, seen, () => seen.Contains(ScreenType.ResultPvp) && seen.LastIndexOf("Base") > seen.IndexOf(Server.GAMEPLAY_SCENE)
                 && UIManager.GetTopScreen() == ScreenType.Base, () =>
             {
@@ -374,10 +375,15 @@ namespace Game.Tests.Network
                     seen.Add("KillAllBots");
                     Array.Find(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(), button => button.name == "KillAllBots").onClick.Invoke();
                 }
-                // The PvP result (its screen type as the class names it): its places, and the user taps Next.
+                // The PvP result (its screen type as the class names it): its shown rows (points, place, rating change, the
+                // user's), and the user taps Next.
                 if (UIManager.GetTopScreen() == ScreenType.ApplicationPermissions)
                 {
-                    seen.Add(new global::UI.Screens.MissionRewardsPvP.PvpResultContext(seen.OfType<AcceptData>().Single(), seen.OfType<GameOverData>().Single()));
+                    Func<object, string, object> field = (part, name) => part.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(part);
+                    rows = ((Component[])field(UnityEngine.Object.FindObjectOfType<global::UI.Screens.MissionRewardsPvP.PvpResultDetailsScreen>(), "_players"))
+                        .Where(row => row.gameObject.activeSelf).Select(row => Tuple.Create(int.Parse(Regex.Match(((UnityEngine.UI.Text)field(row, "_points")).text, @"\d+").Value),
+                            Array.FindIndex((UnityEngine.UI.Image[])field(row, "_numbers"), number => number.gameObject.activeSelf) + 1,
+                            ((UnityEngine.UI.Text)field(row, "_rating")).text, ((Animator)field(row, "_animator")).GetBool("isMe"))).ToList();
                     UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().Single(button => button.name == "Next" && button.isActiveAndEnabled).onClick.Invoke();
                 }
             });
@@ -386,12 +392,13 @@ namespace Game.Tests.Network
             Assert.Equal(new[] { Groups.Blue, Groups.Blue }, seen.OfType<AcceptData>().Single().Players.Where(player => player.Id == "1" || player.Id == "bot-1")
                 .Select(player => player.Group));
             Assert.Equal(GameOverData.Status.Victory, seen.OfType<GameOverData>().Single().CurrentStatus);
-            var result = seen.OfType<global::UI.Screens.MissionRewardsPvP.PvpResultContext>().First();
-            Assert.Equal(new[] { "bot-1", "1" }, result.PlayersSortedByScore.Select(player => player.Id));
-            Assert.Equal(new[] { 1, 2 }, result.PlayersPlaces);
+            Assert.Equal(2, rows.Count);
+            Assert.Equal(rows.Select(row => row.Item1).OrderByDescending(points => points), rows.Select(row => row.Item1));
+            Assert.Equal(rows.Select(row => rows.Select(other => other.Item1).Distinct().Count(points => points > row.Item1) + 1), rows.Select(row => row.Item2));
             var finish = seen.OfType<global::ServerSide.Responces.FightFinishInfo>().Single();
             Assert.Equal("1", finish.FightId);
-            Assert.Equal(10, finish.RatingDelta);
+            Assert.Equal(new[] { 20, 10, 5 }[rows.Single(row => row.Item4).Item2 - 1], finish.RatingDelta);
+            Assert.Equal("+" + finish.RatingDelta, rows.Single(row => row.Item4).Item3);
             Assert.Single(Regex.Matches(log, "Player 1 was addded"));
             Assert.DoesNotContain("errorWrongAuthKey", log);
         }
