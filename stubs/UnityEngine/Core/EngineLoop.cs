@@ -252,13 +252,11 @@ namespace UnityEngine
             }
         }
 
-        // A script starts once, after its Awake: it hears OnApplicationPause(false) (the app runs), then Start.
         private static void EnsureStarted(MonoBehaviour behaviour)
         {
             if (!behaviour._started && Runs(behaviour))
             {
                 behaviour._started = true;
-                Messages.Call(behaviour, "OnApplicationPause", false, true);
                 Messages.Call(behaviour, "Start");
             }
         }

@@ -61,6 +61,11 @@ namespace UnityEngine
         internal override void OnEngineAwake()
         {
             Messages.Call(this, "Awake");
+            // Right after its Awake an enabled script hears that the app runs: OnApplicationPause(false), as the engine sends it.
+            if (enabled && !_destroyed && gameObject != null && gameObject.activeInHierarchy)
+            {
+                Messages.Call(this, "OnApplicationPause", false, true);
+            }
         }
 
         internal override void OnEngineEnable()
