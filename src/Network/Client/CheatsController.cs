@@ -61,7 +61,7 @@ namespace Network.Client
                     IsBlankShot = false;
                     break;
                 case CheatData.CheatCode.KillEnemies:
-                    _player.CurrentGame.Players.FindAll(other => other.Group != _player.Group && other.Alive).ForEach(Kill);
+                    _player.CurrentGame.Players.FindAll(other => other.Group != _player.Group && other.Alive && other.CurrentUnit != null).ForEach(Kill);
                     break;
                 case CheatData.CheatCode.KillCompanion:
                     _player.CurrentGame.Players.FindAll(other => other != _player && other.Group == _player.Group && other.Type == Player.PlayerType.Ally && other.Alive).ForEach(Kill);
