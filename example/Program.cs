@@ -96,16 +96,17 @@ namespace Example
                 string label = line.Substring("click ".Length);
                 EngineLoop.Click(label);
                 // A tap on the first shown button of that name, as the engine's input hands it to the button (a tap is on
-                // one button: a list's first row); else on the first shown toggle of that name, which flips it.
+                // one button: a list's first row); else on the first shown toggle of that name, which flips it. A button or
+                // toggle that the game has locked (not interactable) takes no tap.
                 UnityEngine.UI.Button tapped = Array.Find(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(),
                     button => button.name == label && button.isActiveAndEnabled);
                 UnityEngine.UI.Toggle flipped = Array.Find(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Toggle>(),
                     toggle => toggle.name == label && toggle.isActiveAndEnabled);
-                if (tapped != null)
+                if (tapped != null && tapped.IsInteractable())
                 {
                     tapped.onClick.Invoke();
                 }
-                else if (flipped != null)
+                else if (tapped == null && flipped != null && flipped.IsInteractable())
                 {
                     flipped.isOn = !flipped.isOn;
                 }
