@@ -403,6 +403,8 @@ namespace GameServer
                         { "rating", pvp ? skills["RATING"] : user["rating"] }, { "ratingDelta", ratingDelta }, { "killsCount", user["killsCount"] },
                         { "payload", user["payload"] }
                     };
+                    // The finish gives no reward of its own (the reply to the client's statFight carries the fight's): an empty bonus log.
+                    finish["bonusLog"] = new Dictionary<string, object>();
                     Program.Log("matchmaking: fight_finish {0} to {1}, winner {2}{3}", data["fightId"], user["id"], winner,
                         pvp ? ", points " + user["points"] + ", place " + Place(users, user, loosed) + ", rating " + skills["RATING"]
                             + " (" + ratingDelta.ToString("+0;-0") + "), league " + skills["LEAGUE"] : "");
