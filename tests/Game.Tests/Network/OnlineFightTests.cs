@@ -434,41 +434,36 @@ namespace Game.Tests.Network
             Assert.Equal(rating - 10, global::ServerSide.UserInfo.GetUserInfo().Rating.CurrentValue);
         }
 
+        // The game's client as the coop's ally: the load test's client searches terror 1, the user taps the invitation banner
+        // (CoopInvite: its confirmation must come before the load test's own ally's), the prepare screen opens in the ally's
+        // mode, and its Ready starts the fight; the user kills the enemy (KillAllBots) and the ally's result's Next goes to Base.
         [Fact]
-        public void GameClientPlaysACoopTerrorWithALoadTestAllyToItsEnd()
+        public void GameClientPlaysACoopTerrorAsTheAllyOfALoadTestHostToItsEnd()
         {
             var seen = new List<object>();
             Process loadTest = null;
-            var watch = Stopwatch.StartNew();
-            var steps = new Queue<string>(new[] { "GlobeButton", "press GlobeTouch", "tap CoopArena", "tap CoopArena", "Right", "Ready" });
+            var watch = new Stopwatch();
             var next = TimeSpan.Zero;
             try
             {
-                string log = RunGameClient(null, 90, seen, () => seen.OfType<GameOverData>().Any() && seen.LastIndexOf("Base") > seen.IndexOf(Server.GAMEPLAY_SCENE)
+                string log = RunGameClient(null, 90, seen, () => seen.Contains(ScreenType.CoopScreenMember) && seen.LastIndexOf("Base") > seen.IndexOf(Server.GAMEPLAY_SCENE)
                     && UIManager.GetTopScreen() == ScreenType.Base, () =>
                 {
-                    // The user's steps, half a second apart: a console line once its object is there, a button once it shows.
-                    if (steps.Count > 0 && watch.Elapsed > next)
+                    watch.Start();
+                    // The user's taps: the banner (a tap does nothing until the invitation shows), then Ready, then in the
+                    // fight KillAllBots (it kills the enemy once it is out), half a second apart.
+                    if (!seen.Contains(ScreenType.MissionPrepare))
                     {
-                        string step = steps.Peek();
-                        bool line = step.StartsWith("tap ") || step.StartsWith("press ");
-                        var button = line ? null : UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().FirstOrDefault(b => b.name == step && b.isActiveAndEnabled);
-                        if (line ? GameObject.Find(step.Substring(step.IndexOf(' ') + 1)) != null : button != null)
-                        {
-                            steps.Dequeue();
-                            next = watch.Elapsed + TimeSpan.FromSeconds(0.5);
-                            if (line)
-                            {
-                                Program.Apply(step);
-                            }
-                            else
-                            {
-                                button.onClick.Invoke();
-                            }
-                        }
+                        Program.Apply("click CoopInvite");
                     }
-                    // Once the user searches, the network load test searches the same terror with a client and its ally.
-                    if (steps.Count == 0 && loadTest == null && watch.Elapsed > next)
+                    else if (watch.Elapsed > next && !seen.OfType<GameOverData>().Any())
+                    {
+                        next = watch.Elapsed + TimeSpan.FromSeconds(0.5);
+                        Program.Apply(seen.Contains(HudStateData.HudState.Game) ? "click KillAllBots" : "click Ready");
+                    }
+                    // The network load test searches the terror with a client and its ally, once Base's start has sent its
+                    // commands (the client sends one at a time: its confirmation must not wait behind them).
+                    if (loadTest == null && watch.Elapsed > TimeSpan.FromSeconds(3))
                     {
                         var start = new ProcessStartInfo("dotnet")
                         {
