@@ -230,6 +230,12 @@ namespace Example
                     {
                         field.SetValue(component, StartObjects.Child(component.gameObject, field.Name));
                     }
+                    else if (field.FieldType == typeof(UnityEngine.UI.Button)
+                        && Array.Exists(t.GetCustomAttributes(typeof(RequireComponent), true), require => ((RequireComponent)require).m_Type0 == field.FieldType))
+                    {
+                        // A button its class requires is the object's own (the profile button's).
+                        field.SetValue(component, component.GetComponent<UnityEngine.UI.Button>());
+                    }
                     else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
                     {
                         GameObject child = StartObjects.Child(component.gameObject, field.Name);

@@ -1,5 +1,5 @@
-// The editor's persistent onClick call of a prefab's button (or onValueChanged call of its toggle): a method of a component
-// in the same copy, by name, with the object argument the editor gave it, if any.
+// The editor's persistent onClick call of a prefab's button (or onValueChanged call of its toggle or input field): a method
+// of a component in the same copy, by name, with the object argument the editor gave it, if any.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -23,6 +23,10 @@ namespace Example
             if (GetComponent<Toggle>() != null)
             {
                 GetComponent<Toggle>().onValueChanged.AddListener(isOn => call());
+            }
+            else if (GetComponent<InputField>() != null)
+            {
+                GetComponent<InputField>().onValueChanged.AddListener(text => call());
             }
             else
             {

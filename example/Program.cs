@@ -40,8 +40,8 @@ namespace Example
                 EngineLoop.Click(args[click + 1]);
             }
             // Console lines reach the engine between frames: "pause", "resume", "click <label>", "press <label>",
-            // "release <label>", "tap <name>", "back", "type <name> <text>", "notification". Without a console the reader
-            // just ends.
+            // "release <label>", "tap <name>", "drag <name> <dx> <dy>", "back", "type <name> <text>", "notification".
+            // Without a console the reader just ends.
             new Thread(ReadLines) { IsBackground = true }.Start();
             // Each frame is the time it took, as the engine's clock tells it.
             var frameClock = System.Diagnostics.Stopwatch.StartNew();
@@ -139,6 +139,25 @@ namespace Example
                     Console.WriteLine("No object " + line.Substring("tap ".Length));
                 }
             }
+            else if (line.StartsWith("drag ") && line.Split(' ').Length >= 4)
+            {
+                // A drag on the named object (a scroll), by dx, dy: the engine hands the touch's begin-drag, drag and
+                // end-drag to its handlers.
+                string[] words = line.Split(' ');
+                string name = string.Join(" ", words, 1, words.Length - 3);
+                GameObject target = GameObject.Find(name);
+                if (target == null)
+                {
+                    Console.WriteLine("No object " + name);
+                    return;
+                }
+                var pointer = new PointerEventData(EventSystem.current) { position = target.transform.position,
+                    delta = new Vector2(float.Parse(words[words.Length - 2]), float.Parse(words[words.Length - 1])) };
+                ExecuteEvents.Execute(target, pointer, ExecuteEvents.beginDragHandler);
+                pointer.position += pointer.delta;
+                ExecuteEvents.Execute(target, pointer, ExecuteEvents.dragHandler);
+                ExecuteEvents.Execute(target, pointer, ExecuteEvents.endDragHandler);
+            }
             else if (line == "back")
             {
                 // The phone's back button.
@@ -173,8 +192,8 @@ namespace Example
             }
             else if (line.Length > 0)
             {
-                Console.WriteLine("Console: pause, resume, click <label>, press <label>, release <label>, tap <name>, back, "
-                    + "type <name> <text> or notification");
+                Console.WriteLine("Console: pause, resume, click <label>, press <label>, release <label>, tap <name>, "
+                    + "drag <name> <dx> <dy>, back, type <name> <text> or notification");
             }
         }
     }

@@ -285,6 +285,37 @@ namespace Example
                     var push = (PushNotificationsTab)FightScene.Add(StartObjects.Child(tabs.gameObject, "PushNotifications"), typeof(PushNotificationsTab));
                     StartObjects.Set(push, "_notificationItemPrefab", Prefab(typeof(NotificationItem)).GetComponent<NotificationItem>());
                     Clicked(StartObjects.Child(tabs.gameObject, "EnableOrDisableAllNotifications"), push, "EnableOrDisableAllNotifications");
+                    Clicked(StartObjects.Child(tabs.gameObject, "OpenNotificationTimeSettings"), push, "OpenNotificationTimeSettings");
+                }
+            },
+            {
+                // A wheel of hours is its own vertical scroll (which hears the drags on it), which its screen sets (no reset
+                // on enable): its view 4 rows of 100 tall with the centre marker in its middle, the rows laid from the
+                // content's top; the rows' template, which their pool copies.
+                typeof(TimeScroll), wheel =>
+                {
+                    UnityEngine.Object.DestroyImmediate(Field<Component>(wheel, "_scroll").gameObject);
+                    var scroll = (ScrollRectSnap)FightScene.Add(wheel.gameObject, typeof(ScrollRectSnap));
+                    StartObjects.Set(wheel, "_scroll", scroll);
+                    scroll.horizontal = false;
+                    scroll.OneDirection = false;
+                    scroll.ResetScrollOnEnable = false;
+                    scroll.viewport = (RectTransform)wheel.transform;
+                    scroll.viewport.sizeDelta = new Vector2(100f, 400f);
+                    scroll.content = StartObjects.Child(wheel.gameObject, "Content", typeof(RectTransform)).GetComponent<RectTransform>();
+                    scroll.content.anchorMin = scroll.content.anchorMax = scroll.content.pivot = new Vector2(0.5f, 1f);
+                    GameObject row = ((Component)typeof(VerticalRoundVirtualList<TimeItem>).GetField("_item", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .GetValue(wheel)).gameObject;
+                    row.AddComponent<RectTransform>().anchorMin = row.GetComponent<RectTransform>().anchorMax = new Vector2(0.5f, 1f);
+                    row.SetActive(false);
+                }
+            },
+            {
+                // The name's field, whose onValueChanged calls OnInputFieldChange, as the prefab's event does (no button).
+                typeof(SetUsernamePopup), popup =>
+                {
+                    UnityEngine.Object.DestroyImmediate(popup.transform.Find("InputFieldChange").gameObject);
+                    ConsoleParts.Click(Field<InputField>(popup, "_inputField").gameObject, popup, "OnInputFieldChange");
                 }
             },
             {

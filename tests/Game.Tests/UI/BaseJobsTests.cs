@@ -42,7 +42,7 @@ namespace Game.Tests.UI
 
         // From the start's Base screen, each step once its condition holds: a tap on the shown button of that name (of the top screen
         // before one on no screen),
-        // "type <field> <text>" into that input field, or "tap <object>" on that scene object. `seen` gets each command sent, and
+        // "type <field> <text>" into that input field, or "tap <object>" (or "drag <object> <dx> <dy>") on that scene object. `seen` gets each command sent, and
         // "<command> answered" once the server's answer reaches it.
         internal static void Taps(params KeyValuePair<Func<List<object>, bool>, string>[] steps)
         {
@@ -75,7 +75,7 @@ namespace Game.Tests.UI
                     Assert.True(EngineLoop.Type(tap[1], tap[2]), steps[step].Value);
                     step++;
                 }
-                else if (tap[0] == "tap" && GameObject.Find(tap[1]) != null)
+                else if ((tap[0] == "tap" || tap[0] == "drag") && GameObject.Find(tap[1]) != null)
                 {
                     step++;
                     Example.Program.Apply(steps[step - 1].Value);
@@ -211,6 +211,45 @@ namespace Game.Tests.UI
             Assert.Contains(user.UserNotificationSettings.NotificationsStates.Values, state => !state.CurrentValue);
             Assert.True(user.TimeZoneTimeChange.CurrentValue > 0);
             Assert.Equal(50, Money("12"));
+        }
+
+        // The settings' push tab opens the quiet hours with the kept hours (the data's 24 to 0, both 0 on the wheels); a drag
+        // turns the right wheel (their start) three rows back, and Save sends the hours.
+        [Fact]
+        public void QuietHoursSaveSendsTheHours()
+        {
+            Func<string, int?> hour = wheel => GameObject.Find(wheel)?.GetComponent<global::UI.LocalNotifications.TimeScroll>().CenterItem?.Hour;
+            Taps(
+                First("SettingsButton"),
+                OnTop(ScreenType.Settings, "OpenNotificationTimeSettings"),
+                When(seen => hour("_leftScroll") == 0 && hour("_rightScroll") == 0, "drag _rightScroll 0 -300"),
+                When(seen => hour("_rightScroll") == 21, "Save"),
+                When(Sent("setPushDisableSettings answered"), "CloseButton"));
+            var settings = UserInfo.GetUserInfo().UserNotificationSettings;
+            Assert.Equal(new[] { 21, 0 }, new[] { settings.DisableFromHour, settings.DisableToHour });
+        }
+
+        // A league row's profile button asks the server for its player (getUserInfo) and opens their profile.
+        [Fact]
+        public void LeagueRowOpensAnotherPlayersProfile()
+        {
+            Taps(
+                First("LeagueButton"),
+                When(seen => true, "_button"),
+                When(seen => seen.Contains("getUserInfo answered") && UIManager.GetTopScreen() == ScreenType.AnotherPlayerProfile, "CloseButton"));
+        }
+
+        // The name popup's hint follows the typing: a short name changes it and sets ShortNickname.
+        [Fact]
+        public void NameHintFollowsTheTyping()
+        {
+            string hint = null;
+            Func<Text> label = () => Field<Text>(Shown<SetUsernamePopup>(), "_hintLabel");
+            Taps(
+                First("ProfileButton"),
+                When(seen => true, "ShowEditNamePopup"),
+                When(seen => (hint = Shown<SetUsernamePopup>() != null ? label().text : null) != null, "type _inputField ab"),
+                When(seen => label().text != hint && Shown<SetUsernamePopup>().GetComponent<Animator>().GetBool("ShortNickname"), "CloseButton"));
         }
 
         // The Base screen's HUD: the premium's daily gems button (of a user who has bought the premium) takes the bonus
