@@ -42,8 +42,9 @@ namespace Game.Tests.UI
 
         // From the start's Base screen, each step once its condition holds: a tap on the shown button of that name (of the top screen
         // before one on no screen),
-        // "type <field> <text>" into that input field, or "tap <object>" (or "drag <object> <dx> <dy>") on that scene object. `seen` gets each command sent, and
+        // "type <field> <text>" into that input field, or "tap <object>" on that scene object. `seen` gets each command sent, and
         // "<command> answered" once the server's answer reaches it.
+        // A "drag <object> <dx> <dy>" step drags on that object, as the console's line.
         internal static void Taps(params KeyValuePair<Func<List<object>, bool>, string>[] steps)
         {
             TapsOn(null, steps);
