@@ -10,6 +10,7 @@ using ServerSide.Commands;
 using UI;
 using UI.Screens.Chests;
 using UI.Screens.PlayerProfile;
+using UI.Screens.SpecialOffers;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -36,6 +37,11 @@ namespace Game.Tests.UI
         static int RifleExperience()
         {
             return UserInfo.GetUserInfo().AllWeapons.Find(weapon => weapon.Item.Id == 11).Data.WeaponExperience.CurrentValue;
+        }
+
+        static string[] Texts<T>() where T : Component
+        {
+            return UnityEngine.Object.FindObjectOfType<T>().GetComponentsInChildren<Text>().Select(text => text.text).ToArray();
         }
 
         static float Music()
@@ -246,23 +252,11 @@ namespace Game.Tests.UI
                 When(seen => seen.Contains("getUserInfo answered") && UIManager.GetTopScreen() == ScreenType.AnotherPlayerProfile, "CloseButton"));
         }
 
-        // The name popup's hint follows the typing: a short name changes it and sets ShortNickname.
-        [Fact]
-        public void NameHintFollowsTheTyping()
-        {
-            string hint = null;
-            Func<Text> label = () => Field<Text>(Shown<SetUsernamePopup>(), "_hintLabel");
-            Taps(
-                First("ProfileButton"),
-                When(seen => true, "ShowEditNamePopup"),
-                When(seen => (hint = Shown<SetUsernamePopup>() != null ? label().text : null) != null, "type _inputField ab"),
-                When(seen => label().text != hint && Shown<SetUsernamePopup>().GetComponent<Animator>().GetBool("ShortNickname"), "CloseButton"));
-        }
-
         // The Base screen's HUD: the premium's daily gems button (of a user who has bought the premium) takes the bonus
         // (premiumDailyBonusGet, the next one tomorrow); the debug console's GiveAllOffers makes the data's offers active, and
-        // the first one's button (the armor's) opens its screen, whose ability and kit open their popups; the profile's info
-        // tab edits the name: one another player holds is refused with the client's notice, another one (setName) the tab
+        // the first one's button (the armor's) opens its screen, whose ability and kit open their popups (the ability's title
+        // and text, the kit's title and a row for each of its items); the profile's info tab edits the name (the hint follows
+        // the typing: a short name changes it and sets ShortNickname): one another player holds is refused with the client's notice, another one (setName) the tab
         // shows; the settings' promo button opens the promo popup, where a wrong code is refused with the client's error, a
         // listed one gives its bonus and the rewards screen, and the same code again shows the client's "used" message.
         [Fact]
@@ -271,7 +265,11 @@ namespace Game.Tests.UI
             string refused = null;
             string used = null;
             string taken = null;
+            string hint = null;
+            string[] ability = null;
+            string[] kit = null;
             int money = 0;
+            Func<Text> label = () => Field<Text>(Shown<SetUsernamePopup>(), "_hintLabel");
             Func<bool> promoReady = () => Shown<PromoPopupScreen>() != null
                 && Field<InputField[]>(Shown<PromoPopupScreen>(), "_promoParts")[0].onValidateInput != null;
             string data = WithPremium();
@@ -283,13 +281,14 @@ namespace Game.Tests.UI
                     When(seen => true, "GiveAllOffers"),
                     When(seen => UnityEngine.Object.FindObjectsOfType<global::UI.Screens.SpecialOffers.SpecialOfferWidget>().Length == 2, "SpecialOfferWidget(Clone)"),
                     OnTop(ScreenType.ArmorOfferScreen, "Ability"),
-                    OnTop(ScreenType.ItemAbility, "CloseButton"),
+                    When(seen => UIManager.GetTopScreen() == ScreenType.ItemAbility && (ability = Texts<ItemAbilityScreen>()) != null, "CloseButton"),
                     OnTop(ScreenType.ArmorOfferScreen, "Kit"),
-                    OnTop(ScreenType.ItemKit, "CloseButton"),
+                    When(seen => UIManager.GetTopScreen() == ScreenType.ItemKit && (kit = Texts<ItemKitScreen>()) != null, "CloseButton"),
                     OnTop(ScreenType.ArmorOfferScreen, "CloseButton"),
                     OnTop(ScreenType.Base, "ProfileButton"),
                     When(seen => true, "ShowEditNamePopup"),
-                    OnTop(ScreenType.PopupSetUsername, "type _inputField Rival"),
+                    When(seen => (hint = Shown<SetUsernamePopup>() != null ? label().text : null) != null, "type _inputField ab"),
+                    When(seen => label().text != hint && Shown<SetUsernamePopup>().GetComponent<Animator>().GetBool("ShortNickname"), "type _inputField Rival"),
                     When(seen => true, "Confirm"),
                     When(seen => (taken = Shown<global::UI.Screens.FightPrepare.Coop.Notification>() != null
                         ? Field<Text>(Shown<global::UI.Screens.FightPrepare.Coop.Notification>(), "_text").text : null) != null, "CloseButton"),
@@ -313,6 +312,8 @@ namespace Game.Tests.UI
                     When(seen => true, "type PromoPart2 IJKL"),
                     When(seen => true, "ApplyButtonClicked"),
                     When(seen => (used = Field<Text>(Shown<PromoPopupScreen>(), "_errorText").text) != "" && used != refused, "CloseButton"));
+                Assert.Equal(new[] { "Shield", "Takes the first hit" }, ability);
+                Assert.Equal(new[] { "Armor kit", "Heavy armor", "Rifle" }, kit);
                 Assert.False(string.IsNullOrEmpty(refused));
                 Assert.Equal("This name is already taken", taken);
                 Assert.Contains("Promo_code_used", used);
