@@ -1,6 +1,7 @@
 // The engine's part of an animator's clip that ends in an event: the clip that a trigger starts (or, without a trigger,
 // the clip it plays once its animator is on and, if it has them, one of the bool parameters that start it is set and the
-// int parameter that starts it is not 0, as a screen's default state once the screen shows) plays for a second and ends
+// int parameter that starts it is not 0, or has its value if it has one, as a screen's default state once the screen shows)
+// plays for a second and ends
 // with its event, a message to its object's scripts (an animation event, with its argument if it has one) or an event on
 // the main command stream (the state's MecanimSMBEventBroadcaster).
 using System;
@@ -15,6 +16,7 @@ namespace Example
         public string Trigger;
         public string[] StartedBy = new string[0];
         public string StartedByInteger;
+        public int StartedByValue;
         public string Message;
         public string Argument;
         public string StreamEvent;
@@ -40,7 +42,8 @@ namespace Example
                 }
             }
             else if (!animator.enabled || (StartedBy.Length > 0 && !Array.Exists(StartedBy, animator.GetBool))
-                || (!string.IsNullOrEmpty(StartedByInteger) && animator.GetInteger(StartedByInteger) == 0))
+                || (!string.IsNullOrEmpty(StartedByInteger) && animator.GetInteger(StartedByInteger) == 0)
+                || (StartedByValue != 0 && animator.GetInteger(StartedByInteger) != StartedByValue))
             {
                 _played = -1f;
                 return;

@@ -327,7 +327,34 @@ namespace Example
                     return field;
                 }).ToArray())
             },
-            { typeof(ChestScreen), screen => FightScene.Add(screen.gameObject, typeof(ListItemsMovement)) },
+            {
+                // The list's movement; the chest's clips on the screen's animator: the opening, once its model is
+                // loaded (BuyResult), shows the chest and ends with it shown; the flying rewards' clip starts them.
+                typeof(ChestScreen), screen =>
+                {
+                    FightScene.Add(screen.gameObject, typeof(ListItemsMovement));
+                    StartObjects.Set(screen, "_animator", screen.GetComponent<Animator>());
+                    foreach (string message in new[] { "StartShowChestItem", "OnChestItemShown", "ShowFlyingRewards" })
+                    {
+                        ClipEvent clip = Played(screen, null, message);
+                        clip.StartedByInteger = message == "ShowFlyingRewards" ? "RewardState" : "ChestState";
+                        clip.StartedByValue = message == "ShowFlyingRewards" ? (int)ChestScreen.RewardState.ShowFlyingRewards : (int)ChestScreen.ChestState.BuyResult;
+                    }
+                }
+            },
+            {
+                // A chest's reward row: its count; the flying reward's clip, which its trigger starts, ends asking for the next.
+                typeof(PopupItemView), row =>
+                {
+                    StartObjects.Set(row, "_countLabels", new List<Text> { StartObjects.Child(row.gameObject, "Count", typeof(Text)).GetComponent<Text>() });
+                    Played(row, "show", "OnShowNext");
+                }
+            },
+            {
+                // The reward popup's clip as it shows, which shows its first row, and each row's, which asks for the next.
+                typeof(GetResourcePopup), popup => Played(popup, null, "OnShowFirstItem")
+            },
+            { typeof(GetResourceItem), row => Played(row, null, "OnShowNext") },
             {
                 // A profile row's equip button, which its animator's states show on an item not worn.
                 typeof(ProfileScreenListItem), row =>
@@ -617,6 +644,16 @@ namespace Example
             button.AddComponent<Image>();
             button.AddComponent<Button>();
             return ConsoleParts.Click(button, target, method);
+        }
+
+        // A clip whose event calls the handler, and no button for it (its prefab has none).
+        private static ClipEvent Played(Component part, string trigger, string handler)
+        {
+            foreach (PersistentClick click in part.GetComponentsInChildren<PersistentClick>(true).Where(click => click.Method == handler).ToList())
+            {
+                UnityEngine.Object.DestroyImmediate(click.gameObject);
+            }
+            return ClipEvent.Add(part, trigger, handler);
         }
 
         private static T Field<T>(object target, string field)

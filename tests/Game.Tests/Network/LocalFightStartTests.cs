@@ -178,13 +178,13 @@ namespace Game.Tests.Network
         // terror's rewards, whose first press shows their next page; a base fight's shows the money won in its popup,
         // whose button ends the fight). The reward's rows show the win's reward once: a mission's or mine's 100 (their
         // bonusWin; the rows come one by one before the screen's buttons, so its Next is tapped once they show), and the
-        // money popup's row of an enemy base's 20 (capped by the helicopter's capacity, 10), its first shown by its
-        // animation's event, ShowFirstItem (a terror's row, its own reward, is not checked).
+        // money popup's row of an enemy base's 20 (capped by the helicopter's capacity, 10), which comes by itself (its
+        // button is tapped once it shows; a terror's row, its own reward, is not checked).
         [Theory]
         [InlineData("Arena", ScreenType.MissionRewardPveNew, "Ready", "100")]
         [InlineData("Terror", ScreenType.TerrorRewardsPve, "Right Ready Next Next", null)]
         [InlineData("Mine", ScreenType.MissionRewardPveNew, "Right Ready", "100")]
-        [InlineData("EnemyBase", ScreenType.BaseDefenceRewards, "Ready Next ShowFirstItem GetResourcePopup", "10")]
+        [InlineData("EnemyBase", ScreenType.BaseDefenceRewards, "Ready Next", "10")]
         public void GlobePointsFightRunsToItsReward(string point, ScreenType reward, string taps, string rows)
         {
             var seen = new List<object>();
@@ -195,8 +195,8 @@ namespace Game.Tests.Network
                     .Concat(UnityEngine.Object.FindObjectsOfType<global::UI.Screens.GetResourceItem>().Select(row =>
                         ((global::ServerData.Money.MoneyStruct)typeof(global::UI.Screens.GetResourceItem).GetField("_money", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(row)).Money));
                 shown = values.Any() ? string.Join(" ", values) : shown;
-                var next = Array.Find(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(), button => button.name == "Next" && button.isActiveAndEnabled && OnTop(button));
-                if (reward == ScreenType.MissionRewardPveNew && shown != null && next != null)
+                var next = Array.Find(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(), button => button.name == (reward == ScreenType.BaseDefenceRewards ? "GetResourcePopup" : "Next") && button.isActiveAndEnabled && OnTop(button));
+                if (reward != ScreenType.TerrorRewardsPve && shown != null && next != null)
                 {
                     next.onClick.Invoke();
                 }

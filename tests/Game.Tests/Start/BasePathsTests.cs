@@ -5,6 +5,7 @@ using ServerSide;
 using ServerSide.Commands;
 using ServerSide.UserInfoComponents;
 using UI;
+using UI.Screens.Chests;
 using UnityEngine;
 using Xunit;
 using static Game.Tests.UI.BaseJobsTests;
@@ -55,7 +56,8 @@ namespace Game.Tests.Start
         }
 
         // A new device (no shown letter): the launch shows the chest event's letter (MailPopup), whose Letter opens the
-        // event chest; its OpenChest shows the chest, and its BuySoloChest opens it on the server (chestOpen answered).
+        // event chest; its OpenChest shows the chest, and its BuySoloChest opens it on the server (chestOpen answered): the
+        // chest reveals itself, its row showing what it gave (200 of money 1).
         [Fact]
         public void LaunchLetterOpensTheEventChest()
         {
@@ -72,7 +74,9 @@ namespace Game.Tests.Start
                         seen.Add(command.CommandEvent + " answered");
                     };
                 });
-            }, new[] { "Letter", "OpenChest", "CloseButton", "BuySoloChest" }, false, s => s.Contains("chestOpen answered"), seen);
+            }, new[] { "Letter", "OpenChest", "CloseButton", "BuySoloChest" }, false, s => s.Contains("chestOpen answered")
+                && Object.FindObjectOfType<ChestScreen>().GetComponent<Animator>().GetInteger("RewardState") == (int)ChestScreen.RewardState.ShowListWithOneReward
+                && Object.FindObjectOfType<ChestScreen>().GetComponentsInChildren<UnityEngine.UI.Text>().Any(label => label.name == "Count" && label.text == "200"), seen);
 
             Assert.Equal(new object[] { ScreenType.MailPopup, ScreenType.EventChest, ScreenType.ChestScreen, ScreenType.ChestScreen },
                 seen.Where(step => step is ScreenType).SkipWhile(step => !ScreenType.MailPopup.Equals(step)));
