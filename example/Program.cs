@@ -40,7 +40,7 @@ namespace Example
                 EngineLoop.Click(args[click + 1]);
             }
             // Console lines reach the engine between frames: "pause", "resume", "click <label>", "press <label>",
-            // "release <label>", "tap <name>", "drag <name> <dx> <dy>", "back", "type <name> <text>", "notification".
+            // "release <label>", "tap <name>", "drag <name> <dx> <dy>", "swipe", "back", "type <name> <text>", "notification".
             // Without a console the reader just ends.
             new Thread(ReadLines) { IsBackground = true }.Start();
             // Each frame is the time it took, as the engine's clock tells it.
@@ -159,6 +159,12 @@ namespace Example
                 ExecuteEvents.Execute(target, pointer, ExecuteEvents.dragHandler);
                 ExecuteEvents.Execute(target, pointer, ExecuteEvents.endDragHandler);
             }
+            else if (line == "swipe")
+            {
+                // A finger's swipe from the screen's left edge two thirds of its width to the right (the debug console's
+                // gesture that shows it again).
+                EngineLoop.Swipe(new Vector2(1, Screen.height / 2), new Vector2(1 + Screen.width * 2 / 3, Screen.height / 2));
+            }
             else if (line == "back")
             {
                 // The phone's back button.
@@ -194,7 +200,7 @@ namespace Example
             else if (line.Length > 0)
             {
                 Console.WriteLine("Console: pause, resume, click <label>, press <label>, release <label>, tap <name>, "
-                    + "drag <name> <dx> <dy>, back, type <name> <text> or notification");
+                    + "drag <name> <dx> <dy>, swipe, back, type <name> <text> or notification");
             }
         }
     }

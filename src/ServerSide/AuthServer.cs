@@ -732,6 +732,7 @@ namespace ServerSide
         {
             _esrvConnection.Close();
             UserInfo.CurrentValue.Dispose();
+            _socialController.Dispose();
         }
 
         public int CompareTo(object obj)

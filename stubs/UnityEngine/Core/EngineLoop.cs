@@ -1,5 +1,5 @@
 // Stand-in for the engine's player loop: live objects, one frame of messages and coroutines, end-of-frame destruction,
-// and the host's pause, resume, GUI clicks, taps, keys and typing.
+// and the host's pause, resume, GUI clicks, taps, swipes, keys and typing.
 using System;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
@@ -118,6 +118,13 @@ namespace UnityEngine
             }
             Input.Tap(target);
             return true;
+        }
+
+        // The host swipes from one screen point to another: the touch begins at the start on the next frame and ends at the
+        // end on the one after.
+        public static void Swipe(Vector2 start, Vector2 end)
+        {
+            Input.Swipe(start, end);
         }
 
         // The host presses a key (the phone's back button is Escape): GetKeyDown answers true for it on the next frame.

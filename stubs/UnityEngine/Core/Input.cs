@@ -1,5 +1,5 @@
-// Stand-in for the engine's UnityEngine.Input: no device; the host's tap (one touch, which is also mouse button 0) and
-// key presses are the frame's input.
+// Stand-in for the engine's UnityEngine.Input: no device; the host's tap or swipe (one touch, which is also mouse button 0)
+// and key presses are the frame's input.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -12,6 +12,8 @@ namespace UnityEngine
         private static Collider s_tappedCollider;
         private static Touch[] s_touches = new Touch[0];
         private static Vector3 s_mousePosition;
+        private static Vector2? s_swipeStart;
+        private static Vector2 s_touchEnd;
 
         public static Touch[] touches
         {
@@ -76,6 +78,13 @@ namespace UnityEngine
             s_tapped = target;
         }
 
+        // The host swipes: on the next frame a touch begins at the start point, on the one after it ends at the end point.
+        internal static void Swipe(Vector2 start, Vector2 end)
+        {
+            s_swipeStart = start;
+            s_touchEnd = end;
+        }
+
         internal static void PressKey(KeyCode key)
         {
             s_pressedKeys.Add(key);
@@ -90,11 +99,17 @@ namespace UnityEngine
             s_pressedKeys.Clear();
             if (s_touches.Length > 0 && s_touches[0].phase == TouchPhase.Began)
             {
-                s_touches = new[] { new Touch { position = s_touches[0].position, phase = TouchPhase.Ended } };
+                s_touches = new[] { new Touch { position = s_touchEnd, phase = TouchPhase.Ended } };
                 return;
             }
             s_touches = new Touch[0];
             s_tappedCollider = null;
+            if (s_swipeStart != null)
+            {
+                s_touches = new[] { new Touch { position = s_swipeStart.Value, phase = TouchPhase.Began } };
+                s_swipeStart = null;
+                return;
+            }
             if (s_tapped == null)
             {
                 return;
@@ -104,6 +119,7 @@ namespace UnityEngine
             Camera camera = Camera.main ?? Object.FindObjectOfType<Camera>();
             s_mousePosition = camera != null ? camera.WorldToScreenPoint(s_tapped.transform.position) : Vector3.zero;
             s_touches = new[] { new Touch { position = s_mousePosition, phase = TouchPhase.Began } };
+            s_touchEnd = s_mousePosition;
             s_tapped = null;
         }
 
@@ -138,6 +154,7 @@ namespace UnityEngine
             s_keysDown.Clear();
             s_tapped = null;
             s_tappedCollider = null;
+            s_swipeStart = null;
             s_touches = new Touch[0];
             s_mousePosition = Vector3.zero;
         }

@@ -80,7 +80,11 @@ namespace Game.Tests.Network
                     if (playing && win && UnityEngine.Object.FindObjectOfType<Server>().Games[0].Players.TrueForAll(p => p.CurrentUnit != null))
                     {
                         win = false;
-                        Array.Find(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(), b => b.name == "KillAllBots").onClick.Invoke();
+                        // The console's gesture (a touch over two frames) shows it, then its KillAllBots.
+                        Program.Apply("swipe");
+                        EngineLoop.RunFrame(0.05f);
+                        EngineLoop.RunFrame(0.05f);
+                        Program.Apply("click KillAllBots");
                     }
                     if (!started && SceneManager.GetActiveScene().name == "Base")
                     {

@@ -365,15 +365,17 @@ namespace Game.Tests.Network
                     clicks.Dequeue();
                     tap.onClick.Invoke();
                 }
-                // Once the fight has played a while (the wave's first bot is out), the user kills the bots.
+                // Once the fight has played a while (the wave's first bot is out), the user shows the
+                // console (swipe) and kills the bots.
                 if (playing == null && seen.OfType<AcceptData>().Any())
                 {
                     playing = Stopwatch.StartNew();
+                    Program.Apply("swipe");
                 }
                 if (playing != null && playing.Elapsed > TimeSpan.FromSeconds(3) && !seen.Contains("KillAllBots"))
                 {
                     seen.Add("KillAllBots");
-                    Array.Find(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(), button => button.name == "KillAllBots").onClick.Invoke();
+                    Program.Apply("click KillAllBots");
                 }
                 // The PvP result (its screen type as the class names it): its shown rows (points, place, rating change, the
                 // user's), and the user taps Next.

@@ -11,13 +11,13 @@ namespace Game.Tests.UI
 {
     public class ConsoleTests
     {
-        // Runs frames until a shown button of that name is there, and taps it.
+        // Runs frames until a shown button of that name takes taps, and taps it (`click`).
         static void Tap(string name)
         {
             Button button = null;
-            StartTests.RunUntil(() => (button = Array.Find(UnityEngine.Object.FindObjectsOfType<Button>(), b => b.name == name && b.isActiveAndEnabled)) != null);
+            StartTests.RunUntil(() => (button = Array.Find(UnityEngine.Object.FindObjectsOfType<Button>(), b => b.name == name && b.isActiveAndEnabled && b.IsInteractable())) != null);
             Assert.NotNull(button);
-            button.onClick.Invoke();
+            Program.Apply("click " + name);
         }
 
         static int Money()
@@ -41,6 +41,11 @@ namespace Game.Tests.UI
                 StartTests.RunUntilBaseScreen();
                 Assert.Equal(1000, Money());
 
+                // A money row's button sets the money and hides the console; the left edge's swipe shows it again.
+                Program.Apply("type ConsoleField(Clone) 777");
+                Program.Apply("click ConsoleField 1");
+                StartTests.RunUntil(() => Money() == 777);
+                Program.Apply("swipe");
                 Tap("Rich player");
                 StartTests.RunUntilRestartedToBaseScreen();
                 Assert.Equal(100000, Money());
