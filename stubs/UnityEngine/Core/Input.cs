@@ -90,7 +90,7 @@ namespace UnityEngine
             s_pressedKeys.Add(key);
         }
 
-        // The frame's input: the keys pressed since the last frame, and the tap's touch, which begins, ends and is gone.
+        // The frame's input: the keys pressed since the last frame, and the swipe's or tap's touch, which begins, ends and is gone.
         // The collider hit is the tapped object's own or its first child's, if enabled.
         internal static void BeginFrame()
         {
