@@ -308,8 +308,8 @@ namespace UI
             CommandsStreams.Main.OnNext("NewLevelScreenShower.eventHandleNewLevelScreen");
 
 
-            // New items, PvP unlock and special offers are shown one after another, each waiting
-            // until the previous closes.
+            // New items, PvP unlock, special offers and the mail popup are shown one after another,
+            // each waiting until the previous closes.
             yield return _newItemsScreenController.ShowNewItemsFromPrefs(false, () => _newItemsScreenController.WasNewItemsShown = true);
             yield return _pvpUnlockScreenController.OpenAndAwaitScreenClose(() => { });
             yield return _specialOffersScreenController.OpenAndAwaitScreenClose(CallbackOnShownNewItems);
