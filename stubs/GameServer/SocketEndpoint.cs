@@ -66,10 +66,6 @@ namespace GameServer
             using (NetworkStream stream = client.GetStream())
             using (var answers = new Answers(Path.GetDirectoryName(_userFile), ev => Push(ev, stream)))
             {
-                lock (Clients)
-                {
-                    Clients.Add(stream);
-                }
                 try
                 {
                     byte[] header = new byte[4];
@@ -83,6 +79,14 @@ namespace GameServer
                         }
                         var command = (Dictionary<string, object>)Amf3.Read(body);
                         var reply = Reply(command, answers);
+                        // Pushed events reach the clients that signed in.
+                        lock (Clients)
+                        {
+                            if (Get(command, "rc") == "auth" && !Clients.Contains(stream))
+                            {
+                                Clients.Add(stream);
+                            }
+                        }
                         Program.Matchmaking?.Hear(command, stream, reply);
                         var bonusLog = Program.Matchmaking?.TakeBonusLog(stream);
                         if (bonusLog != null)
@@ -105,7 +109,7 @@ namespace GameServer
             Program.Log("socket: client disconnected");
         }
 
-        // Pushes one event ({ec, ...}) in an ev list to every connected client, or to the one given; its empty sq answers no command.
+        // Pushes one event ({ec, ...}) in an ev list to every signed-in client, or to the one given; its empty sq answers no command.
         public static void Push(Dictionary<string, object> ev, Stream client = null)
         {
             var message = new Dictionary<string, object>

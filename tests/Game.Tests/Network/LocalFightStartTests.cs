@@ -161,7 +161,7 @@ namespace Game.Tests.Network
                         s.Add("tapped");
                         Program.Apply("click Resurrect");
                     }
-                    return s.Exists(o => o is SetDeviceStatsCommand) && s.LastIndexOf("Base") > s.IndexOf("CoreGameplay");
+                    return s.Exists(o => o is SetDeviceStatsCommand) && s.Contains("CoreGameplay") && s.LastIndexOf("Base") > s.IndexOf("CoreGameplay");
                 }, seen);
             int closed = seen.IndexOf("closed Resurrect");
             Assert.True(seen.IndexOf("tapped") >= 0 && seen.IndexOf("tapped") < seen.IndexOf("shown") && seen.IndexOf("shown") < closed
