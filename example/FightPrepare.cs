@@ -3,7 +3,9 @@
 // invitation banner, whose acceptance opens it.
 using System.Collections.Generic;
 using UI;
+using UI.Screens.CompanionsProfile;
 using UI.Screens.FightPrepare;
+using UI.Screens.FightPrepare.Companions;
 using UI.Screens.FightPrepare.Coop;
 using UnityEngine;
 using UnityEngine.UI;
@@ -21,9 +23,16 @@ namespace Example
             var ready = ConsoleParts.Click(StartObjects.Child(prefab, "Ready", typeof(Image), typeof(Button)), screen, "OnButtonOKClick");
             StartObjects.Set(screen, "_readyButton", ready.GetComponent<Button>());
             // The weapon and the companion selection lists, shown over the screen; the weapon list holds the weapon
-            // container (the recommended kinds and their lists).
+            // container (the recommended kinds and their lists), the companion list (which CompanionItem shows) the user's
+            // companions, a row's tap (CompanionItemInList) equips its companion.
             var weapons = StartObjects.Child(prefab, "WeaponSelection", typeof(RectTransform));
-            StartObjects.Set(screen, "_selectionSlots", new List<GameObject> { weapons, StartObjects.Child(prefab, "CompanionSelection", typeof(RectTransform)) });
+            var companions = StartObjects.Child(prefab, "CompanionSelection", typeof(RectTransform));
+            StartObjects.Set(screen, "_selectionSlots", new List<GameObject> { weapons, companions });
+            var list = Part<FightPrepareCompanionList>(companions, "CompanionList");
+            list.ScrollRect = StartObjects.Child(companions, "CompanionScroll", typeof(RectTransform), typeof(ScrollRect)).GetComponent<RectTransform>();
+            list.ScrollRect.GetComponent<ScrollRect>().content = StartObjects.Child(list.ScrollRect.gameObject, "Content", typeof(RectTransform)).GetComponent<RectTransform>();
+            list.Item = Screens.Prefab(typeof(CompanionItemInList));
+            ConsoleParts.Click(StartObjects.Child(prefab, "CompanionItem", typeof(Image), typeof(Button)), screen, "OnCompanionItemClick");
             var container = Part<WeaponContainer>(weapons, "WeaponContainer");
             StartObjects.Set(container, "_fraction", new WeaponContainer.FractionView
             {

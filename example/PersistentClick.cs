@@ -5,16 +5,36 @@ using UnityEngine.UI;
 
 namespace Example
 {
-    internal class PersistentClick : MonoBehaviour
+    internal class PersistentClick : MonoBehaviour, ISerializationCallbackReceiver
     {
         public Component Target;
         public string Method;
         public Object Argument;
         // Or the number it gave it (a tab's index).
         public int? Number;
+        private bool _wired;
+
+        // An input field's call is there as the prefab's copy loads, before any script of the copy wakes (its screen's
+        // OnEnable changes the field); the other calls come as the object wakes.
+        public void OnAfterDeserialize()
+        {
+            if (GetComponent<InputField>() != null)
+            {
+                Awake();
+            }
+        }
+
+        public void OnBeforeSerialize()
+        {
+        }
 
         private void Awake()
         {
+            if (_wired)
+            {
+                return;
+            }
+            _wired = true;
             UnityEngine.Events.UnityAction call = () =>
             {
                 object argument = Number ?? (object)Argument;

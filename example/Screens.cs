@@ -329,6 +329,14 @@ namespace Example
             },
             { typeof(ChestScreen), screen => FightScene.Add(screen.gameObject, typeof(ListItemsMovement)) },
             {
+                // Futuris's five slots (the fifth the special item's), each a button (Slot0-Slot4) that opens its item's info.
+                typeof(global::UI.Futuris.FuturisScreen), screen => StartObjects.Set(screen, "_slots", Enumerable.Range(0, 5).Select(slot =>
+                {
+                    GameObject item = StartObjects.Child(screen.gameObject, "Slot" + slot);
+                    return (global::UI.Futuris.FuturisItemSlot)Clicked(item, FightScene.Add(item, typeof(global::UI.Futuris.FuturisItemSlot)), "OnClick").Target;
+                }).ToList())
+            },
+            {
                 // A profile row's equip button, which its animator's states show on an item not worn.
                 typeof(ProfileScreenListItem), row =>
                 {

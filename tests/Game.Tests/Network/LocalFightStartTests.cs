@@ -271,5 +271,16 @@ namespace Game.Tests.Network
                     && UserInfo.GetUserInfo().Items.Find(info => info.Id == 22 && info.Count.CurrentValue == 10) != null, seen);
             Assert.Equal(10, UserInfo.GetUserInfo().Money.Find(money => money.Code == "20").Count.CurrentValue);
         }
+
+        // The prepare screen's companion choice: CompanionItem shows the user's companions, whose row's tap equips the data's
+        // companion, which the user has not worn (itemSet), and Ready starts the fight with it as the player's ally.
+        [Fact]
+        public void PrepareScreenCompanionJoinsTheFight()
+        {
+            Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap Arena", "tap Arena", "CompanionItem", "CompanionItemInList", "Ready" }, false,
+                s => UnityEngine.Object.FindObjectOfType<Server>()?.Games.Exists(game => game.Players.Exists(player => player.Type == global::Network.Client.Player.PlayerType.Ally)) == true,
+                new List<object>());
+            Assert.Equal(16, UserInfo.GetUserInfo().CompanionId.CurrentValue);
+        }
     }
 }

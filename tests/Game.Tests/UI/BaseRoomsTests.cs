@@ -147,6 +147,7 @@ namespace Game.Tests.UI
             bool playing = false;
             bool story = false;
             string productionTimer = "";
+            string[] futuris = null;
             LocalFightStartTests.Run(storage =>
             {
                 CommandsStreams.Main.Subscribe<ScreenType, bool>(UIManager.EVENT_OPEN_SCREEN, (type, hide) => asked.Add(new KeyValuePair<ScreenType, object>(type, null)));
@@ -161,6 +162,9 @@ namespace Game.Tests.UI
                 {
                     productionTimer = productionHud.transform.Find("_productionTimer").GetComponent<Text>().text;
                 }
+                // Futuris lists its slots: the data's regular item, then the special one.
+                var slots = UnityEngine.Object.FindObjectsOfType<global::UI.Futuris.FuturisItemSlot>();
+                futuris = slots.Length > 0 ? Array.ConvertAll(slots, slot => slot.SlotItem.Title) : futuris;
                 if (tapped == 0 && UIManager.GetTopScreen() != ScreenType.Base)
                 {
                     return false;
@@ -209,6 +213,7 @@ namespace Game.Tests.UI
             Assert.Contains("HELICOPTER_DISTANCE", (object[])context(ScreenType.CraftScreen));
             Assert.True(story);
             Assert.NotEqual("", productionTimer);
+            Assert.Equal(new[] { "Rifle", "Armor", "Armor", "Armor", "Armor" }, futuris);
             Assert.Equal("Polygon", music.clip.name);
             Assert.True(playing);
         }

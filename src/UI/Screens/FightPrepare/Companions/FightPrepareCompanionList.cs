@@ -31,7 +31,7 @@ namespace UI.Screens.FightPrepare.Companions
             var userInfo = ServerSide.AuthServer.Get().UserInfo.CurrentValue;
             // The equip command is sent only when the choice differs from the current companion.
             // Closing happens either way, without waiting for the server reply.
-            if (userInfo.Companion.Id != info.Item.Id)
+            if (userInfo.Companion == null || userInfo.Companion.Id != info.Item.Id)
             {
                 var commands = new ItemSetCommand(info.Item.Id)
                 {
