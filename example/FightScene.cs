@@ -109,10 +109,10 @@ namespace Example
             ConsoleParts.Click(StartObjects.Child(pvpResult, "Next", typeof(UnityEngine.UI.Button)), pvpResult.GetComponent<global::UI.Screens.MissionRewardsPvP.PvpResultDetailsScreen>(), "OnNextClick");
             settings.Screens.Add(Screen(ScreenType.ApplicationPermissions, pvpResult));
             // A coop fight's result for its host and for its ally, which no class names: the terror's rewards, whose coop
-            // panel shows the partner and whose Next takes the game back to Base.
-            var coopResult = Screens.Prefab(typeof(global::UI.Screens.MissionRewards.TerrorRewardsScreen));
-            settings.Screens.Add(Screen(ScreenType.CoopScreen, coopResult));
-            settings.Screens.Add(Screen(ScreenType.CoopScreenMember, coopResult));
+            // panel shows the partner, and the coop victory, which shows the ally's reward (its terror type's bonusWinAlly);
+            // their Next takes the game back to Base.
+            settings.Screens.Add(Screen(ScreenType.CoopScreen, Screens.Prefab(typeof(global::UI.Screens.MissionRewards.TerrorRewardsScreen))));
+            settings.Screens.Add(Screen(ScreenType.CoopScreenMember, Screens.Prefab(typeof(global::UI.Screens.CoopVictory.CoopVictoryScreen))));
             StartObjects.Set(manager, "_screenSettings", settings);
             Screens.Add(manager, true);
             ui.SetActive(true);

@@ -516,13 +516,9 @@ namespace GameServer
             Func<IEnumerable<Dictionary<string, object>>, Dictionary<string, object>> byIndex = rows => rows.Select((row, i) => new { row, i })
                 .ToDictionary(x => (x.i + 1).ToString(), x => (object)x.row);
             Func<IEnumerable<Dictionary<string, object>>, IEnumerable<Dictionary<string, object>>> rewards = rows => rows.Select(row => Reward("money", row["moneyType"], row["amount"]));
-            var skills = Dict(_user, "skills");
-            var before = League(Int(skills, "RATING"));
             long delta = loser ? RatingLoss() : (long)Math.Round(Convert.ToDouble(Table("fightSettings")["ratingBase"])
                 * Convert.ToDouble(Dict(Table("pvpSettings"), "ratingCoef")["position" + place]));
-            skills["RATING"] = Int(skills, "RATING") + delta;
-            skills["LEAGUE"] = (long)Int(League(Int(skills, "RATING")) ?? before, "league");
-            update["skills"] = new Dictionary<string, object> { {"RATING", skills["RATING"]}, {"LEAGUE", skills["LEAGUE"]} };
+            AddRating(delta, update);
             int score = Int(_user, "pvpScore");
             _user["pvpScore"] = update["pvpScore"] = (long)score + (winner ? 1 : 0);
             var daily = List(Table("pvpRewards"), "rewards").OfType<Dictionary<string, object>>()
@@ -538,15 +534,27 @@ namespace GameServer
             return delta;
         }
 
-        // An online fight's reward, given to the user: the coop terror's type's rewards, or the bonus (of the bonuses table)
-        // that the client ties to a fight, its battle's bonus, of the PvP size's fight whose rank the given rating falls in
-        // (as PvpSizes.GetPvpFight takes it, else the first), none without one; its bonus log.
-        public Dictionary<string, object> FightReward(bool pvp, int sizeId, int rating, Dictionary<string, object> update)
+        // A rating change of the user, in the user and its update: the skills RATING and its league as LEAGUE.
+        private void AddRating(long delta, Dictionary<string, object> update)
+        {
+            var skills = Dict(_user, "skills");
+            var before = League(Int(skills, "RATING"));
+            skills["RATING"] = Int(skills, "RATING") + delta;
+            skills["LEAGUE"] = (long)Int(League(Int(skills, "RATING")) ?? before, "league");
+            update["skills"] = new Dictionary<string, object> { {"RATING", skills["RATING"]}, {"LEAGUE", skills["LEAGUE"]} };
+        }
+
+        // An online fight's reward, given to the user: the coop terror's type's rewards (to its ally the type's bonusWinAlly,
+        // which the ally's result shows), or the bonus (of the bonuses table) that the client ties to a fight, its battle's
+        // bonus, of the PvP size's fight whose rank the given rating falls in (as PvpSizes.GetPvpFight takes it, else the
+        // first), none without one; its bonus log.
+        public Dictionary<string, object> FightReward(bool pvp, int sizeId, int rating, bool ally, Dictionary<string, object> update)
         {
             var ranks = List(Row("pvpSizes", sizeId) ?? new Dictionary<string, object>(), "terrorsByRanks").OfType<Dictionary<string, object>>().ToList();
             var fight = pvp ? Row("pvpFight", Int(ranks.FirstOrDefault(rank => rating >= Int(Dict(rank, "rank"), "min") && rating <= Int(Dict(rank, "rank"), "max"))
                 ?? ranks.First(), "terror")) : Row("terrors", sizeId);
             return Give(pvp ? List(Row("bonuses", Int(Dict(fight, "fight"), "bonus")) ?? new Dictionary<string, object>(), "elements").Select(element => Dict((Dictionary<string, object>)element, "data"))
+                : ally ? List(Row("terrorsTypes", Int(fight, "type")), "bonusWinAlly").OfType<Dictionary<string, object>>()
                 : Dict(Row("terrorsTypes", Int(fight, "type")), "rewards").Select(reward => Reward("money", long.Parse(reward.Key), reward.Value)), update);
         }
 

@@ -16,14 +16,30 @@ namespace GameServer
         {
             var data = (Dictionary<string, object>)reply["data"];
             Spend(Dict(result, "money").Select(pair => (object)Price(int.Parse(pair.Key), Convert.ToInt32(pair.Value))), update);
+            string kind = Str(result, "fightType");
+            if (kind == "base")
+            {
+                // A base fight's rating change as BaseDefenceRewardsScreen shows it: a win's winRating (pvpSettings'
+                // ratingCapValue from its ratingCap on), a loss's half the win rating, the rating not going below 0.
+                var settings = Table("baseDefenseSettings");
+                int rating = Int(Dict(_user, "skills"), "RATING");
+                AddRating(Int(result, "winner") == 1 ? rating >= Int(Table("pvpSettings"), "ratingCap") ? Int(Table("pvpSettings"), "ratingCapValue")
+                    : Int(settings, "winRating") : -Math.Min(Int(settings, "winRating") / 2, rating), update);
+            }
             if (Int(result, "winner") != 1)
             {
                 return null;
             }
-            string kind = Str(result, "fightType");
             int id = Int(result, kind == "mission" ? "missionId" : "objectId");
             string terrorKey;
-            data["bonusLog"] = Give(WinRewards(result, out terrorKey), update);
+            var rewards = WinRewards(result, out terrorKey).ToList();
+            // An enemy base's money comes home as BaseDefenceRewardsScreen brings it: each at most the user's helicopter's
+            // capacity, raised by the skill HELICOPTER_CAPACITY in percent, floored (Helicopter.GetModifiedCapacity); its
+            // bonus log tells the whole reward.
+            double capacity = Math.Floor(Int(Row("helicopters", Int(_user, "helicopter")), "capacity") * (1 + Int(Dict(_user, "skills"), "HELICOPTER_CAPACITY") / 100.0));
+            data["bonusLog"] = Give(rewards, kind == "base" ? null : update);
+            Give(rewards.Where(reward => kind == "base").Select(reward => Str(reward, "choice") != "money" ? reward
+                : Reward("money", reward["moneyType"], (long)Math.Min(Int(reward, "money"), capacity))), update);
             List(reply, "ev").OfType<Dictionary<string, object>>().First(ev => Str(ev, "ec") == "fight_finish")["bonusLog"] = data["bonusLog"];
             string points = kind == "mission" ? "missions" : kind == "terror" ? "terrors" : kind == "base" ? "enemyBases" : "mines";
             var mine = Find(Find(_user, "mines"), Str(result, "mineId") ?? "");

@@ -189,7 +189,8 @@ namespace Game.Tests.Network
         {
             var seen = new List<object>();
             string shown = null;
-            Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap " + point, "tap " + point }.Concat(taps.Split(' ')).ToArray(), true, s =>
+            int money = 0;
+            Run(storage => money = UserInfo.GetUserInfo().GetMoneyCount("1"), new[] { "GlobeButton", "press GlobeTouch", "tap " + point, "tap " + point }.Concat(taps.Split(' ')).ToArray(), true, s =>
             {
                 var values = UnityEngine.Object.FindObjectsOfType<global::UI.Screens.MissionRewards.MissionRewardItem>().Select(row => row.Reward.RewardCount)
                     .Concat(UnityEngine.Object.FindObjectsOfType<global::UI.Screens.GetResourceItem>().Select(row =>
@@ -203,7 +204,12 @@ namespace Game.Tests.Network
                 return s.Contains(reward) && s.LastIndexOf("Base") > s.IndexOf(reward);
             }, seen);
             Assert.True(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
-            Assert.Equal(rows ?? shown, shown);
+            // The rows show what the win credits; a terror's (its Next passes them as they come) are not claimed.
+            if (rows != null)
+            {
+                Assert.Equal(rows, shown);
+                Assert.Equal(rows, (UserInfo.GetUserInfo().GetMoneyCount("1") - money).ToString());
+            }
         }
 
         // A terror's quick assault from its point: the assault screen's Assault sends it, the stand-in answers its win

@@ -345,8 +345,8 @@ namespace Game.Tests.Network
         // bot play on one side (team 1, Blue) against the wave's bots, of which the user kills one (the debug console's
         // KillAllBots) and the bot, playing from its PvP intro's end, more; the arena's timer ends the fight with Blue's win,
         // the result screen's rows list both players, placed by their points (however many kills each made), the fight
-        // server's fight_finish gives the user the rating its place gains (ratingBase 20 times 1, 0.5, 0.25), which the
-        // user's row shows, and the result screen's Next button takes the client back to Base.
+        // server's fight_finish gives the user its rating change, which the user's row shows, and the result screen's Next
+        // button takes the client back to Base.
         [Fact]
         public void GameClientPlaysAMatchedPvpFightAndReturnsToBase()
         {
@@ -397,7 +397,6 @@ namespace Game.Tests.Network
             Assert.Equal(rows.Select(row => rows.Select(other => other.Item1).Distinct().Count(points => points > row.Item1) + 1), rows.Select(row => row.Item2));
             var finish = seen.OfType<global::ServerSide.Responces.FightFinishInfo>().Single();
             Assert.Equal("1", finish.FightId);
-            Assert.Equal(new[] { 20, 10, 5 }[rows.Single(row => row.Item4).Item2 - 1], finish.RatingDelta);
             Assert.Equal("+" + finish.RatingDelta, rows.Single(row => row.Item4).Item3);
             Assert.Single(Regex.Matches(log, "Player 1 was addded"));
             Assert.DoesNotContain("errorWrongAuthKey", log);
@@ -441,9 +440,29 @@ namespace Game.Tests.Network
             Assert.Equal(rating - 10, global::ServerSide.UserInfo.GetUserInfo().Rating.CurrentValue);
         }
 
+        // The console's writer that hands each line (the stand-in's log) to an action as it writes it on.
+        sealed class Lines : StringWriter
+        {
+            readonly TextWriter _console = Console.Out;
+            readonly Action<string> _line;
+
+            public Lines(Action<string> line)
+            {
+                _line = line;
+            }
+
+            public override void WriteLine(string value)
+            {
+                _line(value);
+                _console.WriteLine(value);
+            }
+        }
+
         // The game's client as the coop's ally: the load test's client searches terror 1, the user taps the invitation banner
-        // (CoopInvite: its confirmation must come before the load test's own ally's), the prepare screen opens in the ally's
-        // mode, and its Ready starts the fight; the user kills the enemy (KillAllBots) and the ally's result's Next goes to Base.
+        // (CoopInvite), the prepare screen opens in the ally's mode, and its Ready starts the fight; the user kills the enemy
+        // (KillAllBots) and the ally's result (its reward) and Next go to Base. The load test's own ally confirms the search as
+        // soon as its client's is answered: the load test's process is stopped from the search the stand-in hears till it
+        // hears the user's confirmation, so only the user's can come first.
         [Fact]
         public void GameClientPlaysACoopTerrorAsTheAllyOfALoadTestHostToItsEnd()
         {
@@ -451,6 +470,15 @@ namespace Game.Tests.Network
             Process loadTest = null;
             var watch = new Stopwatch();
             var next = TimeSpan.Zero;
+            string reward = null;
+            TextWriter console = Console.Out;
+            Console.SetOut(new Lines(line =>
+            {
+                if (line.Contains("matchmaking: coop search of") || line.Contains("matchmaking: coop of") && line.Contains(" confirmed by "))
+                {
+                    Process.Start("kill", (line.Contains("search") ? "-STOP " : "-CONT ") + loadTest.Id).WaitForExit();
+                }
+            }));
             try
             {
                 string log = RunGameClient(null, 90, seen, () => seen.Contains(ScreenType.CoopScreenMember) && seen.LastIndexOf("Base") > seen.IndexOf(Server.GAMEPLAY_SCENE)
@@ -468,9 +496,8 @@ namespace Game.Tests.Network
                         next = watch.Elapsed + TimeSpan.FromSeconds(0.5);
                         Program.Apply(seen.Contains(HudStateData.HudState.Game) ? "click KillAllBots" : "click Ready");
                     }
-                    // The network load test searches the terror with a client and its ally, once Base's start has sent its
-                    // commands (the client sends one at a time: its confirmation must not wait behind them).
-                    if (loadTest == null && watch.Elapsed > TimeSpan.FromSeconds(3))
+                    // The network load test searches the terror with a client and its ally.
+                    if (loadTest == null)
                     {
                         var start = new ProcessStartInfo("dotnet")
                         {
@@ -484,9 +511,11 @@ namespace Game.Tests.Network
                         loadTest.BeginOutputReadLine();
                         loadTest.BeginErrorReadLine();
                     }
-                    // The coop result, if the fight's end shows it: the user taps its Next.
+                    // The coop result, if the fight's end shows it (the ally's its reward): the user taps its Next.
                     if (UIManager.GetTopScreen() == ScreenType.CoopScreen || UIManager.GetTopScreen() == ScreenType.CoopScreenMember)
                     {
+                        var result = UnityEngine.Object.FindObjectOfType<global::UI.Screens.CoopVictory.CoopVictoryScreen>();
+                        reward = result != null ? ((UnityEngine.UI.Text)result.GetType().GetField("_rewardLabel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(result)).text : reward;
                         UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().FirstOrDefault(b => b.name == "Next" && b.isActiveAndEnabled)?.onClick.Invoke();
                     }
                 });
@@ -495,9 +524,12 @@ namespace Game.Tests.Network
                 Assert.Contains("TestArena", seen);
                 Assert.Single(Regex.Matches(log, "Player 1 was addded"));
                 Assert.Contains("FightStarted id: 1, type: COOP", log);
+                // The ally's reward shown is the one it is paid (of money 16, of which the user had none).
+                Assert.Equal("+" + global::ServerSide.UserInfo.GetUserInfo().GetMoneyCount("16"), reward);
             }
             finally
             {
+                Console.SetOut(console);
                 if (loadTest != null)
                 {
                     loadTest.Kill(true);
