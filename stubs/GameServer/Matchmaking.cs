@@ -240,7 +240,8 @@ namespace GameServer
             {
                 var member = (Dictionary<string, object>)answered[i];
                 fight[Convert.ToString(member["id"])] = players[i];
-                // The fight's reward, given at the client's statFight, is the one of the rating it starts with (a coop's ally's its own).
+                // The fight's reward, given at the client's statFight, is the one of the rating it starts with (a coop's ally's
+                // its own).
                 int rating = Convert.ToInt32(((Dictionary<string, object>)users[i])["rating"]);
                 bool ally = isAlly[i];
                 _fightRewards[players[i]] = (answers, update) => answers.FightReward(mode == PvpMode, (int)sizeId, rating, ally, update);
