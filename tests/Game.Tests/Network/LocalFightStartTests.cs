@@ -188,13 +188,14 @@ namespace Game.Tests.Network
         [InlineData("Arena", ScreenType.MissionRewardPveNew, "Ready", "100")]
         [InlineData("Terror", ScreenType.TerrorRewardsPve, "Right Ready Next Next", null)]
         [InlineData("Mine", ScreenType.MissionRewardPveNew, "Right Ready", "100")]
-        [InlineData("EnemyBase", ScreenType.BaseDefenceRewards, "Ready Next", "10")]
+        [InlineData("EnemyBase", ScreenType.BaseDefenceRewards, "Ready Next Tap", "10")]
         public void GlobePointsFightRunsToItsReward(string point, ScreenType reward, string taps, string rows)
         {
             var seen = new List<object>();
             string shown = null;
             int money = 0;
-            Run(storage => money = UserInfo.GetUserInfo().GetMoneyCount("1"), new[] { "GlobeButton", "press GlobeTouch", "tap " + point, "tap " + point }.Concat(taps.Split(' ')).ToArray(), true, s =>
+            int rating = 0;
+            Run(storage => { money = UserInfo.GetUserInfo().GetMoneyCount("1"); rating = UserInfo.GetUserInfo().Rating.CurrentValue; }, new[] { "GlobeButton", "press GlobeTouch", "tap " + point, "tap " + point }.Concat(taps.Split(' ')).ToArray(), true, s =>
             {
                 var values = UnityEngine.Object.FindObjectsOfType<global::UI.Screens.MissionRewards.MissionRewardItem>().Select(row => row.Reward.RewardCount)
                     .Concat(UnityEngine.Object.FindObjectsOfType<global::UI.Screens.GetResourceItem>().Select(row =>
@@ -208,6 +209,8 @@ namespace Game.Tests.Network
                 return s.Contains(reward) && s.LastIndexOf("Base") > s.IndexOf(reward);
             }, seen);
             Assert.True(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
+            // A base fight's win keeps its winRating (20), which takes the user's 990 into the next league (NewLeague's Tap).
+            Assert.Equal(reward == ScreenType.BaseDefenceRewards ? rating + 20 : rating, UserInfo.GetUserInfo().Rating.CurrentValue);
             // The rows show what the win credits; a terror's (its Next passes them as they come) are not claimed.
             if (rows != null)
             {
