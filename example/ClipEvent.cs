@@ -1,9 +1,8 @@
 // The engine's part of an animator's clip that ends in an event: the clip that a trigger starts (or, without a trigger,
 // the clip it plays once its animator is on and, if it has them, one of the bool parameters that start it is set and the
 // int parameter that starts it is not 0, or has its value if it has one, as a screen's default state once the screen shows)
-// plays for a second and ends
-// with its event, a message to its object's scripts (an animation event, with its argument if it has one) or an event on
-// the main command stream (the state's MecanimSMBEventBroadcaster).
+// plays for a second and ends with its event, a message to its object's scripts (an animation event, with its argument if
+// it has one) or an event on the main command stream (the state's MecanimSMBEventBroadcaster).
 using System;
 using UnityEngine;
 

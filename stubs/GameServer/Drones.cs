@@ -33,13 +33,16 @@ namespace GameServer
             int id = Int(result, kind == "mission" ? "missionId" : "objectId");
             string terrorKey;
             var rewards = WinRewards(result, out terrorKey).ToList();
-            // An enemy base's money comes home as BaseDefenceRewardsScreen brings it: each at most the user's helicopter's
-            // capacity, raised by the skill HELICOPTER_CAPACITY in percent, floored (Helicopter.GetModifiedCapacity); its
-            // bonus log tells the whole reward.
-            double capacity = Math.Floor(Int(Row("helicopters", Int(_user, "helicopter")), "capacity") * (1 + Int(Dict(_user, "skills"), "HELICOPTER_CAPACITY") / 100.0));
             data["bonusLog"] = Give(rewards, kind == "base" ? null : update);
-            Give(rewards.Where(reward => kind == "base").Select(reward => Str(reward, "choice") != "money" ? reward
-                : Reward("money", reward["moneyType"], (long)Math.Min(Int(reward, "money"), capacity))), update);
+            if (kind == "base")
+            {
+                // An enemy base's money comes home as BaseDefenceRewardsScreen brings it: each at most the user's helicopter's
+                // capacity, raised by the skill HELICOPTER_CAPACITY in percent, floored (Helicopter.GetModifiedCapacity); its
+                // bonus log tells the whole reward.
+                double capacity = Math.Floor(Int(Row("helicopters", Int(_user, "helicopter")), "capacity") * (1 + Int(Dict(_user, "skills"), "HELICOPTER_CAPACITY") / 100.0));
+                Give(rewards.Select(reward => Str(reward, "choice") != "money" ? reward
+                    : Reward("money", reward["moneyType"], (long)Math.Min(Int(reward, "money"), capacity))), update);
+            }
             List(reply, "ev").OfType<Dictionary<string, object>>().First(ev => Str(ev, "ec") == "fight_finish")["bonusLog"] = data["bonusLog"];
             string points = kind == "mission" ? "missions" : kind == "terror" ? "terrors" : kind == "base" ? "enemyBases" : "mines";
             var mine = Find(Find(_user, "mines"), Str(result, "mineId") ?? "");

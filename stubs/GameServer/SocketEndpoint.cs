@@ -31,7 +31,7 @@ namespace GameServer
             new Thread(Listen) { IsBackground = true }.Start();
         }
 
-        // A stopped server drops its connections.
+        // A stopped server drops its signed-in clients' connections.
         public void Stop()
         {
             _listener.Stop();
