@@ -188,7 +188,7 @@ namespace Game.Tests.Network
         [InlineData("Arena", ScreenType.MissionRewardPveNew, "Ready", "100")]
         [InlineData("Terror", ScreenType.TerrorRewardsPve, "Right Ready Next Next", null)]
         [InlineData("Mine", ScreenType.MissionRewardPveNew, "Right Ready", "100")]
-        [InlineData("EnemyBase", ScreenType.BaseDefenceRewards, "Ready Next Tap", "10")]
+        [InlineData("EnemyBase", ScreenType.BaseDefenceRewards, "Ready Next", "10")]
         public void GlobePointsFightRunsToItsReward(string point, ScreenType reward, string taps, string rows)
         {
             var seen = new List<object>();
@@ -206,10 +206,15 @@ namespace Game.Tests.Network
                 {
                     next.onClick.Invoke();
                 }
+                // The base fight's rating bar opens NewLeague over the result (before or after its popup), whose Tap closes it.
+                if (UIManager.GetTopScreen() == ScreenType.NewLeague)
+                {
+                    Program.Apply("click Tap");
+                }
                 return s.Contains(reward) && s.LastIndexOf("Base") > s.IndexOf(reward);
             }, seen);
             Assert.True(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
-            // A base fight's win keeps its winRating (20), which takes the user's 990 into the next league (NewLeague's Tap).
+            // A base fight's win keeps its winRating (20), which takes the user's 990 into the next league.
             Assert.Equal(reward == ScreenType.BaseDefenceRewards ? rating + 20 : rating, UserInfo.GetUserInfo().Rating.CurrentValue);
             // The rows show what the win credits; a terror's (its Next passes them as they come) are not claimed.
             if (rows != null)
