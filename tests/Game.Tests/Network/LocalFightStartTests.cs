@@ -291,14 +291,17 @@ namespace Game.Tests.Network
         }
 
         // The prepare screen's companion choice: CompanionItem shows the user's companions, whose row's tap equips the data's
-        // companion, which the user has not worn (itemSet), and Ready starts the fight with it as the player's ally.
+        // companion, which the user has not worn (itemSet), and Ready starts the fight with it as the player's ally, alive
+        // with the health of its level's HP.
         [Fact]
         public void PrepareScreenCompanionJoinsTheFight()
         {
+            global::Network.Client.Player ally = null;
             Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap Arena", "tap Arena", "CompanionItem", "CompanionItemInList", "Ready" }, false,
-                s => UnityEngine.Object.FindObjectOfType<Server>()?.Games.Exists(game => game.Players.Exists(player => player.Type == global::Network.Client.Player.PlayerType.Ally)) == true,
+                s => (ally = UnityEngine.Object.FindObjectOfType<Server>()?.Games.SelectMany(game => game.Players).FirstOrDefault(player => player.Type == global::Network.Client.Player.PlayerType.Ally)) != null,
                 new List<object>());
             Assert.Equal(16, UserInfo.GetUserInfo().CompanionId.CurrentValue);
+            Assert.True(ally.Alive);
         }
     }
 }

@@ -162,7 +162,7 @@ namespace Game.Tests.UI
                 {
                     productionTimer = productionHud.transform.Find("_productionTimer").GetComponent<Text>().text;
                 }
-                // Futuris lists its slots: the data's regular item, then the special one.
+                // Futuris lists its slots: the data's four regular items, then the special one.
                 var slots = UnityEngine.Object.FindObjectsOfType<global::UI.Futuris.FuturisItemSlot>();
                 futuris = slots.Length > 0 ? Array.ConvertAll(slots, slot => slot.SlotItem.Title) : futuris;
                 if (tapped == 0 && UIManager.GetTopScreen() != ScreenType.Base)
@@ -213,7 +213,7 @@ namespace Game.Tests.UI
             Assert.Contains("HELICOPTER_DISTANCE", (object[])context(ScreenType.CraftScreen));
             Assert.True(story);
             Assert.NotEqual("", productionTimer);
-            Assert.Equal(new[] { "Rifle", "Armor", "Armor", "Armor", "Armor" }, futuris);
+            Assert.Equal(new[] { "Rifle", "Shotgun", "Assault rifle", "Sniper rifle", "Armor" }, futuris);
             Assert.Equal("Polygon", music.clip.name);
             Assert.True(playing);
         }
