@@ -184,7 +184,7 @@ namespace Game.Tests.ServerSide
             popup.OnApplyButtonClicked();
             RunFramesUntil(() => false, 0.5);
 
-            Assert.Contains("Promo_code_reject", popup.GetComponent<Text>().text);
+            Assert.Equal("The code is wrong", popup.GetComponent<Text>().text);
             Assert.True(popup.GetComponent<Animator>().GetBool("isWrong"));
             Assert.Equal(1, SentCount(UsePromoCode.EVENT));
         }

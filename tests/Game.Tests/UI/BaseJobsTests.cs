@@ -318,7 +318,7 @@ namespace Game.Tests.UI
                 Assert.Equal("From 3 to 16 characters", hint);
                 Assert.False(string.IsNullOrEmpty(refused));
                 Assert.Equal("This name is already taken", taken);
-                Assert.Contains("Promo_code_used", used);
+                Assert.Equal("The code was already used", used);
                 Assert.Equal("Neo", UserInfo.GetUserInfo().Name.CurrentValue);
                 Assert.Equal(money + 100, Money("1"));
             }
