@@ -490,12 +490,13 @@ namespace Example
                 Resources.AddPlaceholder("UI/FlagsIcons/UI_FlagsSmall/" + flag, sprite);
             }
             var settings = (ScreenSettings)typeof(UIManager).GetField("_screenSettings", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager);
+            // A parallel session's popup, which has no class of its own (Base and the fight): its button quits, as the back
+            // key does on it.
+            var parallel = StartObjects.Prefab("ParallelSessionPopup", typeof(RectTransform), typeof(Animator));
+            Clicked(StartObjects.Child(parallel, "Exit"), parallel.AddComponent<ExitScreen>(), "ExitFromGame");
+            settings.Screens.Add(new UIManager.ScreenData { ScreenType = ScreenType.ParallelSessionPopup, ScreenElements = new[] { new UIManager.ScreenElementData(parallel) } });
             if (!fight)
             {
-                // A parallel session's popup, which has no class of its own: its button quits, as the back key does on it.
-                var parallel = StartObjects.Prefab("ParallelSessionPopup", typeof(RectTransform), typeof(Animator));
-                Clicked(StartObjects.Child(parallel, "Exit"), parallel.AddComponent<ExitScreen>(), "ExitFromGame");
-                settings.Screens.Add(new UIManager.ScreenData { ScreenType = ScreenType.ParallelSessionPopup, ScreenElements = new[] { new UIManager.ScreenElementData(parallel) } });
                 // An item's kit popup (its ability popup is filled as the other screens are): a kit item's row, its title
                 // and its icon.
                 var kit = Prefab(typeof(ItemKitScreen));

@@ -110,8 +110,21 @@ namespace GameServer
                         }
                         break;
                     case "coopCancel":
-                        // A search or a confirmed pair that the client leaves is no longer matched.
-                        _coopSearches.Remove(client);
+                        // A search or a confirmed pair that the client leaves is no longer matched; an open search's cancel is
+                        // pushed to the others, as its search was, so that their invitation closes.
+                        Dictionary<string, object> left;
+                        if (_coopSearches.TryGetValue(client, out left))
+                        {
+                            _coopSearches.Remove(client);
+                            var cancel = new Dictionary<string, object>(left) { ["state"] = "cancel" };
+                            foreach (Stream other in _clients.Keys)
+                            {
+                                if (other != client)
+                                {
+                                    SocketEndpoint.Push(Event("coopCancel", cancel), other);
+                                }
+                            }
+                        }
                         if (_coopPair != null && Array.IndexOf(_coopPair, client) >= 0)
                         {
                             _coopPair = null;

@@ -318,7 +318,9 @@ namespace Game.Tests.ServerSide
             SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
             string registered = null;
 
-            AuthServer.Get().FlushAuth();
+            // The debug console's StartNewGame and its popup's Ok flush the account.
+            Example.Program.Apply("click StartNewGame");
+            Example.Program.Apply("click Ok");
             RunFramesUntil(() =>
             {
                 registered = registered ?? (File.ReadAllLines(devices).Length == 1 ? null : "forgotten");
@@ -328,6 +330,16 @@ namespace Game.Tests.ServerSide
             Assert.Equal("forgotten", registered);
             Assert.Single(File.ReadAllLines(devices));
             Assert.Contains("Loading", loaded);
+
+            // Back on Base, a parallel session (the server's newLogin) opens one popup: the flushed auth server's social
+            // controller hears it no more.
+            RunFramesUntil(() => SceneManager.GetActiveScene().name == "Base" && AuthServer.Get().State.CurrentValue == AuthServer.StateE.Connected, 30);
+            var opened = new List<ScreenType>();
+            CommandsStreams.Main.Subscribe<ScreenType>(UIManager.EVENT_SCREEN_OPENED, opened.Add);
+            SocketEndpoint.Push(new Dictionary<string, object> {{"ec", "newLogin"}});
+            RunFramesUntil(() => opened.Contains(ScreenType.ParallelSessionPopup));
+
+            Assert.Single(opened, ScreenType.ParallelSessionPopup);
         }
 
         [Fact]
