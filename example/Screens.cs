@@ -591,6 +591,56 @@ namespace Example
             return Completed(prefab);
         }
 
+        // The phrase of each label that the code fills with a value (UpdatePhrase), as its prefab sets it, by its holder's
+        // class and field.
+        private static readonly Dictionary<string, string> ValuePhrases = new Dictionary<string, string>
+        {
+            { "ChestScreen._premiumExtraLabels", "ChestScreen_PremiumExtra" },
+            { "EventChestScreen._openSoloLabel", "EventChestScreen_OpenSolo" },
+            { "EventChestScreen._openMultLabel", "EventChestScreen_OpenMult" },
+            { "PopupItemView._premiumExtraLabel", "PopupItemView_PremiumExtra" },
+            { "RestoreEnergyPopup._incForStimulantsLabel", "RestoreEnergyPopup_IncForStimulants" },
+            { "RestoreEnergyPopup._incForGemsLabel", "RestoreEnergyPopup_IncForGems" },
+            { "RestoreEnergyPopup._titleText", "RestoreEnergyPopup_Title" },
+            { "MultiUpgradeButton._stepText", "MultiUpgradeButton_Step" },
+            { "MultiUpgradeButton._discountText", "MultiUpgradeButton_Discount" },
+            { "GoToTechPopup._title", "GoToTechPopup_Title" },
+            { "DailyQuestsScreen._timePhrase", "DailyQuestsScreen_Time" },
+            { "QuestPanel._timePhrase", "QuestPanel_Time" },
+            { "CoopDominationBonusInfo._bonusValue", "CoopDominationBonusInfo_Value" },
+            { "SettingsScreen._socialHint", "SettingsScreen_SocialHint" },
+            { "ChangeTimeInSettings._changeAllowancePeriod", "ChangeTimeInSettings_AllowancePeriod" },
+            { "ChangeTimeInSettings._serverTimeZoneInHours", "ChangeTimeInSettings_ServerTimeZone" },
+            { "NewLevelScreen._level", "NewLevelScreen_Level" },
+            { "ReactorScreen._requirements", "ReactorScreen_Requirements" },
+            { "PopupEvolveItem._gotLevelPhrase", "PopupEvolveItem_GotLevel" },
+            { "AirDefenceScreen._techPhrase", "AirDefenceScreen_Tech" },
+            { "MailScreen._expireTimer", "LetterExpireTimer_Expire" },
+            { "PremiumTimer._label", "PremiumTimer_Label" },
+            { "PremiumScreen._gemsReward", "PremiumScreen_GemsReward" },
+            { "PremiumScreen._additionalConsumablesInfo", "PremiumScreen_AdditionalConsumables" },
+            { "PremiumScreen._bigOfferDurationLabels", "PremiumScreen_BigOfferDuration" }
+        };
+
+        // A part's value labels get their phrases (a label without its SetPhrase gets one); a list of them, one label.
+        private static void Phrased(MonoBehaviour part)
+        {
+            foreach (FieldInfo field in Serialized(part.GetType()).Where(field => ValuePhrases.ContainsKey(field.DeclaringType.Name + "." + field.Name)))
+            {
+                var list = field.GetValue(part) as System.Collections.IList;
+                if (list != null && list.Count == 0)
+                {
+                    var label = (SetPhrase)FightScene.Add(StartObjects.Child(part.gameObject, field.Name), typeof(SetPhrase));
+                    list = field.FieldType.IsArray ? (System.Collections.IList)new[] { label } : new List<SetPhrase> { label };
+                    field.SetValue(part, list);
+                }
+                foreach (Component label in list != null ? list.Cast<Component>() : new[] { (Component)field.GetValue(part) })
+                {
+                    (label.GetComponent<SetPhrase>() ?? label.gameObject.AddComponent<SetPhrase>()).Phrase = ValuePhrases[field.DeclaringType.Name + "." + field.Name];
+                }
+            }
+        }
+
         // The generic rest of a prefab: the parts of its parts; each of the game's parts has its animator, a part of an
         // abstract engine kind (a layout group) is of its first concrete kind, and a settings asset it points at is
         // blank; a virtual list scrolls its content in its scroll rect, and every scroll rect has its viewport and
@@ -598,6 +648,10 @@ namespace Example
         private static GameObject Completed(GameObject prefab)
         {
             FightPrepare.Filled(prefab);
+            foreach (MonoBehaviour part in prefab.GetComponentsInChildren<MonoBehaviour>(true))
+            {
+                Phrased(part);
+            }
             foreach (MonoBehaviour part in prefab.GetComponentsInChildren<MonoBehaviour>(true).Where(part => part.GetType().Assembly == typeof(UIManager).Assembly))
             {
                 // A part added for another's RequireComponent (a stat row's delta value) is loaded as the others are.
