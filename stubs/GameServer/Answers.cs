@@ -334,7 +334,8 @@ namespace GameServer
         }
 
         // The globe's terrors: the user's, or at the start of a period (terrorsSettings) each terror of the table on the
-        // globe's point that its row gives (with the point's reward), until the period's end (the terrors' cooldown).
+        // globe's point that its row gives (with the point's reward), until the period's end (the terrors' cooldown); and
+        // the user's stashes and failed terrors (without those that a drone has emptied, DroneCollect).
         private string Terrors(Dictionary<string, object> update)
         {
             if (!_user.ContainsKey("terrors") || Int(_user, "terrorsCooldown") <= Now())
@@ -345,6 +346,8 @@ namespace GameServer
             }
             update["terrors"] = _user["terrors"];
             update["terrorsCooldown"] = _user["terrorsCooldown"];
+            update["stashes"] = Dict(_user, "stashes");
+            update["failedTerrors"] = Dict(_user, "failedTerrors");
             return null;
         }
 

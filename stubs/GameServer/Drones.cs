@@ -7,11 +7,15 @@ namespace GameServer
 {
     public partial class Answers
     {
+        // A base fight's rating change (FinishFight) that the client has not been told yet, as the user's update.
+        private Dictionary<string, object> _rating;
+
         // A local fight's finish: what the fight spent (the result's money: a resurrection's price) paid from the user; a win's
         // reward as the bonus log of the answer (which the fight's screens read) and of its fight_finish event (which the
         // terror's rewards read when the answer's is not theirs): a mission's or mine fight's bonusWin (of the bonuses
-        // table), a terror point's or enemy base's own reward. A win is kept: the mission's fights passed (the result's
-        // fightIndex), the mine freed, the terror point or enemy base gone.
+        // table), a terror point's or enemy base's own reward, of which an enemy base's money is credited up to the
+        // helicopter's capacity. A base fight's rating change is kept, and told later (SendRating). A win is kept: the
+        // mission's fights passed (the result's fightIndex), the mine freed, the terror point or enemy base gone.
         private string FinishFight(Dictionary<string, object> result, Dictionary<string, object> reply, Dictionary<string, object> update)
         {
             var data = (Dictionary<string, object>)reply["data"];
@@ -24,7 +28,7 @@ namespace GameServer
                 var settings = Table("baseDefenseSettings");
                 int rating = Int(Dict(_user, "skills"), "RATING");
                 AddRating(Int(result, "winner") == 1 ? rating >= Int(Table("pvpSettings"), "ratingCap") ? Int(Table("pvpSettings"), "ratingCapValue")
-                    : Int(settings, "winRating") : -Math.Min(Int(settings, "winRating") / 2, rating), update);
+                    : Int(settings, "winRating") : -Math.Min(Int(settings, "winRating") / 2, rating), _rating = new Dictionary<string, object>());
             }
             if (Int(result, "winner") != 1)
             {
@@ -60,6 +64,22 @@ namespace GameServer
             }
             update[points] = _user[points];
             return null;
+        }
+
+        // The rating change of the last base fight, as a userInfoUpdate with the answer of the client's next command after
+        // the fight's own (its finishFight and the statFight that the game over sends): BaseDefenceRewardsScreen, which
+        // opens after them, reads the rating from before the fight and shows the change on top of it. The first such
+        // command is at the latest the ping (fp), which the client sends in Base only. An answer with an error takes none.
+        public void SendRating(string rc, Dictionary<string, object> reply)
+        {
+            if (_rating == null || rc == "finishFight" || rc == "statFight" || reply.ContainsKey("err"))
+            {
+                return;
+            }
+            Program.Log("socket: {0}: the base fight's rating goes with it, the user's update {1}", rc, System.Text.Json.JsonSerializer.Serialize(_rating));
+            _rating["ec"] = "userInfoUpdate";
+            reply["ev"] = new List<object>(List(reply, "ev")) { _rating };
+            _rating = null;
         }
 
         // What a win of a local fight (its start's or finish's result: the fightType, the mission or object id) gives: a
@@ -127,7 +147,8 @@ namespace GameServer
 
         // The cargo of the drones sent (all without a list) that are back from their flights, credited: a mine's resource, a
         // stash's reward (its last part only with premium, as the client shows it) or a failed terror's bonus by its
-        // coefficient; the stash or failed terror is gone.
+        // coefficient; the stash or failed terror is gone, which the globe's refresh tells the client (Terrors): the
+        // reward's popup over the point's screen stays until it is closed.
         private string DroneCollect(Dictionary<string, object> command, Dictionary<string, object> data, Dictionary<string, object> update)
         {
             var drones = Dict(_user, "drones");
@@ -161,7 +182,6 @@ namespace GameServer
                 if (target != null)
                 {
                     Dict(_user, Points(target)).Remove(Str(drone, target + "Id"));
-                    update[Points(target)] = _user[Points(target)];
                 }
                 drones[slot] = new Dictionary<string, object> { {"level", drone["level"]} };
             }

@@ -173,6 +173,7 @@ namespace GameServer
                 reply["ev"] = new List<object> { finish };
             }
             answers.Answer(rc, command, reply);
+            answers.SendRating(rc, reply);
             Program.Log("socket: {0} sq={1} uniqid={2}: rs true{3}", rc, reply["sq"], Get(command, "uniqid"),
                 rc == "auth" ? " and userInfo" : result != null ? " and fight_finish, winner " + Get(result, "winner") : "");
             return reply;

@@ -183,7 +183,8 @@ namespace Game.Tests.Network
         // whose button ends the fight). The reward's rows show the win's reward once: a mission's or mine's 100 (their
         // bonusWin; the rows come one by one before the screen's buttons, so its Next is tapped once they show), and the
         // money popup's row of an enemy base's 20 (capped by the helicopter's capacity, 10), which comes by itself (its
-        // button is tapped once it shows; a terror's row, its own reward, is not checked).
+        // button is tapped once it shows; a terror's row, its own reward, is not checked). An enemy base's rating bar shows
+        // the rating that the stand-in keeps, which the client learns after the screen (with a later answer, on Base).
         [Theory]
         [InlineData("Arena", ScreenType.MissionRewardPveNew, "Ready", "100")]
         [InlineData("Terror", ScreenType.TerrorRewardsPve, "Right Ready Next Next", null)]
@@ -195,6 +196,7 @@ namespace Game.Tests.Network
             string shown = null;
             int money = 0;
             int rating = 0;
+            string shownRating = null;
             Run(storage => { money = UserInfo.GetUserInfo().GetMoneyCount("1"); rating = UserInfo.GetUserInfo().Rating.CurrentValue; }, new[] { "GlobeButton", "press GlobeTouch", "tap " + point, "tap " + point }.Concat(taps.Split(' ')).ToArray(), true, s =>
             {
                 var values = UnityEngine.Object.FindObjectsOfType<global::UI.Screens.MissionRewards.MissionRewardItem>().Select(row => row.Reward.RewardCount)
@@ -211,11 +213,25 @@ namespace Game.Tests.Network
                 {
                     Program.Apply("click Tap");
                 }
-                return s.Contains(reward) && s.LastIndexOf("Base") > s.IndexOf(reward);
+                // Its bar's rating and change as they show last.
+                foreach (var bar in UnityEngine.Object.FindObjectsOfType<global::UI.Screens.MissionRewards.RatingProgressbar>())
+                {
+                    Func<string, string> label = name => ((UnityEngine.UI.Text)typeof(global::UI.Screens.MissionRewards.RatingProgressbar)
+                        .GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bar)).text;
+                    shownRating = label("_ratingValueLabel") + " " + label("_ratingDeltaLabel");
+                }
+                // The kept rating reaches the client with a later answer (on Base, at the latest its ping's).
+                return s.Contains(reward) && s.LastIndexOf("Base") > s.IndexOf(reward)
+                    && (reward != ScreenType.BaseDefenceRewards || UserInfo.GetUserInfo().Rating.CurrentValue != rating);
             }, seen);
             Assert.True(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
-            // A base fight's win keeps its winRating (20), which takes the user's 990 into the next league.
+            // A base fight's win keeps its winRating (20), which takes the user's 990 into the next league; its bar ends on
+            // the kept rating, in the next league's range, and the change.
             Assert.Equal(reward == ScreenType.BaseDefenceRewards ? rating + 20 : rating, UserInfo.GetUserInfo().Rating.CurrentValue);
+            if (reward == ScreenType.BaseDefenceRewards)
+            {
+                Assert.Equal((rating + 20) + "/2000 +20", shownRating);
+            }
             // The rows show what the win credits; a terror's (its Next passes them as they come) are not claimed.
             if (rows != null)
             {
