@@ -356,6 +356,15 @@ namespace Example
             },
             { typeof(GetResourceItem), row => Played(row, null, "OnShowNext") },
             {
+                // A recipe's row: the craft's clip on the row's own animator, which its Evolve trigger starts, ends by
+                // opening the reward popup.
+                typeof(CraftRow), row =>
+                {
+                    StartObjects.Set(row, "_animator", row.GetComponent<Animator>());
+                    Played(row, "Evolve", "OnCraftAnimationEnded");
+                }
+            },
+            {
                 // Futuris's five slots (the fifth the special item's), each a button (Slot0-Slot4) that opens its item's info.
                 typeof(global::UI.Futuris.FuturisScreen), screen => StartObjects.Set(screen, "_slots", Enumerable.Range(0, 5).Select(slot =>
                 {
@@ -376,8 +385,15 @@ namespace Example
             },
             // The diff's fade after an animated step (the reactor's).
             { typeof(SlicedProgressbar), bar => Field<Component>(bar, "_diff").gameObject.AddComponent<CanvasGroup>() },
-            // The fade-out's end, which its state's broadcaster tells the screen.
-            { typeof(DialogScreen), screen => ClipEvent.Add(screen, "ExitDialog", null, "DialogScreen.eventOnFadeOutFinish") },
+            {
+                // The phrases' scroll, which each tap sets back to its start; the fade-out's end, which its state's
+                // broadcaster tells the screen.
+                typeof(DialogScreen), screen =>
+                {
+                    FightScene.Add(StartObjects.Child(screen.gameObject, "PhrasesScroll"), typeof(ScrollRectSnap));
+                    ClipEvent.Add(screen, "ExitDialog", null, "DialogScreen.eventOnFadeOutFinish");
+                }
+            },
             {
                 // The choice's clip (the agreement's or the time-out's), which ends with its event to the screen's broadcaster.
                 typeof(ResurrectScreen), screen =>

@@ -51,12 +51,19 @@ namespace Game.Tests.Network
                 int clicked = 0;
                 int frame = 0;
                 int next = 0;
+                int reading = 0;
                 SceneManager.sceneLoaded += loaded;
                 Application.logMessageReceived += logged;
                 while (watch.Elapsed < TimeSpan.FromSeconds(60) && !done(seen))
                 {
                     EngineLoop.RunFrame(0.05f);
                     Thread.Sleep(2);
+                    // A dialog that the test leaves open (the story's, the incoming one) is skipped once read, as with the back key.
+                    reading = UIManager.GetTopScreen() == ScreenType.Dialog ? reading + 1 : 0;
+                    if (reading == 20)
+                    {
+                        Program.Apply("back");
+                    }
                     if (started && clicked < clicks.Length && ++frame >= next && !ResourceManagment.AssetsLoader.IsLoading()
                         && !global::UI.GlobeRefresher.GetProgressState())
                     {

@@ -1,6 +1,10 @@
 using System.Collections.Generic;
+using System.Linq;
 using Game.Tests.Network;
 using ServerSide.Commands;
+using UI.Screens.Dialog;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests.UI
@@ -17,18 +21,28 @@ namespace Game.Tests.UI
                 s => s.Contains(ScreenType.LeagueScreen) && UIManager.GetTopScreen() == ScreenType.Base, seen);
         }
 
-        // The back key on the start's dialog (the Base story's) skips it, which the server hears (dialogComplete, skipped);
-        // on the HQ movie that HqButton then plays it ends the movie (movieStat skip).
+        // The start's dialog (the Base story's) shows its speaker and first line, and a tap (Touch) the next; the back key
+        // then skips it, which the server hears (dialogComplete, skipped); on the HQ movie that HqButton then plays it ends
+        // the movie (movieStat skip).
         [Fact]
         public void BackSkipsTheDialogAndTheHqMovie()
         {
             var seen = new List<object>();
             var backs = new List<ScreenType>();
+            var shown = new List<string[]>();
             LocalFightStartTests.Run(storage => CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", command => seen.Add(command)),
                 new string[0], false, s =>
                 {
                     ScreenType top = UIManager.GetTopScreen();
-                    if ((top == ScreenType.Dialog || top == ScreenType.HQMovie) && !backs.Contains(top))
+                    if (top == ScreenType.Dialog && shown.Count < 2)
+                    {
+                        shown.Add(Object.FindObjectOfType<DialogScreen>().GetComponentsInChildren<Text>().Select(text => text.text).ToArray());
+                    }
+                    if (top == ScreenType.Dialog && shown.Count == 1)
+                    {
+                        Example.Program.Apply("click Touch");
+                    }
+                    else if ((top == ScreenType.Dialog || top == ScreenType.HQMovie) && !backs.Contains(top))
                     {
                         backs.Add(top);
                         Example.Program.Apply("back");
@@ -40,7 +54,11 @@ namespace Game.Tests.UI
                     }
                     return s.Exists(o => o is MovieStatCommand && ((MovieStatCommand)o).Type == "skip");
                 }, seen);
-            Assert.Equal(1, ((DialogCompleteCommand)seen.Find(o => o is DialogCompleteCommand)).WasSkipped);
+            Assert.Equal(1, ((DialogCompleteCommand)Assert.Single(seen, o => o is DialogCompleteCommand)).WasSkipped);
+            Assert.Contains("Roxie", shown[0]);
+            Assert.Contains("Welcome to the base, Commander.", shown[0]);
+            Assert.DoesNotContain("Good. Show me the globe, Roxie.", shown[0]);
+            Assert.Contains("Good. Show me the globe, Roxie.", shown[1]);
         }
 
         // The settings' frame-rate toggle of 30 sets that rate.
