@@ -96,6 +96,7 @@ namespace Example
             { "KnowledgeDatabaseView._directoriesContainerManager", typeof(KnowledgeDatabaseDirectoryView) },
             { "KnowledgeDatabaseDirectoryView._itemsContainerManager", typeof(KnowledgeDatabaseItemView) },
             { "TechnologyInfoScreen._profitsContainer", typeof(TechnologyBenefit) },
+            { "TechnologyReadyView._profitsContainer", typeof(TechnologyBenefit) },
             { "DialogScreen._phrasesContainer", typeof(DialogTextItemView) },
             { "QuestPanel._rowsContainer", typeof(QuestPanelRow) },
             { "TaskListItem._players", typeof(TaskInfoUserRow) },

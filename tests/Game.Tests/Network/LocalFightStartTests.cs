@@ -168,7 +168,7 @@ namespace Game.Tests.Network
                         s.Add("tapped");
                         Program.Apply("click Resurrect");
                     }
-                    return s.Exists(o => o is SetDeviceStatsCommand) && s.Contains("CoreGameplay") && s.LastIndexOf("Base") > s.IndexOf("CoreGameplay");
+                    return s.Exists(o => (o as SetDeviceStatsCommand)?.Data.ContainsKey("point_1_fps") == true) && s.Contains("CoreGameplay") && s.LastIndexOf("Base") > s.IndexOf("CoreGameplay");
                 }, seen);
             int closed = seen.IndexOf("closed Resurrect");
             Assert.True(seen.IndexOf("tapped") >= 0 && seen.IndexOf("tapped") < seen.IndexOf("shown") && seen.IndexOf("shown") < closed
@@ -178,7 +178,7 @@ namespace Game.Tests.Network
             Assert.Contains(ScreenType.IntroMovie, seen);
             Assert.False(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
             Assert.Equal(1, ((FinishFightCommand)seen.Find(o => o is FinishFightCommand)).Results["resurrections"]);
-            Assert.True(((SetDeviceStatsCommand)seen.Find(o => o is SetDeviceStatsCommand)).Data.ContainsKey("point_1_fps"));
+            Assert.Contains(seen, o => (o as SetDeviceStatsCommand)?.Data.ContainsKey("point_1_fps") == true);
         }
 
         // The globe's local fights, each from its point in Base: the globe button, a touch on the globe, a tap on the
