@@ -116,14 +116,7 @@ namespace GameServer
                         if (_coopSearches.TryGetValue(client, out left))
                         {
                             _coopSearches.Remove(client);
-                            var cancel = new Dictionary<string, object>(left) { ["state"] = "cancel" };
-                            foreach (Stream other in _clients.Keys)
-                            {
-                                if (other != client)
-                                {
-                                    SocketEndpoint.Push(Event("coopCancel", cancel), other);
-                                }
-                            }
+                            PushToOthers(client, Event("coopCancel", new Dictionary<string, object>(left) { ["state"] = "cancel" }));
                         }
                         if (_coopPair != null && Array.IndexOf(_coopPair, client) >= 0)
                         {
@@ -152,13 +145,7 @@ namespace GameServer
                         _coopSearches[client] = coop;
                         Program.Log("matchmaking: coop search of {0} for terror {1}", UserId(client), coop["terrorId"]);
                         SocketEndpoint.Push(Event("userInfo", new Dictionary<string, object> { { "coop", coop } }), client);
-                        foreach (Stream other in _clients.Keys)
-                        {
-                            if (other != client)
-                            {
-                                SocketEndpoint.Push(Event("coopSearch", coop), other);
-                            }
-                        }
+                        PushToOthers(client, Event("coopSearch", coop));
                         break;
                     case "coopConfirm":
                         // The search that the confirmed coop names (its userId).
@@ -477,6 +464,18 @@ namespace GameServer
         private string UserId(Stream client)
         {
             return _clients[client];
+        }
+
+        // An event to the signed-in clients but the one that caused it.
+        private void PushToOthers(Stream client, Dictionary<string, object> ev)
+        {
+            foreach (Stream other in _clients.Keys)
+            {
+                if (other != client)
+                {
+                    SocketEndpoint.Push(ev, other);
+                }
+            }
         }
 
         private static Dictionary<string, object> Event(string ec, Dictionary<string, object> fields)
