@@ -335,6 +335,8 @@ namespace Example
                 {
                     FightScene.Add(screen.gameObject, typeof(ListItemsMovement));
                     StartObjects.Set(screen, "_animator", screen.GetComponent<Animator>());
+                    // The flying reward's row, inactive till its controller shows it.
+                    Field<Component>(Field<Component>(screen, "_flyingRewards"), "_flyingItem").gameObject.SetActive(false);
                     foreach (string message in new[] { "StartShowChestItem", "OnChestItemShown", "ShowFlyingRewards" })
                     {
                         ClipEvent clip = Played(screen, null, message);
@@ -365,6 +367,12 @@ namespace Example
                     Played(row, "Evolve", "OnCraftAnimationEnded");
                 }
             },
+            {
+                // A building's upgrade screen (the reactor's, the warehouse's): the upgrade's clip on the screen's animator,
+                // which its Animate trigger starts, ends by showing the bought level and the next.
+                typeof(global::UI.Screens.Reactor.ReactorScreen), screen => Played(screen, "Animate", "OnUpgradeAnimationFinished")
+            },
+            { typeof(WarehouseScreen), screen => Played(screen, "Animate", "OnUpgradeAnimationFinished") },
             {
                 // Futuris's five slots (the fifth the special item's), each a button (Slot0-Slot4) that opens its item's info.
                 typeof(global::UI.Futuris.FuturisScreen), screen => StartObjects.Set(screen, "_slots", Enumerable.Range(0, 5).Select(slot =>

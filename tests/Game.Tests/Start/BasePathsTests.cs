@@ -17,8 +17,8 @@ namespace Game.Tests.Start
         // From the start's Base, the paths the data and the start's parts open, each step once the last one's result
         // shows: the globe's quest panel (questFinish, the quest rewarded), the incoming dialog (its own dialog
         // completed), the chest drone's bank (Buy, VideoOffer), the task's jump to its production, the reactor's upgrade
-        // (its bar's animation, and the server's answer), the letter's bonus (its popup, which the answer opens) and an unread
-        // knowledge record (knowledgeBaseRead).
+        // (its bar's animation, the server's answer and, once its clip ends, the next level), the letter's bonus (its popup,
+        // which the answer opens) and an unread knowledge record (knowledgeBaseRead).
         [Fact]
         public void BasePathsReachTheirResults()
         {
@@ -44,7 +44,8 @@ namespace Game.Tests.Start
                 OnTop(ScreenType.RateUsScreen, "Later"),
                 OnTop(ScreenType.Base, "Reactor"),
                 OnTop(ScreenType.Reactor, "BuyUpgrade"),
-                When(seen => seen.Contains("buildingsBuild answered") && user().Buildings.ReactorController.GetCurrentLevel() == 2, "CloseButton"),
+                When(seen => seen.Contains("buildingsBuild answered") && user().Buildings.ReactorController.GetCurrentLevel() == 2
+                    && Object.FindObjectOfType<global::UI.Screens.Reactor.ReactorScreen>().GetComponentsInChildren<UnityEngine.UI.Text>().Any(label => label.name == "_nextLevel" && label.text.EndsWith("3")), "CloseButton"),
                 OnTop(ScreenType.Base, "HqButton"),
                 When(seen => true, "MailTerminal"),
                 OnTop(ScreenType.MailScreen, "Letter"),
