@@ -368,11 +368,10 @@ namespace Example
                 }
             },
             {
-                // A building's upgrade screen (the reactor's, the warehouse's): the upgrade's clip on the screen's animator,
-                // which its Animate trigger starts, ends by showing the bought level and the next.
+                // The reactor's upgrade clip on the screen's animator, which its Animate trigger starts, ends by showing the
+                // bought level and the next.
                 typeof(global::UI.Screens.Reactor.ReactorScreen), screen => Played(screen, "Animate", "OnUpgradeAnimationFinished")
             },
-            { typeof(WarehouseScreen), screen => Played(screen, "Animate", "OnUpgradeAnimationFinished") },
             {
                 // Futuris's five slots (the fifth the special item's), each a button (Slot0-Slot4) that opens its item's info.
                 typeof(global::UI.Futuris.FuturisScreen), screen => StartObjects.Set(screen, "_slots", Enumerable.Range(0, 5).Select(slot =>
