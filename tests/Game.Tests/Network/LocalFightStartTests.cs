@@ -237,7 +237,7 @@ namespace Game.Tests.Network
             Assert.Equal(reward == ScreenType.BaseDefenceRewards ? rating + 20 : rating, UserInfo.GetUserInfo().Rating.CurrentValue);
             if (reward == ScreenType.BaseDefenceRewards)
             {
-                Assert.Equal((rating + 20) + "/2147483647 +20", shownRating);
+                Assert.Equal((rating + 20) + "/2000 +20", shownRating);
             }
             // The rows show what the win credits; a terror's (its Next passes them as they come) are not claimed.
             if (rows != null)
