@@ -270,6 +270,10 @@ namespace Example
                     {
                         FightScene.Add(StartObjects.Child(tabs.gameObject, part.Name), part);
                     }
+                    // The languages' row, a template that their pool copies.
+                    Component languages = tabs.GetComponentInChildren<LanguageSelection>(true);
+                    FightScene.Fill(languages);
+                    Field<Component>(languages, "_languageItemPrefab").gameObject.SetActive(false);
                     // The frame-rate switch: a toggle of each level (ChangeFpsToggle30, ChangeFpsToggle60), whose tap sets
                     // it, both on the switch's animator.
                     var fpsSwitch = StartObjects.Child(tabs.gameObject, "FpsSwitch", typeof(Animator)).GetComponent<Animator>();
@@ -289,6 +293,9 @@ namespace Example
                     Clicked(StartObjects.Child(tabs.gameObject, "OpenNotificationTimeSettings"), push, "OpenNotificationTimeSettings");
                 }
             },
+            // The header's one label (the code sets the header into each).
+            { typeof(OkCancelPopup), popup => StartObjects.Set(popup, "_titleLabels", new[] { StartObjects.Child(popup.gameObject, "Title", typeof(Text)).GetComponent<Text>() }) },
+            { typeof(OkWindowPopup), popup => StartObjects.Set(popup, "_titleLabels", new[] { StartObjects.Child(popup.gameObject, "Title", typeof(Text)).GetComponent<Text>() }) },
             {
                 // A wheel of hours is its own vertical scroll (which hears the drags on it), which its screen sets (no reset
                 // on enable): its view 4 rows of 100 tall with the centre marker in its middle, the rows laid from the

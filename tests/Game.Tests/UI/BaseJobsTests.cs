@@ -149,7 +149,7 @@ namespace Game.Tests.UI
         // The screens' parts: the lab studies its technology and speeds it up; the production speeds up its slot and queues
         // the item selected in its list; the rifle upgrades its damage several levels at once, buys the experience its bonus
         // lacks (weaponExpBuy: the rifle's experience grows) and takes the bonus; the profile's avatar is set; the settings' tab changes the
-        // push notifications and the time zone; the coop store's row (the grenade launcher, which the user lacks) is bought,
+        // push notifications and the time zone (its popup shows its header); the coop store's row (the grenade launcher, which the user lacks) is bought,
         // and once more short of money; the polygon's first slot takes the base's unit. After the server's reset the base
         // defence test fights that unit's wave (a local fight after a restart), and the user has all that as set (the day's
         // time zone change among it).
@@ -158,6 +158,7 @@ namespace Game.Tests.UI
         {
             int reset = 0;
             int experience = -1;
+            string header = null;
             Taps(
                 First("LabButton"),
                 When(seen => true, "Technologies"),
@@ -190,7 +191,8 @@ namespace Game.Tests.UI
                 When(seen => true, "EnableOrDisableAllNotifications"),
                 When(Sent("setPushDisableSettings"), "NotificationItem"),
                 When(Sent("showPushNotification answered"), "ChangeTime"),
-                When(seen => UIManager.GetTopScreen() == ScreenType.OkCancelPopup && Field<Action>(Shown<global::UI.Screens.OkCancelPopup>(), "_handler") != null, "Ok"),
+                When(seen => UIManager.GetTopScreen() == ScreenType.OkCancelPopup && Field<Action>(Shown<global::UI.Screens.OkCancelPopup>(), "_handler") != null
+                    && (header = Field<Text[]>(Shown<global::UI.Screens.OkCancelPopup>(), "_titleLabels")[0].text) != null, "Ok"),
                 When(Sent("changeTimezone answered"), "CloseButton"),
                 OnTop(ScreenType.Base, "CoopStoreButton"),
                 When(seen => true, "Buy"),
@@ -223,6 +225,7 @@ namespace Game.Tests.UI
             Assert.Equal(1, user.Base.Slots[0].UnitId);
             Assert.Contains(user.UserNotificationSettings.NotificationsStates.Values, state => !state.CurrentValue);
             Assert.True(user.TimeZoneTimeChange.CurrentValue > 0);
+            Assert.Equal("Time zone", header);
             Assert.True(RifleExperience() > experience);
         }
 
