@@ -270,10 +270,15 @@ namespace Example
                     {
                         FightScene.Add(StartObjects.Child(tabs.gameObject, part.Name), part);
                     }
-                    // The languages' row, a template that their pool copies.
+                    // The languages' row, a template that their pool copies, its button named after the language's title.
                     Component languages = tabs.GetComponentInChildren<LanguageSelection>(true);
                     FightScene.Fill(languages);
-                    Field<Component>(languages, "_languageItemPrefab").gameObject.SetActive(false);
+                    var language = Field<Component>(languages, "_languageItemPrefab");
+                    language.gameObject.SetActive(false);
+                    FightScene.Fill(language);
+                    var choice = StartObjects.Child(language.gameObject, "LanguageItem", typeof(ButtonName));
+                    choice.GetComponent<ButtonName>().Row = Field<Component>(language, "_title").transform;
+                    Clicked(choice, language, "OnClick");
                     // The frame-rate switch: a toggle of each level (ChangeFpsToggle30, ChangeFpsToggle60), whose tap sets
                     // it, both on the switch's animator.
                     var fpsSwitch = StartObjects.Child(tabs.gameObject, "FpsSwitch", typeof(Animator)).GetComponent<Animator>();
