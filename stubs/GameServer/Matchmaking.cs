@@ -182,6 +182,8 @@ namespace GameServer
                     case "coopStart":
                         if (_coopPair == null || Array.IndexOf(_coopPair, client) < 0)
                         {
+                            reply["err"] = "ERROR_COOP_NOT_FOUND";
+                            Program.Log("matchmaking: coop start of {0} finds no confirmed coop: err {1}", UserId(client), reply["err"]);
                             return;
                         }
                         Stream[] pair = _coopPair;
