@@ -473,6 +473,7 @@ namespace Game.Tests.Network
             var watch = new Stopwatch();
             var next = TimeSpan.Zero;
             string reward = null;
+            string bonus = null;
             TextWriter console = Console.Out;
             Console.SetOut(new Lines(line =>
             {
@@ -518,6 +519,7 @@ namespace Game.Tests.Network
                     {
                         var result = UnityEngine.Object.FindObjectOfType<global::UI.Screens.CoopVictory.CoopVictoryScreen>();
                         reward = result != null ? ((UnityEngine.UI.Text)result.GetType().GetField("_rewardLabel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(result)).text : reward;
+                        bonus = result != null ? ((UnityEngine.UI.Text)result.GetType().GetField("_dominationRewardBonus", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(result)).text : bonus;
                         UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().FirstOrDefault(b => b.name == "Next" && b.isActiveAndEnabled)?.onClick.Invoke();
                     }
                 });
@@ -528,6 +530,8 @@ namespace Game.Tests.Network
                 Assert.Contains("FightStarted id: 1, type: COOP", log);
                 // The ally's reward shown is the one it is paid (of money 16, of which the user had none).
                 Assert.Equal("+" + global::ServerSide.UserInfo.GetUserInfo().GetMoneyCount("16"), reward);
+                // Its domination bonus (the host dealt under half the damage) shows the amount alone: terrorsSettings' 20% of it.
+                Assert.Equal("+2", bonus);
             }
             finally
             {
