@@ -164,6 +164,12 @@ namespace Game.Tests.Start
                         played = Time.time;
                         Program.Apply("click Play");
                     }
+                    // After Play, frames closer to the wall clock, so that a reply which a busy machine slows is not over the
+                    // 10 s of game time that the runner's short frames pass in well under a second.
+                    if (played > 0f)
+                    {
+                        System.Threading.Thread.Sleep(20);
+                    }
                     return played > 0f && Time.time > played + 12f;
                 }, seen);
             }
