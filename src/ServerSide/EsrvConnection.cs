@@ -330,9 +330,12 @@ namespace ServerSide
                 {
                     _serverConnection.SendSync(dataToSend);
                 }
-                else
+                else if (!_serverConnection.Send(dataToSend))
                 {
-                    _serverConnection.Send(dataToSend);
+                    // The connection still holds the last request's bytes (a sync command's queued copy): the
+                    // command goes back to the head of the queue for the next pass.
+                    WaitingResponse = null;
+                    CommandsToSend.Insert(0, command);
                 }
             }
         }

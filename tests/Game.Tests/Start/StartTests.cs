@@ -138,8 +138,8 @@ namespace Game.Tests.Start
         }
 
         // An audio letter's Play (HQ's mail terminal) sends its start and end (audioMessageStat: each a sync command that
-        // goes out at once and its queued copy): the connection stays, with no reply timeout left to reconnect once the
-        // settings' reconnectTimeout (10 s) is over.
+        // goes out at once and its queued copy; the next command waits till the connection has sent the copy): the
+        // connection stays, with no reply timeout left to reconnect once the settings' reconnectTimeout (10 s) is over.
         [Fact]
         public void AudioLettersPlayKeepsTheConnection()
         {
@@ -164,8 +164,8 @@ namespace Game.Tests.Start
                         played = Time.time;
                         Program.Apply("click Play");
                     }
-                    // After Play, frames closer to the wall clock, so that a reply which a busy machine slows is not over the
-                    // 10 s of game time that the runner's short frames pass in well under a second.
+                    // After Play, frames closer to the wall clock, as on the phone, against the connection's send loop (a pass
+                    // every 100 ms): the command after a sync one's queued copy meets the copy's request still unsent.
                     if (played > 0f)
                     {
                         System.Threading.Thread.Sleep(20);
