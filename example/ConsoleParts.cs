@@ -7,12 +7,24 @@ namespace Example
 {
     internal static class ConsoleParts
     {
-        // Each action's button is named after it; a cheat's button shows the cheat's state in its label.
+        // Each action's button is named after its handler; a cheat's button shows the cheat's state in its label.
         internal static void Add(global::UI.ConsoleManager console, global::UI.ConsolePushNotifications pushNotifications)
         {
-            foreach (string action in new[] { "WinFight", "KillAllBots", "GiveAllOffers", "UnlockAllMissions", "GetAllEquipment", "AddResources", "RefreshGlobe" })
+            foreach (string action in new[] { "WinFight", "KillAllBots", "GiveAllOffers", "UnlockAllMissions", "GetAllEquipment", "AddResources", "RefreshGlobe",
+                "CompleteActiveTask", "UpgradeBaseDefence", "OpenAllTechnologies", "SkipTutorialAndUpdateButtons", "OnFillPsiCapsuleClick", "AddPsiPower",
+                "OnKillCompanion", "RestartMission", "ExitMission", "IncreaseTimeScale", "DecreaseTimeScale", "SetPrevQuality", "SetNextQuality",
+                "ShowEnemiesScreen", "ShowBlurScreen", "ClearPrefs", "OnTestCrashClick", "ConnectToTestServer", "OnDownloadStorageButtonClick",
+                "EnableGraphicsDebugLog", "ClearGraphicsDebugLog", "ShowNextDebugBlitResult", "ShowPrevDebugBlitResult", "CollectCamerasInfos", "SwitchDrawShadowMapState" })
             {
                 Button(console.gameObject, action, console, action);
+            }
+            // A switch's button shows the switch's state in its label (the label field that its handler writes).
+            foreach (string[] labelled in new[] { new[] { "SaveTutorialProgressLabel", "SaveTutorialProgressButton" },
+                new[] { "ReconnectOnApplicationFocusLabel", "EnableReconnectOnApplicationFocus" }, new[] { "NetworkLoggingButtonLabel", "OnNetworkLoggingButtonClick" },
+                new[] { "ErrorPopupButtonLabel", "OnErrorPopupButtonClick" }, new[] { "OnGuiEnabledLabel", "DisableDebug" }, new[] { "_enableHQVideoLabel", "OnEnableHQVideo" },
+                new[] { "_assetsLoadingModeLabel", "OnChangeAssetsLoadingMode" } })
+            {
+                StartObjects.Set(console, labelled[0], Button(console.gameObject, labelled[1], console, labelled[1]));
             }
             Button(console.gameObject, "StartNewGame", console, "OnStartNewGameClick");
             console.ImmortalButtonLabel = Button(console.gameObject, "ImmortalMode", console, "ImmortalMode");
