@@ -38,7 +38,9 @@ namespace Example
             UnityEngine.Events.UnityAction call = () =>
             {
                 object argument = Number ?? (object)Argument;
-                Target.GetType().GetMethod(Method, argument == null ? System.Type.EmptyTypes : new[] { argument.GetType() }).Invoke(Target, argument == null ? null : new[] { argument });
+                // As the engine's call is a delegate, a method's exception reaches the input as it was thrown.
+                Target.GetType().GetMethod(Method, argument == null ? System.Type.EmptyTypes : new[] { argument.GetType() })
+                    .Invoke(Target, System.Reflection.BindingFlags.DoNotWrapExceptions, null, argument == null ? null : new[] { argument }, null);
             };
             if (GetComponent<Toggle>() != null)
             {

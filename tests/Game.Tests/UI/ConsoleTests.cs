@@ -46,6 +46,9 @@ namespace Game.Tests.UI
                 Program.Apply("click ConsoleField 1");
                 StartTests.RunUntil(() => Money() == 777);
                 Program.Apply("swipe");
+                // A switch's button shows the state that its handler writes in its label.
+                Tap("OnErrorPopupButtonClick");
+                Assert.Equal("Show Error Popups: On", GameObject.Find("OnErrorPopupButtonClick").GetComponentInChildren<Text>().text);
                 Tap("Rich player");
                 StartTests.RunUntilRestartedToBaseScreen();
                 Assert.Equal(100000, Money());
