@@ -204,6 +204,12 @@ namespace GameServer
                     case "debugGiveAllOffers":
                         error = GiveAllOffers(update);
                         break;
+                    case "giveAllBaseUnits":
+                        error = GiveAllBaseUnits(update);
+                        break;
+                    case "debugApplyBonus":
+                        error = ApplyBonus(Int(command, "bonusId"), data, update);
+                        break;
                     case "productionTakeItem":
                         error = TakeProduced(Str(command, "itemId"), update);
                         break;
@@ -359,6 +365,30 @@ namespace GameServer
                 Dict(_user, "offers")[offer] = new Dictionary<string, object> { {"status", 2L}, {"createTime", Now()}, {"discountTime", Now() + 86400} };
             }
             update["offers"] = _user["offers"];
+            return null;
+        }
+
+        // The debug console's base defence: each base unit of the table the user lacks, at level 1 (a created unit's).
+        private string GiveAllBaseUnits(Dictionary<string, object> update)
+        {
+            var units = Dict(_user, "baseUnits");
+            foreach (string unit in Table("baseUnits").Keys.Where(unit => !units.Values.OfType<Dictionary<string, object>>().Any(info => Str(info, "unitId") == unit)))
+            {
+                units[unit] = new Dictionary<string, object> { {"unitId", long.Parse(unit)}, {"level", 1L} };
+            }
+            update["baseUnits"] = units;
+            return null;
+        }
+
+        // The debug console's bonus (of the bonuses table): its elements given.
+        private string ApplyBonus(int bonusId, Dictionary<string, object> data, Dictionary<string, object> update)
+        {
+            var bonus = Row("bonuses", bonusId);
+            if (bonus == null)
+            {
+                return "ERROR_BONUS_NOT_FOUND";
+            }
+            data["bonusLog"] = Give(List(bonus, "elements").Select(element => Dict((Dictionary<string, object>)element, "data")), update);
             return null;
         }
 
@@ -789,7 +819,7 @@ namespace GameServer
             _push(ev);
         }
 
-        // Rewards (bonus elements: money or an item) given to the user: its bonus log, and the money or items in the update
+        // Rewards (bonus elements: money, an item or a technology) given to the user: its bonus log, and what they give in the update
         // (without an update, only the log: nothing is given).
         private Dictionary<string, object> Give(IEnumerable<Dictionary<string, object>> rewards, Dictionary<string, object> update)
         {
@@ -812,6 +842,17 @@ namespace GameServer
                     var item = Dict(Dict(user, "items"), Str(reward, "id"));
                     item["count"] = (long)Int(item, "count") + Int(reward, "count");
                     update["items"] = user["items"];
+                }
+                else if (Str(reward, "choice") == "technology")
+                {
+                    // The technology available, or when studied learned: its study done now and its bonus given.
+                    var technology = Dict(Dict(user, "technology"), Str(reward, "technology"));
+                    if (Equals(reward.GetValueOrDefault("studied"), true))
+                    {
+                        technology["studyTime"] = Now();
+                        technology["bonusGiven"] = true;
+                    }
+                    update["technology"] = user["technology"];
                 }
                 else
                 {

@@ -68,5 +68,35 @@ namespace Game.Tests.UI
                 Directory.Delete(data, true);
             }
         }
+
+        // The debug console's UpgradeBaseDefence and OpenAllTechnologies from the start: the server gives the user (here
+        // one without base units) the data's base unit, and applies the settings' learn-technologies bonus.
+        [Fact]
+        public void UpgradeBaseDefenceAndOpenAllTechnologiesComeFromTheServer()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            string data = StandInServer.DataCopy();
+            string user = Path.Combine(data, "user.json");
+            File.WriteAllText(user, File.ReadAllText(user).Replace("\"baseUnits\"", "\"noBaseUnits\""));
+            var standIn = new StandInServer(data: data);
+            try
+            {
+                StartObjects.LoadFirstScene();
+                StartTests.RunUntilBaseScreen();
+                var userInfo = UserInfo.GetUserInfo();
+                Assert.Empty(userInfo.BaseUnits.List);
+
+                Tap("UpgradeBaseDefence");
+                Tap("OpenAllTechnologies");
+                Assert.True(StartTests.RunUntil(() => userInfo.BaseUnits.List.Count == 1 && userInfo.IsTechnologyLearned(1)));
+                Assert.Equal(1, userInfo.BaseUnits[1].Level.CurrentValue);
+            }
+            finally
+            {
+                StartTests.Stop(standIn);
+                Directory.Delete(data, true);
+            }
+        }
     }
 }
