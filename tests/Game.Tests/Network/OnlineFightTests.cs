@@ -474,6 +474,7 @@ namespace Game.Tests.Network
             var next = TimeSpan.Zero;
             string reward = null;
             string bonus = null;
+            string damage = null;
             TextWriter console = Console.Out;
             Console.SetOut(new Lines(line =>
             {
@@ -520,6 +521,7 @@ namespace Game.Tests.Network
                         var result = UnityEngine.Object.FindObjectOfType<global::UI.Screens.CoopVictory.CoopVictoryScreen>();
                         reward = result != null ? ((UnityEngine.UI.Text)result.GetType().GetField("_rewardLabel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(result)).text : reward;
                         bonus = result != null ? ((UnityEngine.UI.Text)result.GetType().GetField("_dominationRewardBonus", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(result)).text : bonus;
+                        damage = result != null ? ((UnityEngine.UI.Text)result.GetType().GetField("_damageInfo", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(result)).text : damage;
                         UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().FirstOrDefault(b => b.name == "Next" && b.isActiveAndEnabled)?.onClick.Invoke();
                     }
                 });
@@ -532,6 +534,8 @@ namespace Game.Tests.Network
                 Assert.Equal("+" + global::ServerSide.UserInfo.GetUserInfo().GetMoneyCount("16"), reward);
                 // Its domination bonus (the host dealt under half the damage) shows the amount alone, not the money's code.
                 Assert.Equal("+0", bonus);
+                // The damage line names the host's share (the user dealt all of it), as its phrase says.
+                Assert.Equal("Ally's damage: 0%", damage);
             }
             finally
             {

@@ -258,7 +258,8 @@ namespace Game.Tests.UI
         // The Base screen's HUD: the premium's daily gems button (of a user who has bought the premium) takes the bonus
         // (premiumDailyBonusGet, the next one tomorrow); the debug console's GiveAllOffers makes the data's offers active, and
         // the first one's button (the armor's) opens its screen, whose ability and kit open their popups (the ability's title
-        // and text, the kit's title and a row for each of its items); the profile's info tab edits the name (the popup opens
+        // and text, the kit's title and a row for each of its items); the profile's info tab shows the level's recommended
+        // DPS and health and edits the name (the popup opens
         // with the length hint that fits the name, and the hint follows the typing: a short name with a symbol changes it
         // and sets ShortNickname): one another player holds is refused with the client's notice, another one (setName) the tab
         // shows; the settings' promo button opens the promo popup, where a wrong code is refused with the client's error, a
@@ -272,6 +273,7 @@ namespace Game.Tests.UI
             string hint = null;
             string[] ability = null;
             string[] kit = null;
+            string[] recommended = null;
             int money = 0;
             Func<Text> label = () => Field<Text>(Shown<SetUsernamePopup>(), "_hintLabel");
             Func<bool> promoReady = () => Shown<PromoPopupScreen>() != null
@@ -290,7 +292,8 @@ namespace Game.Tests.UI
                     When(seen => UIManager.GetTopScreen() == ScreenType.ItemKit && (kit = Texts<ItemKitScreen>()) != null, "CloseButton"),
                     OnTop(ScreenType.ArmorOfferScreen, "CloseButton"),
                     OnTop(ScreenType.Base, "ProfileButton"),
-                    When(seen => true, "ShowEditNamePopup"),
+                    When(seen => (recommended = new[] { "_dps", "_health" }.Select(row => Field<Text>(Field<PlayerProfileValue>(Shown<PlayerProfileTab>(), row),
+                        "_recommendValue").text).ToArray()) != null, "ShowEditNamePopup"),
                     When(seen => (hint = Shown<SetUsernamePopup>() != null ? label().text : null) != null, "type _inputField a!"),
                     When(seen => label().text != hint && Shown<SetUsernamePopup>().GetComponent<Animator>().GetBool("ShortNickname"), "type _inputField Rival"),
                     When(seen => true, "Confirm"),
@@ -318,6 +321,7 @@ namespace Game.Tests.UI
                     When(seen => (used = Field<Text>(Shown<PromoPopupScreen>(), "_errorText").text) != "" && used != refused, "CloseButton"));
                 Assert.Equal(new[] { "Shield", "Takes the first hit" }, ability);
                 Assert.Equal(new[] { "Armor kit", "Heavy armor", "Rifle" }, kit);
+                Assert.Equal(new[] { "53", "200" }, recommended);
                 Assert.Equal("From 3 to 16 characters", hint);
                 Assert.False(string.IsNullOrEmpty(refused));
                 Assert.Equal("This name is already taken", taken);
