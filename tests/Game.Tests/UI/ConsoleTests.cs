@@ -25,9 +25,10 @@ namespace Game.Tests.UI
             return AuthServerBehaviour.GetAuthServer().CurrentValue.UserInfo.CurrentValue.GetMoneyCount("1");
         }
 
-        // The debug console from the start: its preset button imports the server's preset, and the game restarts as that
-        // user; its import/export tab exports the user as a dump, lists it and imports it (here with its money edited
-        // on the server), and the game starts again from the first scene as the dump's user.
+        // The debug console from the start: its IncreaseTimeScale raises the scale that its label shows; its preset button
+        // imports the server's preset, and the game restarts as that user; its import/export tab exports the user as a
+        // dump, lists it and imports it (here with its money edited on the server), and the game starts again from the
+        // first scene as the dump's user.
         [Fact]
         public void APresetAndAnExportedDumpImportAndTheGameRestartsAsThatUser()
         {
@@ -46,6 +47,8 @@ namespace Game.Tests.UI
                 Program.Apply("click ConsoleField 1");
                 StartTests.RunUntil(() => Money() == 777);
                 Program.Apply("swipe");
+                Tap("IncreaseTimeScale");
+                Assert.True(StartTests.RunUntil(() => UnityEngine.Object.FindObjectOfType<global::UI.ConsoleManager>().TimeScaleLabel.text == "Time Scale = 1.05"));
                 Tap("Rich player");
                 StartTests.RunUntilRestartedToBaseScreen();
                 Assert.Equal(100000, Money());
