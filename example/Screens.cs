@@ -406,6 +406,20 @@ namespace Example
             // The diff's fade after an animated step (the reactor's).
             { typeof(SlicedProgressbar), bar => Field<Component>(bar, "_diff").gameObject.AddComponent<CanvasGroup>() },
             {
+                // The fight's statistics: each bar with the Image that its row tints; the advice's button, which opens the
+                // advised item's upgrade.
+                typeof(global::UI.Screens.BaseMission.UpgradeRecommendationScreen), screen =>
+                {
+                    FillPlain(screen.gameObject, screen, 4);
+                    foreach (DeltaProgressbar bar in screen.GetComponentsInChildren<DeltaProgressbar>(true))
+                    {
+                        bar.gameObject.AddComponent<Image>();
+                    }
+                    Component button = Field<Component>(Field<object>(screen, "_recommendationView"), "_equipmentButton");
+                    Clicked(StartObjects.Child(button.gameObject, "ShowEquipmentUpgrade"), button, "ShowEquipmentUpgrade");
+                }
+            },
+            {
                 // The phrases' scroll, which each tap sets back to its start; the fade-out's end, which its state's
                 // broadcaster tells the screen.
                 typeof(DialogScreen), screen =>

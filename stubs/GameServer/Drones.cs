@@ -14,7 +14,8 @@ namespace GameServer
         // reward as the bonus log of the answer (which the fight's screens read) and of its fight_finish event (which the
         // terror's rewards read when the answer's is not theirs): a mission's or mine fight's bonusWin (of the bonuses
         // table), a terror point's or enemy base's own reward, of which an enemy base's money is credited up to the
-        // helicopter's capacity. A base fight's rating change is kept, and told later (SendRating). A win is kept: the
+        // helicopter's capacity. A base fight's rating change is kept, and told later (SendRating). A mission's or terror's
+        // statistics, won or lost, are kept (Statistics). A win is kept: the
         // mission's fights passed (the result's fightIndex), the mine freed, the terror point or enemy base gone.
         private string FinishFight(Dictionary<string, object> result, Dictionary<string, object> reply, Dictionary<string, object> update)
         {
@@ -30,11 +31,15 @@ namespace GameServer
                 AddRating(Int(result, "winner") == 1 ? rating >= Int(Table("pvpSettings"), "ratingCap") ? Int(Table("pvpSettings"), "ratingCapValue")
                     : Int(settings, "winRating") : -Math.Min(Int(settings, "winRating") / 2, rating), _rating = new Dictionary<string, object>());
             }
+            int id = Int(result, kind == "mission" ? "missionId" : "objectId");
+            if (kind == "mission" || kind == "terror")
+            {
+                Statistics(kind, id, result, update);
+            }
             if (Int(result, "winner") != 1)
             {
                 return null;
             }
-            int id = Int(result, kind == "mission" ? "missionId" : "objectId");
             string terrorKey;
             var rewards = WinRewards(result, out terrorKey).ToList();
             data["bonusLog"] = Give(rewards, kind == "base" ? null : update);
@@ -64,6 +69,36 @@ namespace GameServer
             }
             update[points] = _user[points];
             return null;
+        }
+
+        // A mission's or terror's last fight statistics, kept in the user's stats under its kind and id and told in the update,
+        // as the client's FightStatistic reads them: the team's damage (the result's completed), the companion's, the heal and
+        // the duration as sent; the damage of each weapon and of the grenades (the result's itemsDamage), the kills with
+        // grenades and with launchers (its weaponKills) and the first-aid kits, grenades and other consumables used (its items),
+        // each by its item's kind in the items table.
+        private void Statistics(string kind, int id, Dictionary<string, object> result, Dictionary<string, object> update)
+        {
+            Func<string, Func<string, bool>, long> sum = (key, counted) => Dict(result, key).Where(pair => counted(Kind(pair.Key))).Sum(pair => (long)Convert.ToInt32(pair.Value));
+            object duration;
+            result.TryGetValue("duration", out duration);
+            var stats = new Dictionary<string, object>
+            {
+                {"completed", (long)Int(result, "completed")}, {"companionDamage", (long)Int(result, "companionDamage")},
+                {"healed", (long)Int(result, "healed")}, {"duration", Convert.ToDouble(duration)},
+                {"weaponDamage", Dict(result, "itemsDamage").Where(pair => Kind(pair.Key) == "weapon").ToDictionary(pair => pair.Key, pair => (object)(long)Convert.ToInt32(pair.Value))},
+                {"grenadeDamage", sum("itemsDamage", item => item == "grenade")}, {"killsGrenade", sum("weaponKills", item => item == "grenade")},
+                {"killsGrenadeLauncher", sum("weaponKills", item => item == "grenadeLauncher")}, {"usedGrenade", sum("items", item => item == "grenade")},
+                {"usedFirstAidKit", sum("items", item => item == "firstAidKit")}, {"usedOthers", sum("items", item => item != "grenade" && item != "firstAidKit")}
+            };
+            Dict(Dict(_user, "stats"), kind)[id.ToString()] = stats;
+            update["stats"] = new Dictionary<string, object> { {kind, new Dictionary<string, object> { {id.ToString(), stats} }} };
+        }
+
+        // An item's kind: its type's choice, a battle item's its properties' (grenade, firstAidKit, grenadeLauncher, ...).
+        private string Kind(string item)
+        {
+            var type = Find(Row("items", int.Parse(item)), "type");
+            return Str(Find(type, "properties") ?? type ?? new Dictionary<string, object>(), "choice");
         }
 
         // The rating change of the last base fight, as a userInfoUpdate with the answer of the client's next command after

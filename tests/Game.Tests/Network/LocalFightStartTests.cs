@@ -285,6 +285,17 @@ namespace Game.Tests.Network
             Assert.DoesNotContain(seen, o => o is FightFinishInfo);
         }
 
+        // A mission lost (the enemy kills the player, the Resurrect screen runs out): the stand-in keeps its statistics, and
+        // back at Base the upgrade advice opens with them, whose button opens the advised item's upgrade (the armor's).
+        [Fact]
+        public void LostMissionOpensTheUpgradeAdviceAtBase()
+        {
+            var seen = new List<object>();
+            Run(storage => { }, new[] { "Arena 1", "Ready", "ShowEquipmentUpgrade" }, false, s => s.Contains(ScreenType.ArmorUpgrade), seen);
+            Assert.False(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
+            Assert.True(seen.IndexOf(ScreenType.UpgradeRecomendation) > seen.FindIndex(o => o is FightFinishInfo), string.Join(", ", seen));
+        }
+
         // A user without energy (money 3) taps a mission's Ready, which costs 5: the restore-energy popup opens and no
         // fight starts.
         [Fact]
