@@ -21,7 +21,7 @@ namespace Game.Tests.Network
     public class LocalFightStartTests
     {
         // The start (example/) against the stand-in server until Base, then `start` with the storage and each of `clicks`
-        // in turn, not while the assets' loading screen is over the screens nor while the globe refreshes its points (the
+        // in turn, not while the assets' loading screen or a dialog is over the screens nor while the globe refreshes its points (the
         // start asks for them, the terrors' cooldown being over; a fight's tap meanwhile only shows a notification): a
         // button's name, tapped as it comes on, or a console line ("tap Arena", "press GlobeTouch") once its object is
         // there, the next step half a second later
@@ -65,7 +65,7 @@ namespace Game.Tests.Network
                         Program.Apply("back");
                     }
                     if (started && clicked < clicks.Length && ++frame >= next && !ResourceManagment.AssetsLoader.IsLoading()
-                        && !global::UI.GlobeRefresher.GetProgressState())
+                        && !global::UI.GlobeRefresher.GetProgressState() && UIManager.GetTopScreen() != ScreenType.Dialog)
                     {
                         string step = clicks[clicked];
                         if ((step.StartsWith("tap ") || step.StartsWith("press ")) && GameObject.Find(step.Substring(step.IndexOf(' ') + 1)) != null)

@@ -66,7 +66,6 @@ namespace Game.Tests.UI
         public void FpsToggleSetsItsRate()
         {
             var seen = new List<object>();
-            var lines = new Queue<string>(new[] { "click ChangeFpsToggle30" });
             int frame = 0;
             LocalFightStartTests.Run(storage =>
                 {
@@ -74,11 +73,12 @@ namespace Game.Tests.UI
                     UnityEngine.Application.targetFrameRate = 60;
                 }, new[] { "SettingsButton" }, false, s =>
                 {
-                    if (s.Contains(ScreenType.Settings) && lines.Count > 0 && ++frame % 20 == 0)
+                    // Tapped again while the rate stays (a loader that hid the screen took the tap).
+                    if (s.Contains(ScreenType.Settings) && UnityEngine.Application.targetFrameRate != 30 && ++frame % 20 == 0)
                     {
-                        Example.Program.Apply(lines.Dequeue());
+                        Example.Program.Apply("click ChangeFpsToggle30");
                     }
-                    return lines.Count == 0 && UnityEngine.Application.targetFrameRate == 30;
+                    return UnityEngine.Application.targetFrameRate == 30;
                 }, seen);
         }
     }
