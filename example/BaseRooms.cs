@@ -117,6 +117,7 @@ namespace Example
                 StartObjects.Deserialized(behaviour, 3);
             }
             FightPrepare.Filled(root);
+            Screens.Rowed(root);
             root.SetActive(true);
             return root;
         }

@@ -1,7 +1,7 @@
 // The Base screen's buttons (the HUD): the globe button and the globe screen it opens, the task panel, the Futuris and
 // helicopter offer widgets, the offer buttons and the coop store's button; the top panel with the league, profile,
-// settings and bank buttons, one element that the Base and globe screens share (so the same league button goes to PvP
-// over the globe).
+// settings, science and bank buttons, one element that the Base and globe screens share (so the same league button goes
+// to PvP over the globe).
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -26,7 +26,7 @@ namespace Example
         }
 
         // The top panel: the league button (OpenLeagueScreenOrPvpOnClick on the button's object, its onClick calling OnClick),
-        // the profile, settings and bank buttons.
+        // the profile, settings, science and bank buttons.
         private static GameObject TopPanel()
         {
             GameObject panel = StartObjects.Prefab("TopPanel", typeof(RectTransform));
@@ -34,6 +34,8 @@ namespace Example
             Clicked(league.AddComponent<global::UI.OpenLeagueScreenOrPvpOnClick>(), ScreenType.LeagueScreen);
             Clicked(StartObjects.Child(panel, "ProfileButton", typeof(Image), typeof(Button)).AddComponent<global::UI.OpenScreenOnClick>(), ScreenType.PlayerProfile);
             Clicked(StartObjects.Child(panel, "SettingsButton", typeof(Image), typeof(Button)).AddComponent<global::UI.OpenScreenOnClick>(), ScreenType.Settings);
+            // The science level's button, whose screen lists the technologies coming with the next levels.
+            Clicked(StartObjects.Child(panel, "ScienceButton", typeof(Image), typeof(Button)).AddComponent<global::UI.OpenScreenOnClick>(), ScreenType.ScienceProgressInfo, true);
             // The bank opens with a context, without which UIManager skips its set-up.
             var bank = StartObjects.Child(panel, "BankButton", typeof(Image), typeof(Button)).AddComponent<global::UI.Screens.Bank.OpenBankOnClick>();
             Clicked(bank, ScreenType.Bank, true);

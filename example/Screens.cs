@@ -110,8 +110,58 @@ namespace Example
             { "UpgradeItemWidget._priceContainer", typeof(ResourceItem) },
             { "WeaponUpgradeButton._priceContainer", typeof(ResourceItem) },
             { "WeaponProductionScreen._costContainer", typeof(ResourceItem) },
-            { "WeaponProductionScreen._totalCostContainer", typeof(ResourceItem) }
+            { "WeaponProductionScreen._totalCostContainer", typeof(ResourceItem) },
+            { "EventChestScreen._eventGemsOfferContainer", typeof(EventGemsOffer) },
+            { "EventChestScreen._eventFreeChestOfferContainer", typeof(EventAdditionalFreeChestOffer) },
+            { "BankScreen._socialOffersContainer", typeof(SocialNetworkOffer) }
         };
+
+        // The rows that a prefab holds in a list of its parts, by the list's holder's class and field: how many (a price's
+        // icons, a new league's benefits, PvP's and terror's, the science's coming technologies, the recommended games).
+        private static readonly Dictionary<string, int> FixedRows = new Dictionary<string, int>
+        {
+            { "TechnologyInfoScreen.UndiscountedPriceResources", 3 },
+            { "TechnologyInfoScreen.PriceResources", 3 },
+            { "ResourcePriceItemsController._resourcePriceItems", 3 },
+            { "NewLeagueScreen._benefits", 2 },
+            { "ScienceProgressInfo._items", 3 },
+            { "TechWorkScreen._recommendedGames", 2 }
+        };
+
+        // Each empty list of FixedRows under the object gets its rows, blank children of its holder with their parts (a
+        // recommended game's row its slot, from 1).
+        internal static void Rowed(GameObject root)
+        {
+            foreach (MonoBehaviour part in root.GetComponentsInChildren<MonoBehaviour>(true).ToList())
+            {
+                foreach (FieldInfo field in Serialized(part.GetType()).Where(field => FixedRows.ContainsKey(field.DeclaringType.Name + "." + field.Name)
+                    && ((System.Collections.IList)field.GetValue(part) ?? new object[0]).Count == 0))
+                {
+                    Type row = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType.GetGenericArguments()[0];
+                    var rows = field.FieldType.IsArray ? (System.Collections.IList)Array.CreateInstance(row, FixedRows[field.DeclaringType.Name + "." + field.Name])
+                        : (System.Collections.IList)Activator.CreateInstance(field.FieldType, new object[] { FixedRows[field.DeclaringType.Name + "." + field.Name] });
+                    for (int index = 0; index < FixedRows[field.DeclaringType.Name + "." + field.Name]; index++)
+                    {
+                        GameObject item = StartObjects.Child(part.gameObject, field.Name + index, typeof(RectTransform), typeof(Animator));
+                        Component rowPart = FightScene.Add(item, row);
+                        FightPrepare.Filled(item);
+                        if (rowPart is RecommendedGameItem)
+                        {
+                            ((RecommendedGameItem)rowPart).Slot = index + 1;
+                        }
+                        if (field.FieldType.IsArray)
+                        {
+                            rows[index] = rowPart;
+                        }
+                        else
+                        {
+                            rows.Add(rowPart);
+                        }
+                    }
+                    field.SetValue(part, rows);
+                }
+            }
+        }
 
         // The rest that the generic fill can't give, by the screen's or part's class: a row prefab's own parts, a list
         // that must not be empty and the components its code reads beside its parts.
@@ -131,15 +181,18 @@ namespace Example
                     StartObjects.Set(screen, "_leagueDigitSettings", digits);
                     FightScene.Add(screen.gameObject, typeof(ListItemsMovement));
                     FightScene.Add(list.ScrollRect.gameObject, typeof(ScrollRectSnap));
-                    StartObjects.Set(screen, "_tabs", new List<League.TabInfo>
+                    // The tabs, each a button that passes itself (MyLeagueTab, BestLeagueTab, AllLeaguesTab): the user's league and
+                    // the best players, their rows the users, and all leagues, their rows the data's leagues.
+                    StartObjects.Set(screen, "_tabs", new[] { League.TabType.MyLeague, League.TabType.BestLeague, League.TabType.AllLeagues }.Select((tab, index) =>
                     {
-                        new League.TabInfo
+                        GameObject button = StartObjects.Child(screen.gameObject, tab + "Tab", typeof(Animator));
+                        Clicked(button, screen, "OnTabButtonClick").Argument = button;
+                        return new League.TabInfo
                         {
-                            Button = StartObjects.Child(screen.gameObject, "MyLeagueTab", typeof(Animator)), ShowSelfPosition = true,
-                            TabType = League.TabType.MyLeague,
-                            ItemPrefab = Prefab(typeof(global::UI.Screens.LeagueScreen.LeagueUserRow))
-                        }
-                    });
+                            Button = button, AnimatorValue = index, ShowSelfPosition = tab != League.TabType.AllLeagues, TabType = tab,
+                            ItemPrefab = Prefab(tab == League.TabType.AllLeagues ? typeof(global::UI.Screens.LeagueScreen.LeagueStorageRow) : typeof(global::UI.Screens.LeagueScreen.LeagueUserRow))
+                        };
+                    }).ToList());
                 }
             },
             {
@@ -459,7 +512,20 @@ namespace Example
             },
             // The selected drone's upgrade (the screen's upgrade mode).
             { typeof(DronesScreen), screen => FightScene.Add(StartObjects.Child(screen.gameObject, "DroneUpgrade"), typeof(DroneUpgradeScreen)) },
-            { typeof(TaskScreen), screen => StartObjects.Set(screen.GetComponent<ContainerManager>(), "_itemPrefab", Prefab(typeof(TaskListItem))) },
+            {
+                // The task's row; the tabs, Active and Completed (ActiveTab, CompletedTab), each a button that selects its list.
+                typeof(TaskScreen), screen =>
+                {
+                    StartObjects.Set(screen.GetComponent<ContainerManager>(), "_itemPrefab", Prefab(typeof(TaskListItem)));
+                    foreach (TaskScreenTab.Type tab in new[] { TaskScreenTab.Type.Active, TaskScreenTab.Type.Completed })
+                    {
+                        GameObject button = StartObjects.Child(screen.gameObject, tab + "Tab");
+                        Component part = FightScene.Add(button, typeof(TaskScreenTab));
+                        StartObjects.Set(part, "_type", tab);
+                        Clicked(button, part, "OnClick");
+                    }
+                }
+            },
             // The PvP challenge's rows of places one to three.
             { typeof(global::UI.Screens.PvpChallenge.PvpChallenge), screen => StartObjects.Set(screen, "_rows",
                 Enumerable.Range(0, 3).Select(place => new global::UI.Screens.PvpChallenge.PvpChallenge.Row()).ToList()) },
@@ -614,6 +680,7 @@ namespace Example
             {
                 HandSet[part.GetType()](part);
             }
+            Rowed(prefab);
             FightPrepare.Filled(prefab);
             foreach (VirtualList list in prefab.GetComponentsInChildren<VirtualList>(true).Where(list => Rows.ContainsKey(list.GetType())))
             {
