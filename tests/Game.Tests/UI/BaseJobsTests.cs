@@ -146,7 +146,7 @@ namespace Game.Tests.UI
             return seen => seen.Contains(command);
         }
 
-        // The screens' parts: the lab studies its technology and speeds it up; the production speeds up its slot and queues
+        // The screens' parts: the lab studies its technology (its price's icon shows the data's 100) and speeds it up; the production speeds up its slot and queues
         // the item selected in its list; the rifle upgrades its damage several levels at once, buys the experience its bonus
         // lacks (weaponExpBuy: the rifle's experience grows) and takes the bonus; the profile's avatar is set; the settings' tab changes the
         // push notifications and the time zone (its popup shows its header); the coop store's row (the grenade launcher, which the user lacks) is bought,
@@ -159,11 +159,13 @@ namespace Game.Tests.UI
             int reset = 0;
             int experience = -1;
             string header = null;
+            string price = null;
             Taps(
                 First("LabButton"),
                 When(seen => true, "Technologies"),
                 OnTop(ScreenType.Laboratory, "TechnologyInList"),
-                OnTop(ScreenType.TechnologyInfo, "Learn"),
+                When(seen => UIManager.GetTopScreen() == ScreenType.TechnologyInfo
+                    && (price = Shown<global::UI.Screens.TechnologiesList.TechnologyInfoScreen>().PriceResources[0].Count.text) != null, "Learn"),
                 When(Sent("studyTechnology"), "Technologies"),
                 OnTop(ScreenType.TechnologyInfo, "LearningBoost"),
                 OnTop(ScreenType.TechnologyReady, "CloseButton"),
@@ -226,6 +228,7 @@ namespace Game.Tests.UI
             Assert.Contains(user.UserNotificationSettings.NotificationsStates.Values, state => !state.CurrentValue);
             Assert.True(user.TimeZoneTimeChange.CurrentValue > 0);
             Assert.Equal("Time zone", header);
+            Assert.Equal("100", price);
             Assert.True(RifleExperience() > experience);
         }
 
