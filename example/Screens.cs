@@ -137,10 +137,10 @@ namespace Example
                 foreach (FieldInfo field in Serialized(part.GetType()).Where(field => FixedRows.ContainsKey(field.DeclaringType.Name + "." + field.Name)
                     && ((System.Collections.IList)field.GetValue(part) ?? new object[0]).Count == 0))
                 {
+                    int count = FixedRows[field.DeclaringType.Name + "." + field.Name];
                     Type row = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType.GetGenericArguments()[0];
-                    var rows = field.FieldType.IsArray ? (System.Collections.IList)Array.CreateInstance(row, FixedRows[field.DeclaringType.Name + "." + field.Name])
-                        : (System.Collections.IList)Activator.CreateInstance(field.FieldType, new object[] { FixedRows[field.DeclaringType.Name + "." + field.Name] });
-                    for (int index = 0; index < FixedRows[field.DeclaringType.Name + "." + field.Name]; index++)
+                    var rows = field.FieldType.IsArray ? (System.Collections.IList)Array.CreateInstance(row, count) : (System.Collections.IList)Activator.CreateInstance(field.FieldType);
+                    for (int index = 0; index < count; index++)
                     {
                         GameObject item = StartObjects.Child(part.gameObject, field.Name + index, typeof(RectTransform), typeof(Animator));
                         Component rowPart = FightScene.Add(item, row);
