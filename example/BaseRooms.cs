@@ -117,7 +117,9 @@ namespace Example
                 StartObjects.Deserialized(behaviour, 3);
             }
             FightPrepare.Filled(root);
-            root.SetActive(true);
+            // As the scene holds them before any room load: the Center's on (the base's first view), the others off until
+            // their room loads.
+            root.SetActive(room == BaseSceneType.Center);
             return root;
         }
 

@@ -1,5 +1,5 @@
 // The debug console's parts that its prefab holds beside the fields StartObjects fills: a named button for each of its
-// actions, its toggles, its tab buttons and the import/export tab, and the names a user clicks its lists' buttons by.
+// actions, its toggles, its tab buttons and the import/export and IAP tabs, and the names a user clicks its lists' buttons by.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -51,6 +51,17 @@ namespace Example
             Click(dump, dumpButton, "OnClick");
             StartObjects.Set(import, "_dumpButton", dumpButton);
             Button(tab, "Export", import, "ExportDump");
+            return tab;
+        }
+
+        // The IAP tab: a button per bank item's and offer's SKU, named by its label (the SKU), whose tap asks the billing SDK
+        // for that product.
+        internal static GameObject IapTab(global::UI.ConsoleManager console)
+        {
+            GameObject tab = StartObjects.Child(console.gameObject, "IapTab", typeof(RectTransform));
+            GameObject sku = StartObjects.Prefab("SkuButton", typeof(Image), typeof(Button), typeof(ButtonName));
+            StartObjects.Child(sku, "Label", typeof(Text));
+            StartObjects.Set(tab.AddComponent<global::UI.ConsoleIapTab>(), "_container", StartObjects.Container(tab, "Skus", sku));
             return tab;
         }
 

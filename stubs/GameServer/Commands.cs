@@ -62,13 +62,15 @@ namespace GameServer
                     {
                         break;
                     }
-                    // A multi-upgrade (its step sent) costs its levels' prices in gems, less the multi-upgrade discount.
+                    // A multi-upgrade (its step sent) costs its levels' prices in gems, less the multi-upgrade discount, in floats as
+                    // the client's GetMultiupgradePrice: each money type's sum at its cost, the discount, rounded up.
                     var economic = Table("economicSettings");
                     bool multi = command.ContainsKey("step");
                     int step = multi ? Math.Min(Int(economic, "maxStepSkillUpgrade"), max - level) : 1;
                     var prices = Enumerable.Range(level, step).SelectMany(at => Prices(List(skill, "price"), price => Int(price, "moneyMin") + at * Int(price, "step"))).ToList();
-                    if (Spend(multi ? new[] { Price(2, (int)Math.Ceiling((1 - Int(economic, "multiSkillUpgradeDiscount") / 100f)
-                        * prices.Sum(price => Int((Dictionary<string, object>)price, "money") * Cost(Int((Dictionary<string, object>)price, "moneyType"))))) } : prices, update))
+                    float gems = prices.Cast<Dictionary<string, object>>().ToLookup(price => Int(price, "moneyType"), price => Int(price, "money"))
+                        .Sum(type => type.Sum() * (float)Cost(type.Key));
+                    if (Spend(multi ? new[] { Price(2, (int)Math.Ceiling((1 - Int(economic, "multiSkillUpgradeDiscount") / 100f) * gems)) } : prices, update))
                     {
                         Add(upgrades, skillId, Math.Max(1, step));
                         update["items"] = items;

@@ -32,6 +32,10 @@ namespace GameServer
         private int _nextFightId = 1;
         private readonly Dictionary<string, Dictionary<string, Stream>> _fights = new Dictionary<string, Dictionary<string, Stream>>();
         private readonly Dictionary<Stream, Dictionary<string, object>> _bonusLogs = new Dictionary<Stream, Dictionary<string, object>>();
+        // The clients whose statFight (sent on the fight server's game over) has come since their fight's start, and the
+        // fight_finish of each client that waits for it.
+        private readonly HashSet<Stream> _gameOvers = new HashSet<Stream>();
+        private readonly Dictionary<Stream, Action> _finishes = new Dictionary<Stream, Action>();
         private readonly Dictionary<Stream, Func<Answers, Dictionary<string, object>, Dictionary<string, object>>> _fightRewards =
             new Dictionary<Stream, Func<Answers, Dictionary<string, object>, Dictionary<string, object>>>();
         private readonly BlockingCollection<Dictionary<string, object>> _proxyAnswers = new BlockingCollection<Dictionary<string, object>>();
@@ -89,8 +93,16 @@ namespace GameServer
                         StartFight(PvpMode, 1, 1, new[] { first, client }, new[] { false, false });
                         break;
                     case "statFight":
-                        // The client's report of an online fight's end: the fight's reward is given to the user, and the reply
-                        // carries its bonus log and the user's update.
+                        // The client's report of an online fight's end, sent on its game over: its fight_finish, if it waits,
+                        // goes now.
+                        _gameOvers.Add(client);
+                        Action finish;
+                        if (_finishes.TryGetValue(client, out finish))
+                        {
+                            _finishes.Remove(client);
+                            finish();
+                        }
+                        // The fight's reward is given to the user, and the reply carries its bonus log and the user's update.
                         Func<Answers, Dictionary<string, object>, Dictionary<string, object>> reward;
                         if (_fightRewards.TryGetValue(client, out reward))
                         {
@@ -242,6 +254,8 @@ namespace GameServer
             {
                 var member = (Dictionary<string, object>)answered[i];
                 fight[Convert.ToString(member["id"])] = players[i];
+                _gameOvers.Remove(players[i]);
+                _finishes.Remove(players[i]);
                 // The fight's reward, given at the client's statFight, is the one of the rating it starts with (a coop's ally's
                 // its own).
                 int rating = Convert.ToInt32(((Dictionary<string, object>)users[i])["rating"]);
@@ -372,7 +386,11 @@ namespace GameServer
         }
 
         // A fight's end as the fight server reports it: each person gets fight_finish with the outcome, a PvP's player first
-        // its result (its rating, league and rewards) in its kept user and the user's update.
+        // its result (its rating, league and rewards) in its kept user and the user's update. As from the game's server, a hop
+        // further away than the fight server, it reaches a client after the fight server's game over: once the client's
+        // statFight (sent on that game over) has come; a player who left had its game over at its leave; a client that
+        // sends none (the load test's) gets it 10 s on. Its payload's damageInfo and loosedPlayersIds go keyed ("0", "1",
+        // ...), as the client reads them.
         private void Finish(Dictionary<string, object> data)
         {
             lock (_lock)
@@ -399,22 +417,56 @@ namespace GameServer
                     if (pvp)
                     {
                         Program.Log("matchmaking: fight {0}'s result for {1}: the user's update {2}", data["fightId"], user["id"], JsonSerializer.Serialize(update));
-                        SocketEndpoint.Push(Event("userInfoUpdate", update), client);
                     }
+                    var payload = new Dictionary<string, object>((Dictionary<string, object>)user["payload"]);
+                    payload["damageInfo"] = Keyed((List<object>)payload["damageInfo"]);
+                    payload["loosedPlayersIds"] = Keyed((List<object>)payload["loosedPlayersIds"]);
                     var finish = new Dictionary<string, object>
                     {
                         { "fightId", Convert.ToString(data["fightId"]) }, { "sizeId", data["sizeId"] }, { "winner", winner ? 1L : 0L },
                         { "rating", pvp ? skills["RATING"] : user["rating"] }, { "ratingDelta", ratingDelta }, { "killsCount", user["killsCount"] },
-                        { "payload", user["payload"] }
+                        { "payload", payload }
                     };
                     // The finish gives no reward of its own (the reply to the client's statFight carries the fight's): an empty bonus log.
                     finish["bonusLog"] = new Dictionary<string, object>();
-                    Program.Log("matchmaking: fight_finish {0} to {1}, winner {2}{3}", data["fightId"], user["id"], winner,
+                    string line = string.Format("matchmaking: fight_finish {0} to {1}, winner {2}{3}", data["fightId"], user["id"], winner,
                         pvp ? ", points " + user["points"] + ", place " + Place(users, user, loosed) + ", rating " + skills["RATING"]
                             + " (" + ratingDelta.ToString("+0;-0") + "), league " + skills["LEAGUE"] : "");
-                    SocketEndpoint.Push(Event("fight_finish", finish), client);
+                    Action send = () =>
+                    {
+                        if (pvp)
+                        {
+                            SocketEndpoint.Push(Event("userInfoUpdate", update), client);
+                        }
+                        Program.Log("{0}", line);
+                        SocketEndpoint.Push(Event("fight_finish", finish), client);
+                    };
+                    if (_gameOvers.Contains(client) || user.ContainsKey("leave") && (bool)user["leave"])
+                    {
+                        send();
+                        continue;
+                    }
+                    _finishes[client] = send;
+                    System.Threading.Tasks.Task.Delay(10000).ContinueWith(_ =>
+                    {
+                        lock (_lock)
+                        {
+                            Action waiting;
+                            if (_finishes.TryGetValue(client, out waiting) && waiting == send)
+                            {
+                                _finishes.Remove(client);
+                                send();
+                            }
+                        }
+                    });
                 }
             }
+        }
+
+        // A list as a keyed array ("0", "1", ...).
+        private static Dictionary<string, object> Keyed(List<object> list)
+        {
+            return Enumerable.Range(0, list.Count).ToDictionary(i => i.ToString(), i => list[i]);
         }
 
         // A PvP player's place as its client ranks the side's (team 1's) players (PvpResultContext): by points, a loser's

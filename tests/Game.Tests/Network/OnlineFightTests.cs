@@ -527,6 +527,8 @@ namespace Game.Tests.Network
                 });
 
                 Assert.Equal(GameMode.COOP, seen.OfType<GameOverData>().First().Mode);
+                // The stand-in's fight_finish comes after the fight server's game over.
+                Assert.True(seen.FindIndex(o => o is global::ServerSide.Responces.FightFinishInfo) > seen.FindIndex(o => o is GameOverData));
                 Assert.Contains("TestArena", seen);
                 Assert.Single(Regex.Matches(log, "Player 1 was addded"));
                 Assert.Contains("FightStarted id: 1, type: COOP", log);

@@ -51,6 +51,15 @@ namespace Game.Tests.UI
                 Assert.Equal("Show Error Popups: On", GameObject.Find("OnErrorPopupButtonClick").GetComponentInChildren<Text>().text);
                 Tap("IncreaseTimeScale");
                 Assert.True(StartTests.RunUntil(() => UnityEngine.Object.FindObjectOfType<global::UI.ConsoleManager>().TimeScaleLabel.text == "Time Scale = 1.05"));
+                // The debug panel beside the console hides at its DisableDebug (and shows again); the IAP tab lists the bank's
+                // SKUs, each a button that asks the billing SDK for its product.
+                var debugInfo = UnityEngine.Object.FindObjectOfType<global::UI.DebugInfo>();
+                Tap("DisableDebug");
+                Assert.True(StartTests.RunUntil(() => !debugInfo.gameObject.activeSelf));
+                Tap("DisableDebug");
+                Tap("IapButton");
+                Tap("gems_100");
+                Tap("CommonButton");
                 Tap("Rich player");
                 StartTests.RunUntilRestartedToBaseScreen();
                 Assert.Equal(100000, Money());

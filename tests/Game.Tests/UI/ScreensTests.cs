@@ -30,6 +30,9 @@ namespace Game.Tests.UI
             var seen = new List<object>();
             var backs = new List<ScreenType>();
             var shown = new List<string[]>();
+            // A new device: no command that an earlier run's game left unanswered as it stopped (the HQ movie's setValue,
+            // after which the HQ button opens the room without the movie) is sent again at its start.
+            GameCommandBase.AbleForCachingCommands.ForEach(LocalCommandCache.RemoveCachedCommandGroup);
             LocalFightStartTests.Run(storage => CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", command => seen.Add(command)),
                 new string[0], false, s =>
                 {
