@@ -291,7 +291,15 @@ namespace Game.Tests.Network
         public void LostMissionOpensTheUpgradeAdviceAtBase()
         {
             var seen = new List<object>();
-            Run(storage => { }, new[] { "Arena 1", "Ready", "ShowEquipmentUpgrade" }, false, s => s.Contains(ScreenType.ArmorUpgrade), seen);
+            // Under the advice (which skips the first room load) the rooms' objects are as the scene holds them: no other room's than the Center's.
+            Run(storage => CommandsStreams.Main.Subscribe<ScreenType>(UIManager.EVENT_SCREEN_OPENED, type =>
+            {
+                if (type == ScreenType.UpgradeRecomendation && GameObject.Find("ProductionObjects") != null)
+                {
+                    seen.Add("ProductionObjects");
+                }
+            }), new[] { "Arena 1", "Ready", "ShowEquipmentUpgrade" }, false, s => s.Contains(ScreenType.ArmorUpgrade), seen);
+            Assert.DoesNotContain("ProductionObjects", seen);
             Assert.False(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
             Assert.True(seen.IndexOf(ScreenType.UpgradeRecomendation) > seen.FindIndex(o => o is FightFinishInfo), string.Join(", ", seen));
         }
