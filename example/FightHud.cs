@@ -49,6 +49,7 @@ namespace Example
             FightPrepare.Filled(row);
             StartObjects.Set(scores, "_scoreItem", row.GetComponent<Network.Client.Scores.PvpScoreItem>());
             StartObjects.Set(scores, "_scoreItemsParent", scores.GetComponent<RectTransform>());
+            FightHudControls.Create(battle);
         }
 
         // An event trigger's entry with the calls the editor saves on it.

@@ -116,10 +116,12 @@ namespace Example
                 // A touch held on a control of that name until its release, as the engine's input hands it to the
                 // control's event trigger.
                 string label = line.Substring(line.IndexOf(' ') + 1);
+                bool triggered = false;
                 foreach (EventTrigger trigger in UnityEngine.Object.FindObjectsOfType<EventTrigger>())
                 {
                     if (trigger.name == label && trigger.isActiveAndEnabled)
                     {
+                        triggered = true;
                         var pointer = new PointerEventData(EventSystem.current);
                         if (line.StartsWith("press "))
                         {
@@ -129,6 +131,21 @@ namespace Example
                         {
                             trigger.OnPointerUp(pointer);
                         }
+                    }
+                }
+                // A control that takes the touch itself (the movement stick) hears it at its own point, where a drag on
+                // it starts.
+                GameObject control = triggered ? null : GameObject.Find(label);
+                if (control != null)
+                {
+                    var pointer = new PointerEventData(EventSystem.current) { position = control.transform.position };
+                    if (line.StartsWith("press "))
+                    {
+                        ExecuteEvents.Execute(control, pointer, ExecuteEvents.pointerDownHandler);
+                    }
+                    else
+                    {
+                        ExecuteEvents.Execute(control, pointer, ExecuteEvents.pointerUpHandler);
                     }
                 }
             }

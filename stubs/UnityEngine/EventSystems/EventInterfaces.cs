@@ -15,10 +15,12 @@ namespace UnityEngine.EventSystems
 
     public interface IPointerDownHandler : IEventSystemHandler
     {
+        void OnPointerDown(PointerEventData eventData);
     }
 
     public interface IPointerUpHandler : IEventSystemHandler
     {
+        void OnPointerUp(PointerEventData eventData);
     }
 
     public interface IPointerClickHandler : IEventSystemHandler

@@ -30,6 +30,16 @@ namespace UnityEngine.UI
 
         protected bool hasSelection { get; private set; }
 
+        public virtual void OnPointerDown(PointerEventData eventData)
+        {
+            isPointerDown = true;
+        }
+
+        public virtual void OnPointerUp(PointerEventData eventData)
+        {
+            isPointerDown = false;
+        }
+
         public virtual bool IsInteractable()
         {
             if (!m_Interactable)

@@ -296,6 +296,53 @@ namespace Game.Tests.Network
             Assert.True(seen.IndexOf(ScreenType.UpgradeRecomendation) > seen.FindIndex(o => o is FightFinishInfo), string.Join(", ", seen));
         }
 
+        // The fight HUD's controls in a mission from the console's list: once the enemy's shots have hurt the player, the
+        // health bar's first-aid kit (`click Medkit(Clone)`) restores its health (the kit's 50 at CONS_HEALING_SCALE 100),
+        // which the bar shows; the second weapon's button (`click SecondFireButton`) changes the player's weapon.
+        [Fact]
+        public void HudControlsHealAndChangeTheWeapon()
+        {
+            var seen = new List<object>();
+            int hurt = 0;
+            Run(storage =>
+                {
+                    CommandsStreams.Main.Subscribe<HudStateData>("Connector.hudStateChanged", data => seen.Add(data.State));
+                    CommandsStreams.Main.Subscribe<WeaponChangeData>("Connector.weaponChange", data => seen.Add(data));
+                    CommandsStreams.Main.Subscribe<HealthData>("Connector.setHealth", data => seen.Add(data));
+                },
+                new[] { "Arena 1", "Ready" }, false, s =>
+                {
+                    var unit = Unit.GetPlayerUnit();
+                    if (!s.Contains(HudStateData.HudState.Game) || unit == null)
+                    {
+                        return false;
+                    }
+                    if (!s.Contains("changed"))
+                    {
+                        s.Add("changed");
+                        Program.Apply("click SecondFireButton");
+                    }
+                    var player = UnityEngine.Object.FindObjectOfType<Server>().Games[0].Players.Find(p => p.Id == unit.Id);
+                    if (hurt == 0 && player.Alive && player.Health < player.FullHealth)
+                    {
+                        hurt = player.Health;
+                        s.Add("healing");
+                        Program.Apply("click Medkit(Clone)");
+                    }
+                    var healed = hurt == 0 ? null : (HealthData)s.Skip(s.IndexOf("healing")).FirstOrDefault(o => (o as HealthData)?.Health > hurt);
+                    if (healed == null || !s.Exists(o => (o as WeaponChangeData)?.WeaponIndex == 1))
+                    {
+                        return false;
+                    }
+                    s.Add(unit.CurrentWeapon == unit.Weapons.Last() && unit.Weapons.First() != unit.Weapons.Last());
+                    s.Add(healed.Health + " " + UnityEngine.Object.FindObjectOfType<GamePlay.BattleHUD.PlayerHealthBar>().HealthText.text);
+                    return true;
+                }, seen);
+            Assert.Equal(true, seen[seen.Count - 2]);
+            string health = (string)seen.Last();
+            Assert.StartsWith(health.Split(' ')[0] + " " + health.Split(' ')[0] + " / ", health);
+        }
+
         // A user without energy (money 3) taps a mission's Ready, which costs 5: the restore-energy popup opens and no
         // fight starts.
         [Fact]
@@ -312,7 +359,7 @@ namespace Game.Tests.Network
         }
 
         // The prepare screen's store panel: the grenade launcher's slot shows the data's store item (10 launchers at 10 %
-        // off, 90 PvP money), and its Buy buys them (itemBuy): the user, who had none, owns 10 and has 10 of its 100 PvP
+        // off, 90 PvP money), and its Buy buys them (itemBuy): the user, who had 3, owns 13 and has 10 of its 100 PvP
         // money left.
         [Fact]
         public void PrepareScreenStorePanelBuysTheSlotsItem()
@@ -320,7 +367,7 @@ namespace Game.Tests.Network
             var seen = new List<object>();
             Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap Arena", "tap Arena", "Launcher", "Buy" }, false,
                 s => s.Contains(ScreenType.MissionPrepare)
-                    && UserInfo.GetUserInfo().Items.Find(info => info.Id == 22 && info.Count.CurrentValue == 10) != null, seen);
+                    && UserInfo.GetUserInfo().Items.Find(info => info.Id == 22 && info.Count.CurrentValue == 13) != null, seen);
             Assert.Equal(10, UserInfo.GetUserInfo().Money.Find(money => money.Code == "20").Count.CurrentValue);
         }
 

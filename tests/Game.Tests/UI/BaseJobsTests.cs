@@ -149,7 +149,7 @@ namespace Game.Tests.UI
         // The screens' parts: the lab studies its technology and speeds it up; the production speeds up its slot and queues
         // the item selected in its list; the rifle upgrades its damage several levels at once, buys the experience its bonus
         // lacks (weaponExpBuy: the rifle's experience grows) and takes the bonus; the profile's avatar is set; the settings' tab changes the
-        // push notifications and the time zone (its popup shows its header); the coop store's row (the grenade launcher, which the user lacks) is bought,
+        // push notifications and the time zone (its popup shows its header); the coop store's row (the grenade launcher, of which the user has 3) is bought,
         // and once more short of money; the polygon's first slot takes the base's unit. After the server's reset the base
         // defence test fights that unit's wave (a local fight after a restart), and the user has all that as set (the day's
         // time zone change among it).
@@ -196,7 +196,7 @@ namespace Game.Tests.UI
                 When(Sent("changeTimezone answered"), "CloseButton"),
                 OnTop(ScreenType.Base, "CoopStoreButton"),
                 When(seen => true, "Buy"),
-                When(seen => UserInfo.GetUserInfo().Items.Find(item => item.Id == 22) != null, "UpdateStore"),
+                When(seen => UserInfo.GetUserInfo().Items.Find(item => item.Id == 22 && item.Count.CurrentValue > 3) != null, "UpdateStore"),
                 When(Sent("storeUpdate"), "Buy"),
                 OnTop(ScreenType.NotEnoughResources, "CloseButton"),
                 OnTop(ScreenType.CoopStore, "CloseButton"),
