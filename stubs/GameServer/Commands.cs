@@ -105,6 +105,14 @@ namespace GameServer
                         update["technology"] = _user["technology"];
                     }
                     break;
+                case "watchTechnology":
+                    // The user tracks one technology, the one sent (watch 1), which the answer's update tells the client.
+                    foreach (var watched in Dict(_user, "technology"))
+                    {
+                        ((Dictionary<string, object>)watched.Value)["watch"] = watched.Key == Str(command, "technologyId") ? 1L : 0L;
+                    }
+                    update["technology"] = _user["technology"];
+                    return true;
                 case "setBaseSlot":
                     // The slot left (unsetSlotId) emptied, then the slot given holds the unit; each 1-based, 0 for none.
                     var baseSlots = Dict(_user, "base");
