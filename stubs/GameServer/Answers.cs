@@ -213,6 +213,9 @@ namespace GameServer
                     case "productionTakeItem":
                         error = TakeProduced(Str(command, "itemId"), update);
                         break;
+                    case "giveBaseDefenseLoss":
+                        error = BaseDefenseLoss(data, update);
+                        break;
                     default:
                         if (!Command(rc, command, update))
                         {
@@ -389,6 +392,15 @@ namespace GameServer
                 return "ERROR_BONUS_NOT_FOUND";
             }
             data["bonusLog"] = Give(List(bonus, "elements").Select(element => Dict((Dictionary<string, object>)element, "data")), update);
+            return null;
+        }
+
+        // The base defence's loss rewards that the user keeps (baseDefenseLoss: each a bonus element by its id, which the
+        // user info sends), given, and then cleared.
+        private string BaseDefenseLoss(Dictionary<string, object> data, Dictionary<string, object> update)
+        {
+            data["bonusLog"] = Give(Dict(_user, "baseDefenseLoss").Values.OfType<Dictionary<string, object>>().ToList(), update);
+            update["baseDefenseLoss"] = _user["baseDefenseLoss"] = new Dictionary<string, object>();
             return null;
         }
 
@@ -819,7 +831,7 @@ namespace GameServer
             _push(ev);
         }
 
-        // Rewards (bonus elements: money, an item or a technology) given to the user: its bonus log, and what they give in the update
+        // Rewards (bonus elements: money, an item, a skill or a technology) given to the user: its bonus log, and what they give in the update
         // (without an update, only the log: nothing is given).
         private Dictionary<string, object> Give(IEnumerable<Dictionary<string, object>> rewards, Dictionary<string, object> update)
         {
@@ -842,6 +854,23 @@ namespace GameServer
                     var item = Dict(Dict(user, "items"), Str(reward, "id"));
                     item["count"] = (long)Int(item, "count") + Int(reward, "count");
                     update["items"] = user["items"];
+                }
+                else if (Str(reward, "choice") == "skill")
+                {
+                    // A skill changed by the element's func (add without one), as the client's BonusSkillInfo reads it; the
+                    // experience raises the level to the last of the levels table that it reaches.
+                    var skills = Dict(user, "skills");
+                    string code = Str(reward, "skill");
+                    int value = Int(reward, "value");
+                    string func = Str(reward, "func");
+                    skills[code] = (long)(func == "set" ? value : func == "min" ? Math.Min(Int(skills, code), value)
+                        : func == "max" ? Math.Max(Int(skills, code), value) : Int(skills, code) + value);
+                    if (code == "EXPERIENCE")
+                    {
+                        skills["LEVEL"] = (long)Table("levels").Values.OfType<Dictionary<string, object>>().Where(level => Int(level, "exp") <= Int(skills, code))
+                            .Select(level => Int(level, "level")).DefaultIfEmpty(Int(skills, "LEVEL")).Max();
+                    }
+                    update["skills"] = skills;
                 }
                 else if (Str(reward, "choice") == "technology")
                 {

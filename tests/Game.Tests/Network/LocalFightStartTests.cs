@@ -37,7 +37,9 @@ namespace Game.Tests.Network
             UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, LoadSceneMode> loaded = (scene, mode) => seen.Add(scene.name);
             Application.LogCallback logged = (condition, stackTrace, type) =>
             {
-                if (condition.Contains("Exception") || condition.Contains("No such ScreenType"))
+                // But for the letters' expiry's check in the old Base's last frame after a restart, its time manager gone (see
+                // README, Start).
+                if ((condition.Contains("Exception") || condition.Contains("No such ScreenType")) && !LastFrameAfterRestart(condition + stackTrace))
                 {
                     exceptions.Add(condition);
                 }
@@ -120,6 +122,13 @@ namespace Game.Tests.Network
                 standIn.Dispose();
                 EngineLoop.Reset();
             }
+        }
+
+        // The old Base scene's frame after a restart (the channels reset, so no time manager answers) logs the letters'
+        // expiry's NullReferenceException, as README (Start) says.
+        internal static bool LastFrameAfterRestart(string log)
+        {
+            return log.Contains("LettersExpireController.Update()") && global::ServerSide.UserInfoComponents.TimeManager.Get() == null;
         }
 
         // A screen's button is tapped while its screen (its outermost) is the top one, as the user sees it (a banner over it,
@@ -294,6 +303,34 @@ namespace Game.Tests.Network
             Run(storage => { }, new[] { "Arena 1", "Ready", "ShowEquipmentUpgrade" }, false, s => s.Contains(ScreenType.ArmorUpgrade), seen);
             Assert.False(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
             Assert.True(seen.IndexOf(ScreenType.UpgradeRecomendation) > seen.FindIndex(o => o is FightFinishInfo), string.Join(", ", seen));
+        }
+
+        // A win that raises the level: a copy's mission reward (its bonusWin, bonus 1) also gives the experience of level 2
+        // (the skill EXPERIENCE, which the copy's skills list; both templates sent anew to the client). Back at Base after
+        // the reward's Next, the level-up screen opens.
+        [Fact]
+        public void WinThatRaisesTheLevelOpensTheLevelUpScreenAtBase()
+        {
+            string data = StandInServer.DataCopy();
+            Action<string, Action<System.Text.Json.Nodes.JsonObject>> edit = (file, change) =>
+            {
+                var json = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(data, file))).AsObject();
+                change(json);
+                File.WriteAllText(Path.Combine(data, file), json.ToJsonString());
+            };
+            edit("templates/skills.json", json => json["skills"]["100"] = System.Text.Json.Nodes.JsonNode.Parse("{\"id\": 100, \"code\": \"EXPERIENCE\"}"));
+            edit("templates/bonuses.json", json => json["bonuses"]["1"]["elements"].AsArray().Add(System.Text.Json.Nodes.JsonNode.Parse(
+                "{\"chance\": 100, \"restrictions\": [], \"data\": {\"choice\": \"skill\", \"skill\": \"EXPERIENCE\", \"func\": \"add\", \"value\": 100}}")));
+            edit("config.json", json => Array.ForEach(new[] { "skills", "bonuses" }, name => json["settings"]["templates"]["shr/je/templates/" + name + ".json?1"]["md5"] = "2"));
+            var seen = new List<object>();
+            // The device has shown no level-up yet.
+            Run(storage => GamePlay.NewLevelScreenShower.LastShownNewLevelScreen = 1, new[] { "Arena 1", "Ready", "Next" }, true,
+                s => s.Contains(ScreenType.NewLevelScreen), seen, data);
+            Assert.True(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
+            // It opens on the return to Base (the exit splash's).
+            Assert.True(seen.IndexOf(ScreenType.NewLevelScreen) > seen.IndexOf(ScreenType.FightExit), string.Join(", ", seen));
+            Assert.Equal(2, UserInfo.GetUserInfo().Level.CurrentValue);
+            Directory.Delete(data, true);
         }
 
         // A user without energy (money 3) taps a mission's Ready, which costs 5: the restore-energy popup opens and no

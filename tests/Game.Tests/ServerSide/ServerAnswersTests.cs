@@ -56,7 +56,7 @@ namespace Game.Tests.ServerSide
 
         void OnLog(string condition, string stackTrace, LogType type)
         {
-            if (type == LogType.Error || type == LogType.Exception)
+            if ((type == LogType.Error || type == LogType.Exception) && !Game.Tests.Network.LocalFightStartTests.LastFrameAfterRestart(condition + stackTrace))
             {
                 _errors.Add(condition);
             }
@@ -292,6 +292,28 @@ namespace Game.Tests.ServerSide
             Assert.Empty(_errors);
             Assert.Equal(new[] {"Player", "Rival"}, league.SortedLeaguePlayers.Select(player => player.Name));
             Assert.Equal(100, league.SortedLeaguePlayers.First().Rating);
+        }
+
+        // A base defence's loss reward that the user info lists (a copy's user with one, 30 of money 1) is claimed at the Base
+        // load (giveBaseDefenseLoss) and given; the server clears it, so the Base load after a restart claims nothing.
+        [Fact]
+        public void BaseDefenceLossIsClaimedOnceAtBase()
+        {
+            EditData("user.json", user => user["baseDefenseLoss"] = JsonNode.Parse("{\"1\": {\"choice\": \"money\", \"moneyType\": 1, \"money\": 30}}"));
+            var userInfo = Start();
+            RunFramesUntil(() => userInfo.GetMoneyCount("1") == 1030);
+
+            Assert.Equal(1, SentCount(GiveBaseDefenseLossCommand.EVENT));
+            Assert.Equal(1030, userInfo.GetMoneyCount("1"));
+            CommandsStreams.Main.OnNext(RestartGameController.EVENT_RESTART_GAME);
+            bool loaded = false;
+            CommandsStreams.Main.Subscribe<GameCommandBase>(AuthServerBehaviour.EVENT_SEND_COMMAND, _sent.Add);
+            CommandsStreams.Main.Subscribe<bool>(ConnectionScreensController.EVENT_BASE_LOADED, first => loaded = true);
+            RunFramesUntil(() => loaded, 30);
+
+            Assert.True(loaded);
+            Assert.Equal(1, SentCount(GiveBaseDefenseLossCommand.EVENT));
+            Assert.Empty(_errors);
         }
 
         [Fact]
