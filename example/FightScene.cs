@@ -66,6 +66,7 @@ namespace Example
             StartObjects.Set(gameOver, "_pveDefeatGameOverController", defeat);
             ((PlayerController)Add(battle, typeof(PlayerController))).HudAnimator = hud.GetComponent<Animator>();
             FightHud.Create(battle);
+            CameraRig.Create(battle);
             battle.SetActive(true);
             // The arena's light, which its scene holds (the scene's bundle is art, missing here): an online fight copies
             // it before it tells the fight server the arena is loaded, and the map's layers come later, spawned by it.
@@ -155,11 +156,29 @@ namespace Example
             Store("Scenes/Arena__World.prefab", @static);
 
             Prefab("Fx/Trajectory");
-            // The gun shoots from its muzzle.
+            // The gun shoots from its muzzle, held at the chest, its bullet (a prefab with its speed, which the pool copies).
             var gun = Prefab("Weapons/Gun", typeof(Weapon));
-            gun.GetComponent<Weapon>().FireBones = new[] { StartObjects.Child(gun, "Muzzle").transform };
-            UnitAnimator(Prefab("Units/Hero", typeof(Animator), typeof(Unit)));
-            UnitAnimator(Prefab("Units/Enemy", typeof(Animator), typeof(Unit)));
+            var muzzle = StartObjects.Child(gun, "Muzzle");
+            muzzle.transform.localPosition = new Vector3(0f, 1.4f, 0.5f);
+            gun.GetComponent<Weapon>().FireBones = new[] { muzzle.transform };
+            var bullet = (Bullet)Add(StartObjects.Prefab("Bullet"), typeof(Bullet));
+            bullet._speed = 100f;
+            StartObjects.Set(bullet, "_time", AnimationCurve.Linear(0f, 1f, 0.1f, 0f));
+            gun.GetComponent<Weapon>().Bullet = bullet.gameObject;
+            UnitAnimator(HitCollider(Prefab("Units/Hero", typeof(Animator), typeof(Unit))));
+            UnitAnimator(HitCollider(Prefab("Units/Enemy", typeof(Animator), typeof(Unit))));
+        }
+
+        // A unit's hit collider, its body from the feet to the head, which its Awake keeps on (the others it turns off), and
+        // its chest's bone, where it is aimed at.
+        private static GameObject HitCollider(GameObject unit)
+        {
+            StartObjects.Child(unit, "Chest_M").transform.localPosition = new Vector3(0f, 1.3f, 0f);
+            var body = StartObjects.Child(unit, "Body", typeof(CapsuleCollider)).GetComponent<CapsuleCollider>();
+            body.center = new Vector3(0f, 1f, 0f);
+            body.height = 2f;
+            unit.GetComponent<Unit>().TriggersColliders = new Collider[] { body };
+            return unit;
         }
 
         // A unit's animator: the death trigger its controller declares, and the death clip that the trigger starts, which

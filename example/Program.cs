@@ -143,7 +143,8 @@ namespace Example
             else if (line.StartsWith("drag ") && line.Split(' ').Length >= 4)
             {
                 // A drag on the named object (a scroll), by dx, dy: the engine hands the touch's begin-drag, drag and
-                // end-drag to its handlers.
+                // end-drag to its handlers; the finger's touch moves so from the object's point over the next two frames
+                // (the fight's aim, PlayerAimingManager, reads it).
                 string[] words = line.Split(' ');
                 string name = string.Join(" ", words, 1, words.Length - 3);
                 GameObject target = GameObject.Find(name);
@@ -158,6 +159,7 @@ namespace Example
                 pointer.position += pointer.delta;
                 ExecuteEvents.Execute(target, pointer, ExecuteEvents.dragHandler);
                 ExecuteEvents.Execute(target, pointer, ExecuteEvents.endDragHandler);
+                EngineLoop.Swipe(pointer.position - pointer.delta, pointer.position);
             }
             else if (line == "swipe")
             {

@@ -90,7 +90,8 @@ namespace UnityEngine
             s_pressedKeys.Add(key);
         }
 
-        // The frame's input: the keys pressed since the last frame, and the swipe's or tap's touch, which begins, ends and is gone.
+        // The frame's input: the keys pressed since the last frame, and the swipe's or tap's touch, which begins, ends (moved by
+        // its way) and is gone.
         // The collider hit is the tapped object's own or its first child's, if enabled.
         internal static void BeginFrame()
         {
@@ -99,7 +100,7 @@ namespace UnityEngine
             s_pressedKeys.Clear();
             if (s_touches.Length > 0 && s_touches[0].phase == TouchPhase.Began)
             {
-                s_touches = new[] { new Touch { position = s_touchEnd, phase = TouchPhase.Ended } };
+                s_touches = new[] { new Touch { position = s_touchEnd, deltaPosition = s_touchEnd - s_touches[0].position, phase = TouchPhase.Ended } };
                 return;
             }
             s_touches = new Touch[0];

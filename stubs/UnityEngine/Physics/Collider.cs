@@ -1,4 +1,4 @@
-// Stand-in for the engine's UnityEngine.Collider: holds its settings; collides with nothing.
+// Stand-in for the engine's UnityEngine.Collider: holds its settings; the physics stand-in's rays test it.
 namespace UnityEngine
 {
     public class Collider : Component

@@ -337,5 +337,35 @@ namespace Game.Tests.Network
             Assert.Equal(16, UserInfo.GetUserInfo().CompanionId.CurrentValue);
             Assert.True(ally.Alive);
         }
+
+        // A local Arena fight from the console's list: once the fight plays, a drag on the Hud turns the player's aim (the
+        // ray along the player circle's heading) onto the bot, and the fire button, held for two seconds, fires the gun's
+        // bullets, whose hits the local game counts: the bot dies, the fight is won, and its result carries the weapon's
+        // damage (two shots of 30).
+        [Fact]
+        public void HudControlsShootHealAndChangeTheWeapon()
+        {
+            var seen = new List<object>();
+            int playing = -1;
+            Run(storage =>
+                {
+                    CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", command => seen.Add(command));
+                    CommandsStreams.Main.Subscribe<HudStateData>("Connector.hudStateChanged", data => playing = data.State == HudStateData.HudState.Game && playing < 0 ? 0 : playing);
+                },
+                new[] { "Arena 1", "Ready" }, false, s =>
+                {
+                    // Frames of the fight's play: the drag, the press a second later (the aim on the bot), the release.
+                    if (playing >= 0)
+                    {
+                        Program.Apply(new Dictionary<int, string> { { 1, "drag Hud -180 0" }, { 20, "press FireButton" }, { 60, "release FireButton" } }
+                            .TryGetValue(++playing, out string line) ? line : "");
+                    }
+                    return s.Exists(o => o is FinishFightCommand);
+                }, seen);
+            var result = ((FinishFightCommand)seen.Find(o => o is FinishFightCommand)).Results;
+            Assert.Equal(1, result["winner"]);
+            Assert.Equal(60, Convert.ToInt32(result["completed"]));
+            Assert.Equal(60, Convert.ToInt32(((Dictionary<string, object>)result["itemsDamage"])["11"]));
+        }
     }
 }

@@ -1,12 +1,15 @@
-// Stand-in for the engine's UnityEngine.AndroidJavaObject: no Java VM; calls return defaults but for the phone's answers the game waits for.
+// Stand-in for the engine's UnityEngine.AndroidJavaObject: no Java VM; calls return defaults but for the phone's answers the game waits for and its display's density.
 using System;
 
 namespace UnityEngine
 {
     public class AndroidJavaObject : IDisposable
     {
+        private readonly string _className;
+
         public AndroidJavaObject(string className, params object[] args)
         {
+            _className = className;
         }
 
         // A sign-in never signs in but answers through the callback passed last: not logged in, a login cancelled.
@@ -43,8 +46,13 @@ namespace UnityEngine
             return Default<ReturnType>();
         }
 
+        // The display's metrics have the screen's density.
         public FieldType Get<FieldType>(string fieldName)
         {
+            if (_className == "android.util.DisplayMetrics" && (fieldName == "xdpi" || fieldName == "ydpi"))
+            {
+                return (FieldType)(object)Screen.dpi;
+            }
             return Default<FieldType>();
         }
 
