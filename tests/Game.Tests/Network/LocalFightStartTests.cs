@@ -360,10 +360,11 @@ namespace Game.Tests.Network
                         Program.Apply(new Dictionary<int, string> { { 1, "drag Hud -180 0" }, { 20, "press FireButton" }, { 60, "release FireButton" } }
                             .TryGetValue(++playing, out string line) ? line : "");
                     }
-                    return s.Exists(o => o is FinishFightCommand);
+                    // The finish answered (so the game keeps no finish to send again).
+                    return s.Exists(o => o is FightFinishInfo);
                 }, seen);
             var result = ((FinishFightCommand)seen.Find(o => o is FinishFightCommand)).Results;
-            Assert.Equal(1, result["winner"]);
+            Assert.True(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
             Assert.Equal(60, Convert.ToInt32(result["completed"]));
             Assert.Equal(60, Convert.ToInt32(((Dictionary<string, object>)result["itemsDamage"])["11"]));
         }
