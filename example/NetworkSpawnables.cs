@@ -22,7 +22,7 @@ namespace Example
             // The gun shoots from its muzzle.
             GameObject gun = Spawnable(spawnables, "Weapons/Gun", typeof(Weapon));
             gun.GetComponent<Weapon>().FireBones = new[] { StartObjects.Child(gun, "Muzzle").transform };
-            Resources.AddPlaceholder("Fx/Trajectory", StartObjects.Prefab("Trajectory"));
+            Resources.AddPlaceholder("Fx/Trajectory", StartObjects.Prefab("Trajectory", typeof(GamePlay.DetonateTrajectory)));
             Resources.AddPlaceholder(SpawnableObjects.RESOURCE_PATH, spawnables);
         }
 

@@ -1,0 +1,92 @@
+// The engine's part of what a fight throws and casts: a unit's weapon bone, grenade, hand slot and psi ray; the launcher
+// that the player's unit carries, with its missile; the psi powers' prefabs; the detonation's mark. Blank placeholders,
+// each where the fight loads it.
+using System;
+using GamePlay;
+using Network.Client.PsiPower;
+using ServerData;
+using UnityEngine;
+
+namespace Example
+{
+    internal static class FightThrows
+    {
+        internal static void Unit(GameObject unit)
+        {
+            // The thrown grenade: it flies to its target and explodes there, hurting the units in its radius.
+            var grenade = Asset("Weapons/Grenade", prefab => FightScene.Fill(FightScene.Add(prefab, typeof(Grenade))));
+            // The grenade in the hand while the unit aims it.
+            var inHand = Asset("Weapons/GrenadeInHand", prefab => { });
+            // The psi ray's beam, which the unit's psi ray controller shows from its right hand.
+            var ray = Asset("Fx/PsiRay", prefab => FightScene.Fill(FightScene.Add(prefab, typeof(WeaponRay))));
+            // The player's grenade launcher, which its unit hangs on its weapon bone: it fires its missile, a grenade of the
+            // missile type, from its muzzle.
+            Asset(global::Unit.LAUNCHER_PREFAB_PATH, prefab =>
+            {
+                var launcher = (Weapon)FightScene.Add(prefab, typeof(Weapon));
+                launcher.FireBones = new[] { StartObjects.Child(prefab, "Muzzle").transform };
+                launcher.Bullet = Asset("Weapons/Missile", missile => FightScene.Fill(FightScene.Add(missile, typeof(Grenade))));
+            });
+
+            StartObjects.Child(unit, "WeaponBone").tag = global::Unit.WEAPON_BONE_TAG;
+            var component = unit.GetComponent<global::Unit>();
+            StartObjects.Set(component, "_grenade", grenade);
+            StartObjects.Set(component, "_throwableGrenadePrefab", inHand);
+            StartObjects.Set(component, "_rightHandSlot", StartObjects.Child(unit, "Slot_weapon_R").transform);
+            StartObjects.Set(FightScene.Add(unit, typeof(PsiRayController)), "_weaponRayPrefab", ray.GetComponent<WeaponRay>());
+            // The bone over the head that the psi ray aims at and the damage labels rise from.
+            component.HpBarBone = StartObjects.Child(unit, "HpBarBone").transform;
+            component.HpBarBone.localPosition = new Vector3(0f, 2f, 0f);
+
+            // The mark where a detonating unit will blow up.
+            var trajectory = Resources.Load<GameObject>("Fx/Trajectory");
+            if (trajectory != null && trajectory.GetComponent<DetonateTrajectory>() == null)
+            {
+                FightScene.Add(trajectory, typeof(DetonateTrajectory));
+            }
+
+            // The psi powers' prefabs where the data's psi items name them: the whirlpool, whose Expire clip ends it, and
+            // the psi ball, a bullet that explodes where it hits.
+            var storage = Storage.GetStorage();
+            if (storage == null)
+            {
+                return;
+            }
+            foreach (var item in storage.Items.Values)
+            {
+                var psi = item.TypeAsPsi();
+                if (psi == null || string.IsNullOrEmpty(item.Prefab))
+                {
+                    continue;
+                }
+                if (psi.PsiPropertiesType == Item.Psi.PsiPropertiesE.Whirlpool)
+                {
+                    Asset(item.Prefab, prefab =>
+                    {
+                        prefab.AddComponent<Animator>();
+                        prefab.AddComponent<MecanimEventBroadcaster>();
+                        FightScene.Add(prefab, typeof(Whirlpool));
+                        ClipEvent.Add(prefab.GetComponent<Animator>(), "Expire", "EventHandler").Argument = "WhirlpoolExpired";
+                    });
+                }
+                else if (psi.PsiPropertiesType == Item.Psi.PsiPropertiesE.Ball)
+                {
+                    Asset(item.Prefab, prefab => FightScene.Fill(FightScene.Add(prefab, typeof(PsiBallBullet))));
+                }
+            }
+        }
+
+        // A prefab asset under its Resources path, made once.
+        private static GameObject Asset(string path, Action<GameObject> make)
+        {
+            var prefab = Resources.Load<GameObject>(path);
+            if (prefab == null)
+            {
+                prefab = StartObjects.Prefab(path);
+                make(prefab);
+                Resources.AddPlaceholder(path, prefab);
+            }
+            return prefab;
+        }
+    }
+}
