@@ -18,6 +18,8 @@ namespace Example
         {
             var hud = battle.transform.Find("Hud").gameObject;
             var player = battle.GetComponent<PlayerController>();
+            // The displays of the fight's values.
+            FightHudDisplays.Create(hud);
             var container = FightScene.Add(StartObjects.Child(hud, "MovementContainer"), typeof(MovementContainer));
             var fire = StartObjects.Child(container.gameObject, "FireButton", typeof(RectTransform), typeof(Image), typeof(CanvasGroup), typeof(Animator));
             var button = (WeaponFireButton)FightScene.Add(fire, typeof(WeaponFireButton));
