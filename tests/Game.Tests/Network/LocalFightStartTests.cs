@@ -313,53 +313,6 @@ namespace Game.Tests.Network
             Assert.True(seen.IndexOf(ScreenType.UpgradeRecomendation) > seen.FindIndex(o => o is FightFinishInfo), string.Join(", ", seen));
         }
 
-        // The fight HUD's controls in a mission from the console's list: once the enemy's shots have hurt the player, the
-        // health bar's first-aid kit (`click Medkit(Clone)`) restores its health (the kit's 50 at CONS_HEALING_SCALE 100),
-        // which the bar shows; the second weapon's button (`click SecondFireButton`) changes the player's weapon.
-        [Fact]
-        public void HudControlsHealAndChangeTheWeapon()
-        {
-            var seen = new List<object>();
-            int hurt = 0;
-            Run(storage =>
-                {
-                    CommandsStreams.Main.Subscribe<HudStateData>("Connector.hudStateChanged", data => seen.Add(data.State));
-                    CommandsStreams.Main.Subscribe<WeaponChangeData>("Connector.weaponChange", data => seen.Add(data));
-                    CommandsStreams.Main.Subscribe<HealthData>("Connector.setHealth", data => seen.Add(data));
-                },
-                new[] { "Arena 1", "Ready" }, false, s =>
-                {
-                    var unit = Unit.GetPlayerUnit();
-                    if (!s.Contains(HudStateData.HudState.Game) || unit == null)
-                    {
-                        return false;
-                    }
-                    if (!s.Contains("changed"))
-                    {
-                        s.Add("changed");
-                        Program.Apply("click SecondFireButton");
-                    }
-                    var player = UnityEngine.Object.FindObjectOfType<Server>().Games[0].Players.Find(p => p.Id == unit.Id);
-                    if (hurt == 0 && player.Alive && player.Health < player.FullHealth)
-                    {
-                        hurt = player.Health;
-                        s.Add("healing");
-                        Program.Apply("click Medkit(Clone)");
-                    }
-                    var healed = hurt == 0 ? null : (HealthData)s.Skip(s.IndexOf("healing")).FirstOrDefault(o => (o as HealthData)?.Health > hurt);
-                    if (healed == null || !s.Exists(o => (o as WeaponChangeData)?.WeaponIndex == 1))
-                    {
-                        return false;
-                    }
-                    s.Add(unit.CurrentWeapon == unit.Weapons.Last() && unit.Weapons.First() != unit.Weapons.Last());
-                    s.Add(healed.Health + " " + UnityEngine.Object.FindObjectOfType<GamePlay.BattleHUD.PlayerHealthBar>().HealthText.text);
-                    return true;
-                }, seen);
-            Assert.Equal(true, seen[seen.Count - 2]);
-            string health = (string)seen.Last();
-            Assert.StartsWith(health.Split(' ')[0] + " " + health.Split(' ')[0] + " / ", health);
-        }
-
         // A win that raises the level: a copy's mission reward (its bonusWin, bonus 1) also gives the experience of level 2
         // (the skill EXPERIENCE, which the copy's skills list; both templates sent anew to the client). Back at Base after
         // the reward's Next, the level-up screen opens.
@@ -430,35 +383,67 @@ namespace Game.Tests.Network
             Assert.True(ally.Alive);
         }
 
-        // A local Arena fight from the console's list: once the fight plays, a drag on the Hud turns the player's aim (the
-        // ray along the player circle's heading) onto the bot, and the fire button, held for two seconds, fires the gun's
+        // The fight HUD's controls in a local Arena fight from the console's list: the second weapon's button (`click
+        // SecondFireButton`) changes the player's weapon; once the enemy's shots have hurt the player, the health bar's
+        // first-aid kit (`click Medkit(Clone)`) restores its health (the kit's 50 at CONS_HEALING_SCALE 100), which the bar
+        // shows; then a drag on the Hud turns the player's aim onto the bot, and the fire button, held, fires the gun's
         // bullets, whose hits the local game counts: the bot dies, the fight is won, and its result carries the weapon's
         // damage (two shots of 30).
         [Fact]
         public void HudControlsShootHealAndChangeTheWeapon()
         {
             var seen = new List<object>();
-            int playing = -1;
+            int hurt = 0;
+            int shooting = -1;
             Run(storage =>
                 {
                     CommandsStreams.Main.Subscribe<GameCommandBase>("AuthServerBehaviour.sendCommand", command => seen.Add(command));
-                    CommandsStreams.Main.Subscribe<HudStateData>("Connector.hudStateChanged", data => playing = data.State == HudStateData.HudState.Game && playing < 0 ? 0 : playing);
+                    CommandsStreams.Main.Subscribe<HudStateData>("Connector.hudStateChanged", data => seen.Add(data.State));
+                    CommandsStreams.Main.Subscribe<WeaponChangeData>("Connector.weaponChange", data => seen.Add(data));
+                    CommandsStreams.Main.Subscribe<HealthData>("Connector.setHealth", data => seen.Add(data));
                 },
                 new[] { "Arena 1", "Ready" }, false, s =>
                 {
-                    // Frames of the fight's play: the drag, the press a second later (the aim on the bot), the release.
-                    if (playing >= 0)
+                    var unit = Unit.GetPlayerUnit();
+                    if (s.Exists(o => o is FightFinishInfo) || !s.Contains(HudStateData.HudState.Game) || unit == null)
                     {
-                        Program.Apply(new Dictionary<int, string> { { 1, "drag Hud -180 0" }, { 20, "press FireButton" }, { 60, "release FireButton" } }
-                            .TryGetValue(++playing, out string line) ? line : "");
+                        // The finish answered (so the game keeps no finish to send again).
+                        return s.Exists(o => o is FightFinishInfo);
                     }
-                    // The finish answered (so the game keeps no finish to send again).
-                    return s.Exists(o => o is FightFinishInfo);
+                    if (!s.Contains("changed"))
+                    {
+                        s.Add("changed");
+                        Program.Apply("click SecondFireButton");
+                    }
+                    var player = UnityEngine.Object.FindObjectOfType<Server>().Games[0].Players.Find(p => p.Id == unit.Id);
+                    if (hurt == 0 && player.Alive && player.Health < player.FullHealth)
+                    {
+                        hurt = player.Health;
+                        s.Add("healing");
+                        Program.Apply("click Medkit(Clone)");
+                    }
+                    var healed = hurt == 0 ? null : (HealthData)s.Skip(s.IndexOf("healing")).FirstOrDefault(o => (o as HealthData)?.Health > hurt);
+                    if (shooting < 0 && healed != null && s.Exists(o => (o as WeaponChangeData)?.WeaponIndex == 1))
+                    {
+                        s.Add(unit.CurrentWeapon == unit.Weapons.Last() && unit.Weapons.First() != unit.Weapons.Last());
+                        s.Add(healed.Health + " " + UnityEngine.Object.FindObjectOfType<GamePlay.BattleHUD.PlayerHealthBar>().HealthText.text);
+                        shooting = 0;
+                    }
+                    // Frames after the heal: the drag, the press a second later (the aim on the bot), the release.
+                    if (shooting >= 0)
+                    {
+                        Program.Apply(new Dictionary<int, string> { { 1, "drag Hud -180 0" }, { 20, "press FireButton" }, { 80, "release FireButton" } }
+                            .TryGetValue(++shooting, out string line) ? line : "");
+                    }
+                    return false;
                 }, seen);
+            Assert.Contains(true, seen);
+            string health = (string)seen.Find(o => o is string text && text.Contains(" / "));
+            Assert.StartsWith(health.Split(' ')[0] + " " + health.Split(' ')[0] + " / ", health);
             var result = ((FinishFightCommand)seen.Find(o => o is FinishFightCommand)).Results;
             Assert.True(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
             Assert.Equal(60, Convert.ToInt32(result["completed"]));
-            Assert.Equal(60, Convert.ToInt32(((Dictionary<string, object>)result["itemsDamage"])["11"]));
+            Assert.Equal(60, ((Dictionary<string, object>)result["itemsDamage"]).Values.Sum(damage => Convert.ToInt32(damage)));
         }
     }
 }
