@@ -23,9 +23,7 @@ namespace Example
             var container = FightScene.Add(StartObjects.Child(hud, "MovementContainer"), typeof(MovementContainer));
             var fire = StartObjects.Child(container.gameObject, "FireButton", typeof(RectTransform), typeof(Image), typeof(CanvasGroup), typeof(Animator));
             var button = (WeaponFireButton)FightScene.Add(fire, typeof(WeaponFireButton));
-            var icons = ScriptableObject.CreateInstance<WeaponIcons>();
-            StartObjects.Deserialized(icons, 1);
-            StartObjects.Set(button, "_weaponIcons", icons);
+            StartObjects.Set(button, "_weaponIcons", Icons());
             FightScene.Fill(button);
             StartObjects.Set(container, "_fireInput", fire);
             var trigger = fire.AddComponent<EventTrigger>();
@@ -52,6 +50,14 @@ namespace Example
             StartObjects.Set(scores, "_scoreItem", row.GetComponent<Network.Client.Scores.PvpScoreItem>());
             StartObjects.Set(scores, "_scoreItemsParent", scores.GetComponent<RectTransform>());
             FightHudControls.Create(battle);
+        }
+
+        // The weapons' icons asset (one blank icon) that the fire buttons and the fight log's rows show.
+        internal static WeaponIcons Icons()
+        {
+            var icons = ScriptableObject.CreateInstance<WeaponIcons>();
+            StartObjects.Deserialized(icons, 1);
+            return icons;
         }
 
         // An event trigger's entry with the calls the editor saves on it.

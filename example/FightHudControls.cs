@@ -2,7 +2,6 @@
 // weapon's button, the consumables' slots, the player's health bar with its first-aid kits, the psi power's button and the
 // stickers' chat, made with the game's own classes and wired as the scene's buttons and event triggers call them.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using GamePlay;
 using GamePlay.BattleHUD;
@@ -35,9 +34,7 @@ namespace Example
             var container = hud.transform.Find("MovementContainer").gameObject;
             var second = StartObjects.Child(container, "SecondFireButton", typeof(RectTransform), typeof(Image), typeof(CanvasGroup), typeof(Animator), typeof(Button));
             var button = (WeaponFireButton)FightScene.Add(second, typeof(WeaponFireButton));
-            var icons = ScriptableObject.CreateInstance<WeaponIcons>();
-            StartObjects.Deserialized(icons, 1);
-            StartObjects.Set(button, "_weaponIcons", icons);
+            StartObjects.Set(button, "_weaponIcons", FightHud.Icons());
             StartObjects.Set(button, "_type", WeaponFireButton.TypeE.SecondWeapon);
             FightScene.Fill(button);
             ConsoleParts.Click(second, button, "OnClick");

@@ -42,7 +42,7 @@ namespace Example
             var row = StartObjects.Prefab("FightLogItem", typeof(RectTransform), typeof(Animator), typeof(MecanimEventBroadcaster));
             ClipEvent.Add(row.GetComponent<Animator>(), null, "EventHandler").Argument = "NotificationFinished";
             FightScene.Fill(FightScene.Add(row, typeof(FightLogItem)));
-            StartObjects.Set(row.GetComponent<FightLogItem>(), "_icons", Icons());
+            StartObjects.Set(row.GetComponent<FightLogItem>(), "_icons", FightHud.Icons());
             StartObjects.Set(log, "_notificationPrefab", row);
 
             // The fight's progress: the enemies' health bar and the count of the living ones (a PvP fight's time), and the
@@ -79,13 +79,6 @@ namespace Example
             label.CriticalDamageColor = Color.red;
             label.HealingColor = Color.green;
             return prefab;
-        }
-
-        private static WeaponIcons Icons()
-        {
-            var icons = ScriptableObject.CreateInstance<WeaponIcons>();
-            StartObjects.Deserialized(icons, 1);
-            return icons;
         }
     }
 }

@@ -7,7 +7,7 @@ namespace UnityEngine
 {
     public class Physics
     {
-        public const int DefaultRaycastLayers = ~(1 << 2);
+        private const int DefaultRaycastLayers = ~(1 << 2);
 
         private static readonly bool[,] s_ignored = new bool[32, 32];
 
