@@ -579,14 +579,16 @@ namespace GameServer
             return delta;
         }
 
-        // A rating change of the user, in the user and its update: the skills RATING and its league as LEAGUE.
+        // A rating change of the user, in the user and its update: the skills RATING, the best rating reached as RATING_MAX
+        // and its league as LEAGUE.
         private void AddRating(long delta, Dictionary<string, object> update)
         {
             var skills = Dict(_user, "skills");
             var before = League(Int(skills, "RATING"));
             skills["RATING"] = Int(skills, "RATING") + delta;
+            skills["RATING_MAX"] = (long)Math.Max(Int(skills, "RATING_MAX"), Int(skills, "RATING"));
             skills["LEAGUE"] = (long)Int(League(Int(skills, "RATING")) ?? before, "league");
-            update["skills"] = new Dictionary<string, object> { {"RATING", skills["RATING"]}, {"LEAGUE", skills["LEAGUE"]} };
+            update["skills"] = new Dictionary<string, object> { {"RATING", skills["RATING"]}, {"RATING_MAX", skills["RATING_MAX"]}, {"LEAGUE", skills["LEAGUE"]} };
         }
 
         // An online fight's reward, given to the user: the coop terror's type's rewards (to its ally the type's bonusWinAlly,
