@@ -23,6 +23,11 @@ namespace GameServer
         // What LogsUploader takes for a stored log.
         private const string LogStored = "Array\n(\n    [status] => 1\n)\n";
 
+        // The lowest client version that signs in (--min-version), and the end of the tech works that the console's techWorks
+        // line announced (its techWorkExpire, a unix time).
+        public static int MinVersion;
+        public static long TechWorkExpire;
+
         private readonly HttpListener _listener = new HttpListener();
         private readonly int _port;
         private readonly int _socketPort;
@@ -128,15 +133,34 @@ namespace GameServer
             string action = "?";
             string lang = "en";
             string device = "";
+            string version = "";
             try
             {
                 var json = (Dictionary<string, object>)Program.FromJson(JsonDocument.Parse(request).RootElement);
                 action = json.ContainsKey("action") ? json["action"] as string : action;
                 lang = json.ContainsKey("lang") && json["lang"] is string ? (string)json["lang"] : lang;
                 device = json.ContainsKey("auth") ? JsonSerializer.Serialize(json["auth"]) : device;
+                version = json.ContainsKey("version") && json["version"] is string ? (string)json["version"] : version;
             }
             catch (JsonException)
             {
+            }
+            // A client whose version is below the lowest is told to update; during the tech works each sign-in is refused with
+            // the server's time and their end.
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            int sent;
+            string error = int.TryParse(version, out sent) && sent < MinVersion ? "ERROR_BAD_CLIENT_VERSION" : now < TechWorkExpire ? "ERROR_SERVER_TECH_WORKS" : null;
+            if (error != null)
+            {
+                Program.Log("auth request, action {0}, version {1}: answer {2}", action, version, error);
+                var refusal = new Dictionary<string, object> { {"error", error} };
+                if (error == "ERROR_SERVER_TECH_WORKS")
+                {
+                    refusal["time"] = now;
+                    refusal["techWorkExpire"] = TechWorkExpire;
+                    refusal["lang"] = lang;
+                }
+                return JsonSerializer.Serialize(refusal);
             }
             // The devices it knows, one a line in data/devices.txt: register adds the device, flushAuth forgets it, and a
             // device it does not know is answered register. A registered or forgotten device's user is read again from the

@@ -14,7 +14,8 @@ namespace GameServer
 
         public static Matchmaking Matchmaking;
 
-        // Arguments: --http-port 8780 --socket-port 8781 --data <folder>, and where a fight server runs:
+        // Arguments: --http-port 8780 --socket-port 8781 --data <folder> --min-version <the lowest client version signed in, 0>,
+        // and where a fight server runs:
         // --fight-server 127.0.0.1:<UNet port> --fight-control <control channel port> [--pvp-bot <bot id>], or instead of
         // --fight-control, --fight-proxy <port> that the fight server run without -local connects to.
         public static void Main(string[] args)
@@ -22,6 +23,7 @@ namespace GameServer
             int httpPort = int.Parse(Argument(args, "--http-port", "8780"));
             int socketPort = int.Parse(Argument(args, "--socket-port", "8781"));
             string data = Argument(args, "--data", Path.Combine(AppContext.BaseDirectory, "data"));
+            HttpEndpoint.MinVersion = int.Parse(Argument(args, "--min-version", "0"));
 
             string fightServer = Argument(args, "--fight-server", null);
             if (fightServer != null)
@@ -43,7 +45,8 @@ namespace GameServer
             socket.Stop();
         }
 
-        // Each console line names an event and may give its fields as a JSON object: techWorks {"techWorkExpire": 2000000000}.
+        // Each console line names an event and may give its fields as a JSON object: techWorks {"techWorkExpire": 2000000000}
+        // (the tech works, which refuse each sign-in till then; 0 ends them).
         private static void ReadEvents()
         {
             string line;
@@ -59,6 +62,10 @@ namespace GameServer
                 {
                     var ev = space < 0 ? new Dictionary<string, object>() : (Dictionary<string, object>)FromJson(JsonDocument.Parse(line.Substring(space + 1)).RootElement);
                     ev["ec"] = space < 0 ? line : line.Substring(0, space);
+                    if ((string)ev["ec"] == "techWorks")
+                    {
+                        HttpEndpoint.TechWorkExpire = ev.ContainsKey("techWorkExpire") ? Convert.ToInt64(ev["techWorkExpire"]) : 0;
+                    }
                     SocketEndpoint.Push(ev);
                 }
                 catch (Exception e)
