@@ -1,6 +1,5 @@
-// Stand-in for the engine's UnityEngine.Application: plain values, log callbacks and paths in the program's own folder.
+// Stand-in for the engine's UnityEngine.Application: plain values, log callbacks, the URLs it opens logged and paths in the program's own folder.
 using System;
-using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -11,7 +10,6 @@ namespace UnityEngine
 
         private static LogCallback s_legacyLogCallback;
         private static bool s_packed;
-        private static readonly List<string> s_openedUrls = new List<string>();
 
         public static event LogCallback logMessageReceived;
 
@@ -88,9 +86,10 @@ namespace UnityEngine
             return path;
         }
 
+        // No browser or store opens: the URL is logged.
         public static void OpenURL(string url)
         {
-            s_openedUrls.Add(url);
+            Console.WriteLine("Application.OpenURL " + url);
         }
 
         // The process goes on: the scripts hear OnApplicationQuit and the preferences are saved, like the engine's quit.
