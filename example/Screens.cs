@@ -129,7 +129,7 @@ namespace Example
         };
 
         // Each empty list of FixedRows under the object gets its rows, blank children of its holder with their parts (a
-        // recommended game's row its slot, from 1).
+        // recommended game's row its slot, from 1, and its button, which opens the game, named after the game's title).
         internal static void Rowed(GameObject root)
         {
             foreach (MonoBehaviour part in root.GetComponentsInChildren<MonoBehaviour>(true).ToList())
@@ -148,6 +148,9 @@ namespace Example
                         if (rowPart is RecommendedGameItem)
                         {
                             ((RecommendedGameItem)rowPart).Slot = index + 1;
+                            GameObject open = StartObjects.Child(item, "OpenGame", typeof(ButtonName));
+                            open.GetComponent<ButtonName>().Row = Field<Text>(rowPart, "_title").transform;
+                            Clicked(open, rowPart, "OpenGame");
                         }
                         if (field.FieldType.IsArray)
                         {
