@@ -242,11 +242,12 @@ namespace Game.Tests.Network
             }, seen);
             Assert.True(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
             // A base fight's win keeps its winRating (20), which takes the user's 990 into the next league; its bar ends on
-            // the kept rating, in the next league's range, and the change.
+            // the kept rating, in the next league's range, and the change; the best rating reached, RATING_MAX, follows it.
             Assert.Equal(reward == ScreenType.BaseDefenceRewards ? rating + 20 : rating, UserInfo.GetUserInfo().Rating.CurrentValue);
             if (reward == ScreenType.BaseDefenceRewards)
             {
                 Assert.Equal((rating + 20) + "/2000 +20", shownRating);
+                Assert.Equal(rating + 20, UserInfo.GetUserInfo().RatingMax.CurrentValue);
             }
             // The rows show what the win credits; a terror's (its Next passes them as they come) are not claimed.
             if (rows != null)

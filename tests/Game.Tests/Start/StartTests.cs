@@ -102,6 +102,29 @@ namespace Game.Tests.Start
             }
         }
 
+        // A sign-in refused for its version (the stand-in's lowest version, 1, is above the client's, 0) opens the update
+        // screen in the first scene.
+        [Fact]
+        public void SignInRefusedForItsVersionOpensUpdateScreen()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            var standIn = new StandInServer();
+            GameServer.HttpEndpoint.MinVersion = 1;
+            try
+            {
+                StartObjects.LoadFirstScene();
+
+                Assert.True(RunUntil(() => UIManager.GetTopScreen() == ScreenType.UpdateScreen));
+                Assert.Equal("Loading", SceneManager.GetActiveScene().name);
+            }
+            finally
+            {
+                GameServer.HttpEndpoint.MinVersion = 0;
+                Stop(standIn);
+            }
+        }
+
         // A chest event that the server pushes after the sign-in of a user with none (a userInfoUpdate with the user's events;
         // the data's event chest 3 and its event 1) ends on the client at its finish, by the server's time:
         // the offer buttons tell ChestEventFinished, which closes the event chest's screens.
