@@ -858,17 +858,19 @@ namespace GameServer
                 else if (Str(reward, "choice") == "skill")
                 {
                     // A skill changed by the element's func (add without one), as the client's BonusSkillInfo reads it; the
-                    // experience raises the level to the last of the levels table that it reaches.
+                    // experience raises the level to the last of the levels table that it reaches, the science (SCIENCE) the
+                    // science level (SCIENTIFIC_LEVEL) of the scientificLevels table.
                     var skills = Dict(user, "skills");
                     string code = Str(reward, "skill");
                     int value = Int(reward, "value");
                     string func = Str(reward, "func");
                     skills[code] = (long)(func == "set" ? value : func == "min" ? Math.Min(Int(skills, code), value)
                         : func == "max" ? Math.Max(Int(skills, code), value) : Int(skills, code) + value);
-                    if (code == "EXPERIENCE")
+                    if (code == "EXPERIENCE" || code == "SCIENCE")
                     {
-                        skills["LEVEL"] = (long)Table("levels").Values.OfType<Dictionary<string, object>>().Where(level => Int(level, "exp") <= Int(skills, code))
-                            .Select(level => Int(level, "level")).DefaultIfEmpty(Int(skills, "LEVEL")).Max();
+                        string levelSkill = code == "SCIENCE" ? "SCIENTIFIC_LEVEL" : "LEVEL";
+                        skills[levelSkill] = (long)Table(code == "SCIENCE" ? "scientificLevels" : "levels").Values.OfType<Dictionary<string, object>>()
+                            .Where(level => Int(level, "exp") <= Int(skills, code)).Select(level => Int(level, "level")).DefaultIfEmpty(Int(skills, levelSkill)).Max();
                     }
                     update["skills"] = skills;
                 }
