@@ -269,8 +269,17 @@ namespace Example
                     ClipEvent.Add(screen, "Go2Scene", "OnIntroReadyForRemoving");
                 }
             },
-            // The reward's fade-out, inactive as the scene holds it (a terror's rewards turn it off).
-            { typeof(TerrorRewardsScreen), screen => ((Behaviour)FightScene.Add(Field<Component>(screen, "_missionReward").gameObject, typeof(FadeOutHorizontalScrollItem))).enabled = false },
+            {
+                // The reward's fade-out, inactive as the scene holds it (a terror's rewards turn it off); the science bar, whose
+                // count the clip of the second page (ShowNext) starts.
+                typeof(TerrorRewardsScreen), screen =>
+                {
+                    ((Behaviour)FightScene.Add(Field<Component>(screen, "_missionReward").gameObject, typeof(FadeOutHorizontalScrollItem))).enabled = false;
+                    Played(ScienceBar(screen), "ShowNext", "ShowExperienceCalculation");
+                }
+            },
+            // The science bar, whose count the popup's clip starts as it shows.
+            { typeof(ScienceProgressPopup), popup => Played(ScienceBar(popup), null, "ShowExperienceCalculation") },
             {
                 // The offered item's ability row and kit row, each with its view.
                 typeof(ItemOfferView), screen =>
@@ -281,12 +290,14 @@ namespace Example
             },
             {
                 // Each reward row's fade-out, which the reward scroll sets up as the row comes (off on the rows' template, as the
-                // scene holds it); the rows' template, which their pool copies.
+                // scene holds it); the rows' template, which their pool copies; the science bar, whose count the clip of the
+                // science page (ShowNext) starts.
                 typeof(PvePvpRewardScreen), screen =>
                 {
                     GameObject row = Field<Component>(screen, "_rewardItem").gameObject;
                     ((Behaviour)FightScene.Add(row, typeof(FadeOutHorizontalScrollItem))).enabled = false;
                     row.SetActive(false);
+                    Played(ScienceBar(screen), "ShowNext", "ShowExperienceCalculation");
                 }
             },
             {
@@ -836,6 +847,20 @@ namespace Example
                 UnityEngine.Object.DestroyImmediate(click.gameObject);
             }
             return ClipEvent.Add(part, trigger, handler);
+        }
+
+        // The science bar on the screen's own object, which its clip's event reaches, with its parts; its count takes a second.
+        private static Component ScienceBar(Component screen)
+        {
+            UnityEngine.Object.DestroyImmediate(Field<Component>(screen, "_scienceProgressBar").gameObject);
+            Component bar = FightScene.Add(screen.gameObject, typeof(ScienceProgressBar));
+            StartObjects.Set(screen, "_scienceProgressBar", bar);
+            FightPrepare.Filled(screen.gameObject);
+            Component count = Field<Component>(bar, "_progressBar");
+            StartObjects.Set(count, "_showingSpeed", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            StartObjects.Set(count, "_textSpeed", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            StartObjects.Set(count, "_durationScale", AnimationCurve.Linear(0f, 1f, 1f, 1f));
+            return screen;
         }
 
         private static T Field<T>(object target, string field)

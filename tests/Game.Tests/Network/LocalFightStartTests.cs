@@ -331,9 +331,13 @@ namespace Game.Tests.Network
                 "{\"chance\": 100, \"restrictions\": [], \"data\": {\"choice\": \"skill\", \"skill\": \"EXPERIENCE\", \"func\": \"add\", \"value\": 100}}")));
             edit("config.json", json => Array.ForEach(new[] { "skills", "bonuses" }, name => json["settings"]["templates"]["shr/je/templates/" + name + ".json?1"]["md5"] = "2"));
             var seen = new List<object>();
+            // The screen's gains: level 2's HP and energy over level 1's (the levels' skills).
+            Func<string, string> label = name => UnityEngine.Object.FindObjectOfType<global::UI.Screens.MissionRewards.NewLevelScreen>().transform.Find(name).GetComponent<UnityEngine.UI.Text>().text;
+            string gains = null;
             // The device has shown no level-up yet.
             Run(storage => GamePlay.NewLevelScreenShower.LastShownNewLevelScreen = 1, new[] { "Arena 1", "Ready", "Next" }, true,
-                s => s.Contains(ScreenType.NewLevelScreen), seen, data);
+                s => s.Contains(ScreenType.NewLevelScreen) && (gains = label("_hpValue") + " " + label("_energyValue")) != null, seen, data);
+            Assert.Equal("+20 +10", gains);
             Assert.True(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
             // It opens on the return to Base (the exit splash's).
             Assert.True(seen.IndexOf(ScreenType.NewLevelScreen) > seen.IndexOf(ScreenType.FightExit), string.Join(", ", seen));
