@@ -156,22 +156,27 @@ namespace Example
             Store("Scenes/Arena__World.prefab", @static);
 
             Prefab("Fx/Trajectory");
-            // The gun shoots from its muzzle, held at the chest, its bullet (a prefab with its speed, which the pool copies).
-            var gun = Prefab("Weapons/Gun", typeof(Weapon));
+            Gun(Prefab("Weapons/Gun", typeof(Weapon)), (Bullet)Add(StartObjects.Prefab("Bullet"), typeof(Bullet)));
+            UnitAnimator(HitCollider(Prefab("Units/Hero", typeof(Animator), typeof(Unit))));
+            UnitAnimator(HitCollider(Prefab("Units/Enemy", typeof(Animator), typeof(Unit))));
+            // The psi sphere that a kill of a bot with psi potential leaves on the players' circle (psiSettings' spherePrefabPath).
+            Prefab("Fx/PsiSphere", typeof(PsiSphere));
+        }
+
+        // The gun shoots from its muzzle, held at the chest, its bullet (a prefab with its speed, which the pool copies).
+        internal static void Gun(GameObject gun, Bullet bullet)
+        {
             var muzzle = StartObjects.Child(gun, "Muzzle");
             muzzle.transform.localPosition = new Vector3(0f, 1.4f, 0.5f);
             gun.GetComponent<Weapon>().FireBones = new[] { muzzle.transform };
-            var bullet = (Bullet)Add(StartObjects.Prefab("Bullet"), typeof(Bullet));
             bullet._speed = 100f;
             StartObjects.Set(bullet, "_time", AnimationCurve.Linear(0f, 1f, 0.1f, 0f));
             gun.GetComponent<Weapon>().Bullet = bullet.gameObject;
-            UnitAnimator(HitCollider(Prefab("Units/Hero", typeof(Animator), typeof(Unit))));
-            UnitAnimator(HitCollider(Prefab("Units/Enemy", typeof(Animator), typeof(Unit))));
         }
 
         // A unit's hit collider, its body from the feet to the head, which its Awake keeps on (the others it turns off), and
         // its chest's bone, where it is aimed at.
-        private static GameObject HitCollider(GameObject unit)
+        internal static GameObject HitCollider(GameObject unit)
         {
             StartObjects.Child(unit, "Chest_M").transform.localPosition = new Vector3(0f, 1.3f, 0f);
             var body = StartObjects.Child(unit, "Body", typeof(CapsuleCollider)).GetComponent<CapsuleCollider>();

@@ -17,11 +17,11 @@ namespace Example
             GameObject logic = Spawnable(spawnables, "Scenes/TestArena_Main_World.prefab", typeof(SpawnObject));
             FightScene.EnemyPoints(logic);
             Spawnable(spawnables, "Scenes/TestArena__World.prefab", typeof(SpawnObject), typeof(UnityEngine.Networking.NetworkIdentity), typeof(ConnectionIdentity));
-            FightScene.UnitAnimator(Spawnable(spawnables, "Units/Hero", typeof(Animator), typeof(Unit)));
-            FightScene.UnitAnimator(Spawnable(spawnables, "Units/Enemy", typeof(Animator), typeof(Unit)));
-            // The gun shoots from its muzzle.
-            GameObject gun = Spawnable(spawnables, "Weapons/Gun", typeof(Weapon));
-            gun.GetComponent<Weapon>().FireBones = new[] { StartObjects.Child(gun, "Muzzle").transform };
+            FightScene.UnitAnimator(FightScene.HitCollider(Spawnable(spawnables, "Units/Hero", typeof(Animator), typeof(Unit))));
+            FightScene.UnitAnimator(FightScene.HitCollider(Spawnable(spawnables, "Units/Enemy", typeof(Animator), typeof(Unit))));
+            // The gun and its bullet, which the fight server spawns on the clients, as a local fight's; the psi sphere.
+            FightScene.Gun(Spawnable(spawnables, "Weapons/Gun", typeof(Weapon)), Spawnable(spawnables, "Weapons/Bullet", typeof(Bullet)).GetComponent<Bullet>());
+            Spawnable(spawnables, "Fx/PsiSphere", typeof(PsiSphere));
             Resources.AddPlaceholder("Fx/Trajectory", StartObjects.Prefab("Trajectory", typeof(GamePlay.DetonateTrajectory)));
             Resources.AddPlaceholder(SpawnableObjects.RESOURCE_PATH, spawnables);
         }
