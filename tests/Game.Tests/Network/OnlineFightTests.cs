@@ -532,6 +532,8 @@ namespace Game.Tests.Network
                 Assert.Contains("TestArena", seen);
                 Assert.Single(Regex.Matches(log, "Player 1 was addded"));
                 Assert.Contains("FightStarted id: 1, type: COOP", log);
+                // The user's kill of the enemy, a bot with psi potential, gives the host its psi sphere.
+                Assert.DoesNotContain("ArgumentNullException", log);
                 // The ally's reward shown is the one it is paid (of money 16, of which the user had none).
                 Assert.Equal("+" + global::ServerSide.UserInfo.GetUserInfo().GetMoneyCount("16"), reward);
                 // Its domination bonus (the host dealt under half the damage) shows the amount alone, not the money's code.
