@@ -174,11 +174,7 @@ namespace Example
                     var list = (VirtualList)screen;
                     Field<League.SelfInfo>(screen, "_selfInfo").DigitImages = Enumerable.Range(0, 3)
                         .Select(digit => StartObjects.Child(screen.gameObject, "SelfDigit" + digit, typeof(Image)).GetComponent<Image>()).ToList();
-                    // The place's digits, blank art.
-                    var digits = Asset(typeof(global::UI.Screens.LeagueScreen.LeagueIcons));
-                    StartObjects.Set(digits, "Settings", Enumerable.Range(0, 10).Select(digit => new global::UI.Screens.LeagueScreen.LeagueIcons.DigitSetting
-                        { Digit = digit.ToString(), Image = BlankSprite() }).ToList());
-                    StartObjects.Set(screen, "_leagueDigitSettings", digits);
+                    StartObjects.Set(screen, "_leagueDigitSettings", LeagueDigits());
                     FightScene.Add(screen.gameObject, typeof(ListItemsMovement));
                     FightScene.Add(list.ScrollRect.gameObject, typeof(ScrollRectSnap));
                     // The tabs, each a button that passes itself (MyLeagueTab, BestLeagueTab, AllLeaguesTab): the user's league and
@@ -193,6 +189,27 @@ namespace Example
                             ItemPrefab = Prefab(tab == League.TabType.AllLeagues ? typeof(global::UI.Screens.LeagueScreen.LeagueStorageRow) : typeof(global::UI.Screens.LeagueScreen.LeagueUserRow))
                         };
                     }).ToList());
+                }
+            },
+            {
+                // A user's row: a view for each place (the first three's own, the others' with the place's digits), each with
+                // the player's avatar, rating, name and flag.
+                typeof(global::UI.Screens.LeagueScreen.LeagueUserRow), row =>
+                {
+                    var places = Enum.GetValues(typeof(global::UI.Screens.LeagueScreen.LeagueUserRow.Place)).Cast<global::UI.Screens.LeagueScreen.LeagueUserRow.Place>()
+                        .Select(place => new global::UI.Screens.LeagueScreen.LeagueUserRow.PlaceSetting
+                            { Place = place, View = StartObjects.Child(row.gameObject, place + "Place", typeof(RectTransform), typeof(Animator)) }).ToList();
+                    StartObjects.Set(row, "_placeSettings", places);
+                    foreach (string views in new[] { "_avatars", "_ratingTexts", "_names", "_flags" })
+                    {
+                        Type kind = views == "_avatars" || views == "_flags" ? typeof(Image) : typeof(Text);
+                        var list = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(kind));
+                        places.ForEach(place => list.Add(StartObjects.Child(place.View, views.Substring(1), typeof(RectTransform), kind).GetComponent(kind)));
+                        StartObjects.Set(row, views, list);
+                    }
+                    StartObjects.Set(row, "_placeDigits", Enumerable.Range(0, 3)
+                        .Select(digit => StartObjects.Child(places.Last().View, "PlaceDigit" + digit, typeof(RectTransform), typeof(Image)).GetComponent<Image>()).ToList());
+                    StartObjects.Set(row, "_leagueDigitSettings", LeagueDigits());
                 }
             },
             {
@@ -682,6 +699,7 @@ namespace Example
             }
             Rowed(prefab);
             FightPrepare.Filled(prefab);
+            Labeled(prefab);
             foreach (VirtualList list in prefab.GetComponentsInChildren<VirtualList>(true).Where(list => Rows.ContainsKey(list.GetType())))
             {
                 list.Item = Prefab(Rows[list.GetType()]);
@@ -709,6 +727,39 @@ namespace Example
                 }
             }
             return Completed(prefab);
+        }
+
+        // The rows that a part indexes by a count in a list of its labels, by the list's holder's class and field: as many
+        // as the count can reach (a technology's profits, five shown).
+        private static readonly Dictionary<string, int> IndexedLabels = new Dictionary<string, int>
+        {
+            { "TechnologyInfoView._benefits", 5 },
+            { "NewTechnologyScreen._benefits", 5 }
+        };
+
+        // Each empty list of labels that a part writes gets its labels, blank children of its holder: one, or as many as
+        // IndexedLabels says, each a label object with its animator where the list holds objects.
+        private static void Labeled(GameObject prefab)
+        {
+            foreach (MonoBehaviour part in prefab.GetComponentsInChildren<MonoBehaviour>(true).Where(part => part.GetType().Assembly == typeof(UIManager).Assembly).ToList())
+            {
+                foreach (FieldInfo field in Serialized(part.GetType()).Where(field => (field.FieldType == typeof(Text[]) || field.FieldType == typeof(List<Text>)
+                    || IndexedLabels.ContainsKey(field.DeclaringType.Name + "." + field.Name)) && ((System.Collections.IList)field.GetValue(part) ?? new object[0]).Count == 0))
+                {
+                    int count;
+                    var labels = Enumerable.Range(0, IndexedLabels.TryGetValue(field.DeclaringType.Name + "." + field.Name, out count) ? count : 1)
+                        .Select(index => StartObjects.Child(part.gameObject, field.Name + index, typeof(RectTransform), typeof(Text), typeof(Animator))).ToList();
+                    if (field.FieldType == typeof(List<GameObject>))
+                    {
+                        field.SetValue(part, labels);
+                    }
+                    else
+                    {
+                        var texts = labels.Select(label => label.GetComponent<Text>());
+                        field.SetValue(part, field.FieldType.IsArray ? (object)texts.ToArray() : texts.ToList());
+                    }
+                }
+            }
         }
 
         // The phrase of each label that the code fills with a value (UpdatePhrase), as its prefab sets it, by its holder's
@@ -804,6 +855,18 @@ namespace Example
             {
                 part.gameObject.AddComponent<RectTransform>();
             }
+            // A part's container that was its child's plain transform is that child's rect transform now.
+            foreach (MonoBehaviour part in prefab.GetComponentsInChildren<MonoBehaviour>(true))
+            {
+                foreach (FieldInfo field in Serialized(part.GetType()).Where(field => field.FieldType == typeof(Transform)))
+                {
+                    var container = (Transform)field.GetValue(part);
+                    if ((object)container != null && container == null)
+                    {
+                        field.SetValue(part, container.gameObject.transform);
+                    }
+                }
+            }
             return prefab;
         }
 
@@ -818,6 +881,15 @@ namespace Example
             var asset = ScriptableObject.CreateInstance(type);
             StartObjects.Deserialized(asset, 1);
             return asset;
+        }
+
+        // The league places' digits, blank art.
+        private static ScriptableObject LeagueDigits()
+        {
+            var digits = Asset(typeof(global::UI.Screens.LeagueScreen.LeagueIcons));
+            StartObjects.Set(digits, "Settings", Enumerable.Range(0, 10).Select(digit => new global::UI.Screens.LeagueScreen.LeagueIcons.DigitSetting
+                { Digit = digit.ToString(), Image = BlankSprite() }).ToList());
+            return digits;
         }
 
         // A button whose onClick the prefab points at a handler.
