@@ -23,6 +23,7 @@ namespace Game.Tests.Start
         public void BasePathsReachTheirResults()
         {
             var user = UserInfo.GetUserInfo;
+            string level = null;
             Taps(
                 First("GlobeButton"),
                 When(seen => true, "TakeReward"),
@@ -45,7 +46,8 @@ namespace Game.Tests.Start
                 OnTop(ScreenType.Base, "Reactor"),
                 OnTop(ScreenType.Reactor, "BuyUpgrade"),
                 When(seen => seen.Contains("buildingsBuild answered") && user().Buildings.ReactorController.GetCurrentLevel() == 2
-                    && Object.FindObjectOfType<global::UI.Screens.Reactor.ReactorScreen>().GetComponentsInChildren<UnityEngine.UI.Text>().Any(label => label.name == "_nextLevel" && label.text.EndsWith("3")), "CloseButton"),
+                    && Object.FindObjectOfType<global::UI.Screens.Reactor.ReactorScreen>().GetComponentsInChildren<UnityEngine.UI.Text>().Any(label => label.name == "_nextLevel" && label.text.EndsWith("3"))
+                    && (level = Object.FindObjectOfType<global::UI.Screens.Reactor.ReactorScreen>().GetComponentsInChildren<UnityEngine.UI.Text>().First(label => label.name.StartsWith("_currentLevel")).text) != null, "CloseButton"),
                 OnTop(ScreenType.Base, "HqButton"),
                 When(seen => true, "MailTerminal"),
                 OnTop(ScreenType.MailScreen, "Letter"),
@@ -54,6 +56,7 @@ namespace Game.Tests.Start
                 OnTop(ScreenType.Base, "KnowledgeDatabaseTerminal"),
                 OnTop(ScreenType.KnowledgeDatabase, "Select"),
                 When(seen => user().KnowledgeBaseItems.Count == 1, "GetResourcePopup"));
+            Assert.Equal("LEVEL 2", level);
         }
 
         // A new device (no shown letter): the launch shows the chest event's letter (MailPopup), whose Letter opens the

@@ -160,12 +160,14 @@ namespace Game.Tests.UI
             int experience = -1;
             string header = null;
             string price = null;
+            string time = null;
             Taps(
                 First("LabButton"),
                 When(seen => true, "Technologies"),
                 OnTop(ScreenType.Laboratory, "TechnologyInList"),
                 When(seen => UIManager.GetTopScreen() == ScreenType.TechnologyInfo
-                    && (price = Shown<global::UI.Screens.TechnologiesList.TechnologyInfoScreen>().PriceResources[0].Count.text) != null, "Learn"),
+                    && (price = Shown<global::UI.Screens.TechnologiesList.TechnologyInfoScreen>().PriceResources[0].Count.text) != null
+                    && (time = Field<Text[]>(Shown<global::UI.Screens.TechnologiesList.TechnologyInfoScreen>(), "_timers")[0].text) != null, "Learn"),
                 When(Sent("studyTechnology"), "Technologies"),
                 OnTop(ScreenType.TechnologyInfo, "LearningBoost"),
                 OnTop(ScreenType.TechnologyReady, "CloseButton"),
@@ -229,6 +231,7 @@ namespace Game.Tests.UI
             Assert.True(user.TimeZoneTimeChange.CurrentValue > 0);
             Assert.Equal("Time zone", header);
             Assert.Equal("100", price);
+            Assert.Equal("00:01:00", time);
             Assert.True(RifleExperience() > experience);
         }
 
@@ -248,14 +251,17 @@ namespace Game.Tests.UI
             Assert.Equal(new[] { 21, 0 }, new[] { settings.DisableFromHour, settings.DisableToHour });
         }
 
-        // A league row's profile button asks the server for its player (getUserInfo) and opens their profile.
+        // A league row shows its player's rating and name; its profile button asks the server for its player (getUserInfo)
+        // and opens their profile.
         [Fact]
         public void LeagueRowOpensAnotherPlayersProfile()
         {
+            string[] row = null;
             Taps(
                 First("LeagueButton"),
-                When(seen => true, "_button"),
+                When(seen => Shown<global::UI.Screens.LeagueScreen.LeagueUserRow>() != null && (row = Texts<global::UI.Screens.LeagueScreen.LeagueUserRow>()).Length > 0, "_button"),
                 When(seen => seen.Contains("getUserInfo answered") && UIManager.GetTopScreen() == ScreenType.AnotherPlayerProfile, "CloseButton"));
+            Assert.Equal(new[] { "100", "Player" }, row);
         }
 
         // The Base screen's HUD: the premium's daily gems button (of a user who has bought the premium) takes the bonus
@@ -347,6 +353,7 @@ namespace Game.Tests.UI
             float silenced = 0f;
             float music = 0f;
             float money = 0;
+            string remains = null;
             Taps(
                 First("HqButton"),
                 When(seen =>
@@ -356,11 +363,13 @@ namespace Game.Tests.UI
                     return seen.Contains(ScreenType.HQMovie) && !playing && (music = Music()) > silenced;
                 }, "CenterButton"),
                 When(seen => true, "ChestDrone"),
-                When(seen => Shown<ChestScreen>() != null && Field<object>(Shown<ChestScreen>(), "_rewards") != null && (money = Money("2")) > 0, "BuyChest"),
+                When(seen => Shown<ChestScreen>() != null && Field<object>(Shown<ChestScreen>(), "_rewards") != null && (money = Money("2")) > 0
+                    && (remains = Field<Text[]>(Shown<ChestScreen>(), "_remainsTimeTexts")[0].text) != "", "BuyChest"),
                 When(seen => Money("2") < money && Shown<ChestScreen>().VisibleItemsTransform.Any(), "CloseButton"),
                 OnTop(ScreenType.Bank, "CloseButton"));
             Assert.Equal(-80f, silenced);
             Assert.Equal(0f, music);
+            Assert.StartsWith("03:5", remains);
         }
     }
 }
