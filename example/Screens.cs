@@ -738,7 +738,7 @@ namespace Example
         };
 
         // Each empty list of labels that a part writes gets its labels, blank children of its holder: one, or as many as
-        // IndexedLabels says, each a label object with its animator where the list holds objects.
+        // IndexedLabels says; each a label with its animator (a profit's row sets its type there).
         private static void Labeled(GameObject prefab)
         {
             foreach (MonoBehaviour part in prefab.GetComponentsInChildren<MonoBehaviour>(true).Where(part => part.GetType().Assembly == typeof(UIManager).Assembly).ToList())
