@@ -183,9 +183,10 @@ namespace Example
 
         // A unit's animator: the death trigger its controller declares, and the death clip that the trigger starts, which
         // ends with its event to the unit ("Death", which the unit's player hears); the PvP start's bool, whose intro clip
-        // ends with its event (PvpIntroEnded: the player leaves its intro state and the HUD is the fight's); the throw's clip,
-        // which the prepare's finish trigger starts (a grenade's, a launcher's or a psi power's), ends with GrenadeThrown,
-        // on which the unit's player completes the throw. The unit's parts for throws and casts.
+        // ends with its event (PvpIntroEnded: the player leaves its intro state and the HUD is the fight's); the prepares'
+        // triggers (a grenade's, a launcher's, a psi power's, whose spell the PsiPower int tells) and the throw's clip, which
+        // the prepare's finish trigger starts, ends with GrenadeThrown, on which the unit's player completes the throw; a psi
+        // ray's prepare goes on at the finish to the ray's own state (FightThrows). The unit's parts for throws and casts.
         internal static void UnitAnimator(GameObject unit)
         {
             var animator = unit.GetComponent<Animator>();
@@ -196,10 +197,14 @@ namespace Example
             var intro = ClipEvent.Add(animator, null, "EventHandler");
             intro.StartedBy = new[] { "PVPStart" };
             intro.Argument = Unit.EVENT_END_PVP_INTRO;
-            animator.SetTrigger("PrepareFinish");
-            animator.ResetTrigger("PrepareFinish");
-            ClipEvent.Add(animator, "PrepareFinish", "EventHandler").Argument = "GrenadeThrown";
+            foreach (var trigger in new[] { "GrenadePrepare", "LauncherPrepare", "PsiPrepare", "PrepareFinish" })
+            {
+                animator.SetTrigger(trigger);
+                animator.ResetTrigger(trigger);
+            }
+            animator.SetInteger("PsiPower", 0);
             FightThrows.Unit(unit);
+            ClipEvent.Add(animator, "PrepareFinish", "EventHandler").Argument = "GrenadeThrown";
         }
 
         private static void MapLight(GameObject shadow)

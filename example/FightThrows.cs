@@ -34,6 +34,7 @@ namespace Example
             StartObjects.Set(component, "_throwableGrenadePrefab", inHand);
             StartObjects.Set(component, "_rightHandSlot", StartObjects.Child(unit, "Slot_weapon_R").transform);
             StartObjects.Set(FightScene.Add(unit, typeof(PsiRayController)), "_weaponRayPrefab", ray.GetComponent<WeaponRay>());
+            unit.AddComponent<PsiRayState>();
             // The bone over the head that the psi ray aims at and the damage labels rise from.
             component.HpBarBone = StartObjects.Child(unit, "HpBarBone").transform;
             component.HpBarBone.localPosition = new Vector3(0f, 2f, 0f);
@@ -72,6 +73,33 @@ namespace Example
                 else if (psi.PsiPropertiesType == Item.Psi.PsiPropertiesE.Ball)
                 {
                     Asset(item.Prefab, prefab => FightScene.Fill(FightScene.Add(prefab, typeof(PsiBallBullet))));
+                }
+            }
+        }
+
+        // The unit animator's psi ray state: a prepare's trigger is taken by its state, and a psi prepare whose spell (its
+        // PsiPower int's) is a ray goes on at the finish's trigger to the ray's state, which takes it before the throw's
+        // clip can: the ray is cast at the finish itself, and only the other throws and casts wait for GrenadeThrown.
+        private class PsiRayState : MonoBehaviour
+        {
+            private bool _ray;
+
+            private void Update()
+            {
+                var animator = GetComponent<Animator>();
+                foreach (var prepare in new[] { "GrenadePrepare", "LauncherPrepare", "PsiPrepare" })
+                {
+                    if (animator.GetBool(prepare))
+                    {
+                        animator.ResetTrigger(prepare);
+                        _ray = prepare == "PsiPrepare" && PsiPowerHelper.GetItem(Storage.GetStorage(), animator.GetInteger("PsiPower"))
+                            .TypeAsPsi().PsiPropertiesType == Item.Psi.PsiPropertiesE.Ray;
+                    }
+                }
+                if (_ray && animator.GetBool("PrepareFinish"))
+                {
+                    animator.ResetTrigger("PrepareFinish");
+                    _ray = false;
                 }
             }
         }

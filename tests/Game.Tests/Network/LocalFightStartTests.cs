@@ -429,10 +429,13 @@ namespace Game.Tests.Network
                         s.Add(healed.Health + " " + UnityEngine.Object.FindObjectOfType<GamePlay.BattleHUD.PlayerHealthBar>().HealthText.text);
                         shooting = 0;
                     }
-                    // Frames after the heal: the drag, the press a second later (the aim on the bot), the release.
+                    // Frames after the heal: the console's psi charge and one tap of the psi ray (3 s, aimed ahead), a run right,
+                    // the drag that locks the bot, the press a second later (the aim turned to the bot), the release.
                     if (shooting >= 0)
                     {
-                        Program.Apply(new Dictionary<int, string> { { 1, "drag Hud -180 0" }, { 20, "press FireButton" }, { 80, "release FireButton" } }
+                        Program.Apply(new Dictionary<int, string> { { 1, "swipe" }, { 4, "click AddPsiPower" }, { 10, "click PsiPowerButton" },
+                                { 90, "press MovementStick" }, { 92, "drag MovementStick 200 0" }, { 120, "release MovementStick" },
+                                { 140, "drag Hud -180 0" }, { 150, "drag Hud -4 0" }, { 170, "press FireButton" }, { 230, "release FireButton" } }
                             .TryGetValue(++shooting, out string line) ? line : "");
                     }
                     return false;
@@ -444,6 +447,7 @@ namespace Game.Tests.Network
             Assert.True(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
             Assert.Equal(60, Convert.ToInt32(result["completed"]));
             Assert.Equal(60, ((Dictionary<string, object>)result["itemsDamage"]).Values.Sum(damage => Convert.ToInt32(damage)));
+            Assert.Equal(1, ((Dictionary<int, int>)result["items"])[1]);
         }
     }
 }
