@@ -23,6 +23,9 @@ namespace UnityEngine.Networking
         [SerializeField]
         private int m_MaxConnections = 4;
 
+        [SerializeField]
+        private float m_MaxDelay = 0.01f;
+
         public NetworkClient client;
 
         private ConnectionConfig _connectionConfig;
@@ -147,7 +150,7 @@ namespace UnityEngine.Networking
 
         private void OnServerConnectInternal(NetworkMessage netMsg)
         {
-            netMsg.conn.SetMaxDelay(0f);
+            netMsg.conn.SetMaxDelay(m_MaxDelay);
             OnServerConnect(netMsg.conn);
         }
 
@@ -163,7 +166,7 @@ namespace UnityEngine.Networking
 
         private void OnClientConnectInternal(NetworkMessage netMsg)
         {
-            netMsg.conn.SetMaxDelay(0f);
+            netMsg.conn.SetMaxDelay(m_MaxDelay);
             OnClientConnect(netMsg.conn);
         }
 
