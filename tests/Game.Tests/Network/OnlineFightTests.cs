@@ -272,9 +272,9 @@ namespace Game.Tests.Network
 
         // The game's own client from its start against the stand-in server, whose matchmaking (the fight server's proxy,
         // with `pvpBot` the bot a lone PvP search is paired with) has the headless fight server, run as its user runs it,
-        // start the fights: once the fight server is up and the Base screen shows, `seen` gets the game overs, the fights'
-        // finishes, the HUD's states, the scenes and the screens, and `step` (the user's taps) runs after each frame, until
-        // `done` (which must come within `seconds`). Returns the fight server's console.
+        // start the fights: the client's exceptions go to `seen`; once the fight server is up and the Base screen shows, it
+        // gets the game overs, the fights' finishes, the HUD's states, the scenes and the screens, and `step` (the user's
+        // taps) runs after each frame, until `done` (which must come within `seconds`). Returns the fight server's console.
         static string RunGameClient(string pvpBot, int seconds, List<object> seen, Func<bool> done, Action step)
         {
             EngineLoop.Reset();
@@ -288,6 +288,8 @@ namespace Game.Tests.Network
             // an empty one, so the client pool reads the asset this start makes.
             typeof(SpawnableObjects).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, LoadSceneMode> loaded = (scene, mode) => seen.Add(scene.name);
+            Application.LogCallback logged = (condition, stackTrace, type) => { if (type == LogType.Exception) seen.Add(condition + stackTrace); };
+            Application.logMessageReceived += logged;
             try
             {
                 StartObjects.LoadFirstScene();
@@ -328,6 +330,7 @@ namespace Game.Tests.Network
             finally
             {
                 SceneManager.sceneLoaded -= loaded;
+                Application.logMessageReceived -= logged;
                 GameServer.Program.Matchmaking.Stop();
                 GameServer.Program.Matchmaking = null;
                 StartObjects.Stop();
@@ -402,6 +405,7 @@ namespace Game.Tests.Network
             Assert.Equal("+" + finish.RatingDelta, rows.Single(row => row.Item4).Item3);
             Assert.Single(Regex.Matches(log, "Player 1 was addded"));
             Assert.DoesNotContain("errorWrongAuthKey", log);
+            Assert.DoesNotContain(seen.OfType<string>(), line => line.StartsWith("NullReferenceException"));
         }
 
         // The user surrenders a PvP fight against the fight server's bot: once the fight plays (the PvP intro over, the HUD the
