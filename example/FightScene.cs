@@ -157,8 +157,8 @@ namespace Example
 
             Prefab("Fx/Trajectory");
             Gun(Prefab("Weapons/Gun", typeof(Weapon)), (Bullet)Add(StartObjects.Prefab("Bullet"), typeof(Bullet)));
-            UnitAnimator(HitCollider(Prefab("Units/Hero", typeof(Animator), typeof(Unit))));
-            UnitAnimator(HitCollider(Prefab("Units/Enemy", typeof(Animator), typeof(Unit))));
+            UnitAnimator(HitCollider(Prefab("Units/Hero", typeof(Animator), typeof(Unit), typeof(GamePlay.Sync.SmoothTransform))));
+            UnitAnimator(HitCollider(Prefab("Units/Enemy", typeof(Animator), typeof(Unit), typeof(GamePlay.Sync.SmoothTransform))));
             // The psi sphere that a kill of a bot with psi potential leaves on the players' circle (psiSettings' spherePrefabPath).
             Prefab("Fx/PsiSphere", typeof(PsiSphere));
         }

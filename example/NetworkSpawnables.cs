@@ -17,8 +17,8 @@ namespace Example
             GameObject logic = Spawnable(spawnables, "Scenes/TestArena_Main_World.prefab", typeof(SpawnObject));
             FightScene.EnemyPoints(logic);
             Spawnable(spawnables, "Scenes/TestArena__World.prefab", typeof(SpawnObject), typeof(UnityEngine.Networking.NetworkIdentity), typeof(ConnectionIdentity));
-            FightScene.UnitAnimator(FightScene.HitCollider(Spawnable(spawnables, "Units/Hero", typeof(Animator), typeof(Unit))));
-            FightScene.UnitAnimator(FightScene.HitCollider(Spawnable(spawnables, "Units/Enemy", typeof(Animator), typeof(Unit))));
+            FightScene.UnitAnimator(FightScene.HitCollider(Spawnable(spawnables, "Units/Hero", typeof(Animator), typeof(Unit), typeof(GamePlay.Sync.SmoothTransform))));
+            FightScene.UnitAnimator(FightScene.HitCollider(Spawnable(spawnables, "Units/Enemy", typeof(Animator), typeof(Unit), typeof(GamePlay.Sync.SmoothTransform))));
             // The gun and its bullet, which the fight server spawns on the clients, as a local fight's; the psi sphere.
             FightScene.Gun(Spawnable(spawnables, "Weapons/Gun", typeof(Weapon)), Spawnable(spawnables, "Weapons/Bullet", typeof(Bullet)).GetComponent<Bullet>());
             Spawnable(spawnables, "Fx/PsiSphere", typeof(PsiSphere));

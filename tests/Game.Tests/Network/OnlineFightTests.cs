@@ -479,6 +479,8 @@ namespace Game.Tests.Network
             string reward = null;
             string bonus = null;
             string damage = null;
+            float nearest = float.MaxValue;
+            Stopwatch fighting = null;
             TextWriter console = Console.Out;
             Console.SetOut(new Lines(line =>
             {
@@ -493,13 +495,17 @@ namespace Game.Tests.Network
                     && UIManager.GetTopScreen() == ScreenType.Base, () =>
                 {
                     watch.Start();
+                    // The enemy as the client shows it, which the fight server runs out of map point 1 (z 12) onto its slot (z 10).
+                    var enemy = UnityEngine.Object.FindObjectsOfType<Unit>().FirstOrDefault(unit => unit.Id == "e1" && unit.IsAlive);
+                    nearest = enemy != null ? Math.Min(nearest, enemy.transform.position.z) : nearest;
+                    fighting = fighting ?? (seen.Contains(HudStateData.HudState.Game) ? Stopwatch.StartNew() : null);
                     // The user's taps: the banner (a tap does nothing until the invitation shows), then Ready, then in the
-                    // fight KillAllBots (it kills the enemy once it is out), half a second apart.
+                    // fight KillAllBots once the enemy stands on its slot (at most 8 s in), half a second apart.
                     if (!seen.Contains(ScreenType.MissionPrepare))
                     {
                         Program.Apply("click CoopInvite");
                     }
-                    else if (watch.Elapsed > next && !seen.OfType<GameOverData>().Any())
+                    else if (watch.Elapsed > next && !seen.OfType<GameOverData>().Any() && (fighting == null || nearest < 10.5f || fighting.Elapsed.TotalSeconds > 8))
                     {
                         next = watch.Elapsed + TimeSpan.FromSeconds(0.5);
                         Program.Apply(seen.Contains(HudStateData.HudState.Game) ? "click KillAllBots" : "click Ready");
@@ -544,6 +550,8 @@ namespace Game.Tests.Network
                 Assert.Equal("+0", bonus);
                 // The damage line names the host's share (the user dealt all of it), as its phrase says.
                 Assert.Equal("Ally's damage: 0%", damage);
+                // The enemy's run onto its slot reached the client (the units' SmoothTransform), where the server's shots hit it.
+                Assert.InRange(nearest, 9.9f, 10.5f);
             }
             finally
             {
