@@ -157,6 +157,7 @@ namespace Example
 
             Prefab("Fx/Trajectory");
             Gun(Prefab("Weapons/Gun", typeof(Weapon)), (Bullet)Add(StartObjects.Prefab("Bullet"), typeof(Bullet)));
+            // The units; online the clients' units are these too, which the server's state frames move (SmoothTransform).
             UnitAnimator(HitCollider(Prefab("Units/Hero", typeof(Animator), typeof(Unit), typeof(GamePlay.Sync.SmoothTransform))));
             UnitAnimator(HitCollider(Prefab("Units/Enemy", typeof(Animator), typeof(Unit), typeof(GamePlay.Sync.SmoothTransform))));
             // The psi sphere that a kill of a bot with psi potential leaves on the players' circle (psiSettings' spherePrefabPath).
