@@ -14,9 +14,10 @@ namespace Game.Tests.BaseScene
     {
         // Lab research from the start: the server's user (past the first mission, so the start goes to Base; its terrors
         // kept till a far cooldown, so no globe refresh's user update marks the study ready) studies a technology that ends
-        // in six seconds; after a restart (whose new auth server hears that the app runs as it starts) the lab's
-        // TechnologyLearnController marks it ready once the study time has passed (in the foreground, with the server's
-        // time), and taking it sends completeTechnology to the server, which logs each command it answers.
+        // in fifteen seconds (on a busy machine the start and the restart took more than six); after a restart (whose new
+        // auth server hears that the app runs as it starts) the lab's TechnologyLearnController marks it ready once the
+        // study time has passed (in the foreground, with the server's time), and taking it sends completeTechnology to the
+        // server, which logs each command it answers.
         [Fact]
         public void StudiedTechnologyBecomesReadyAndIsCompleted()
         {
@@ -24,7 +25,7 @@ namespace Game.Tests.BaseScene
             CommandsStreams.ResetChans();
             string user = Path.GetTempFileName();
             File.WriteAllText(user, "{\"uid\": 1, \"name\": \"Player\", \"missions\": {\"1\": 1}, \"terrors\": {}, \"terrorsCooldown\": 2000000000, \"technology\": {\"1\": {\"studyTime\": " +
-                                    (DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 6) + "}}}");
+                                    (DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 15) + "}}}");
             var standIn = new StandInServer(user);
             TextWriter console = Console.Out;
             var log = new StringWriter();
