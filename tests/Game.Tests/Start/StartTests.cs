@@ -111,15 +111,22 @@ namespace Game.Tests.Start
             CommandsStreams.ResetChans();
             var standIn = new StandInServer();
             GameServer.HttpEndpoint.MinVersion = 1;
+            TextWriter console = Console.Out;
             try
             {
                 StartObjects.LoadFirstScene();
 
                 Assert.True(RunUntil(() => UIManager.GetTopScreen() == ScreenType.UpdateScreen));
                 Assert.Equal("Loading", SceneManager.GetActiveScene().name);
+                // OpenStore opens the built-in platforms table's link of the stand-in's platform (standalone).
+                var log = new StringWriter();
+                Console.SetOut(log);
+                UnityEngine.Object.FindObjectOfType<global::UI.UpdateScreen>().OpenStore();
+                Assert.Contains("Application.OpenURL https://game.example.com/", log.ToString());
             }
             finally
             {
+                Console.SetOut(console);
                 GameServer.HttpEndpoint.MinVersion = 0;
                 Stop(standIn);
             }
