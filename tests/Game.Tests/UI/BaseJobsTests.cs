@@ -149,7 +149,7 @@ namespace Game.Tests.UI
         // The screens' parts: the lab studies its technology (its price's icon shows the data's 100) and speeds it up; the production speeds up its slot and queues
         // the item selected in its list; the rifle upgrades its damage several levels at once, buys the experience its bonus
         // lacks (weaponExpBuy: the rifle's experience grows) and takes the bonus; the profile's avatar is set; the settings' tab changes the
-        // push notifications and the time zone (its popup shows its header); the coop store's row (the grenade launcher, of which the user has 3) is bought,
+        // push notifications (a row shows its title) and the time zone (its popup shows its header); the coop store's row (the grenade launcher, of which the user has 3) is bought,
         // and once more short of money; the polygon's first slot takes the base's unit. After the server's reset the base
         // defence test fights that unit's wave (a local fight after a restart), and the user has all that as set (the day's
         // time zone change among it).
@@ -161,6 +161,7 @@ namespace Game.Tests.UI
             string header = null;
             string price = null;
             string time = null;
+            string[] rows = null;
             Taps(
                 First("LabButton"),
                 When(seen => true, "Technologies"),
@@ -193,7 +194,8 @@ namespace Game.Tests.UI
                 OnTop(ScreenType.Base, "SettingsButton"),
                 OnTop(ScreenType.Settings, "Tab2"),
                 When(seen => true, "EnableOrDisableAllNotifications"),
-                When(Sent("setPushDisableSettings"), "NotificationItem"),
+                When(seen => seen.Contains("setPushDisableSettings") && (rows = UnityEngine.Object.FindObjectsOfType<global::UI.LocalNotifications.NotificationItem>()
+                    .Select(row => Field<Text>(row, "_notificationTitle").text).ToArray()) != null, "NotificationItem"),
                 When(Sent("showPushNotification answered"), "ChangeTime"),
                 When(seen => UIManager.GetTopScreen() == ScreenType.OkCancelPopup && Field<Action>(Shown<global::UI.Screens.OkCancelPopup>(), "_handler") != null
                     && (header = Field<Text[]>(Shown<global::UI.Screens.OkCancelPopup>(), "_titleLabels")[0].text) != null, "Ok"),
@@ -229,6 +231,7 @@ namespace Game.Tests.UI
             Assert.Equal(1, user.Base.Slots[0].UnitId);
             Assert.Contains(user.UserNotificationSettings.NotificationsStates.Values, state => !state.CurrentValue);
             Assert.True(user.TimeZoneTimeChange.CurrentValue > 0);
+            Assert.Contains("Production complete", rows);
             Assert.Equal("Time zone", header);
             Assert.Equal("100", price);
             Assert.Equal("00:01:00", time);
