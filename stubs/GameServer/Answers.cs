@@ -918,10 +918,27 @@ namespace GameServer
             return new Dictionary<string, object> { {"moneyType", (long)moneyType}, {"money", (long)money} };
         }
 
+        // The players of data/users.json; a device's user among them (by its uid) with its name, rating (the skill RATING) and
+        // league (LEAGUE) as this run keeps them.
         private static IEnumerable<KeyValuePair<string, Dictionary<string, object>>> Users(string data)
         {
             return Dict(Program.ReadJsonFile(Path.Combine(data, "users.json")), "users")
-                .Select(pair => new KeyValuePair<string, Dictionary<string, object>>(pair.Key, (Dictionary<string, object>)pair.Value));
+                .Select(pair => new KeyValuePair<string, Dictionary<string, object>>(pair.Key, Kept(pair.Key, (Dictionary<string, object>)pair.Value)));
+        }
+
+        private static Dictionary<string, object> Kept(string uid, Dictionary<string, object> player)
+        {
+            lock (DeviceUsers)
+            {
+                foreach (var user in DeviceUsers.Values.Where(user => Str(user, "uid") == uid))
+                {
+                    foreach (var pair in new[] { user, Dict(user, "skills") }.SelectMany(kept => kept).Where(pair => pair.Key == "name" || pair.Key == "RATING" || pair.Key == "LEAGUE"))
+                    {
+                        player[pair.Key.ToLower()] = pair.Value;
+                    }
+                }
+            }
+            return player;
         }
 
         // A table of data/templates as the client reads it: its rows by id, or a settings table's one object.

@@ -284,14 +284,14 @@ namespace Game.Tests.ServerSide
         [Fact]
         public void LeagueTableComesFromTheServer()
         {
-            Start();
+            var userInfo = Start();
 
             var league = new global::UI.Leauges.LeaguePlayersParser();
             RunFramesUntil(() => league.SortedLeaguePlayers.Count > 0);
 
             Assert.Empty(_errors);
             Assert.Equal(new[] {"Player", "Rival"}, league.SortedLeaguePlayers.Select(player => player.Name));
-            Assert.Equal(100, league.SortedLeaguePlayers.First().Rating);
+            Assert.Equal(userInfo.Rating.CurrentValue, league.SortedLeaguePlayers.First().Rating);
         }
 
         // A base defence's loss reward that the user info lists (a copy's user with one, 30 of money 1) is claimed at the Base

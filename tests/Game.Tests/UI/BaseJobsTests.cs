@@ -261,7 +261,7 @@ namespace Game.Tests.UI
                 First("LeagueButton"),
                 When(seen => Shown<global::UI.Screens.LeagueScreen.LeagueUserRow>() != null && (row = Texts<global::UI.Screens.LeagueScreen.LeagueUserRow>()).Length > 0, "_button"),
                 When(seen => seen.Contains("getUserInfo answered") && UIManager.GetTopScreen() == ScreenType.AnotherPlayerProfile, "CloseButton"));
-            Assert.Equal(new[] { "100", "Player" }, row);
+            Assert.Equal(new[] { UserInfo.GetUserInfo().Rating.CurrentValue.ToString(), "Player" }, row);
         }
 
         // The Base screen's HUD: the premium's daily gems button (of a user who has bought the premium) takes the bonus
