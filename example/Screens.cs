@@ -128,6 +128,16 @@ namespace Example
             { "TechWorkScreen._recommendedGames", 2 }
         };
 
+        // The rows' templates that their pools copy, by the template's holder's class and field: hidden, as the scene holds
+        // them, so only the rows taken show.
+        private static readonly HashSet<string> Templates = new HashSet<string>
+        {
+            "MissionInfo._rewardItem", "MissionInfo._completedItem", "MissionInfo._uncompletedItem", "EnemyBaseScreen._rewardItem",
+            "DroneRewardPointScreen._bonusView", "DailyQuestsScreen._questPanelRowPrefab", "NewLevelScreen._technologyBenefitItem",
+            "PromoRewardsScreen._bonusView", "PvpDailyRewardsPopup._rewardItem", "PlayerProfileTab._consumableItem", "BaseDefenceBarrack._barrackUnit",
+            "PopupItemsController._itemPrefab", "ResourcesContainer._resourceItem", "SplitText._textTemplate", "UpgradeProgress._progressCell", "EnemiesList._enemyItem"
+        };
+
         // Each empty list of FixedRows under the object gets its rows, blank children of its holder with their parts (a
         // recommended game's row its slot, from 1, and its button, which opens the game, named after the game's title).
         internal static void Rowed(GameObject root)
@@ -730,6 +740,14 @@ namespace Example
             {
                 FillPlain(part.gameObject, part, 4);
             }
+            // The rows' templates (Templates), hidden; a plain class's FillPlain hides as it makes it.
+            foreach (MonoBehaviour part in prefab.GetComponentsInChildren<MonoBehaviour>(true))
+            {
+                foreach (FieldInfo field in Serialized(part.GetType()).Where(field => Templates.Contains(field.DeclaringType.Name + "." + field.Name)))
+                {
+                    ((Component)field.GetValue(part)).gameObject.SetActive(false);
+                }
+            }
             // A part's own buttons: each of its click handlers (On...Click), a button on the part.
             foreach (MonoBehaviour part in prefab.GetComponentsInChildren<MonoBehaviour>(true).Where(part => part != screen && part.GetType().Assembly == type.Assembly).ToList())
             {
@@ -963,6 +981,7 @@ namespace Example
                         else if (part.FieldType == typeof(GameObject) || (typeof(Component).IsAssignableFrom(part.FieldType) && !part.FieldType.IsAbstract))
                         {
                             GameObject child = StartObjects.Child(owner, field.Name + part.Name);
+                            child.SetActive(!Templates.Contains(part.DeclaringType.Name + "." + part.Name));
                             part.SetValue(plain, part.FieldType == typeof(GameObject) ? (object)child
                                 : typeof(Transform).IsAssignableFrom(part.FieldType) ? child.AddComponent<RectTransform>() : FightScene.Add(child, part.FieldType));
                         }

@@ -213,8 +213,11 @@ namespace Game.Tests.Network
             int money = 0;
             int rating = 0;
             string shownRating = null;
+            int infoRows = 0;
             Run(storage => { money = UserInfo.GetUserInfo().GetMoneyCount("1"); rating = UserInfo.GetUserInfo().Rating.CurrentValue; }, new[] { "GlobeButton", "press GlobeTouch", "tap " + point, "tap " + point }.Concat(taps.Split(' ')).ToArray(), true, s =>
             {
+                // The mission's info shows the rows its rewards take, not their template.
+                infoRows = UIManager.GetTopScreen() == ScreenType.MissionInfo ? UnityEngine.Object.FindObjectsOfType<global::UI.Screens.BaseMission.MissionRewardItem>().Length : infoRows;
                 var values = UnityEngine.Object.FindObjectsOfType<global::UI.Screens.MissionRewards.MissionRewardItem>().Select(row => row.Reward.RewardCount)
                     .Concat(UnityEngine.Object.FindObjectsOfType<global::UI.Screens.GetResourceItem>().Select(row =>
                         ((global::ServerData.Money.MoneyStruct)typeof(global::UI.Screens.GetResourceItem).GetField("_money", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(row)).Money));
@@ -241,6 +244,7 @@ namespace Game.Tests.Network
                     && (reward != ScreenType.BaseDefenceRewards || UserInfo.GetUserInfo().Rating.CurrentValue != rating);
             }, seen);
             Assert.True(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
+            Assert.Equal(point == "Arena" ? 1 : 0, infoRows);
             // A base fight's win keeps its winRating (20), which takes the user's 990 into the next league; its bar ends on
             // the kept rating, in the next league's range, and the change; the best rating reached, RATING_MAX, follows it.
             Assert.Equal(reward == ScreenType.BaseDefenceRewards ? rating + 20 : rating, UserInfo.GetUserInfo().Rating.CurrentValue);
