@@ -26,7 +26,7 @@ namespace Game.Tests.Network
         // button's name, tapped as it comes on, or a console line ("tap Arena", "press GlobeTouch") once its object is
         // there, the next step half a second later
         // (an exception or a screen no UIManager lists fails it) (`win`: a tap on the console's KillAllBots once the
-        // fight plays); runs until `done` or 60 s, against the server's `data` if given. `seen` gets the fight's finish,
+        // fight plays); runs until `done` or 120 s (a lost mission's two deaths take most of a minute), against the server's `data` if given. `seen` gets the fight's finish,
         // the screens opened and the scenes.
         internal static void Run(Action<Storage> start, string[] clicks, bool win, Func<List<object>, bool> done, List<object> seen, string data = null)
         {
@@ -56,7 +56,7 @@ namespace Game.Tests.Network
                 int reading = 0;
                 SceneManager.sceneLoaded += loaded;
                 Application.logMessageReceived += logged;
-                while (watch.Elapsed < TimeSpan.FromSeconds(60) && !done(seen))
+                while (watch.Elapsed < TimeSpan.FromSeconds(120) && !done(seen))
                 {
                     EngineLoop.RunFrame(0.05f);
                     Thread.Sleep(2);
