@@ -39,6 +39,13 @@ namespace Example
             var exit = StartObjects.Child(pause.PauseScreen, "Exit", typeof(Image), typeof(Button));
             StartObjects.Set(pause, "_exitButton", StartObjects.Child(exit, "Label", typeof(Text)).GetComponent<Text>());
             ConsoleParts.Click(exit, pause, "ExitFromMission");
+            // Its sound and music checkboxes, whose animators show their states.
+            foreach (string checkbox in new[] { "Sound", "Music" })
+            {
+                var toggle = StartObjects.Child(pause.PauseScreen, checkbox + "Checkbox", typeof(Image), typeof(Button), typeof(Animator));
+                StartObjects.Set(pause, "_" + checkbox.ToLower() + "Checkbox", toggle.GetComponent<Animator>());
+                ConsoleParts.Click(toggle, pause, "On" + checkbox + "Checkbox");
+            }
             FightScene.Fill(pause);
             // The PvP score board (a PvP fight shows it): a row a Blue player with its points, which the result screen places
             // the players by.

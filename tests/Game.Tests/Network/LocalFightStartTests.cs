@@ -294,9 +294,12 @@ namespace Game.Tests.Network
         public void FightLeftThroughThePauseScreenReturnsToBase()
         {
             var seen = new List<object>();
-            Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap Arena", "tap Arena", "Ready", "PauseButton", "Exit" }, false,
+            int sound = PlayerPrefs.GetInt(global::Tools.SoundSettingsStorage.SOUNT_SETTINGS_KEY);
+            Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap Arena", "tap Arena", "Ready", "PauseButton", "SoundCheckbox", "Exit" }, false,
                 s => s.Contains(ScreenType.FightExit) && s.LastIndexOf("Base") > s.IndexOf("CoreGameplay"), seen);
             Assert.DoesNotContain(seen, o => o is FightFinishInfo);
+            // The pause screen's sound checkbox switched the stored sound (its bit, 1) and left the music.
+            Assert.Equal(sound ^ 1, PlayerPrefs.GetInt(global::Tools.SoundSettingsStorage.SOUNT_SETTINGS_KEY));
         }
 
         // A mission lost (the enemy kills the player, the Resurrect screen runs out): the stand-in keeps its statistics, and
