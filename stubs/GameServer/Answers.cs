@@ -918,12 +918,18 @@ namespace GameServer
             return new Dictionary<string, object> { {"moneyType", (long)moneyType}, {"money", (long)money} };
         }
 
-        // The players of data/users.json; a device's user among them (by its uid) with its name, rating (the skill RATING) and
-        // league (LEAGUE) as this run keeps them.
+        // The players of data/users.json and each device's kept user: its row (by its uid), or a copy of the shipped user's
+        // row (user.json's uid) under its own uid, with its name, avatar, country, level (the skill LEVEL), hp (HP), rating
+        // (RATING) and league (LEAGUE) as this run keeps them.
         private static IEnumerable<KeyValuePair<string, Dictionary<string, object>>> Users(string data)
         {
-            return Dict(Program.ReadJsonFile(Path.Combine(data, "users.json")), "users")
-                .Select(pair => new KeyValuePair<string, Dictionary<string, object>>(pair.Key, Kept(pair.Key, (Dictionary<string, object>)pair.Value)));
+            var users = Dict(Program.ReadJsonFile(Path.Combine(data, "users.json")), "users");
+            string shipped = Str(Program.ReadJsonFile(Path.Combine(data, "user.json")), "uid");
+            lock (DeviceUsers)
+            {
+                return users.Keys.Union(DeviceUsers.Values.Select(user => Str(user, "uid"))).ToList().Select(uid => new KeyValuePair<string, Dictionary<string, object>>(uid,
+                    Kept(uid, new Dictionary<string, object>(Dict(users, users.ContainsKey(uid) ? uid : shipped)))));
+            }
         }
 
         private static Dictionary<string, object> Kept(string uid, Dictionary<string, object> player)
@@ -932,7 +938,7 @@ namespace GameServer
             {
                 foreach (var user in DeviceUsers.Values.Where(user => Str(user, "uid") == uid))
                 {
-                    foreach (var pair in new[] { user, Dict(user, "skills") }.SelectMany(kept => kept).Where(pair => pair.Key == "name" || pair.Key == "RATING" || pair.Key == "LEAGUE"))
+                    foreach (var pair in new[] { user, Dict(user, "skills") }.SelectMany(kept => kept).Where(pair => new[] { "name", "avatar", "country", "LEVEL", "HP", "RATING", "LEAGUE" }.Contains(pair.Key)))
                     {
                         player[pair.Key.ToLower()] = pair.Value;
                     }

@@ -292,6 +292,13 @@ namespace Game.Tests.ServerSide
             Assert.Empty(_errors);
             Assert.Equal(new[] {"Player", "Rival"}, league.SortedLeaguePlayers.Select(player => player.Name));
             Assert.Equal(userInfo.Rating.CurrentValue, league.SortedLeaguePlayers.First().Rating);
+            // A second device (another device id at the next start) plays as its own player, uid 3, whose league lists its row.
+            PlayerPrefs.SetString(AuthServer.DEVICE_ID_KEY, Guid.NewGuid().ToString("N"));
+            CommandsStreams.Main.OnNext(RestartGameController.EVENT_RESTART_GAME);
+            RunFramesUntil(() => SceneManager.GetActiveScene().name == "Base" && UserInfo.GetUserInfo()?.UserId.CurrentValue == 3, 30);
+            league = new global::UI.Leauges.LeaguePlayersParser();
+            RunFramesUntil(() => league.SortedLeaguePlayers.Count > 0);
+            Assert.Contains(3, league.SortedLeaguePlayers.Select(player => player.Uid));
         }
 
         // A base defence's loss reward that the user info lists (a copy's user with one, 30 of money 1) is claimed at the Base
