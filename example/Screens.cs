@@ -48,15 +48,15 @@ namespace Example
             ScreenType.FightReconnectScreen, ScreenType.CutScenePanel, ScreenType.DuelResult
         };
 
-        // The screens both open: a terror assault's rewards (in Base), the popups a fight's reward screens open and the debug
-        // console's (its blur and enemies screens).
+        // The screens both open: a terror assault's rewards (in Base), the popups and the player's profile that a fight's
+        // reward screens open and the debug console's (its blur and enemies screens).
         private static readonly ScreenType[] AlsoInFight =
         {
             ScreenType.TerrorRewardsPve, ScreenType.ResourceInfoPopup, ScreenType.TechnologyInfoPopup, ScreenType.HelicopterInfoPopup,
             ScreenType.ItemInfoPopup, ScreenType.WeaponInfoPopup, ScreenType.ArmorInfoPopup, ScreenType.CompanionInfoPopup,
             ScreenType.QuestItemInfoPopup, ScreenType.ContrabandInformation, ScreenType.NewLeague, ScreenType.PvpDailyRewards,
             ScreenType.PvpChallengeReward, ScreenType.GetResourcePopup, ScreenType.ScienceProgressPopup, ScreenType.OkWindowPopup,
-            ScreenType.BlurScreen, ScreenType.EnemiesInformation
+            ScreenType.BlurScreen, ScreenType.EnemiesInformation, ScreenType.AnotherPlayerProfile
         };
 
         // Where two classes claim one type, the one that takes the context the type's openers pass: the item offers'
