@@ -22,6 +22,9 @@ namespace Example
             // The ready button, whose onClick the prefab points at the screen's OnButtonOKClick.
             var ready = ConsoleParts.Click(StartObjects.Child(prefab, "Ready", typeof(Image), typeof(Button)), screen, "OnButtonOKClick");
             StartObjects.Set(screen, "_readyButton", ready.GetComponent<Button>());
+            // The enemies button, which shows and hides the enemies panel, and a terror assault's back button.
+            ConsoleParts.Click(StartObjects.Child(prefab, "ShowEnemies", typeof(Image), typeof(Button)), screen, "OnShowEnemies");
+            ConsoleParts.Click(StartObjects.Child(prefab, "BackToAssault", typeof(Image), typeof(Button)), screen, "OnBackToAssaultClick");
             // The weapon and the companion selection lists, shown over the screen; the weapon list holds the weapon
             // container (the recommended kinds and their lists), the companion list (which CompanionItem shows) the user's
             // companions, a row's tap (CompanionItemInList) equips its companion.
@@ -43,6 +46,8 @@ namespace Example
             // The two weapon slots' toggles, which follow the coop controller's state.
             var coop = Part<CoopController>(prefab, "CoopController");
             StartObjects.Set(screen, "_coopController", coop);
+            // The coop panel's close, which leaves the coop (coopCancel).
+            ConsoleParts.Click(StartObjects.Child(coop.gameObject, "CloseButtonClicked", typeof(Image), typeof(Button)), coop, "OnCloseButtonClicked");
             var toggles = new List<FightPrepareWeaponToogle>();
             for (int slot = 0; slot < 2; slot++)
             {
@@ -58,13 +63,14 @@ namespace Example
             var item = StartObjects.Prefab("FightPrepareConsumableItem", typeof(RectTransform), typeof(Animator), typeof(CanvasGroup));
             var image = StartObjects.Child(item, "Image", typeof(Image), typeof(ImageOutline));
             StartObjects.Set(FightScene.Add(item, typeof(FightPrepareConsumableItem)), "_image", image.GetComponent<Image>());
+            // Its tap opens the item's information, its checkbox's (Trigger) takes it into the fight.
+            ConsoleParts.Click(StartObjects.Child(item, "FightPrepareConsumableItem", typeof(Image), typeof(Button)), item.GetComponent<FightPrepareConsumableItem>(), "OnClick");
+            ConsoleParts.Click(StartObjects.Child(item, "Trigger", typeof(Image), typeof(Button)), item.GetComponent<FightPrepareConsumableItem>(), "OnTriggerClick");
             Filled(item);
             StartObjects.Set(screen, "_consumableItem", item);
             // The enemies panel's list.
             var enemies = new EnemiesList();
-            var enemy = StartObjects.Prefab("EnemyItem", typeof(RectTransform));
-            StartObjects.Set(enemies, "_enemyItem", enemy.AddComponent<EnemyItem>());
-            Filled(enemy);
+            StartObjects.Set(enemies, "_enemyItem", Screens.Prefab(typeof(EnemyItem)).GetComponent<EnemyItem>());
             StartObjects.Set(enemies, "_enemiesGrid", StartObjects.Child(prefab, "EnemiesGrid", typeof(RectTransform)).GetComponent<RectTransform>());
             StartObjects.Set(screen, "_enemiesList", enemies);
             // A consumable slot (the grenade launcher's), whose tap shows the store panel of its item, and the panel's Buy

@@ -261,16 +261,18 @@ namespace Game.Tests.Network
             }
         }
 
-        // A terror's quick assault from its point: the assault screen's Assault sends it, the stand-in answers its win
+        // A terror's quick assault from its point: the assault screen's Right opens the prepare screen, whose BackToAssault
+        // closes it; the assault screen's Assault sends it, the stand-in answers its win
         // with the terror's reward, the assault's cut scene plays to its result and the rewards, whose Next closes them;
         // the assault screen's Close takes the game back to the Base screen.
         [Fact]
         public void TerrorAssaultFromTheGlobeRunsToItsReward()
         {
             var seen = new List<object>();
-            Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap Terror", "tap Terror", "Assault", "Next", "Close" }, false,
+            Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap Terror", "tap Terror", "Right", "BackToAssault", "Assault", "Next", "Close" }, false,
                 s => s.Contains(ScreenType.TerrorRewardsPve) && UIManager.GetTopScreen() == ScreenType.Base, seen);
             Assert.Contains(ScreenType.TerrorAssaultResult, seen);
+            Assert.InRange(seen.IndexOf(ScreenType.MissionPrepare), 0, seen.IndexOf(ScreenType.TerrorAssaultResult));
         }
 
         // A lost quick assault (the terror point's chance 0 in the server's data): the result shows a defeat, no rewards
@@ -367,15 +369,18 @@ namespace Game.Tests.Network
 
         // The prepare screen's store panel: the grenade launcher's slot shows the data's store item (10 launchers at 10 %
         // off, 90 PvP money), and its Buy buys them (itemBuy): the user, who had 3, owns 13 and has 10 of its 100 PvP
-        // money left.
+        // money left. Before, ShowEnemies fills the enemies panel's grid with the fight's one kind of enemy.
         [Fact]
         public void PrepareScreenStorePanelBuysTheSlotsItem()
         {
             var seen = new List<object>();
-            Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap Arena", "tap Arena", "Launcher", "Buy" }, false,
+            int enemies = 0;
+            Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap Arena", "tap Arena", "ShowEnemies", "Launcher", "Buy" }, false,
                 s => s.Contains(ScreenType.MissionPrepare)
-                    && UserInfo.GetUserInfo().Items.Find(info => info.Id == 22 && info.Count.CurrentValue == 13) != null, seen);
+                    && UserInfo.GetUserInfo().Items.Find(info => info.Id == 22 && info.Count.CurrentValue == 13) != null
+                    && (enemies = UnityEngine.Object.FindObjectOfType<global::UI.Screens.FightPrepare.FightPrepareScreen>().transform.Find("EnemiesGrid").GetComponentsInChildren<global::UI.Screens.FightPrepare.EnemyItem>().Length) >= 0, seen);
             Assert.Equal(10, UserInfo.GetUserInfo().Money.Find(money => money.Code == "20").Count.CurrentValue);
+            Assert.Equal(1, enemies);
         }
 
         // The prepare screen's companion choice: CompanionItem shows the user's companions, whose row's tap equips the data's
