@@ -180,6 +180,8 @@ namespace Example
         // that must not be empty and the components its code reads beside its parts.
         private static readonly Dictionary<Type, Action<Component>> HandSet = new Dictionary<Type, Action<Component>>
         {
+            // The enemies panel's rows, which a tap selects.
+            { typeof(global::UI.Screens.FightPrepare.EnemyContainer), panel => StartObjects.Set(Field<object>(panel, "_enemiesList"), "_isItemsSelectable", true) },
             {
                 // One tab, the user's league, its rows the league's users.
                 typeof(League), screen =>
@@ -627,6 +629,15 @@ namespace Example
             }
         };
 
+        // A part's other handlers that its prefab's buttons call, by class and name (the code marks them [UsedImplicitly], a
+        // mark that its build drops): an enemy's row, a drone slot's buy, a craft part's and a reward item's information and
+        // the bank's scroll to the social offers.
+        private static readonly string[] PartHandlers =
+        {
+            "EnemyItem.OnItemClicked", "BuyDroneComponent.BuyDrone", "CraftItemPart.OpenInformationPopup", "PopupItemView.ShowInformationPopup",
+            "ScrollToSocialOffers.Scroll"
+        };
+
         // The engine's messages and the serializer's and disposal's calls, which no button makes.
         private static readonly string[] Messages =
         {
@@ -748,11 +759,11 @@ namespace Example
                     ((Component)field.GetValue(part)).gameObject.SetActive(false);
                 }
             }
-            // A part's own buttons: each of its click handlers (On...Click), a button on the part.
+            // A part's own buttons: each of its click handlers (On...Click, PartHandlers), a button on the part.
             foreach (MonoBehaviour part in prefab.GetComponentsInChildren<MonoBehaviour>(true).Where(part => part != screen && part.GetType().Assembly == type.Assembly).ToList())
             {
                 foreach (MethodInfo method in part.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(method => method.GetParameters().Length == 0
-                    && method.ReturnType == typeof(void) && method.Name.StartsWith("On") && method.Name.EndsWith("Click")
+                    && method.ReturnType == typeof(void) && (method.Name.StartsWith("On") && method.Name.EndsWith("Click") || PartHandlers.Contains(method.DeclaringType.Name + "." + method.Name))
                     && !part.GetComponentsInChildren<PersistentClick>(true).Any(click => click.Target == part && click.Method == method.Name)))
                 {
                     Clicked(StartObjects.Child(part.gameObject, ButtonName(method.Name, part.GetType(), names)), part, method.Name);

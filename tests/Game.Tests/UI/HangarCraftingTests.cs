@@ -1,3 +1,4 @@
+using System.Linq;
 using ServerSide;
 using Xunit;
 using static Game.Tests.UI.BaseJobsTests;
@@ -16,7 +17,9 @@ namespace Game.Tests.UI
             Taps(
                 First("HangarButton"),
                 When(seen => true, "Craft"),
-                OnTop(ScreenType.CraftScreen, "TryCraft"),
+                // The row's result (a CraftItemPart) shows its button, which opens its item's information.
+                When(seen => UIManager.GetTopScreen() == ScreenType.CraftScreen && UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().Any(button =>
+                    button.name == "OpenInformationPopup" && button.isActiveAndEnabled && button.GetComponentInParent<global::UI.Screens.Helicopters.CraftItemPart>() != null), "TryCraft"),
                 When(seen => seen.Contains("buyItemMerge answered") && UIManager.GetTopScreen() == ScreenType.GetResourcePopup
                     && user().Items.Find(item => item.Id == 21).Count.CurrentValue == 1 && user().Items.Find(item => item.Id == 20).Count.CurrentValue == 0
                     && user().GetMoneyCount("1") == 900, "GetResourcePopup"));
