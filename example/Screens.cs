@@ -470,10 +470,11 @@ namespace Example
             { typeof(GetResourceItem), row => Played(row, null, "OnShowNext") },
             {
                 // A recipe's row: the craft's clip on the row's own animator, which its Evolve trigger starts, ends by
-                // opening the reward popup.
+                // opening the reward popup; its three part slots (the data's recipe takes three parts).
                 typeof(CraftRow), row =>
                 {
                     StartObjects.Set(row, "_animator", row.GetComponent<Animator>());
+                    StartObjects.Set(row, "_parts", Enumerable.Range(0, 3).Select(slot => (CraftItemPart)FightScene.Add(StartObjects.Child(row.gameObject, "Part" + slot), typeof(CraftItemPart))).ToList());
                     Played(row, "Evolve", "OnCraftAnimationEnded");
                 }
             },
