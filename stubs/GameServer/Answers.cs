@@ -932,13 +932,16 @@ namespace GameServer
             }
         }
 
+        // What a kept user holds of a player's row: its own fields and skills, whose names the row has in lower case.
+        private static readonly string[] KeptFields = { "name", "avatar", "country", "LEVEL", "HP", "RATING", "LEAGUE" };
+
         private static Dictionary<string, object> Kept(string uid, Dictionary<string, object> player)
         {
             lock (DeviceUsers)
             {
                 foreach (var user in DeviceUsers.Values.Where(user => Str(user, "uid") == uid))
                 {
-                    foreach (var pair in new[] { user, Dict(user, "skills") }.SelectMany(kept => kept).Where(pair => new[] { "name", "avatar", "country", "LEVEL", "HP", "RATING", "LEAGUE" }.Contains(pair.Key)))
+                    foreach (var pair in new[] { user, Dict(user, "skills") }.SelectMany(kept => kept).Where(pair => KeptFields.Contains(pair.Key)))
                     {
                         player[pair.Key.ToLower()] = pair.Value;
                     }

@@ -26,8 +26,8 @@ namespace Game.Tests.Network
         // button's name, tapped as it comes on, or a console line ("tap Arena", "press GlobeTouch") once its object is
         // there, the next step half a second later
         // (an exception or a screen no UIManager lists fails it) (`win`: a tap on the console's KillAllBots once the
-        // fight plays); runs until `done` or 120 s (a lost mission's two deaths take most of a minute), against the server's `data` if given. `seen` gets the fight's finish,
-        // the screens opened and the scenes.
+        // fight plays); runs until `done` or 120 s (a lost mission's two deaths take most of a minute), against the
+        // server's `data` if given. `seen` gets the fight's finish, the screens opened and the scenes.
         internal static void Run(Action<Storage> start, string[] clicks, bool win, Func<List<object>, bool> done, List<object> seen, string data = null)
         {
             EngineLoop.Reset();
@@ -262,9 +262,9 @@ namespace Game.Tests.Network
         }
 
         // A terror's quick assault from its point: the assault screen's Right opens the prepare screen, whose BackToAssault
-        // closes it; the assault screen's Assault sends it, the stand-in answers its win
-        // with the terror's reward, the assault's cut scene plays to its result and the rewards, whose Next closes them;
-        // the assault screen's Close takes the game back to the Base screen.
+        // closes it; the assault screen's Assault sends it, the stand-in answers its win with the terror's reward, the
+        // assault's cut scene plays to its result and the rewards, whose Next closes them; the assault screen's Close takes
+        // the game back to the Base screen.
         [Fact]
         public void TerrorAssaultFromTheGlobeRunsToItsReward()
         {
