@@ -456,10 +456,12 @@ namespace Example
                 }
             },
             {
-                // A chest's reward row: its count; the flying reward's clip, which its trigger starts, ends asking for the next.
+                // A chest's reward row: its count; the screens that show such rows, over which its tap opens the reward's
+                // information; the flying reward's clip, which its trigger starts, ends asking for the next.
                 typeof(PopupItemView), row =>
                 {
                     StartObjects.Set(row, "_countLabels", new List<Text> { StartObjects.Child(row.gameObject, "Count", typeof(Text)).GetComponent<Text>() });
+                    StartObjects.Set(row, "_screensWithAllowedInfoPopups", new List<ScreenType> { ScreenType.ChestScreen, ScreenType.GetMultiOfferPopup });
                     Played(row, "show", "OnShowNext");
                 }
             },

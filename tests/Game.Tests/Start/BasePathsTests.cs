@@ -61,7 +61,7 @@ namespace Game.Tests.Start
 
         // A new device (no shown letter): the launch shows the chest event's letter (MailPopup), whose Letter opens the
         // event chest; its OpenChest shows the chest, and its BuySoloChest opens it on the server (chestOpen answered): the
-        // chest reveals itself, its row showing what it gave (200 of money 1).
+        // chest reveals itself, its row showing what it gave (200 of money 1), whose tap opens that money's information.
         [Fact]
         public void LaunchLetterOpensTheEventChest()
         {
@@ -78,11 +78,11 @@ namespace Game.Tests.Start
                         seen.Add(command.CommandEvent + " answered");
                     };
                 });
-            }, new[] { "Letter", "OpenChest", "CloseButton", "BuySoloChest" }, false, s => s.Contains("chestOpen answered")
+            }, new[] { "Letter", "OpenChest", "CloseButton", "BuySoloChest", "ShowInformationPopup" }, false, s => s.Contains("chestOpen answered")
                 && Object.FindObjectOfType<ChestScreen>().GetComponent<Animator>().GetInteger("RewardState") == (int)ChestScreen.RewardState.ShowListWithOneReward
-                && Object.FindObjectOfType<ChestScreen>().GetComponentsInChildren<UnityEngine.UI.Text>().Any(label => label.name == "Count" && label.text == "200"), seen);
+                && Object.FindObjectOfType<ChestScreen>().GetComponentsInChildren<UnityEngine.UI.Text>().Any(label => label.name == "Count" && label.text == "200") && s.Contains(ScreenType.ResourceInfoPopup), seen);
 
-            Assert.Equal(new object[] { ScreenType.MailPopup, ScreenType.EventChest, ScreenType.ChestScreen, ScreenType.ChestScreen },
+            Assert.Equal(new object[] { ScreenType.MailPopup, ScreenType.EventChest, ScreenType.ChestScreen, ScreenType.ChestScreen, ScreenType.ResourceInfoPopup },
                 seen.Where(step => step is ScreenType).SkipWhile(step => !ScreenType.MailPopup.Equals(step)));
         }
     }

@@ -99,8 +99,9 @@ namespace Assets.Scripts.Common {
         }
 
         /// <summary>
-        /// The context itself when it is a T, else the first packed value that is a T, else
-        /// default.
+        /// The context itself when it is a T, else the first packed value that is a T, else the
+        /// same in a packed InformationPopupContext's context (a popup item's information screen's),
+        /// else default.
         /// </summary>
         public static T GetFromContext<T>(this object context)
         {
@@ -133,7 +134,8 @@ namespace Assets.Scripts.Common {
                 }
             }
 
-            return false;
+            var informationPopupContext = values.OfType<global::UI.Screens.Chests.InformationPopupContext>().FirstOrDefault();
+            return informationPopupContext != null && GetFromContext(informationPopupContext.Context, ref value);
         }
         #endregion
 
