@@ -22,9 +22,17 @@ namespace Example
             // The ready button, whose onClick the prefab points at the screen's OnButtonOKClick.
             var ready = ConsoleParts.Click(StartObjects.Child(prefab, "Ready", typeof(Image), typeof(Button)), screen, "OnButtonOKClick");
             StartObjects.Set(screen, "_readyButton", ready.GetComponent<Button>());
-            // The enemies button, which shows and hides the enemies panel, and a terror assault's back button.
-            ConsoleParts.Click(StartObjects.Child(prefab, "ShowEnemies", typeof(Image), typeof(Button)), screen, "OnShowEnemies");
-            ConsoleParts.Click(StartObjects.Child(prefab, "BackToAssault", typeof(Image), typeof(Button)), screen, "OnBackToAssaultClick");
+            // The enemies button, which shows and hides the enemies panel, and a terror assault's back button; each shown
+            // while its animator's bool is on (the enemies animator's isActive, the screen's ShowBackButton).
+            var showEnemies = prefab.AddComponent<StateShows>();
+            showEnemies.Animator = StartObjects.Child(prefab, "EnemiesAnimator", typeof(Animator)).GetComponent<Animator>();
+            StartObjects.Set(screen, "_enemiesAnimator", showEnemies.Animator);
+            showEnemies.Bool = "isActive";
+            showEnemies.Part = ConsoleParts.Click(StartObjects.Child(prefab, "ShowEnemies", typeof(Image), typeof(Button)), screen, "OnShowEnemies").gameObject;
+            var backToAssault = prefab.AddComponent<StateShows>();
+            backToAssault.Animator = prefab.GetComponent<Animator>();
+            backToAssault.Bool = "ShowBackButton";
+            backToAssault.Part = ConsoleParts.Click(StartObjects.Child(prefab, "BackToAssault", typeof(Image), typeof(Button)), screen, "OnBackToAssaultClick").gameObject;
             // The weapon and the companion selection lists, shown over the screen; the weapon list holds the weapon
             // container (the recommended kinds and their lists), the companion list (which CompanionItem shows) the user's
             // companions, a row's tap (CompanionItemInList) equips its companion.

@@ -35,7 +35,8 @@ namespace UnityEngine
             get { return s_gameObjects; }
         }
 
-        // Runs one frame: Start, FixedUpdate, Update, coroutines, LateUpdate, Invoke, OnGUI, end of frame, destruction.
+        // Runs one frame: Start, FixedUpdate, Update, coroutines, the animators' update (OnAnimatorMove), LateUpdate, Invoke,
+        // OnGUI, end of frame, destruction.
         // In the frame after the first one's scene load, once that scene's scripts have started, the app has the focus:
         // every script hears OnApplicationFocus(true), as at the engine's start.
         public static void RunFrame(float deltaTime = 1f / 60f)
@@ -56,6 +57,7 @@ namespace UnityEngine
             Input.SendMouseEvents();
             CallMessage("Update");
             ResumeCoroutines(Coroutine.WaitKind.Frame);
+            CallMessage("OnAnimatorMove");
             CallMessage("LateUpdate");
             RunInvokes();
             // A scene asked for loads after this frame's destructions, as the engine loads it in the next frame.

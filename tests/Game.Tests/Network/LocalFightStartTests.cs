@@ -372,18 +372,22 @@ namespace Game.Tests.Network
 
         // The prepare screen's store panel: the grenade launcher's slot shows the data's store item (10 launchers at 10 %
         // off, 90 PvP money), and its Buy buys them (itemBuy): the user, who had 3, owns 13 and has 10 of its 100 PvP
-        // money left. Before, ShowEnemies fills the enemies panel's grid with the fight's one kind of enemy.
+        // money left. Before, ShowEnemies fills the enemies panel's grid with the fight's one kind of enemy; a terror's
+        // BackToAssault stays hidden.
         [Fact]
         public void PrepareScreenStorePanelBuysTheSlotsItem()
         {
             var seen = new List<object>();
             int enemies = 0;
+            bool back = true;
             Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap Arena", "tap Arena", "ShowEnemies", "Launcher", "Buy" }, false,
                 s => s.Contains(ScreenType.MissionPrepare)
                     && UserInfo.GetUserInfo().Items.Find(info => info.Id == 22 && info.Count.CurrentValue == 13) != null
-                    && (enemies = UnityEngine.Object.FindObjectOfType<global::UI.Screens.FightPrepare.FightPrepareScreen>().transform.Find("EnemiesGrid").GetComponentsInChildren<global::UI.Screens.FightPrepare.EnemyItem>().Length) >= 0, seen);
+                    && (enemies = UnityEngine.Object.FindObjectOfType<global::UI.Screens.FightPrepare.FightPrepareScreen>().transform.Find("EnemiesGrid").GetComponentsInChildren<global::UI.Screens.FightPrepare.EnemyItem>().Length) >= 0
+                    && ((back = UnityEngine.Object.FindObjectOfType<global::UI.Screens.FightPrepare.FightPrepareScreen>().transform.Find("BackToAssault").gameObject.activeSelf) || true), seen);
             Assert.Equal(10, UserInfo.GetUserInfo().Money.Find(money => money.Code == "20").Count.CurrentValue);
             Assert.Equal(1, enemies);
+            Assert.False(back);
         }
 
         // The prepare screen's companion choice: CompanionItem shows the user's companions, whose row's tap equips the data's
