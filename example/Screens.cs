@@ -649,10 +649,7 @@ namespace Example
         // Adds to the scene's UIManager each screen it opens that it does not list yet.
         public static void Add(UIManager manager, bool fight)
         {
-            if (!fight)
-            {
-                CloseButton(manager.gameObject);
-            }
+            CloseButton(manager.gameObject, fight);
             // The flags' art that the screens find by name: the teams' default flags, blank.
             foreach (string flag in new[] { "EVB", "EVR" })
             {
@@ -693,17 +690,25 @@ namespace Example
         // The close button that Base shows over its screens (not over the Base and globe screens, which have their own,
         // nor over the loader while a screen waits for the server, nor over the connection's screens, where back quits,
         // nor over the others whose back the back key's controller sends itself: the dialog's skip, the HQ movie's, ...).
-        private static void CloseButton(GameObject ui)
+        // A fight's shows only over the player's profile and the popups that its screens open (AlsoInFight), not over the
+        // fight's own screens (its HUD, splashes, results and the terror's rewards, which a terror's fight ends on).
+        private static void CloseButton(GameObject ui, bool fight)
         {
-            var close = StartObjects.Child(ui, "CloseButton", typeof(Image), typeof(Button));
+            var close = new GameObject("CloseButton", typeof(Image), typeof(Button));
             close.SetActive(false);
             var button = close.AddComponent<CloseButton>();
-            StartObjects.Set(button, "_hideOnScreens", new List<ScreenType> { ScreenType.Base, ScreenType.GlobeScreen, ScreenType.Loader,
+            StartObjects.Set(button, "_hideOnScreens", fight ? Enum.GetValues(typeof(ScreenType)).Cast<ScreenType>()
+                .Where(type => type == ScreenType.TerrorRewardsPve || !AlsoInFight.Contains(type)).ToList()
+                : new List<ScreenType> { ScreenType.Base, ScreenType.GlobeScreen, ScreenType.Loader,
                 ScreenType.ParallelSessionPopup, ScreenType.LostConnection, ScreenType.TechWork, ScreenType.Dialog, ScreenType.HQMovie,
                 ScreenType.CoopInvite, ScreenType.AssetsLoadingScreen, ScreenType.BaseDefenceMenu });
             button.OnAfterDeserialize();
             ConsoleParts.Click(close, button, "OnClick");
             close.SetActive(true);
+            // Woken apart from the UI (the fight's stays off till its screens are in); a fight's then waits hidden for a
+            // screen it shows over (its HUD is none).
+            close.SetActive(!fight);
+            close.transform.SetParent(ui.transform, false);
         }
 
         // Blank art: a sprite of one pixel.

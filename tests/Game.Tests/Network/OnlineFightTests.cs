@@ -525,14 +525,27 @@ namespace Game.Tests.Network
                         loadTest.BeginOutputReadLine();
                         loadTest.BeginErrorReadLine();
                     }
-                    // The coop result, if the fight's end shows it (the ally's its reward): the user taps its Next.
+                    // The coop result, if the fight's end shows it (the ally's its reward): the user taps the host's profile
+                    // button once, and once the profile has shown (the shared CloseButton closes it) its Next.
+                    if (UIManager.GetTopScreen() == ScreenType.AnotherPlayerProfile)
+                    {
+                        Program.Apply("click CloseButton");
+                    }
                     if (UIManager.GetTopScreen() == ScreenType.CoopScreen || UIManager.GetTopScreen() == ScreenType.CoopScreenMember)
                     {
                         var result = UnityEngine.Object.FindObjectOfType<global::UI.Screens.CoopVictory.CoopVictoryScreen>();
                         reward = result != null ? ((UnityEngine.UI.Text)result.GetType().GetField("_rewardLabel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(result)).text : reward;
                         bonus = result != null ? ((UnityEngine.UI.Text)result.GetType().GetField("_dominationRewardBonus", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(result)).text : bonus;
                         damage = result != null ? ((UnityEngine.UI.Text)result.GetType().GetField("_damageInfo", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(result)).text : damage;
-                        UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().FirstOrDefault(b => b.name == "Next" && b.isActiveAndEnabled)?.onClick.Invoke();
+                        if (!seen.Contains("_allyProfileButton"))
+                        {
+                            seen.Add("_allyProfileButton");
+                            Program.Apply("click _allyProfileButton");
+                        }
+                        else if (seen.Contains(ScreenType.AnotherPlayerProfile))
+                        {
+                            UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().FirstOrDefault(b => b.name == "Next" && b.isActiveAndEnabled)?.onClick.Invoke();
+                        }
                     }
                 });
 
