@@ -219,8 +219,8 @@ namespace Game.Tests.UI
         }
 
         // From the start, the HUD's and the rooms' screens do their main action and show the server's answer: the coop
-        // store's update (its price spent), the armor's, a weapon's, the drone's and the companion's upgrades, the psi
-        // capsule's, the air defence's and the helicopter's.
+        // store's update (its price spent), the armor's, a weapon's, the drone's (beside the second slot, whose price in
+        // money 4 the user holds) and the companion's upgrades, the psi capsule's, the air defence's and the helicopter's.
         [Fact]
         public void RoomScreensDoTheirMainAction()
         {
@@ -236,7 +236,8 @@ namespace Game.Tests.UI
                 && user.AllWeapons.Find(weapon => weapon.Id == 11).GetSkillLevel("WEAPON_DAMAGE") == 1
                 && user.Drones.DroneInfos[0].Level == 2 && user.Companions[0].GetSkillLevel("LEVEL") == 1
                 && user.Statistics.PsiCapsuleLevels.ContainsKey(1) && user.GetSkill("AIR_DEFENSE_LEVEL").CurrentValue == 2
-                && user.HelicopterId.CurrentValue == 2, new List<object>());
+                && user.HelicopterId.CurrentValue == 2
+                && user.GetMoney(4).Count.CurrentValue >= global::UI.Screens.Mine.Drones.DroneBuyingPriceCalculator.GetBuyingPrice(user, Storage.GetStorage()), new List<object>());
         }
 
         // A tap on the polygon's first slot (the base level's one squad) opens its units' screen (the click handler takes
