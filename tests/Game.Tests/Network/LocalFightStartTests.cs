@@ -372,8 +372,8 @@ namespace Game.Tests.Network
 
         // The prepare screen's store panel: the grenade launcher's slot shows the data's store item (10 launchers at 10 %
         // off, 90 PvP money), and its Buy buys them (itemBuy): the user, who had 3, owns 13 and has 10 of its 100 PvP
-        // money left. Before, ShowEnemies fills the enemies panel's grid with the fight's one kind of enemy; a terror's
-        // BackToAssault stays hidden.
+        // money left. Before, ShowEnemies fills the enemies panel's grid with the fight's one kind of enemy; the terror's
+        // BackToAssault stays hidden on the mission's screen.
         [Fact]
         public void PrepareScreenStorePanelBuysTheSlotsItem()
         {
