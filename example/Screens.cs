@@ -703,7 +703,8 @@ namespace Example
                 .Where(type => type == ScreenType.TerrorRewardsPve || !AlsoInFight.Contains(type)).ToList()
                 : new List<ScreenType> { ScreenType.Base, ScreenType.GlobeScreen, ScreenType.Loader,
                 ScreenType.ParallelSessionPopup, ScreenType.LostConnection, ScreenType.TechWork, ScreenType.Dialog, ScreenType.HQMovie,
-                ScreenType.CoopInvite, ScreenType.AssetsLoadingScreen, ScreenType.BaseDefenceMenu });
+                ScreenType.CoopInvite, ScreenType.AssetsLoadingScreen, ScreenType.BaseDefenceMenu,
+                ScreenType.FightLoad, ScreenType.FightLoadBigImage });
             button.OnAfterDeserialize();
             ConsoleParts.Click(close, button, "OnClick");
             close.SetActive(true);

@@ -149,11 +149,11 @@ namespace Game.Tests.Network
         }
 
         // A mission started by hand: its fight in the debug console's list (the data's first mission, "First mission 1")
-        // opens its prepare screen, whose ready button starts it through its splash and the intro movie; the enemy kills
-        // the player (the HUD hides), whom the Resurrect screen's button (the data's one resurrection) brings back (the
-        // HUD shows, the screen closes), and again; the fight's finish (with that resurrection) reaches the server and its
-        // answer, the first mission's frame rate goes to the server (setDevice point_1_fps), and the defeat screen opens and
-        // takes the game to Base.
+        // opens its prepare screen, whose ready button starts it through its splash (Base's CloseButton hidden over it)
+        // and the intro movie; the enemy kills the player (the HUD hides), whom the Resurrect screen's button (the data's
+        // one resurrection) brings back (the HUD shows, the screen closes), and again; the fight's finish (with that
+        // resurrection) reaches the server and its answer, the first mission's frame rate goes to the server (setDevice
+        // point_1_fps), and the defeat screen opens and takes the game to Base.
         [Fact]
         public void MissionFromTheStartRunsToItsResult()
         {
@@ -177,11 +177,16 @@ namespace Game.Tests.Network
                         s.Add("tapped");
                         Program.Apply("click Resurrect");
                     }
+                    if (UIManager.GetTopScreen() == ScreenType.FightLoad || UIManager.GetTopScreen() == ScreenType.FightLoadBigImage)
+                    {
+                        s.Add(GameObject.Find("CloseButton") != null ? "closable" : "loading");
+                    }
                     return s.Exists(o => (o as SetDeviceStatsCommand)?.Data.ContainsKey("point_1_fps") == true) && s.Contains("CoreGameplay") && s.LastIndexOf("Base") > s.IndexOf("CoreGameplay");
                 }, seen);
             int closed = seen.IndexOf("closed Resurrect");
             Assert.True(seen.IndexOf("tapped") >= 0 && seen.IndexOf("tapped") < seen.IndexOf("shown") && seen.IndexOf("shown") < closed
                 && closed < seen.FindIndex(o => o is FinishFightCommand), string.Join(", ", seen));
+            Assert.True(seen.Contains("loading") && !seen.Contains("closable"), "no CloseButton while the fight loads");
             Assert.Contains(ScreenType.PveDefeatLoading, seen);
             Assert.Contains(ScreenType.MissionPrepare, seen);
             Assert.Contains(ScreenType.IntroMovie, seen);

@@ -61,7 +61,8 @@ namespace Game.Tests.Start
 
         // A new device (no shown letter): the launch shows the chest event's letter (MailPopup), whose Letter opens the
         // event chest; its OpenChest shows the chest, and its BuySoloChest opens it on the server (chestOpen answered): the
-        // chest reveals itself, its row showing what it gave (200 of money 1), whose tap opens that money's information.
+        // chest reveals itself, its row showing what it gave (200 of money 1), whose tap opens that money's information
+        // with the user's count of it.
         [Fact]
         public void LaunchLetterOpensTheEventChest()
         {
@@ -78,9 +79,20 @@ namespace Game.Tests.Start
                         seen.Add(command.CommandEvent + " answered");
                     };
                 });
+                // The user's count of the reward's money as its information opens.
+                CommandsStreams.Main.Subscribe<ScreenType>(UIManager.EVENT_SCREEN_OPENED, type =>
+                {
+                    if (type == ScreenType.ResourceInfoPopup)
+                    {
+                        seen.Add("holds " + UserInfo.GetUserInfo().GetMoneyCount("1"));
+                    }
+                });
             }, new[] { "Letter", "OpenChest", "CloseButton", "BuySoloChest", "ShowInformationPopup" }, false, s => s.Contains("chestOpen answered")
                 && Object.FindObjectOfType<ChestScreen>().GetComponent<Animator>().GetInteger("RewardState") == (int)ChestScreen.RewardState.ShowListWithOneReward
-                && Object.FindObjectOfType<ChestScreen>().GetComponentsInChildren<UnityEngine.UI.Text>().Any(label => label.name == "Count" && label.text == "200") && s.Contains(ScreenType.ResourceInfoPopup), seen);
+                && Object.FindObjectOfType<ChestScreen>().GetComponentsInChildren<UnityEngine.UI.Text>().Any(label => label.name == "Count" && label.text == "200") && s.Contains(ScreenType.ResourceInfoPopup)
+                // The row's information shows that count.
+                && Object.FindObjectOfType<global::UI.Screens.InfoPopup.ResourceInfoView>().GetComponentsInChildren<UnityEngine.UI.Text>()
+                    .Any(label => s.Contains("holds " + label.text)), seen);
 
             Assert.Equal(new object[] { ScreenType.MailPopup, ScreenType.EventChest, ScreenType.ChestScreen, ScreenType.ChestScreen, ScreenType.ResourceInfoPopup },
                 seen.Where(step => step is ScreenType).SkipWhile(step => !ScreenType.MailPopup.Equals(step)));

@@ -99,7 +99,7 @@ namespace Assets.Scripts.Common {
         }
 
         /// <summary>
-        /// The context itself when it is a T, else the first packed value that is a T, else the
+        /// The context itself when it is a T, else the first packed value that is a T or a live value of one (its current), else the
         /// same in a packed InformationPopupContext's context (a popup item's information screen's),
         /// else default.
         /// </summary>
@@ -130,6 +130,11 @@ namespace Assets.Scripts.Common {
                 if (item is T)
                 {
                     value = (T)item;
+                    return true;
+                }
+                if (item is IUnityReadonlyBehavior<T>)
+                {
+                    value = ((IUnityReadonlyBehavior<T>)item).CurrentValue;
                     return true;
                 }
             }
