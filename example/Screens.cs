@@ -691,7 +691,8 @@ namespace Example
 
         // The close button that Base shows over its screens (not over the Base and globe screens, which have their own,
         // nor over the loader while a screen waits for the server, nor over the connection's screens, where back quits,
-        // nor over the others whose back the back key's controller sends itself: the dialog's skip, the HQ movie's, ...).
+        // nor over the others whose back the back key's controller sends itself: the dialog's skip, the HQ movie's, ...,
+        // nor over the fight's loading screens, which a fight's start closes).
         // A fight's shows only over the player's profile and the popups that its screens open (AlsoInFight), not over the
         // fight's own screens (its HUD, splashes, results and the terror's rewards, which a terror's fight ends on).
         private static void CloseButton(GameObject ui, bool fight)

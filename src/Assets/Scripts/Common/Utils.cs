@@ -99,9 +99,9 @@ namespace Assets.Scripts.Common {
         }
 
         /// <summary>
-        /// The context itself when it is a T, else the first packed value that is a T or a live value of one (its current), else the
-        /// same in a packed InformationPopupContext's context (a popup item's information screen's),
-        /// else default.
+        /// The context itself when it is a T, else the first packed value that is a T or a live T
+        /// (its current value), else the same in a packed InformationPopupContext's context (a popup
+        /// item's information screen's), else default.
         /// </summary>
         public static T GetFromContext<T>(this object context)
         {
