@@ -101,13 +101,13 @@ namespace GameServer
             return Str(Find(type, "properties") ?? type ?? new Dictionary<string, object>(), "choice");
         }
 
-        // The rating change of the last base fight, as a userInfoUpdate with the answer of the client's next command after
-        // the fight's own (its finishFight and the statFight that the game over sends): BaseDefenceRewardsScreen, which
-        // opens after them, reads the rating from before the fight and shows the change on top of it. The first such
-        // command is at the latest the ping (fp), which the client sends in Base only. An answer with an error takes none.
+        // The rating change of the last base fight, as a userInfoUpdate with the answer of the client's next ping (fp),
+        // which it sends in Base only: BaseDefenceRewardsScreen, which opens in the fight after its finish, reads the rating
+        // from before the fight and shows the change on top of it (a command that a timer sends, as soundStat, may come
+        // before the screen). An answer with an error takes none.
         public void SendRating(string rc, Dictionary<string, object> reply)
         {
-            if (_rating == null || rc == "finishFight" || rc == "statFight" || reply.ContainsKey("err"))
+            if (_rating == null || rc != "fp" || reply.ContainsKey("err"))
             {
                 return;
             }

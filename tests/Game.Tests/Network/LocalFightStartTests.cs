@@ -205,7 +205,7 @@ namespace Game.Tests.Network
         // bonusWin; the rows come one by one before the screen's buttons, so its Next is tapped once they show), and the
         // money popup's row of an enemy base's 20 (capped by the helicopter's capacity, 10), which comes by itself (its
         // button is tapped once it shows; a terror's row, its own reward, is not checked). An enemy base's rating bar shows
-        // the rating that the stand-in keeps, which the client learns after the screen (with a later answer, on Base).
+        // the rating that the stand-in keeps, which the client learns after the screen (with its ping's answer, on Base).
         [Theory]
         [InlineData("Arena", ScreenType.MissionRewardPveNew, "Ready", "100")]
         [InlineData("Terror", ScreenType.TerrorRewardsPve, "Right Ready Next Next", null)]
@@ -244,7 +244,7 @@ namespace Game.Tests.Network
                         .GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bar)).text;
                     shownRating = label("_ratingValueLabel") + " " + label("_ratingDeltaLabel");
                 }
-                // The kept rating reaches the client with a later answer (on Base, at the latest its ping's).
+                // The kept rating reaches the client with its ping's answer (on Base).
                 return s.Contains(reward) && s.LastIndexOf("Base") > s.IndexOf(reward)
                     && (reward != ScreenType.BaseDefenceRewards || UserInfo.GetUserInfo().Rating.CurrentValue != rating);
             }, seen);
