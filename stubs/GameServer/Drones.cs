@@ -101,16 +101,18 @@ namespace GameServer
             return Str(Find(type, "properties") ?? type ?? new Dictionary<string, object>(), "choice");
         }
 
-        // The rating change of the last base fight, as a userInfoUpdate with the answer of the client's next ping (fp),
-        // which it sends in Base only: BaseDefenceRewardsScreen, which opens in the fight after its finish, reads the rating
-        // from before the fight and shows the change on top of it (a command that a timer sends, as soundStat, may come
-        // before the screen). An answer with an error takes none.
+        // The rating change of the last base fight, as a userInfoUpdate of the rating kept when it goes: with the answer of the
+        // client's next command that starts a fight or a search, else of its next ping (fp), which it sends in Base only.
+        // BaseDefenceRewardsScreen, which opens in the fight after its finish, reads the rating from before the fight and shows
+        // the change on top of it, so a command sent in the fight (a timer's soundStat) takes none; nor does an answer with an error.
         public void SendRating(string rc, Dictionary<string, object> reply)
         {
-            if (_rating == null || rc != "fp" || reply.ContainsKey("err"))
+            if (_rating == null || reply.ContainsKey("err")
+                || Array.IndexOf(new[] { "fp", "startFight", "terrorAssault", "pvpSearch", "coopSearch", "coopConfirm", "coopStart" }, rc) < 0)
             {
                 return;
             }
+            AddRating(0, _rating);
             Program.Log("socket: {0}: the base fight's rating goes with it, the user's update {1}", rc, System.Text.Json.JsonSerializer.Serialize(_rating));
             _rating["ec"] = "userInfoUpdate";
             reply["ev"] = new List<object>(List(reply, "ev")) { _rating };

@@ -205,7 +205,8 @@ namespace Game.Tests.Network
         // bonusWin; the rows come one by one before the screen's buttons, so its Next is tapped once they show), and the
         // money popup's row of an enemy base's 20 (capped by the helicopter's capacity, 10), which comes by itself (its
         // button is tapped once it shows; a terror's row, its own reward, is not checked). An enemy base's rating bar shows
-        // the rating that the stand-in keeps, which the client learns after the screen (with its ping's answer, on Base).
+        // the rating that the stand-in keeps, which the client learns after the screen: back at Base, with the answer that
+        // starts its next fight (the mission's, whose scene loads after it; the ping would come 30 s later).
         [Theory]
         [InlineData("Arena", ScreenType.MissionRewardPveNew, "Ready", "100")]
         [InlineData("Terror", ScreenType.TerrorRewardsPve, "Right Ready Next Next", null)]
@@ -219,10 +220,11 @@ namespace Game.Tests.Network
             int rating = 0;
             string shownRating = null;
             int infoRows = 0;
-            Run(storage => { money = UserInfo.GetUserInfo().GetMoneyCount("1"); rating = UserInfo.GetUserInfo().Rating.CurrentValue; }, new[] { "GlobeButton", "press GlobeTouch", "tap " + point, "tap " + point }.Concat(taps.Split(' ')).ToArray(), true, s =>
+            Run(storage => { money = UserInfo.GetUserInfo().GetMoneyCount("1"); rating = UserInfo.GetUserInfo().Rating.CurrentValue; }, new[] { "GlobeButton", "press GlobeTouch", "tap " + point, "tap " + point }.Concat(taps.Split(' '))
+                .Concat(reward == ScreenType.BaseDefenceRewards ? new[] { "GlobeButton", "press GlobeTouch", "tap Arena", "tap Arena", "Ready" } : new string[0]).ToArray(), true, s =>
             {
-                // The mission's info shows the rows its rewards take, not their template.
-                infoRows = UIManager.GetTopScreen() == ScreenType.MissionInfo ? UnityEngine.Object.FindObjectsOfType<global::UI.Screens.BaseMission.MissionRewardItem>().Length : infoRows;
+                // The mission's info shows the rows its rewards take, not their template (the fight's point's).
+                infoRows = UIManager.GetTopScreen() == ScreenType.MissionInfo && !s.Contains(reward) ? UnityEngine.Object.FindObjectsOfType<global::UI.Screens.BaseMission.MissionRewardItem>().Length : infoRows;
                 var values = UnityEngine.Object.FindObjectsOfType<global::UI.Screens.MissionRewards.MissionRewardItem>().Select(row => row.Reward.RewardCount)
                     .Concat(UnityEngine.Object.FindObjectsOfType<global::UI.Screens.GetResourceItem>().Select(row =>
                         ((global::ServerData.Money.MoneyStruct)typeof(global::UI.Screens.GetResourceItem).GetField("_money", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(row)).Money));
@@ -244,9 +246,9 @@ namespace Game.Tests.Network
                         .GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bar)).text;
                     shownRating = label("_ratingValueLabel") + " " + label("_ratingDeltaLabel");
                 }
-                // The kept rating reaches the client with its ping's answer (on Base).
+                // After a base fight, the next fight's scene loads.
                 return s.Contains(reward) && s.LastIndexOf("Base") > s.IndexOf(reward)
-                    && (reward != ScreenType.BaseDefenceRewards || UserInfo.GetUserInfo().Rating.CurrentValue != rating);
+                    && (reward != ScreenType.BaseDefenceRewards || s.LastIndexOf("CoreGameplay") > s.LastIndexOf("Base"));
             }, seen);
             Assert.True(((FightFinishInfo)seen.Find(o => o is FightFinishInfo)).Winner);
             Assert.Equal(point == "Arena" ? 1 : 0, infoRows);
