@@ -223,7 +223,7 @@ namespace Game.Tests.Network
             Run(storage => { money = UserInfo.GetUserInfo().GetMoneyCount("1"); rating = UserInfo.GetUserInfo().Rating.CurrentValue; }, new[] { "GlobeButton", "press GlobeTouch", "tap " + point, "tap " + point }.Concat(taps.Split(' '))
                 .Concat(reward == ScreenType.BaseDefenceRewards ? new[] { "GlobeButton", "press GlobeTouch", "tap Arena", "tap Arena", "Ready" } : new string[0]).ToArray(), true, s =>
             {
-                // The mission's info shows the rows its rewards take, not their template (the fight's point's).
+                // The mission's info, before the fight, shows the rows its rewards take, not their template.
                 infoRows = UIManager.GetTopScreen() == ScreenType.MissionInfo && !s.Contains(reward) ? UnityEngine.Object.FindObjectsOfType<global::UI.Screens.BaseMission.MissionRewardItem>().Length : infoRows;
                 var values = UnityEngine.Object.FindObjectsOfType<global::UI.Screens.MissionRewards.MissionRewardItem>().Select(row => row.Reward.RewardCount)
                     .Concat(UnityEngine.Object.FindObjectsOfType<global::UI.Screens.GetResourceItem>().Select(row =>
