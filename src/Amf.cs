@@ -6,6 +6,7 @@ using System.Text;
 using System.Collections;
 using System;
 using System.Runtime.InteropServices;
+using System.Globalization;
 
 /// <summary>
 /// Dynamic value for the AMF3-style binary format: one node holds a scalar, a string or an array
@@ -201,7 +202,7 @@ public class Amf
         if(_type != AmfType.Array)
         {
             Debug.LogError("Try to iterator for not array amf");
-            return null;
+            return new List<Amf>().GetEnumerator();
         }
 
         if (_value.List.Count > 0)
@@ -537,7 +538,7 @@ public class Amf
                 {
                     // Falls back to parsing as a double so text like "3.7" gives 3 (truncated
                     // toward zero).
-                    return (int)double.Parse(_value.S);
+                    return (int)double.Parse(_value.S, CultureInfo.InvariantCulture);
                 }
             }
 
@@ -584,7 +585,7 @@ public class Amf
                 {
                     return 0;
                 }
-                return double.Parse(_value.S);
+                return double.Parse(_value.S, CultureInfo.InvariantCulture);
             }
 
             if (_type == AmfType.True)

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using Xunit;
 
@@ -50,6 +51,42 @@ namespace Game.Tests.Core
             Assert.Equal(1 << 29, read["big"].IntValue());
             Assert.Equal(-(1 << 29), read["small"].IntValue());
             Assert.Equal((1 << 28) - 1, read["edge"].IntValue());
+        }
+
+        [Fact]
+        public void NumericTextReadsAsDotDecimalOnACommaDecimalDevice()
+        {
+            var message = new Amf();
+            message["price"] = "2.5";
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var read = RoundTrip(message);
+
+                Assert.Equal(2.5, read["price"].DoubleValue());
+                Assert.Equal(2, read["price"].IntValue());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void MissingListIteratesNothing()
+        {
+            var message = new Amf();
+            message["cmd"] = "auth";
+
+            var read = RoundTrip(message);
+
+            var count = 0;
+            foreach (Amf arg in read["args"])
+            {
+                count++;
+            }
+            Assert.Equal(0, count);
         }
 
         [Fact]
