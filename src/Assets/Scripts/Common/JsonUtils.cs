@@ -75,12 +75,14 @@ namespace Assets.Scripts.Common {
         /// </summary>
         public static void ParamsPairsTo(bool leadingComma,StringBuilder sb, object[] pairs)
         {
+            bool first = true;
             for(int i=0;i<pairs.Length;i+=2)
             {
                 if (pairs[i + 1] == null)
                     continue;
-                if ( (i==0 && leadingComma) || i > 0)
+                if (leadingComma || !first)
                     sb.Append(',');
+                first = false;
                 sb.Append('\"');
                 sb.Append(pairs[i].ToString());
 
