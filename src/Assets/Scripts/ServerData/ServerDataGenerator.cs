@@ -1123,7 +1123,9 @@ namespace Assets.Scripts.ServerData
                     } else if (jpValue.StartsWith("array<custom"))
                     { }
                     else if (GenerateJBuilderArrayOfStruct(entry, jpValue, ref jpName, jp.Key, json, sb, moveToRootTypesList, generatedTypes, sbConstructor, sbCopyConstructor, sbCopyConstructorParams))
-                    { }
+                    {
+                        sbCopyConstructor.AppendLine(Utils.F("this.{0} = {1};", jpName, jp.Key));
+                    }
                     else
                     {
                         // This fallback assumes "choice<...>". Other array forms make
@@ -1369,8 +1371,8 @@ namespace Assets.Scripts.ServerData
                     sbConstructor.AppendLine(Utils.F("this.{0}.Add(new {1}(storage, c as Dictionary<string,object>));", jsonParamName, jpTypeName));
                 }
                 sbConstructor.AppendLine("}");
-                // The parameter is named after the JSON key, but sbCopyConstructor gets no
-                // assignment, so the member-wise constructor leaves this list empty.
+                // The parameter is named after the JSON key. Its assignment in the member-wise
+                // constructor is emitted by the struct caller, not here.
                 sbCopyConstructorParams.Append(Utils.F(", List<{0}> {1}", jpTypeName, jsonParamKey));
 
                 return true;
@@ -1512,7 +1514,7 @@ namespace Assets.Scripts.ServerData
                         templateEntry.sb.AppendLine(Utils.F("public global::ServerData.{3} {0} {{ get{{ return Storage.{1}.FindValue(x => x.{5} == _{0}); }} }}",
                             name, mrt, templateType.TypeName, rt, (templateType.IsServerDataEntry && !inner) ? "this," : string.Empty, idProperity));
                      
-                    templateEntry.sbConstructor.AppendLine(Utils.F("this._{0} = JsonUtils.{3}(\"{1}\", data, {2});", name, parts[0], defVal, defValGetter));
+                    templateEntry.sbConstructor.AppendLine(Utils.F("this._{0} = JsonUtils.{3}(\"{1}\", data, {2});", name, jsonParamName, defVal, defValGetter));
                     templateEntry.sbCopyConstructor.AppendLine(Utils.F("this._{0} = other._{0};", name, jsonParamName));
                     
                     param.VariableTypeName = "int";
