@@ -18,11 +18,15 @@ namespace Assets.Scripts.ServerData
         public override string ToString()
         {
             // Actions run on every call and are never cleared.
+            string original = _sb.ToString();
+            OffsetAccum = 0;
             foreach (var a in Actions)
             {
                 a();
             }
-            return _sb.ToString();
+            string result = _sb.ToString();
+            _sb.Clear().Append(original);
+            return result;
         }
         public StringBuilderWithActions Append(string text)
         {
