@@ -150,6 +150,7 @@ public class SoundManager : MonoBehaviour {
 	private int _allySoundCounter;
 	[SerializeField] [Range(0, 100)] private float _criticalHealthPercent = 25;
 	private bool _canPlayCriticalHealthSound = true;
+	private Coroutine _stunCutoffRoutine;
 
 	private void Awake() {
 		_unitSounds.Initialize();
@@ -194,7 +195,6 @@ public class SoundManager : MonoBehaviour {
 		_subscriptions.Add(CommandsStreams.Main.Subscribe<int>(EVENT_ALLY_UPGRADE_SCREEN_ENTER_SOUND, OnEventAllyUpgradeScreenEnterSound));
 		_subscriptions.Add(CommandsStreams.Main.Subscribe<int>(EVENT_ALLY_UPGRADE_CLICK_SOUND, OnEventAllyUpgradeClickSound));
 		_subscriptions.Add(CommandsStreams.Main.Subscribe<int>(EVENT_ALLY_ADD_TO_TEAM_SOUND, OnEventAllyAddToTeamSound));
-		OnUpdateSettings();
 
 		ResetSoundCounter();
 
@@ -206,6 +206,7 @@ public class SoundManager : MonoBehaviour {
 			_audioMixer.GetFloat(key, out value);
 			_defaultDuckValues[key] = value;
 		}
+		OnUpdateSettings();
 
 		// The off snapshot is passed as the starting state, so the mix stays silent until
 		// FadeAllIn moves to the on snapshot.
@@ -223,8 +224,14 @@ public class SoundManager : MonoBehaviour {
 	private void OnStunStateChange(int stun, Unit unit) {
 		// Only the start of a stun runs the cutoff sweep. Both the start and the end still raise
 		// their own action sound.
+		if (_stunCutoffRoutine != null) {
+			StopCoroutine(_stunCutoffRoutine);
+			_stunCutoffRoutine = null;
+		}
 		if (stun != 0) {
-			StartCoroutine(ChangeCutoffFreqByCurve(_stunSettings.FadeInCurve));
+			_stunCutoffRoutine = StartCoroutine(ChangeCutoffFreqByCurve(_stunSettings.FadeInCurve));
+		} else {
+			_audioMixer.SetFloat(CUTOFF_FREQ, _stunSettings.FadeInCurve.Evaluate(0));
 		}
 		CommandsStreams.Main.OnNext(EVENT_SOUND_ACTION, stun == 0 ? ActionE.StunEnd : ActionE.StunBegin);
 	}
