@@ -40,7 +40,12 @@ namespace BaseScene
                 if (_studyingTech != null) {
                     // Subscribe may call back at once with the current state, so a technology not
                     // in Learning can clear itself during this setter.
-                    _learningStateSubscription = _studyingTech.State.Subscribe(OnStudingTechStateChanged);
+                    var subscription = _studyingTech.State.Subscribe(OnStudingTechStateChanged);
+                    if (_studyingTech == value) {
+                        _learningStateSubscription = subscription;
+                    } else {
+                        subscription.Dispose();
+                    }
                 }
             }
         }
