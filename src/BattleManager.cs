@@ -95,13 +95,12 @@ public class BattleManager : MonoBehaviour
 
     /// <summary>
     /// Swaps the scene's shadow-source light for a fresh shadowless copy under the same transform.
-    /// Assumes a ShadowSource exists; FindObjectOfType returning null would throw before the
-    /// warning is reached.
+    /// If no ShadowSource exists, the warning is logged and nothing is swapped.
     /// </summary>
     private void FixLight()
     {
         var shadowSource = FindObjectOfType<ShadowSource>();
-        var light = shadowSource.GetComponent<Light>();
+        var light = shadowSource != null ? shadowSource.GetComponent<Light>() : null;
         if (light == null)
         {
             Debug.LogWarning("Cant find source light");
