@@ -471,8 +471,8 @@ public partial class Bullet : AbstractSyncState<BulletSpawnData>, IFreezable, IU
             var unit = hit.collider.GetComponentInParent<Unit>();
 			// Scenery or an immortal unit sets EnemiesCount to -1, which stops the bullet at that
 			// hit. The owner and same-group units are passed through without effect.
-			var isAllowTarget = unit == null || (unit.Id != OwnerId && IsDifferentGroup(unit) && !unit.IsImmortal);
-			if (unit == null || unit.IsImmortal)
+			var isAllowTarget = unit == null || (unit.Id != OwnerId && IsDifferentGroup(unit));
+			if (isAllowTarget && (unit == null || unit.IsImmortal))
 			{
 				EnemiesCount = -1;//for indestructible
 			} else if (isAllowTarget)
