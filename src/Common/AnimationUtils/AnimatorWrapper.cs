@@ -83,8 +83,16 @@ namespace Common.AnimationUtils
         private void OnDisable()
         {
             // Values stay in the dictionaries after disable, so the next enable replays the latest
-            // values to the animator.
+            // values to the animator. Triggers already written to the animator are cleared so they
+            // do not fire again.
             Utils.DisposeAndSetNull(ref _subscriptions);
+            if (_initialized.CurrentValue)
+            {
+                foreach (var triggerValue in _reactiveTriggerValues.Values)
+                {
+                    triggerValue.OnNext(false);
+                }
+            }
             _initialized.OnNext(false);
         }
 
