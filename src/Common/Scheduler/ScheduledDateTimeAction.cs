@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Common.Scheduler
 {
   /// <summary>
-  /// Sorted by the scheduler in ascending DateTime order, so the latest time sits at the end of the
+  /// Sorted by the scheduler in descending DateTime order, so the earliest time sits at the end of the
   /// list.
   /// </summary>
   public class ScheduledDateTimeAction : AbstractScheduledAction, IComparer<ScheduledDateTimeAction>
@@ -28,8 +28,8 @@ namespace Common.Scheduler
 
     public int Compare(ScheduledDateTimeAction x, ScheduledDateTimeAction y)
     {
-      // Ascending order, the opposite of the frame and time actions, which sort descending.
-      return x.InvokeTime.CompareTo(y.InvokeTime);
+      // Descending order, matching the frame and time actions.
+      return y.InvokeTime.CompareTo(x.InvokeTime);
     }
     #endregion
   }

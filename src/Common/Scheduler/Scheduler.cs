@@ -9,8 +9,7 @@ using Yarx;
 namespace Common.Scheduler
 {
   /// <summary>
-  /// Time and frame lists are sorted so that due actions are at the end; the date-time list is
-  /// sorted ascending instead.
+  /// Time, frame and date-time lists are sorted so that due actions are at the end.
   /// </summary>
   public class Scheduler
   {
