@@ -46,12 +46,13 @@ namespace Common.Scheduler
 
     public void LateUpdate()
     {
-      foreach (var lateUpdateAction in _lateUpdateActions)
+      var lateUpdateActions = _lateUpdateActions.ToArray();
+      _lateUpdateActions.Clear();
+
+      foreach (var lateUpdateAction in lateUpdateActions)
       {
         lateUpdateAction.Action.SafeInvoke();
       }
-
-      _lateUpdateActions.Clear();
     }
 
     private void InvokeTimeScheduledActions<T>(List<T> allActions, 
@@ -92,7 +93,7 @@ namespace Common.Scheduler
 
     private void InvokeRegularActions()
     {
-      foreach(var action in _regularActions)
+      foreach(var action in _regularActions.ToArray())
       {
         action.Action.SafeInvoke();
       }
@@ -100,11 +101,12 @@ namespace Common.Scheduler
 
     private void InvokeIntervalActions()
     {
-      foreach (var action in _intervalActions)
+      foreach (var action in _intervalActions.ToArray())
       {
         // Strictly greater than the interval: an action runs at most once per frame and only after
         // more than MinimalInterval has passed.
-        if (_lastCallTimes[action] + action.MinimalInterval < GameTime.Time)
+        float lastCallTime;
+        if (_lastCallTimes.TryGetValue(action, out lastCallTime) && lastCallTime + action.MinimalInterval < GameTime.Time)
         {
           _lastCallTimes[action] = GameTime.Time;
 
