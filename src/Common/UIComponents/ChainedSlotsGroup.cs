@@ -60,10 +60,10 @@ namespace Common.UIComponents
 
             Rect mainRect = _parentTransform.rect;
 
-            float heightTreshold = _bottomTresholdPercent * mainRect.y;
-            // This is the parent rect's x divided by the threshold share of its y. Layout branches
+            float heightTreshold = _bottomTresholdPercent * mainRect.height;
+            // This is the parent rect's width divided by the threshold share of its height. Layout branches
             // on this ratio compared with _masterSlotAspect.
-            float aspect = mainRect.x / heightTreshold;
+            float aspect = mainRect.width / heightTreshold;
 
             if (_masterSlotTransform != null)
             {
