@@ -69,10 +69,11 @@ namespace DataManager {
     public StorageDataManager Load() {
       try {
         ConfigFile localConfig = GetLocalConfig();
-        // A null remote config from an empty download would make Diff throw here; the exception is
-        // logged and rethrown.
+        // A null remote config from an empty download leaves the local config as it is.
         ConfigFile remoteConfig = GetRemoteConfig();
-        SaveChanges( localConfig, remoteConfig );
+        if ( null != remoteConfig ) {
+          SaveChanges( localConfig, remoteConfig );
+        }
         Storage = CreateStorage( localConfig );
       }
       catch ( Exception e ) {

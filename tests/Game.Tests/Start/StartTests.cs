@@ -167,6 +167,36 @@ namespace Game.Tests.Start
             }
         }
 
+        // A restart whose storage config lists no templates (an empty download) builds the storage from the config and
+        // templates that the first start kept on the device, and goes on to the Base screen.
+        [Fact]
+        public void RestartWithAConfigListingNoTemplatesKeepsTheKeptStorage()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            string data = StandInServer.DataCopy();
+            var standIn = new StandInServer(data: data);
+            try
+            {
+                string storageCache = Path.Combine(Application.persistentDataPath, "Storage");
+                if (Directory.Exists(storageCache))
+                {
+                    Directory.Delete(storageCache, true);
+                }
+                StartObjects.LoadFirstScene();
+                RunUntilBaseScreen();
+                File.WriteAllText(Path.Combine(data, "config.json"), "{\"settings\": {\"templates\": {}}}");
+
+                CommandsStreams.Main.OnNext(RestartGameController.EVENT_RESTART_GAME);
+                RunUntilRestartedToBaseScreen();
+            }
+            finally
+            {
+                Stop(standIn);
+                Directory.Delete(data, true);
+            }
+        }
+
         // An audio letter's Play (HQ's mail terminal) sends its start and end (audioMessageStat: each a sync command that
         // goes out at once and its queued copy; the next command waits till the connection has sent the copy): the
         // connection stays, with no reply timeout left to reconnect once the settings' reconnectTimeout (10 s) is over.
