@@ -58,6 +58,11 @@ public class FPSDisplay : MonoBehaviour
 
     }
 
+    private void OnDisable()
+    {
+        _subscriptions.DisposeAndSetNull();
+    }
+
     private void SwitchShow(bool value)
     {
         text.gameObject.SetActive(value);
