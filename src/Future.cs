@@ -69,7 +69,12 @@ public class Future : IDisposable
         {
             _isDone = true;
             Thread.MemoryBarrier();
-            if (_mre != null) _mre.Set();
+            ManualResetEvent mre = _mre;
+            if (mre != null)
+            {
+                // The reader may close the event once it sees _isDone; it no longer waits then.
+                try { mre.Set(); } catch (ObjectDisposedException) { }
+            }
         }
     }
 }
