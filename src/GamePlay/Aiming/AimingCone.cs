@@ -157,6 +157,8 @@ namespace GamePlay.Aiming
             }
             _initialState = !gameObject.activeSelf;
             gameObject.SetActive(true);
+            _isMeleeAiming = false;
+            _isWeaponAiming = false;
 
             // The visible length is shortened by _invisibleDistance. For example, a length of 10
             // with an _invisibleDistance of 1 gives a z scale of 9.
