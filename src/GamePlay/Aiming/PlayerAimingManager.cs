@@ -603,11 +603,11 @@ namespace GamePlay.Aiming
 
             foreach (var assistTarget in _assistsList)
             {
-                if (assistTarget.Unit.GroupId == playerUnit.GroupId)
+                if (assistTarget.Unit != null && assistTarget.Unit.GroupId == playerUnit.GroupId)
                 {
-                    // The loop stops at the first same-group or out-of-cone candidate instead of
-                    // skipping it, so later candidates in the list are not considered.
-                    break;
+                    // Same-group and out-of-cone candidates are skipped, so later candidates in
+                    // the list are still considered.
+                    continue;
                 }
 
                 var direction = (assistTarget.transform.position - ray.origin).normalized;
@@ -615,7 +615,7 @@ namespace GamePlay.Aiming
                 var dot = Vector3.Dot(direction, ray.direction);
                 if (dot < maxAngleCos)
                 {
-                    break;
+                    continue;
                 }
 
                 var projectionPoint = Vector3.Project(assistTarget.transform.position - ray.origin, ray.direction) + ray.origin;
