@@ -245,7 +245,9 @@ namespace GamePlay.Aiming {
         /// The target must be in another group, alive, not immortal, and must block fight finish.
         /// </summary>
         private bool CanBeTarget(Unit unit) {
-            return unit.GroupId != GetPlayerUnit().GroupId
+            var playerUnit = GetPlayerUnit();
+            return playerUnit != null
+                && unit.GroupId != playerUnit.GroupId
                 && unit.IsAlive
                 && !unit.IsImmortal
                 && unit.BlockFightFinish;
@@ -304,16 +306,16 @@ namespace GamePlay.Aiming {
 
 
                 // Negative angles are on the left and positive angles are on the right. Each side
-                // keeps the target with the largest magnitude, which is the outermost target on
+                // keeps the target with the smallest magnitude, which is the nearest target on
                 // that side.
                 if (horizontalAngle < 0) {
-                    if (left == null || horizontalAngle < left.Value.Angle + left.Value.AngleOffset) {
+                    if (left == null || horizontalAngle > left.Value.Angle + left.Value.AngleOffset) {
                         left = obj;
                     }
                 }
 
                 if (horizontalAngle > 0) {
-                    if (right == null || horizontalAngle > right.Value.Angle + right.Value.AngleOffset) {
+                    if (right == null || horizontalAngle < right.Value.Angle + right.Value.AngleOffset) {
                         right = obj;
                     }
                 }
@@ -513,11 +515,11 @@ namespace GamePlay.Aiming {
         }
 
         /// <summary>
-        /// Returns the arc length between two targets on the aiming circle. With hasOffset, the two
-        /// offsets are added to the angle before it is converted.
+        /// Returns the arc length between two targets on the aiming circle. With hasOffset, the right
+        /// offset minus the left offset is added to the angle before it is converted.
         /// </summary>
         private float Distance(int left, int right, bool hasOffset = false) {
-            var addition	= hasOffset ? _cachedTargets[left].AngleOffset + _cachedTargets[right].AngleOffset : 0.0f;
+            var addition	= hasOffset ? _cachedTargets[right].AngleOffset - _cachedTargets[left].AngleOffset : 0.0f;
 
             return _fightConf.AimingRadius * ((Vector3.Angle(_cachedTargets[left].Direction, _cachedTargets[right].Direction) + addition) * Mathf.Deg2Rad);
         }
