@@ -148,9 +148,9 @@ namespace GamePlay.Audio
 
                 _dropValue = cutoff.DropValue;
 
-                // Here the offset aligns the curve's value at time FadeCurve.length with the
+                // Here the offset aligns the curve's value at the end of its duration with the
                 // inherited resting value.
-                float startValue = FadeCurve.Evaluate(FadeCurve.length);
+                float startValue = FadeCurve.Evaluate(FadeCurve.GetDuration());
                 _snapshotOffset = _dropValue - startValue;
 
                 Debug.LogFormat("<color=blue>Init: {0}/{1}</color>", _dropValue, _snapshotOffset);
@@ -159,7 +159,7 @@ namespace GamePlay.Audio
             public bool ShouldDropOnStop()
             {
                 float startValue = FadeCurve.Evaluate(0f);
-                float endValue = FadeCurve.Evaluate(FadeCurve.length);
+                float endValue = FadeCurve.Evaluate(FadeCurve.GetDuration());
 
                 return startValue < endValue;
             }
