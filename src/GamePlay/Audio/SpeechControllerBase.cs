@@ -98,7 +98,7 @@ namespace GamePlay.Audio
 			}
 			public override bool CanPlay()
 			{
-				return TimeSinceLastPlay >= Cooldown;
+				return base.CanPlay() && TimeSinceLastPlay >= Cooldown;
 			}
 		}
 
@@ -129,7 +129,7 @@ namespace GamePlay.Audio
 			}
 			public override bool CanPlay()
 			{
-				return ServerSide.Time.GameTime.Time >= NextPlayTime;
+				return base.CanPlay() && ServerSide.Time.GameTime.Time >= NextPlayTime;
 			}
 		}
 
@@ -181,6 +181,8 @@ namespace GamePlay.Audio
 			{
 				return false;
 			}
+
+			StopPlayingCurrentSpeech();
 
 			_audioSource.clip = speech.GetRandom();
 
@@ -243,6 +245,7 @@ namespace GamePlay.Audio
 		private void OnDisable()
 		{
 			Utils.DisposeAndSetNull(ref _subscriptions);
+			StopPlayingCurrentSpeech();
 		}
 		
 		#region PublicDefinitions
