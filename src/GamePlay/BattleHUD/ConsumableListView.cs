@@ -53,9 +53,9 @@ namespace GamePlay.BattleHUD
         {
             _isLocked = lockConsumablesData.ShouldLock;
 
-            // _list is null until the first FightConsumableData arrives; a lock before that would
-            // throw here.
-            if (_list.Any(item => item.IsActive) && lockConsumablesData.CancelConsumables)
+            // _list is null until the first FightConsumableData arrives; a lock before that only
+            // updates the lock state.
+            if (_list != null && _list.Any(item => item.IsActive) && lockConsumablesData.CancelConsumables)
             {
                 CancelAiming();
             }
@@ -64,6 +64,7 @@ namespace GamePlay.BattleHUD
         private void OnConsumableChanged(ConsumableData data)
         {
             // Items not in the current list are ignored.
+            if (_list == null) return;
             var first = _list.Find(count => count.ItemId == data.ItemId);
             if (first == null) return;
             first.Count = data.Count;
