@@ -87,7 +87,7 @@ namespace GamePlay.BattleHUD
                 _hitEffectInTimer = _hitEffectInTime;
                 // Restarts from the value the fade has reached, so a hit during a fade grows from
                 // the current level instead of jumping back to zero.
-                _hitEffectValue = _hitEffectValue * _hitEffectOutTime.Evaluate(_hitEffectOutTime.length - _hitEffectOutTimer);
+                _hitEffectValue = _hitEffectValue * _hitEffectOutTime.Evaluate(_hitEffectOutTime.GetDuration() - _hitEffectOutTimer);
 				_animator.SetFloat("HitEffect", _hitEffectValue);
 				_animator.SetBool("isHitTarget", true);
 			}
@@ -122,7 +122,7 @@ namespace GamePlay.BattleHUD
 
         /// <summary>
         /// Two phases: ramp up by _hitStep over _hitEffectInTime, then scale the peak by the curve
-        /// over its length. With both timers at zero the output is 0.
+        /// over its duration. With both timers at zero the output is 0.
         /// </summary>
         private void UpdateHitEffect()
         {
@@ -138,13 +138,13 @@ namespace GamePlay.BattleHUD
                 if (Mathf.Approximately(_hitEffectInTimer, 0.0f))
                 {
                     _hitEffectValue = value;
-                    _hitEffectOutTimer = _hitEffectOutTime.length;
+                    _hitEffectOutTimer = _hitEffectOutTime.GetDuration();
                 }
             }
             else if (_hitEffectOutTimer > 0.0f)
             {
                 _hitEffectOutTimer = Mathf.Max(0.0f, _hitEffectOutTimer - GameTime.DeltaTime);
-                value = _hitEffectValue * _hitEffectOutTime.Evaluate(_hitEffectOutTime.length - _hitEffectOutTimer);
+                value = _hitEffectValue * _hitEffectOutTime.Evaluate(_hitEffectOutTime.GetDuration() - _hitEffectOutTimer);
             }
 
             _animator.SetFloat("HitEffect", value);
