@@ -55,8 +55,12 @@ namespace GamePlay.BattleHUD
       // up by one scaled row height over half a second.
       var offset = new Vector3(0, rectTransform.rect.height * rectTransform.localScale.y);
 
-      _items.Remove(obj.GetComponent<FightLogItem>());
+      var removed = _items.Remove(obj.GetComponent<FightLogItem>());
       Destroy(obj);
+      if (!removed)
+      {
+        return;
+      }
       foreach (var item in _items)
       {
         item.MoveLocalPositionBy(offset, 0.5f);
