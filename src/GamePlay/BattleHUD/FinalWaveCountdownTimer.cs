@@ -18,8 +18,8 @@ namespace GamePlay.BattleHUD
 		private IDisposable _subscription;
 		
 		/// <summary>
-		/// Emits a value only when the whole seconds change, so the text and completion are driven
-		/// per second, not per frame.
+		/// Gets the whole seconds left on every update; completion takes only the first value at
+		/// or below zero.
 		/// </summary>
 		private readonly UnityBehavior<int> _seconds = new UnityBehavior<int>(0);
 		private float _duration;
@@ -48,7 +48,7 @@ namespace GamePlay.BattleHUD
 			
 			_subscription = _seconds
 				.Do((seconds) => _timer.text = seconds.ToString())
-				.Where((seconds) => seconds <= 0)
+				.First((seconds) => seconds <= 0)
 				.Subscribe(_ => onComplete());
 		}
 		
@@ -56,7 +56,7 @@ namespace GamePlay.BattleHUD
 		{
 			// Runs even before StartCountdown; with _duration 0 the offset is then infinite or
 			// NaN.
-			_remainingTime -= Time.deltaTime;
+			_remainingTime = Mathf.Max(0f, _remainingTime - Time.deltaTime);
 			
 			UpdateTimer(_remainingTime);
 		}
