@@ -108,9 +108,8 @@ namespace GamePlay.BattleHUD
                 bool leftDirectionToCollectable = inversedPosition.x <= 0 && Direction == Network.MoveData.Direction.Left;
                 if (!rightDirectionToCollectable && !leftDirectionToCollectable)
                 {
-                    // Returns without resetting, so the indicator keeps its current state when a
-                    // sphere lies the other way.
-                    return;
+                    // Skips a sphere that lies the other way and moves on to the next one.
+                    continue;
                 }
 
                 int movementsCount = GetMovementsCount(initialPoint, collectable.position);
