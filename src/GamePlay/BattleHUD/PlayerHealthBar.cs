@@ -201,6 +201,7 @@ namespace GamePlay.BattleHUD
 
             if (unit == null || unit.Id != data.PlayerId) return;
 
+            _currentNormalizedHealth = data.Percent;
             SetBarWidth(data.Percent);
             HealthText.text = data.Health + " / " + _playerMaxHealth;
         }
