@@ -260,7 +260,8 @@ namespace GamePlay.Bezier
             point.x++;
             _spline.Points[2] = point;
             Array.Resize(ref _spline.Modes,_spline.Modes.Length + 1);
-            _spline.Modes[_spline.Modes.Length - 1] = _spline.Modes[_spline.Modes.Length - 2];
+            Array.Copy(_spline.Modes, 0, _spline.Modes, 1, _spline.Modes.Length - 1);
+            _spline.Modes[0] = _spline.Modes[1];
             EnforceMode(_spline.Points.Length - 4);
             if (_spline.Loop)
             {
@@ -280,7 +281,7 @@ namespace GamePlay.Bezier
             // shape is respread evenly over one extra curve.
             for (int i = 0; i < newCurve.Count; i++)
             {
-                newCurve[i] = GetPoint((float)i / (newCurve.Count - 1));
+                newCurve[i] = transform.InverseTransformPoint(GetPoint((float)i / (newCurve.Count - 1)));
             }
             _spline.Points = newCurve.ToArray();
             Array.Resize(ref _spline.Modes,_spline.Modes.Length + 1);
@@ -338,6 +339,14 @@ namespace GamePlay.Bezier
                     result.Add(oldArray[i + 1] + (oldArray[i] - oldArray[i + 1]) / 3 * 2);
                 }
             }
+            for (int i = to; i < oldArray.Length; i++)
+            {
+                result.Add(oldArray[i]);
+                if(i % 3 == 0)
+                {
+                    resultModes.Add(oldModes[i / 3]);
+                }
+            }
             _spline.Points = result.ToArray();
             _spline.Modes = resultModes.ToArray();
         }
@@ -392,7 +401,7 @@ namespace GamePlay.Bezier
                 //index of curve we using
                 int index = 0;
                 float cur = 0f;
-                for (int i = 0; i < _curvesWeight.Length; i++)
+                for (int i = 0; i < _curvesWeight.Length - 1; i++)
                 {
                     if (cur + _curvesWeight[i] < t)
                     {
@@ -559,7 +568,7 @@ namespace GamePlay.Bezier
                 int index = middleIndex - i;
                 // Quadratic falloff. With middle index 2, point 0 gets 1 and point 1 gets 0.25.
                 float impactFactor = index * index / ((float)middleIndex * middleIndex);
-                var nextPoint = i == middleIndex - 1 ? points[i + 1] : oldMiddle;
+                var nextPoint = points[i + 1];
                 var interval = new Interval(points[i], nextPoint, impactFactor);
                 intervals.Add(interval);
                 totalLength += interval.Length;
