@@ -36,5 +36,10 @@ namespace GamePlay
         {
             Utils.DisposeAndSetNull(ref _subscriptions);
         }
+
+        private void OnDestroy()
+        {
+            Dispose();
+        }
     }
 }
