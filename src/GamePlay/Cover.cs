@@ -165,6 +165,7 @@ namespace GamePlay
 			var playerMovementManager = PlayerMovementManager.Get(destructible.Group);
 			if (playerMovementManager == null)
 			{
+				_initialized = false;
 				return;
 			}
 
