@@ -33,6 +33,7 @@ public class CutScenePlayer : IDisposable
     private readonly Camera _camera;
     private float _timer;
     private State _currentState;
+    private bool _introFromFirstWave;
 
     public CutScenePlayer(Camera camera)
     {
@@ -79,6 +80,7 @@ public class CutScenePlayer : IDisposable
                     // The move-back duration goes out with the event, and the intro is scheduled
                     // after StartGameDelay, measured from when the move starts, not when it ends.
                     CommandsStreams.Main.OnNext(EVENT_MOVE_CAMERA_TO_GAME, Utils.GetDuration(_playingCutScene.MoveCameraToGameCurve));
+                    _introFromFirstWave = _playingCutScene.WaveIndex == 0;
                     IScheduledAction introAction = ScheduledActionFactory.CreateDelayedAction(StartIntro, _playingCutScene.StartGameDelay);
                     CommandsStreams.Main.OnNext("SchedulerBehaviour.ScheduleAction", introAction);
                     _playingCutScene.EnableAnimators(false);
@@ -92,7 +94,7 @@ public class CutScenePlayer : IDisposable
         CommandsStreams.Main.OnNext(EVENT_START_INTRO);
         // Wave 0 leads into the intro with the HUD hidden; later waves go straight back to the
         // game HUD.
-        HudStateData hudState = _playingCutScene.WaveIndex == 0
+        HudStateData hudState = _introFromFirstWave
             ? HudStateData.Create(false, HudStateData.HudState.Intro)
             : HudStateData.Create(true, HudStateData.HudState.Game);
         CommandsStreams.Main.OnNext("Connector.hudStateChanged", hudState);
