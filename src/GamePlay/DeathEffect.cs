@@ -122,10 +122,10 @@ namespace GamePlay
 
         private void UpdateMaterials()
         {
-            // The lerp parameter is the elapsed seconds, clamped to 0..1 by Mathf.Lerp, so the
-            // full range is covered after one second whatever _duration is; for example, a
-            // duration of 3 and a timer of 2.5 give t = 0.5.
-            var amount = Mathf.Lerp(_from, _to, _duration - _timer);
+            // The lerp parameter is the elapsed fraction of _duration, so the full range is covered
+            // over the configured duration; for example, a duration of 3 and a timer of 1.5 give
+            // t = 0.5.
+            var amount = Mathf.Lerp(_from, _to, _duration > 0F ? 1F - _timer / _duration : 1F);
             
             // This walks every item's Materials, so it expects StartEffectOnView to have filled
             // them for each item.
