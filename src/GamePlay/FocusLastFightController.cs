@@ -67,6 +67,7 @@ namespace GamePlay
                 case GameMode.PVE:  
                 case GameMode.COOP:
                     var localGame = storage.GetLocalGame(lastFightInfo.MissionId);
+                    if (localGame == null) { break; }
                     var pveType = localGame.GetPveType();
                     if(pveType == LocalGameType.Terror)
                     {
