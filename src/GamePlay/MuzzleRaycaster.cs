@@ -71,7 +71,7 @@ namespace GamePlay
 				var angle = Vector3.SignedAngle(direction, particleDir, Vector3.up);
 				// Picks the ray for the particle's sector; angles outside the cone fall to the
 				// edge rays.
-				var index = Mathf.Clamp(Mathf.RoundToInt((_coneAngle + angle) / _step), 0, _rays.Length - 1);
+				var index = Mathf.Clamp(Mathf.FloorToInt((_coneAngle + angle) / _step), 0, _rays.Length - 1);
 				var rayCastInfo = _rays[index];
 				if (distance > rayCastInfo.Distance)
 				{
