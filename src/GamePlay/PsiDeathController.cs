@@ -136,8 +136,8 @@ namespace GamePlay
                 float damageModificator = Consumable.Impact.GetBonusForDamageType(_player, storage.PsiSettings.DamageType);
 
                 var prefab = ResourceManagerExt.LoadResource<GameObject>(prefabPath);
-                // The countdown starts only once creation calls back; until then _timeLeft stays 0
-                // and the next update moves to Outro.
+                // The countdown starts only once creation calls back; until then the state waits
+                // without moving to Outro.
                 SpawnManager.Create(prefab, gameObject => OnCreateWhirlpool(gameObject, damageModificator),
                     immediately: false);
             }
@@ -162,7 +162,7 @@ namespace GamePlay
                 {
                     _timeLeft -= Time.deltaTime;
                 }
-                else
+                else if (_whirlpool != null)
                 {
                     _statesController.SetState(_statesController.Outro);
                 }
