@@ -42,12 +42,16 @@ namespace GamePlay.Ragdoll
         }
 
         /// <summary>
-        /// Restore&lt;T&gt; returns null when the connected body is missing from the cache, and the
-        /// property writes below assume it is not null.
+        /// Restore&lt;T&gt; returns null when the connected body is missing from the cache, and this
+        /// restore then returns null too.
         /// </summary>
         public override Joint Restore(Dictionary<RigidbodyDisabler, Rigidbody> cache)
         {
             CharacterJoint joint = this.Restore<CharacterJoint>(cache);
+            if (joint == null)
+            {
+                return null;
+            }
             joint.highTwistLimit = this._highTwistLimit;
             joint.lowTwistLimit = this._lowTwistLimit;
             joint.projectionAngle = this._projectionAngle;
