@@ -36,6 +36,8 @@ namespace GamePlay.Ragdoll
         public override Joint Restore(Dictionary<RigidbodyDisabler, Rigidbody> cache)
         {
             HingeJoint joint = this.Restore<HingeJoint>(cache);
+            if (joint == null)
+                return null;
             joint.limits = _limits;
             joint.motor = _motor;
             joint.spring = _spring;
