@@ -70,16 +70,16 @@ namespace GamePlay.Ragdoll
 
         protected T Restore<T>(System.Collections.Generic.Dictionary<RigidbodyDisabler, Rigidbody> cache) where T : Joint
         {
-            // The component is added before the cache check, so a failed lookup still leaves a
-            // bare joint on the object.
-            T joint = this._gameObject.AddComponent<T>();
-            // _rigidbodyDisabler stays null when the joint had no cached connected body, and a
-            // null dictionary key throws.
-            if (!cache.ContainsKey(this._rigidbodyDisabler))
+            // _rigidbodyDisabler stays null when the joint had no cached connected body; the
+            // restored joint is then attached to the world.
+            Rigidbody connectedBody = null;
+            if (this._rigidbodyDisabler != null && !cache.TryGetValue(this._rigidbodyDisabler, out connectedBody))
             {
                 return null;
             }
-            joint.connectedBody = cache[this._rigidbodyDisabler];
+            // The component is added only after the cache check.
+            T joint = this._gameObject.AddComponent<T>();
+            joint.connectedBody = connectedBody;
             joint.anchor = this._anchor;
             // Auto-configure is forced off so the saved connected anchor is kept, whatever the
             // joint's original setting.
