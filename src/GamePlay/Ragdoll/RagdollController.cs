@@ -92,7 +92,12 @@ namespace GamePlay.Ragdoll
             // rigidbodies they link.
             foreach (Joint joint in joints)
             {
-                _jointDisablers.Add(JointDisabler.Create(joint, dict));
+                var jointDisabler = JointDisabler.Create(joint, dict);
+
+                if (jointDisabler != null)
+                {
+                    _jointDisablers.Add(jointDisabler);
+                }
             }
 
             // Joints are destroyed before rigidbodies because a joint depends on the rigidbody on
