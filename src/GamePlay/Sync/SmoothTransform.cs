@@ -241,7 +241,7 @@ namespace GamePlay.Sync
                 if (SimulationType == EProxySimulationType.PrefferInterpolation && hasInterpolationPosition) {
                     transform.SetPositionAndRotation(Vector3.Slerp(transform.position, interpolatedPosition, SMOOTHING_FACTOR),
                                                      Quaternion.Slerp(transform.rotation, interpolatedRotation, SMOOTHING_FACTOR));
-                } else if (SimulationType == EProxySimulationType.ForceExtrapolation || hasExtrapolationPosition) {
+                } else if (SimulationType != EProxySimulationType.RawData && hasExtrapolationPosition) {
                     transform.SetPositionAndRotation(Vector3.Slerp(transform.position, extrapolatedPosition, SMOOTHING_FACTOR),
                                                      Quaternion.Slerp(transform.rotation, extrapolatedRotation, SMOOTHING_FACTOR));
                 } else if (_proxyStateCount > 0) {
