@@ -142,9 +142,9 @@ namespace GamePlay
             }
 
 
+            _playerMovementManager = PlayerMovementManager.Get();
             if (_playerMovementManager != null)
             {
-                _playerMovementManager = PlayerMovementManager.Get();
                 transform.localRotation = Quaternion.identity;
 
                 var cameraHolderPosition = _cameraHolder.position;
@@ -266,6 +266,7 @@ namespace GamePlay
                 return;
 
             _isSniperAiming = true;
+            GetCamera().fieldOfView = fov;
             CommandsStreams.Main.OnNext("FogController.SwitchFog", FogController.FogState.FirstPerson);
         }
 
