@@ -44,7 +44,7 @@ public class HelicopterEvolutionController : MonoBehaviour
     {
         curTime += Time.deltaTime;
 
-        if (fxPositionObject != null)
+        if (blades != null)
         {
             foreach (GameObject goblade in blades)
             {
