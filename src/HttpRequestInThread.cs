@@ -264,6 +264,8 @@ public class HttpRequestInThread : LogBase, IDisposable
                         if (!isTimeout)
                         {
                             hasError = true;
+                            _requestText = null;
+                            _requestBytes = null;
                             if (OnError != null)
                                 OnError("MainWork ex=" + ex.Message); 
                         }
@@ -291,9 +293,14 @@ public class HttpRequestInThread : LogBase, IDisposable
                     bool isTimeout = false;
                     try
                     {
-                        // After the stream request the body is not cleared, so the same request is
-                        // sent again on each pass.
+                        // After the stream request the body is cleared only in SingleShot; in other
+                        // modes the same request is sent again on each pass.
                         SendRequest(this.OnSuccessStream);
+                        if (Mode == ModeE.SingleShot)
+                        {
+                            _requestText = null;
+                            _requestBytes = null;
+                        }
                     }
                     catch (Exception ex)
                     {

@@ -371,6 +371,44 @@ namespace Game.Tests.ServerSide
             Assert.Single(opened, ScreenType.ParallelSessionPopup);
         }
 
+        // An auth action that the server answers with an error is rejected, and sent once.
+        [Fact]
+        public void AuthActionAnsweredWithAServerErrorIsSentOnce()
+        {
+            Start();
+            int port = StandInServer.FreePort();
+            var failing = new System.Net.HttpListener();
+            failing.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            failing.Start();
+            int requests = 0;
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var context = failing.GetContext();
+                        Interlocked.Increment(ref requests);
+                        context.Response.StatusCode = 500;
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }) {IsBackground = true}.Start();
+            AuthServer.AuthUrl = "http://127.0.0.1:" + port + "/proj/auth.php?format=js";
+            Exception error = null;
+
+            AuthServer.Get().MakeRequest("flushAuth").Catch(e => error = e);
+            RunFramesUntil(() => error != null);
+            RunFramesUntil(() => false, 1);
+            failing.Stop();
+
+            Assert.NotNull(error);
+            Assert.Equal(1, requests);
+        }
+
         [Fact]
         public void ChangedTemplateIsDownloadedOnNewsUpdate()
         {
