@@ -23,7 +23,7 @@ namespace ICSharpCode.SharpZipLib.Zip
 		/// <summary>
 		/// The entry was compressed using BZip2
 		/// </summary>
-		BZip2 = 11,
+		BZip2 = 12,
 
 		/// <summary>
 		/// WinZip special for AES encryption, now supported by SharpZipLib.
