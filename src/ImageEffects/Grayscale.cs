@@ -119,7 +119,7 @@ namespace ImageEffects
 
             if (Shader != null)
             {
-                Material.SetFloat("lerpParameter", 1);
+                Material.SetFloat("lerpParameter", _value);
                 _camera.targetTexture = TargetTexture;
                 GraphicsWrapper.Blit(_tmpRT, TargetTexture, Material, 0);
                 GraphicsWrapper.DiscardContentsWrapper(_tmpRT);
