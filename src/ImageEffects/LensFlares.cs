@@ -48,13 +48,16 @@ namespace ImageEffects
                 rtTemp.filterMode = FilterMode.Bilinear;
                 GraphicsWrapper.Blit(sourceTexture, rtTemp, Material, 0);
                 Material.SetFloat("_Dispersion", Dispersion);
-                // Pass 1 reads from and writes to the same temporary texture.
-                GraphicsWrapper.Blit(rtTemp, rtTemp, Material, 1);
-                Material.SetTexture("_DownsampledAndBlurred", rtTemp);
+                // Pass 1 reads from the temporary texture and writes to a second one.
+                var rtTemp2 = RenderTexture.GetTemporary(w, h, 0, sourceTexture.format);
+                rtTemp2.filterMode = FilterMode.Bilinear;
+                GraphicsWrapper.Blit(rtTemp, rtTemp2, Material, 1);
+                Material.SetTexture("_DownsampledAndBlurred", rtTemp2);
                 // The final pass merges the frame with the processed texture bound as
                 // _DownsampledAndBlurred.
                 GraphicsWrapper.Blit(sourceTexture, destTexture, Material, 4);
                 RenderTexture.ReleaseTemporary(rtTemp);
+                RenderTexture.ReleaseTemporary(rtTemp2);
             }
             else
             {
