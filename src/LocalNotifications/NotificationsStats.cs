@@ -86,6 +86,7 @@ namespace LocalNotifications
             var eventNotificationCommand = new Assets.Scripts.ServerSide.Commands.ClientUserEventCommand(shownNotificationIds);
             CommandsStreams.Main.OnNext<ServerSide.Commands.GameCommandBase>("AuthServerBehaviour.sendCommand", eventNotificationCommand);
             PlayerPrefs.DeleteKey(PREFS_KEY);
+            _plannedNotifications.Clear();
         }
 
         int GetNotificationIdFromType(PushNotifications.TypeE type)
