@@ -160,9 +160,12 @@ namespace LocalNotifications.UserData
         {
             DateTime notificationTime = Utils.CreateFromUnixTime(notification.UnixTime);
             DateTime localTime = notificationTime.ToLocalTime();
-            // The range wraps midnight: from 22 to 8 blocks 22:00 to 07:59; if from is not above
-            // to, the check uses OR and can block the whole day.
-            if (localTime.Hour >= DisableFromHour || localTime.Hour < DisableToHour)
+            // The range may wrap midnight: from 22 to 8 blocks 22:00 to 07:59; if from is below
+            // to, only the hours between them are blocked.
+            bool inQuietHours = DisableFromHour < DisableToHour
+                ? localTime.Hour >= DisableFromHour && localTime.Hour < DisableToHour
+                : localTime.Hour >= DisableFromHour || localTime.Hour < DisableToHour;
+            if (inQuietHours)
             {
                 Debug.LogFormat("Cant send in : {0}, Disabled in range - ({1}, {2}). Notification - {3}",
                                 localTime.Hour, DisableFromHour, DisableToHour, notification.Title);
