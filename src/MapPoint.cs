@@ -573,10 +573,11 @@ public partial class MapPoint : MonoBehaviour
 
     private void InitSortedSlots()
     {
-        // Rebuilt only when the counts differ; the list is appended to, not cleared, so it relies
-        // on being empty or already matching when the counts differ.
+        // Rebuilt only when the counts differ; the list is cleared and refilled from the current
+        // connections.
         if (_slotConnections != null && _sortedSlots.Count != _slotConnections.Count)
         {
+            _sortedSlots.Clear();
             _sortedSlots.AddRange(GetSlotsTransform());
             _sortedSlots.Sort((first, second) =>
             {
@@ -786,10 +787,9 @@ public partial class MapPoint : MonoBehaviour
     }
 
     /// <summary>
-    /// Reports 1 for an empty list to match the self slot that Awake adds; it throws when
-    /// _slotConnections is null.
+    /// Reports 1 for an empty or missing list to match the single self slot such a point has.
     /// </summary>
-    public int SlotsCount { get { return _slotConnections.Count == 0 ? 1 : _slotConnections.Count; } }
+    public int SlotsCount { get { return _slotConnections == null || _slotConnections.Count == 0 ? 1 : _slotConnections.Count; } }
 
     public BezierSpline GetSpline(MapPoint point)
     {
