@@ -29,8 +29,8 @@ public class MessageReader
 
     private bool IsPacked(byte[] buffer, int offset)
     {
-        // A buffer of exactly 4 bytes fails this test, and TryReadHeader always passes a 4-byte
-        // preview, so this check as written returns false for every frame.
+        // TryReadHeader passes the preview in the circular buffer's shared 65536-byte result
+        // array, so this test passes for every frame and the first 4 bytes are compared.
         if(buffer.Length > MIN_HEADER_SIZE)
         {
             string headerData = Encoding.ASCII.GetString(buffer, offset, MIN_HEADER_SIZE);
