@@ -140,7 +140,7 @@ public class MoveButtonsController : MonoBehaviour
         // on disabled buttons.
         if (animator.isActiveAndEnabled)
         {
-            animator.SetBool("isDanger", false);
+            animator.SetBool("isDanger", value);
         }
     }
 
