@@ -153,7 +153,7 @@ namespace Network.AI
         {
             if (!grenade.IsNotDangerous)
             {
-                AddNewOrUpdateOldZone(grenade, position, radius, DangerZoneType.PreparingToThrowGrenade);
+                AddNewOrUpdateOldZone(grenade, position, radius, DangerZoneType.FlyingGrenade);
             }
         }
 
