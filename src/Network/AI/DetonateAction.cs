@@ -134,7 +134,7 @@ namespace Network.AI
             if (_timer > AtackTime)
             {
                 _timer -= ServerSide.Time.GameTime.DeltaTime;
-                if (!UseRaycast)
+                if (!UseRaycast && _slotToRun != null)
                 {
                     // _slotToRun can be null when no opponent was found at begin.
                     bot.AimAtOpponent(_slotToRun.Transform);
