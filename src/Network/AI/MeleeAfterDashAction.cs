@@ -39,6 +39,7 @@ namespace Network.AI
 			}
 			Vector3 position = opponent.CurrentUnit.transform.position;
 			List<MapPoint> nearPoints = bot.GetNearPoints();
+			_point = null;
 			foreach (MapPoint item in nearPoints)
 			{
 				float num = Vector3.Distance(position, item.transform.position);
@@ -48,7 +49,7 @@ namespace Network.AI
 					break;
 				}
 			}
-			// _point is never cleared here, so a point found in an earlier call still counts.
+			// _point is cleared above, so only a point found in this call counts.
 			return _point != null;
 		}
 
