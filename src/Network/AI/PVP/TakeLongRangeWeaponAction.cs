@@ -61,9 +61,9 @@ namespace Network.AI.PVP
                 }                
             }
 
-            // The nearest of all opponents, priority or not, e.g. priority at 30 and ordinary at
-            // 12 gives 12.
-            float nearestOpponentDistance = Mathf.Min(nearestPriorityDistance, nearestDistance);
+            // The nearest opponent that decides: the nearest priority target when one exists,
+            // otherwise the nearest ordinary opponent.
+            float nearestOpponentDistance = isPriorityAvailable ? nearestPriorityDistance : nearestDistance;
 
             if (maxWeaponDistance < nearestOpponentDistance)
             {
