@@ -75,7 +75,7 @@ namespace Network.AI
 		/// </summary>
 		public override void Break(Bot bot, BreakReason reason)
 		{
-			if (_spawnQueue != null)
+			if (_spawnQueue != null && _spawnQueue.SpawnSlots != null)
 			{
 				foreach (var spawnSlot in _spawnQueue.SpawnSlots)
 				{
