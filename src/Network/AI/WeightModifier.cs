@@ -221,9 +221,8 @@ namespace Network.AI
 					continue;
 				}
 
-				// The last destructable in range sets the result; earlier matches are overwritten,
-				// not summed.
-				result = func(position, destructable);
+				// Each destructable in range adds its value to the result, giving a count of nearby zones.
+				result += func(position, destructable);
 			}
 
 			return result;
