@@ -43,11 +43,11 @@ namespace Network
         public override void Deserialize(NetworkReader reader)
         {
             Timestamp = reader.ReadInt32();
-            ReadBuffer(reader, _readBuffer);
+            ReadBuffer(reader, ref _readBuffer);
             _currentFrame.FromBytes(_readBuffer);
         }
 
-        private int ReadBuffer(NetworkReader reader, byte[] buffer)
+        private int ReadBuffer(NetworkReader reader, ref byte[] buffer)
         {
             ushort size = reader.ReadUInt16();
             ResizeBuffer(ref buffer, size);
