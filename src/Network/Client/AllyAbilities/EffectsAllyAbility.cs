@@ -14,6 +14,7 @@ namespace Network.Client.AllyAbilities
         
         private float _originalDelayModifier;
         private float _originalDamageModifier;
+        private GamePlay.WeaponView _buffedWeapon;
 
         private readonly AI.Blackboard.Parameters _parameter;
         
@@ -54,7 +55,8 @@ namespace Network.Client.AllyAbilities
         {
             // The originals are cached so Last can restore them. Calling BeginInvoke twice without
             // Last would overwrite the cache with the buffed values.
-            _originalDelayModifier = bot.CurrentUnit.CurrentWeapon.DynamicDelay.DelayModifier;
+            _buffedWeapon = bot.CurrentUnit.CurrentWeapon;
+            _originalDelayModifier = _buffedWeapon.DynamicDelay.DelayModifier;
             // A delay divisor: FireRateMult 2 gives a modifier of 0.5, halving the delay between
             // shots. A mult of zero gives infinity.
             bot.CurrentUnit.CurrentWeapon.DynamicDelay.DelayModifier = 1f / CompanionInfo.FireRateMult;
@@ -67,9 +69,8 @@ namespace Network.Client.AllyAbilities
 
         private void RevertValues(AI.Bot bot)
         {
-            // Restores the weapon that was current at the end. If the weapon changed during the
-            // buff, the old value goes to the new weapon.
-            bot.CurrentUnit.CurrentWeapon.DynamicDelay.DelayModifier = _originalDelayModifier;
+            // Restores the weapon that was buffed, even if the bot changed weapon during the buff.
+            _buffedWeapon.DynamicDelay.DelayModifier = _originalDelayModifier;
             
             bot.AbilityDamageModifier = _originalDamageModifier;
             
