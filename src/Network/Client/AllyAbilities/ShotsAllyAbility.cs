@@ -45,8 +45,7 @@ namespace Network.Client.AllyAbilities
             ally.CurrentUnit.SetAnimatorTrigger("Fire");
             
             var bulletGameObject = ResourceManagerExt.LoadResource<GameObject>(Companion.AbilityTypeAsShots().Prefab);
-            // Spawning may finish later, so _currentBullet can still hold the previous bullet when
-            // FireShot arrives.
+            // Spawning may finish later, so _currentBullet can still be empty when FireShot arrives.
             SpawnManager.Create(bulletGameObject, obj => InitBullet(ally, obj));
         }
 
@@ -75,6 +74,7 @@ namespace Network.Client.AllyAbilities
             if (_currentBullet != null)
             {
                 Game.SpawnObject(player.CurrentUnit.gameObject.layer, _currentBullet);
+                _currentBullet = null;
             }
         }
 
