@@ -119,13 +119,14 @@ namespace Network.Client
             {
                 return;
             }
-            // RemoveAt inside the loop without stepping i back means the next entry moves into
-            // slot i and is not called for this event; it gets the next one.
+            // RemoveAt inside the loop steps i back, so the next entry, which moves into slot i,
+            // is also called for this event.
             for (var i = 0; i < _consumableActions.Count; i++)
             {
                 if (_consumableActions[i] == null)
                 {
                     _consumableActions.RemoveAt(i);
+                    i--;
                 }
                 else
                 {
@@ -133,6 +134,7 @@ namespace Network.Client
                     if (result)
                     {
                         _consumableActions.RemoveAt(i);
+                        i--;
                     }
                 }
             }
@@ -198,11 +200,15 @@ namespace Network.Client
         }
 
         /// <summary>
-        /// Any nonzero stun value counts as stunned. The unit given with the event is not checked
-        /// against _unit.
+        /// Any nonzero stun value counts as stunned. Events for any unit other than _unit are
+        /// ignored.
         /// </summary>
         private void OnStunLockFire(int stunVal, Unit unit)
         {
+            if (unit != _unit)
+            {
+                return;
+            }
             _isStun = stunVal != 0;
             if (_isStun)
             {
