@@ -19,9 +19,9 @@ namespace Network.Client.Movement
 			// A flag for one use only, consumed on entry so the next run-out gets the full 0.2 s
 			// again.
 			_timer = context.IgnorExitDuration ? 0f : DURATION;
-			// Cleared on entry, so GetDirection uses the path direction rather than the
-			// slot-to-slot facing blend.
-			context.IsRunOut = false;
+			// Set on entry, so GetDirection uses the slot-to-slot facing blend rather than the
+			// path direction.
+			context.IsRunOut = true;
 			context.IgnorExitDuration = false;
 		}
 
