@@ -1422,7 +1422,7 @@ namespace Network.Client
             }
             
             var player = CurrentGame.Players.Find(p => p.Id == data.PlayerId);
-            if (player == null || player.Group != Group)
+            if (player == null || player.Group != Group || player.CurrentUnit == null || player.Alive)
             {
                 return;
             }
