@@ -31,18 +31,18 @@ namespace Network.Client.PsiPower
 		{
 			foreach (var target in targets)
 			{
-				// A target that ignores grenade damage, or an ally hit by psi damage, ends the
-				// whole loop with return. Targets after it in the list get no damage.
+				// A target that ignores grenade damage, or an ally hit by psi damage, is
+				// skipped. Targets after it in the list still get damage.
 				if (!target.IsReceiveGrenadeDamage)
 				{
-					return;
+					continue;
 				}
 
 				bool isOwnerAlly = owner.Group == target.Group;
 				bool isDamageTypePsi = damageType == DamageTypeCode.PsiPower;
 				if (isOwnerAlly && isDamageTypePsi)
 				{
-					return;
+					continue;
 				}
 
 				foreach (DestructablePart part in target.Parts)
