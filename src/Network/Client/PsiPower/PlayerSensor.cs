@@ -89,15 +89,15 @@ namespace Network.Client.PsiPower
 
 		/// <summary>
 		/// Projects the position onto the ray's line and compares the squared distance to that
-		/// closest point with radius squared. The projection is not clamped, so points behind the
-		/// origin can also count as hits.
+		/// closest point with radius squared. The projection is clamped at the origin, so points behind
+		/// the origin count only when within radius of the origin itself.
 		/// </summary>
 		private static bool IsIntersectedWithRay(Ray ray, Vector3 position, Vector3 rayDirectionNormalized, float sqrRadius)
 		{
 			Vector3 center = position;
 			Vector3 center_or = center - ray.origin;
 
-			float a = Vector3.Dot(rayDirectionNormalized, center_or);
+			float a = Mathf.Max(0f, Vector3.Dot(rayDirectionNormalized, center_or));
 			Vector3 center_p = ray.origin + a * rayDirectionNormalized;
 
 			if (sqrRadius > (center_p - center).sqrMagnitude)
