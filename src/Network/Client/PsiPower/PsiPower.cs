@@ -16,12 +16,13 @@ namespace Network.Client.PsiPower
 
 		private readonly PsiPowerMechanic _psiPower;
 		private readonly CompositeDisposable _subscriptions = new CompositeDisposable();
+		private Player _activatedBy;
 
 		public PsiPower(int id, Storage storage, Item psiItem, int count) : base(id, storage.PsiSettings.PsiAimingTime, count)
 		{
 			_psiPower = PsiPowerMechanic.Create(psiItem);
-            // Every PsiPower instance reacts to every mechanic-finished event on the main stream,
-            // whichever power raised it.
+            // Every PsiPower instance receives every mechanic-finished event on the main stream and
+            // handles only the one for the player that activated it.
             _subscriptions.Add(CommandsStreams.Main.Subscribe<Player>(EVENT_MECHANIC_FINISHED, OnMechanicFinished));
 		}
 
@@ -105,6 +106,7 @@ namespace Network.Client.PsiPower
 			DamageTypes damageType = GetDamageType(storage);
 			float damageModifier = GetBonusForDamageType(player, damageType);
 
+			_activatedBy = player;
 			_psiPower.Activate(player, this, damageModifier);
 			// Psi charge is reset after activation, so the damage modifier is calculated before
 			// the reset.
@@ -113,6 +115,12 @@ namespace Network.Client.PsiPower
 
 		private void OnMechanicFinished(Player player)
 		{
+			if (player == null || !ReferenceEquals(player, _activatedBy))
+			{
+				return;
+			}
+
+			_activatedBy = null;
 			player.Send(1085, LockConsumablesData.Create(false, false, true));
 
 			IsActive = false;
