@@ -1918,7 +1918,7 @@ namespace Network
 
         private void OnDestroyDestructible(int destructibleId, int partIndex)
         {
-            foreach (var destructable in _world.GetDestructables(destructibleId))
+            foreach (var destructable in _world.GetDestructables(destructibleId).ToArray())
             {
                 // Applying damage equal to the current health destroys the part outright.
                 destructable.ApplyDamage(partIndex, destructable.Health, string.Empty, string.Empty, this, destructable.transform.position);
