@@ -29,12 +29,13 @@ namespace Network
             {
                 var bytes = new byte[1024];
 
-                // Reading stops as soon as no more data is buffered, so a message split across
-                // slow packets may be cut short.
+                // Reading continues until the bytes parse as JSON or the connection closes, so a
+                // message split across slow packets is read whole.
                 var allData = new List<byte>();
+                int size;
                 do
                 {
-                    var size = stream.Read(bytes, 0, bytes.Length);
+                    size = stream.Read(bytes, 0, bytes.Length);
                     if (size == bytes.Length)
                     {
                         allData.AddRange(bytes);
@@ -44,7 +45,7 @@ namespace Network
                         allData.AddRange(bytes.Take(size));
                     }
 
-                } while (stream.DataAvailable);
+                } while (size > 0 && JsonUtils.Deserialize(Encoding.ASCII.GetString(allData.ToArray())) == null);
 
                 // Parsing and starting the game run on the Unity main thread, because command
                 // stream handlers touch scene objects.

@@ -117,6 +117,12 @@ namespace Game.Tests.Network
         // The matchmaking's start request on the local control channel, answered while frames run.
         static Dictionary<string, object> StartRequest(long mode, params Dictionary<string, object>[] users)
         {
+            return StartRequest(mode, 0, users);
+        }
+
+        // With a pause (ms) above 0 the request goes out in two halves, two network segments, that pause apart.
+        static Dictionary<string, object> StartRequest(long mode, int pause, params Dictionary<string, object>[] users)
+        {
             var request = new Dictionary<string, object>
             {
                 { "start", new Dictionary<string, object>
@@ -129,7 +135,10 @@ namespace Game.Tests.Network
             using (var control = new TcpClient("127.0.0.1", ControlPort))
             {
                 var bytes = Encoding.ASCII.GetBytes(Json.Serialize(request));
-                control.GetStream().Write(bytes, 0, bytes.Length);
+                var half = pause > 0 ? bytes.Length / 2 : bytes.Length;
+                control.GetStream().Write(bytes, 0, half);
+                Thread.Sleep(pause);
+                control.GetStream().Write(bytes, half, bytes.Length - half);
                 var buffer = new byte[4096];
                 var started = DateTime.UtcNow;
                 while ((DateTime.UtcNow - started).TotalSeconds < 10)
@@ -145,9 +154,11 @@ namespace Game.Tests.Network
         }
 
         // The matchmaking's start request on the local control channel: the answer is the
-        // fight_start event with an auth key for each user.
-        [Fact]
-        public void HeadlessServerAnswersAStartRequest()
+        // fight_start event with an auth key for each user, also when the request arrives in two parts.
+        [Theory]
+        [InlineData(0)]
+        [InlineData(500)]
+        public void HeadlessServerAnswersAStartRequest(int pause)
         {
             EngineLoop.Reset();
             CommandsStreams.ResetChans();
@@ -156,7 +167,7 @@ namespace Game.Tests.Network
             {
                 Assert.True(NetworkServer.active);
 
-                var fightStart = StartRequest((long)GameMode.PVP, User("u1", 1, ""), User("b1", 2, "1"));
+                var fightStart = StartRequest((long)GameMode.PVP, pause, User("u1", 1, ""), User("b1", 2, "1"));
 
                 Assert.NotNull(fightStart);
                 Assert.Equal("fight_start", fightStart["event"]);
