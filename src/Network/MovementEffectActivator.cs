@@ -41,6 +41,8 @@ namespace Network
         void OnDestroy()
         {
             Utils.DisposeAndSetNull(ref _subscriptions);
+            if(_effectInstance != null)
+                _effectInstance.SetActive(false);
         }
 
         public void OnStartMovement(Unit unit, MovementContext context)
