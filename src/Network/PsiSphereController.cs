@@ -201,6 +201,7 @@ namespace Network {
 
         private void SplitIntervalsWithPlayersPosition(List<Interval> intervals, List<Client.Player>  players) {
             foreach (var player in players) {
+                if (player.CurrentUnit == null) continue;
                 SplitIntervalWithPosition(intervals, player.CurrentUnit.transform.position);
             }
         }
