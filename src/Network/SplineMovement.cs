@@ -182,11 +182,14 @@ namespace Network
             if (context != null)
             {
                 UpdateAmount(context.Amount);
+                _currentSpline = context.Spline;
             }
             ChangeActive(active);
-            _currentSpline = context.Spline;
             if (_isActive)
-                EnableMove(context.CurrentSlot, context.NextSlot);
+            {
+                if (context != null)
+                    EnableMove(context.CurrentSlot, context.NextSlot);
+            }
             else
             {
                 DisableMove();
