@@ -67,12 +67,13 @@ namespace Network
             Weapon weapon = Player.Weapon;
 
             // Covers both the shot delay and a weapon with zero reload delay. The zoom is dropped
-            // once the delay runs out, and nothing else happens until the weapon can shoot again.
-            if (!weapon.CanShoot && (_timer > 0 || Mathf.Approximately(weapon.ReloadDelay, 0f)))
+            // once the delay runs out on a weapon that cannot shoot, and nothing else happens
+            // until the delay has passed.
+            if (_timer > 0 || (!weapon.CanShoot && Mathf.Approximately(weapon.ReloadDelay, 0f)))
             {
                 _timer -= ServerSide.Time.GameTime.DeltaTime;
 
-                if (_timer <= 0)
+                if (_timer <= 0 && !weapon.CanShoot)
                 {
                     Player.CurrentUnit.Zoom(false);
                 }
