@@ -82,6 +82,8 @@ namespace Network
                 CompressedDirection.Deserialize(reader, ref direction);
                 value.Origin = origin;
                 value.Direction = direction;
+                value.CompressedOrigin = new CompressedVector(origin);
+                value.CompressedDirection = new CompressedDirection(direction);
                 value.Angle = reader.ReadUInt16() / SCALE;
                 value.AdditionalLenth = reader.ReadUInt16() / SCALE;
             }
