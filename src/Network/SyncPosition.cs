@@ -53,8 +53,8 @@ namespace Network
             CompressedVector.Deserialize(reader, ref position);
             CompressedQuaternion.Deserialize(reader, ref rotation);
 
-            // Only Position and Rotation are set here.
-            Value = new UnitPosition() { Position = position, Rotation = rotation };
+            // Position, Rotation and their compressed forms are all set here.
+            Value = new UnitPosition(position, rotation);
         }
     }
 }
