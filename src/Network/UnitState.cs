@@ -87,6 +87,7 @@ namespace Network
                 _unitPosition,
                 _pointId,
                 _weaponIndex,
+                _currentPose,
                 _hasPsiPotentialEffect,
                 _lastConsumable,
                 _throwableGrenadeInHand,
