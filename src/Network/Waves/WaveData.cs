@@ -105,8 +105,14 @@ namespace Network.Waves
                         if (maxSpawnCount <= 0)
                         {
                             // Once the budget runs out, the bot is removed and the call returns at
-                            // once. It skips the point reset and the delay that a normal spawn
-                            // sets.
+                            // once. It still applies the point reset and the delay that a normal
+                            // spawn sets.
+                            if (!targetPoint.Point.HasFreeSlot())
+                            {
+                                targetPoint.Reset();
+                            }
+
+                            _delayBetweenBots = GetDelay();
                             _spawnQueue.Remove(bot);
                             return;
                         }
