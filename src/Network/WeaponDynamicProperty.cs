@@ -74,7 +74,7 @@ namespace Network
 
             if (NextValue > ShootDuration) {
                 ShootDuration += GameTime.DeltaTime;
-                if (NextValue <= ShootDuration) {
+                if (NextValue <= ShootDuration || ShootDuration >= ChangeDuration) {
                     ShootDuration = NextValue;
                     NextValue = 0;
                 }
