@@ -94,7 +94,7 @@ public class PauseButtonController : MonoBehaviour
                              };
         _storage = _storage ?? (_storage = Storage.GetStorage());
         FightSettings.SensitivityRange range = _storage.FightSettings.SensitivityMultiplierRange;
-        float value = PlayerAimingManager.GetDefaultSensitivityValue() - range.Min / (range.Max - range.Min);
+        float value = (PlayerAimingManager.GetDefaultSensitivityValue() - range.Min) / (range.Max - range.Min);
         
         _slider.value = value;
         _sliderText.text = Assets.Scripts.Common.Utils.F(GeneratorUtils.GetPhrase(_storage, "PauseScreen_Sens"),Mathf.RoundToInt(_slider.value * 100).ToString());
@@ -302,7 +302,7 @@ public class PauseButtonController : MonoBehaviour
         if (_musicCheckbox) _musicCheckbox.SetBool(IS_ON_PARAMMETER, _soundSettings.GetMusicState());
         
         FightSettings.SensitivityRange range = _storage.FightSettings.SensitivityMultiplierRange;
-        float value = PlayerAimingManager.GetDefaultSensitivityValue() - range.Min / (range.Max - range.Min);
+        float value = (PlayerAimingManager.GetDefaultSensitivityValue() - range.Min) / (range.Max - range.Min);
         
         _slider.value = value;
         _sliderText.text = Assets.Scripts.Common.Utils.F(GeneratorUtils.GetPhrase(_storage, "PauseScreen_Sens"),Mathf.RoundToInt(_slider.value * 100).ToString());
