@@ -6,7 +6,7 @@ public partial class RandomStartRotation : MonoBehaviour
 	private Vector3 _rndMult;
 	private Vector3 _startRotation;
 
-	void Start()
+	void Awake()
 	{
 		_startRotation = transform.localEulerAngles;
 	}
@@ -15,7 +15,7 @@ public partial class RandomStartRotation : MonoBehaviour
 		// Each enable picks a new random offset, scaled per axis by _rndMult.
 		var rnd = Vector3.Scale(Random.onUnitSphere, _rndMult);
 		rnd += _startRotation;
-		transform.Rotate(rnd);
+		transform.localEulerAngles = rnd;
 
 	}
 }
