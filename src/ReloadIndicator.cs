@@ -74,7 +74,8 @@ public class ReloadIndicator : MonoBehaviour
     {
         _weaponIndex = data.WeaponIndex;
         bool hasTimer = _timers[_weaponIndex] > 0;
-        gameObject.SetActive(hasTimer);
+        gameObject.SetActive(hasTimer || _timers[1 - _weaponIndex] > 0);
+        ReloadBar.enabled = hasTimer;
         if(hasTimer)
         {
             UpdateIndicator(_timers[_weaponIndex] / _reloadDurations[_weaponIndex]);
@@ -112,7 +113,7 @@ public class ReloadIndicator : MonoBehaviour
                 else
                 {
                     // Hidden while sniper aiming, but the countdown still runs.
-                    gameObject.SetActive(!_sniperAiming);
+                    ReloadBar.enabled = !_sniperAiming;
                 }
                 UpdateIndicator(_timers[i] / _reloadDurations[i]);
             }
