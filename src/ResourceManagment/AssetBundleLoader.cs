@@ -195,6 +195,9 @@ namespace ResourceManagment
 
             if (assetBundle != null) {
                 _assetBundles[name] = assetBundle;
+                if (_keepAlive) {
+                    _aliveCache.Add(assetBundle);
+                }
             }
 
             var dependencies = _assetChecker.GetAllDependencies(name);
