@@ -586,6 +586,10 @@ namespace ResourceManagment
 
                     if (Utils.IsNonEmpty(request.error))
                     {
+                        Debug.LogErrorFormat("Can't download asset {0}, error {1}", _loadingAsset, request.error);
+
+                        queue.Dequeue();
+
                         _loadingAsset = null;
 
                         yield break;

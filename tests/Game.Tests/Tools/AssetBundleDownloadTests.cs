@@ -14,7 +14,8 @@ namespace Game.Tests.Tools
     {
         // The server's bundle "testarena" (the TestArena scene's, named in the app's manifest, not built in) from the start:
         // Base asks for the bundles of the globe's terrors, and the coop terror's, not cached, downloads as Base opens; a
-        // second start finds it cached, and once the server's hash of it changes, the next start downloads it again.
+        // second start finds it cached, and once the server's hash of it changes, the next start downloads it again; once
+        // the server has it no more, a start asks for it in vain and Base's loading still ends.
         [Fact]
         public void TheCoopTerrorsBundleDownloadsOnceAsBaseOpensAndAgainWhenItsHashChanges()
         {
@@ -47,6 +48,11 @@ namespace Game.Tests.Tools
                     File.WriteAllText(info, File.ReadAllText(info).Replace("\"hash\": \"", "\"hash\": \"0"));
                 }
                 Assert.True(File.Exists(Path.Combine(cache, "testarena")));
+
+                // Once the server answers its asks with an error (the bundle gone), the start's loading still ends.
+                File.Delete(Path.Combine(data, "bundles", AssetsLoader.ANDROID_ASSETS_FOLDER, "testarena"));
+                start();
+                Assert.True(downloads() > 2);
             }
             finally
             {
