@@ -71,10 +71,12 @@ namespace ResourceManagment
         /// </summary>
         private readonly HashSet<ServerData.Bot> _checkedBot = new HashSet<ServerData.Bot>();
         /// <summary>
-        /// Once a unit has been expanded it is never expanded again, even for a later item that is
-        /// required, so its assets land in whichever queue first saw it.
+        /// Units already expanded for the background queue; a later required item expands them
+        /// again so their assets also reach the main queue.
         /// </summary>
         private readonly HashSet<ServerData.Units> _checkedUnits = new HashSet<ServerData.Units>();
+        private readonly HashSet<ServerData.Units> _checkedRequiredUnits = new HashSet<ServerData.Units>();
+        private bool _fillRequired;
         private readonly Queue<string> _mainQueue = new Queue<string>();
         private readonly Queue<string> _backgroundQueue = new Queue<string>();
         /// <summary>
@@ -190,6 +192,7 @@ namespace ResourceManagment
         {
             _dependencies.Clear();
             _temp.Clear();
+            _fillRequired = item.Required;
 
             if (item.Fight != null)
                 FillFight(item.Fight, _temp, item.OnlyUnits);
@@ -272,10 +275,10 @@ namespace ResourceManagment
 
         private void FillUnit(ServerData.Units unit, HashSet<string> set)
         {
-            if (_checkedUnits.Contains(unit))
+            if (_checkedRequiredUnits.Contains(unit) || !_fillRequired && _checkedUnits.Contains(unit))
                 return;
 
-            _checkedUnits.Add(unit);
+            (_fillRequired ? _checkedRequiredUnits : _checkedUnits).Add(unit);
             FillPrefab(set, Assets.Scripts.Common.Utils.GetFullResourcesPath(unit.GetPrefabPath()));
             FillPrefab(set, unit.GetBasePrefabPath());
             FillPrefab(set, unit.GetWeaponPath());
