@@ -121,6 +121,7 @@ namespace ResourceManagment
             if (transform == null)
             {
                 onError.Invoke();
+                return;
             }
 
             onSuccess.Invoke(transform);
