@@ -70,16 +70,22 @@ namespace ResourceManagment
         public override void LoadAsync<T>(string path, System.Action<T> onSuccess, System.Action onError)
         {
             string assetName = Path.GetFileNameWithoutExtension(path).ToLower();
+            if (!_assets.Contains(assetName))
+            {
+                base.LoadAsync(path, onSuccess, onError);
+                return;
+            }
+
             AssetsLoader.LoadAssetBundle(assetName, assetBundle =>
             {
                 T asset = Load<T>(assetBundle);
-                if (assetBundle != null)
+                if (asset != null)
                 {
                     onSuccess(asset);
                 }
                 else
                 {
-                    onError();
+                    base.LoadAsync(path, onSuccess, onError);
                 }
             });
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Assets.Scripts.Common;
 using ResourceManagment;
 using UnityEngine;
@@ -28,6 +29,8 @@ namespace Game.Tests.Tools
             var manifest = (AssetBundleManifest)Activator.CreateInstance(typeof(AssetBundleManifest),
                 System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new object[] { "" }, null);
             CommandsStreams.Main.Subscribe<Action<AssetBundleManifest>>(AssetsLoader.EVENT_GET_MANIFEST, answer => answer(manifest));
+            // And no bundle of any name.
+            CommandsStreams.Main.Subscribe<string, Action<AssetBundle>>(AssetsLoader.EVENT_LOAD_BUNDLE, (name, answer) => answer(null));
             var launcher = new GameObject("play_cons_rocketLauncher_g1_prefab");
             Resources.AddPlaceholder(Unit.LAUNCHER_PREFAB_PATH, launcher);
 
@@ -35,6 +38,10 @@ namespace Game.Tests.Tools
 
             Assert.Same(launcher, LoadSync(Unit.LAUNCHER_PREFAB_PATH));
             Assert.Null(LoadSync("Prefabs/Weapons/Playable/missing"));
+            // The asynchronous load (a spawn's reserve, a preloaded object) finds it as well.
+            var loaded = new List<GameObject>();
+            CommandsStreams.Main.OnNext<string, Action<GameObject>>("ResourcesManager.loadAsync", Unit.LAUNCHER_PREFAB_PATH, loaded.Add);
+            Assert.Equal(new[] { launcher }, loaded);
             Assert.Same(launcher, ResourceManagerExt.LoadResource<GameObject>("Assets/Resources/" + Unit.LAUNCHER_PREFAB_PATH + ".prefab"));
 
             Utils.DisposeAndSetNull(ref manager);
