@@ -110,8 +110,8 @@ namespace ResourceManagment
             foreach (var item in items)
             {
                 var unit = storage.Units[item];
-                result.Add(unit.GetBasePrefabPath());
-                result.Add(unit.WeaponPrefab);
+                AddPrefab(result, unit.GetBasePrefabPath());
+                AddPrefab(result, unit.WeaponPrefab);
             }
 
             return result;
