@@ -86,9 +86,18 @@ namespace ResourceManagment
             using (var ins = _zipFile.GetInputStream(entry.Index))
             {
                 result = new byte[entry.Size];
-                // Reads the whole uncompressed entry in one call into a buffer of its recorded
-                // size; the size is cast to int.
-                ins.Read(result, 0, (int)entry.Size); 
+                // Reads the whole uncompressed entry, looping until a buffer of its recorded
+                // size is filled; the size is cast to int.
+                int offset = 0;
+                while (offset < (int)entry.Size)
+                {
+                    int read = ins.Read(result, offset, (int)entry.Size - offset);
+                    if (read <= 0)
+                    {
+                        break;
+                    }
+                    offset += read;
+                }
             }
 
             return result;
