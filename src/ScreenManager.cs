@@ -156,7 +156,7 @@ public class ScreenManager : MonoBehaviour
             _subscriptions.Add(behaviorSubject.Subscribe((int current, int prev) =>
             {
                 // Stores the gain per change. For example, 120 after 100 stores 20.
-                _weaponExpValues.Add(localWeaponInfo, current - prev);
+                _weaponExpValues[localWeaponInfo] = current - prev;
             }));
         }
 
