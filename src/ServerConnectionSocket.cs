@@ -27,12 +27,14 @@ internal class ServerConnectionSocket : ServerConnection2ThreadsBase
 
     private Thread _connectionThread;
     private readonly Promise _connecting;
+    private volatile bool _closed;
 
     public ServerConnectionSocket(string host, int port, Action onSuccess = null, Action<Exception> onError = null)
     {
         // The continuations run on the main thread, because the connect thread settles the promise
         // through DoOnMainThread.
-        _connecting = WhenSocketConnected(host, port)
+        _connecting = new Promise();
+        WhenSocketConnected(host, port)
             .Then(() => InitThreads(SendWork, ReceiveWork))
             .Then(() =>
             {
@@ -40,14 +42,16 @@ internal class ServerConnectionSocket : ServerConnection2ThreadsBase
                 {
                     onSuccess();
                 }
+                _connecting.Resolve();
             })
             .Catch(exception =>
             {
+                _connecting.Reject(exception);
                 if (onError != null)
                 {
                     onError(exception);
                 }
-            }) as Promise;
+            });
         // Created after the connect chain starts. The receive thread only runs after the
         // main-thread resolve, so it never sees this as null.
         _messageReader = new MessageReader(OnReceivedMessage);
@@ -85,6 +89,11 @@ internal class ServerConnectionSocket : ServerConnection2ThreadsBase
                     // early while _socket is still null.
                     DoOnMainThread.Instance.InvokeAsync(() =>
                     {
+                        if (_closed)
+                        {
+                            socket.Close();
+                            return;
+                        }
                         promise.Resolve();
                     });
 
@@ -230,13 +239,14 @@ internal class ServerConnectionSocket : ServerConnection2ThreadsBase
     }
 
     /// <summary>
-    /// Close is ignored while the connect is still pending, so the socket that connects later is
-    /// never closed by this call.
+    /// Close while the connect is still pending marks the link closed, so the socket that connects
+    /// later is closed instead of being used.
     /// </summary>
     public override void Close()
     {
         if (_connecting.CurState == PromiseState.Pending)
         {
+            _closed = true;
             return;
         }
         
