@@ -144,7 +144,7 @@ namespace ServerData
 
             // The last two checks depend on the last selected sector and the last fight, not only
             // on this sector.
-            var isNotTerror = GamePlay.LastSelected.Type != GlobePoints.TypeE.terror || !(GamePlay.LastSelected.Type == GlobePoints.TypeE.terrorFailed);
+            var isNotTerror = GamePlay.LastSelected.Type != GlobePoints.TypeE.terror && !(GamePlay.LastSelected.Type == GlobePoints.TypeE.terrorFailed);
 
             if (isNotTerror && GamePlay.LastFightInformation.GetLastTerrorPointId() == Id)
                 return GlobePoints.TypeE.terrorFake;
