@@ -194,7 +194,7 @@ namespace ServerData
         {
             var curIndex = GetCurrentFightIndex(userInfo);
 
-            return curIndex == 1;
+            return curIndex == 0;
         }
 
         public bool IsAvailableToPlay(UserInfo userInfo)
