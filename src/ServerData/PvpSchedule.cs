@@ -50,13 +50,17 @@ namespace ServerData
         }
 
         /// <summary>
-        /// Last fight of the current day that has already started. Last throws if that day is null,
-        /// meaning no fight has begun yet.
+        /// Last fight of the current day that has already started. If that day is null, meaning no
+        /// fight has begun yet, the next fight to start stands for it.
         /// </summary>
         public Day.FightsItem GetCurrentPvpFight()
         {
             var now = TimeNow;
             var todaySchedule = GetCurrentSchedule(now);
+            if (todaySchedule == null)
+            {
+                return GetNextPvpFight();
+            }
             var pvpFight = todaySchedule.Fights.OrderBy(f => f.Time).Last(f => todaySchedule.Date + f.Time <= now);
             return pvpFight;
         }
