@@ -110,9 +110,13 @@ namespace ServerData {
       if (ids == null || ids.Count == 0) return new KeyValuePair<Schedule, DateTime>(null, DateTime.MinValue);
       storage = storage ?? Storage.GetStorage();
       var schedules = ids.GetEnabledSchedules(storage);
-      // The earliest start wins; a schedule with no start gives MinValue and may count as the
-      // earliest.
-      return schedules.FindMinPair(schedule => schedule.GetStartTime(skipCurrent));
+      // The earliest start wins; a schedule with no start gives MinValue and ranks after any
+      // real start.
+      var pair = schedules.FindMinPair(schedule => {
+        var start = schedule.GetStartTime(skipCurrent);
+        return start == DateTime.MinValue ? DateTime.MaxValue : start;
+      });
+      return pair.Value == DateTime.MaxValue ? new KeyValuePair<Schedule, DateTime>(pair.Key, DateTime.MinValue) : pair;
     }
   }
 }
