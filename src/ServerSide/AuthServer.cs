@@ -449,6 +449,7 @@ namespace ServerSide
             }
             catch (Exception e)
             {
+                result = false;
                 onError(Utils.F("ConnectAuth respond parse error : {0} RESPOND = {1} {2}",
                     e.Message, response, e.StackTrace));
             }
