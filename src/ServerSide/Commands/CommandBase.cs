@@ -153,7 +153,7 @@ namespace ServerSide.Commands
 
             if (arg is Array)
             {
-                return ((Array)arg).Cast<object>().Aggregate(", ", (current, entry) => current + entry.ToString());
+                return ((Array)arg).Cast<object>().ToList();
             }
 
             var list = arg as IList;
