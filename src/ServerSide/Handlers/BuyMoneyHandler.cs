@@ -50,9 +50,8 @@ namespace ServerSide.Handlers
 				var priceMoney = new UserInfo.MoneyCount(false, 2.ToString(), UnityEngine.Mathf.CeilToInt(cost));
 				if (userInfo.CheckEnoughMoney(priceMoney))
 				{
-					// Sets have, not the capped value, so the count can pass the capacity even
-					// though only the capped amount is charged.
-					moneyInfo.Count.OnNext(UnityEngine.Mathf.Min(have));
+					// Sets the capped value, matching the amount that is charged.
+					moneyInfo.Count.OnNext(UnityEngine.Mathf.RoundToInt(UnityEngine.Mathf.Min(moneyCapacity, have)));
 				}
 				else
 				{
