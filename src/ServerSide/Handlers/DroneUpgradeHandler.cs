@@ -67,7 +67,8 @@ namespace ServerSide.Handlers
           userInfo.Drones.ForceDroneUpdateLevel(droneUpgradeCommand.DroneSlotId, nextDroneLevel);
         }
 
-        // No OnSuccess is raised on success; only the callbacks are cleared.
+        // OnSuccess is raised on success, then the callbacks are cleared.
+        command.OnSuccess(null);
         RemoveCommandCallbacks(command);
         return true;
       }
