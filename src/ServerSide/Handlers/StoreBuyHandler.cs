@@ -19,8 +19,14 @@ namespace ServerSide.Handlers
             {
                 var userInfo = UserInfo.GetUserInfo();
                 StoreController storeController = userInfo.Stores.GetStore(storeBuyCommand.StoreId);
-                // An unknown slot id gives null here and throws on the next line.
+                // An unknown slot id gives null here and is reported as an error.
                 UserStoreItem itemToBuy = storeController.Items.Find(item => item.SlotId == storeBuyCommand.SlotId);
+                if (itemToBuy == null)
+                {
+                    command.OnError("ERROR_ITEM_NOT_FOUND");
+                    RemoveCommandCallbacks(command);
+                    return false;
+                }
 
                 // Проверка на то купили ли мы уже этот предмет и вызов обработчика ошибки
                 if (itemToBuy.IsBought.CurrentValue)

@@ -189,6 +189,23 @@ namespace Game.Tests.ServerSide
             Assert.Equal(1, SentCount(UsePromoCode.EVENT));
         }
 
+        // The store refreshed while its screen still showed a row: buying that row's slot, which the store no longer has,
+        // answers with the error instead of throwing, and nothing goes to the server.
+        [Fact]
+        public void BuyingASlotTheStoreNoLongerHasAnswersWithAnError()
+        {
+            var store = Start().Stores.GetStore(1);
+            var shown = store.Items[0];
+            store.Items.Remove(shown);
+            string error = null;
+
+            CommandsStreams.Main.OnNext(AuthServerBehaviour.EVENT_SEND_COMMAND,
+                (GameCommandBase) new StoreBuyCommand(1, shown.SlotId) { OnSuccess = data => { }, OnError = message => error = message });
+
+            Assert.Equal("ERROR_ITEM_NOT_FOUND", error);
+            Assert.False(AuthServer.Get().HasCommandInQueue(StoreBuyCommand.EVENT));
+        }
+
         [Fact]
         public void AnotherPlayerProfileOpensFromTheServerAnswer()
         {
