@@ -50,7 +50,7 @@ namespace ServerSide
                 // server data. Every update while active schedules another check.
                 IScheduledAction action = ScheduledActionFactory.CreateDelayedAction(() =>
                 {
-                    IsActive.OnNext(PointId.CurrentValue != -1 && TimeEnd.CurrentValue > 0 && expiryDate > TimeManager.Get().Now);
+                    IsActive.OnNext(PointId.CurrentValue != -1 && TimeEnd.CurrentValue > 0 && Utils.CreateFromUnixTime(TimeEnd.CurrentValue) > TimeManager.Get().Now);
                 }, (float) secondsToEnd);
                 
                 CommandsStreams.Main.OnNext("SchedulerBehaviour.ScheduleAction", action);
