@@ -26,7 +26,7 @@ namespace ServerSide.Responces
         public override bool IsSame(BonusLogItem bonusLogItem)
         {
             var oth = bonusLogItem as BonusTechnologyInfo;
-            return (oth != null) && (Technology != null) && (Technology.Id == oth.Technology.Id);
+            return (oth != null) && (Technology != null) && (oth.Technology != null) && (Technology.Id == oth.Technology.Id);
         }
 
         public override bool TryUnite(BonusLogItem bonusLogItem)
