@@ -48,9 +48,10 @@ namespace ServerSide
 
                 // When the work delegate is null the loop spins without sleeping until _destroyed
                 // is set.
-                if (_sendWork != null)
+                var sendWork = _sendWork;
+                if (sendWork != null)
                 {
-                    _sendWork.Invoke();
+                    sendWork.Invoke();
                     Thread.Sleep(100);
                 }
             }
@@ -65,9 +66,10 @@ namespace ServerSide
                     break;
                 }
 
-                if (_listenWork != null)
+                var listenWork = _listenWork;
+                if (listenWork != null)
                 {
-                    _listenWork.Invoke();
+                    listenWork.Invoke();
                     Thread.Sleep(100);
                 }
             }
