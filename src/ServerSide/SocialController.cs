@@ -251,16 +251,36 @@ namespace ServerSide
         }
 
         /// <summary>
-        /// Settles with the first net to settle, so a fast rejection from one net can win even when
-        /// another is logged in.
+        /// Resolves as soon as any net is logged in, and rejects only once every net has rejected.
         /// </summary>
         public static IPromise WhenAnySocialNetIsConnected()
         {
             var socialNets = GetAvailableSocialNets();
             var whenConnected = socialNets.ConvertAll(WhenIsLoggedIn);
-            return whenConnected.Count == 0 ? 
-                Promise.Rejected(new Exception("Social nets is empty")) :
-                Promise.Race(whenConnected);
+            if (whenConnected.Count == 0)
+            {
+                return Promise.Rejected(new Exception("Social nets is empty"));
+            }
+            var result = new Promise();
+            var remaining = whenConnected.Count;
+            var settled = false;
+            foreach (var p in whenConnected)
+            {
+                p.Then(() =>
+                    {
+                        if (settled) return;
+                        settled = true;
+                        result.Resolve();
+                    })
+                    .Catch(ex =>
+                    {
+                        remaining--;
+                        if (settled || remaining > 0) return;
+                        settled = true;
+                        result.Reject(ex);
+                    });
+            }
+            return result;
         }
         
         private static List<SocialNetsE> GetAvailableSocialNets()
