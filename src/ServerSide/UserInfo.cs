@@ -1464,7 +1464,7 @@ namespace ServerSide
                 }
 
                 // This drops missions the server no longer lists, matched by id in string form.
-                // RemoveAll returns a count, and any nonzero count marks a change.
+                // RemoveAll returns true when it removed any, which marks a change.
                 hasChanges |= Missions.RemoveAll(progress => !missionsList.ContainsKey(progress.Id.ToString()));
 
                 if (hasChanges)
@@ -1935,7 +1935,7 @@ namespace ServerSide
         public void AddMoney(MoneyCount moneyCount)
         {
             ServerData.Building.Warehouse.StorageResource storageResource =
-                Buildings.WarehouseController.CurrentBuildingMeta.Resources
+                Buildings.WarehouseController.CurrentBuildingMeta?.Resources
                     .Find(resource => resource.MoneyType.Code.ToString() == moneyCount.Code);
             MoneyCount userMoney = Money.Find(item => item.Code == moneyCount.Code);
             if (userMoney != null)
@@ -2197,6 +2197,8 @@ namespace ServerSide
             Bank.Dispose();
             UserDepthSkills.Dispose();
             BaseDefenceHistory.Dispose();
+            Utils.DisposeAndSetNull(ref _subscriptions);
+            Utils.DisposeAndSetNull(ref _skillWatcher);
             Chests.Dispose();
         }
 
