@@ -173,7 +173,7 @@ namespace ServerSide.UserInfoComponents
 
         public bool ShowUpgradeNotification()
         {
-            return !IsMaxLevel() && IsTechnologyLearnedToUpgrade() && IsUserLevelEnoughToUpgrade() && !IsCurrentLevelUpdateViewed();
+            return !IsMaxLevel() && IsTechnologyLearnedToUpgrade() && IsUserLevelEnoughToUpgrade() && (!IsBought() || !IsCurrentLevelUpdateViewed());
         }
 
         /// <summary>
