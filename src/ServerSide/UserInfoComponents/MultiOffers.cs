@@ -143,8 +143,8 @@ public class MultiOffers
                 // нашли! добавляем его в наши данные
                 var multiOffer = new MultiOfferInfo(_storage, storageMultiOffer, multiOfferSlotsData);
                 _items.Add(multiOffer);
-                // The list is re-sorted after every insert. Current is not moved, so the index of
-                // the current item can change under a sort.
+                // The list is re-sorted after every insert. Current is not moved; the sort moves
+                // the cursor index along with the current item.
                 _items.Sort((a, b) => a.StorageMultiOffer.CompareTo(b.StorageMultiOffer));
                 continue;
             }
@@ -153,6 +153,10 @@ public class MultiOffers
         // After a merge, the flag stays active only while at least one offer is still unbought.
         // Offers missing from this payload keep their old state.
         _isActive = _items.Any(item => !item.Bought.CurrentValue);
+        if (!_isActive)
+        {
+            _isActiveAsObservable.OnNext(false);
+        }
     }
 
     /// <summary>
@@ -313,6 +317,10 @@ public class MultiOffers
         public void Sort(Comparison<T> comparison)
         {
             _innerList.Sort(comparison);
+            if (Current != null)
+            {
+                _currentIndex = _innerList.IndexOf(Current);
+            }
         }
 
         private int ConvertIndex(int index)
