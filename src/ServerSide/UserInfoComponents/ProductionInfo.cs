@@ -157,6 +157,8 @@ namespace ServerSide.UserInfoComponents
                 // Only the part of the removed slot still ahead of now is subtracted, since
                 // elapsed time cannot be returned.
                 var accelerateSpan = slot.EndTime - (slot.StartTime < TimeManager.Get().Now ? TimeManager.Get().Now : slot.StartTime);
+                if (accelerateSpan < TimeSpan.Zero)
+                    accelerateSpan = TimeSpan.Zero;
 
                 AccelerateSlots(slot.StartTime, accelerateSpan);
             }
