@@ -87,6 +87,10 @@ namespace ServerSide.UserInfoComponents
 		public override void Dispose()
 		{
 			Assets.Scripts.Common.Utils.DisposeAndSetNull(ref _subscriptions);
+			if (_regenTimeSubscription != null) _regenTimeSubscription.Dispose();
+			_regenTimeSubscription = null;
+			if (_scheduledRegen != null) DoOnMainThread.Instance.StopCoroutine(_scheduledRegen);
+			_scheduledRegen = null;
 			base.Dispose();
 		}
 
