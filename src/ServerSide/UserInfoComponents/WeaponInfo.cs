@@ -397,9 +397,8 @@ namespace ServerSide.UserInfoComponents
 
         public float GetSpecialDamage() {
             var specialDamagePercent = ItemExt.GetSpecialDamage (Item, Data.SkillsUpgradesData.CurrentValue.SkillsUpgrades);
-            // The special damage percent is taken of the already modified damage, and the modifier
-            // is then applied again.
-            return Assets.Scripts.Common.Utils.GetPercent(GetDamage(), specialDamagePercent) * _damageModifier;
+            // The special damage percent is taken of the already modified damage.
+            return Assets.Scripts.Common.Utils.GetPercent(GetDamage(), specialDamagePercent);
         }
 
         public int GetProjectiles ()
