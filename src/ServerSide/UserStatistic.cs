@@ -135,12 +135,12 @@ namespace ServerSide
 
 		public UnityBehavior<FightStatistic> GetMissionStatistics(int id)
 		{
-			return _missionsStatistics.GetValueAlways(id, new UnityBehavior<FightStatistic>(null));
+			return _missionsStatistics.GetValueOrCreateNew(id, new UnityBehavior<FightStatistic>(null));
 		}
 
 		public UnityBehavior<FightStatistic> GetTerrorStatistics(int id)
 		{
-			return _terrorsStatistics.GetValueAlways(id, new UnityBehavior<FightStatistic>(null));
+			return _terrorsStatistics.GetValueOrCreateNew(id, new UnityBehavior<FightStatistic>(null));
 		}
 
 		/// <summary>
