@@ -38,7 +38,7 @@ namespace SolteLor
 
     /// <summary>
     /// Throws ArgumentOutOfRangeException when Year, Month and Day do not form a real date, e.g.
-    /// Month 0 or 31 February. ToString inherits this.
+    /// Month 0 or 31 February. ToString inherits this for complete dates.
     /// </summary>
     public DateTime ToDateTime()
     {
@@ -47,7 +47,9 @@ namespace SolteLor
 
     public override string ToString()
     {
-      // Formatted with the current culture and includes a midnight time part.
+      // Complete dates are formatted with the current culture and include a midnight time part.
+      if (!IsComplete)
+        return string.Format("{0:D4}-{1:D2}-{2:D2}", Year, Month, Day);
       return ToDateTime().ToString();
     }
   }
