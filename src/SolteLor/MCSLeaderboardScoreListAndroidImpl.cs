@@ -22,9 +22,8 @@ namespace SolteLor
 
 		public override MCSLeaderboardScore Get(int index)
         {			
-			// Each entry is fetched as AndroidJavaClass and then passed where an AndroidJavaObject
-			// is expected.
-			var leaderboardScoreJavaObject = _javaObject.Call<AndroidJavaClass>("get", index);
+			// Each entry is fetched as an AndroidJavaObject instance and wrapped as a score.
+			var leaderboardScoreJavaObject = _javaObject.Call<AndroidJavaObject>("get", index);
 			var leaderboardScoreImpl = new MCSLeaderboardScoreAndroidImpl(leaderboardScoreJavaObject);
 
 			return new MCSLeaderboardScore(leaderboardScoreImpl);
@@ -45,7 +44,7 @@ namespace SolteLor
 
 			for (int i = 0; i < size; i++)
 			{
-				var leaderboardScoreImpl = new MCSLeaderboardScoreAndroidImpl(list2.Call<AndroidJavaClass>("get", i));
+				var leaderboardScoreImpl = new MCSLeaderboardScoreAndroidImpl(list2.Call<AndroidJavaObject>("get", i));
 
 				list.Add( new MCSLeaderboardScore(leaderboardScoreImpl) );
 			}
