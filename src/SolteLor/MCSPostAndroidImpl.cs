@@ -61,9 +61,9 @@ namespace SolteLor
 						pixel.r = (byte)(p >> 16);
 						pixel.g = (byte)(p >> 8);
 						pixel.b = (byte)(p);
-						// No row flip is applied, so the column index i and row index j go to the
-						// texture as they are.
-						post.Image.SetPixel (i, j, pixel);
+						// Bitmap rows count from the top and texture rows from the bottom, so the
+						// row index j is flipped.
+						post.Image.SetPixel (i, height - 1 - j, pixel);
 					}
 				}
 				post.Image.Apply ();
@@ -95,7 +95,7 @@ namespace SolteLor
 						// Repacks into ARGB, the reverse of the unpacking in Sync.
 						int p = (pixel.a << 24) | (pixel.r << 16) | (pixel.g << 8) | (pixel.b);
 						post.Image.SetPixel (i, j, pixel);
-						bitmap.Call ("setPixel", i, j, p);
+						bitmap.Call ("setPixel", i, height - 1 - j, p);
 					}
 				}
                 _javaObject.Set<AndroidJavaObject>("image", bitmap);
