@@ -5,8 +5,8 @@ using System.Collections.Generic;
 namespace SolteLor
 {
     /// <summary>
-    /// Renders the Java avatar drawable into a bitmap, copies it into a Texture2D, then hands it
-    /// over on the main thread.
+    /// Renders the Java avatar drawable into a bitmap, copies its pixels, then builds the Texture2D
+    /// and hands it over on the main thread.
     /// </summary>
     class ProxyLoadAvatarCallback : AndroidJavaProxy
     {
@@ -32,10 +32,10 @@ namespace SolteLor
             avatarDrawable.Call("setBounds",0, 0 , width , height );
             avatarDrawable.Call("draw", canvas);
             // If the bitmap is null, the delegate still runs but receives a null texture.
-            Texture2D image = null;
+            Color32[] pixels = null;
             if(imageBitmap!=null)
             {
-                image = new Texture2D(imageWidth, imageHeight);
+                pixels = new Color32[imageWidth * imageHeight];
                 for (int i = 0; i < imageWidth; i++)
                 {
                     for (int j = 0; j < imageHeight; j++)
@@ -48,19 +48,25 @@ namespace SolteLor
                         pixel.r = (byte)(p >> 16);
                         pixel.g = (byte)(p >> 8);
                         pixel.b = (byte)(p);
-                        image.SetPixel(i, j, pixel);
+                        pixels[(imageHeight - 1 - j) * imageWidth + i] = pixel;
                     }
                 }
-                // The texture is built and applied before the main thread hop, so the Unity
-                // texture calls run on the Java calling thread.
-                image.Apply();
+                // Pixels are read on the Java calling thread; the texture is built on the main
+                // thread.
             }
-            Singleton<Network.DoOnMainThread>.Instance.Invoke(this.OnSuccess(image));
+            Singleton<Network.DoOnMainThread>.Instance.Invoke(this.BuildAvatar(pixels, imageWidth, imageHeight));
         }
 
-        private IEnumerator OnSuccess(Texture2D avatar)
+        private IEnumerator BuildAvatar(Color32[] pixels, int width, int height)
         {
-            _onLoaded(avatar);
+            Texture2D image = null;
+            if (pixels != null)
+            {
+                image = new Texture2D(width, height);
+                image.SetPixels32(pixels);
+                image.Apply();
+            }
+            _onLoaded(image);
             yield return null;
         }
     }

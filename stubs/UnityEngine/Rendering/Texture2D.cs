@@ -41,6 +41,11 @@ namespace UnityEngine
             _pixels[y * width + x] = color;
         }
 
+        public void SetPixels32(Color32[] colors)
+        {
+            for (int i = 0; i < colors.Length && i < _pixels.Length; i++) _pixels[i] = colors[i];
+        }
+
         public void ReadPixels(Rect source, int destX, int destY)
         {
         }
