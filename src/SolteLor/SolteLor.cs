@@ -94,7 +94,7 @@ namespace SolteLor
     }
     
     /// <summary>
-    /// Synchronous. The stub returns false here while its IsLoggedInAsync reports true.
+    /// Synchronous. The stub returns false here, as its IsLoggedInAsync reports.
     /// </summary>
     public bool IsLoggedIn()
     {

@@ -94,9 +94,9 @@ namespace SolteLor
 
     public override void IsLoggedInAsync(MCSGooglePlus.IsLoggedInCallback onResult)
     {
-      // This is the only override that calls back. It invokes onResult synchronously with true
-      // before logging, so a null onResult throws here. Meanwhile IsLoggedIn above returns false.
-      onResult(true);
+      // This is the only override that calls back. It invokes onResult synchronously with false
+      // before logging, so a null onResult throws here. This matches IsLoggedIn above.
+      onResult(false);
 
       Stub();
     }
