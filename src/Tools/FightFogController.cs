@@ -62,12 +62,15 @@ namespace Tools
 		{
 			foreach (var fogScene in FogScenes)
 			{
-				// Only the first newly active scene is handled per frame; a change that follows a
-				// scene already in use waits until the next frame.
-				if (fogScene.Scene.activeInHierarchy && _lastActiveScene != fogScene.Scene)
+				// Only the first active scene is used; its fog is applied when it differs from the
+				// scene already in use.
+				if (fogScene.Scene.activeInHierarchy)
 				{
-					ChangeFogScene(fogScene.FogSettings);
-					_lastActiveScene = fogScene.Scene;
+					if (_lastActiveScene != fogScene.Scene)
+					{
+						ChangeFogScene(fogScene.FogSettings);
+						_lastActiveScene = fogScene.Scene;
+					}
 					break;
 				}
 			}
