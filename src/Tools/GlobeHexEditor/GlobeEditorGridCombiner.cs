@@ -38,8 +38,8 @@ namespace Tools.GlobeHexEditor
 			MeshCreator creator = new MeshCreator(_hexFactory);
 			HexGridMeshData data = new HexGridMeshData();
 
-			_hexGrid = _hexGrid ?? FindObjectOfType<GlobeEditorGrid>();
-			_redHex = Utils.GetRandom(_hexGrid.Hexes);
+			_hexGrid = _hexGrid != null ? _hexGrid : FindObjectOfType<GlobeEditorGrid>();
+			_redHex = _hexGrid.Hexes.Any() ? Utils.GetRandom(_hexGrid.Hexes) : null;
 			foreach (GlobeEditorHex grid in _hexGrid.Hexes)
 			{
 				Vector2Int coordinates = new Vector2Int(grid.X, grid.Y);
@@ -59,9 +59,12 @@ namespace Tools.GlobeHexEditor
 
 			// The red outlines are applied after every hex has got its blue one, so for the chosen
 			// hex and its neighbours they come last.
-			Vector2Int redHexCoord = new Vector2Int(_redHex.X, _redHex.Y);
-			data.SetAllEdgeOutline(redHexCoord, _outlineRadius, Color.red, 0);
-			data.SetOutlineForNeighbours(redHexCoord, _outlineRadius, Color.red, 0);
+			if (_redHex != null)
+			{
+				Vector2Int redHexCoord = new Vector2Int(_redHex.X, _redHex.Y);
+				data.SetAllEdgeOutline(redHexCoord, _outlineRadius, Color.red, 0);
+				data.SetOutlineForNeighbours(redHexCoord, _outlineRadius, Color.red, 0);
+			}
 			// The global outline is twice the per-hex width: 0.05 * 2 = 0.1.
 			data.MakeGlobalMeshOutline(_outlineRadius * 2, Color.yellow, 0);
 
@@ -78,7 +81,7 @@ namespace Tools.GlobeHexEditor
 
 		public void CombineAllHexes()
 		{
-			_hexGrid = _hexGrid ?? FindObjectOfType<GlobeEditorGrid>();
+			_hexGrid = _hexGrid != null ? _hexGrid : FindObjectOfType<GlobeEditorGrid>();
 			
 			// Each hex mesh is baked with its localToWorldMatrix, so the result holds world-space
 			// vertices. The new container sits at the origin with no rotation, so the mesh renders
@@ -122,7 +125,7 @@ namespace Tools.GlobeHexEditor
 
 		public void MakeOutline()
 		{
-			_hexGrid = _hexGrid ?? FindObjectOfType<GlobeEditorGrid>();
+			_hexGrid = _hexGrid != null ? _hexGrid : FindObjectOfType<GlobeEditorGrid>();
 			
 			CombineInstance[] combine = _hexGrid.Hexes
 				.Select(CreateOutlineCombineInstance)
