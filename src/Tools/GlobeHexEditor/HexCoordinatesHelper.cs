@@ -34,8 +34,8 @@ namespace Tools.GlobeHexEditor
 
         public static Vector2 GetSphereRotation(int x, int y, float hexRadius, float globeRadius)
         {
-            // Passes globeRadius where the apothem parameter is expected.
-            var position = GetPosition(x, y, hexRadius, globeRadius);
+            // Uses the overload that derives the apothem from hexRadius.
+            var position = GetPosition(new Vector2Int(x, y), hexRadius);
 
             var latitude = position.x / globeRadius;
             // Arc length divided by radius gives the angle in radians; the y offset is measured
