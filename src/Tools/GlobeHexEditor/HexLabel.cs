@@ -35,7 +35,7 @@ namespace Tools.GlobeHexEditor
 
 				_text.enabled = isVisible && _hex.IsAddedHex;
 				
-				Vector4 globalPivotPoint = _hex.transform.localToWorldMatrix * GetAveragePoint(vertices);
+				Vector4 globalPivotPoint = _hex.transform.localToWorldMatrix.MultiplyPoint3x4(GetAveragePoint(vertices));
 				Utils.BindToPoint(transform as RectTransform, globalPivotPoint, Camera.main, Camera.main);				
 			}
 		}
