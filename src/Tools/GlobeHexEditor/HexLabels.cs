@@ -24,7 +24,8 @@ namespace Tools.GlobeHexEditor
 
 		public void OnEnable()
 		{
-			_hexLabelsPool = new MonoBehaviourPool<HexLabel>(_labelTemplate, transform, 4);
+			if (_hexLabelsPool == null)
+				_hexLabelsPool = new MonoBehaviourPool<HexLabel>(_labelTemplate, transform, 4);
 			_subscriptions = new CompositeDisposable
 			{
 				CommandsStreams.Main.Subscribe<GlobeEditorHex>("EditorHex.onAdd", OnHexAdded),
