@@ -185,13 +185,13 @@ namespace Tools.GlobeHexEditor
 
         /// <summary>
         /// Mines whose sector has no mission or an unpassed mission are excluded; IsPassed is
-        /// called with null instead of the user info.
+        /// called with the user info.
         /// </summary>
         private bool IsActiveMineUnderAttack(UserInfoComponents.MineInfo mineInfo, bool isUnderAttack)
         {
             var isMineUnderAttack = mineInfo.AttackInformation.IsAttacked.CurrentValue;
             var mineMission = _storage.GlobeSectors[mineInfo.GlobePointId].MissionId;
-            return isMineUnderAttack == isUnderAttack && mineMission != null && mineMission.IsPassed(null);
+            return isMineUnderAttack == isUnderAttack && mineMission != null && mineMission.IsPassed(_userInfo);
         }
 
         /// <summary>
