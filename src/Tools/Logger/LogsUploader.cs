@@ -131,13 +131,14 @@ namespace Tools.Logger
             var userInfo = UserInfo.GetUserInfo();
             var batches = SplitTextToBase64Batches(logs);
             var sb = new StringBuilder();
-            // Batch indexes in the form body start at 1. Base64 '+' and '/' are sent unescaped in
-            // a form-urlencoded body.
+            // Batch indexes in the form body start at 1. Base64 '+', '/' and '=' are percent-encoded
+            // in the form-urlencoded body.
             sb.AppendFormat("debug=1&action=Service:uploadLog&uid={0}", userInfo.UserId);
             for (int i = 0; i < batches.Length; ++i)
             {
                 var batch = batches[i];
-                sb.AppendFormat("&data[data][{0}][log]={1}", i + 1, batch);
+                sb.AppendFormat("&data[data][{0}][log]={1}", i + 1,
+                    batch.Replace("+", "%2B").Replace("/", "%2F").Replace("=", "%3D"));
             }
             string body = sb.ToString();
             var content = Encoding.UTF8.GetBytes(body);
