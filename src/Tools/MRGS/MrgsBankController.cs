@@ -115,15 +115,15 @@ namespace Tools.MRGS
 			{
 				var sku = product.Sku;
 				// Bank items are matched first; a SKU found there is never treated as an offer.
-				var item = storage.BankItems.FindValue(value => value.Sku.Equals(sku));
+				var item = storage.BankItems.FindValue(value => value.Sku == sku);
 				if (item != null)
 				{
 					AvailableConsumableProducts.Add(new ConsumableBankItem(item, product.Price));
 					continue;
 				}
 				
-				var offer = storage.Offers.FindValue(value => value.Sku.Equals(sku))
-				         ?? storage.Offers.FindValue(value => value.DiscountSku.Equals(sku));
+				var offer = storage.Offers.FindValue(value => value.Sku == sku)
+				         ?? storage.Offers.FindValue(value => value.DiscountSku == sku);
 				if (offer != null)
 				{
 					// The matched SKU is passed on, since it tells whether the regular or the
