@@ -62,9 +62,9 @@ namespace Tools.SoundStatistic {
             }
             else
             {
-                // This duration belongs to the state just ended, yet it is sent with the new
-                // state's name.
-                SendStats(state.State, unixUpdateTime - _lastUpdateTime);
+                // This duration belongs to the state just ended, so it is sent with that state's
+                // name.
+                SendStats((bool) _currentState, unixUpdateTime - _lastUpdateTime);
             }
 
             _currentState = state.State;
