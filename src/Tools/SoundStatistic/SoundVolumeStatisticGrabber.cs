@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Assets.Scripts.Common;
 using HeadphonesDetectorPlugin;
 using ServerSide.Commands;
@@ -29,7 +30,8 @@ public class SoundVolumeStatisticGrabber : MonoBehaviour
             string lastLoginDateStr = PlayerPrefs.GetString(LAST_LOG_DATE_KEY);
             // An empty or unparsable value leaves DateTime.MinValue, which counts as before today
             // and triggers a report.
-            DateTime.TryParse(lastLoginDateStr, out _lastLoginDate);
+            DateTime.TryParseExact(lastLoginDateStr, "MM/dd/yyyy", CultureInfo.InvariantCulture,
+                DateTimeStyles.None, out _lastLoginDate);
             // True when the stored date is earlier than today, meaning no report has been sent yet
             // today.
             bool dateIsToday = _lastLoginDate < DateTime.Today;
@@ -56,7 +58,7 @@ public class SoundVolumeStatisticGrabber : MonoBehaviour
 
             // The date is saved when scheduling, so quitting within the 10 seconds still skips
             // today's report.
-            string newDateStr = DateTime.Today.ToString("MM/dd/yyyy");
+            string newDateStr = DateTime.Today.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
             PlayerPrefs.SetString(LAST_LOG_DATE_KEY, newDateStr);
             // Volume values are captured now, not when the delayed send runs.
             var command = GetSoundStatisticCommand();
