@@ -311,6 +311,11 @@ namespace UI
 					return;
 				}
 
+				if (item.GetObject() != null && !item.GetObject().activeInHierarchy)
+				{
+					return;
+				}
+
 				availItems.Add(item);
 			});
 
