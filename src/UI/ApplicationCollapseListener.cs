@@ -14,6 +14,7 @@ namespace UI {
 
         private bool _isPaused;
         private bool _hasFocus;
+        private bool _isCollapsed;
 
         private void Awake()
         {
@@ -26,8 +27,16 @@ namespace UI {
             _hasFocus = hasFocus;
             // Collapse needs both pause and lost focus; platforms deliver these callbacks in
             // either order, so both handlers check.
+            if (!_isPaused && _hasFocus && _isCollapsed)
+            {
+                _isCollapsed = false;
+                Debug.Log("[collapse] Application has been unfold");
+                CommandsStreams.Main.OnNext(EVENT_APPLICATION_COLLAPSE, false);
+            }
+
             if (_isPaused && !_hasFocus)
             {
+                _isCollapsed = true;
                 Debug.Log("[collapse] Application has been collapsed");
                 CommandsStreams.Main.OnNext(EVENT_APPLICATION_COLLAPSE, true);
             }
@@ -38,12 +47,14 @@ namespace UI {
             _isPaused = pauseStatus;
             if (!_isPaused && _hasFocus)
             {
+                _isCollapsed = false;
                 Debug.Log("[collapse] Application has been unfold");
                 CommandsStreams.Main.OnNext(EVENT_APPLICATION_COLLAPSE, false);
             }
 
             if (_isPaused && !_hasFocus)
             {
+                _isCollapsed = true;
                 Debug.Log("[collapse] Application has been collapsed");
                 CommandsStreams.Main.OnNext(EVENT_APPLICATION_COLLAPSE, true);
             }
