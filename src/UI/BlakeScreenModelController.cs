@@ -58,7 +58,7 @@ namespace UI {
             {
                 // A reused model may belong to an earlier parent, so it is reparented on every
                 // show.
-                _coopBlake.transform.SetParent(parent);
+                _coopBlake.transform.SetParent(parent, false);
             }
         }
 
