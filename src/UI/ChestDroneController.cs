@@ -50,7 +50,8 @@ namespace UI
                 CommandsStreams.Main.Subscribe<ScreenType>("UIManager.screenClosed", OnScreenClosed)
             };
             // The chest is resolved on every enable. If the user has no chest with the ad chest
-            // id, _chest stays null and only OnBaseSceneChanged guards against that.
+            // id, _chest stays null and OnBaseSceneChanged, OnScreenClosed and CheckStateGone
+            // guard against that.
             var storageChest = Storage.GetStorage().EconomicSettings.AdvChestId;
             var userInfo = UserInfo.GetUserInfo();
             _chest = userInfo.Chests.Chests.Find(ch => ch.Chest.Id == storageChest.Id);
@@ -61,7 +62,7 @@ namespace UI
             // Screen closes off the central base are ignored, so the one-time flags stay unset for
             // a later close.
             var currentScene = BottomConroller.GetCurrentScene();
-            if (currentScene != BottomConroller.BaseSceneType.Center) return;
+            if (currentScene != BottomConroller.BaseSceneType.Center || _chest == null) return;
             
             // A closing globe screen uses its own flag. Any other screen falls through to the
             // central-base flag, so both can show the drone once each.
@@ -110,7 +111,7 @@ namespace UI
         {
             // While the ad flow is running, chest updates (the chest becoming unavailable after
             // claiming) must not hide the drone. WaitForChestToClose hides it instead.
-            if (_waitingForChestToClose) return;
+            if (_waitingForChestToClose || _chest == null) return;
             if (!_chest.IsAvailable && GetDroneState())
             {
                 SetDroneState(false);

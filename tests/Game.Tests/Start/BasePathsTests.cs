@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Game.Tests.Network;
 using ServerSide;
 using ServerSide.Commands;
@@ -96,6 +98,30 @@ namespace Game.Tests.Start
 
             Assert.Equal(new object[] { ScreenType.MailPopup, ScreenType.EventChest, ScreenType.ChestScreen, ScreenType.ChestScreen, ScreenType.ResourceInfoPopup },
                 seen.Where(step => step is ScreenType).SkipWhile(step => !ScreenType.MailPopup.Equals(step)));
+        }
+
+        // A user without the ad chest (the drone's): on the central base a screen closes as for any user, and the Base
+        // screen's next tap opens its screen (the drone has no chest to offer).
+        [Fact]
+        public void WithoutTheAdChestTheCentralBaseScreensClose()
+        {
+            string data = StandInServer.DataCopy();
+            string user = Path.Combine(data, "user.json");
+            File.WriteAllText(user, Regex.Replace(File.ReadAllText(user), "\"2\": \\{\\s*\"availableAt\"[^}]*\\},\\s*", ""));
+            try
+            {
+                TapsOn(data,
+                    First("TaskPanel"),
+                    OnTop(ScreenType.Tasks, "CloseButton"),
+                    OnTop(ScreenType.Base, "SettingsButton"),
+                    OnTop(ScreenType.Settings, "CloseButton"),
+                    OnTop(ScreenType.Base, "TaskPanel"),
+                    When(seen => UIManager.GetTopScreen() == ScreenType.Tasks && UserInfo.GetUserInfo().Chests.Chests.All(chest => chest.Chest.Id != 2), "CloseButton"));
+            }
+            finally
+            {
+                Directory.Delete(data, true);
+            }
         }
     }
 }
