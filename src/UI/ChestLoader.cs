@@ -37,10 +37,11 @@ namespace UI
             if ((object) _lastLoadedChest != chest)
             {
                 Destroy(_lastLoadedChestModel);
+                _lastLoadedChestModel = null;
                 AsyncLoad(chest.PrefabPath);
                 _lastLoadedChest = chest;
             }
-            else
+            else if (_lastLoadedChestModel != null)
             {
                 _callback.SafeInvoke();
             }
