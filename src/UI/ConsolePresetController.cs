@@ -95,10 +95,11 @@ namespace UI
 			
 			CommandsStreams.Debug.OnNext("ConsoleManager.EventHideConsole");
 			
-			// The promise resolves only once the import request succeeds. Disconnect, reconnect
-			// and restart run in that order and each waits for the previous step.
+			// The promise resolves once the import request finishes, with or without an error.
+			// Disconnect, reconnect and restart run in that order and each waits for the previous
+			// step.
 			var promise = new Promise();
-			Singleton<DoOnMainThread>.Instance.StartCoroutine(MakeAsyncRequest(url, _ => promise.Resolve()));
+			Singleton<DoOnMainThread>.Instance.StartCoroutine(MakeImportRequest(url, promise));
 			
 			promise
 				.Then(() => authServer.Disconnect())
@@ -109,6 +110,18 @@ namespace UI
 					AuthServerBehaviour.GetConnectionScreensController().OnBaseSceneLoaded();
 				})
 				.Then(() => CommandsStreams.Main.OnNext("RestartGameController.eventRestart"));
+		}
+
+		private IEnumerator MakeImportRequest(string url, Promise promise)
+		{
+			var www = new WWW(url);
+			yield return www;
+
+			if (!string.IsNullOrEmpty(www.error))
+			{
+				Debug.LogError(www.error);
+			}
+			promise.Resolve();
 		}
 	}
 
