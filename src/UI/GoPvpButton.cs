@@ -39,8 +39,8 @@ namespace UI
             var userInfo = UserInfo.GetUserInfo();
             this._dailyPvpScore = userInfo.DailyPvpScore;
             
-            // The next and previous rewards are computed once here from the score at Awake. Later
-            // changes to the score update the fill but not these bounds.
+            // The next and previous rewards are computed here from the score at Awake and are
+            // recomputed whenever the score changes.
             var rewards = Storage.GetStorage().PvpRewards;
             this._maxReward = rewards.GetMaxReward();
             this._nextReward = rewards.GetNextReward(this._dailyPvpScore.CurrentValue);
@@ -50,7 +50,12 @@ namespace UI
 
             this._subscriptions.Add(this._goPvpAvailability.IsAvailable.Subscribe(this.OnPvpAvailableStateChanged));
             this._subscriptions.Add(userInfo.FreePvPTimer.Subscribe(this.OnTimerChanged));
-            this._subscriptions.Add(this._dailyPvpScore.Subscribe(score => this.UpdateRewardState()));
+            this._subscriptions.Add(this._dailyPvpScore.Subscribe(score =>
+            {
+                this._nextReward = rewards.GetNextReward(score);
+                this._prevReward = rewards.GetPrevReward(score);
+                this.UpdateRewardState();
+            }));
         }
 
         private void OnTimerChanged(TimeSpan freeFightCooldown)
