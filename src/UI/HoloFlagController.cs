@@ -16,8 +16,8 @@ namespace UI
 
         private void OnEnable()
         {
-            // Subscribes in OnEnable but disposes only in OnDestroy, so enabling it again replaces
-            // the subscription set without disposing the old one.
+            // Subscribes on every enable, disposing any previous subscription set first.
+            Utils.DisposeAndSetNull(ref _subscriptions);
             _subscriptions = new CompositeDisposable
             {
                 CommandsStreams.Main.Subscribe<AcceptData>("Connector.contentLoad", OnAcceptData)
