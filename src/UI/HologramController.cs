@@ -31,27 +31,40 @@ namespace UI
 			{
 				_enabled = value;
 				if (!_enabled)
+				{
 					this.StopAllCoroutines();
+					if (_currentLerp > 0f)
+					{
+						_items[randItem].transform.localScale = holostate ? new Vector3(1.4f, 1.4f, 1.4f) : Vector3.zero;
+						defaultItem.SetActive(!defaultItem.activeSelf);
+						if (!holostate)
+							_items.ForEach(innerObject => innerObject.SetActive(false));
+						_currentLerp = 0;
+					}
+				}
 			}
 		}
 
 		void OnEnable()
 		{
+			// Subscribes even while Enabled is false, as OnDisable always disposes; the handler
+			// checks _enabled.
+			_subscriptions = new CompositeDisposable();
+			_subscriptions.Add(CommandsStreams.Main.Subscribe<string, GameObject>("MecanimEventBroadcaster.MecanimEvent", OnMecanimEvent));
 			if (!_enabled)
 				return;
 
-			_subscriptions = new CompositeDisposable();
-			_subscriptions.Add(CommandsStreams.Main.Subscribe<string, GameObject>("MecanimEventBroadcaster.MecanimEvent", OnMecanimEvent));
 			_items.ForEach(innerObject => innerObject.SetActive(false));
 			defaultItem.SetActive(true);
 		}
 
 		void OnDisable()
 		{
-			if (!_enabled)
+			if (_subscriptions == null)
 				return;
 
 			_subscriptions.Dispose();
+			_subscriptions = null;
 		}
 
 		void OnMecanimEvent(string mecanimEvent, GameObject obj)
