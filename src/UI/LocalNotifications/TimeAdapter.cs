@@ -38,9 +38,9 @@ namespace UI.LocalNotifications
 
         public object GetItem(int index)
         {
-            // Adding the count first keeps negative indexes in range. Example: -1 maps to 23 and
-            // 25 maps to 1.
-            int itemIndex = (index + this.GetCount()) % this.GetCount();
+            // Adding the count to the remainder keeps negative indexes in range. Example: -1 maps to
+            // 23 and 25 maps to 1.
+            int itemIndex = ((index % this.GetCount()) + this.GetCount()) % this.GetCount();
             return this._times[itemIndex];
         }
 
