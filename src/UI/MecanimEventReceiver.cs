@@ -28,8 +28,8 @@ namespace UI
 
         private void Awake()
         {
-            // This holds one entry that is null if the object has no Animator of its own.
-            this._animator = new[] { this.GetComponent<Animator>() };
+            // This is empty if the object has no Animator of its own.
+            this._animator = this.GetComponents<Animator>();
             this._animatorsIncludeChilds = this.GetComponentsInChildren<Animator>();
             for (int i = 0; i < this._listeningEvents.Length; i++)
             {
