@@ -15,9 +15,18 @@ namespace UI
         [SerializeField]
         private Image _image;
 
+        private Material _ownMaterial;
+
         private void Awake()
         {
             this._image = this.GetComponent<Image>();
+            this._ownMaterial = new Material(this._image.material);
+            this._image.material = this._ownMaterial;
+        }
+
+        private void OnDestroy()
+        {
+            Destroy(this._ownMaterial);
         }
 
         private void Start()
@@ -28,8 +37,7 @@ namespace UI
         public void SetSprite(Sprite sprite, bool disabled = false)
         {
             this._image.sprite = sprite;
-            // This writes to the Image's material directly, which may be a material shared by
-            // other images.
+            // This writes to the Image's own material instance, created in Awake.
             this._image.material.SetFloat("_NoiseOp", disabled ? 1.0f : 0.0f);
             this.UpdateSpriteRect();
         }
