@@ -101,6 +101,7 @@ namespace UI
 			// All records already shown means nothing to do; an empty record list still proceeds.
 			if (records.Length > 0 && records.All(item => _showedIds.Contains(item.Id)))
 			{
+				callback.SafeInvoke();
 				yield break;
 			}
 
