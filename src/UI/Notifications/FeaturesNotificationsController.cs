@@ -86,8 +86,7 @@ namespace UI.Notifications {
                     sceneButton.ButtonAnimator.SetBool(ANIMATOR_KEY_IS_INFO_ENABLED, value);
                 }));
 
-                // Scenes without a dependency keep a false badge, but OnEventStateUpdate indexes
-                // _dependencies for every button and throws for such a scene.
+                // Scenes without a dependency keep a false badge.
                 if (_dependencies.ContainsKey(scene))
                 {
                     _dependencies[scene].SubscribeForRelatedItems();
@@ -143,7 +142,7 @@ namespace UI.Notifications {
             foreach (KeyValuePair<BaseSceneType, UnityBehavior<bool>> pair in _sceneNotificationBehaviours)
             {
                 var sceneType = pair.Key;
-                var isActive = _dependencies[sceneType].IsActive();
+                var isActive = _dependencies.ContainsKey(sceneType) && _dependencies[sceneType].IsActive();
 
                 // Pushing the opposite value first makes the subscriber fire even when the value
                 // is unchanged, so the animator bool is set again.
