@@ -15,7 +15,7 @@ namespace UI
         private CompositeDisposable _subscriptions;
 
         /// <summary>
-        /// Records each object's starting activeInHierarchy so OnDisable can put it back;
+        /// Records each object's starting activeSelf so OnDisable can put it back;
         /// ObjectsStates indices must line up with Objects.
         /// </summary>
         private void Start()
@@ -24,7 +24,7 @@ namespace UI
             {
                 for (var j = 0; j < _items[i].Objects.Count; j++)
                 {
-                    _items[i].ObjectsStates.Add(_items[i].Objects[j].activeInHierarchy);
+                    _items[i].ObjectsStates.Add(_items[i].Objects[j].activeSelf);
                 }
             }
         }
