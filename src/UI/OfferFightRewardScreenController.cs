@@ -108,10 +108,12 @@ namespace UI
 	        foreach (var rewardId in _rewards.Keys.ToList())
 		    {
 			    OfferFight offerFight;
-			    // Unreceived entries are dropped too, so a reward not yet won before this runs is
-			    // lost.
-			    if (!_rewards[rewardId] // награда не получена
-			        || !storage.OfferFights.TryGetValue(rewardId, out offerFight) // нет награды
+			    // Unreceived entries are kept until their fight is received.
+			    if (!_rewards[rewardId]) // награда не получена
+			    {
+				    continue;
+			    }
+			    if (!storage.OfferFights.TryGetValue(rewardId, out offerFight) // нет награды
 			        || offerFight.Fight.Data.Bonus == null) // нет описания бонусов
 			    {
 				    _rewards.Remove(rewardId);
