@@ -115,12 +115,12 @@ namespace UI
             targetPinchMoveDelta *= _pinchFactor;
 
             // Simple scale elastic effect
-            if (scale > _minScale && scale < MinScaleThreshold && pinchFactor <= 1.0f)
+            if (scale > _minScale && scale < MinScaleThreshold && pinchFactor >= 1.0f)
             {
                 // Resistance grows near the limit. Halfway into the band, the step is halved.
                 targetPinchMoveDelta *= (scale - _minScale) / _elasticScaleThreshold;
             }
-            else if (scale < _maxScale && scale > MaxScaleThreshold && pinchFactor >= 1.0f)
+            else if (scale < _maxScale && scale > MaxScaleThreshold && pinchFactor <= 1.0f)
             {
                 targetPinchMoveDelta *= (_maxScale - scale) / _elasticScaleThreshold;
             }
