@@ -17,7 +17,8 @@ namespace UI
 
         private void OnEnable()
         {
-	        // Subscribes on every enable but disposes only on destroy.
+	        // Subscribes on every enable, disposing any previous subscription first.
+	        Utils.DisposeAndSetNull(ref _subscriptions);
 	        _subscriptions = new CompositeDisposable
 	        {
 		        CommandsStreams.Main.Subscribe<AcceptData>("Connector.contentLoad", OnAcceptData),
