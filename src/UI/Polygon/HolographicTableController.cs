@@ -106,8 +106,13 @@ namespace UI.Polygon
                     case Yarx.Subjects.ReactiveListCommand.NewElements:
                         foreach (var item in items)
                         {
-                            // Keyed by item id, so a repeated id replaces the dictionary entry
-                            // without disposing the earlier subscription.
+                            // Keyed by item id, so a repeated id disposes the earlier subscription
+                            // before replacing the dictionary entry.
+                            IDisposable previous;
+                            if (_elementsSubscriptions.TryGetValue(item.Id, out previous))
+                            {
+                                previous.Dispose();
+                            }
                             _elementsSubscriptions[item.Id] = item.IsViewed.Subscribe(OnViewedStateChanged);
                         }
                         break;
