@@ -48,7 +48,7 @@ namespace UI.Polygon.Platz
             {
                 var label = _levelLabels[i];
                 var slotInfo = info[i];
-                if (slotInfo == null)
+                if (slotInfo == null || slotInfo.UnitId == 0)
                 {
                     label.enabled = false;
                 }
