@@ -97,6 +97,7 @@ namespace UI.SceneActivityController
           // Adds an ActivityController to the new model if it has none.
           ObjectActivities[i].Controller = newModel.GetComponentAlways<ActivityController>();
           ObjectActivities[i].Controller.Initialize(_cooldownController, ObjectActivities[i].Cooldown, ObjectActivities[i].Weight);
+          _controllers[i] = ObjectActivities[i].Controller;
         }
       }
     }
