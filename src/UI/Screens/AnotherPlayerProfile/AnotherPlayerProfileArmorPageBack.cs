@@ -57,14 +57,20 @@ namespace UI.Screens.AnotherPlayerProfile
             // hidden.
             _userModelLoader.transform.parent.gameObject.SetActive(true);
 
-            // The _hasCompanion flag is never reset to false here; a profile without a companion
-            // keeps the value from a previous one.
+            // A profile without a companion hides the companion model and clears the
+            // _hasCompanion flag.
             if (companionInfo != null)
             {
                 _companionModelLoader.LoadModel(companionInfo);
                 _companionModelLoader.transform.parent.gameObject.SetActive(true);
 
                 _hasCompanion = true;
+            }
+            else
+            {
+                _companionModelLoader.transform.parent.gameObject.SetActive(false);
+
+                _hasCompanion = false;
             }
         }
 
