@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Assets.Scripts.Common;
 using ServerData;
 using UI;
@@ -140,7 +141,7 @@ namespace ServerSide.UserInfoComponents
 
 			if (value is string) {
 				double result = 0;
-				double.TryParse(value as string, out result);
+				double.TryParse(value as string, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result);
 			    return result;
 			}
 
