@@ -76,6 +76,7 @@ namespace Network
                 var position = Vector3.zero;
                 CompressedVector.Deserialize(reader, ref position);
                 value.Position = position;
+                value.CompressedPosition = new CompressedVector(position);
                 value.Radius = reader.ReadUInt16() / SCALE;
                 value.Time = reader.ReadUInt16() / SCALE;
             }
