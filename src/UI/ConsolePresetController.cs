@@ -31,10 +31,10 @@ namespace UI
 		}
 
 		/// <summary>
-		/// The callback runs only when the request reports no error. On a failure nothing is
-		/// called, so anything waiting on onSuccess stays pending.
+		/// onSuccess runs only when the request reports no error. On a failure the error is logged
+		/// and onError runs, when given; without it nothing is called.
 		/// </summary>
-		protected IEnumerator MakeAsyncRequest(string url, Action<string> onSuccess)
+		protected IEnumerator MakeAsyncRequest(string url, Action<string> onSuccess, Action onError = null)
 		{
 			var www = new WWW(url);
 			yield return www;
@@ -42,6 +42,11 @@ namespace UI
 			if (string.IsNullOrEmpty(www.error))
 			{
 				onSuccess.Invoke(www.text);
+			}
+			else if (onError != null)
+			{
+				Debug.LogError(www.error);
+				onError.Invoke();
 			}
 		}
 
@@ -99,7 +104,7 @@ namespace UI
 			// Disconnect, reconnect and restart run in that order and each waits for the previous
 			// step.
 			var promise = new Promise();
-			Singleton<DoOnMainThread>.Instance.StartCoroutine(MakeImportRequest(url, promise));
+			Singleton<DoOnMainThread>.Instance.StartCoroutine(MakeAsyncRequest(url, _ => promise.Resolve(), promise.Resolve));
 			
 			promise
 				.Then(() => authServer.Disconnect())
@@ -110,18 +115,6 @@ namespace UI
 					AuthServerBehaviour.GetConnectionScreensController().OnBaseSceneLoaded();
 				})
 				.Then(() => CommandsStreams.Main.OnNext("RestartGameController.eventRestart"));
-		}
-
-		private IEnumerator MakeImportRequest(string url, Promise promise)
-		{
-			var www = new WWW(url);
-			yield return www;
-
-			if (!string.IsNullOrEmpty(www.error))
-			{
-				Debug.LogError(www.error);
-			}
-			promise.Resolve();
 		}
 	}
 
