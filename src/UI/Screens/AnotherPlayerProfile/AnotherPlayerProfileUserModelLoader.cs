@@ -116,6 +116,8 @@ namespace UI.Screens.AnotherPlayerProfile
         protected override void OnLoaded(GameObject model)
         {
             base.OnLoaded(model);
+            // A new armour model brings new weapon bones, so the weapon is set up on it anew.
+            _previousWeaponInfo = null;
             LoadWeaponModel();
         }
 
@@ -123,6 +125,7 @@ namespace UI.Screens.AnotherPlayerProfile
         {
             if (_previousWeaponInfo == null)
             {
+                _previousWeaponInfo = _weaponInfo;
                 _weaponLoader.Initialize(_weaponInfo);
             }
             else if (_previousWeaponInfo != _weaponInfo)
