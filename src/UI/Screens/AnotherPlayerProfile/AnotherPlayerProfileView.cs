@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
@@ -103,7 +104,8 @@ namespace UI.Screens.AnotherPlayerProfile
         {
             if (_restoreLightprobes)
             {
-                SetLightProbes(_cachedScene);
+                var host = new GameObject("LightProbesRestore").AddComponent<CoroutineHost>();
+                host.StartCoroutine(RestoreLightProbesRoutine(host.gameObject, _cachedScene));
             }
 
             Utils.DisposeAndSetNull(ref _pageVisitor);
@@ -160,6 +162,16 @@ namespace UI.Screens.AnotherPlayerProfile
             var currentScene = SceneManager.GetActiveScene();
             StartCoroutine(LightProbesContainer.SetLightProbesRoutine(scene));
             return currentScene;
+        }
+
+        static IEnumerator RestoreLightProbesRoutine(GameObject host, Scene scene)
+        {
+            yield return LightProbesContainer.SetLightProbesRoutine(scene);
+            Destroy(host);
+        }
+
+        class CoroutineHost : MonoBehaviour
+        {
         }
     }
 }
