@@ -134,9 +134,8 @@ namespace UI.Screens.AnotherPlayerProfile
 
 			if (num > 1)
 			{
-				// This sorts the whole buffer, including slots beyond num left over from earlier
-				// casts.
-				Array.Sort(_raycastHits, (r1, r2) => r1.distance.CompareTo(r2.distance));
+				// This sorts only the first num slots, which hold the hits from this cast.
+				Array.Sort(_raycastHits, 0, num, Comparer<RaycastHit>.Create((r1, r2) => r1.distance.CompareTo(r2.distance)));
 			}
 
 			if (num == 0)
