@@ -78,10 +78,10 @@ namespace UI.Screens.BaseDefence
             // The hours and minutes come from the raw time, but the day comparison below uses its
             // local-time version.
             var strTime = $"{time.TimeOfDay.Hours:D2}:{time.TimeOfDay.Minutes:D2}";
-            var nowDay = DateTime.Now.Day;
-            var attackDay = time.ToLocalTime().Day;
-            // Compares only the day of the month, so across a month boundary the difference can be
-            // negative, and the result is then an empty string.
+            var nowDay = (DateTime.Now.Date - DateTime.MinValue).Days;
+            var attackDay = (time.ToLocalTime().Date - DateTime.MinValue).Days;
+            // Compares whole calendar days, so only a future time gives a negative difference, and
+            // the result is then an empty string.
             if (nowDay - attackDay == 0)
                 return shortVersion
                     ? strTime
