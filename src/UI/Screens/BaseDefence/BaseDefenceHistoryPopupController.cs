@@ -110,7 +110,10 @@ namespace UI.Screens.BaseDefence
 
 		private void OnBaseDefenceHistoryItems()
 		{
-			ShowBaseDefenceHistoryPopup();
+			if(ShowBaseDefenceHistoryPopup())
+			{
+				Utils.DisposeAndSetNull(ref _itemsSubscription);
+			}
 		}
 
 		public void Dispose()
