@@ -65,15 +65,13 @@ namespace UI.Screens.BaseMission
             IsDirectionToMine = true;
             var pathLength = Vector2.Distance(BasePoint.Rotation, MinePoint.Rotation);
             // Point count scales with rotation distance, e.g. half the maximum distance with 62
-            // points gives 31 segments. A very short path rounds to zero points, and then pathStep
-            // and pathPercent divide by zero.
-            var countPointsOnPath = Mathf.RoundToInt(pathLength / _maximumDistance * _countPointsOnLongestPath);
-            var pathStep = pathLength / countPointsOnPath;
+            // points gives 31 segments. A very short path still gets at least one segment.
+            var countPointsOnPath = Mathf.Max(1, Mathf.RoundToInt(pathLength / _maximumDistance * _countPointsOnLongestPath));
             LineRenderer.positionCount = countPointsOnPath + 1;
             for (var i = 0; i <= countPointsOnPath; i++)
             {
                 // Clamp keeps the last percent at exactly 1 despite float error.
-                var pathPercent = Mathf.Clamp01(pathStep * i / pathLength);
+                var pathPercent = Mathf.Clamp01((float)i / countPointsOnPath);
 
                 LineRenderer.SetPosition(i, GetPathPoint(pathPercent,true));
             }
