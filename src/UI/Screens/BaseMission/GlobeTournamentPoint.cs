@@ -49,8 +49,10 @@ namespace UI.Screens.BaseMission
         // Public methods
         public void UpdateView()
         {
-            // Init must run before this; OnEnable calls it too, so an enable before Init reaches a
-            // null sector.
+            // Does nothing until Init has supplied a sector; OnEnable calls it too, possibly before
+            // Init.
+            if (_globeSector == null)
+                return;
             IsReachable = _globeSector.IsReachable(_userInfo);
             // A point is active only when it is reachable and some tournament type is current.
             Active = IsReachable && TournamentTypes.GetCurrentTournamentType() != null;
