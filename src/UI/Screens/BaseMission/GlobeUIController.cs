@@ -296,6 +296,15 @@ namespace UI.Screens.BaseMission
 
                 UserInfo.GetUserInfo().PvpChallenge.IsActive.Subscribe(_ => UpdateDailyQuestAndPvpPoints()),
             };
+            if (_screenTypes != null)
+            {
+                AuthServer authServer = AuthServer.Get();
+                if (authServer != null && authServer.UserInfoReceived.CurrentValue)
+                {
+                    AddSubcriptions(authServer.UserInfo.CurrentValue);
+                }
+                _initialPointProvider = new GlobeInitialPointProvider(_points);
+            }
         }
 
         private void RefreshState()
@@ -1862,7 +1871,7 @@ namespace UI.Screens.BaseMission
         {
             // Only the first touch is used for the ray. The position is scaled by GetRatio because
             // _camera renders into the smaller texture rather than straight to the screen.
-            return Input.touches[0].position * GetRatio();
+            return (Input.touches.Length > 0 ? (Vector3)Input.touches[0].position : Input.mousePosition) * GetRatio();
         }
 
         /// <summary>
