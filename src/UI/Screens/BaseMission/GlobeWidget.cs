@@ -52,8 +52,8 @@ namespace UI.Screens.BaseMission
             _storage = Storage.GetStorage();
             UserInfo userInfo = UserInfo.GetUserInfo();
             // Priorities are used as dictionary keys, so two types with equal priority make this
-            // initializer throw. That happens when both types are absent from the settings, since
-            // both get Count+1.
+            // initializer throw. Types absent from the settings each get a distinct value above
+            // Count.
             _pointsCollections = new Dictionary<int, IEnumerable<GlobePointsCollection>>
             {
                 {
@@ -189,9 +189,9 @@ namespace UI.Screens.BaseMission
                 }
             }
 
-            // The lowest possible priority is 1, for the last settings entry. That tier is treated
-            // as never focused and leaves the globe spinning.
-            if (maxPriority > 1)
+            // The lowest possible priority is 1, for the last settings entry. That tier is focused
+            // like any other; only 0 (nothing visible) leaves the globe spinning.
+            if (maxPriority > 0)
             {
                 _animator.enabled = false;
 
@@ -243,8 +243,13 @@ namespace UI.Screens.BaseMission
             var priorityItem = priorities.Find(p => p.Type == type);
 
             // Earlier entries rank higher. With 4 entries, index 0 gives 4 and index 3 gives 1. A
-            // missing type has index -1 and gives Count+1, above every listed type.
-            return priorities.Count - priorities.IndexOf(priorityItem);
+            // missing type gets Count+1 plus its enum position, above every listed type.
+            int index = priorities.IndexOf(priorityItem);
+            if (index < 0)
+            {
+                return priorities.Count + 1 + System.Array.IndexOf(System.Enum.GetValues(typeof(RecommendSettings.GlobeWidgetPointsPriorityItem.TypesE)), type);
+            }
+            return priorities.Count - index;
         }
 
         private void NotifyOnTargetPointChnage(int targetPointId)
