@@ -316,7 +316,7 @@ public class MissionInfo : MonoBehaviour, IInitWithContext
     [UsedImplicitly]
     public void SetAnimatorIsLastFlag()
     {
-        _animator.SetBool("isLast", true);
+        _animator.SetBool("isLast", _isLast);
     }
 
     [UsedImplicitly]
