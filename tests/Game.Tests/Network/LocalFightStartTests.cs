@@ -477,5 +477,32 @@ namespace Game.Tests.Network
             Assert.Equal(60, ((Dictionary<string, object>)result["itemsDamage"]).Values.Sum(damage => Convert.ToInt32(damage)));
             Assert.Equal(1, ((Dictionary<int, int>)result["items"])[1]);
         }
+
+        // A mission's reward row on its info (the Arena's bonusWin made the grenade, of which a copy's user has one) opens
+        // the item's info, which shows the one the user owns.
+        [Fact]
+        public void MissionRewardRowShowsTheOwnedItemCount()
+        {
+            string data = StandInServer.DataCopy();
+            string user = Path.Combine(data, "user.json");
+            File.WriteAllText(user, File.ReadAllText(user).Replace("\"23\": {\n      \"count\": 3", "\"23\": {\n      \"count\": 1"));
+            string bonuses = Path.Combine(data, "templates", "bonuses.json");
+            var json = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(bonuses)).AsObject();
+            json["bonuses"]["1"]["elements"][0]["data"] = System.Text.Json.Nodes.JsonNode.Parse("{\"choice\": \"item\", \"id\": 23, \"count\": 1}");
+            File.WriteAllText(bonuses, json.ToJsonString());
+            string config = Path.Combine(data, "config.json");
+            var settings = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(config)).AsObject();
+            settings["settings"]["templates"]["shr/je/templates/bonuses.json?1"]["md5"] = "2";
+            File.WriteAllText(config, settings.ToJsonString());
+            string count = null;
+            Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap Arena", "MissionRewardItem" }, false, s =>
+            {
+                var info = UnityEngine.Object.FindObjectOfType<global::UI.Screens.InfoPopup.ItemInfoView>();
+                count = info != null ? ((UnityEngine.UI.Text)typeof(global::UI.Screens.InfoPopup.ItemInfoView).GetField("_count", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(info)).text : null;
+                return count != null;
+            }, new List<object>(), data);
+            Assert.Equal("1", count);
+            Directory.Delete(data, true);
+        }
     }
 }

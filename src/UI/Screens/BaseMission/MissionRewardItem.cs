@@ -112,9 +112,9 @@ namespace UI.Screens.BaseMission
                     Bonus.BonusItem itemBonus = _bonus.DataAsItem();
                     _icon.sprite = itemBonus.Id.LoadSprite();
                     ServerSide.UserInfoComponents.ItemInfo userItem = userInfo.Items.FirstOrDefault(userItem1 => userItem1.Item.Id == item.Id);
-                    // An owned count of 1 is passed as 0, in the same way the reward label hides a
-                    // count of 1.
-                    var itemCount = userItem != null && userItem.Count.CurrentValue > 1 ? userItem.Count.CurrentValue : 0;
+                    // The owned count is passed as is; an item the user has never held shows as
+                    // 0.
+                    var itemCount = userItem != null ? userItem.Count.CurrentValue : 0;
                     UIManager.OpenScreen(item.GetInfoScreenType(), Assets.Scripts.Common.Utils.WrapToContext(item, itemCount));
                     return;
                 }
