@@ -101,6 +101,11 @@ namespace UI.Screens.BaseMission
 
 		private void AddPatrolPoint(GlobeSectors sector, PatrolInfo patrolPoint)
 		{
+			GlobeHex existing;
+			if(_patrolPoints.TryGetValue(sector, out existing))
+			{
+				_pointController.DestroyPoint(existing, true);
+			}
 			var point = _pointController.AddPoint(_patrolPointPrefab, sector);
 			point.GetComponent<PatrolPointGlobeView>().Initialize(patrolPoint);
 			_patrolPoints[sector] = point;
