@@ -62,7 +62,6 @@ namespace UI.Screens.BaseMission
 
         public void Initialize(RecommendationView.EquipmentRecommendation equipment, int level, int maxLevel, List<WeaponInfo> usedWeapons)
         {
-            Initialize();
             _equipmentRecommendation = equipment;
             _usedWeapons = usedWeapons;
             // None hides the button and starts no coroutine, so no line is drawn and no
@@ -71,6 +70,9 @@ namespace UI.Screens.BaseMission
             gameObject.SetActive(active);
             if (active)
             {
+                Initialize();
+                StopAllCoroutines();
+                Utils.DisposeAndSetNull(ref _subscriptions);
                 _upgradeProgress.Initialize(level, maxLevel);
                 var equipmentAnchorPointTag = GetEquipmentAnchorPointTag(equipment);
                 StartCoroutine(InitializeLinesOnModelLoaded(equipmentAnchorPointTag));
