@@ -50,6 +50,7 @@ namespace UI.Screens.BaseMission
 
                 // If no points arrive within 5 seconds, this forces a disconnect and reconnect and
                 // reports a lost connection.
+                Assets.Scripts.Common.Utils.DisposeAndSetNull(ref _getTerrorsTimeout);
                 _getTerrorsTimeout = ScheduledActionFactory.CreateDelayedAction(()=>
                     {
                         AuthServer.Get().Disconnect();
