@@ -21,6 +21,7 @@ namespace UI.Screens.BaseMission
 
         public void Initialize(int currentLevel, int maxLevel)
         {
+            _progressRoot.SetActive(true);
             if (_upgradeCells == null)
                 _upgradeCells = new MonoBehaviourPool<UpgradeProgressCell>(_progressCell, _progressRoot.transform, CountCells);
             else
