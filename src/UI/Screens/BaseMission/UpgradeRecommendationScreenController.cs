@@ -62,11 +62,13 @@ namespace UI.Screens.BaseMission
                 return;
 
             var localGame = Storage.GetStorage().GetLocalGame(lastFightInfo.MissionId);
+            if (localGame == null)
+                return;
             var user = UserInfo.GetUserInfo();
             var statistic = user.Statistics;
 
-            // Anything that is not a Mission reads terror statistics. This code assumes a non-null
-            // localGame for the mission id.
+            // Anything that is not a Mission reads terror statistics. Nothing is shown when the
+            // mission id has no localGame.
             var isMission = localGame.GetPveType() == LocalGameType.Mission;
             var fightStatisticUnityBehavior = isMission ?
                 statistic.GetMissionStatistics(localGame.GetId()) : statistic.GetTerrorStatistics(localGame.GetId());
