@@ -59,7 +59,7 @@ namespace UI.Screens.Campaign
         private void OnMissionItemClick(Mission mission)
         {
             _selectedMission = mission;
-            TitleLabel.text = _selectedMission.Title;
+            TitleLabel.text = _selectedMission != null ? _selectedMission.Title : string.Empty;
             ClearRewardList();
             // Broadcasts the selection so every MissionItem updates its highlight.
             CommandsStreams.Main.OnNext(EVENT_SELECT_MISSION, _selectedMission);
