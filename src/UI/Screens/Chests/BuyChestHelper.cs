@@ -155,9 +155,9 @@ namespace UI.Screens.Chests
                     SwitchShowingRewards(false);
                 };
                 CommandsStreams.Main.OnNext<GameCommandBase>("AuthServerBehaviour.sendCommand", command);
-                // fromCoopStore is accepted but not forwarded, so the screen always opens with the
-                // default false.
-                ShowBoughtChest(chestInfo, false, isEventChest);
+                // fromCoopStore is forwarded, so the screen opens with the caller's store
+                // context.
+                ShowBoughtChest(chestInfo, fromCoopStore, isEventChest);
             }
             else
             {
