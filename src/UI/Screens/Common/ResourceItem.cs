@@ -49,6 +49,7 @@ namespace UI.Screens.Common
         private UserInfo.MoneyCount _money;
         private int _count;
         private int _moneyCode;
+        private bool _isRating;
         private readonly UnityBehavior<int> _currentStateIndex = new UnityBehavior<int>(0);
         private readonly UnityBehavior<bool> _animatorInitialized = new UnityBehavior<bool>(false);
         private Storage _storage;
@@ -66,12 +67,16 @@ namespace UI.Screens.Common
             _count = count;
             _moneyCode = moneyCode;
             _checkUserMoneyCount = checkUserMoneyCount;
+            _isRating = false;
             UpdateView();
         }
 
         private void OnEnable()
         {
-            UpdateView();
+            if (!_isRating)
+            {
+                UpdateView();
+            }
             Init();
         }
 
@@ -110,6 +115,7 @@ namespace UI.Screens.Common
 
         public void InitializeRating(int count)
         {
+            _isRating = true;
             UpdateCount(count);
             _icon.sprite = _ratingSprite;
         }
