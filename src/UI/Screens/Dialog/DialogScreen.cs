@@ -75,6 +75,7 @@ namespace UI.Screens.Dialog
         {
             // Reset on enable so a reused screen instance can finish again.
             _isFinishDialogStarted = false;
+            _isSkipPressed = false;
             // Hides the top panel and base touch while the dialog is open; OnDisable restores
             // both.
             CommandsStreams.Main.OnNext("UIManager.eventShowTopPanel", false);
