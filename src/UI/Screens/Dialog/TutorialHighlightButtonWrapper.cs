@@ -125,7 +125,10 @@ namespace UI.Screens.Dialog
 
 		private void Update()
 		{
-			UpdatePosition();
+			if (_tutorialButton != null)
+			{
+				UpdatePosition();
+			}
 		}
 
 		private void UpdatePosition()
