@@ -215,7 +215,7 @@ namespace UI.Screens.Dialog
             }
             else
             {
-                screenPoint = Camera.main.WorldToScreenPoint((_unit.Target ?? transform).position);
+                screenPoint = Camera.main.WorldToScreenPoint((_unit.Target != null ? _unit.Target : transform).position);
             }
 
             //.position.z > 0f -> in front of camera
@@ -343,7 +343,7 @@ namespace UI.Screens.Dialog
                 // Vector3.Angle, not a dot product.
                 float ratio = _storage.Settings.MaxTargetTutorialAngle;
 
-                Vector3 targetPos = (_unit.Target ?? transform).position;
+                Vector3 targetPos = (_unit.Target != null ? _unit.Target : transform).position;
                 Vector3 firePos = playerUnit.GetFireBonePosition();
                 Vector3 playerToTargetDirection = (targetPos - firePos).normalized;
                 float dot = Vector3.Angle(ray.direction, playerToTargetDirection);
