@@ -78,11 +78,12 @@ namespace UI.Screens.FightLoad
                     _mainPlanImage.transform.localScale = new Vector2(mainPlanImageScale, mainPlanImageScale);
                 }
                 _mainPlanImage.sprite = Tools.AtlasManager.Load(infoMainPlanImage);
+                _mainPlanImage.gameObject.SetActive(true);
                 // Value is fixed at 1, so only hue and saturation tint the sprite; for example,
                 // saturation 0 leaves it white.
                 _mainPlanImage.color = Color.HSVToRGB(mainPlanImageHue, mainPlayImageSaturation, 1);
             }
-            else if (_mainPlanImage != null)
+            else if (_mainPlanImage != null && _mainPlanImage.sprite == null)
             {
                 _mainPlanImage.gameObject.SetActive(false);
             }
