@@ -97,7 +97,7 @@ namespace UI.Screens.FightLoadingPvp
                 case SystemLanguage.Spanish:
                     return "es";
                 case SystemLanguage.Swedish:
-                    return "sb";
+                    return "sv";
                 case SystemLanguage.Thai:
                     return "th";
                 case SystemLanguage.Turkish:
