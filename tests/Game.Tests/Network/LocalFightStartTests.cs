@@ -270,16 +270,18 @@ namespace Game.Tests.Network
 
         // A terror's quick assault from its point: the assault screen's Right opens the prepare screen, whose BackToAssault
         // closes it; the assault screen's Assault sends it, the stand-in answers its win with the terror's reward, the
-        // assault's cut scene plays to its result and the rewards, whose Next closes them; the assault screen's Close takes
-        // the game back to the Base screen.
+        // assault's cut scene plays to its result and the rewards, whose Next closes them and, with them, the assault
+        // screen that the cut scene hid, so the game is back at the Base screen, which focuses the globe on the terror.
         [Fact]
         public void TerrorAssaultFromTheGlobeRunsToItsReward()
         {
             var seen = new List<object>();
-            Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap Terror", "tap Terror", "Right", "BackToAssault", "Assault", "Next", "Close" }, false,
-                s => s.Contains(ScreenType.TerrorRewardsPve) && UIManager.GetTopScreen() == ScreenType.Base, seen);
+            Run(storage => CommandsStreams.Main.Subscribe<ScreenType>(UIManager.EVENT_SCREEN_CLOSED, type => seen.Add("closed " + type)),
+                new[] { "GlobeButton", "press GlobeTouch", "tap Terror", "tap Terror", "Right", "BackToAssault", "Assault", "Next" }, false,
+                s => s.Contains("closed " + ScreenType.TerrorAssault) && s.IndexOf(ScreenType.FailedTerrorScreen) > s.IndexOf("closed " + ScreenType.TerrorAssault), seen);
             Assert.Contains(ScreenType.TerrorAssaultResult, seen);
             Assert.InRange(seen.IndexOf(ScreenType.MissionPrepare), 0, seen.IndexOf(ScreenType.TerrorAssaultResult));
+            Assert.InRange(seen.IndexOf("closed " + ScreenType.TerrorRewardsPve), 0, seen.IndexOf("closed " + ScreenType.TerrorAssault));
         }
 
         // A lost quick assault (the terror point's chance 0 in the server's data): the result shows a defeat, no rewards

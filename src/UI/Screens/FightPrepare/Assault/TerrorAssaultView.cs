@@ -326,6 +326,10 @@ namespace UI.Screens.FightPrepare.Assault
                         )
                     };
                     CommandsStreams.Main.OnNext("TerrorAssaultPlayerModelLoader.SetWeapon", UserInfo.GetUserInfo().GetBestWeapon(_terror.GetFraction().WeaponRecomendation[0].WeaponKind));
+                    while (_subscriptions != null)
+                    {
+                        yield return null;
+                    }
                 }
                 else
                 {
