@@ -78,6 +78,7 @@ namespace UI.Screens.FightPrepare.Coop
         private void OnDisable()
         {
             ResetInterfaceState();
+            _waitingAllyTimeout = null;
             Assets.Scripts.Common.Utils.DisposeAndSetNull(ref _subscriptions);
         }
 
@@ -158,6 +159,7 @@ namespace UI.Screens.FightPrepare.Coop
 
         public void SetState(CoopState state)
         {
+            _waitingAllyTimeout = null;
             State.OnNext(state);
             CommandsStreams.Main.OnNext(EVENT_STATE_CHANGED, state);
             var storage = ServerData.Storage.GetStorage();
@@ -275,13 +277,19 @@ namespace UI.Screens.FightPrepare.Coop
                     if (_waitingAllyTimeout == null)
                     {
                         LoaderScreenController.ShowLoader(this, false);
+                        global::Common.Scheduler.IScheduledAction scheduled = null;
                         Action act = () =>
                         {
-                            _waitingAllyTimeout = null;
                             LoaderScreenController.HideLoader(this);
+                            if (_waitingAllyTimeout != scheduled)
+                            {
+                                return;
+                            }
+                            _waitingAllyTimeout = null;
                             OnTimerExpired("CoopAllyPrepareTimeExpired");
                         };
-                        _waitingAllyTimeout = global::Common.Scheduler.ScheduledActionFactory.CreateDelayedAction(act, 5f);
+                        scheduled = global::Common.Scheduler.ScheduledActionFactory.CreateDelayedAction(act, 5f);
+                        _waitingAllyTimeout = scheduled;
                         CommandsStreams.Main.OnNext("SchedulerBehaviour.ScheduleAction", _waitingAllyTimeout);
                     }
                 }
