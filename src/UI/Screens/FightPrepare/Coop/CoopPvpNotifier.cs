@@ -53,6 +53,7 @@ namespace UI.Screens.FightPrepare.Coop
         /// dropped only when the queue is read.
         /// </summary>
         private LinkedList<IInviteInfo> _requestsQueue = new LinkedList<IInviteInfo>();
+        private CoopInfo _confirmedCoopInfo;
 
         #region MonoBehaviour
 
@@ -95,7 +96,7 @@ namespace UI.Screens.FightPrepare.Coop
             {
                 // A banner hidden by a blocked screen goes back to the end of the queue if it has
                 // not expired yet, so it can be shown again later.
-                if (_info != null && !IsRequestTimeouted(_info.ExpireTime))
+                if (enabled && _info != null && !IsRequestTimeouted(_info.ExpireTime))
                 {
                     _requestsQueue.AddLast(_info);
                 }
@@ -243,6 +244,7 @@ namespace UI.Screens.FightPrepare.Coop
         {
             // When the invitation on screen is cancelled, the next valid queued one replaces it;
             // if none is left, the banner closes.
+            _requestsQueue.Remove(info);
             if (info.Equals(_info))
             {
                 if (CanShowNewNotification() && !ShowFirstAvailableRequest())
@@ -278,6 +280,7 @@ namespace UI.Screens.FightPrepare.Coop
             {
                 LoaderScreenController.ShowLoader(this);
                 var coopInfo = _info as CoopInfo;
+                _confirmedCoopInfo = coopInfo;
                 // The server's fight index is stored one lower, counting from zero.
                 UserInfo.GetUserInfo().CurrentTerrorFightIndex = coopInfo.FightIndex - 1;
                 var command = new CoopConfirmCommand(coopInfo)
@@ -297,7 +300,7 @@ namespace UI.Screens.FightPrepare.Coop
         {
             LoaderScreenController.HideLoader(this);
 
-            var coopInfo = _info as CoopInfo;
+            var coopInfo = _confirmedCoopInfo;
             var authServer = AuthServer.Get();
             var userInfo = authServer.UserInfo.CurrentValue;
             userInfo.CoopInformation.UpdateUser(coopInfo.User);
@@ -312,7 +315,7 @@ namespace UI.Screens.FightPrepare.Coop
         public void OnError(string message)
         {
             LoaderScreenController.HideLoader(this);
-            var coopInfo = _info as CoopInfo;
+            var coopInfo = _confirmedCoopInfo;
             var text = GeneratorUtils.GetPhrase(Storage.GetStorage(), "NotificationAnotherHelped").F(coopInfo.User.Name);
             UIManager.OpenScreen(ScreenType.Notification, Utils.WrapToContext(text), false);
         }
