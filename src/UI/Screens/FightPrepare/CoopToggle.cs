@@ -48,12 +48,12 @@ namespace UI.Screens.FightPrepare
         {
             _isFirstTerror = value;
             // On the first terror, playing with a companion (Single) is forced.
-            ToogleState.OnNext(_isFirstTerror ? State.Single : State.Coop);
+            if (_isFirstTerror) OnCompanionClick(); else OnCoopClick();
         }
         
         private void OnEnable()
         {
-            ToogleState.OnNext(_isFirstTerror ? State.Single : State.Coop);
+            if (_isFirstTerror) OnCompanionClick();
             // Reset only forces Coop when this is not the first terror; UpdateState skips the
             // switch if the state is already Coop.
             Reset();
