@@ -13,7 +13,7 @@ namespace UI.Screens.FightPrepare
 
         private Item _weaponItem;
         private Action<GameObject> _callback;
-        private int _armorId, _weaponId;
+        private int _armorId = int.MinValue, _weaponId;
         private GameObject _model;
 
         /// <summary>
@@ -24,8 +24,7 @@ namespace UI.Screens.FightPrepare
         {
             var storage = Storage.GetStorage();
 
-            // Ids start at 0, so a first call with armor id 0 skips the model load and goes
-            // straight to the weapon path.
+            // The armor id starts unset, so a first call always takes the model load path.
             if (_armorId == armorId)
             {
                 if (weaponId == _weaponId)
@@ -62,7 +61,11 @@ namespace UI.Screens.FightPrepare
             _weaponItem = weapon;
 
             // Prefers a weapon loader inside the loaded model and falls back to the serialized
-            // one; this dereferences _model, so it needs a loaded model first.
+            // one; before the model is loaded the weapon is only stored for OnBotLoaded.
+            if (_model == null)
+            {
+                return;
+            }
             var weaponLoader = _model.GetComponentInChildren<ScreenModelWeaponLoader>() ?? _weaponLoader;
             weaponLoader.Initialize(_weaponItem);
         }
