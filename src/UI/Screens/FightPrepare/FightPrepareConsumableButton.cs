@@ -125,6 +125,8 @@ namespace UI.Screens.FightPrepare {
 
         private void OnDestroy() {
             Utils.DisposeAndSetNull(ref _subscriptions);
+            Utils.DisposeAndSetNull(ref _coopStateSubscription);
+            Utils.DisposeAndSetNull(ref _pvpStateSubscription);
         }
 
         /// <summary>
