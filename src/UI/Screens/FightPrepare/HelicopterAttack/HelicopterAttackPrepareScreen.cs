@@ -198,7 +198,7 @@ namespace UI.Screens.FightPrepare.HelicopterAttack
                 return;
 
             // Input stays locked until the cut scene ends. On error the state returns to Unlocked,
-            // but the clicks blocker and back button stay off.
+            // and the clicks blocker and back button are restored.
             SetScreenInteractivityState(false);
             _observableAttackState.OnNext(AttackState.Locked);
             GameCommandBase gameCommandBase = new HelicopterAttackCommand(_enemyBaseInfo.Id)
@@ -208,6 +208,7 @@ namespace UI.Screens.FightPrepare.HelicopterAttack
                 {
                     Debug.LogError(error);
                     _observableAttackState.OnNext(AttackState.Unlocked);
+                    SetScreenInteractivityState(true);
                 }
             };
             CommandsStreams.Main.OnNext("AuthServerBehaviour.sendCommand", gameCommandBase);
