@@ -68,7 +68,10 @@ public class ObjectPool<T> {
     public void HideInstances() {
         foreach (List<GameObject> instances in _instances.Values) {
             foreach (GameObject instance in instances) {
-                // Destroyed instances stay in the lists, and calling SetActive on one here fails.
+                // Destroyed instances stay in the lists and are skipped here.
+                if (instance == null) {
+                    continue;
+                }
                 instance.SetActive(false);
             }
         }
