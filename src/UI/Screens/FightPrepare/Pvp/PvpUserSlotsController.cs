@@ -44,16 +44,17 @@ namespace UI.Screens.FightPrepare.Pvp
 
         private void OnDisable()
         {
-            // Data subscriptions end on disable but _isActive stays as it was, so a later
-            // identical SetActive request is ignored.
+            // Data subscriptions end on disable and _isActive is reset, so a later
+            // SetActive(true) request subscribes again.
             _subscriptions.DisposeAndSetNull();
+            _isActive = false;
         }
 
         private void OnSetActive(bool isActive)
         {
-            // Repeated requests with the same value return early, so the container is not cleared
-            // and rebuilt for nothing.
-            if (_isActive == isActive)
+            // Repeated activations return early, so the container is not cleared and rebuilt for
+            // nothing; a deactivation always clears it, also after OnDisable has reset _isActive.
+            if (isActive && _isActive)
             {
                 return;
             }
