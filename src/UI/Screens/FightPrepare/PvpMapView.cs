@@ -82,11 +82,11 @@ namespace UI.Screens.FightPrepare
             
             // Hours and minutes show only when non-zero. Seconds show only in the last minute. So
             // 1h 5m 20s shows "1h 5m".
-            _remainHours.gameObject.SetActive(remainTime.Hours > 0);
-            _remainHours.UpdatePhrase(remainTime.Hours);
+            _remainHours.gameObject.SetActive((int)remainTime.TotalHours > 0);
+            _remainHours.UpdatePhrase((int)remainTime.TotalHours);
             _remainMinutes.gameObject.SetActive(remainTime.Minutes > 0);
             _remainMinutes.UpdatePhrase(remainTime.Minutes);
-            _remainSeconds.gameObject.SetActive(remainTime.Minutes == 0 && remainTime.Hours == 0);
+            _remainSeconds.gameObject.SetActive(remainTime.Minutes == 0 && (int)remainTime.TotalHours == 0);
             _remainSeconds.UpdatePhrase(remainTime.Seconds);
         }
 
