@@ -39,7 +39,7 @@ namespace UI.Screens.GameOver
         }
 
         /// <summary>
-        /// Returns the last pooled texture. Earlier textures are overwritten by later Blur calls.
+        /// Returns the last pooled texture. Earlier textures are released by later Blur calls.
         /// </summary>
         public void OnDestroy()
         {
@@ -56,6 +56,7 @@ namespace UI.Screens.GameOver
         {
             // Half resolution: a 1920x1080 screen gives a 960x540 texture.
             var halfSize = QualitySettingsController.GetResolution(true) * 0.5f;
+            Singleton<TexturesPool>.Instance.Release(ref _renderTexture);
             _renderTexture = Singleton<TexturesPool>.Instance.GetTexture(halfSize);
 
             _camera.CopyFrom(camera);
