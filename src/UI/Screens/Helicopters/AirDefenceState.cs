@@ -69,7 +69,7 @@ namespace UI.Screens.Helicopters
             var userHelicopterParametr = userInfo.AirDefenceLevel;
 
             // Example: UpgradeCnt 3 means evolution starts at level 4 or higher.
-            return userHelicopterParametr.CurrentValue - 1 >= airDefense.UpgradeCnt;
+            return airDefense != null && userHelicopterParametr.CurrentValue - 1 >= airDefense.UpgradeCnt;
         }
 
         public static List<Money> GetUpdatePrice(AirDefenceProvider defenceProvider)
