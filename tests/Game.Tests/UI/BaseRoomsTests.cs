@@ -250,5 +250,19 @@ namespace Game.Tests.UI
                 new[] { "PolygonButton", "tap PlatzSlot1", "Second" }, false, s => s.Exists(o => o is SetBaseSlotCommand), seen);
             Assert.Contains(ScreenType.PlatzSlotUnit, seen);
         }
+
+        // A user without a helicopter (none in the server's user data): the Hangar's Helicopters opens its screen, which
+        // shows the helicopter on offer (the data's lowest) beside none, with no exception.
+        [Fact]
+        public void HelicoptersScreenOpensForAUserWithoutAHelicopter()
+        {
+            string data = StandInServer.DataCopy();
+            string user = Path.Combine(data, "user.json");
+            File.WriteAllText(user, File.ReadAllText(user).Replace("\"helicopter\": 1,", ""));
+            int frames = 0;
+            LocalFightStartTests.Run(storage => { }, new[] { "HangarButton", "Helicopters" }, false,
+                seen => seen.Contains(ScreenType.Helicopters) && ++frames > 10, new List<object>(), data);
+            Directory.Delete(data, true);
+        }
     }
 }

@@ -30,7 +30,7 @@ namespace UI.Screens.Helicopters
 
         public void ShowHelicopter(Helicopter drawableHelicopter, Helicopter leftCompared, Helicopter rightCompared)
         {
-            _titleLabel.text = drawableHelicopter.Title;
+            _titleLabel.text = drawableHelicopter?.Title;
             
             // wait for animator initialization
             StartCoroutine(ShowStats(leftCompared, rightCompared));
