@@ -94,8 +94,8 @@ namespace UI.Screens.InfoPopup
 
             // Resources found in the warehouse show the capacity block. Others show the
             // alternative block.
-            _enableWithCap.SetActive(instance == null);
-            _enableWithoutCap.SetActive(instance != null);
+            _enableWithCap.SetActive(instance != null);
+            _enableWithoutCap.SetActive(instance == null);
         }
     }
 }
