@@ -193,6 +193,7 @@ namespace UI.Screens
         /// </summary>
         private void ShowTitles()
         {
+            if (_titlesStarted) return;
             _titlesStarted = true;
 
             StartCoroutine(StartTitlesTimer());
