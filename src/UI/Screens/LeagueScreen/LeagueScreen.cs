@@ -99,6 +99,7 @@ namespace UI.Screens.LeagueScreen
         private int _prevLeague;
         private TabInfo _prevTab;
         private LeagueScreenContext _context;
+        private bool _rankStatePending;
 
         /// <summary>
         /// Saves tab and scroll position into the context so reopening with that context restores
@@ -269,6 +270,7 @@ namespace UI.Screens.LeagueScreen
             SetPosition(0);
 
             UpdateTabContent(tabInfo);
+            ApplyRankState();
 
             var action = ScheduledActionFactory.CreateNextFrameAction(() =>
                 {
@@ -477,10 +479,21 @@ namespace UI.Screens.LeagueScreen
                 position = _context.Position;
             }
 
+            _rankStatePending = true;
             OpenTabWithLoader(tabInfo, position);
+        }
 
-            // Read right after OpenTabWithLoader: _selfIndex is set only when the tab was selected
-            // synchronously; after a network fetch it still holds the value from OnDisable (0).
+        private void ApplyRankState()
+        {
+            if (!_rankStatePending)
+            {
+                return;
+            }
+
+            _rankStatePending = false;
+
+            // Runs once per opening, when the first tab is selected, so _selfIndex holds that
+            // tab's value even after a network fetch.
             _prevSelfIndex = PlayerPrefs.GetInt("LeaguePrevIndex", -1);
 
             if (_prevSelfIndex != _selfIndex)
