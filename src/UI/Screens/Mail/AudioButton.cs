@@ -57,7 +57,8 @@ namespace UI.Screens.Mail {
         }
 
         private void OnEnable() {
-            if (_startLoadOnEnable) {
+            // A load cut short by deactivation is started again as well.
+            if (_startLoadOnEnable || (_state == State.Loading && _audioLoader != null)) {
                 StartCoroutine(StartOrContinueLoadAudio(_audioClipUrl));
                 _startLoadOnEnable = false;
             }
