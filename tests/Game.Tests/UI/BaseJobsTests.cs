@@ -374,5 +374,28 @@ namespace Game.Tests.UI
             Assert.Equal(0f, music);
             Assert.StartsWith("03:5", remains);
         }
+
+        // A stash whose reward holds no money (an item only): a second tap on its globe point opens its drone screen, whose
+        // idle drone, tapped, shows its delivery (its flight time) without an exception.
+        [Fact]
+        public void StashWithoutMoneyOpensItsDroneScreen()
+        {
+            string data = StandInServer.DataCopy();
+            string user = Path.Combine(data, "user.json");
+            File.WriteAllText(user, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(user),
+                "\"reward\": \\{\\s*\"1\": \\{[^}]*\\},\\s*\"2\": \\{[^}]*\\}\\s*\\}", "\"reward\": {\"1\": {\"choice\": \"item\", \"id\": 22, \"count\": 1}}"));
+            int shown = 0;
+            try
+            {
+                LocalFightStartTests.Run(storage => { }, new[] { "GlobeButton", "press GlobeTouch", "tap Stash", "tap Stash", "Drone" }, false,
+                    seen => seen.Contains(ScreenType.StashScreen) && UIManager.GetTopScreen() == ScreenType.StashScreen
+                        && Field<Text>(Shown<global::UI.Screens.Mine.Drones.DroneDeliveryInformation>(), "_stashFlightTime").text != "" && ++shown >= 20, new List<object>(), data);
+                Assert.Empty(UserInfo.GetUserInfo().Stashes.Points.Find(stash => stash.GlobePointId == 7).Rewards.Items.OfType<global::ServerSide.Responces.BonusMoneyInfo>());
+            }
+            finally
+            {
+                Directory.Delete(data, true);
+            }
+        }
     }
 }

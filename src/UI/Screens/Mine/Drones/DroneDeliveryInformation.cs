@@ -124,7 +124,8 @@ namespace UI.Screens.Mine.Drones
                 else if (_currentStashInfo != null)
                 {
                     ServerSide.Responces.BonusMoneyInfo moneyBonus = GetMoneyBonus(_currentStashInfo.Rewards.Items);
-                    _resourceCountIndicator.Initialize(moneyBonus.MoneyType.Code, moneyBonus.Value, false);
+                    if (moneyBonus != null)
+                        _resourceCountIndicator.Initialize(moneyBonus.MoneyType.Code, moneyBonus.Value, false);
                 }
             }
         }
@@ -143,7 +144,8 @@ namespace UI.Screens.Mine.Drones
                     _userInfo.Stashes.Points.Find(someStash => someStash.Id == _droneInfo.TargetPointId);
                 // Here the stash's own reward list is read, not the drone's.
                 ServerSide.Responces.BonusMoneyInfo moneyBonus = GetMoneyBonus(currentStashInfo.Rewards.Items);
-                _resourceCountIndicator.Initialize(moneyBonus.MoneyType.Code, moneyBonus.Value, false);
+                if (moneyBonus != null)
+                    _resourceCountIndicator.Initialize(moneyBonus.MoneyType.Code, moneyBonus.Value, false);
             }
         }
 
@@ -152,7 +154,8 @@ namespace UI.Screens.Mine.Drones
             if (_droneInfo.Rewards != null)
             {
                 ServerSide.Responces.BonusMoneyInfo moneyBonus = GetMoneyBonus(_droneInfo.Rewards.Items);
-                _resourceCountIndicator.Initialize(moneyBonus.MoneyType.Code, moneyBonus.Value, false);
+                if (moneyBonus != null)
+                    _resourceCountIndicator.Initialize(moneyBonus.MoneyType.Code, moneyBonus.Value, false);
             }
         }
 
