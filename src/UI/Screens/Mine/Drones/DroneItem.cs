@@ -102,10 +102,13 @@ namespace UI.Screens.Mine.Drones
                 {
                     if (_droneInfo == null || droneInfo.Rewards == null)
                         break;
-                    // First throws when the reward list has no money entry.
-                    var moneyInfo = _droneInfo.Rewards.Items.First(reward => reward is ServerSide.Responces.BonusMoneyInfo) as ServerSide.Responces.BonusMoneyInfo;
-                    _rewardIcon.sprite = ServerData.Money.GetMoneySprite(storage, moneyInfo.MoneyType.Code);
-                    _reward.text = moneyInfo.Value.ToString();
+                    // The reward list may have no money entry; the reward labels are then left as they are.
+                    var moneyInfo = _droneInfo.Rewards.Items.FirstOrDefault(reward => reward is ServerSide.Responces.BonusMoneyInfo) as ServerSide.Responces.BonusMoneyInfo;
+                    if (moneyInfo != null)
+                    {
+                        _rewardIcon.sprite = ServerData.Money.GetMoneySprite(storage, moneyInfo.MoneyType.Code);
+                        _reward.text = moneyInfo.Value.ToString();
+                    }
                     _animator.SetInteger("State", 6);
 
                     break;
