@@ -98,6 +98,7 @@ namespace UI.Screens.Mine.Drones
             _currentCapacity.text = currentDrone.GetModifiedCapacity().ToString();
 
             _priceContainer.Clear();
+            Utils.DisposeAndSetNull(ref _moneyObserver);
             if (nextDrone != null)
             {
                 _title.text = nextDrone.Title;
