@@ -47,6 +47,7 @@ namespace UI.Screens.MissionRewards
 				LocalGameId = game.GetId(),
 				GameType = game.GetPveType()
 			};
+			ClearPreviousSharedBotImage();
 			var cachedSplashScreen = UserInfo.GetUserInfo().CachedSplashScreenContext;
 			cachedSplashScreen.ScreenType = ScreenType.PveDefeatLoading;
 			cachedSplashScreen.SharedDefeatContext = sharedContext;
