@@ -144,7 +144,10 @@ namespace UI.Screens.MissionRewards
                 case OpenAction.ReturnToBase:
                     // With no more queued screens, returning to base exits the fight result flow.
                     if (!TryOpenNextScreen())
+                    {
+                        _openAction = OpenAction.FirstOpen;
                         CommandsStreams.Main.OnNext("Connector.exit");
+                    }
                     break;
                 case OpenAction.ShowPvpRewards:
                     if (!TryOpenNextScreen())
@@ -338,6 +341,7 @@ namespace UI.Screens.MissionRewards
             _openAction = OpenAction.ReturnToBase;
             if (!TryOpenNextScreen())
             {
+                _openAction = OpenAction.FirstOpen;
                 CommandsStreams.Main.OnNext("Connector.exit");
             }
         }
