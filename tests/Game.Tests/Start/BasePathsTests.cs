@@ -123,5 +123,17 @@ namespace Game.Tests.Start
                 Directory.Delete(data, true);
             }
         }
+
+        // The mail's letter with a money bonus (the data's 10 of money 1): a tap on its bonus's slot opens that money's
+        // information.
+        [Fact]
+        public void LetterBonusSlotOpensItsMoneyInformation()
+        {
+            Taps(
+                First("HqButton"),
+                When(seen => true, "MailTerminal"),
+                OnTop(ScreenType.MailScreen, "RewardSlotView"),
+                When(seen => seen.Contains(ScreenType.ResourceInfoPopup), "CloseButton"));
+        }
     }
 }

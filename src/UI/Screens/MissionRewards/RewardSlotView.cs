@@ -36,17 +36,21 @@ namespace UI.Screens.MissionRewards {
         {
             _count = 0;
             _item = null;
+            _moneyType = null;
+            _technology = null;
             Sprite sprite = null;
 
             if(bonus.DataIsTechnology())
             {
                 var tech = bonus.DataAsTechnology().Technology.Picture;
+                _technology = bonus.DataAsTechnology().Technology;
                 _count = 1;
                 sprite = Tools.AtlasManager.Load(tech);
             }
             else if(bonus.DataIsMoney())
             {
                 var money = bonus.DataAsMoney().Data;
+                _moneyType = money.MoneyType;
                 _count = (int)money.Money;
                 sprite = money.MoneyType.LoadBigIconSprite();
             }
@@ -61,8 +65,8 @@ namespace UI.Screens.MissionRewards {
             {
                 Debug.LogWarning("Not supported type of bonus - " + bonus.BonusElementsType);
             }
-            // The money and technology branches above leave _moneyType and _technology unchanged,
-            // so a click may still open a popup for a value set before.
+            // The money and technology branches above store _moneyType and _technology,
+            // so a click opens the popup for the value set here.
             Initialize(_count, sprite, _item);
         }
 
