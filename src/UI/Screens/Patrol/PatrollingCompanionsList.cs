@@ -88,7 +88,7 @@ namespace UI.Screens.Patrol
 
             // Selection is kept when the screen is reopened for the same sector and dropped for
             // another sector.
-            if (_patrolInfo != null && patrolInfo.GlobeSector.Id != _patrolInfo.GlobeSector.Id)
+            if (_patrolInfo != null && patrolInfo != null && patrolInfo.GlobeSector.Id != _patrolInfo.GlobeSector.Id)
             {
                 _lastSelected = null;
             }
@@ -136,7 +136,10 @@ namespace UI.Screens.Patrol
                                                 // listed after the update; then selection is left as
                                                 // it is.
                                                 if(!_listObjects.ContainsKey(item.CompanionInfo.Id)) return;
-                                                JumpToItem(item);
+                                                if (_items.Count >= 3)
+                                                {
+                                                    JumpToItem(item);
+                                                }
                                                 OnItemSelected(item);
                                             },
                                             1));
@@ -152,7 +155,10 @@ namespace UI.Screens.Patrol
             var lastSelected = _lastSelected;
             UpdateList();
             if(lastSelected == null) return;
-            JumpToItem(lastSelected);
+            if (_items.Count >= 3)
+            {
+                JumpToItem(lastSelected);
+            }
             OnItemSelected(lastSelected);
         }
 
