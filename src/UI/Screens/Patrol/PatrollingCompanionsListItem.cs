@@ -53,6 +53,7 @@ namespace UI.Screens.Patrol
             {
                 Animator.enabled = false;
                 gameObject.SetVisible(false);
+                _subscriptions.DisposeAndSetNull();
             }
             else
             {
