@@ -161,7 +161,9 @@ namespace UI.Screens.PlayerProfile
                 var restriction = _avatar.Restrictions[0];
                 var condition = restriction.Data.Conditions[0].ConditionAsStat();
                 var key = condition.StatisticType.ToString().ToLowerCamelCase();
-                var data = condition.StatAsKillUnit().ObjectId.Id.ToString();
+                var data = condition.StatIsKillBot()
+                    ? condition.StatAsKillBot().ObjectId.Id.ToString()
+                    : condition.StatAsKillUnit().ObjectId.Id.ToString();
                 var userInfo = UserInfo.GetUserInfo();
                 var value = userInfo.Statistics[key, data].CurrentValue;
                 return value;
