@@ -68,6 +68,7 @@ namespace UI.Screens.PsiCapsule
 			var assetBundleName = Path.GetFileNameWithoutExtension(prefabPath);
 			AssetsLoader.LoadAssetBundle(assetBundleName, assetBundle =>
 			{
+				if (_loadedModelFactory.PrefabPath != prefabPath) return;
 				_loadAsyncCoroutine = StartCoroutine(LoadPrefabAsyncFromAssetBundles(assetBundle));
 			});
 		}
@@ -123,6 +124,10 @@ namespace UI.Screens.PsiCapsule
 				// no event.
 				if (_modelPrefab == null) return;
 
+				if (_modelInstance != null)
+				{
+					UnityEngine.Object.Destroy(_modelInstance);
+				}
 				_modelInstance = UnityEngine.Object.Instantiate(_modelPrefab);
 
 				// Broadcast on the shared stream; every subscribed listener receives the same
