@@ -10,6 +10,10 @@ namespace UI.Screens.PsiCapsule
         protected override void UpdateSettings(GameObject modelView)
         {
             var settings = modelView.GetComponent<PsiCapsuleModelViewSettings>();
+            if (settings == null)
+            {
+                return;
+            }
             var modelViewSettings = settings.DefeatLoadingSettings;
             if (modelViewSettings != null)
             {
