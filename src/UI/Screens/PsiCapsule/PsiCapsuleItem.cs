@@ -65,6 +65,7 @@ namespace UI.Screens.PsiCapsule
         {
             _psiCapsuleInfo = new PsiCapsuleInfo(_psiCapsule);
 
+            Utils.DisposeAndSetNull(ref _moneyObserver);
             _animator.SetInteger("UnitState", (int)_psiCapsuleInfo.State);
             if (_psiCapsuleInfo.State == PsiCapsuleInfo.StateE.ReadyToUprgade)
             {
