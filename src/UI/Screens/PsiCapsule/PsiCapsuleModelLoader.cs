@@ -9,6 +9,7 @@ namespace UI.Screens.PsiCapsule
 		private Action<GameObject> _onLoaded;
 		private string _prefabPath;
 		private IDisposable _subscription;
+		private bool _isLoadPending;
 
 		private void Awake()
 		{
@@ -26,11 +27,18 @@ namespace UI.Screens.PsiCapsule
 		{
 			_onLoaded = onLoaded;
 			_prefabPath = modelInfo.Unit.PsiCapsulePrefab;
+			_isLoadPending = true;
 			BackgroundModelLoader.LoadAsync(_prefabPath);
 		}
 
 		private void OnInstanceCreated(GameObject model)
 		{
+			if (!_isLoadPending)
+			{
+				return;
+			}
+			_isLoadPending = false;
+
 			// false keeps the model's local transform values instead of preserving its world pose.
 			model.transform.SetParent(transform, false);
 
