@@ -62,6 +62,7 @@ namespace UI.Screens.Reactor
       // Drops the watch on the previously required technology so only the one for the next level
       // stays subscribed.
       Utils.DisposeAndSetNull(ref _techStateSubscription);
+      Utils.DisposeAndSetNull(ref _moneyObserver);
       if (_buildingController.IsMaxLevel())
       {
         Animator.SetInteger(ANIMATOR_STATE_KEY, (int)AnimatorState.Max);
