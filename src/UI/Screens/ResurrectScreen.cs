@@ -65,8 +65,9 @@ namespace UI.Screens
       _costLabel.text = resurrectsItem.Price.ToString();
       _costLabel.gameObject.SetActive(!_offerResurrectData.FreeResurrection);
       _agreed = false;
-      // A fresh deadline is set here, but _isTimeoutTriggerSetted is never reset, so a reused
-      // instance fires TimeOut only once.
+      _isTimeoutTriggerSetted = false;
+      // A fresh deadline is set here, and the TimeOut flag is cleared so a reused instance fires
+      // TimeOut again.
       _endTime = Time.realtimeSinceStartup + (float)storage.FightSettings.ResurrectTime.TotalSeconds;
 
       UpdateResurrectsCountLabel(_offerResurrectData.PlayerResurrectsCount);
