@@ -25,13 +25,13 @@ namespace UI.Screens
       var skills = context.GetFromContext<List<BonusSkillInfo>>();
       _callback = context.GetFromContext<Action>();
 
-      // Without a SCIENCE skill the popup closes a different screen type and the callback is not
-      // invoked.
+      // Without a SCIENCE skill the popup closes itself and invokes the callback.
       var scienceSkill = skills.Find(skill => skill.Skill.Code == "SCIENCE");
 
       if (scienceSkill == null)
       {
-        UIManager.CloseScreen(ScreenType.GetResourcePopup);
+        UIManager.CloseScreen(ScreenType.ScienceProgressPopup);
+        _callback.SafeInvoke();
         return;
       }
 
