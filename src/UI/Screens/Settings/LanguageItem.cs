@@ -19,8 +19,8 @@ namespace UI.Screens.Settings
         private bool _shouldUpdateSelectedFlagOnEnable;
 
         /// <summary>
-        /// Selection is applied to the animator only in OnEnable, so Initialize should run before
-        /// the item is enabled.
+        /// Selection is applied to the animator in OnEnable, and in Initialize when the item is
+        /// already enabled.
         /// </summary>
         public void Initialize(string flagCode, string languageCode, string title, bool isSelected = false)
         {
@@ -28,6 +28,10 @@ namespace UI.Screens.Settings
             _languageCode = languageCode;
             _icon.sprite = FlagUtils.GetFlagByThreeLetterCode(flagCode, Network.Groups.Blue);
             _title.text = title;
+            if (isActiveAndEnabled)
+            {
+                UpdateSelectedFlag();
+            }
         }
 
         private void OnEnable()
