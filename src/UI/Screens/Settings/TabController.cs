@@ -19,6 +19,7 @@ namespace UI.Screens.Settings
 
         private Animator _animator;
         private int _lastSelectedTab;
+        private int _tabBeforeDisable;
 
         public void Awake()
         {
@@ -29,13 +30,14 @@ namespace UI.Screens.Settings
 
         private void OnEnable()
         {
-            SelectTab(_lastSelectedTab);
+            SelectTab(_lastSelectedTab == -1 ? _tabBeforeDisable : _lastSelectedTab);
         }
 
         private void OnDisable()
         {
             // Using -1, which no tab index matches, forces SelectTab on the next enable to pass
             // the duplicate check and reapply the tab.
+            _tabBeforeDisable = _lastSelectedTab;
             _lastSelectedTab = -1;
         }
 
