@@ -173,9 +173,9 @@ namespace UI.Screens.SpecialOffers
             _visibleCells.RemoveFirst();
             _visibleCells.AddLast(newLast);
             newLast.Transform.SetAsLastSibling();
-            // The old first cell jumps past the others. With 3 cells it moves 3 × (size + spacing)
-            // + padding; the 3 is the count in the list, which still holds the cell being moved.
-            newLast.Transform.transform.localPosition += directions * ((_cellSize + _spacing) * _visibleCells.Count + _padding);
+            // The old first cell jumps past the others. With 3 cells it moves 3 × (size + spacing);
+            // the 3 is the count in the list, which still holds the cell being moved.
+            newLast.Transform.transform.localPosition += directions * ((_cellSize + _spacing) * _visibleCells.Count);
             _onUpdateLast?.Invoke(newLast.Transform.gameObject);
         }
 
@@ -191,7 +191,7 @@ namespace UI.Screens.SpecialOffers
             _visibleCells.RemoveLast();
             _visibleCells.AddFirst(newFirst);
             newFirst.Transform.SetAsFirstSibling();
-            newFirst.Transform.transform.localPosition -= directions * ((_cellSize + _spacing) * _visibleCells.Count + _padding);
+            newFirst.Transform.transform.localPosition -= directions * ((_cellSize + _spacing) * _visibleCells.Count);
             _onUpdateFirst?.Invoke(newFirst.Transform.gameObject);
         }
 
