@@ -20,10 +20,10 @@ namespace UI.Screens.SpecialOffers
         }
 
         /// <summary>
-        /// True once UpdateShowTime has stored a value for this key; the stored timestamp itself is
+        /// True until UpdateShowTime has stored a value for this key; the stored timestamp itself is
         /// not read here.
         /// </summary>
-        public bool IsNew => PlayerPrefs.HasKey(_prefsKey);
+        public bool IsNew => !PlayerPrefs.HasKey(_prefsKey);
 
         private string GetPrefsLastShowTimeKey(OfferButtonType type, object context)
         {
