@@ -83,6 +83,7 @@ namespace UI.Screens.SpecialOffers
 
 		public void InitDailyReward()
 		{
+			_offerInfo = null;
 			foreach (ServerData.Bonus item in Storage.GetStorage().PremiumSettings.DailyBonus)
 			{
 				if (!item.DataIsMoney())
