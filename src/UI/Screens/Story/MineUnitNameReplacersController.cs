@@ -40,13 +40,14 @@ namespace UI.Screens.Story
             var storage = ServerData.Storage.GetStorage();
             var userInfo = UserInfo.GetUserInfo();
             var maxDistance = ServerData.HelicopterUtils.GetHelicopterModifiedDistance();
-            // Points without user data count as 0; if all are 0, every built point ties for the
-            // maximum.
+            // Points without user data or beyond the helicopter range count as 0; if all are 0,
+            // every built point ties for the maximum.
             var maxMinedCount = interactiveUnits.Max(item =>
             {
                 var id = item.GetComponent<GlobePoint>().Data.Id;
 
-                if (userInfo.Mines.UserPointByGlobePointId.ContainsKey(id))
+                if (userInfo.Mines.UserPointByGlobePointId.ContainsKey(id)
+                    && storage.GlobePoints[userInfo.Mines.UserPointByGlobePointId[id].GlobePointId].Distance <= maxDistance)
                 {
                     return userInfo.Mines.UserPointByGlobePointId[id].MinedCount.CurrentValue;
                 }
