@@ -135,5 +135,18 @@ namespace Game.Tests.Start
                 OnTop(ScreenType.MailScreen, "RewardSlotView"),
                 When(seen => seen.Contains(ScreenType.ResourceInfoPopup), "CloseButton"));
         }
+
+        // The task panel's list shows the user's unfinished task 1 with the players who have done it (taskInfo answered:
+        // the data's Rival).
+        [Fact]
+        public void TaskRowShowsThePlayersWhoHaveDoneTheTask()
+        {
+            string[] players = null;
+            Taps(
+                First("TaskPanel"),
+                When(seen => seen.Contains("taskInfo answered") && (players = Object.FindObjectsOfType<global::UI.Screens.Tasks.TaskInfoUserRow>()
+                    .Select(row => row.GetComponentsInChildren<UnityEngine.UI.Text>().First(label => label.name == "_name").text).ToArray()) != null, "CloseButton"));
+            Assert.Equal(new[] { "Rival" }, players);
+        }
     }
 }

@@ -61,7 +61,7 @@ namespace UI.Screens.Tasks
       // Every update collapses the item, whatever its previous state.
       Animator.SetBool("isHide", true);
 
-      _players.Container.SetActive(_task.IsCompleted);
+      _players.Container.SetActive(!_task.IsCompleted);
       
       // Completed tasks return here and send no player request.
       if (_task.IsCompleted)
