@@ -74,6 +74,8 @@ namespace UI.Screens.TechnologiesList
             // Reselects Available on each enable, but _prevTab is untouched, so the switch sound
             // still follows the last clicked tab.
             TabAvailable.SetActive(true);
+            TabLearned.SetActive(false);
+            TabSpecial.SetActive(false);
             SetFilter(TabAvailable.Filter, TabAvailable.Comparison);
         }
 
