@@ -303,7 +303,10 @@ namespace UI.Screens.TechnologiesList
                 switch (_tech.StorageTech.LearningState.CurrentValue)
                 {
                     case ServerData.Technology.LearningStateE.Blocked:
-                        AnimatorResearchState = AnimatorResearchStateE.Blocked;
+                        Condition blockingCondition = UserInfo.GetUserInfo().GetFailedCondition(_storageTech.GetRestrictions());
+                        AnimatorResearchState = blockingCondition.ConditionType == ConditionType.Technology
+                            ? AnimatorResearchStateE.BlockedTech
+                            : AnimatorResearchStateE.Blocked;
                         SetBlockingDescription();
                         break;
                     case ServerData.Technology.LearningStateE.Announced:
