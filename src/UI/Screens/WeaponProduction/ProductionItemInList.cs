@@ -52,7 +52,7 @@ namespace UI.Screens.WeaponProduction
 
         /// <summary>
         /// Subscriptions end when the object is disabled. On re-enable they are only restored by
-        /// another Init or InitAsDummy, and Init skips the same item.
+        /// another Init or InitAsDummy, and Init rebinds the same item once its subscriptions are gone.
         /// </summary>
         private void OnDisable()
         {
@@ -83,10 +83,10 @@ namespace UI.Screens.WeaponProduction
 
         public void Init(ProductionItem productionItem, bool favorite)
         {
-            // Rebinding to the same item instance is skipped, including the subscriptions. This
+            // Rebinding to the same item instance is skipped while its subscriptions are alive. This
             // means a changed favorite flag or production item wrapper for the same item is not
             // reapplied.
-            if (ReferenceEquals(_item, productionItem.Item))
+            if (ReferenceEquals(_item, productionItem.Item) && _itemSubscriptions != null)
             {
                 return;
             }
