@@ -29,7 +29,8 @@ namespace UI.Screens.WeaponUpgrade
         /// </summary>
         private readonly Dictionary<States, int> _animatorStateMap = new Dictionary<States, int>()
         {
-            { States.HasResources , 1 },
+            { States.HasResources | States.LastEquiped , 1 },
+            { States.HasResources | States.NotEquiped , 1 },
             { States.HasResources | States.HasExperience |States.LastEquiped , 2 },
             { States.HasResources | States.HasExperience |States.NotEquiped , 3 },
         };
