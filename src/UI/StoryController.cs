@@ -438,6 +438,8 @@ namespace UI
 
         private StoryItem _currentStoryItem;
 
+        private StoryItem _scheduledProgressItem;
+
         private ConsumableType _lastConsumableType;
 
         private Dictionary<StoryItemTypeE, Action<StoryItem>> _storyItemHandlers;
@@ -663,7 +665,7 @@ namespace UI
                 // finished directly. If it is not the last item, it runs again, and the
                 // TasksUpdated event raised below lets OnTasksUpdated detect the completed task
                 // and move on.
-                if (storyItem.StoryItemType == StoryItemTypeE.MoveByMap)
+                if (storyItem.StoryItemType == StoryItemTypeE.MoveByMap && storyItem.StoryItemMoveByMap.Map != null)
                 {
                     var finishCondition = storyItem.StoryItemMoveByMap.Map.FinishConditions.Find(item => item.Condition == InterfaceMap.FinishConditionE.CompleteTaskWithId && UserInfo.Tasks.IsCompleted(item.Value.StringToInt()));
                     if (finishCondition != null && _currentStory.StoryItems.Last() == storyItem)
@@ -1107,10 +1109,11 @@ namespace UI
 
         private void OnEventPauseStory(bool isPaused)
         {
-            // Pausing closes overlays and drops the active map. Resuming re-runs the current item,
-            // and a MoveByMap item re-activates its map that way.
+            // Pausing closes overlays and drops the active map. Resuming re-runs the current item
+            // unless it has already scheduled its progress, and a MoveByMap item re-activates its
+            // map that way.
             if (isPaused) { RollbackAll(); }
-            else if (_currentStoryItem != null) { ProcessStoryItem(_currentStoryItem); }
+            else if (_currentStoryItem != null && _currentStoryItem != _scheduledProgressItem) { ProcessStoryItem(_currentStoryItem); }
         }
 
         private void OnEventBreakStory()
@@ -1199,6 +1202,7 @@ namespace UI
             // is read from _currentStoryItem. Finish paths clear it first, so they send an empty
             // description.
             _currentStoryItem = storyItem;
+            _scheduledProgressItem = null;
 
             var value = UserInfo.Tutorials.GetValueAlways(_currentStory.Identifier, 0) + 1;
 
@@ -1449,6 +1453,7 @@ namespace UI
                 // OnStoryProgress drops this progress because the identifiers no longer match.
                 var scheduledAction = ScheduledActionFactory.CreateActionAtTime(() => StoryProgress(identifier), GameTime.Time + delay);
                 CommandsStreams.Main.OnNext("SchedulerBehaviour.ScheduleAction", scheduledAction);
+                _scheduledProgressItem = _currentStoryItem;
             }
         }
 
