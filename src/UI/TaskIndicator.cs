@@ -25,7 +25,7 @@ namespace UI
         {
             _userInfo = userInfo;
             _subscriptions = new CompositeDisposable();
-            _userInfo.Tasks.TaskInfos.Subscribe(OnUpdateTasks);
+            _subscriptions.Add(_userInfo.Tasks.TaskInfos.Subscribe(OnUpdateTasks));
         }
 
         private void OnDestroy()
