@@ -289,7 +289,7 @@ namespace UI.TextWithInlinedObjects
 
                 _inlinedObjects.Add(settings);
 
-                UpdateAllIndexesAfterInsertNewTag(match.Index, quadTag.Length, match.Length);
+                UpdateAllIndexesAfterInsertNewTag(quadIndex, quadTag.Length, match.Length);
 
                 quadTagsCountBefore += quadTag.Length;
                 tagsCountBefore += match.Length;
