@@ -147,7 +147,8 @@ namespace UI.Tournament
                     break;
 
                 default:
-                    _tournament = TournamentTypes.GetCurrentTournamentType();
+                    _tournament = TournamentTypes.GetCurrentTournamentType()
+                        ?? Storage.GetStorage().TournamentTypes[UserInfo.Tournament.Id.CurrentValue];
                     break;
             }
         }
