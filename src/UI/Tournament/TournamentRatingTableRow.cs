@@ -155,7 +155,11 @@ namespace UI.Tournament
 
             // Fights left are counted from the local player's data, not the row's player. With
             // MaxFights 5 and 5 fights, battle is disabled.
-            int fightsLeft = _tournament.MaxFights - _userInfo.Tournament.GetCurrentPlayerData().FightsCount;
+            var currentPlayerData = _userInfo.Tournament.GetCurrentPlayerData();
+            if (currentPlayerData == null)
+                return Status.Disabled;
+
+            int fightsLeft = _tournament.MaxFights - currentPlayerData.FightsCount;
             if (fightsLeft > 0)
                 return Status.ShowBattle;
 
