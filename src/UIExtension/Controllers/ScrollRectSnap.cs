@@ -81,6 +81,8 @@ namespace UIExtension.Controllers
 
         private void OnEnable()
         {
+            base.OnEnable();
+
             if (ResetOnEnable)
             {
                 StartCoroutine(UpdateContentSizeAtEndOfFrame(ResetScrollOnEnable));
