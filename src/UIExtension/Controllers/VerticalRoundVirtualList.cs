@@ -91,12 +91,17 @@ namespace UIExtension.Controllers
         {
             // Integer division gives the first row at or above the top of the view; the modulo
             // maps it back to a data index.
+            var count = _adapter.GetCount();
+            if (count == 0)
+            {
+                return;
+            }
             var centerIndex = (int)(_scroll.content.anchoredPosition.y / _itemSize);
             for (var i = centerIndex; i < centerIndex + _items.UsedItems.Count; i++)
             {
                 var localIndex = i - centerIndex;
                 var itemPosition = -i * _itemSize;
-                var itemIndex = i % _adapter.GetCount();
+                var itemIndex = (i % count + count) % count;
 
                 var item = _items.UsedItems[localIndex];
                 item.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, itemPosition);
