@@ -80,7 +80,6 @@ namespace UIExtension.Controllers
 
         protected virtual void OnDisable()
         {
-            _shouldInit = false;
             Initialized.OnNext(false);
         }
 
