@@ -22,8 +22,8 @@ namespace UIExtension.Mono
                 animationTime += GameTime.DeltaTime;
                 var offset = vec * animationTime / time;
 
-                // Anything other than a RectTransform yields null here.
-                var rectTransform = mono.transform as RectTransform;
+                // Works for any Transform, including a RectTransform.
+                var rectTransform = mono.transform;
                 rectTransform.localPosition = rectTransform.localPosition + offset;
 
                 vec = vec - offset;
@@ -46,10 +46,11 @@ namespace UIExtension.Mono
             // Start animation here.
             while (animationTime < time)
             {
-                animationTime += GameTime.DeltaTime;
-                // The allowed step grows with elapsed time, and MoveTowards never passes the
+                var deltaTime = GameTime.DeltaTime;
+                animationTime += deltaTime;
+                // The allowed step is proportional to this frame's time, and MoveTowards never passes the
                 // target.
-                mono.transform.position = Vector3.MoveTowards(mono.transform.position, vec, distance * animationTime / time);
+                mono.transform.position = Vector3.MoveTowards(mono.transform.position, vec, distance * deltaTime / time);
                 yield return new WaitForEndOfFrame();
             }
         }
