@@ -270,7 +270,9 @@ public class UIManager : MonoBehaviour
         foreach (Screen screenStruct in _screenStack)
         {
             ScreenData data = screenStruct.Data;
-            if (data.ScreenElements.Length > 0 && data.ScreenElements[0].ScreenElementPrefab.activeSelf)
+            // A screen whose instance is still being made (its scripts ask while it wakes) counts as opened.
+            ScreenElementData element;
+            if (data.ScreenElements.Length > 0 && (!_screenCache.TryGetValue(data.ScreenElements[0].ScreenElementPrefab, out element) || element.ScreenElementPrefab.activeSelf))
             {
                 screens.Add(data.ScreenType);
             }
@@ -413,14 +415,18 @@ public class UIManager : MonoBehaviour
             return;
         }
 
-        // When the same type is already on top, its entry is reused. Only its context changes; the
-        // entry keeps its original Guid and HidePrev, and no second entry is pushed.
+        // When the same type is already on top, its entry is reused. Its context changes and a flow
+        // Guid, if given, replaces its Guid; the entry keeps its HidePrev, and no second entry is pushed.
         if (_screenStack.Count > 0 && _screenStack[_screenStack.Count - 1].Type == screenType)
         {
             // Screen is a struct, so the copy must be written back into the list for the new
             // context to take effect.
             Screen screen = _screenStack[_screenStack.Count - 1];
             screen.Context = context;
+            if (screenGuid != Guid.Empty)
+            {
+                screen.ScreenGuid = screenGuid;
+            }
             _screenStack[_screenStack.Count - 1] = screen;
         }
         else
@@ -705,6 +711,19 @@ public class UIManager : MonoBehaviour
         {
             StartCoroutine(FlowScreensRoutine(callback));
         }
+        else if (callback != null)
+        {
+            StartCoroutine(InvokeAfterFlow(callback));
+        }
+    }
+
+    private IEnumerator InvokeAfterFlow(Action callback)
+    {
+        while (_isRunning)
+        {
+            yield return null;
+        }
+        callback.SafeInvoke();
     }
     
     private IEnumerator FlowScreensRoutine(Action callback)

@@ -248,5 +248,53 @@ namespace Game.Tests.UI
             Assert.Equal(ScreenType.None, UIManager.GetTopScreen());
             Assert.False(Shown(manager, ScreenType.Loader).activeSelf);
         }
+
+        [Fact]
+        public void FlowOfTheScreenAlreadyOnTopGoesOnToTheNextQueuedScreenWhenItCloses()
+        {
+            Reset();
+            var manager = NewManager(
+                Entry(ScreenType.OkCancelPopup, OkCancelPrefab()),
+                Entry(ScreenType.OkWindowPopup, OkWindowPrefab()));
+            UIManager.OpenScreen(ScreenType.OkWindowPopup, Content("opened"));
+
+            UIManager.FlowScreens(new[]
+            {
+                new UIManager.FlowScreenItem(ScreenType.OkWindowPopup, Content("flow")),
+                new UIManager.FlowScreenItem(ScreenType.OkCancelPopup, Question("next"))
+            });
+            Assert.Equal("flow", Body(Shown(manager, ScreenType.OkWindowPopup)));
+            EngineLoop.RunFrame();
+
+            UIManager.CloseScreen(ScreenType.OkWindowPopup);
+            EngineLoop.RunFrame();
+            Assert.Equal(ScreenType.OkCancelPopup, UIManager.GetTopScreen());
+            Assert.Equal("next", Body(Shown(manager, ScreenType.OkCancelPopup)));
+        }
+
+        [Fact]
+        public void FlowRequestedWhileAnotherRunsIsCalledBackAfterItsScreen()
+        {
+            Reset();
+            var manager = NewManager(
+                Entry(ScreenType.OkCancelPopup, OkCancelPrefab()),
+                Entry(ScreenType.OkWindowPopup, OkWindowPrefab()));
+            int first = 0, second = 0;
+
+            UIManager.FlowScreen(ScreenType.OkWindowPopup, Content("first"), false, () => first++);
+            UIManager.FlowScreen(ScreenType.OkCancelPopup, Question("second"), false, () => second++);
+            EngineLoop.RunFrame();
+
+            UIManager.CloseScreen(ScreenType.OkWindowPopup);
+            EngineLoop.RunFrame();
+            Assert.Equal(ScreenType.OkCancelPopup, UIManager.GetTopScreen());
+            Assert.Equal(0, second);
+
+            Shown(manager, ScreenType.OkCancelPopup).GetComponent<OkCancelPopup>().OnOkClick();
+            EngineLoop.RunFrame();
+            EngineLoop.RunFrame();
+            Assert.Equal(1, first);
+            Assert.Equal(1, second);
+        }
     }
 }
