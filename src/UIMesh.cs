@@ -38,7 +38,7 @@ public class UIMesh : Image
             position.y = position.y * halfSize.y + offset.y;
             position.z = 0f;
 
-            Vector2 uv = mesh.uv[i];
+            Vector2 uv = mesh.uv.Length > i ? mesh.uv[i] : Vector2.zero;
             Color32 color = hasColors ? mesh.colors32[i] : defaultColor;
 
             vh.AddVert(position, color, uv);
