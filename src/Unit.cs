@@ -2331,7 +2331,7 @@ public class Unit : AbstractSpawnable<SpawnUnitData>, IAimingTarget, IMecanimEve
             // Each projectile gets its own angular slice. For example, scatter 4 with 2
             // projectiles gives slices of -4..0 and 0..4.
             var stepAngle = scatterAngle * 2 / projectiles;
-            var angle = -scatterAngle + scatterAngle * count;
+            var angle = -scatterAngle + stepAngle * count;
             rotation = Utils.GetScatterRotation(new Vector2(angle, angle + stepAngle), target);
         }
         else if (weaponType == ServerData.WeaponKinds.sniper_rifle)
