@@ -118,7 +118,7 @@ public class UnitShaderManager : MonoBehaviour
         None,
         Outline =           1,
         Dissolve =          2,
-        ColorTransform =    3,
+        ColorTransform =    8,
         Emission =          4,
         
     }
