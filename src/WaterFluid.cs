@@ -127,7 +127,7 @@ public class WaterFluid : MonoBehaviour {
 				// (0,1,0).
 				var n = Vector3.Cross(bitangent, tangent);
 				_normals[vi] = n.normalized;
-				_tangents[vi] = tangent.normalized;
+				_tangents[vi] = (Vector4) tangent.normalized + new Vector4(0, 0, 0, 1);
 			}
 		}
 
