@@ -19,8 +19,8 @@ public partial class WheelRotate : MonoBehaviour
 	/// </summary>
 	void Start ()
 	{
-		// This equals half the true circumference, 2πr.
-		wheelCircumference = Mathf.PI * wheelRadius;
+		// This equals the true circumference, 2πr.
+		wheelCircumference = 2f * Mathf.PI * wheelRadius;
 	}
 	
 	void Update ()
@@ -28,8 +28,8 @@ public partial class WheelRotate : MonoBehaviour
 		// A zero DeltaTime would divide by zero here.
 		vel = Vector3.Distance(transformTarget.position, prevPosition) / GameTime.DeltaTime;
 		prevPosition = transformTarget.position;
-		rotationSpeed = vel / wheelCircumference;
-		// Rotation is applied in degrees per frame, so it depends on the frame rate.
+		rotationSpeed = vel / wheelCircumference * 360f * GameTime.DeltaTime;
+		// Rotation is applied in degrees per frame, scaled by the frame time.
 		for (int i = 0; i < wheels.Count; i++)
 			if (goForward)
 				wheels[i].Rotate(Vector3.left, -rotationSpeed);
