@@ -71,7 +71,7 @@ namespace UI.Screens.FightPrepare
         }
 
         /// <summary>
-        /// Marks every pooled instance free at once. A destroyed entry would fail here, unlike in
+        /// Marks every pooled instance free at once. Destroyed entries are skipped here, as in
         /// Get.
         /// </summary>
         public void HideInstances()
@@ -80,6 +80,9 @@ namespace UI.Screens.FightPrepare
             {
                 foreach (var instance in instances)
                 {
+                    if (instance == null)
+                        continue;
+
                     instance.SetActive(false);
                 }
             }
