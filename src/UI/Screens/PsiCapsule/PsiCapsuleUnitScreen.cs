@@ -121,6 +121,7 @@ namespace UI.Screens.PsiCapsule
 				go.GetComponent<ResourceItem>().Initialize(money.Data.MoneyType.Code, money.Data.Money, true);
 			});
 			
+			Utils.DisposeAndSetNull(ref _moneyObserver);
 			if (_psiCapsuleInfo.State == PsiCapsuleInfo.StateE.ReadyToUprgade)
 			{
 				// The old observer is disposed first, so repeated UpdateView calls never leave two
