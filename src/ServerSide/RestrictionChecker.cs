@@ -197,9 +197,10 @@ namespace ServerSide
         private bool CheckStatCondition(RestrictionType.Restriction.ConditionStruct.StatRestriction restriction)
         {
             var camelCase = Assets.Scripts.Common.Utils.ToLowerCamelCase(restriction.StatisticType.ToString());
-            // The object id is always read through the kill-unit view, whatever the statistic
-            // type.
-            var statObject = restriction.StatAsKillUnit().ObjectId.Id.ToString();
+            // The object id is read through the view of the statistic's own type.
+            var statObject = restriction.StatIsKillBot()
+                ? restriction.StatAsKillBot().ObjectId.Id.ToString()
+                : restriction.StatAsKillUnit().ObjectId.Id.ToString();
             var stat = _userInfo.Statistics[camelCase, statObject];
             return CheckBounds(stat.CurrentValue, restriction.Min, restriction.Max);
         }
