@@ -9,6 +9,10 @@ namespace UI {
 
         protected override void UpdateSettings(UnityEngine.GameObject modelView) {
             var settings = modelView.GetComponent<PsiCapsuleModelViewSettings>();
+            if (settings == null)
+            {
+                return;
+            }
 			var unitSettings = settings.PlatzSlotModelSettings;
             // Model views without slot-specific settings leave the current camera settings in
             // place.
