@@ -19,6 +19,7 @@ namespace UI
 
 		private string _prefabPath;
 		private IDisposable _subscription;
+		private bool _isLoadPending;
 
 		protected abstract ScreenType GetScreenType();
 
@@ -58,6 +59,7 @@ namespace UI
 		private void Load(string prefabPath)
 		{
 			_prefabPath = prefabPath;
+			_isLoadPending = true;
 			BackgroundModelLoader.LoadAsync(_prefabPath);
 		}
 
@@ -67,10 +69,11 @@ namespace UI
 		/// </summary>
 		private void OnInstanceCreated(GameObject model)
 		{
-			if (_prefabPath == null)
+			if (!_isLoadPending)
 			{
 				return;
 			}
+			_isLoadPending = false;
 
 			model.transform.SetParent(_activeModelPlaceholder.transform, false);
 			var positionHolder = model.GetComponent<HolographicModelPositionHolder>();
