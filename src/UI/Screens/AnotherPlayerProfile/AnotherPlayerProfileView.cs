@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common;
@@ -104,8 +103,7 @@ namespace UI.Screens.AnotherPlayerProfile
         {
             if (_restoreLightprobes)
             {
-                var host = new GameObject("LightProbesRestore").AddComponent<CoroutineHost>();
-                host.StartCoroutine(RestoreLightProbesRoutine(host.gameObject, _cachedScene));
+                Singleton<Network.DoOnMainThread>.Instance.StartCoroutine(LightProbesContainer.SetLightProbesRoutine(_cachedScene));
             }
 
             Utils.DisposeAndSetNull(ref _pageVisitor);
@@ -162,16 +160,6 @@ namespace UI.Screens.AnotherPlayerProfile
             var currentScene = SceneManager.GetActiveScene();
             StartCoroutine(LightProbesContainer.SetLightProbesRoutine(scene));
             return currentScene;
-        }
-
-        static IEnumerator RestoreLightProbesRoutine(GameObject host, Scene scene)
-        {
-            yield return LightProbesContainer.SetLightProbesRoutine(scene);
-            Destroy(host);
-        }
-
-        class CoroutineHost : MonoBehaviour
-        {
         }
     }
 }

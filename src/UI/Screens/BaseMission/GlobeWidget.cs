@@ -247,7 +247,7 @@ namespace UI.Screens.BaseMission
             int index = priorities.IndexOf(priorityItem);
             if (index < 0)
             {
-                return priorities.Count + 1 + System.Array.IndexOf(System.Enum.GetValues(typeof(RecommendSettings.GlobeWidgetPointsPriorityItem.TypesE)), type);
+                return priorities.Count + 1 + (int)type;
             }
             return priorities.Count - index;
         }
