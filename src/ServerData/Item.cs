@@ -134,7 +134,7 @@ namespace ServerData
 			{
 				get
 				{
-					return GetFrom(Storage.DamageTypes, (int)_DamageType, nameof(DamageType));
+					return GetFrom(Storage.DamageTypes, _DamageType, nameof(DamageType));
 				}
 			}
 
@@ -462,7 +462,7 @@ namespace ServerData
 			{
 				get
 				{
-                    return GetFrom(Storage.DamageTypes, (int)_DamageType, nameof(DamageType));
+                    return GetFrom(Storage.DamageTypes, _DamageType, nameof(DamageType));
 				}
 			}
 
@@ -516,7 +516,7 @@ namespace ServerData
 				{
 					get
 					{
-						return GetFrom(Storage.Items, (int)_Item, nameof(Item));
+						return GetFrom(Storage.Items, _Item, nameof(Item));
 					}
 				}
 			}
@@ -890,7 +890,7 @@ namespace ServerData
 			{
 				get
 				{
-					return GetFrom(Storage.Bonuses, (int)_Bonus, nameof(Bonus));
+					return GetFrom(Storage.Bonuses, _Bonus, nameof(Bonus));
 				}
 			}
 		}
@@ -938,7 +938,7 @@ namespace ServerData
 			{
 				get
 				{
-					return GetFrom(Storage.Fractions, (int)_Faction, nameof(Faction));
+					return GetFrom(Storage.Fractions, _Faction, nameof(Faction));
 				}
 			}
 		}
