@@ -336,14 +336,14 @@ namespace ServerData
 
 		private static void ParseBonusTechnologies(Storage storage, Dictionary<int, List<Technology.Profit>> profitsDict)
 		{
-			var temp = new List<Technology>();
+			var rewardedTechs = new List<Technology>();
 			foreach (var tech in storage.Technologys.Values)
 			{
 				if (tech.Bonus == null || tech.Bonus.Count == 0)
 				{
 					continue;
 				}
-				temp.Clear();
+				rewardedTechs.Clear();
 				for (var i = 0; i < tech.Bonus.Count; ++i)
 				{
 					var b = tech.Bonus[i];
@@ -354,15 +354,15 @@ namespace ServerData
 						{
 							continue;
 						}
-						temp.Add(data.Technology);
+						rewardedTechs.Add(data.Technology);
 					}
 				}
 				// Rewarded techs are listed by Order, then Id, so descriptions come out in a
 				// stable order whatever order the bonuses are in.
-				temp.Sort(CompareTechnologyByOpenTimeAndId);
-				for (var i = 0; i < temp.Count; ++i)
+				rewardedTechs.Sort(CompareTechnologyByOpenTimeAndId);
+				for (var i = 0; i < rewardedTechs.Count; ++i)
 				{
-					var t = temp[i];
+					var t = rewardedTechs[i];
 					var benefit = Phrase.GetPhrase(storage, TECHNOLOGY_REWARD_ID).F(t.GetTitle());
 					var profit = new Technology.Profit {Type = ProfitType.Technology, Description = benefit};
 					profitsDict[tech.Id].Add(profit);
