@@ -438,10 +438,10 @@ namespace ServerSide
                 object amfData;
                 using (MemoryStream stream = new MemoryStream(data, 0, dataLength))
                 {
-                    var temp = new byte[dataLength];
+                    var amfBytes = new byte[dataLength];
                     // ReSharper disable once UnusedVariable
-                    var readed = stream.Read(temp, 0, dataLength);
-                    amfData = AmfData.CAmf3Helper.GetObject(temp);
+                    var readed = stream.Read(amfBytes, 0, dataLength);
+                    amfData = AmfData.CAmf3Helper.GetObject(amfBytes);
                 }
                 Network.DoOnMainThread.Instance.InvokeAsync(() => ProcessData(amfData));
             }
