@@ -27,8 +27,8 @@ namespace ServerSide.Handlers
 			var armor = userInfo.Armors.Find(item => item.Id == armorSlotsSetCommand.ItemId);
 			// SlotId is 1-based against GeneratedSlotItems; an index past the end stores the
 			// default value (null) in the slot.
-			var item2 = armor.GeneratedSlotItems.ElementAtOrDefault(armorSlotsSetCommand.SlotId - 1);
-			armor.InsertedSlotItems[armorSlotsSetCommand.SlotId] = item2;
+			var slotItem = armor.GeneratedSlotItems.ElementAtOrDefault(armorSlotsSetCommand.SlotId - 1);
+			armor.InsertedSlotItems[armorSlotsSetCommand.SlotId] = slotItem;
 			if (antiConflictMap.ContainsKey(armorSlotsSetCommand.SlotId))
 			{
 				var confictSlotIdx = antiConflictMap[armorSlotsSetCommand.SlotId];
