@@ -686,7 +686,7 @@ namespace ServerSide
                 if (int.TryParse(itemId, out id))
                 {
                     int readTime = Convert.ToInt32(knowledgeBaseData[itemId]);
-                    var item = KnowledgeBaseItems.Find(item1 => item1.ID == id);
+                    var item = KnowledgeBaseItems.Find(knowledgeBaseItem => knowledgeBaseItem.ID == id);
                     if (item == null)
                     {
                         KnowledgeBaseItems.Add(new KnowledgeBaseItemInfo(id, readTime));
@@ -829,7 +829,7 @@ namespace ServerSide
                 
                 Dictionary<string, object> letterDict = item.Value.CastToDictonary();
                 
-                Letter letter = Letters.Find(item1 => item1.Id == letterId);
+                Letter letter = Letters.Find(existingLetter => existingLetter.Id == letterId);
                 
                 if (letter != null)
                 {
@@ -1273,7 +1273,7 @@ namespace ServerSide
                     var count = item.Value.CastToInt();
                     // Currencies are matched by their string code. An entry created up front in
                     // AddEmptyMoneyTypes is updated in place and never replaced.
-                    MoneyCount money = Money.Find(item1 => item1.Code == code);
+                    MoneyCount money = Money.Find(moneyCount => moneyCount.Code == code);
                     if (money != null)
                     {
                         money.Count.OnNext(count);
