@@ -106,7 +106,7 @@ namespace ServerSide
             // If no mine setting exists for this resource, the result is 0. Otherwise the skill
             // value is cut down to an int.
             var mineSetting = _storage.MinesSettings.Resources.Find(item => item.MoneyType.Code == moneyType);
-            return mineSetting != null ? (int) _userInfo.GetSkill(mineSetting.AvailableLevelSkill.Code).CurrentValue : 0;
+            return mineSetting != null ? _userInfo.GetSkill(mineSetting.AvailableLevelSkill.Code).CurrentValue : 0;
         }
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace ServerSide
         public int GetMineCapacity(int moneyType)
         {
             var mineSetting = _storage.MinesSettings.Resources.Find(item => item.MoneyType.Code == moneyType);
-            return mineSetting != null ? (int) _userInfo.GetSkill(mineSetting.CapacitySkill.Code).CurrentValue : 0;
+            return mineSetting != null ? _userInfo.GetSkill(mineSetting.CapacitySkill.Code).CurrentValue : 0;
         }
 
         /// <summary>
@@ -133,7 +133,7 @@ namespace ServerSide
 
             // Example: with skill 10 and a common bonus of 25, the speed is 10 × 1.25 = 12.5. The
             // common bonus only counts when SpeedPercentSkill is set.
-            var skillBonus = (int) _userInfo.GetSkill(mineSetting.SpeedSkill.Code).CurrentValue;
+            var skillBonus = _userInfo.GetSkill(mineSetting.SpeedSkill.Code).CurrentValue;
             var percentBonus = 1.0f;
             if (mineSetting.SpeedPercentSkill != null)
             {
