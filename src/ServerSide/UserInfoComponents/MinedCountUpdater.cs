@@ -60,7 +60,7 @@ namespace ServerSide.UserInfoComponents
 
                 // Hours since the collection started; for example, 1.5 h at a speed of 10/h on top
                 // of 5 already collected gives 20.
-                double hoursMining = ((TimeSpan)(TimeManager.Get().Now - _mineInfo.StartCollectTime)).TotalHours;
+                double hoursMining = (TimeManager.Get().Now - _mineInfo.StartCollectTime).TotalHours;
                 double minedValue = _mineInfo.LastCollectedCountFromServer + minerSpeed * hoursMining;
 
                 // Добытое количество ресурсов
