@@ -248,7 +248,7 @@ namespace Assets.Scripts.Common {
                 }
                 // On failure the message is wrapped a second time, so the outer text includes the
                 // type name and the inner one.
-                return (T)JsonGet<T>(name, dictionary);
+                return JsonGet<T>(name, dictionary);
             }
             catch (Exception e)
             {
@@ -801,7 +801,7 @@ namespace Assets.Scripts.Common {
                     return this;
                 }
                 Dictionary<string, object> hashtable = JsonGet<Dictionary<string,object>>(name, _hash);
-                List<MyPair<T>> temp = new List<MyPair<T>>();
+                List<MyPair<T>> pairs = new List<MyPair<T>>();
                 
                 foreach(string id in hashtable.Keys)
                 {
@@ -810,16 +810,16 @@ namespace Assets.Scripts.Common {
                     {
                         // Every kept key must parse as an int. For value types T, the null check
                         // never drops anything.
-                        temp.Add(new MyPair<T>() { Key = int.Parse(id),Value = value });
+                        pairs.Add(new MyPair<T>() { Key = int.Parse(id),Value = value });
                     }
                 }
-                List<T> ret = new List<T>(temp.Count);
+                List<T> ret = new List<T>(pairs.Count);
                 // Ordering is numeric, not by enumeration order, so gaps are allowed. For example,
                 // keys "10","2","7" give the elements for 2, 7, 10.
-                temp.Sort(MyPair<T>.CompareTo);
-                for (var i = 0; i < temp.Count; i++)
+                pairs.Sort(MyPair<T>.CompareTo);
+                for (var i = 0; i < pairs.Count; i++)
                 {
-                    ret.Add(temp[i].Value);
+                    ret.Add(pairs[i].Value);
                 }
                 array = ret.ToArray();
                 return this;
@@ -836,14 +836,14 @@ namespace Assets.Scripts.Common {
                 Dictionary<string, object> dict = JsonGet<Dictionary<string, object>>(name, _hash, null);
                 if (dict != null)
                 {
-                    List<int> temp = new List<int>();
+                    List<int> values = new List<int>();
                     foreach (var c in dict.Values) {
                         // Values are converted in enumeration order and keys are ignored. They are
-                        // staged in temp so a conversion failure leaves list unchanged. The list
+                        // staged in values so a conversion failure leaves list unchanged. The list
                         // is appended to, not cleared.
-                        temp.Add(GetAsIntImpl(c, "Get(list<int>"));
+                        values.Add(GetAsIntImpl(c, "Get(list<int>"));
                     }
-                    list.AddRange(temp.ToArray());
+                    list.AddRange(values.ToArray());
                 }
                 return this;
             }
