@@ -174,12 +174,12 @@ namespace Assets.Scripts.ServerData
             // GetFiles throws if the directory does not exist, and files[0] throws if it is empty.
             var files = System.IO.Directory.GetFiles(dirPath);
             // выставляем moneyTypes на  первое место (первым читаем этот файл), так как на него могут делать ссылку другие файлы
-            var f0 = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(files[0]), "moneyTypes.txt");
+            var moneyTypesFile = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(files[0]), "moneyTypes.txt");
             // If moneyTypes.txt is absent, IndexOf presumably gives -1 and the swap would throw.
             // The directory is expected to contain that file.
-            var f1 = Utils.IndexOf(files, f0);
-            files[f1] = files[0];
-            files[0] = f0;
+            var moneyTypesIndex = Utils.IndexOf(files, moneyTypesFile);
+            files[moneyTypesIndex] = files[0];
+            files[0] = moneyTypesFile;
             // .meta files and the two config files are skipped. The file name without extension
             // becomes the template's FileName or Label.
             foreach (var f in files)
