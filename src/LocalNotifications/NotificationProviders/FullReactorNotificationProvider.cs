@@ -33,7 +33,7 @@ namespace LocalNotifications.NotificationProviders
             // Stored plus produced, capped at capacity so free space never goes negative.
             var currentIncome = Mathf.Min(produce + collected, reactorSettings.Capacity);
 
-            int free = (int) reactorSettings.Capacity - (int) currentIncome;
+            int free = reactorSettings.Capacity - currentIncome;
 
             // A reactor that is already full gets no reminder.
             if (free > 0)
