@@ -37,14 +37,14 @@ namespace SolteLor
 		{
 			List<MCSLeaderboardScore> list = new List<MCSLeaderboardScore>();
 	
-			var list2 = _javaObject.Call<AndroidJavaObject>("getList");
+			var javaList = _javaObject.Call<AndroidJavaObject>("getList");
 			// Size is read once before the loop, so entries added on the Java side during the copy
 			// are not picked up.
-			var size = list2.Call<int>("size");
+			var size = javaList.Call<int>("size");
 
 			for (int i = 0; i < size; i++)
 			{
-				var leaderboardScoreImpl = new MCSLeaderboardScoreAndroidImpl(list2.Call<AndroidJavaObject>("get", i));
+				var leaderboardScoreImpl = new MCSLeaderboardScoreAndroidImpl(javaList.Call<AndroidJavaObject>("get", i));
 
 				list.Add( new MCSLeaderboardScore(leaderboardScoreImpl) );
 			}
