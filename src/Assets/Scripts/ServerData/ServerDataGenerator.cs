@@ -272,21 +272,21 @@ namespace Assets.Scripts.ServerData
 
                 var jsonParams = JsonUtils.JsonGetHashtable("params", jsonDict);
 
-                var template2 = new TemplateEntry(this)
+                var templateEntry = new TemplateEntry(this)
                 {
                     Id = JsonUtils.JsonGetInt("id", jsonTemplate),
                     Label = JsonUtils.JsonGet<string>("label", jsonTemplate),
                     Title = JsonUtils.JsonGet<string>("title", jsonTemplate),
                 };
-                ParseParams(template2, jsonParams);
-                UnityEngine.Debug.Log("ADD template " + template2.Id + " " + template2.Label);
+                ParseParams(templateEntry, jsonParams);
+                UnityEngine.Debug.Log("ADD template " + templateEntry.Id + " " + templateEntry.Label);
                 // Later lookups by file name use FileName, which here equals the admin label, not
                 // the name of the file on disk.
-                template2.FileName = template2.Label;
+                templateEntry.FileName = templateEntry.Label;
                 // Template ids must be unique across files. A duplicate fails here, before Add
                 // would throw.
-                Invs.Inv(!_templates.ContainsKey(template2.Id), "!_templates.ContainsKey(template.Id)", template2.Id);
-                _templates.Add(template2.Id, template2);
+                Invs.Inv(!_templates.ContainsKey(templateEntry.Id), "!_templates.ContainsKey(template.Id)", templateEntry.Id);
+                _templates.Add(templateEntry.Id, templateEntry);
             }
             catch (Exception e)
             {
@@ -1287,15 +1287,15 @@ namespace Assets.Scripts.ServerData
                     (entry.TypeName == "Mission" && jsonParamName == "Scene") ||
                     (entry.TypeName == "Item" && jsonParamName != "MoneyType"))
                 {
-                    var lo1 = lo[1].CamelName();
+                    var linkFieldName = lo[1].CamelName();
                     var rightType = JDBuilderGetObjectTypeName(paramType);
 
                     sb.AppendLine(Utils.F("readonly string _{0};", jsonParamName));
                     var multipleRightType = MultipleTimeName(inner, rightType);
-                    sb.AppendLine(Utils.F("public global::ServerData.{3} {0} {{ get{{ return Storage.{1}.FirstOrDefaultValue(x => x.{2} == _{4}); }} }}", jsonParamName, multipleRightType, lo1, rightType, jsonParamName));
+                    sb.AppendLine(Utils.F("public global::ServerData.{3} {0} {{ get{{ return Storage.{1}.FirstOrDefaultValue(x => x.{2} == _{4}); }} }}", jsonParamName, multipleRightType, linkFieldName, rightType, jsonParamName));
 
                     sbConstructor.AppendLine(Utils.F("this._{0} = JsonUtils.JsonGetString(\"{1}\", data, null);", jsonParamName, jsonParam.Key));
-                    sbCopyConstructor.AppendLine(Utils.F("this._{0} = {1} != null ? {1}.{2} : null;", jsonParamName, paramName, lo1));
+                    sbCopyConstructor.AppendLine(Utils.F("this._{0} = {1} != null ? {1}.{2} : null;", jsonParamName, paramName, linkFieldName));
                     sbCopyConstructorParams.Append(Utils.F(", global::ServerData.{0} {1}", rightType, paramName)); return;
                 }
             }
@@ -1540,25 +1540,25 @@ namespace Assets.Scripts.ServerData
                     param.IndexTemplate = _templates.Values.FirstOrDefault(x => x.FileName == id[1]);
                     if (param.IndexTemplate != null)
                         param.IndexParam = param.IndexTemplate.Params.Find(x => x.AdminLabel == id[2]);
-                    else { var id2 = Utils.SubstringBetween(rootText, "index<", ">").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                    else { var indexParts = Utils.SubstringBetween(rootText, "index<", ">").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                     string typeName = null;
                         string typeIndexId = null;
                         string idTypeName = null;
                         bool reversed = false;
-                        if (id2[0][0] != '&')
+                        if (indexParts[0][0] != '&')
                         {
-                            var ampIndex = id2[id2.Length - 1].IndexOf("&");
+                            var ampIndex = indexParts[indexParts.Length - 1].IndexOf("&");
                             if (ampIndex == -1)
-                                ampIndex = id2[id2.Length - 1].Length;
-                            idTypeName = SimpleTypeName(id2[id2.Length - 1].Substring(0, ampIndex));
-                            typeName = id2[0];
-                            typeIndexId = id2.Length > 1 ? id2[1] : "id";
+                                ampIndex = indexParts[indexParts.Length - 1].Length;
+                            idTypeName = SimpleTypeName(indexParts[indexParts.Length - 1].Substring(0, ampIndex));
+                            typeName = indexParts[0];
+                            typeIndexId = indexParts.Length > 1 ? indexParts[1] : "id";
                         }
                         else
                         {
-                            idTypeName = SimpleTypeName(id2[0].Substring(1));
-                            typeName = id2[1];
-                            typeIndexId = id2[2];
+                            idTypeName = SimpleTypeName(indexParts[0].Substring(1));
+                            typeName = indexParts[1];
+                            typeIndexId = indexParts[2];
                             reversed = true;
                         }
 
@@ -1696,8 +1696,8 @@ namespace Assets.Scripts.ServerData
                         original.AddAction(() => "namespace " + DefaultNamespace + "{using System; using System.Collections.Generic; using Assets.Scripts.Common;");
                         foreach (var t in jpTypes.Values)
                         {
-                            var t0 = Utils.SubstringBetween((string)t, "<", ">");
-                            GenerateJBuilderStructWrap(templateEntry, param, t0, null, json, original, moveToRootTypesList, jpTypesNames, true);
+                            var innerTypeName = Utils.SubstringBetween((string)t, "<", ">");
+                            GenerateJBuilderStructWrap(templateEntry, param, innerTypeName, null, json, original, moveToRootTypesList, jpTypesNames, true);
                         }
                         original.AddAction(() => "}");
                     }
@@ -1787,8 +1787,8 @@ namespace Assets.Scripts.ServerData
                     s.AppendLine("var type = JsonUtils.JsonGet<string>(\"choice\", data,\"\");");
                     foreach (var jpType in jpTypes)
                     {
-                        var jpType0 = (string)jpType.Value;
-                        var jpTypeName = GetJBClassName(Utils.SubstringBetween(jpType0, "<", ">")).CamelName();
+                        var jpTypeValue = (string)jpType.Value;
+                        var jpTypeName = GetJBClassName(Utils.SubstringBetween(jpTypeValue, "<", ">")).CamelName();
                         s.AppendLine(Utils.F("if(type == \"{0}\") {{ {2}Type = {2}E.{3}; return new {1}(this.Storage, data); }}", jpType.Key, jpTypeName, pn.CamelName(), jpType.Key.CamelName()));
                     }
                     s.AppendLine(Utils.F("Utils.Log(\"Create{0} failed \" + type);", pn));
@@ -1867,10 +1867,10 @@ namespace Assets.Scripts.ServerData
             {
                 var template = _templates[id];
                 var uname = template.TypeName;
-                var name2 = VariableName(param.AdminLabel);
-                var name = "_" + name2;
+                var propertyName = VariableName(param.AdminLabel);
+                var name = "_" + propertyName;
                 templateEntry.sb.AppendLine(Utils.F("{1}[] {0};", name, template.TypeName));
-                templateEntry.sb.AppendLine(Utils.F(@"public {0}[] {1} {{ get{{ return {2}; }} }}", uname, name2, name));
+                templateEntry.sb.AppendLine(Utils.F(@"public {0}[] {1} {{ get{{ return {2}; }} }}", uname, propertyName, name));
 
                 var custom = GetCustomNew(template);
                 var createTypeName = custom != null ? custom : "new " + template.TypeName;
@@ -1893,9 +1893,9 @@ namespace Assets.Scripts.ServerData
         {
             if (Utils.IsNumber(text[0])) {
                 var res = System.Text.RegularExpressions.Regex.Replace(text, "(?!^)([A-Z])", " $1").Split(' ');
-                var res0 = res[0];
+                var firstWord = res[0];
                 res[0] = res[res.Length - 1];
-                res[res.Length - 1] = res0;
+                res[res.Length - 1] = firstWord;
 
                 text = string.Empty;
                 foreach (var k in res) {
@@ -1916,10 +1916,10 @@ namespace Assets.Scripts.ServerData
             {
                 var template = _templates[id];
                 var keyType = "KeyValuePair<" + template.TypeName + ",int>";
-                var name2 = VariableName(param.AdminLabel);
-                var name = "_" + name2;
+                var propertyName = VariableName(param.AdminLabel);
+                var name = "_" + propertyName;
                 templateEntry.sb.AppendLine(Utils.F("readonly Dictionary<int,int> {0} = new Dictionary<int,int>();", name));
-                templateEntry.sb.AppendLine(Utils.F("public IEnumerable<{0}> {1} {{ get{{ foreach(var c in {2}) yield return new {4}( Storage.{3}[c.Key], c.Value ); }} }}", keyType, name2, name, template.VarName, keyType));
+                templateEntry.sb.AppendLine(Utils.F("public IEnumerable<{0}> {1} {{ get{{ foreach(var c in {2}) yield return new {4}( Storage.{3}[c.Key], c.Value ); }} }}", keyType, propertyName, name, template.VarName, keyType));
                 templateEntry.sbCopyConstructor.AppendLine(Utils.F("this.{0} = other.{0};", name));
 
                 templateEntry.sbConstructor.AppendLine(Utils.F("g.Get(this.{0}, \"{1}\");", name, param.AdminLabel));
@@ -2038,11 +2038,11 @@ namespace Assets.Scripts.ServerData
                 {
                     var template = _templates[id];
                     var uname = template.TypeName;
-                    var name2 = VariableName(param.AdminLabel);
-                    var name = "_" + name2;
+                    var propertyName = VariableName(param.AdminLabel);
+                    var name = "_" + propertyName;
 
                     entry.sb.AppendLine(Utils.F("public readonly List<int> {0} = new List<int>();", name));
-                    entry.sb.AppendLine(Utils.F(@"public IEnumerable<{0}> {1} {{ get{{ foreach(var c in {2}) yield return global::Assets.Scripts.ServerData.ServerDataGenerator.GetFrom( {4} Storage.{3}, c, ""{2}"" ); }} }}", uname, name2, name, template.VarName, (entry.IsServerDataEntry && !inner) ? "this," : string.Empty));
+                    entry.sb.AppendLine(Utils.F(@"public IEnumerable<{0}> {1} {{ get{{ foreach(var c in {2}) yield return global::Assets.Scripts.ServerData.ServerDataGenerator.GetFrom( {4} Storage.{3}, c, ""{2}"" ); }} }}", uname, propertyName, name, template.VarName, (entry.IsServerDataEntry && !inner) ? "this," : string.Empty));
                     entry.RefsValidators.Add(Utils.F("foreach(var c in {0}) if(!global::Assets.Scripts.ServerData.ServerDataGenerator.IsGetFromValid( Storage.{1}, c, \"{0}\" )) return false;", name, template.VarName));
 
                     var custom = GetCustomNew(template);
@@ -2061,14 +2061,14 @@ namespace Assets.Scripts.ServerData
                         var template = _templates[id];
                         param.TypeName = template.TypeName;
                         
-                            var name4 = param.AdminLabel.CamelName();
-                            var name = "_" + name4;
+                            var propertyName = param.AdminLabel.CamelName();
+                            var name = "_" + propertyName;
                             sb.AppendLine(Utils.F("readonly int {0};", name));
                         var mtn = MultipleTimeName(inner, template.VarName);
-                        sb.AppendLine(Utils.F("public {0} {3} {{ get{{ return global::Assets.Scripts.ServerData.ServerDataGenerator.GetFrom( {5} Storage.{1}, {2}, \"{3}\" ); }} }}", param.TypeName, mtn, name, name4, entry.TypeName, (entry.IsServerDataEntry && !inner) ? "this," : string.Empty));
+                        sb.AppendLine(Utils.F("public {0} {3} {{ get{{ return global::Assets.Scripts.ServerData.ServerDataGenerator.GetFrom( {5} Storage.{1}, {2}, \"{3}\" ); }} }}", param.TypeName, mtn, name, propertyName, entry.TypeName, (entry.IsServerDataEntry && !inner) ? "this," : string.Empty));
                             entry.sbCopyConstructor.AppendLine(Utils.F("this.{0} = other.{0};", name));
                             entry.sbConstructor.AppendLine(Utils.F("g.Get(out this.{0}, \"{1}\", 0);", name, param.AdminLabel));
-                            entry.RefsValidators.Add(Utils.F("if(!global::Assets.Scripts.ServerData.ServerDataGenerator.IsGetFromValid( Storage.{0}, {1}, \"{2}\" )) return false;", mtn, name, name4, entry.TypeName, (entry.IsServerDataEntry && !inner) ? "" : "this,"));
+                            entry.RefsValidators.Add(Utils.F("if(!global::Assets.Scripts.ServerData.ServerDataGenerator.IsGetFromValid( Storage.{0}, {1}, \"{2}\" )) return false;", mtn, name, propertyName, entry.TypeName, (entry.IsServerDataEntry && !inner) ? "" : "this,"));
                         param.VariableTypeName = "int";
                     }
                     else
