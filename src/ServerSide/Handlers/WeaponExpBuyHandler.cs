@@ -20,8 +20,8 @@ namespace ServerSide.Handlers
 
             var userInfo = UserInfo.GetUserInfo();
             // The result is used without a null check, so the weapon must be in AllWeapons.
-            var weapon1 = userInfo.AllWeapons.Find(someWeapon => someWeapon.Item.Id == expBuy.ItemId);
-            weapon1.Data.WeaponExperience.OnNext(weapon1.Data.WeaponExperience.CurrentValue + expBuy.Experience);
+            var weapon = userInfo.AllWeapons.Find(someWeapon => someWeapon.Item.Id == expBuy.ItemId);
+            weapon.Data.WeaponExperience.OnNext(weapon.Data.WeaponExperience.CurrentValue + expBuy.Experience);
             return true;
         }
     }
