@@ -1141,14 +1141,14 @@ namespace ServerSide
                 Dictionary<string, object> updatedStatistics = JsonUtils.JsonGetDict(STATISTICS_KEY, techData);
                 // ToList takes a snapshot first, because entries are removed from the dictionary
                 // while looping.
-                foreach (string id1 in technology.Statistics.Keys.ToList())
+                foreach (string statisticId in technology.Statistics.Keys.ToList())
                 {
-                    if (updatedStatistics.ContainsKey(id1))
+                    if (updatedStatistics.ContainsKey(statisticId))
                     {
                         continue;
                     }
 
-                    technology.Statistics.Remove(id1);
+                    technology.Statistics.Remove(statisticId);
                 }
 
                 // Existing counters are updated through OnNext so their subscribers keep working.
