@@ -47,13 +47,13 @@ namespace ServerSide
 					{
 						// Every other key under stats must be a dictionary of object id to number.
 						var statsForType = JsonUtils.JsonGetDict(pair.Key, dic);
-						foreach (var pair2 in statsForType)
+						foreach (var objectStat in statsForType)
 						{
-							var key2 = pair2.Key;
-							var stat = this[key, key2];
+							var objectId = objectStat.Key;
+							var stat = this[key, objectId];
 							// Mathf.RoundToInt sends halves to the even number. Example: 2.5 gives
 							// 2 and 3.5 gives 4.
-							var value = (float)Convert.ChangeType(pair2.Value, typeof(float));
+							var value = (float)Convert.ChangeType(objectStat.Value, typeof(float));
 							stat.OnNext(Mathf.RoundToInt(value));
 						}
 					}
@@ -126,8 +126,8 @@ namespace ServerSide
 			var dic = JsonUtils.JsonGetDict(key, data);
 			foreach (var pair in dic)
 			{
-				var key2 = pair.Key;
-				var stat = this[key, key2];
+				var objectId = pair.Key;
+				var stat = this[key, objectId];
 				var value = (float)Convert.ChangeType(pair.Value, typeof(float));
 				stat.OnNext(Mathf.RoundToInt(value));
 			}
