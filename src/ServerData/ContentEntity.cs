@@ -25,8 +25,8 @@ namespace ServerData
             {
                 return null;
             }
-            T obj;
-            if (!dict.TryGetValue(key, out obj))
+            T entity;
+            if (!dict.TryGetValue(key, out entity))
             {
                 Type itemClass = GetType();
                 // Id here is the base-class field; subclasses that declare their own Id hide it,
@@ -35,7 +35,7 @@ namespace ServerData
                 return null;
             }
 
-            return obj;
+            return entity;
         }
 
         /// <summary>
