@@ -584,11 +584,11 @@ namespace ServerData
 						var curLevel = baseUnit.Levels.Find(s => Utils.InRange(level, s.Levels.Data.Min, s.Levels.Data.Max));
 						if (curLevel != null)
 						{
-							var val = (level - curLevel.Levels.Data.Min) / (curLevel.Levels.Data.Max - curLevel.Levels.Data.Min);
+							var bandFraction = (level - curLevel.Levels.Data.Min) / (curLevel.Levels.Data.Max - curLevel.Levels.Data.Min);
 							// Mathf.Lerp clamps its factor to the 0..1 range, so the result always
 							// stays between the band's Min and Max.
-							_hpModificator = Mathf.Lerp(curLevel.Hp.Data.Min, curLevel.Hp.Data.Max, val);
-							_damageModificator = Mathf.Lerp(curLevel.Damage.Data.Min, curLevel.Damage.Data.Max, val);
+							_hpModificator = Mathf.Lerp(curLevel.Hp.Data.Min, curLevel.Hp.Data.Max, bandFraction);
+							_damageModificator = Mathf.Lerp(curLevel.Damage.Data.Min, curLevel.Damage.Data.Max, bandFraction);
 						}
 						// Bots built from base-level data never block wave progression.
 						NotBlockWave = true;
