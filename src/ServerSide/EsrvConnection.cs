@@ -316,15 +316,15 @@ namespace ServerSide
                 if (useLengthPrefix)
                 {
                     var offset = _enableZipping ? 4 : 0;
-                    var n = dataToSend.Length - 4 - offset;
+                    var lengthPrefix = dataToSend.Length - 4 - offset;
                     // HostToNetworkOrder makes the value big-endian. Writing its low byte first
                     // then puts the most significant byte of the real length first on
                     // little-endian hosts.
-                    n = IPAddress.HostToNetworkOrder(n);
-                    dataToSend[offset] = (byte) n;
-                    dataToSend[offset + 1] = (byte) (n >> 8);
-                    dataToSend[offset + 2] = (byte) (n >> 16);
-                    dataToSend[offset + 3] = (byte) (n >> 24);
+                    lengthPrefix = IPAddress.HostToNetworkOrder(lengthPrefix);
+                    dataToSend[offset] = (byte) lengthPrefix;
+                    dataToSend[offset + 1] = (byte) (lengthPrefix >> 8);
+                    dataToSend[offset + 2] = (byte) (lengthPrefix >> 16);
+                    dataToSend[offset + 3] = (byte) (lengthPrefix >> 24);
                 }
                 if (sync)
                 {
@@ -409,10 +409,10 @@ namespace ServerSide
 
 
 
-                DateTime t = _userInfo.CurrentValue.TimeManager.LastServerTime;
+                DateTime lastServerTime = _userInfo.CurrentValue.TimeManager.LastServerTime;
                 // The login Id is built from the last known server time plus a fresh UniqId, in
                 // the same format SendCommand uses.
-                var uniqId = t.GetUnixTimeStampUtc() + ";" + _uniqid++;
+                var uniqId = lastServerTime.GetUnixTimeStampUtc() + ";" + _uniqid++;
 
                 var login = new AuthCommand(_ersvEid, _esrvId, _ersvKey, _country, _lang, uniqId)
                 {
