@@ -29,9 +29,9 @@ namespace ServerSide.UserInfoComponents
         [UsedImplicitly]
         void MakeJitHappy()
         {
-            var a = new Dictionary<int, Building.Warehouse>();
-            var b = new Dictionary<int, Building.Reactor>();
-            var c = new Dictionary<int, Building.Empty>();
+            var warehouses = new Dictionary<int, Building.Warehouse>();
+            var reactors = new Dictionary<int, Building.Reactor>();
+            var empties = new Dictionary<int, Building.Empty>();
         }
 
         public BuildingController(Storage storage, string buildingKey, Building.BuildingTypeE type)
