@@ -136,10 +136,10 @@ namespace ServerSide
         {
             foreach (var singletonType in _singletonsThatShouldBeDestroyed)
             {
-                var obj = FindObjectOfType(singletonType) as MonoBehaviour;
-                if (obj != null)
+                var singleton = FindObjectOfType(singletonType) as MonoBehaviour;
+                if (singleton != null)
                 {
-                    Destroy(obj.gameObject);
+                    Destroy(singleton.gameObject);
                 }
             }
         }
