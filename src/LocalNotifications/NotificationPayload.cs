@@ -20,10 +20,10 @@ namespace LocalNotifications
 			if (string.IsNullOrEmpty(payloadJson)) return null;
 			try
 			{
-				var obj = Json.Deserialize(payloadJson) as Dictionary<string, object>;
+				var payload = Json.Deserialize(payloadJson) as Dictionary<string, object>;
 				var result = new NotificationPayload
 				{
-					_type = parseType(obj["type"] as string),
+					_type = parseType(payload["type"] as string),
 				};
 				return result;
 			}
