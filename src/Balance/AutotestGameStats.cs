@@ -50,19 +50,19 @@ namespace Balance
         /// </summary>
         public float GetAverageTime(bool isWin)
         {
-            var s = 0f;
-            var c = 0;
+            var totalDuration = 0f;
+            var gamesCount = 0;
             for (var i = 0; i < IsWin.Count; i++)
             {
                 if (IsWin[i] == isWin)
                 {
-                    c++;
-                    s += Duration[i];
+                    gamesCount++;
+                    totalDuration += Duration[i];
                 }
             }
-            if (c == 0)
+            if (gamesCount == 0)
                 return 0;
-            return s/c;
+            return totalDuration/gamesCount;
         }
     }
     
