@@ -2393,7 +2393,7 @@ namespace ServerSide
                     continue;
                 }
 
-                if ((int)tech.StorageTech.LearningState.CurrentValue >= 7)
+                if ((int)tech.StorageTech.LearningState.CurrentValue >= (int)ServerData.Technology.LearningStateE.VisitedDiscount)
                 {
                     continue;
                 }
