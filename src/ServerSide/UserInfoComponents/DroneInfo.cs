@@ -173,8 +173,7 @@ namespace ServerSide.UserInfoComponents
             {
                 dronePoint = userInfo.FailedTerrors.Points.Find(s => s.Id == TargetPointId);
             }
-            var someDronePoint = dronePoint;
-            globePoint = storage.GlobePoints.FindValue(someGlobePoint => someGlobePoint.Id == someDronePoint.GlobePointId);
+            globePoint = storage.GlobePoints.FindValue(someGlobePoint => someGlobePoint.Id == dronePoint.GlobePointId);
             droneSettings = storage.Drones.FindValue(drone => drone.Level == Level);
         }
 
