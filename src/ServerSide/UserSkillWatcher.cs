@@ -76,15 +76,14 @@ namespace ServerSide
 			_userValues = new Dictionary<string, UnityBehavior<int>>();
 			foreach (var skillName in _skillList)
 			{
-				var name = skillName;
-				var userSkill = _userInfo.GetSkill(name);
+				var userSkill = _userInfo.GetSkill(skillName);
 				UnityBehavior<int> baseSkill = new UnityBehavior<int>(0);
 
-				_userValues.Add(name, userSkill);
-				_baseValues.Add(name, baseSkill);
+				_userValues.Add(skillName, userSkill);
+				_baseValues.Add(skillName, baseSkill);
 
 				// A new base value recalculates only this one skill.
-				_subscriptions.Add(baseSkill.Subscribe(_ => RecalculateSkillValue(name)));
+				_subscriptions.Add(baseSkill.Subscribe(_ => RecalculateSkillValue(skillName)));
 			}
 
 			// An armor id change refreshes only these three skills. Armor bonuses on other skills
