@@ -304,10 +304,10 @@ namespace ServerSide
                 // because "pack" is exactly 4 bytes, matching the placeholder.
                 if (_enableZipping)
                 {
-                    var p = Encoding.ASCII.GetBytes("pack");
-                    for (int i = 0; i < p.Length; i++)
+                    var packMarker = Encoding.ASCII.GetBytes("pack");
+                    for (int i = 0; i < packMarker.Length; i++)
                     {
-                        dataToSend[i] = p[i];
+                        dataToSend[i] = packMarker[i];
                     }
                 }
 
