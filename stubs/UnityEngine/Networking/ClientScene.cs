@@ -57,15 +57,15 @@ namespace UnityEngine.Networking
 
         public static void DestroyAllClientObjects()
         {
-            foreach (NetworkIdentity uv in new List<NetworkIdentity>(s_NetworkScene.localObjects.Values))
+            foreach (NetworkIdentity identity in new List<NetworkIdentity>(s_NetworkScene.localObjects.Values))
             {
-                if (uv == null || uv.gameObject == null)
+                if (identity == null || identity.gameObject == null)
                 {
                     continue;
                 }
-                if (!NetworkScene.InvokeUnSpawnHandler(uv.assetId, uv.gameObject))
+                if (!NetworkScene.InvokeUnSpawnHandler(identity.assetId, identity.gameObject))
                 {
-                    Object.Destroy(uv.gameObject);
+                    Object.Destroy(identity.gameObject);
                 }
             }
             s_NetworkScene.ClearLocalObjects();
@@ -115,8 +115,8 @@ namespace UnityEngine.Networking
                 }
                 return;
             }
-            NetworkIdentity uv = obj.GetComponent<NetworkIdentity>();
-            if (uv == null)
+            NetworkIdentity identity = obj.GetComponent<NetworkIdentity>();
+            if (identity == null)
             {
                 if (LogFilter.logError)
                 {
@@ -124,31 +124,31 @@ namespace UnityEngine.Networking
                 }
                 return;
             }
-            uv.SetDynamicAssetId(msg.assetId);
-            uv.SetNetworkInstanceId(msg.netId);
-            uv.SetConnectionToServer(netMsg.conn);
+            identity.SetDynamicAssetId(msg.assetId);
+            identity.SetNetworkInstanceId(msg.netId);
+            identity.SetConnectionToServer(netMsg.conn);
             s_NetworkScene.SetLocalObject(msg.netId, obj);
             if (msg.payload != null && msg.payload.Length > 0)
             {
-                uv.OnUpdateVars(new NetworkReader(msg.payload), true);
+                identity.OnUpdateVars(new NetworkReader(msg.payload), true);
             }
-            uv.OnStartClient();
+            identity.OnStartClient();
         }
 
         private static void OnObjectDestroy(NetworkMessage netMsg)
         {
             ObjectDestroyMessage msg = netMsg.ReadMessage<ObjectDestroyMessage>();
-            NetworkIdentity uv;
-            if (!s_NetworkScene.GetNetworkIdentity(msg.netId, out uv))
+            NetworkIdentity identity;
+            if (!s_NetworkScene.GetNetworkIdentity(msg.netId, out identity))
             {
                 return;
             }
-            uv.OnNetworkDestroy();
-            if (!NetworkScene.InvokeUnSpawnHandler(uv.assetId, uv.gameObject))
+            identity.OnNetworkDestroy();
+            if (!NetworkScene.InvokeUnSpawnHandler(identity.assetId, identity.gameObject))
             {
-                Object.Destroy(uv.gameObject);
+                Object.Destroy(identity.gameObject);
             }
-            uv.ResetState();
+            identity.ResetState();
             s_NetworkScene.RemoveLocalObject(msg.netId);
         }
     }

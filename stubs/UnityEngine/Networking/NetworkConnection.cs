@@ -251,23 +251,23 @@ namespace UnityEngine.Networking
             numBytes = _inBytes;
         }
 
-        internal void AddToVisList(NetworkIdentity uv)
+        internal void AddToVisList(NetworkIdentity identity)
         {
-            m_VisList.Add(uv);
+            m_VisList.Add(identity);
         }
 
-        internal void RemoveFromVisList(NetworkIdentity uv, bool isDestroyed)
+        internal void RemoveFromVisList(NetworkIdentity identity, bool isDestroyed)
         {
-            m_VisList.Remove(uv);
+            m_VisList.Remove(identity);
         }
 
         internal void RemoveObservers()
         {
-            foreach (NetworkIdentity uv in new List<NetworkIdentity>(m_VisList))
+            foreach (NetworkIdentity identity in new List<NetworkIdentity>(m_VisList))
             {
-                if (uv != null)
+                if (identity != null)
                 {
-                    uv.RemoveObserverInternal(this);
+                    identity.RemoveObserverInternal(this);
                 }
             }
             m_VisList.Clear();

@@ -183,11 +183,11 @@ namespace UnityEngine.Networking
                 return;
             }
             conn.isReady = true;
-            foreach (NetworkIdentity uv in new List<NetworkIdentity>(s_Objects.Values))
+            foreach (NetworkIdentity identity in new List<NetworkIdentity>(s_Objects.Values))
             {
-                if (uv != null && uv.gameObject.activeSelf && uv.OnCheckObserver(conn))
+                if (identity != null && identity.gameObject.activeSelf && identity.OnCheckObserver(conn))
                 {
-                    uv.AddObserver(conn);
+                    identity.AddObserver(conn);
                 }
             }
         }
@@ -211,19 +211,19 @@ namespace UnityEngine.Networking
                 }
                 return;
             }
-            NetworkIdentity uv = obj == null ? null : obj.GetComponent<NetworkIdentity>();
-            if (uv == null)
+            NetworkIdentity identity = obj == null ? null : obj.GetComponent<NetworkIdentity>();
+            if (identity == null)
             {
                 return;
             }
-            uv.SetDynamicAssetId(assetId);
-            if (uv.netId.IsEmpty())
+            identity.SetDynamicAssetId(assetId);
+            if (identity.netId.IsEmpty())
             {
-                uv.SetNetworkInstanceId(new NetworkInstanceId(s_NextNetworkId++));
+                identity.SetNetworkInstanceId(new NetworkInstanceId(s_NextNetworkId++));
             }
-            s_Objects[uv.netId] = uv;
-            uv.OnStartServer();
-            uv.RebuildObservers(true);
+            s_Objects[identity.netId] = identity;
+            identity.OnStartServer();
+            identity.RebuildObservers(true);
         }
 
         public static void UnSpawn(GameObject obj)
@@ -238,45 +238,45 @@ namespace UnityEngine.Networking
 
         private static void UnSpawnObject(GameObject obj, bool destroy)
         {
-            NetworkIdentity uv = obj == null ? null : obj.GetComponent<NetworkIdentity>();
-            if (uv == null)
+            NetworkIdentity identity = obj == null ? null : obj.GetComponent<NetworkIdentity>();
+            if (identity == null)
             {
                 return;
             }
-            s_Objects.Remove(uv.netId);
+            s_Objects.Remove(identity.netId);
             ObjectDestroyMessage msg = new ObjectDestroyMessage();
-            msg.netId = uv.netId;
-            foreach (NetworkConnection conn in new List<NetworkConnection>(uv.observers))
+            msg.netId = identity.netId;
+            foreach (NetworkConnection conn in new List<NetworkConnection>(identity.observers))
             {
                 conn.Send(MsgType.ObjectDestroy, msg);
             }
-            uv.ClearObservers();
-            uv.OnNetworkDestroy();
+            identity.ClearObservers();
+            identity.OnNetworkDestroy();
             if (destroy)
             {
                 Object.Destroy(obj);
             }
-            uv.ResetState();
+            identity.ResetState();
         }
 
         // Sends the spawn of an object to one observer: its id, asset id, position and OnSerialize state.
-        internal static void SendSpawnMessage(NetworkIdentity uv, NetworkConnection conn)
+        internal static void SendSpawnMessage(NetworkIdentity identity, NetworkConnection conn)
         {
             ObjectSpawnMessage msg = new ObjectSpawnMessage();
-            msg.netId = uv.netId;
-            msg.assetId = uv.assetId;
-            msg.position = uv.transform.position;
-            msg.rotation = uv.transform.rotation;
+            msg.netId = identity.netId;
+            msg.assetId = identity.assetId;
+            msg.position = identity.transform.position;
+            msg.rotation = identity.transform.rotation;
             NetworkWriter writer = new NetworkWriter();
-            uv.UNetSerializeAllVars(writer);
+            identity.UNetSerializeAllVars(writer);
             msg.payload = writer.ToArray();
             conn.Send(MsgType.ObjectSpawn, msg);
         }
 
-        internal static void HideForConnection(NetworkIdentity uv, NetworkConnection conn)
+        internal static void HideForConnection(NetworkIdentity identity, NetworkConnection conn)
         {
             ObjectDestroyMessage msg = new ObjectDestroyMessage();
-            msg.netId = uv.netId;
+            msg.netId = identity.netId;
             conn.Send(MsgType.ObjectHide, msg);
         }
     }
