@@ -85,24 +85,22 @@ namespace UnityEngine
                 retval.r = 0;
                 retval.g = 0;
                 retval.b = 0;
-                float t_S = S;
-                float t_V = V;
                 float h_to_floor = H * 6.0f;
-                int temp = (int)Math.Floor(h_to_floor);
-                float t = h_to_floor - temp;
-                float var_1 = t_V * (1 - t_S);
-                float var_2 = t_V * (1 - t_S * t);
-                float var_3 = t_V * (1 - t_S * (1 - t));
-                switch (temp)
+                int sector = (int)Math.Floor(h_to_floor);
+                float t = h_to_floor - sector;
+                float lowest = V * (1 - S);
+                float falling = V * (1 - S * t);
+                float rising = V * (1 - S * (1 - t));
+                switch (sector)
                 {
-                    case 0: retval.r = t_V; retval.g = var_3; retval.b = var_1; break;
-                    case 1: retval.r = var_2; retval.g = t_V; retval.b = var_1; break;
-                    case 2: retval.r = var_1; retval.g = t_V; retval.b = var_3; break;
-                    case 3: retval.r = var_1; retval.g = var_2; retval.b = t_V; break;
-                    case 4: retval.r = var_3; retval.g = var_1; retval.b = t_V; break;
-                    case 5: retval.r = t_V; retval.g = var_1; retval.b = var_2; break;
-                    case 6: retval.r = t_V; retval.g = var_3; retval.b = var_1; break;
-                    case -1: retval.r = t_V; retval.g = var_1; retval.b = var_2; break;
+                    case 0: retval.r = V; retval.g = rising; retval.b = lowest; break;
+                    case 1: retval.r = falling; retval.g = V; retval.b = lowest; break;
+                    case 2: retval.r = lowest; retval.g = V; retval.b = rising; break;
+                    case 3: retval.r = lowest; retval.g = falling; retval.b = V; break;
+                    case 4: retval.r = rising; retval.g = lowest; retval.b = V; break;
+                    case 5: retval.r = V; retval.g = lowest; retval.b = falling; break;
+                    case 6: retval.r = V; retval.g = rising; retval.b = lowest; break;
+                    case -1: retval.r = V; retval.g = lowest; retval.b = falling; break;
                 }
                 if (!hdr)
                 {
