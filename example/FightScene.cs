@@ -237,11 +237,11 @@ namespace Example
         internal static GameObject Splash(Type screen)
         {
             var prefab = StartObjects.Prefab(screen.Name, typeof(Canvas), typeof(CanvasGroup), typeof(Animator), typeof(MecanimEventBroadcaster), typeof(SplashAnimation));
-            var component = Add(prefab, screen);
+            var splashScreen = Add(prefab, screen);
             var animator = screen.GetField("_animator", BindingFlags.Instance | BindingFlags.NonPublic);
             if (animator != null)
             {
-                animator.SetValue(component, prefab.GetComponent<Animator>());
+                animator.SetValue(splashScreen, prefab.GetComponent<Animator>());
             }
             FightPrepare.Filled(prefab);
             return prefab;

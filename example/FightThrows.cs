@@ -29,15 +29,15 @@ namespace Example
             });
 
             StartObjects.Child(unit, "WeaponBone").tag = global::Unit.WEAPON_BONE_TAG;
-            var component = unit.GetComponent<global::Unit>();
-            StartObjects.Set(component, "_grenade", grenade);
-            StartObjects.Set(component, "_throwableGrenadePrefab", inHand);
-            StartObjects.Set(component, "_rightHandSlot", StartObjects.Child(unit, "Slot_weapon_R").transform);
+            var unitScript = unit.GetComponent<global::Unit>();
+            StartObjects.Set(unitScript, "_grenade", grenade);
+            StartObjects.Set(unitScript, "_throwableGrenadePrefab", inHand);
+            StartObjects.Set(unitScript, "_rightHandSlot", StartObjects.Child(unit, "Slot_weapon_R").transform);
             StartObjects.Set(FightScene.Add(unit, typeof(PsiRayController)), "_weaponRayPrefab", ray.GetComponent<WeaponRay>());
             unit.AddComponent<PsiRayState>();
             // The bone over the head that the psi ray aims at and the damage labels rise from.
-            component.HpBarBone = StartObjects.Child(unit, "HpBarBone").transform;
-            component.HpBarBone.localPosition = new Vector3(0f, 2f, 0f);
+            unitScript.HpBarBone = StartObjects.Child(unit, "HpBarBone").transform;
+            unitScript.HpBarBone.localPosition = new Vector3(0f, 2f, 0f);
 
             // The mark where a detonating unit will blow up.
             var trajectory = Resources.Load<GameObject>("Fx/Trajectory");
