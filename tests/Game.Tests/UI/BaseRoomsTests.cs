@@ -37,9 +37,9 @@ namespace Game.Tests.UI
             var room = new GameObject(type + " room");
             var enabler = new GameObject(type + " enabler");
             enabler.SetActive(false);
-            var component = enabler.AddComponent<SceneEnabler>();
-            Set(component, "Type", type);
-            Set(component, "_objects", new List<GameObject> { room });
+            var sceneEnabler = enabler.AddComponent<SceneEnabler>();
+            Set(sceneEnabler, "Type", type);
+            Set(sceneEnabler, "_objects", new List<GameObject> { room });
             enabler.SetActive(true);
             return room;
         }
