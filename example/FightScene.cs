@@ -271,7 +271,7 @@ namespace Example
                 foreach (var field in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
                 {
                     if ((!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)) || field.IsInitOnly
-                        || (UnityEngine.Object)(field.GetValue(component) as UnityEngine.Object) != null)
+                        || (field.GetValue(component) as UnityEngine.Object) != null)
                     {
                         continue;
                     }

@@ -149,7 +149,7 @@ namespace Example
                 {
                     int count = FixedRows[field.DeclaringType.Name + "." + field.Name];
                     Type row = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType.GetGenericArguments()[0];
-                    var rows = field.FieldType.IsArray ? (System.Collections.IList)Array.CreateInstance(row, count) : (System.Collections.IList)Activator.CreateInstance(field.FieldType);
+                    var rows = field.FieldType.IsArray ? Array.CreateInstance(row, count) : (System.Collections.IList)Activator.CreateInstance(field.FieldType);
                     for (int index = 0; index < count; index++)
                     {
                         GameObject item = StartObjects.Child(part.gameObject, field.Name + index, typeof(RectTransform), typeof(Animator));
@@ -885,12 +885,12 @@ namespace Example
                     part.gameObject.AddComponent<Animator>();
                 }
                 foreach (FieldInfo field in Serialized(part.GetType()).Where(field => field.FieldType.IsAbstract && field.FieldType.Assembly == typeof(Component).Assembly
-                    && typeof(Component).IsAssignableFrom(field.FieldType) && (UnityEngine.Object)(field.GetValue(part) as UnityEngine.Object) == null))
+                    && typeof(Component).IsAssignableFrom(field.FieldType) && (field.GetValue(part) as UnityEngine.Object) == null))
                 {
                     Type kind = field.FieldType.Assembly.GetTypes().First(concrete => !concrete.IsAbstract && field.FieldType.IsAssignableFrom(concrete));
                     field.SetValue(part, FightScene.Add(StartObjects.Child(part.gameObject, field.Name), kind));
                 }
-                foreach (FieldInfo field in Serialized(part.GetType()).Where(field => IsAsset(field) && (UnityEngine.Object)(field.GetValue(part) as UnityEngine.Object) == null))
+                foreach (FieldInfo field in Serialized(part.GetType()).Where(field => IsAsset(field) && (field.GetValue(part) as UnityEngine.Object) == null))
                 {
                     field.SetValue(part, Asset(field.FieldType));
                 }
@@ -993,7 +993,7 @@ namespace Example
                 foreach (object plain in (list != null ? list.Cast<object>() : new[] { value }).Where(plain => plain != null && !(plain is UnityEngine.Object)
                     && !plain.GetType().IsEnum && plain.GetType().IsSerializable && plain.GetType().Assembly == typeof(UIManager).Assembly))
                 {
-                    foreach (FieldInfo part in Serialized(plain.GetType()).Where(part => (UnityEngine.Object)(part.GetValue(plain) as UnityEngine.Object) == null))
+                    foreach (FieldInfo part in Serialized(plain.GetType()).Where(part => (part.GetValue(plain) as UnityEngine.Object) == null))
                     {
                         if (IsAsset(part))
                         {
