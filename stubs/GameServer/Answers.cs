@@ -800,8 +800,8 @@ namespace GameServer
             Give(new[] { Reward("item", removed["itemId"], 1L) }, update);
             foreach (var slot in slots.Values.OfType<Dictionary<string, object>>().Where(slot => Int(slot, "timeStart") >= timeStart))
             {
-                slot["timeStart"] = (long)Int(slot, "timeStart") - left;
-                slot["timeEnd"] = (long)Int(slot, "timeEnd") - left;
+                slot["timeStart"] = Int(slot, "timeStart") - left;
+                slot["timeEnd"] = Int(slot, "timeEnd") - left;
             }
         }
 
