@@ -59,7 +59,7 @@ namespace MiniJSON
                     return list;
                 case JTokenType.Integer:
                     object value = ((JValue)token).Value;
-                    return value is long ? value : (object)Convert.ToDouble(value, CultureInfo.InvariantCulture);
+                    return value is long ? value : Convert.ToDouble(value, CultureInfo.InvariantCulture);
                 case JTokenType.Float:
                     return Convert.ToDouble(((JValue)token).Value, CultureInfo.InvariantCulture);
                 default:
