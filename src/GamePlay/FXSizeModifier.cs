@@ -46,10 +46,10 @@ namespace GamePlay
         {
             _particleSystems = GetComponentsInChildren<ParticleSystem>();
             // The object's own system is added too, in case the children lookup left it out.
-            var ps1 = GetComponent<ParticleSystem>();
+            var ownParticleSystem = GetComponent<ParticleSystem>();
 
-            if (ps1 != null)
-                _particleSystems.Add(ps1);
+            if (ownParticleSystem != null)
+                _particleSystems.Add(ownParticleSystem);
 
             foreach(var ps in _particleSystems)
             {

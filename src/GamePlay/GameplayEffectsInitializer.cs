@@ -36,23 +36,23 @@ namespace GamePlay
             var mainCamera = Camera.main.gameObject;
             // Reuses the image effects component on the main camera, or adds it, so settings land
             // on the camera that renders the game.
-            var temp = mainCamera.GetComponentAlways<GameplayImageEffects>();
+            var imageEffects = mainCamera.GetComponentAlways<GameplayImageEffects>();
 
-            temp.BloomThreshold = _bloomThreshold;
-            temp.BloomIntensity = _bloomIntensity;
-            temp.BloomResolution = _bloomResolution;
+            imageEffects.BloomThreshold = _bloomThreshold;
+            imageEffects.BloomIntensity = _bloomIntensity;
+            imageEffects.BloomResolution = _bloomResolution;
 
-            temp.RedChannel = _redChannel;
-            temp.GreenChannel = _greenChannel;
-            temp.BlueChannel = _blueChannel;
+            imageEffects.RedChannel = _redChannel;
+            imageEffects.GreenChannel = _greenChannel;
+            imageEffects.BlueChannel = _blueChannel;
 
-            temp.Shader = _shader;
+            imageEffects.Shader = _shader;
 
             // Only rebuild the ramp texture when the effect is already initialized, so the new
             // channel curves take effect now; otherwise the assigned values are left for its own
             // setup.
-            if (temp.IsInitialized)
-                temp.UpdateRampTexture();
+            if (imageEffects.IsInitialized)
+                imageEffects.UpdateRampTexture();
         }
     }
 }

@@ -34,11 +34,11 @@ namespace GamePlay
             // Without a base point there is nothing to measure from, so the distance is 0.
             if (Base != null)
             {
-                var e1 = Base.transform.rotation;
-                var e2 = point.transform.rotation;
+                var baseRotation = Base.transform.rotation;
+                var pointRotation = point.transform.rotation;
                 // Degrees to radians times radius gives arc length, truncated to a whole number;
                 // e.g. 90° gives 1.5708 * 4774 ≈ 7499.
-                return (int)(0.017453292F * Vector3.Angle(e1 * Vector3.forward, e2 * Vector3.forward) * GLOBE_RADIUS);
+                return (int)(Mathf.Deg2Rad * Vector3.Angle(baseRotation * Vector3.forward, pointRotation * Vector3.forward) * GLOBE_RADIUS);
             }
 
             return 0f;

@@ -72,8 +72,8 @@ namespace GamePlay
 			{
 				// Effects come from the shared pool and deactivate themselves when their duration
 				// ends.
-				var obj = Singleton<SharedPool>.Instance.Get<LightingEffect>(_effectPrefab.gameObject);
-				obj.Init(origin, targetUnit);
+				var lightingEffect = Singleton<SharedPool>.Instance.Get<LightingEffect>(_effectPrefab.gameObject);
+				lightingEffect.Init(origin, targetUnit);
 			}
 
 			TryPlayParticleSystemsEffect();

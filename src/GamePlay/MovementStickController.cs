@@ -82,11 +82,11 @@ namespace GamePlay
 
 				_rect.anchoredPosition = _rect.anchoredPosition.ChangeX(positionX);
 				_isStickVisible = true;
-				foreach (var obj in _objectsForMoveWithStick)
+				foreach (var movedRect in _objectsForMoveWithStick)
 				{
 					// The raw saved offset, not the clamped one, is applied to the companion
 					// objects, so they can drift from the stick if clamping happened.
-					obj.anchoredPosition = obj.anchoredPosition.ChangeX(obj.anchoredPosition.x + prefsPositionX);
+					movedRect.anchoredPosition = movedRect.anchoredPosition.ChangeX(movedRect.anchoredPosition.x + prefsPositionX);
 				}
 				gameObject.SetVisible(true, true);
 			}
@@ -227,9 +227,9 @@ namespace GamePlay
 				_rect.anchoredPosition = _rect.anchoredPosition.ChangeX(positionX);
 				_isStickVisible = true;
 
-				foreach (var obj in _objectsForMoveWithStick)
+				foreach (var movedRect in _objectsForMoveWithStick)
 				{
-					obj.anchoredPosition = obj.anchoredPosition.ChangeX(obj.anchoredPosition.x + prefsPositionX);
+					movedRect.anchoredPosition = movedRect.anchoredPosition.ChangeX(movedRect.anchoredPosition.x + prefsPositionX);
 				}
 			}
 			gameObject.SetAlpha(_defaultStickAlpha);

@@ -284,8 +284,8 @@ namespace GamePlay.Aiming {
             var right	= default(TargetWithOffset?);
             var closest = default(TargetWithOffset?);
 
-            foreach (var obj in sortedTargets) {
-                var target = obj.Target;
+            foreach (var candidate in sortedTargets) {
+                var target = candidate.Target;
                 var point  = target.GetTarget();
 
                 if (!Utils.IsVisible(info.Camera, point.position)) {
@@ -302,7 +302,7 @@ namespace GamePlay.Aiming {
 
                 // The effective angle includes the spread offset from Expand, so targets that are
                 // close together can still be told apart.
-                var horizontalAngle = obj.Angle + obj.AngleOffset;
+                var horizontalAngle = candidate.Angle + candidate.AngleOffset;
 
 
                 // Negative angles are on the left and positive angles are on the right. Each side
@@ -310,20 +310,20 @@ namespace GamePlay.Aiming {
                 // that side.
                 if (horizontalAngle < 0) {
                     if (left == null || horizontalAngle > left.Value.Angle + left.Value.AngleOffset) {
-                        left = obj;
+                        left = candidate;
                     }
                 }
 
                 if (horizontalAngle > 0) {
                     if (right == null || horizontalAngle < right.Value.Angle + right.Value.AngleOffset) {
-                        right = obj;
+                        right = candidate;
                     }
                 }
 
                 horizontalAngle = Mathf.Abs(horizontalAngle);
                 var closeAngle = closest == null || Mathf.Abs(closest.Value.Angle + closest.Value.AngleOffset) > horizontalAngle;
                 if (horizontalAngle < info.MaxAngle && closeAngle) {
-                    closest = obj;
+                    closest = candidate;
                 }
             }
 

@@ -38,12 +38,12 @@ namespace GamePlay.Audio
             SetEnabled(!_screenTypes.Contains(screenType));
         }
 
-        private void OnScreenWithContext(ScreenType screenType, bool arg2, object arg3)
+        private void OnScreenWithContext(ScreenType screenType, bool shouldHidePrevScreen, object context)
         {
             SetEnabled(!_screenTypes.Contains(screenType));
         }
 
-        private void OnOpenScreen(ScreenType screenType, bool arg2)
+        private void OnOpenScreen(ScreenType screenType, bool shouldHidePrevScreen)
         {
             SetEnabled(!_screenTypes.Contains(screenType));
         }

@@ -43,20 +43,20 @@ namespace GamePlay.BattleHUD
     /// Every finished notification in the scene is broadcast here, so Remove on an item this log
     /// does not hold simply returns false.
     /// </summary>
-    private void OnMecanimEvent(string mecanimEvent, GameObject obj)
+    private void OnMecanimEvent(string mecanimEvent, GameObject notificationObject)
     {
       if (mecanimEvent != "NotificationFinished")
       {
         return;
       }
 
-      var rectTransform = (RectTransform)obj.transform;
+      var rectTransform = (RectTransform)notificationObject.transform;
       // The gap is read before Destroy so the survivors can close it; each remaining item slides
       // up by one scaled row height over half a second.
       var offset = new Vector3(0, rectTransform.rect.height * rectTransform.localScale.y);
 
-      var removed = _items.Remove(obj.GetComponent<FightLogItem>());
-      Destroy(obj);
+      var removed = _items.Remove(notificationObject.GetComponent<FightLogItem>());
+      Destroy(notificationObject);
       if (!removed)
       {
         return;
