@@ -139,15 +139,15 @@ namespace Tools.NetworkTest
 
                 var data = stream.ToArray();
                 // The prefix counts only the body: a 30-byte array gives length 26.
-                var tmp = data.Length - 4;
-                tmp = IPAddress.HostToNetworkOrder(tmp);
+                var bodyLength = data.Length - 4;
+                bodyLength = IPAddress.HostToNetworkOrder(bodyLength);
 
                 // After conversion to network order, taking low bytes first writes the length
                 // big-endian on little-endian hosts.
-                data[0] = (byte)(tmp >> 0);
-                data[1] = (byte)(tmp >> 8);
-                data[2] = (byte)(tmp >> 16);
-                data[3] = (byte)(tmp >> 24);
+                data[0] = (byte)(bodyLength >> 0);
+                data[1] = (byte)(bodyLength >> 8);
+                data[2] = (byte)(bodyLength >> 16);
+                data[3] = (byte)(bodyLength >> 24);
                 _serverConnection.Send(data);
             }
         }

@@ -33,14 +33,14 @@ namespace Tools.NetworkTest
             if (!data.ContainsKey("ev"))
                 return;
             object[] objectsList = ((CMixArray)data["ev"]).Fixed;
-            foreach (var obj in objectsList)
+            foreach (var eventObject in objectsList)
             {
-                Debug.Log(obj);
-                var d = ((CMixArray)obj).Dynamic;
-                var evCode = JsonUtils.JsonGetString("ec", d, null);
+                Debug.Log(eventObject);
+                var eventData = ((CMixArray)eventObject).Dynamic;
+                var evCode = JsonUtils.JsonGetString("ec", eventData, null);
                 // Events with unknown codes are skipped.
                 if (_eventHandlers.ContainsKey(evCode))
-                    _eventHandlers[evCode](d);
+                    _eventHandlers[evCode](eventData);
             }
         }
 
