@@ -268,8 +268,8 @@ namespace ResourceManagment
 
                 serverBots.Clear();
                 botInfo.GetSpawnableBots(serverBots, botDataLibrary);
-                foreach (var serverBot2 in serverBots)
-                    FillUnit(serverBot2.Unit, set);
+                foreach (var spawnableBot in serverBots)
+                    FillUnit(spawnableBot.Unit, set);
             }
         }
 
