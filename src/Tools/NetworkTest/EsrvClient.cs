@@ -233,14 +233,14 @@ namespace Tools.NetworkTest
         {
             using (var stream = new MemoryStream(data, 0, leangth))
             {
-                var d = new byte[leangth];
+                var body = new byte[leangth];
 
-                stream.Read(d, 0, d.Length);
-                var o = AmfData.CAmf3Helper.GetObject(d);
-                if (o != null)
+                stream.Read(body, 0, body.Length);
+                var message = AmfData.CAmf3Helper.GetObject(body);
+                if (message != null)
                 {
-                    Debug.Log("OnDataReceived: " + o);
-                    var json = (o as AmfData.CMixArray).Dynamic;
+                    Debug.Log("OnDataReceived: " + message);
+                    var json = (message as AmfData.CMixArray).Dynamic;
                     // Dispatched on the main thread because this runs on the socket's receive
                     // path.
                     DoOnMainThread.Instance.Invoke(() => OnDataReceived(json));
