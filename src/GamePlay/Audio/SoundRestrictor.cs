@@ -198,7 +198,7 @@ namespace GamePlay.Audio
         private static List<SoundRestrictor> GetAllRestrictors()
         {
             _cache.Clear();
-            CommandsStreams.Main.OnNext<Action<SoundRestrictor>>(EVENT_GET_RESTRICTOR, (Action<SoundRestrictor>)AddRestrictor);
+            CommandsStreams.Main.OnNext<Action<SoundRestrictor>>(EVENT_GET_RESTRICTOR, AddRestrictor);
             return _cache;
         }
 

@@ -95,7 +95,7 @@ namespace GamePlay.BattleHUD
                 {
                     CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage",
                         (short) MsgType.ChatSticker,
-                        (BaseData) ChatStickerData.Create(sticker.Type, _acceptData.PlayerId));
+                        ChatStickerData.Create(sticker.Type, _acceptData.PlayerId));
                     SetExpanded(false);
                     _animator.SetTrigger("EmoBtnOnCd");
                 });

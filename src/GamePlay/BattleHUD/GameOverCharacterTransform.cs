@@ -20,7 +20,7 @@ namespace GamePlay.BattleHUD
 		public float GetScreenK()
 		{
 			// Width-to-height ratio, e.g. 1920x1080 gives about 1.78.
-			return (float)_screenSize.x / (float)_screenSize.y;
+			return (float)_screenSize.x / _screenSize.y;
 		}
 
 		public override string ToString()

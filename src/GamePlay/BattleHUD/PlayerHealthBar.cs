@@ -57,7 +57,7 @@ namespace GamePlay.BattleHUD
         private int _playerMaxHealth;
         private CompositeDisposable _subscriptions;
         private UI.ContainerManager _medkits;
-        private readonly Yarx.Subjects.UnityBehavior<ItemBattlePropertiesFirstAidKit> _medKit = new Yarx.Subjects.UnityBehavior<ItemBattlePropertiesFirstAidKit>((ItemBattlePropertiesFirstAidKit)null);
+        private readonly Yarx.Subjects.UnityBehavior<ItemBattlePropertiesFirstAidKit> _medKit = new Yarx.Subjects.UnityBehavior<ItemBattlePropertiesFirstAidKit>(null);
         private readonly Yarx.Subjects.UnityBehavior<float> _userHealthPercent = new Yarx.Subjects.UnityBehavior<float>(1f);
         private float _currentNormalizedHealth = 1f;
         private Storage _storage;
@@ -118,8 +118,8 @@ namespace GamePlay.BattleHUD
             // Find returns null when no medkit view has this id, and the next line would then
             // throw.
             var medkitObject = _medkits.Objects.Find(go => go.GetComponent<MedkitItemView>().Item.Id == itemId);
-            var component = medkitObject.GetComponent<MedkitItemView>();
-            var item = component.Item;
+            var medkitView = medkitObject.GetComponent<MedkitItemView>();
+            var item = medkitView.Item;
             var consumableType = item.TypeAsBattle().GetConsumableType();
             var ms = UseConsumableData.Create(item.Id, consumableType);
 
