@@ -29,10 +29,10 @@ namespace GamePlay
 		{
 			_unit = GetComponent<Unit>();
 
-			var c = GetComponent<ExecutionerAbilitySettings>();
-			if (c != null)
+			var abilitySettings = GetComponent<ExecutionerAbilitySettings>();
+			if (abilitySettings != null)
 			{
-				_particleSystems = c.ArmorEffects;
+				_particleSystems = abilitySettings.ArmorEffects;
 			}
 
 			// Origins are found once; tagged children added later are not used.

@@ -62,7 +62,7 @@ namespace GamePlay
         {
             var duration = Storage.GetStorage().WeaponSettings.DotsDuration;
             var ticks = Storage.GetStorage().WeaponSettings.DotsTicks;
-            var delay = (float) duration/(float) ticks;
+            var delay = (float) duration/ticks;
             for (int i = 0; i < ticks; i++)
             {
                 Reset();

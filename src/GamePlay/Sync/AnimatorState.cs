@@ -49,14 +49,14 @@ namespace GamePlay.Sync
         {
             // Floats are stored as thousandths in a short, so about -32.768..32.767 is allowed;
             // e.g. 1.2345 is sent as 1234 and read back as 1.234.
-            var tempValue = value * QUANTIZATION_FACTOR;
-            if (tempValue > Int16.MaxValue || tempValue < Int16.MinValue)
+            var quantizedValue = value * QUANTIZATION_FACTOR;
+            if (quantizedValue > Int16.MaxValue || quantizedValue < Int16.MinValue)
             {
                 throw new ArgumentOutOfRangeException("value");
             }
 
             _data = (byte)((index << 3) | HAS_VALUE_MASK);
-            _value = (short)tempValue;
+            _value = (short)quantizedValue;
         }
 
         public int GetIndex()
