@@ -447,13 +447,13 @@ namespace ResourceManagment
             CommandsStreams.Main.OnNext(EVENT_CLEAN);
         }
 
-        private static AssetBundle _temp;
+        private static AssetBundle _loadedBundle;
         public static AssetBundle Load(String name)
         {
             CommandsStreams.Main.OnNext<String, Action<AssetBundle>>(EVENT_LOAD_BUNDLE, name, OnLoad);
-            var temp = _temp;
-            _temp = null;
-            return temp;
+            var bundle = _loadedBundle;
+            _loadedBundle = null;
+            return bundle;
         }
 
         public static void LoadAsync(String name, Action<AssetBundle> callback) {
@@ -461,7 +461,7 @@ namespace ResourceManagment
         }
 
         private static void OnLoad(AssetBundle assetBundle) {
-            _temp = assetBundle;
+            _loadedBundle = assetBundle;
         }
 
         public static bool IsLoading() {

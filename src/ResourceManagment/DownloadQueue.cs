@@ -83,7 +83,7 @@ namespace ResourceManagment
         /// Scratch sets reused on every EnqueueAssets call to avoid allocations; they are cleared
         /// at its start.
         /// </summary>
-        private readonly HashSet<string> _temp = new HashSet<string>();
+        private readonly HashSet<string> _itemAssets = new HashSet<string>();
         private readonly HashSet<string> _dependencies = new HashSet<string>();
 
         /// <summary>
@@ -191,20 +191,20 @@ namespace ResourceManagment
         private void EnqueueAssets(QueueItem item, Queue<string> queue)
         {
             _dependencies.Clear();
-            _temp.Clear();
+            _itemAssets.Clear();
             _fillRequired = item.Required;
 
             if (item.Fight != null)
-                FillFight(item.Fight, _temp, item.OnlyUnits);
+                FillFight(item.Fight, _itemAssets, item.OnlyUnits);
             else if (item.Skin != null)
-                FillSkin(item.Skin, _temp);
+                FillSkin(item.Skin, _itemAssets);
             else if (item.Unit != null)
-                FillUnit(item.Unit, _temp);
+                FillUnit(item.Unit, _itemAssets);
 
-            foreach (var asset in _temp)
+            foreach (var asset in _itemAssets)
                 _dependencies.UnionWith(_assetChecker.GetAllDependencies(asset));
 
-            _dependencies.UnionWith(_temp);
+            _dependencies.UnionWith(_itemAssets);
 
             foreach (var asset in _dependencies)
                 if (!_assetChecker.Exist(asset) && !queue.Contains(asset))
