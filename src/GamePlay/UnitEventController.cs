@@ -178,21 +178,21 @@ namespace GamePlay
                 //Временная точка под лежачим
                 var pointObj = new GameObject();
                 pointObj.transform.SetPositionAndRotation(point.Position, point.Rotation);
-                var p = new GameObject().AddComponent<MapPoint>();
-                p.Id = -2;
-                p.transform.SetPositionAndRotation(point.Position, point.Rotation);
-                p.AddSlot(pointObj.transform);
+                var temporaryPoint = new GameObject().AddComponent<MapPoint>();
+                temporaryPoint.Id = -2;
+                temporaryPoint.transform.SetPositionAndRotation(point.Position, point.Rotation);
+                temporaryPoint.AddSlot(pointObj.transform);
                 var nextPoint = MapPoint.GetPoint(point.NextPointId);
                 if (nextPoint != null)
                 {
-                    p.Neighbors.Add(nextPoint);
+                    temporaryPoint.Neighbors.Add(nextPoint);
                     var result = new List<GameObject> { pointObj, nextPoint.gameObject };
                     // Spline from the temporary slot to the next point, so the unit can leave the
                     // temporary point along a path.
                     var spline = BezierTools.CreateSpline(result, 0.5f, 2.0f, false, null, true);
-                    p.Splines.Add(new MapPoint.SplinePair(nextPoint, spline));
+                    temporaryPoint.Splines.Add(new MapPoint.SplinePair(nextPoint, spline));
                 }
-                return p.TakeFreeSlot();
+                return temporaryPoint.TakeFreeSlot();
             }
         }
 

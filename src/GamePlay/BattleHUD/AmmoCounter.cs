@@ -91,9 +91,9 @@ namespace GamePlay.BattleHUD
             }
 
             // значение заполнения индикатора
-            var f = 1 - _timer/_reloadtime;
+            var fillAmount = 1 - _timer/_reloadtime;
 
-            UpdateAnimator(f);
+            UpdateAnimator(fillAmount);
         }
 
         private void UpdateAnimator(float value)
