@@ -136,12 +136,12 @@ namespace ResourceManagment
         {
             foreach (var bundle in bundles)
             {
-                var t = Time.realtimeSinceStartup;
+                var startTime = Time.realtimeSinceStartup;
                 
                 PrelaodAsset(bundle.Key, bundle.Value);
                 
                 Debug.Log("Preload resource " + bundle.Key + " count " + bundle.Value + " durection " +
-                          (Time.realtimeSinceStartup - t));
+                          (Time.realtimeSinceStartup - startTime));
             }
 
             PreloadSpawnableObjects();

@@ -50,10 +50,10 @@ namespace Tools.Logger
             message = message.StartsWith(logTimeString) ? message : logTimeString + message;
             foreach (string line in message.Split('\n'))
             {
-                string m = string.Format("<color={0}>{1}</color>", color, line);
+                string coloredLine = string.Format("<color={0}>{1}</color>", color, line);
                 // Only the raw line text counts toward the size, not the colour tags.
                 _bufferSize += line.Length;
-                _buffer.Add(m);
+                _buffer.Add(coloredLine);
             }
             
             // The buffer is not trimmed here, so once over the limit, every further log raises the
