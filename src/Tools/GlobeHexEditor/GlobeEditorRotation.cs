@@ -52,7 +52,7 @@ namespace Tools.GlobeHexEditor
 			// Yaw wraps to [-180, 180), so 190 becomes -170. Pitch is clamped to ±89 so the globe
 			// cannot be turned over a pole.
 			rotation.x = Mathf.Repeat(rotation.x + 180, 360) - 180;
-			rotation.y = Mathf.Clamp(rotation.y, -89, MAX_VERTICAL_DEGREE);
+			rotation.y = Mathf.Clamp(rotation.y, -MAX_VERTICAL_DEGREE, MAX_VERTICAL_DEGREE);
 
 			return rotation;
 		}
