@@ -24,8 +24,8 @@ namespace ResourceManagment
 
         public ResourceManagerManifest(MonoBehaviour monoBehaviour) : base(monoBehaviour)
         {
-            var list = AssetsLoader.GetManifest().GetAllAssetBundles();
-            foreach (var item in list)
+            var bundleNames = AssetsLoader.GetManifest().GetAllAssetBundles();
+            foreach (var item in bundleNames)
             {
                 _assets.Add(item);
             }
