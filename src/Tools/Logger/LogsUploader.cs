@@ -67,7 +67,7 @@ namespace Tools.Logger
         {
             try
             {
-                ThreadPool.QueueUserWorkItem(obj =>
+                ThreadPool.QueueUserWorkItem(state =>
                 {
                     Upload(logsFolder, logSaver);
                 });
