@@ -94,40 +94,40 @@ namespace ImageEffects
 			sourceTexture.filterMode = FilterMode.Bilinear;
 			// Integer division: a 1920x1080 frame gives 960x540 here, 480x270 at quarter and
 			// 240x135 at eighth size.
-			RenderTexture renderTexture = RenderTexture.GetTemporary(sourceTexture.width / 2, 
+			RenderTexture halfTexture = RenderTexture.GetTemporary(sourceTexture.width / 2, 
 				sourceTexture.height / 2, 0, sourceTexture.format);
-			renderTexture.filterMode = FilterMode.Bilinear;
-			GraphicsWrapper.Blit(sourceTexture, renderTexture, this.Material, 0);
-			RenderTexture renderTexture2 = RenderTexture.GetTemporary(sourceTexture.width / 4, 
+			halfTexture.filterMode = FilterMode.Bilinear;
+			GraphicsWrapper.Blit(sourceTexture, halfTexture, this.Material, 0);
+			RenderTexture quarterTexture = RenderTexture.GetTemporary(sourceTexture.width / 4, 
 				sourceTexture.height / 4, 0, sourceTexture.format);
-			renderTexture2.filterMode = FilterMode.Bilinear;
+			quarterTexture.filterMode = FilterMode.Bilinear;
 			// The quarter target is made from the half one, not from the source, so each step only
 			// halves again.
-			GraphicsWrapper.Blit(renderTexture, renderTexture2, this.Material, 0);
-			RenderTexture renderTexture3 = RenderTexture.GetTemporary(sourceTexture.width / 8, 
+			GraphicsWrapper.Blit(halfTexture, quarterTexture, this.Material, 0);
+			RenderTexture eighthTexture = RenderTexture.GetTemporary(sourceTexture.width / 8, 
 				sourceTexture.height / 8, 0, sourceTexture.format);
-			renderTexture3.filterMode = FilterMode.Bilinear;
+			eighthTexture.filterMode = FilterMode.Bilinear;
 			this.Material.SetVector("_Parameters", new Vector2(this._bloomThreshold, _bloomIntensity));
 			// The eighth target is filled from the full source with pass 1, which takes the bloom
 			// threshold and intensity set just before.
-			GraphicsWrapper.Blit(sourceTexture, renderTexture3, this.Material, 1);
-			RenderTexture renderTexture4 = RenderTexture.GetTemporary(renderTexture.width, renderTexture.height, 0, sourceTexture.format);
-			renderTexture4.filterMode = FilterMode.Bilinear;
+			GraphicsWrapper.Blit(sourceTexture, eighthTexture, this.Material, 1);
+			RenderTexture halfScratch = RenderTexture.GetTemporary(halfTexture.width, halfTexture.height, 0, sourceTexture.format);
+			halfScratch.filterMode = FilterMode.Bilinear;
 			// Each level is blurred with pass 2 into a scratch target of the same size and back
 			// with pass 3, so the blurred result ends in the original texture.
-			GraphicsWrapper.Blit(renderTexture, renderTexture4, this.Material, 2);
-			GraphicsWrapper.Blit(renderTexture4, renderTexture, this.Material, 3);
-			RenderTexture renderTexture5 = RenderTexture.GetTemporary(renderTexture2.width, renderTexture2.height, 0, sourceTexture.format);
-			renderTexture5.filterMode = FilterMode.Bilinear;
-			GraphicsWrapper.Blit(renderTexture2, renderTexture5, this.Material, 2);
-			GraphicsWrapper.Blit(renderTexture5, renderTexture2, this.Material, 3);
-			RenderTexture renderTexture6 = RenderTexture.GetTemporary(renderTexture3.width, renderTexture3.height, 0, sourceTexture.format);
-			renderTexture6.filterMode = FilterMode.Bilinear;
-			GraphicsWrapper.Blit(renderTexture3, renderTexture6, this.Material, 2);
-			GraphicsWrapper.Blit(renderTexture6, renderTexture3, this.Material, 3);
-			this.Material.SetTexture("_DownsampledAndBlurred2", renderTexture);
-			this.Material.SetTexture("_DownsampledAndBlurred4", renderTexture2);
-			this.Material.SetTexture("_DownsampledAndBlurred8", renderTexture3);
+			GraphicsWrapper.Blit(halfTexture, halfScratch, this.Material, 2);
+			GraphicsWrapper.Blit(halfScratch, halfTexture, this.Material, 3);
+			RenderTexture quarterScratch = RenderTexture.GetTemporary(quarterTexture.width, quarterTexture.height, 0, sourceTexture.format);
+			quarterScratch.filterMode = FilterMode.Bilinear;
+			GraphicsWrapper.Blit(quarterTexture, quarterScratch, this.Material, 2);
+			GraphicsWrapper.Blit(quarterScratch, quarterTexture, this.Material, 3);
+			RenderTexture eighthScratch = RenderTexture.GetTemporary(eighthTexture.width, eighthTexture.height, 0, sourceTexture.format);
+			eighthScratch.filterMode = FilterMode.Bilinear;
+			GraphicsWrapper.Blit(eighthTexture, eighthScratch, this.Material, 2);
+			GraphicsWrapper.Blit(eighthScratch, eighthTexture, this.Material, 3);
+			this.Material.SetTexture("_DownsampledAndBlurred2", halfTexture);
+			this.Material.SetTexture("_DownsampledAndBlurred4", quarterTexture);
+			this.Material.SetTexture("_DownsampledAndBlurred8", eighthTexture);
 			this.Material.SetFloat("_ChromaticAberration", this._ChromaticAberration);
 			this.Material.SetFloat("_vignetting", this._vignetting);
 			this.Material.SetFloat("_vignettingBlurPower", this._vignettingBlurPower);
@@ -143,12 +143,12 @@ namespace ImageEffects
 			GraphicsWrapper.Blit(sourceTexture, destTexture, this.Material, 4);
 			// All six temporaries must be released every frame, otherwise the pool grows each
 			// frame.
-			RenderTexture.ReleaseTemporary(renderTexture);
-			RenderTexture.ReleaseTemporary(renderTexture2);
-			RenderTexture.ReleaseTemporary(renderTexture3);
-			RenderTexture.ReleaseTemporary(renderTexture4);
-			RenderTexture.ReleaseTemporary(renderTexture5);
-			RenderTexture.ReleaseTemporary(renderTexture6);
+			RenderTexture.ReleaseTemporary(halfTexture);
+			RenderTexture.ReleaseTemporary(quarterTexture);
+			RenderTexture.ReleaseTemporary(eighthTexture);
+			RenderTexture.ReleaseTemporary(halfScratch);
+			RenderTexture.ReleaseTemporary(quarterScratch);
+			RenderTexture.ReleaseTemporary(eighthScratch);
 		}
 	}
 }

@@ -40,30 +40,30 @@ namespace ImageEffects
 			
 			sourceTexture.filterMode = FilterMode.Bilinear;
 			// Quarter size: a 1920x1080 frame gives 480x270.
-			RenderTexture renderTexture = RenderTexture.GetTemporary(
+			RenderTexture downsampled = RenderTexture.GetTemporary(
 				sourceTexture.width / 4, sourceTexture.height / 4, 0, 
 				sourceTexture.format
 			);
 			
-			renderTexture.filterMode = FilterMode.Bilinear;
-			GraphicsWrapper.Blit(sourceTexture, renderTexture, Material, 0);
-			RenderTexture renderTexture2 = RenderTexture.GetTemporary(
-				renderTexture.width, renderTexture.height, 0, renderTexture.format
+			downsampled.filterMode = FilterMode.Bilinear;
+			GraphicsWrapper.Blit(sourceTexture, downsampled, Material, 0);
+			RenderTexture scratchTexture = RenderTexture.GetTemporary(
+				downsampled.width, downsampled.height, 0, downsampled.format
 			);
 			
-			renderTexture2.filterMode = FilterMode.Bilinear;
+			scratchTexture.filterMode = FilterMode.Bilinear;
 			// Blurred with pass 1 into the scratch target and back with pass 2, so the result ends
 			// in the first texture.
-			GraphicsWrapper.Blit(renderTexture, renderTexture2, Material, 1);
-			GraphicsWrapper.Blit(renderTexture2, renderTexture, Material, 2);
+			GraphicsWrapper.Blit(downsampled, scratchTexture, Material, 1);
+			GraphicsWrapper.Blit(scratchTexture, downsampled, Material, 2);
 			Material.SetFloat("_vignetting", VignettingAmount);
 			Material.SetFloat("_blurPower", BlurPower);
-			Material.SetTexture("_downsampled", renderTexture);
+			Material.SetTexture("_downsampled", downsampled);
 			// Final pass combines the full frame with the blurred quarter copy, scaled by the
 			// vignetting amount and blur power.
 			GraphicsWrapper.Blit(sourceTexture, destTexture, Material, 3);
-			RenderTexture.ReleaseTemporary(renderTexture);
-			RenderTexture.ReleaseTemporary(renderTexture2);
+			RenderTexture.ReleaseTemporary(downsampled);
+			RenderTexture.ReleaseTemporary(scratchTexture);
         }
     }
 }
