@@ -58,9 +58,9 @@ namespace Tools.GlobeHexEditor
             }
             _grids.Clear();
         
-            foreach (KeyValuePair<int, GlobeGrids> keyValuePair in _storage.GlobeGrids)
+            foreach (KeyValuePair<int, GlobeGrids> gridEntry in _storage.GlobeGrids)
             {
-                GlobeGrids grid = keyValuePair.Value;
+                GlobeGrids grid = gridEntry.Value;
                 // Scans all sectors once per grid, so the cost grows with grids times sectors.
                 List<GlobeSectors> gridSectors = _storage.GlobeSectors.Values.Where(s => s.Grid == grid).ToList();
 

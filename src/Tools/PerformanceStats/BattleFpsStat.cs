@@ -179,7 +179,7 @@ namespace Tools.PerformanceStats
 
 				StatFightCommand command = new StatFightCommand(data)
 				{
-					OnSuccess = data1 => { },
+					OnSuccess = response => { },
 					OnError = Debug.LogError,
 				};
 
