@@ -393,7 +393,7 @@ public class SoundManager : MonoBehaviour {
 	}
 
 	private void OnEventSoundingProcess(SoundingProcessE process, bool play) {
-		var setting = _processSettings.Find(setting1 => setting1.SoundingProcess == process);
+		var setting = _processSettings.Find(processSetting => processSetting.SoundingProcess == process);
 
 		if (setting == null || setting.AudioSource == null || setting.AudioSource.clip == null) {
 			return;

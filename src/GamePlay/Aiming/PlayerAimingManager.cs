@@ -368,12 +368,12 @@ namespace GamePlay.Aiming
             _targets.Remove(target);
         }
 
-        private void OnEndDrag(PointerEventData arg1)
+        private void OnEndDrag(PointerEventData eventData)
         {
             _isDragging = false;
         }
 
-        private void OnBeginDrag(PointerEventData arg1)
+        private void OnBeginDrag(PointerEventData eventData)
         {
             _isDragging = true;
             _userInputDetected = true;
