@@ -28,7 +28,7 @@ namespace GamePlay.Sync
                 throw new ArgumentOutOfRangeException("index");
             }
 
-            _data = (byte)((index << 3) | (value ? 1 : 0));
+            _data = (byte)((index << 3) | (value ? SET_BOOL_TRUE : SET_BOOL_FALSE));
             _value = 0;
         }
 
