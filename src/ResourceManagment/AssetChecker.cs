@@ -139,7 +139,7 @@ namespace ResourceManagment
 
         private Dictionary<String, object> LoadDictionary(String path)
         {
-            var content = DataManager.DownloadFiles.LoadText(path, 15000);
+            var content = DataManager.DownloadFiles.LoadText(path, DataManager.DownloadFiles.TIMEOUT);
             if (Utils.IsNonEmpty(content))
             {
                 var json = JsonUtils.Deserialize(content);

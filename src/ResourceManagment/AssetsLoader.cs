@@ -277,7 +277,7 @@ namespace ResourceManagment
 
         private Dictionary<string, object> LoadDictionary(string path)
         {
-            string text = DownloadFiles.LoadText(path, 15000);
+            string text = DownloadFiles.LoadText(path, DownloadFiles.TIMEOUT);
 
             if (Utils.IsNonEmpty(text))
             {                
