@@ -46,20 +46,20 @@ namespace BaseScene
 
 		private void CheckMines(bool subscribe = false)
 		{
-			foreach (var r in _userInfo.Mines.Points)
+			foreach (var mine in _userInfo.Mines.Points)
 			{
-				if (r.IsMineDestroyed || r.IsMineBuilded.CurrentValue == false)
+				if (mine.IsMineDestroyed || mine.IsMineBuilded.CurrentValue == false)
 					continue;
 
 				// For example, with TotalCapacity 1000, a remainder of 150 means 850 has been
 				// used, so percent is 85.
-				var resRest = r.Capacity - r.MinedCount.CurrentValue - r.Reserved.CurrentValue;
+				var resRest = mine.Capacity - mine.MinedCount.CurrentValue - mine.Reserved.CurrentValue;
 
-				var resCurr = r.TotalCapacity - resRest;
+				var resCurr = mine.TotalCapacity - resRest;
 
-				int percent = Mathf.FloorToInt((float)resCurr / r.TotalCapacity * 100);
+				int percent = Mathf.FloorToInt((float)resCurr / mine.TotalCapacity * 100);
 
-				ServerData.MinesSettings.LevelsItem levelSettings = _storage.MinesSettings.Levels.ElementAtOrDefault(r.Level.CurrentValue - 1);
+				ServerData.MinesSettings.LevelsItem levelSettings = _storage.MinesSettings.Levels.ElementAtOrDefault(mine.Level.CurrentValue - 1);
 
 				// A notification percent of 20 gives a threshold of 80. A missing level entry
 				// gives 0, so any unfinished mine triggers the almost-exhausted letter.
@@ -69,19 +69,19 @@ namespace BaseScene
 				// watchers. Mines already exhausted are never watched.
 				if (percent < 100 && subscribe)
 				{
-					_subscription.Add(r.MinedCount.Subscribe(OnMinedCountChange));
+					_subscription.Add(mine.MinedCount.Subscribe(OnMinedCountChange));
 				}
 
 				if (percent >= 100)
 				{
-					CreateMineExhausedLetter(r, Letter.TypeE.MineExhaused);
+					CreateMineExhausedLetter(mine, Letter.TypeE.MineExhaused);
 				}
 				else if (percent >= percentLetter)
 				{
 					// With TotalCapacity 1000 and a threshold of 80, the letter reports 200
 					// resources left.
-					int resLetter = Mathf.RoundToInt((r.TotalCapacity * (100 - percentLetter)) / 100f);
-					CreateMineExhausedLetter(r, Letter.TypeE.MineAlmostExhaused, resLetter, percentLetter);
+					int resLetter = Mathf.RoundToInt((mine.TotalCapacity * (100 - percentLetter)) / 100f);
+					CreateMineExhausedLetter(mine, Letter.TypeE.MineAlmostExhaused, resLetter, percentLetter);
 				}
 			}
 
@@ -100,10 +100,10 @@ namespace BaseScene
 		void CreateMineExhausedLetter(MineInfo mineInfo, Letter.TypeE type, int resRest = 0, int percent = 0 )
 		{
 			// This lets at most one letter of each type exist per mine point.
-			foreach (var r in LocalMailStorage.GetLetters())
+			foreach (var existingLetter in LocalMailStorage.GetLetters())
 			{
-				var pointId = r.CustomData.GetValueAlways("minePointId", 0);
-				if (pointId == mineInfo.GlobePointId && r.Type == type)
+				var pointId = existingLetter.CustomData.GetValueAlways("minePointId", 0);
+				if (pointId == mineInfo.GlobePointId && existingLetter.Type == type)
 					return;
 			}
 

@@ -255,9 +255,9 @@ public class SoundManager : MonoBehaviour {
 	}
 
 	private void OnEventOfferScreenSound(int offerId) {
-		foreach (var os in _offerScreenSounds) {
-			if (os.OfferId == offerId) {
-				os.AudioSource.PlayRestricted();
+		foreach (var offerScreenSound in _offerScreenSounds) {
+			if (offerScreenSound.OfferId == offerId) {
+				offerScreenSound.AudioSource.PlayRestricted();
 			}
 		}
 	}
