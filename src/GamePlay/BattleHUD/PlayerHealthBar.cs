@@ -121,9 +121,9 @@ namespace GamePlay.BattleHUD
             var medkitView = medkitObject.GetComponent<MedkitItemView>();
             var item = medkitView.Item;
             var consumableType = item.TypeAsBattle().GetConsumableType();
-            var ms = UseConsumableData.Create(item.Id, consumableType);
+            var message = UseConsumableData.Create(item.Id, consumableType);
 
-            CommandsStreams.Main.OnNext("Connector.sendMessage", USE_CONSUMABLE_MESSAGE, ms);
+            CommandsStreams.Main.OnNext("Connector.sendMessage", USE_CONSUMABLE_MESSAGE, message);
         }
 
         void OnEventFightConsumableData(FightConsumableData data)
