@@ -75,9 +75,9 @@ namespace UI.Screens.CoopVictory
 				UserInfo userInfo = UserInfo.GetUserInfo();
 				MoneyType moneyType = _money.Data.MoneyType;
 				int moneyCount = userInfo.GetMoneyCount(moneyType.Code.ToString());
-				int num = Mathf.RoundToInt((float)_money.Data.Money * ((float)_storage.TerrorsSettings.DominationBonus / 100f));
-				int num2 = ((!_receivedDominationReward) ? _money.Data.Money : (_money.Data.Money + num));
-				int count = Mathf.Max(0, moneyCount - num2);
+				int dominationBonusMoney = Mathf.RoundToInt(_money.Data.Money * (_storage.TerrorsSettings.DominationBonus / 100f));
+				int receivedMoney = ((!_receivedDominationReward) ? _money.Data.Money : (_money.Data.Money + dominationBonusMoney));
+				int count = Mathf.Max(0, moneyCount - receivedMoney);
 				UIManager.OpenInformationPopup(moneyType, count);
 			}
 		}
@@ -109,42 +109,42 @@ namespace UI.Screens.CoopVictory
 				_rewardPicture.sprite = _money.Data.MoneyType.LoadBigIconSprite();
 				_rewardLabel.text = "+{0}".F(_money.Data.Money);
 			}
-			GameOverData fromContext = context.GetFromContext<GameOverData>();
-			AcceptData fromContext2 = context.GetFromContext<AcceptData>();
-			string playerId = fromContext2.PlayerId;
+			GameOverData gameOverData = context.GetFromContext<GameOverData>();
+			AcceptData acceptData = context.GetFromContext<AcceptData>();
+			string playerId = acceptData.PlayerId;
 			// The first lookup uses the accepted player id to find the team; the second finds the
 			// ally's damage.
-			GameOverData.DamagePercentInfo damagePercentInfo = fromContext.DamageInfo.Find((GameOverData.DamagePercentInfo info) => info.PlayerId == playerId);
-			GameOverData.DamagePercentInfo damagePercentInfo2 = fromContext.DamageInfo.Find((GameOverData.DamagePercentInfo info) => info.PlayerId == userInfo.CoopInformation.UserId);
+			GameOverData.DamagePercentInfo playerDamageInfo = gameOverData.DamageInfo.Find((GameOverData.DamagePercentInfo info) => info.PlayerId == playerId);
+			GameOverData.DamagePercentInfo allyDamageInfo = gameOverData.DamageInfo.Find((GameOverData.DamagePercentInfo info) => info.PlayerId == userInfo.CoopInformation.UserId);
 			_allyProfileButton.Initialize(userInfo.CoopInformation.UserId, false);
-			bool flag = false;
-			if (damagePercentInfo != null && damagePercentInfo2 != null)
+			bool hasDominationBonus = false;
+			if (playerDamageInfo != null && allyDamageInfo != null)
 			{
-				int damage = damagePercentInfo2.Damage;
-				Groups playerGroup = damagePercentInfo.Group;
+				int damage = allyDamageInfo.Damage;
+				Groups playerGroup = playerDamageInfo.Group;
 				// Share is taken against the whole team's damage. Example: ally 300 of 1000 gives
 				// 30%. A team total of 0 would divide by zero.
-				int inSum = fromContext.DamageInfo.FindAll((GameOverData.DamagePercentInfo player) => player.Group == playerGroup).Sum((GameOverData.DamagePercentInfo item) => item.Damage);
-				int num = Mathf.RoundToInt((float)(100 * damage) / (float)inSum);
-				_damageInfo.text = GeneratorUtils.GetPhrase(_storage, "VictoryCoopProfitLbl").F(num);
+				int inSum = gameOverData.DamageInfo.FindAll((GameOverData.DamagePercentInfo player) => player.Group == playerGroup).Sum((GameOverData.DamagePercentInfo item) => item.Damage);
+				int damagePercent = Mathf.RoundToInt((float)(100 * damage) / inSum);
+				_damageInfo.text = GeneratorUtils.GetPhrase(_storage, "VictoryCoopProfitLbl").F(damagePercent);
 				// The domination bonus is granted when the share is under 50%; it also assumes a
 				// money reward was found, as _money is read here.
-				_receivedDominationReward = num < 50;
+				_receivedDominationReward = damagePercent < 50;
 				if (_receivedDominationReward)
 				{
-					flag = true;
-					int num2 = Mathf.RoundToInt((float)_money.Data.Money * _storage.TerrorsSettings.DominationBonus / 100f);
-					_dominationRewardBonus.text = GeneratorUtils.GetPhrase(_storage, "CoopVictory_BonusText").F(num2, _money.Data.MoneyType.Code);
+					hasDominationBonus = true;
+					int dominationBonusMoney = Mathf.RoundToInt(_money.Data.Money * _storage.TerrorsSettings.DominationBonus / 100f);
+					_dominationRewardBonus.text = GeneratorUtils.GetPhrase(_storage, "CoopVictory_BonusText").F(dominationBonusMoney, _money.Data.MoneyType.Code);
 				}
 			}
 			else
 			{
 				_damageInfo.text = GeneratorUtils.GetPhrase(_storage, "VictoryCoopProfitLbl").F(0);
 			}
-			Animator component = GetComponent<Animator>();
-			if (component != null)
+			Animator animator = GetComponent<Animator>();
+			if (animator != null)
 			{
-				component.SetBool("isBonus", flag);
+				animator.SetBool("isBonus", hasDominationBonus);
 			}
 			// The texture is requested once now and again every frame in Update, since it may not
 			// exist yet; null answers are ignored.
