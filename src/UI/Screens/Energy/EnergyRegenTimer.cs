@@ -24,10 +24,10 @@ namespace UI.Screens.Energy
 		{
 			System.TimeSpan timeToNextRegen = _userEnergy.TimeToNextRegen;
 			// The label is redrawn only when the whole seconds change, not every frame.
-			int num = (int)timeToNextRegen.TotalSeconds;
-			if (_timeToRegen != num)
+			int secondsToNextRegen = (int)timeToNextRegen.TotalSeconds;
+			if (_timeToRegen != secondsToNextRegen)
 			{
-				_timeToRegen = num;
+				_timeToRegen = secondsToNextRegen;
 				_regenTimeLabel.UpdatePhrase(timeToNextRegen.ToGameString(true));
 			}
 		}
