@@ -17,18 +17,18 @@ namespace UI.Screens.SpecialOffers
 		/// </summary>
 		public int Compare(OfferAdapter x, OfferAdapter y)
 		{
-			int num = x.StartTime.CompareTo(y.StartTime);
-			if (num == 0 && x.OfferType == y.OfferType && y.OfferType == OfferButtonType.SimpleOffer)
+			int startTimeComparison = x.StartTime.CompareTo(y.StartTime);
+			if (startTimeComparison == 0 && x.OfferType == y.OfferType && y.OfferType == OfferButtonType.SimpleOffer)
 			{
 				// Both contexts must hold a SpecialOfferInfo with a stored offer, or this
 				// dereferences null.
-				SpecialOfferInfo fromContext = Utils.GetFromContext<SpecialOfferInfo>(x.Context);
-				SpecialOfferInfo fromContext2 = Utils.GetFromContext<SpecialOfferInfo>(y.Context);
-				ServerData.Offers storageOffer = fromContext.StorageOffer;
-				ServerData.Offers storageOffer2 = fromContext2.StorageOffer;
-				return storageOffer.Order.CompareTo(storageOffer2.Order);
+				SpecialOfferInfo xOfferInfo = Utils.GetFromContext<SpecialOfferInfo>(x.Context);
+				SpecialOfferInfo yOfferInfo = Utils.GetFromContext<SpecialOfferInfo>(y.Context);
+				ServerData.Offers xStorageOffer = xOfferInfo.StorageOffer;
+				ServerData.Offers yStorageOffer = yOfferInfo.StorageOffer;
+				return xStorageOffer.Order.CompareTo(yStorageOffer.Order);
 			}
-			return num;
+			return startTimeComparison;
 		}
 	}
 }

@@ -35,30 +35,30 @@ namespace UI.Screens.SpecialOffers
 		{
 			// Re-filters the full list on every change rather than using the command arguments, so
 			// any add, remove or status change yields the same result.
-			SpecialOfferInfo[] array = _userInfo.SpecialOffers.Offers.Where((SpecialOfferInfo info) => info.Status.CurrentValue == SpecialOfferInfo.StatusType.Active && info.StorageOffer.Bonus.Any((Bonus b) => b.DataIsItem())).ToArray();
-			if (array.Any())
+			SpecialOfferInfo[] activeItemOffers = _userInfo.SpecialOffers.Offers.Where((SpecialOfferInfo info) => info.Status.CurrentValue == SpecialOfferInfo.StatusType.Active && info.StorageOffer.Bonus.Any((Bonus b) => b.DataIsItem())).ToArray();
+			if (activeItemOffers.Any())
 			{
 				// Only the first matching offer and its first item bonus are previewed; later
 				// offers are ignored.
-				_item = array.First().StorageOffer.Bonus.First((Bonus bonus) => bonus.DataIsItem()).DataAsItem().Id;
-				string text = string.Empty;
+				_item = activeItemOffers.First().StorageOffer.Bonus.First((Bonus bonus) => bonus.DataIsItem()).DataAsItem().Id;
+				string prefabPath = string.Empty;
 				if (_item.IsArmor())
 				{
-					text = _item.TypeAsArmor().BaseArmorPrefab;
+					prefabPath = _item.TypeAsArmor().BaseArmorPrefab;
 				}
 				else if (_item.IsCompanion())
 				{
-					text = _item.TypeAsCompanion().Bot.Unit.GetBasePrefabPath();
+					prefabPath = _item.TypeAsCompanion().Bot.Unit.GetBasePrefabPath();
 				}
 				else if (_item.IsWeapon())
 				{
-					text = _item.UiPrefab;
+					prefabPath = _item.UiPrefab;
 				}
 				// Items that are neither armor, companion nor weapon leave the path empty, so no
 				// model is shown and the previous one stays.
-				if (!string.IsNullOrEmpty(text))
+				if (!string.IsNullOrEmpty(prefabPath))
 				{
-					ShowModel(text);
+					ShowModel(prefabPath);
 				}
 			}
 			else
@@ -77,28 +77,28 @@ namespace UI.Screens.SpecialOffers
 		/// </summary>
 		protected override void OnInstanceCreated(GameObject model, string path)
 		{
-			Animator component = model.GetComponent<Animator>();
-			if (component == null)
+			Animator animator = model.GetComponent<Animator>();
+			if (animator == null)
 			{
 				return;
 			}
 			// An uninitialized Animator would not accept the parameters set below, so it is
 			// rebound first.
-			if (!component.isInitialized)
+			if (!animator.isInitialized)
 			{
-				component.Rebind();
+				animator.Rebind();
 			}
 			if (_item.IsArmor())
 			{
-				component.SetInteger("interface", 1);
+				animator.SetInteger("interface", 1);
 			}
 			else if (_item.IsCompanion())
 			{
-				component.SetInteger("interface", 0);
+				animator.SetInteger("interface", 0);
 			}
 			else if (_item.IsWeapon())
 			{
-				component.SetBool("isAtBase", true);
+				animator.SetBool("isAtBase", true);
 			}
 			// Saves the parameters just set so the restorer can reapply them later.
 			model.AddComponent<MecanimAnimatorParametersRestorer>().SaveState();
