@@ -171,12 +171,12 @@ namespace UI.Screens.AnotherPlayerProfile
             // Throws if two views are configured with the same weapon kind.
             var weaponStatsViewsByKind = _weaponStatsViews.ToDictionary(view => view.WeaponKind);
 
-            for (var num = 0; num < mostPopular.Count(); num++)
+            for (var i = 0; i < mostPopular.Count(); i++)
             {
-                var weaponKind = mostPopular[num];
+                var weaponKind = mostPopular[i];
 
                 weaponStatsViewsByKind[weaponKind]
-                    .ShowFavouriteSection(num == 0)
+                    .ShowFavouriteSection(i == 0)
                     .SetIcon(_weaponIconsDictioary[weaponKind])
                     .SetProgress((float)weaponsStats[weaponKind]);
             }

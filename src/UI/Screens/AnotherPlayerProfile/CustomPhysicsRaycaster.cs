@@ -83,9 +83,9 @@ namespace UI.Screens.AnotherPlayerProfile
 			RaycastCore(eventData, resultAppendList);
 
 			// Walks backwards so RemoveAt does not shift entries still to be checked.
-			for (int num = resultAppendList.Count - 1; num >= count; --num)
+			for (int i = resultAppendList.Count - 1; i >= count; --i)
 			{
-				var result = resultAppendList[num];
+				var result = resultAppendList[i];
 				if (result.module != this)
 					continue;
 				if (result.gameObject.tag == _clickTag && result.gameObject.activeSelf)
@@ -100,7 +100,7 @@ namespace UI.Screens.AnotherPlayerProfile
 					}
 				}
 
-				resultAppendList.RemoveAt(num);
+				resultAppendList.RemoveAt(i);
 			}
 		}
 
@@ -114,13 +114,13 @@ namespace UI.Screens.AnotherPlayerProfile
 			float distanceToClipPlane;
 			ComputeRayAndDistance(eventData, out ray, out distanceToClipPlane);
 
-			int num;
+			int hitCount;
 			// Zero means unlimited and allocates a fresh array per raycast; otherwise a fixed
 			// buffer is reused and reallocated only when the limit changes.
 			if (_maxRayIntersections == 0)
 			{
 				_raycastHits = Physics.RaycastAll(ray, distanceToClipPlane, FinalEventMask);
-				num = _raycastHits.Length;
+				hitCount = _raycastHits.Length;
 			}
 			else
 			{
@@ -129,29 +129,29 @@ namespace UI.Screens.AnotherPlayerProfile
 					_raycastHits = new RaycastHit[_maxRayIntersections];
 					_lastMaxRayIntersections = _maxRayIntersections;
 				}
-				num = Physics.RaycastNonAlloc(ray, _raycastHits, distanceToClipPlane, FinalEventMask);
+				hitCount = Physics.RaycastNonAlloc(ray, _raycastHits, distanceToClipPlane, FinalEventMask);
 			}
 
-			if (num > 1)
+			if (hitCount > 1)
 			{
-				// This sorts only the first num slots, which hold the hits from this cast.
-				Array.Sort(_raycastHits, 0, num, Comparer<RaycastHit>.Create((r1, r2) => r1.distance.CompareTo(r2.distance)));
+				// This sorts only the first hitCount slots, which hold the hits from this cast.
+				Array.Sort(_raycastHits, 0, hitCount, Comparer<RaycastHit>.Create((r1, r2) => r1.distance.CompareTo(r2.distance)));
 			}
 
-			if (num == 0)
+			if (hitCount == 0)
 			{
 				return;
 			}
 
-			for (int num2 = 0; num2 < num; num2++)
+			for (int i = 0; i < hitCount; i++)
 			{
 				var result = new RaycastResult
 				{
-					gameObject = _raycastHits[num2].collider.gameObject,
+					gameObject = _raycastHits[i].collider.gameObject,
 					module = this,
-					distance = _raycastHits[num2].distance,
-					worldPosition = _raycastHits[num2].point,
-					worldNormal = _raycastHits[num2].normal,
+					distance = _raycastHits[i].distance,
+					worldPosition = _raycastHits[i].point,
+					worldNormal = _raycastHits[i].normal,
 					screenPosition = eventData.position,
 					index = resultAppendList.Count,
 					sortingLayer = 0,
