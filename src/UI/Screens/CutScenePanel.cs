@@ -102,11 +102,10 @@ namespace UI.Screens
 				_timer += GameTime.DeltaTime;
 				// Strips shrink and field of view eases from cutscene to fight value over the same
 				// duration.
-				float num = Mathf.Lerp(_defaultStripHeight, 0f, _timer / _cameraMovementDuration);
-				RectTransform[] strips = _strips;
-				foreach (RectTransform rectTransform in strips)
+				float stripHeight = Mathf.Lerp(_defaultStripHeight, 0f, _timer / _cameraMovementDuration);
+				foreach (RectTransform rectTransform in _strips)
 				{
-					rectTransform.SetHeight(num);
+					rectTransform.SetHeight(stripHeight);
 				}
 				float t = Mathf.Clamp01(_timer / _cameraMovementDuration);
 				FightSettings fightSettings = _storage.FightSettings;
@@ -164,8 +163,7 @@ namespace UI.Screens
 
 		private void SetStripsHeight(float height)
 		{
-			RectTransform[] strips = _strips;
-			foreach (RectTransform rectTransform in strips)
+			foreach (RectTransform rectTransform in _strips)
 			{
 				rectTransform.SetHeight(height);
 			}
