@@ -35,20 +35,20 @@ namespace UI.Screens.FightExit
 			// Codes 1 and 2 come first, then the rest by Ord shifted by 2 so they never tie with
 			// those two.
 			List<MoneyType> rewards = intersect.Intersect(moneyByType.Keys).OrderBy(GetMoneyOrder).ToList();
-			FightExitScreenItem[] componentsInChildren = _itemsRoot.GetComponentsInChildren<FightExitScreenItem>(true);
+			FightExitScreenItem[] items = _itemsRoot.GetComponentsInChildren<FightExitScreenItem>(true);
 			int i = 0;
 			// Extra rewards beyond the available item slots are dropped.
-			int num = Math.Min(rewards.Count, componentsInChildren.Length);
-			for (; i < num; i++)
+			int filledCount = Math.Min(rewards.Count, items.Length);
+			for (; i < filledCount; i++)
 			{
 				MoneyType type = rewards[i];
 				UserInfo.MoneyCount value = moneyByType[type];
-				componentsInChildren[i].Initialize(value);
+				items[i].Initialize(value);
 			}
 			// Leftover slots are hidden; hidden slots are not reactivated here.
-			for (int j = rewards.Count; j < componentsInChildren.Length; j++)
+			for (int j = rewards.Count; j < items.Length; j++)
 			{
-				componentsInChildren[j].gameObject.SetActive(false);
+				items[j].gameObject.SetActive(false);
 			}
 			_animator.SetInteger("Type", 1);
 		}
