@@ -15,10 +15,10 @@ namespace UI.Screens
 		{
 			if (_values != null && _values.Length >= 1)
 			{
-				SetPhrase component = GetComponent<SetPhrase>();
-				if (component != null)
+				SetPhrase setPhrase = GetComponent<SetPhrase>();
+				if (setPhrase != null)
 				{
-					component.UpdatePhrase(_values);
+					setPhrase.UpdatePhrase(_values);
 				}
 			}
 		}

@@ -39,24 +39,24 @@ namespace UI.Screens.Dialog
                 {
                     GameObject subscribedGameObject = hit.collider.gameObject;
 
-                    TutorialUnit component = subscribedGameObject.GetComponent<TutorialUnit>();
+                    TutorialUnit tutorialUnit = subscribedGameObject.GetComponent<TutorialUnit>();
 
                     // Only one level up is searched; deeper child colliders are not matched.
-                    bool isHitParent = component == null;
+                    bool isHitParent = tutorialUnit == null;
                     if (isHitParent)
                     {
                         Transform parent = hit.collider.gameObject.transform.parent;
                         if (parent != null)
                         {
-                            component = parent.GetComponent<TutorialUnit>();
+                            tutorialUnit = parent.GetComponent<TutorialUnit>();
                         }
                     }
 
-                    if (component != null)
+                    if (tutorialUnit != null)
                     {
                         CommandsStreams.Main.OnNext(
                             "StoryController.EventRaycastUnitWithId",
-                            component.Identifier
+                            tutorialUnit.Identifier
                         );
                     }
                 }

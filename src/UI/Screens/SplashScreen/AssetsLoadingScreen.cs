@@ -81,10 +81,10 @@ namespace UI.Screens.SplashScreen
 
 		private void DisableAnimation()
 		{
-			Animator component = GetComponent<Animator>();
-			if (component != null)
+			Animator animator = GetComponent<Animator>();
+			if (animator != null)
 			{
-				component.SetBool("NoAnimation", value: true);
+				animator.SetBool("NoAnimation", value: true);
 			}
 		}
 

@@ -35,8 +35,8 @@ namespace UI.Screens.TechnologiesList
             _profitsContainer.Clear();
             _profitsContainer.FillWithItems(technology.Profits, (profit, go) =>
             {
-                var component = go.GetComponent<TechnologyBenefit>();
-                component.Initialize(profit.Description, profit.Type, null);
+                var benefit = go.GetComponent<TechnologyBenefit>();
+                benefit.Initialize(profit.Description, profit.Type, null);
             });
         }
     }
