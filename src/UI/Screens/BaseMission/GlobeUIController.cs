@@ -1057,14 +1057,14 @@ namespace UI.Screens.BaseMission
         /// render texture's pixel size and unprojects it through the globe camera. The screen-space
         /// z (depth) passes through unchanged.
         /// </summary>
-        private Vector3 TranslateWorldToWorld(Vector3 vector)
+        private Vector3 TranslateWorldToWorld(Vector3 worldPosition)
         {
-            return _camera.ScreenToWorldPoint(_mainCamera.WorldToScreenPoint(vector) * GetRatio());
+            return _camera.ScreenToWorldPoint(_mainCamera.WorldToScreenPoint(worldPosition) * GetRatio());
         }
 
-        private Vector3 TranslateViewportToWorld(Vector3 vector)
+        private Vector3 TranslateViewportToWorld(Vector3 viewportPosition)
         {
-            return _camera.ViewportToWorldPoint(vector);
+            return _camera.ViewportToWorldPoint(viewportPosition);
         }
 
         /// <summary>
