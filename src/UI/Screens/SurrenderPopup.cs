@@ -66,7 +66,7 @@ namespace UI.Screens
       CommandsStreams.Main.OnNext("Connector.exit");
     }
     
-    private static void OnGameOver(GameOverData arg1)
+    private static void OnGameOver(GameOverData gameOverData)
     {
       UIManager.CloseScreen(ScreenType.SurrenderPopup);
     }

@@ -86,7 +86,7 @@ namespace UI.Screens.Bank
 			}
 		}
 
-		private void OnBankItemsChange(ReactiveListCommand arg1, ConsumableBankItem[] arg2)
+		private void OnBankItemsChange(ReactiveListCommand command, ConsumableBankItem[] bankItems)
 		{
 			FillPremiumInformation();
 			FillPriceLabels();

@@ -36,7 +36,7 @@ namespace UI.Screens.CompanionsProfile
             };
         }
 
-        private void OnCompanionsUpdated(ReactiveListCommand arg1, CompanionInfo[] arg2)
+        private void OnCompanionsUpdated(ReactiveListCommand command, CompanionInfo[] companions)
         {
             // Every change to the companion list sets visibility again from the current count.
             this.gameObject.SetActive(_userInfo.Companions.Count > 0);

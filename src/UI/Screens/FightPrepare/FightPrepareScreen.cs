@@ -284,12 +284,12 @@ namespace UI.Screens.FightPrepare
             }
         }
 
-        private void OnChangeSelectedConsumables(ReactiveListCommand arg1, Item[] arg2)
+        private void OnChangeSelectedConsumables(ReactiveListCommand command, Item[] consumables)
         {
             SyncWithServer();
         }
 
-        private void OnChangeSelectedMedkit(Item obj)
+        private void OnChangeSelectedMedkit(Item medkit)
         {
             SyncWithServer();
         }

@@ -108,7 +108,7 @@ namespace UI.Screens.MissionRewardsPvP {
         /// <summary>
         /// A RewardRowAnimated event from any object moves the medal sequence forward.
         /// </summary>
-        private void OnMecanimEvent(string eventName, GameObject obj) {
+        private void OnMecanimEvent(string eventName, GameObject sender) {
             if (eventName != "RewardRowAnimated") return;
             _runNextAnimation = true;
         }

@@ -146,11 +146,11 @@ namespace UI.Screens.SplashScreen
             }
         }
 
-        private void OnMecanimEvent(string mecanimEvent, GameObject obj)
+        private void OnMecanimEvent(string mecanimEvent, GameObject sender)
         {
             // The broadcaster sends events from every animator; only this screen's own object
             // counts.
-            if (obj != gameObject)
+            if (sender != gameObject)
             {
                 return;
             }

@@ -53,11 +53,11 @@ namespace UI.Screens.Story {
 
         private void OnEventReturnToScreenWithType(ScreenType type) { this.OnScreenOpen(type); }
 
-        private void OnScreenWithContext(ScreenType type, bool arg2, object arg3) {
+        private void OnScreenWithContext(ScreenType type, bool shouldHidePrevScreen, object context) {
             this.OnScreenOpen(type);
         }
 
-        private void OnOpenScreen(ScreenType type, bool arg2) { this.OnScreenOpen(type); }
+        private void OnOpenScreen(ScreenType type, bool shouldHidePrevScreen) { this.OnScreenOpen(type); }
 
         private void OnScreenOpen(ScreenType type) {
             UserInfo userInfo = UserInfo.GetUserInfo();

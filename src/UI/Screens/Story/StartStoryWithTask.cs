@@ -49,11 +49,11 @@ namespace UI.Screens.Story {
                     this.CheckCurrentScreen));
         }
 
-        private void OnOpenScreen(ScreenType type, bool arg2) { this.OnScreenOpen(type); }
+        private void OnOpenScreen(ScreenType type, bool shouldHidePrevScreen) { this.OnScreenOpen(type); }
 
         private void OnEventReturnToScreenWithType(ScreenType type) { this.OnScreenOpen(type); }
 
-        private void OnScreenWithContext(ScreenType type, bool arg2, object arg3) {
+        private void OnScreenWithContext(ScreenType type, bool shouldHidePrevScreen, object context) {
             this.OnScreenOpen(type);
         }
 

@@ -40,7 +40,7 @@ namespace UI.Screens.WeaponUpgrade
             };
         }
 
-        private void OnUserWeaponsChanged(ReactiveListCommand arg1, WeaponInfo[] arg2)
+        private void OnUserWeaponsChanged(ReactiveListCommand command, WeaponInfo[] weapons)
         {
             UpdateNewIndicatorState();
         }

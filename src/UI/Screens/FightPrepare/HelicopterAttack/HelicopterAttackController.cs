@@ -61,7 +61,7 @@ namespace UI.Screens.FightPrepare.HelicopterAttack
 		/// Saves the camera state before Cinemachine and the skybox change it, so OnStopped can
 		/// restore it.
 		/// </summary>
-		private void OnPlayed(PlayableDirector obj)
+		private void OnPlayed(PlayableDirector director)
 		{
 			ToggleAnimators(true);
 			_cameraMemento = new TransitionView.CameraMemento(_camera);
@@ -71,7 +71,7 @@ namespace UI.Screens.FightPrepare.HelicopterAttack
 			CommandsStreams.Main.OnNext("TransitionView.FadeInterfaces", true);
 		}
 
-		private void OnPaused(PlayableDirector obj)
+		private void OnPaused(PlayableDirector director)
 		{
 		}
 
@@ -79,7 +79,7 @@ namespace UI.Screens.FightPrepare.HelicopterAttack
 		/// Order matters: unsubscribe first so the deactivation below does not fire stopped again,
 		/// then restore the camera, and only then announce that the cut scene finished.
 		/// </summary>
-		private void OnStopped(PlayableDirector obj)
+		private void OnStopped(PlayableDirector director)
 		{
 			CommandsStreams.Main.OnNext("TransitionView.FadeInterfaces", false);
 			ClearDirectorSubscriptions();
