@@ -93,14 +93,14 @@ namespace UI.Screens.Energy
 			Storage storage = Storage.GetStorage();
 			// Both price lookups pass 3 as their first argument, so labels and the NoStims flag
 			// come from that tier.
-			global::ServerData.EnergySettings.MoneyPricesItem priceInfo = storage.EnergySettings.GetPriceInfo(3, 18);
-			global::ServerData.EnergySettings.MoneyPricesItem priceInfo2 = storage.EnergySettings.GetPriceInfo(3, 2);
+			global::ServerData.EnergySettings.MoneyPricesItem stimulantsPriceInfo = storage.EnergySettings.GetPriceInfo(3, 18);
+			global::ServerData.EnergySettings.MoneyPricesItem gemsPriceInfo = storage.EnergySettings.GetPriceInfo(3, 2);
 			// NoStims turns on when stimulants held are fewer than the price.
-			_animator.SetBool("NoStims", _userStimulants.CurrentValue < priceInfo.Price);
-			_incForStimulantsLabel.UpdatePhrase(priceInfo.Money);
-			_incForGemsLabel.UpdatePhrase(priceInfo2.Money);
-			_stimulantsCostLabel.text = priceInfo.Price.ToString();
-			_gemsCostLabel.text = priceInfo2.Price.ToString();
+			_animator.SetBool("NoStims", _userStimulants.CurrentValue < stimulantsPriceInfo.Price);
+			_incForStimulantsLabel.UpdatePhrase(stimulantsPriceInfo.Money);
+			_incForGemsLabel.UpdatePhrase(gemsPriceInfo.Money);
+			_stimulantsCostLabel.text = stimulantsPriceInfo.Price.ToString();
+			_gemsCostLabel.text = gemsPriceInfo.Price.ToString();
 		}
 
 		private void OnEnergyChanged(int currentValue)
