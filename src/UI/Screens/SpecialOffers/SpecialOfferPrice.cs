@@ -31,11 +31,11 @@ namespace UI.Screens.SpecialOffers
 				if (Utils.IsNonEmpty(offer.DiscountSku))
 				{
 					// If several bank products share the SKU, the last one wins.
-					SpecialOfferBankItem specialOfferBankItem = userInfo.SpecialOffers.AvailableBankProducts.LastOrDefault((SpecialOfferBankItem item) => item.Sku == offer.DiscountSku);
-					if (specialOfferBankItem != null)
+					SpecialOfferBankItem discountBankItem = userInfo.SpecialOffers.AvailableBankProducts.LastOrDefault((SpecialOfferBankItem item) => item.Sku == offer.DiscountSku);
+					if (discountBankItem != null)
 					{
 						// An unmatched discount SKU leaves the label empty and logs nothing.
-						SetBankPayment(specialOfferBankItem);
+						SetBankPayment(discountBankItem);
 					}
 				}
 				else if (offer.DiscountPrice.Count > 0)
@@ -51,8 +51,8 @@ namespace UI.Screens.SpecialOffers
 			else if (Utils.IsNonEmpty(offer.Sku))
 			{
 				// Find may return null; SetBankPayment then shows an empty label.
-				SpecialOfferBankItem specialOfferBankItem2 = userInfo.SpecialOffers.AvailableBankProducts.Find((SpecialOfferBankItem item) => item.Sku == offer.Sku);
-				SetBankPayment(specialOfferBankItem2);
+				SpecialOfferBankItem bankItem = userInfo.SpecialOffers.AvailableBankProducts.Find((SpecialOfferBankItem item) => item.Sku == offer.Sku);
+				SetBankPayment(bankItem);
 			}
 			else if (offer.Price.Count > 0)
 			{
