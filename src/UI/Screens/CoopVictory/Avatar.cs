@@ -35,8 +35,8 @@ namespace UI.Screens.CoopVictory
 			// An unknown id keeps the previous sprite and only logs a warning.
 			if (avatars.ContainsKey(avatarId))
 			{
-				Avatars avatars2 = avatars[avatarId];
-				_avatar.sprite = avatars2.LoadSprite();
+				Avatars avatar = avatars[avatarId];
+				_avatar.sprite = avatar.LoadSprite();
 			}
 			else
 			{
