@@ -186,19 +186,19 @@ namespace UI.Screens.Tasks
           break;
         case Target.StatisticE.CompanionUpgrade:
           // CompanionsProfile gets a new, empty, non-null object as its context.
-          var context2 = new object();
-          StartCoroutine(OpenScreen(BottomConroller.BaseSceneType.Hangar, ScreenType.CompanionsProfile, context2));
+          var companionsContext = new object();
+          StartCoroutine(OpenScreen(BottomConroller.BaseSceneType.Hangar, ScreenType.CompanionsProfile, companionsContext));
           break;
         case Target.StatisticE.MinesBuild:
           // The globe is focused on the first unbuilt mine, or on -1 when every mine is built.
           var mine = userInfo.Mines.Points.Find(info => !info.IsMineBuilded.CurrentValue);
-          var context3 = Utils.WrapToContext(mine != null ? mine.GlobePointId : -1);
-          StartCoroutine(OpenScreen(BottomConroller.BaseSceneType.Center, ScreenType.GlobeScreen, context3));
+          var unbuiltMineContext = Utils.WrapToContext(mine != null ? mine.GlobePointId : -1);
+          StartCoroutine(OpenScreen(BottomConroller.BaseSceneType.Center, ScreenType.GlobeScreen, unbuiltMineContext));
           break;
         case Target.StatisticE.DialogComplete:
-          var target3 = target.DataAsDialogComplete();
+          var dialogCompleteData = target.DataAsDialogComplete();
           // A location that maps to None opens nothing.
-          var sceneType = target3.BaseLocation.ToBaseSceneType();
+          var sceneType = dialogCompleteData.BaseLocation.ToBaseSceneType();
           if (sceneType != BottomConroller.BaseSceneType.None)
           {
             StartCoroutine(OpenBaseLocation(sceneType));
@@ -208,8 +208,8 @@ namespace UI.Screens.Tasks
           // Picks the built mine with the largest positive MinedCount; with none, the context is
           // -1.
           var mineInfo = userInfo.Mines.Points.ToList().FindAll(info => info.IsMineBuilded.CurrentValue && info.MinedCount.CurrentValue > 0).FindMax(info => info.MinedCount.CurrentValue);
-          var context4 = Utils.WrapToContext(mineInfo != null ? mineInfo.GlobePointId : -1);
-          StartCoroutine(OpenScreen(BottomConroller.BaseSceneType.Center, ScreenType.GlobeScreen, context4));
+          var droneMineContext = Utils.WrapToContext(mineInfo != null ? mineInfo.GlobePointId : -1);
+          StartCoroutine(OpenScreen(BottomConroller.BaseSceneType.Center, ScreenType.GlobeScreen, droneMineContext));
           break;
         default:
           Debug.LogError("Unknown task goal: " + target.StatisticType);
