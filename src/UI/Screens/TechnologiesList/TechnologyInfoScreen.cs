@@ -224,9 +224,9 @@ namespace UI.Screens.TechnologiesList
                 ServerData.Money.MoneyStruct priceMoney = price[i].Data;
 
                 /////////////////////// Цена без скидки.
-                ResourceCountIcon priceScript2 = UndiscountedPriceResources[i];
-                priceScript2.SetPrice(priceMoney.Money, priceMoney.MoneyType, true);
-                priceScript2.gameObject.SetActive(true);
+                ResourceCountIcon undiscountedPriceScript = UndiscountedPriceResources[i];
+                undiscountedPriceScript.SetPrice(priceMoney.Money, priceMoney.MoneyType, true);
+                undiscountedPriceScript.gameObject.SetActive(true);
 
                 ResourceCountIcon priceScript = PriceResources[i];
                 int moneyValue = priceMoney.Money;
