@@ -317,9 +317,9 @@ namespace UI.Screens.Patrol
         private void UpdateSelectedItem()
         {
             if(_lastSelected == null) return;
-            foreach (var version0 in _items)
+            foreach (var item in _items)
             {
-                version0.IsSelected.OnNext(_lastSelected.CompanionInfo.Id == version0.CompanionInfo.Id);
+                item.IsSelected.OnNext(_lastSelected.CompanionInfo.Id == item.CompanionInfo.Id);
             }
         }
 
