@@ -81,7 +81,7 @@ namespace UI.Screens.BaseMission
                 yield break;
 
             var storage = Storage.GetStorage();
-            var reconnectTimeout = (float) storage.Settings.ReconnectTimeout;
+            var reconnectTimeout = storage.Settings.ReconnectTimeout;
             var wasPinged = false;
 
             // Stops once the reset moment has passed, leaving the last label text as it was.

@@ -75,7 +75,7 @@ namespace UI.Screens.LeagueScreen
             ShowRowWithType(place, data);
 
             // A missing avatar id gives null, so the avatar keeps its old sprite.
-            var avatar = _storage.Avatars.GetValueAlways((int) data.Avatar, null);
+            var avatar = _storage.Avatars.GetValueAlways(data.Avatar, null);
             if (avatar != null)
             {
                 _avatars.ForEach(item =>

@@ -51,7 +51,7 @@ namespace UI.Screens.MissionRewards {
             {
                 var money = bonus.DataAsMoney().Data;
                 _moneyType = money.MoneyType;
-                _count = (int)money.Money;
+                _count = money.Money;
                 sprite = money.MoneyType.LoadBigIconSprite();
             }
             else if (bonus.DataIsItem())
@@ -76,7 +76,7 @@ namespace UI.Screens.MissionRewards {
 
         public void SetBonusItem(BonusMoneyInfo bonusMoneyInfo) {
             _moneyType = bonusMoneyInfo.MoneyType;
-            Initialize((int)bonusMoneyInfo.Value, bonusMoneyInfo.MoneyType.LoadBigIconSprite(), null);
+            Initialize(bonusMoneyInfo.Value, bonusMoneyInfo.MoneyType.LoadBigIconSprite(), null);
         }
 
         public void SetBonusItem(BonusTechnologyInfo bonusTechnologyInfo) {

@@ -206,7 +206,7 @@ namespace UI.Screens.MissionRewardsPvP {
                 if (bonusMoney.Value <= 0) {
                     continue;
                 }
-                AddRewardContainerItem((int)bonusMoney.Value, bonusMoney.MoneyType.Code);
+                AddRewardContainerItem(bonusMoney.Value, bonusMoney.MoneyType.Code);
             }
         }
 

@@ -164,7 +164,7 @@ namespace UI.Screens.Settings
 				return value;
 			}
 
-			var d          = (float)value / (float)rounder;
+			var d          = (float)value / rounder;
 			var roundedInt = Mathf.RoundToInt(d);
 			return roundedInt * rounder;
 		}

@@ -28,9 +28,9 @@ namespace UI.Screens.SpecialOffers
         {
             // Companion DPS is rounded to one decimal before display, so 12.345 is shown as 12.3;
             // a missing companion counts as 0.
-            var userDps = userCompanion != null ? (double) System.Math.Round(userCompanion.GetDps(), 1) : 0;
-            var offerDps = (double) System.Math.Round(offerCompanion.GetDps(), 1);
-            var maxDps = (double) System.Math.Round(offerCompanion.GetMaxDps(), 1);
+            var userDps = userCompanion != null ? System.Math.Round(userCompanion.GetDps(), 1) : 0;
+            var offerDps = System.Math.Round(offerCompanion.GetDps(), 1);
+            var maxDps = System.Math.Round(offerCompanion.GetMaxDps(), 1);
             var damageType = offerCompanion.ItemCompanion.DamageType;
             // No user weapon is passed, so the current damage icon always shows the offered
             // companion's damage type.

@@ -40,9 +40,9 @@ namespace UI.Screens.FightPrepare.Pvp
 
             // Only the first reward of each place is shown; First throws if a place has no
             // rewards.
-            _firstPlaceMedals.text = Mathf.RoundToInt((float) storage.PvpChallenges.Rewards.Place1.First().Amount).ToString();
-            _secondPlaceMedals.text = Mathf.RoundToInt((float) storage.PvpChallenges.Rewards.Place2.First().Amount).ToString();
-            _thirdPlaceMedals.text = Mathf.RoundToInt((float) storage.PvpChallenges.Rewards.Place3.First().Amount).ToString();
+            _firstPlaceMedals.text = Mathf.RoundToInt(storage.PvpChallenges.Rewards.Place1.First().Amount).ToString();
+            _secondPlaceMedals.text = Mathf.RoundToInt(storage.PvpChallenges.Rewards.Place2.First().Amount).ToString();
+            _thirdPlaceMedals.text = Mathf.RoundToInt(storage.PvpChallenges.Rewards.Place3.First().Amount).ToString();
         }
 
         void Update()

@@ -82,7 +82,7 @@ namespace UI.Screens.FightPrepare.Coop.Shop
             _updatesCount = updatesCount;
             _resetPrice = _store.ResetPrice;
             var money = GetResetPrice(updatesCount);
-            _updatePrice.Initialize((int) _resetPrice.MoneyType.Code, money);
+            _updatePrice.Initialize(_resetPrice.MoneyType.Code, money);
         }
 
         private int GetResetPrice(int updatesCount)
