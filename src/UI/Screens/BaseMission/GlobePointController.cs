@@ -51,8 +51,7 @@ public abstract class GlobePointController<T>: IDisposable where T: IUserPoint, 
                 OnPointRemoved(points);
                 break;
             case ReactiveListCommand.Clear:
-                Dictionary<int, GlobePoint>.ValueCollection globePoints = _globePointByPointId.Values;
-                foreach (GlobePoint point in globePoints)
+                foreach (GlobePoint point in _globePointByPointId.Values)
                 {
                     _pointController.DestroyPoint(point);
                 }
