@@ -57,9 +57,9 @@ namespace UI.Screens.FightExit
 		{
 			switch (moneyType.Code)
 			{
-			case 1:
+			case AdminInfo.MONEY_CODE_BIO:
 				return 0;
-			case 2:
+			case AdminInfo.MONEY_CODE_GEM:
 				return 1;
 			default:
 				return moneyType.Ord + 2;

@@ -96,10 +96,10 @@ namespace UI.Screens.FightPrepare {
         /// </summary>
         public void Init(List<Money> fightCost, bool isPvP = false) {
             var userInfo = UserInfo.GetUserInfo();
-            var money = fightCost.Find(moneyIterator => moneyIterator.Data.MoneyType.Code == 3);
+            var money = fightCost.Find(moneyIterator => moneyIterator.Data.MoneyType.Code == CurrencyType.Energy);
             RequiredEnergy = money != null ? money.Data.Money : 0;
             _subscriptions = new CompositeDisposable {
-                userInfo.GetMoney(3).Count.Subscribe(OnEnergyCountChanged)
+                userInfo.GetMoney(CurrencyType.Energy).Count.Subscribe(OnEnergyCountChanged)
             };
             if (userInfo.HasPremium()) {
                 IndicatorState = IndicatorStates.Premium;

@@ -524,8 +524,8 @@ namespace UI.Screens.MissionRewards
             var storage = Storage.GetStorage();
             var userInfo = UserInfo.GetUserInfo();
             // Medals are money type code 11; the same code selects the balance.
-            var moneyType = storage.MoneyTypes.FindValue(type => type.Code == 11);
-            var preValue = userInfo.GetMoneyCount(11.ToString());
+            var moneyType = storage.MoneyTypes.FindValue(type => type.Code == AdminInfo.MONEY_CODE_MEDAL);
+            var preValue = userInfo.GetMoneyCount(AdminInfo.MONEY_CODE_MEDAL.ToString());
             var userCount = Mathf.Max(0, preValue - _totalRewardedMedals);
             var reward = new RewardItemBase.RewardData(moneyType, medalsReward.Count, medalsReward.Count, userCount, userInfo)
             {

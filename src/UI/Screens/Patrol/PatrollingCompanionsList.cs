@@ -455,7 +455,7 @@ namespace UI.Screens.Patrol
         private int GetRewardOrder(IReward reward)
         {
             var m = reward.Special? 6 : 0;
-            if (reward.Money != null && reward.Money.Code == 2)
+            if (reward.Money != null && reward.Money.Code == AdminInfo.MONEY_CODE_GEM)
             {
                 return m + 5;
             }
