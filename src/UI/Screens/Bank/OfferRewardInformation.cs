@@ -38,7 +38,7 @@ namespace UI.Screens.Bank
 			var amount = moneyBonus.Money;
 			// The reward multiplier is applied to every money type except code 2. The result is
 			// floored, so 15 × 1.5 shows as 22.
-			if (moneyBonus.MoneyType.Code != 2)
+			if (moneyBonus.MoneyType.Code != AdminInfo.MONEY_CODE_GEM)
 			{
 				//Только вычисляем мультипликатор для монет
 				var multiplier = ServerSide.UserInfo.GetUserInfo().GetCurrentRewardMultiplier();

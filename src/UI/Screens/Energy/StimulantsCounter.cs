@@ -19,7 +19,7 @@ namespace UI.Screens.Energy
 			UserInfo userInfo = UserInfo.GetUserInfo();
 			_subscriptions = new CompositeDisposable
 			{
-				userInfo.GetMoney(18).Count.Subscribe(OnStimulantsCountChanged)
+				userInfo.GetMoney(AdminInfo.MONEY_CODE_STIMULATOR).Count.Subscribe(OnStimulantsCountChanged)
 			};
 		}
 
