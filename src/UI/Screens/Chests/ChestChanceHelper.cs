@@ -22,14 +22,14 @@ namespace UI.Screens.Chests
             var storage = Storage.GetStorage();
             var userLevel = UserInfo.GetUserInfo().Level.CurrentValue;
 
-            foreach (var keyValuePair in storage.ChestItems)
+            foreach (var chestItemPair in storage.ChestItems)
             {
-                var isSuitableLevel = keyValuePair.Value.LevelMin <= userLevel && userLevel <= keyValuePair.Value.LevelMax;
-                if (keyValuePair.Value.Group != groupId || !isSuitableLevel)
+                var isSuitableLevel = chestItemPair.Value.LevelMin <= userLevel && userLevel <= chestItemPair.Value.LevelMax;
+                if (chestItemPair.Value.Group != groupId || !isSuitableLevel)
                     continue;
 
-                if (restrictionChecker.IsSatisfied(keyValuePair.Value.Restrictions))
-                    weight += keyValuePair.Value.Weight;
+                if (restrictionChecker.IsSatisfied(chestItemPair.Value.Restrictions))
+                    weight += chestItemPair.Value.Weight;
             }
 
             return weight;

@@ -85,17 +85,17 @@ namespace UI.Screens.InfoPopup
             // Every count label shows the same number.
             _count.ForEach(label => label.text = count.ToString());
 
-            StorageResource instance = UserInfo.GetUserInfo().GetWarehouseResource(_moneyType.Code.ToString());
-            if (instance != null)
+            StorageResource warehouseResource = UserInfo.GetUserInfo().GetWarehouseResource(_moneyType.Code.ToString());
+            if (warehouseResource != null)
             {
-                _limit.text = "/" + instance.Capacity;
+                _limit.text = "/" + warehouseResource.Capacity;
             }
 
 
             // Resources found in the warehouse show the capacity block. Others show the
             // alternative block.
-            _enableWithCap.SetActive(instance != null);
-            _enableWithoutCap.SetActive(instance == null);
+            _enableWithCap.SetActive(warehouseResource != null);
+            _enableWithoutCap.SetActive(warehouseResource == null);
         }
     }
 }

@@ -145,10 +145,10 @@ namespace UI.Screens.MissionRewards {
         {WeaponKinds.shot_gun, 2},
         {WeaponKinds.machine_gun, 3},
         {WeaponKinds.sniper_rifle, 4}};
-      int val;
+      int weaponType;
       // Weapon kinds not in the map leave WeaponType at its previous value.
-      if (weaponsValues.TryGetValue(weaponKind, out val)) {
-        animator.SetInteger("WeaponType", val);
+      if (weaponsValues.TryGetValue(weaponKind, out weaponType)) {
+        animator.SetInteger("WeaponType", weaponType);
       }
     }
 

@@ -86,14 +86,14 @@ namespace UI.Screens.SplashScreen
 			_progressBar.Progress = 0f;
 			SetState(State.Default);
 			Initialize(context);
-			SplashScreenContext.CompositeSplashScreenContext fromContext = Utils.GetFromContext<SplashScreenContext.CompositeSplashScreenContext>(context);
-			if (fromContext == null)
+			SplashScreenContext.CompositeSplashScreenContext compositeContext = Utils.GetFromContext<SplashScreenContext.CompositeSplashScreenContext>(context);
+			if (compositeContext == null)
 			{
 				return;
 			}
 			// Nested int values set the state, float values set progress, and load commands run
 			// immediately, in context order.
-			foreach (ISplashScreenContext item in fromContext)
+			foreach (ISplashScreenContext item in compositeContext)
 			{
 				SplashScreenContextMatcher.Match(item).IsMatch(delegate(SplashScreenContext<int> c)
 				{
