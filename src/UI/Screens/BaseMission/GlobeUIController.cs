@@ -1550,7 +1550,7 @@ namespace UI.Screens.BaseMission
 
         public GlobePoint AddPoint(GameObject prefab, GlobePoints storagePoint)
         {
-            var point = (GameObject)Instantiate(prefab, _globe.transform, false);
+            var point = Instantiate(prefab, _globe.transform, false);
             var globePoint = point.GetComponent<GlobePoint>();
             globePoint.Init(storagePoint);
             // The globe is reset to identity while the marker is oriented, so the marker's
