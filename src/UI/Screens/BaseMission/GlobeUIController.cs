@@ -588,8 +588,8 @@ namespace UI.Screens.BaseMission
                 }
                 if ((int)currentType == (int)GlobePoints.TypeE.mission)
                 {
-                    Mission tm = _missionPoints.GetMissionAtGlobePoint(data);
-                    if (tm.LevelMin > userInfo.Level.CurrentValue)
+                    Mission mission = _missionPoints.GetMissionAtGlobePoint(data);
+                    if (mission.LevelMin > userInfo.Level.CurrentValue)
                     {
                         return;
                     }

@@ -276,10 +276,10 @@ public class MissionInfo : MonoBehaviour, IInitWithContext
             for (int i = 0; i < itemsCount; i++)
             {
                 ServerData.Bonuses.Element moneyElement = mission.BonusWin.Elements[i];
-                MissionRewardItem rew = _rewardItemsPool.Take();
+                MissionRewardItem rewardItem = _rewardItemsPool.Take();
                 // The sibling index keeps reused pool items in reward order.
-                rew.transform.SetSiblingIndex(i);
-                rew.Initialize(moneyElement);
+                rewardItem.transform.SetSiblingIndex(i);
+                rewardItem.Initialize(moneyElement);
             }
         }
     }

@@ -35,9 +35,9 @@ namespace UI.Screens.CompanionsProfile
         /// </summary>
         private static int ComparerClassOrder(CompanionInfo c2, CompanionInfo c1)
         {
-            WeaponsClass c = c1.ItemCompanion.Class;
-            WeaponsClass e = c2.ItemCompanion.Class;
-            return c.Order.CompareTo(e.Order);
+            WeaponsClass c1Class = c1.ItemCompanion.Class;
+            WeaponsClass c2Class = c2.ItemCompanion.Class;
+            return c1Class.Order.CompareTo(c2Class.Order);
         }
 
         public int GetCount()

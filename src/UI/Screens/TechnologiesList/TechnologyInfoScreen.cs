@@ -464,17 +464,17 @@ namespace UI.Screens.TechnologiesList
             }
 
             long readyForRecieveTime = TimeManager.Get().Now.GetUnixTimeStampUtc();
-            LearnTechCommand p = new LearnTechCommand(_tech.Id, (int)readyForRecieveTime);
+            LearnTechCommand command = new LearnTechCommand(_tech.Id, (int)readyForRecieveTime);
             // The list-close event is sent before Close, and the learning-start event after it, so
             // listeners see the list and info screen already closing.
-            p.OnSuccess = (data) =>
+            command.OnSuccess = (data) =>
             {
                 CommandsStreams.Main.OnNext(EVENT_TECH_LIST_CLOSE);
                 Close();
                 CommandsStreams.Main.OnNext(EVENT_TECH_LEARNING_START, _tech.Id);
             };
-            p.OnError = OnError;
-            CommandsStreams.Main.OnNext<GameCommandBase>("AuthServerBehaviour.sendCommand", p);
+            command.OnError = OnError;
+            CommandsStreams.Main.OnNext<GameCommandBase>("AuthServerBehaviour.sendCommand", command);
         }
 
         /// <summary>

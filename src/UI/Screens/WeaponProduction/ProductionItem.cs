@@ -109,10 +109,10 @@ namespace UI.Screens.WeaponProduction
 		{
 			// Only a failed technology condition counts; other failed conditions leave the item
 			// producible here.
-			var fc = userInfo.GetFailedCondition(Item.ProduceRestrictions);
-			bool res = fc != null && fc.ConditionType == ConditionType.Technology;
+			var failedCondition = userInfo.GetFailedCondition(Item.ProduceRestrictions);
+			bool isTechnologyFailed = failedCondition != null && failedCondition.ConditionType == ConditionType.Technology;
 
-			return res;
+			return isTechnologyFailed;
 		}
 	}
 }
