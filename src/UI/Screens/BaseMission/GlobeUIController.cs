@@ -980,8 +980,8 @@ namespace UI.Screens.BaseMission
             int distance = HelicopterUtils.GetHelicopterModifiedDistance();
             foreach (GameObject point in _points)
             {
-                GlobePoint gp = point.GetComponent<GlobePoint>();
-                if (gp.Data.Distance > distance)
+                GlobePoint globePoint = point.GetComponent<GlobePoint>();
+                if (globePoint.Data.Distance > distance)
                 {
                     continue;
                 }
@@ -1586,16 +1586,16 @@ namespace UI.Screens.BaseMission
 
             RaycastHit hit;
             GameObject point = null;
-            GlobePoint gp = null;
+            GlobePoint globePoint = null;
             // The ray is cast from the globe camera with a 100-unit range. Only colliders within
             // that distance of the globe camera can be picked.
             if (Physics.Raycast(ray, out hit, 100f))
             {
                 GameObject go = hit.collider.gameObject;
-                gp = go.GetComponentInParent<GlobePoint>();
-                if (gp != null && _points.Contains(gp.gameObject))
+                globePoint = go.GetComponentInParent<GlobePoint>();
+                if (globePoint != null && _points.Contains(globePoint.gameObject))
                 {
-                    point = gp.gameObject;
+                    point = globePoint.gameObject;
                 }
             }
 
@@ -1623,7 +1623,7 @@ namespace UI.Screens.BaseMission
                 // point only selects it and rotates to it.
                 if (point == _selectedPoint)
                 {
-                    gp.Fight();
+                    globePoint.Fight();
                 }
                 else
                 {

@@ -143,7 +143,7 @@ namespace UI.Screens.CompanionsProfile
                 return;
             }
 
-            bool max = _selectedCompanion.IsFullyUpgraded();
+            bool isFullyUpgraded = _selectedCompanion.IsFullyUpgraded();
 
             UpdateCommonInfo();
 
@@ -156,11 +156,11 @@ namespace UI.Screens.CompanionsProfile
             format = _selectedCompanion.GetHealth().ToString();
             _healthFakeDelta.Current.text = _healthDelta.Current.text = format;
 
-            Sprite s = _selectedCompanion.ItemCompanion.DamageType.LoadIconSprite();
-            _currentDamageType.sprite = s;
+            Sprite damageTypeIcon = _selectedCompanion.ItemCompanion.DamageType.LoadIconSprite();
+            _currentDamageType.sprite = damageTypeIcon;
             this._upgradeCompanionWidget.Init(this._selectedCompanion, "LEVEL");
 
-            if (!max)
+            if (!isFullyUpgraded)
             {
                 var next = GetUpgradedCompanion();
 
@@ -173,7 +173,7 @@ namespace UI.Screens.CompanionsProfile
                 format = DELTA_FORMAT.F(next.GetHealth() - _selectedCompanion.GetHealth());
                 _healthFakeDelta.Next.text = _healthDelta.Next.text = format;
 
-                _nextDamageType.sprite = s;
+                _nextDamageType.sprite = damageTypeIcon;
 
                 // Preview of the multi-step upgrade; each skill grows by its multi-upgrade step
                 // instead of one.

@@ -174,20 +174,20 @@ namespace UI.Screens.FightPrepare
         {
             // The copy gets a new Animator with the source's controller and avatar, and the "Menu"
             // trigger is set at once so it starts in the menu state.
-            var p = destination.AddComponent<Animator>();
+            var outAnimator = destination.AddComponent<Animator>();
             var inAnimator = source.GetComponent<Animator>();
-            p.runtimeAnimatorController = inAnimator.runtimeAnimatorController;
-            p.avatar = inAnimator.avatar;
-            p.SetTrigger(ANIMATOR_MENU_STATE);
+            outAnimator.runtimeAnimatorController = inAnimator.runtimeAnimatorController;
+            outAnimator.avatar = inAnimator.avatar;
+            outAnimator.SetTrigger(ANIMATOR_MENU_STATE);
         }
 
         private void Copy<T>(GameObject source, GameObject destination, Action<T, T> copyCallback = null) where T : Component
         {
-            var p = source.GetComponent<T>();
-            if (p != null)
+            var sourceComponent = source.GetComponent<T>();
+            if (sourceComponent != null)
             {
-                var d = destination.AddComponent(p);
-                copyCallback.SafeInvoke(p, d);
+                var destinationComponent = destination.AddComponent(sourceComponent);
+                copyCallback.SafeInvoke(sourceComponent, destinationComponent);
             }
         }
 
@@ -236,10 +236,10 @@ namespace UI.Screens.FightPrepare
                     _modelCamera != null &&
                     _uiCamera != null)
                 {
-                    var p = TransformForUiPlaceholder.position;
+                    var position = TransformForUiPlaceholder.position;
                     // Only x is changed; the transform keeps its own height and depth.
-                    p.x = GetWorldPositionForUi(TransformForUiPlaceholder, _modelCamera, _modelPlaceholder, _uiCamera).x;
-                    TransformForUiPlaceholder.position = p;
+                    position.x = GetWorldPositionForUi(TransformForUiPlaceholder, _modelCamera, _modelPlaceholder, _uiCamera).x;
+                    TransformForUiPlaceholder.position = position;
                 }
             };
 

@@ -88,8 +88,8 @@ namespace UI.Screens.FightPrepare.Coop.Shop
         {
             var useStoreItem1 = item1.UserStoreItem;
             var useStoreItem2 = item2.UserStoreItem;
-            var res = useStoreItem1.Items.Group.CompareTo(useStoreItem2.Items.Group);
-            if (res == 0)
+            var groupComparison = useStoreItem1.Items.Group.CompareTo(useStoreItem2.Items.Group);
+            if (groupComparison == 0)
             {
                 var maxValidSlotId = _userInfo.CitadelPopulation.CurrentValue;
                 // Throws if a slot id lies beyond the highest tier bound, since the map only
@@ -104,7 +104,7 @@ namespace UI.Screens.FightPrepare.Coop.Shop
                 }
                 return populationById1.CompareTo(populationById2);
             }
-            return res;
+            return groupComparison;
         }
 
         protected override void OnItemsUpdated(ReactiveListCommand command, UserStoreItem[] items)
