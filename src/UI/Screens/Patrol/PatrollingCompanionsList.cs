@@ -454,28 +454,28 @@ namespace UI.Screens.Patrol
         /// </summary>
         private int GetRewardOrder(IReward reward)
         {
-            var m = reward.Special? 6 : 0;
+            var specialBonus = reward.Special? 6 : 0;
             if (reward.Money != null && reward.Money.Code == AdminInfo.MONEY_CODE_GEM)
             {
-                return m + 5;
+                return specialBonus + 5;
             }
             if (reward.Premium != null)
             {
-                return m + 4;
+                return specialBonus + 4;
             }
             if (reward.Item != null && ! reward.Item.IsBattleItem())
             {
-                return m + 3;
+                return specialBonus + 3;
             }
             if (reward.Item != null)
             {
-                return m + 2;
+                return specialBonus + 2;
             }
             if (reward.Money != null)
             {
-                return m + 1;
+                return specialBonus + 1;
             }
-            return m + 0;
+            return specialBonus + 0;
         }
 
         private void Update()
