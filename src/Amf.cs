@@ -576,7 +576,7 @@ public class Amf
 
             if (_type == AmfType.Integer)
             {
-                return (double)_value.L;
+                return _value.L;
             }
 
             if (_type == AmfType.String)
@@ -935,11 +935,11 @@ public class Amf
                         {
                             break;
                         }
-                        Amf tmp = new Amf();
-                        len     = tmp.Decode(ref buf, pos, size, ref env);
+                        Amf child = new Amf();
+                        len       = child.Decode(ref buf, pos, size, ref env);
                         // The child is stored before the error check, so a failed decode leaves a
                         // partial entry in the dictionary.
-                        _value.Dictionary[str] = tmp;
+                        _value.Dictionary[str] = child;
                         if (len < 0)
                         {
                             Debug.LogError("Can't decode array value at position " + pos);
@@ -949,9 +949,9 @@ public class Amf
                     }
                     for (int i = 0; i < u29; i++)
                     {
-                        Amf tmp = new Amf();
-                        len     = tmp.Decode(ref buf, pos, size, ref env);
-                        _value.List.Add(tmp);
+                        Amf child = new Amf();
+                        len       = child.Decode(ref buf, pos, size, ref env);
+                        _value.List.Add(child);
                         if (len < 0)
                         {
                             Debug.LogError("Can't decode array value at position " + pos);
@@ -1009,18 +1009,18 @@ public class Amf
                 if (_value.L < AMF_F3_MIN_INT || _value.L > AMF_F3_MAX_INT)
                 {
                     len += EncodeChar(ref strap, (byte)AmfType.Double);
-                    len += EncodeDouble(ref strap, (double)_value.L);
+                    len += EncodeDouble(ref strap, _value.L);
                 }
                 else
                 {
                     len += EncodeChar(ref strap, (byte)this._type);
-                    len += EncodeU29(ref strap, (int)_value.L);
+                    len += EncodeU29(ref strap, _value.L);
                 }
                 break;
 
             case AmfType.Double:
                 len += EncodeChar(ref strap, (byte)this._type);
-                len += EncodeDouble(ref strap, (double)_value.D);
+                len += EncodeDouble(ref strap, _value.D);
                 break;
 
             case AmfType.String:
@@ -1031,14 +1031,14 @@ public class Amf
             case AmfType.Date:
                 len += EncodeChar(ref strap, (byte)this._type);
                 len += EncodeU29(ref strap, 1);
-                len += EncodeDouble(ref strap, (double)this._value.D);
+                len += EncodeDouble(ref strap, this._value.D);
                 break;
 
             case AmfType.Array:
                 len += EncodeChar(ref strap, (byte)this._type);
                 // Inline array header: indexed count shifted left with the low bit set, so 3 items
                 // become 7. This encoder never emits array references.
-                len += EncodeU29(ref strap, (this._value.List.Count << 1) | (int)1);
+                len += EncodeU29(ref strap, (this._value.List.Count << 1) | 1);
 
                 foreach (KeyValuePair<string, Amf> dictionaryPair in this._value.Dictionary)
                 {
@@ -1128,7 +1128,7 @@ public class Amf
     {
         Byte[] buf = new Byte[8];
 
-        int    len = EncodeDouble((double)value, ref buf);
+        int    len = EncodeDouble(value, ref buf);
         strap.Append(buf, len);
         return len;
     }
@@ -1152,7 +1152,7 @@ public class Amf
 
     static int EncodeInt(int val, ref byte[] buf)
     {
-        int tmp = IPAddress.HostToNetworkOrder((int)val);
+        int tmp = IPAddress.HostToNetworkOrder(val);
         buf     = System.BitConverter.GetBytes(tmp);
         return 4;
     }
@@ -1186,9 +1186,9 @@ public class Amf
         }
         else
         {
-            Byte[] temp = System.Text.Encoding.UTF8.GetBytes(str);
-            len = EncodeU29(ref strap, (temp.Length << 1) | 1) + temp.Length;
-            strap.Append(temp, temp.Length);
+            Byte[] bytes = System.Text.Encoding.UTF8.GetBytes(str);
+            len = EncodeU29(ref strap, (bytes.Length << 1) | 1) + bytes.Length;
+            strap.Append(bytes, bytes.Length);
         }
         return len;
     }
@@ -1265,9 +1265,9 @@ public class Amf
         /// </summary>
         public void Append(Byte[] buf, int size)
         {
-            var temp = new byte[size];
-            System.Array.Copy(buf, temp, size);
-            this._chunks.Add(temp);
+            var chunk = new byte[size];
+            System.Array.Copy(buf, chunk, size);
+            this._chunks.Add(chunk);
         }
     }
 }
