@@ -229,9 +229,9 @@ public class ShadowSource : MonoBehaviour
 		this._camera.nearClipPlane = min.z;
 		// The far plane lies 100 units past the bounds, so the light range reaches beyond the box
 		// along z.
-		float num = max.z + 100f;
-		this._camera.farClipPlane = num;
-		this._camera.projectionMatrix = Matrix4x4.Ortho(min.x, max.x, min.y, max.y, min.z, num);
+		float farClipDistance = max.z + 100f;
+		this._camera.farClipPlane = farClipDistance;
+		this._camera.projectionMatrix = Matrix4x4.Ortho(min.x, max.x, min.y, max.y, min.z, farClipDistance);
 		this._shadowMatrix = this._camera.projectionMatrix * this._camera.worldToCameraMatrix;
 		// The viewport matrix goes last, so shaders get 0..1 coordinates for the shadow map
 		// lookup.
@@ -261,13 +261,13 @@ public class ShadowSource : MonoBehaviour
 		
 		// Horizontal half-angle estimated as vertical field of view times aspect, halved; for 60
 		// degrees and aspect 1.5 this gives 45 degrees.
-		float num = playerCamera.fieldOfView * playerCamera.aspect / 2f;
+		float halfHorizontalFov = playerCamera.fieldOfView * playerCamera.aspect / 2f;
 
-		// 0.0174532924 converts degrees to radians; at 45 degrees and distance 10 the half-width
+		// Mathf.Deg2Rad converts degrees to radians; at 45 degrees and distance 10 the half-width
 		// is 10 units.
-		Vector3 vector = Mathf.Tan(num * 0.0174532924f) * forwardDistance * playerCamera.transform.right;
-		Vector3 leftForwardPoint = forwardCenter - vector;
-		Vector3 rightForwardPoint = forwardCenter + vector;
+		Vector3 halfWidthOffset = Mathf.Tan(halfHorizontalFov * Mathf.Deg2Rad) * forwardDistance * playerCamera.transform.right;
+		Vector3 leftForwardPoint = forwardCenter - halfWidthOffset;
+		Vector3 rightForwardPoint = forwardCenter + halfWidthOffset;
 		
 		this._debugShadowMapBoundses.SetCenterRightLeftPoints(leftForwardPoint, rightForwardPoint, 
 			center, forwardDistance);
