@@ -46,16 +46,16 @@ namespace UI
 		/// </summary>
 		private void ResetRotation()
 		{
-			DragRotationModel component = base.GetComponent<DragRotationModel>();
-			if (component != null)
+			DragRotationModel dragRotationModel = base.GetComponent<DragRotationModel>();
+			if (dragRotationModel != null)
 			{
-				component.ResetRotation();
+				dragRotationModel.ResetRotation();
 				return;
 			}
-			DragRotation component2 = base.GetComponent<DragRotation>();
-			if (component2 != null)
+			DragRotation dragRotation = base.GetComponent<DragRotation>();
+			if (dragRotation != null)
 			{
-				component2.ResetRotation();
+				dragRotation.ResetRotation();
 			}
 		}
 	}
