@@ -32,26 +32,26 @@ public class CharacterPositionFix : MonoBehaviour
 		_subscriptions.Dispose();
     }
 
-	void OnMecanimEventReceived(string mecanimEvent, GameObject obj)
+	void OnMecanimEventReceived(string mecanimEvent, GameObject source)
 	{
 		// Events are broadcast to all; only the object with the same name reacts.
-		if (gameObject.name.CompareTo(obj.name) != 0)
+		if (gameObject.name.CompareTo(source.name) != 0)
 			return;
 
 		if (mecanimEvent == "LoopRandom")
-			OnLoopRandom(obj);
+			OnLoopRandom(source);
 		else if (mecanimEvent.Contains("MatchTarget"))
-			OnMatchTarget(mecanimEvent, obj);
+			OnMatchTarget(mecanimEvent, source);
 	}
 
-    void OnLoopRandom(GameObject obj)
+    void OnLoopRandom(GameObject source)
     {
         // The integer overload excludes the maximum, so the value is 0 to 4.
         int loopRand = UnityEngine.Random.Range(0, 5);
         animator.SetInteger("loopRandom", loopRand);
     }
 
-    void OnMatchTarget(string mecanimEvent, GameObject obj)
+    void OnMatchTarget(string mecanimEvent, GameObject source)
     {
         // Event "MatchTargetN" maps to positions[N-1]; N runs from 1 to Count.
         for (int i=0;i<=positions.Count;i++)

@@ -27,10 +27,10 @@ public class CombatLogItem : MonoBehaviour
         _subscriptions.Dispose();
     }
 
-    void OnMecanimEvent(string mecanimEvent, GameObject obj)
+    void OnMecanimEvent(string mecanimEvent, GameObject source)
     {
         // The event is broadcast for all animators; only the one on this item counts.
-        if (gameObject != obj)
+        if (gameObject != source)
             return;
         if (mecanimEvent.Equals("CombatLogItemExpired"))
         {

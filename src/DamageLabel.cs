@@ -85,11 +85,11 @@ public partial class DamageLabel : MonoBehaviour
         return Type.Default;
     }
 
-    void OnMecanimEvent(string mecanimEvent, GameObject obj)
+    void OnMecanimEvent(string mecanimEvent, GameObject source)
     {
         // The event stream is shared by all labels, so only this label's own animation expiry
         // hides it.
-        if (gameObject != obj)
+        if (gameObject != source)
             return;
 
         if (mecanimEvent.Equals("DamageLabelExpired")) 

@@ -31,9 +31,9 @@ public class HealthPortionLost : MonoBehaviour
   /// The broadcast reaches every instance, so only events from inside this object's hierarchy are
   /// handled.
   /// </summary>
-  private void OnMecanimEvent(string mecanimEvent, GameObject obj)
+  private void OnMecanimEvent(string mecanimEvent, GameObject source)
   {
-    var r = obj.GetComponentInParent<HealthPortionLost>();
+    var r = source.GetComponentInParent<HealthPortionLost>();
     if (r != this)
     {
       return;

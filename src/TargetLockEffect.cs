@@ -24,9 +24,9 @@ public partial class TargetLockEffect : MonoBehaviour
         _subscription.Dispose();
     }
 
-    private void OnMecanimEvent(string mecanimEvent, GameObject obj)
+    private void OnMecanimEvent(string mecanimEvent, GameObject source)
     {
-        var findMe = obj.GetComponentInParent<TargetLockEffect>();
+        var findMe = source.GetComponentInParent<TargetLockEffect>();
         // The event goes to every listener; only the effect owning the animated object reacts.
         if (findMe != this)
         {

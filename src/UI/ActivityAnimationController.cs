@@ -188,10 +188,10 @@ namespace UI
 			RunNextAnimation();
 		}
 
-		private void OnMecanimEvent(string mecanimEvent, GameObject obj)
+		private void OnMecanimEvent(string mecanimEvent, GameObject source)
 		{
 			// Events from objects other than the item now playing are ignored.
-			if (_currentItem == null || _currentItem.GetObject() != obj)
+			if (_currentItem == null || _currentItem.GetObject() != source)
 			{
 				return;
 			}

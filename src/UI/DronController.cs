@@ -47,13 +47,13 @@ namespace UI
 			_subscriptions.Dispose();
 		}
 
-		private void OnMecanimEvent(string mecanimEvent, GameObject obj)
+		private void OnMecanimEvent(string mecanimEvent, GameObject source)
 		{
 			// Only this object's own scan event sets the trigger.
 			if (mecanimEvent != "DronScan") return;
-			if (obj != base.gameObject) return;
+			if (source != base.gameObject) return;
 
-			obj.GetComponent<Animator>().SetTrigger("scan");
+			source.GetComponent<Animator>().SetTrigger("scan");
 		}
 	}
 }

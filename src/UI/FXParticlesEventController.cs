@@ -64,10 +64,10 @@ namespace UI
             _subscriptions.Dispose();
         }
 
-        private void OnMecanimEvent(string mecanimEvent, GameObject obj)
+        private void OnMecanimEvent(string mecanimEvent, GameObject source)
         {
             // The event stream is shared, so events for other objects are ignored.
-            if (obj != base.gameObject) return;
+            if (source != base.gameObject) return;
 
             if (mecanimEvent == "EnableObject" && objectToEnable != null)
             {

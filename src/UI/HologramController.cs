@@ -67,7 +67,7 @@ namespace UI
 			_subscriptions = null;
 		}
 
-		void OnMecanimEvent(string mecanimEvent, GameObject obj)
+		void OnMecanimEvent(string mecanimEvent, GameObject source)
 		{
 			if (mecanimEvent != "Hologram" || !_enabled)
 				return;
@@ -89,7 +89,7 @@ namespace UI
 			}
 		}
 
-		System.Collections.IEnumerator MyCoroutine(int num)
+		System.Collections.IEnumerator MyCoroutine(int itemIndex)
 		{
 			do
 			{
@@ -98,11 +98,11 @@ namespace UI
 				_currentLerp += GameTime.DeltaTime * _appearSpeed;
 				if (holostate)
 				{
-					_items[num].transform.localScale = Vector3.Lerp(_items[num].transform.localScale, new Vector3(1.4f, 1.4f, 1.4f), _currentLerp);
+					_items[itemIndex].transform.localScale = Vector3.Lerp(_items[itemIndex].transform.localScale, new Vector3(1.4f, 1.4f, 1.4f), _currentLerp);
 				}
 				else
 				{
-					_items[num].transform.localScale = Vector3.Lerp(_items[num].transform.localScale, Vector3.zero, _currentLerp);
+					_items[itemIndex].transform.localScale = Vector3.Lerp(_items[itemIndex].transform.localScale, Vector3.zero, _currentLerp);
 				}
 				yield return null;
 			} while (_currentLerp < 1f);

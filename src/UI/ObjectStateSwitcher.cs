@@ -54,7 +54,7 @@ namespace UI
             _subscriptions.Dispose();
         }
 
-        private void OnMecanimEvent(string mecanimEvent, GameObject obj)
+        private void OnMecanimEvent(string mecanimEvent, GameObject source)
         {
             if (mecanimEvent != "SwitchSceneObjectState")
             {
@@ -64,7 +64,7 @@ namespace UI
             // Toggles activeSelf of every object in items whose EventObject sent the event.
             _items.ForEach(item =>
             {
-                if (obj != item.EventObject)
+                if (source != item.EventObject)
                 {
                     return;
                 }

@@ -53,17 +53,17 @@ namespace UI
 			});
 		}
 
-		void OnMecanimEvent(string mecanimEvent, GameObject obj)
+		void OnMecanimEvent(string mecanimEvent, GameObject source)
 		{
 			// Only the first item's finish event restarts the cycle, so all items share one timer.
-			if (Items.Count != 0 && Items[0].Object == obj && mecanimEvent == "SceneActivityAnimationFinished" )
-                OnSceneActivityAnimationFinished(obj);
+			if (Items.Count != 0 && Items[0].Object == source && mecanimEvent == "SceneActivityAnimationFinished" )
+                OnSceneActivityAnimationFinished(source);
 
 			if (mecanimEvent == "Shoot")
 			{
 				for (int i = 0; i < Items.Count; i++)
 				{
-					if (obj == Items[i].Object)
+					if (source == Items[i].Object)
 					{
 						Shoot(i);
 					}
@@ -78,7 +78,7 @@ namespace UI
 			}
 		}
 
-		void OnSceneActivityAnimationFinished(GameObject obj)
+		void OnSceneActivityAnimationFinished(GameObject source)
 		{
 			StartCoroutine(WaitRandomTimeAndStartAnimation());
 		}
