@@ -200,9 +200,9 @@ public class BattleManager : MonoBehaviour
         return Utils.GetFromStream<BattleSettings>(EVENT_GET_BATTLE_SETTINGS, null);
     }
 
-    private void OnEventGetBattleSettings(Action<BattleSettings> obj)
+    private void OnEventGetBattleSettings(Action<BattleSettings> callback)
     {
-        obj.Invoke(_battleSettings);
+        callback.Invoke(_battleSettings);
     }
 
     private void OnEventGetSniperSettings(Action<SniperAimMagnetSettings> callback)

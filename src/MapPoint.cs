@@ -334,10 +334,10 @@ public partial class MapPoint : MonoBehaviour
 
 	void ClearTransform()
 	{
-		var vector = transform.eulerAngles;
-		vector.x = 0;
-		vector.z = 0;
-		transform.eulerAngles = vector;
+		var eulerAngles = transform.eulerAngles;
+		eulerAngles.x = 0;
+		eulerAngles.z = 0;
+		transform.eulerAngles = eulerAngles;
 		transform.localScale = Vector3.one;
 	}
 
