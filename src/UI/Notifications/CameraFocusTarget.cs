@@ -23,9 +23,9 @@ namespace UI.Notifications
         private void OnEnable()
         {
             _focusSubscription = CommandsStreams.Main.Subscribe<FeaturesNotificationsController.PriorityEntry>(EVENT_FOCUS_ON_TARGET,
-                        new Callback<FeaturesNotificationsController.PriorityEntry>((FeaturesNotificationsController.PriorityEntry obj) =>
+                        new Callback<FeaturesNotificationsController.PriorityEntry>((FeaturesNotificationsController.PriorityEntry priorityEntry) =>
                         {
-                            OnFocusOnTarget(obj);
+                            OnFocusOnTarget(priorityEntry);
                         }));
         }
 

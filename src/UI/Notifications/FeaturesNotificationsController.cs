@@ -132,7 +132,7 @@ namespace UI.Notifications {
             OnEventStateUpdate();
         }
 
-        private void OnInterfaceLockersStateChanged(InterfaceLockersState.UnlockableItems arg1, bool arg2)
+        private void OnInterfaceLockersStateChanged(InterfaceLockersState.UnlockableItems item, bool unlocked)
         {
             Refresh();
         }

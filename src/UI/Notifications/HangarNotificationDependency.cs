@@ -81,7 +81,7 @@ namespace UI.Notifications
         /// <summary>
         /// Recomputes both flags on any locker change, whichever item was unlocked.
         /// </summary>
-        private void OnInterfaceLockersStateChanged(InterfaceLockersState.UnlockableItems arg1, bool arg2)
+        private void OnInterfaceLockersStateChanged(InterfaceLockersState.UnlockableItems item, bool unlocked)
         {
             _state.HasDroneResourses.OnNext(_userInfo.Drones.HasDronesWithResources());
             _state.HasUnvisitedCompanion.OnNext(_userInfo.Companions.Any(info => !info.Item.IsVisited()));
@@ -101,7 +101,7 @@ namespace UI.Notifications
             CommandsStreams.Main.OnNext(FeaturesNotificationsController.EVENT_STATE_UPDATE);
         }
 
-        private void OnCompanionsChange(ReactiveListCommand arg1, CompanionInfo[] arg2)
+        private void OnCompanionsChange(ReactiveListCommand command, CompanionInfo[] companions)
         {
             _state.HasUnvisitedCompanion.OnNext(_userInfo.Companions.Any(info => !info.Item.IsVisited()));
             CommandsStreams.Main.OnNext(FeaturesNotificationsController.EVENT_STATE_UPDATE);

@@ -106,7 +106,7 @@ namespace UI.Notifications
             CommandsStreams.Main.OnNext("FeaturesNotificationsController.EventStateUpdate");
         }
 
-        private void OnMoneyCountChange(int obj)
+        private void OnMoneyCountChange(int value)
         {
             Refresh();
             CommandsStreams.Main.OnNext("FeaturesNotificationsController.EventStateUpdate");

@@ -73,12 +73,12 @@ namespace UI.Notifications
             }
         }
 
-        private void OnCompanionModelLoaded([UsedImplicitly] CompanionInfo arg1)
+        private void OnCompanionModelLoaded([UsedImplicitly] CompanionInfo companion)
         {
             UpdateOutline();
         }
 
-        private void OnPlayerModelLoaded([UsedImplicitly] GameObject arg1)
+        private void OnPlayerModelLoaded([UsedImplicitly] GameObject playerModel)
         {
             UpdateOutline();
         }

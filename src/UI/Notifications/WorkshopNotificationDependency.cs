@@ -111,7 +111,7 @@ namespace UI.Notifications
             CommandsStreams.Main.OnNext("FeaturesNotificationsController.EventStateUpdate");
         }
 
-        private void OnArmorListChange(ReactiveListCommand arg1, ArmorInfo[] arg2)
+        private void OnArmorListChange(ReactiveListCommand command, ArmorInfo[] armors)
         {
             Refresh();
             CommandsStreams.Main.OnNext("FeaturesNotificationsController.EventStateUpdate");
