@@ -584,7 +584,7 @@ namespace UI
             RunNextStoryItemWithDelay();
         }
 
-        private void OnConsumableAiming(bool arg1, ConsumableType consumableType)
+        private void OnConsumableAiming(bool isConsumableAiming, ConsumableType consumableType)
         {
             _lastConsumableType = consumableType;
             StartCoroutine(Utils.CreateEnumerator(ProcessCurrentInterfaceMap));
@@ -954,7 +954,7 @@ namespace UI
             ProcessCurrentInterfaceMap();
         }
 
-        private void OnScreenWithContext(ScreenType screenType, bool arg2, object arg3)
+        private void OnScreenWithContext(ScreenType screenType, bool shouldHidePrevScreen, object context)
         {
             if (StoryScreens.Contains(screenType)) { return; }
 
@@ -1519,11 +1519,11 @@ namespace UI
             // Each TutorialCanvasObject answers this broadcast with itself. Objects are shown or
             // hidden by scale 1 or 0 rather than by activation, which overwrites any other scale
             // they had.
-            CommandsStreams.Main.OnNext("TutorialCanvasObject.EventGet", new Action<TutorialCanvasObject>(obj =>
+            CommandsStreams.Main.OnNext("TutorialCanvasObject.EventGet", new Action<TutorialCanvasObject>(canvasObject =>
             {
-                if (obj.Identifier == info.Identifier)
+                if (canvasObject.Identifier == info.Identifier)
                 {
-                    listToToggle.Add(obj);
+                    listToToggle.Add(canvasObject);
                 }
             }));
 
