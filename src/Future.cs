@@ -55,7 +55,7 @@ public class Future : IDisposable
         }
     }
 
-    private void Worker(object obj)
+    private void Worker(object state)
     {
         try
         {
