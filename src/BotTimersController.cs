@@ -52,6 +52,6 @@ public class BotTimersController : MonoBehaviour
 
 		// Takes a timer from the pool. The server's timer value is converted to a float of
 		// seconds.
-		timer.Initialize(unit, (float) startBotData.Timer);
+		timer.Initialize(unit, startBotData.Timer);
 	}
 }

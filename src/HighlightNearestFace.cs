@@ -78,7 +78,7 @@ public class HighlightNearestFace : MonoBehaviour
 		}
 
 		// Averages distinct indices, so vertices shared by the face's triangles count once.
-		float div = (float)face.distinctIndices.Length;
+		float div = face.distinctIndices.Length;
 
 		center.x /= div;
 		center.y /= div;

@@ -127,7 +127,7 @@ public class LightIndexRenderer : MonoBehaviour
                 Light pLight = lights[i];
                 // The index is stored as i/255 in an 8-bit channel, for example light 3 becomes
                 // 3/255.
-                cb.SetGlobalFloat("_LightIndex", (float)i / 255.0f);
+                cb.SetGlobalFloat("_LightIndex", i / 255.0f);
 
                 // we have to scale each light transform if it probe then it need scale for good pass order
                 float scale = pLight.range * 2.1f;

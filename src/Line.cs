@@ -115,13 +115,13 @@ public partial class Line : MonoBehaviour
             Vector3 point2 = Points[i].Position - up * Points[i].Width * 0.5f;
 
             // This is the truncated middle column; with 2 splits (3 columns) it is 1.
-            float splitCenter = (int)(((float)WidthSplits + 1.0f) /2.0f);
+            float splitCenter = (int)((WidthSplits + 1.0f) /2.0f);
 
             for (int j = 0; j < WidthSplits + 1; ++j) // left edge of strip = part[j = 0], right = part[j = WidthSplits]
             {
-                float localLength = (float)j / (float)WidthSplits;
+                float localLength = (float)j / WidthSplits;
                 Vertices[arrayIndex + j] = Vector3.Lerp(point1, point2, localLength);
-                UV[arrayIndex + j]       = new Vector2(lineLength, (float)j / (float)WidthSplits); // u param is normalized later
+                UV[arrayIndex + j]       = new Vector2(lineLength, (float)j / WidthSplits); // u param is normalized later
                 if (IsCameraOriented)
                     Normals[arrayIndex + j]  = Vector3.Cross(fwd, up);
                 else // used to control particle lighting

@@ -672,7 +672,7 @@ public class Unit : AbstractSpawnable<SpawnUnitData>, IAimingTarget, IMecanimEve
             return;
         }
 
-        var laserObj = (GameObject)Instantiate(SniperLaser);
+        var laserObj = Instantiate(SniperLaser);
         laserObj.transform.SetParent(transform);
         laserObj.gameObject.SetActive(false);
         _laser = laserObj.GetComponent<IWeaponLaser>();
