@@ -339,7 +339,7 @@ namespace UI
             var prefab = assetBundle != null
                 ? assetBundle.LoadAsset<GameObject>(assetBundle.GetAllAssetNames().First())
                 : Resources.Load<GameObject>(prefabPath.GetResourcesPath());
-            var model = (GameObject) Instantiate(prefab, viewRoot.transform, false);
+            var model = Instantiate(prefab, viewRoot.transform, false);
 
             // Only these two screens force the "interface" animator parameter to 1 so the
             // interface animation overrides the others.
