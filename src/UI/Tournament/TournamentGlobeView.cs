@@ -191,15 +191,15 @@ namespace UI.Tournament
                     _loader.SetActive(false);
                     var currentIndex = 0;
                     
-                    var list = _userInfo.Tournament.Players.Values.ToList();                    
-                    int pos = list.IndexOf(data => data.Id == _userInfo.UserId.CurrentValue);
+                    var tournamentPlayers = _userInfo.Tournament.Players.Values.ToList();                    
+                    int pos = tournamentPlayers.IndexOf(data => data.Id == _userInfo.UserId.CurrentValue);
                     // Two rows above the player. If the player is missing, IndexOf yields -1 and
                     // the window starts at 0. Example: pos 10 gives start 8.
-                    int startIndex = Math.Max(0, (int) Mathf.CeilToInt((float) (pos - 2)));
-                    var maxStartIndex = list.Count - ROWS_LIMIT;
+                    int startIndex = Math.Max(0, Mathf.CeilToInt((float) (pos - 2)));
+                    var maxStartIndex = tournamentPlayers.Count - ROWS_LIMIT;
                     // Near the bottom, the window is shifted up so it still holds ROWS_LIMIT rows.
                     // Example: 12 players, pos 11 gives start 9, then 7.
-                    if (startIndex + ROWS_LIMIT > list.Count)
+                    if (startIndex + ROWS_LIMIT > tournamentPlayers.Count)
                     {
                         startIndex = Math.Max(0, maxStartIndex);
                     }
@@ -211,7 +211,7 @@ namespace UI.Tournament
                     _players.Clear();
 
                     _players.FillWithItems(
-                        list.GetRange(startIndex, Mathf.Min(list.Count, ROWS_LIMIT)),
+                        tournamentPlayers.GetRange(startIndex, Mathf.Min(tournamentPlayers.Count, ROWS_LIMIT)),
                         (data, go) =>
                         {
                             // currentIndex counts rows within the visible window only, so odd/even
@@ -271,12 +271,12 @@ namespace UI.Tournament
         {
             var groupTable = tournament.GetGroupTable(UserInfo.GetUserInfo());
             var place = groupTable.Places.First();
-            var list = place.Bonus.Elements.GetRange(0, Mathf.Min(ROW_BONUSES_LIMIT, place.Bonus.Elements.Count));
+            var bonuses = place.Bonus.Elements.GetRange(0, Mathf.Min(ROW_BONUSES_LIMIT, place.Bonus.Elements.Count));
 
             rewards.Clear();
 
             rewards.FillWithItems(
-                list,
+                bonuses,
                 (element, go) =>
                 {
                     go.GetComponent<MultiOfferScreenRewardItem>().Initialize(element, false);
