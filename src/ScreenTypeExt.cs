@@ -10,12 +10,12 @@ public static class ScreenTypeExt {
     /// screen type returns false.
     /// </summary>
     public static bool NeedShowBottomPanel(this ScreenType screen) {
-        var list = new List<ScreenType>() {
+        var bottomPanelScreens = new List<ScreenType>() {
             ScreenType.Base,
             ScreenType.TutorialHighlightButtonWrapper,
             ScreenType.TutorialHighlightUnitWrapper,
             ScreenType.TutorialHighlightElementWrapper
         };
-        return list.Contains(screen);
+        return bottomPanelScreens.Contains(screen);
     }
 }

@@ -687,8 +687,8 @@ public class UIManager : MonoBehaviour
     public static void FlowScreen(ScreenType screen, object context = null, bool shouldHidePrevScreen = false, Action callback = null)
     {
         var screenItem = new FlowScreenItem(screen, context, shouldHidePrevScreen);
-        var list = new List<FlowScreenItem> {screenItem};
-        FlowScreens(list, callback);
+        var screens = new List<FlowScreenItem> {screenItem};
+        FlowScreens(screens, callback);
     }
     
     public static void FlowScreens(IEnumerable<FlowScreenItem> screens, Action callback = null)
