@@ -769,9 +769,9 @@ namespace UI
         /// </summary>
         private static IEnumerable<MoneyType> GetEditableMoneyTypes()
         {
-            var list = Storage.GetStorage().MoneyTypes.Values.ToList();
+            var moneyTypes = Storage.GetStorage().MoneyTypes.Values.ToList();
 
-            list.Sort((MoneyType x, MoneyType y) =>
+            moneyTypes.Sort((MoneyType x, MoneyType y) =>
             {
                 return x.Code.CompareTo(y.Code);
             });
@@ -792,7 +792,7 @@ namespace UI
 
             var blueprintMoneyCodes = Enum.GetValues(typeof (AdminInfo.BlueprintMoneyCodes)) as int[];
 
-            var result = list.FindAll(type => type.ShowInList ||
+            var result = moneyTypes.FindAll(type => type.ShowInList ||
                                               specialMoneyTypes.Contains(type.Code) ||
                                               Array.Exists(blueprintMoneyCodes, mc => mc == type.Code));
 

@@ -1021,15 +1021,15 @@ namespace UI
             // OnNext, so this relies on the callback running synchronously. If it does not, the
             // default is returned.
             var openedScreenType = ScreenType.DronesInfo;
-            CommandsStreams.Main.OnNext<Action<List<ScreenType>>>("UIManager.getOpenedScreens", list =>
+            CommandsStreams.Main.OnNext<Action<List<ScreenType>>>("UIManager.getOpenedScreens", openedScreens =>
             {
-                if (list.Count == 0) { return; }
-                openedScreenType = list.Last();
+                if (openedScreens.Count == 0) { return; }
+                openedScreenType = openedScreens.Last();
                 // A tutorial overlay on top is skipped so that maps match the screen under it. A
                 // story screen is returned only when it is the only open screen.
-                if (StoryScreens.Contains(openedScreenType) && list.Count >= 2)
+                if (StoryScreens.Contains(openedScreenType) && openedScreens.Count >= 2)
                 {
-                    openedScreenType = list.ElementAt(list.Count - 2);
+                    openedScreenType = openedScreens.ElementAt(openedScreens.Count - 2);
                 }
             });
             return openedScreenType;
