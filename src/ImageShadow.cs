@@ -101,10 +101,10 @@ public class ImageShadow : BaseMeshEffect
             position.y += y;
             position.z = 1f;
             vert.position = position;
-            Color32 color1 = color;
+            Color32 vertexColor = color;
             if (_useGraphicAlpha)
-                color1.a = (byte)((int)color1.a * vert.color.a / (int)byte.MaxValue);
-            vert.color = (Color)color1;
+                vertexColor.a = (byte)(vertexColor.a * vert.color.a / byte.MaxValue);
+            vert.color = (Color)vertexColor;
             verts[index] = vert;
         }
     }
