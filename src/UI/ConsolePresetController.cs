@@ -63,13 +63,13 @@ namespace UI
 			var presetsList = new List<PresetData>();
 			foreach (var item in presets)
 			{
-				var dictionary = item as Dictionary<string, object>;
+				var presetJson = item as Dictionary<string, object>;
 				presetsList.Add(
 					new PresetData
 					{
-						Id = JsonUtils.JsonGetString("id", dictionary).ToInt(),
-						Title = JsonUtils.JsonGetString("title", dictionary),
-						Order = JsonUtils.JsonGetString("ord", dictionary).ToFloat()
+						Id = JsonUtils.JsonGetString("id", presetJson).ToInt(),
+						Title = JsonUtils.JsonGetString("title", presetJson),
+						Order = JsonUtils.JsonGetString("ord", presetJson).ToFloat()
 					});    
 			}
 			// Presets are shown in ascending "ord" order, not in the order the server sent them.
