@@ -249,8 +249,8 @@ public partial class MapPoint : MonoBehaviour
 		{
 			if (s == slot)
 				continue;
-			var xPos2 = transform.InverseTransformPoint(s.Transform.position).x;
-			if (xPos2 < xPos)
+			var otherXPos = transform.InverseTransformPoint(s.Transform.position).x;
+			if (otherXPos < xPos)
 				result++;
 		}
 
