@@ -273,11 +273,11 @@ public class ShadowSource : MonoBehaviour
 			center, forwardDistance);
 	
 		// The box starts at the camera with the given height and is stretched to both far corners.
-		Bounds bounds1 = new Bounds(center, new Vector3(0f, this._shadowBoundsHeight, 0f));
-		bounds1.Encapsulate(leftForwardPoint);
-		bounds1.Encapsulate(rightForwardPoint);
+		Bounds cameraBounds = new Bounds(center, new Vector3(0f, this._shadowBoundsHeight, 0f));
+		cameraBounds.Encapsulate(leftForwardPoint);
+		cameraBounds.Encapsulate(rightForwardPoint);
 		
-		return bounds1;
+		return cameraBounds;
 	}
 
 	private void UpdateMats()
