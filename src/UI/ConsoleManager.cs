@@ -864,8 +864,8 @@ namespace UI
             }
             else
             {
-                float sensitivity2 = PlayerPrefs.GetFloat(SENSITIVITY_KEY, 1f);
-                _sensitivityField.SetValue(sensitivity2.ToString());
+                float storedSensitivity = PlayerPrefs.GetFloat(SENSITIVITY_KEY, 1f);
+                _sensitivityField.SetValue(storedSensitivity.ToString());
             }
         }
 
