@@ -366,7 +366,7 @@ public class BattleManager : MonoBehaviour
         ConsoleManager.SampleTime("assets were loaded");
         // Message id 1072 tells the server the assets are loaded. The client then waits in
         // ReadyWaiting until content is accepted.
-        CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", (short)1072,
+        CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", AssetBundlesLoadedData.MsgType,
                                     AssetBundlesLoadedData.Create("loaded"));
         CommandsStreams.Main.OnNext("Connector.updateClientState", ConnectState.ReadyWaiting);
     }
@@ -461,7 +461,7 @@ public class BattleManager : MonoBehaviour
         yield return null;
         ConsoleManager.SampleTime("Send ready message");
         Common.ProxySceneLoader.Instance.SceneLoadedTime = Time.realtimeSinceStartup;
-        CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", (short)1003, ReadyData.Create());
+        CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", ReadyData.MsgType, ReadyData.Create());
         CommandsStreams.Main.OnNext("Connector.updateClientState", ConnectState.Play);
     }
 

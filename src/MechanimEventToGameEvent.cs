@@ -20,7 +20,7 @@ internal class MechanimEventToGameEvent : MonoBehaviour
             // Server and client sends are independent, so both may fire.
             if (SendGameEvent.IsSendToServer())
             {
-                CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", 1059, sendData);
+                CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", GameEventData.MsgType, sendData);
             }
 
             if (SendGameEvent.IsSendToClient())

@@ -30,7 +30,7 @@ internal class MechanimEventsToGameEvents : MonoBehaviour
                 // flags decide.
                 if (e.SendGameEvent.IsSendToServer())
                 {
-                    CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", 1059, sendData);
+                    CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", GameEventData.MsgType, sendData);
                 }
 
                 if (e.SendGameEvent.IsSendToClient())

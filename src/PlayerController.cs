@@ -149,7 +149,7 @@ public class PlayerController : UnityEngine.MonoBehaviour
 
     public void OnRespawnClick()
     {
-        CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", 1050, RespawnData.Create());
+        CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", RespawnData.MsgType, RespawnData.Create());
     }
 
     /// <summary>
@@ -158,7 +158,7 @@ public class PlayerController : UnityEngine.MonoBehaviour
     public void OnChangeWeaponClick()
     {
         _weaponIndex = ++_weaponIndex % 2;
-        CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", 1016, WeaponChangeData.Create());
+        CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", WeaponChangeData.MsgType, WeaponChangeData.Create());
     }
 
     void OnChangeSniperAim(bool value)
@@ -349,7 +349,7 @@ public class PlayerController : UnityEngine.MonoBehaviour
             if (target != null)
             {
                 BaseData data = SetPsiBallTargetData.Create(target.Id);
-                CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", 1091, data);
+                CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", SetPsiBallTargetData.MsgType, data);
             } 
         }
 
@@ -359,12 +359,12 @@ public class PlayerController : UnityEngine.MonoBehaviour
         {
             _fireController.SetFireState(pressed, _isSniperAim);
         }
-        CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", 1039,
+        CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", FireData.MsgType,
             FireData.Create(pressed, weaponIndex));
     }
 
     public void Hide()
     {
-        CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", 1040, HideData.Create());
+        CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", HideData.MsgType, HideData.Create());
     }
 }
