@@ -1423,7 +1423,7 @@ namespace UI
                 return;
             }
 
-            CommandsStreams.Main.OnNext("Connector.sendMessage", (short)1086, CheatData.Create(CheatData.CheatCode.KillEnemies));
+            CommandsStreams.Main.OnNext("Connector.sendMessage", CheatData.MsgType, CheatData.Create(CheatData.CheatCode.KillEnemies));
             CommandsStreams.Server.OnNext("Game.forceStop");
             HideConsoleView();
         }
@@ -1431,7 +1431,7 @@ namespace UI
         [UsedImplicitly]
         public void OnKillCompanion()
         {
-            CommandsStreams.Main.OnNext("Connector.sendMessage", (short)1086, CheatData.Create(CheatData.CheatCode.KillCompanion));
+            CommandsStreams.Main.OnNext("Connector.sendMessage", CheatData.MsgType, CheatData.Create(CheatData.CheatCode.KillCompanion));
         }
 
         public void IncreaseTimeScale()
@@ -1461,12 +1461,12 @@ namespace UI
 
         public void KillAllBots()
         {
-            CommandsStreams.Main.OnNext("Connector.sendMessage", (short)1086, CheatData.Create(CheatData.CheatCode.KillEnemies));
+            CommandsStreams.Main.OnNext("Connector.sendMessage", CheatData.MsgType, CheatData.Create(CheatData.CheatCode.KillEnemies));
         }
 
         public void AddPsiPower()
         {
-            CommandsStreams.Main.OnNext("Connector.sendMessage", (short)1086, CheatData.Create(CheatData.CheatCode.AddPsiPower));
+            CommandsStreams.Main.OnNext("Connector.sendMessage", CheatData.MsgType, CheatData.Create(CheatData.CheatCode.AddPsiPower));
         }
 
         private void UpdateSaveTutorialLabel()
@@ -1567,7 +1567,7 @@ namespace UI
         {
             var cheatData = CheatData.Create(isEnabled ? CheatData.CheatCode.EnableOneShotMode : CheatData.CheatCode.DisableOneShotMode);
 
-            CommandsStreams.Main.OnNext("Connector.sendMessage", (short)1086, cheatData);
+            CommandsStreams.Main.OnNext("Connector.sendMessage", CheatData.MsgType, cheatData);
 
             var value = "One Shot: " + (isEnabled ? "Enabled" : "Disabled");
             OneShotButtonLabel.text = value;
@@ -1584,7 +1584,7 @@ namespace UI
         {
             var cheatData = CheatData.Create(isEnabled ? CheatData.CheatCode.EnableBlankShotMode : CheatData.CheatCode.DisableBlankShotMode);
 
-            CommandsStreams.Main.OnNext("Connector.sendMessage", (short)1086, cheatData);
+            CommandsStreams.Main.OnNext("Connector.sendMessage", CheatData.MsgType, cheatData);
 
             var value = "Blank Shot: " + (isEnabled ? "Enabled" : "Disabled");
             BlankShotButtonLabel.text = value;
@@ -1601,7 +1601,7 @@ namespace UI
         {
             var cheatData = CheatData.Create(isEnabled ? CheatData.CheatCode.EnableEndlessAmmoMode : CheatData.CheatCode.DisableEndlessAmmoMode);
 
-            CommandsStreams.Main.OnNext("Connector.sendMessage", (short)1086, cheatData);
+            CommandsStreams.Main.OnNext("Connector.sendMessage", CheatData.MsgType, cheatData);
 
             var value = "Endless Ammo Mode: " + (isEnabled ? "Enabled" : "Disabled");
             EndlessAmmoButtonLabel.text = value;
@@ -1612,7 +1612,7 @@ namespace UI
         {
             var cheatData = CheatData.Create(isEnabled ? CheatData.CheatCode.EnableImmortalMode : CheatData.CheatCode.DisableImmortalMode);
 
-            CommandsStreams.Main.OnNext("Connector.sendMessage", (short)1086, cheatData);
+            CommandsStreams.Main.OnNext("Connector.sendMessage", CheatData.MsgType, cheatData);
 
             var value = "Immortal Mode: " + (isEnabled ? "Enabled" : "Disabled");
             ImmortalButtonLabel.text = value;
