@@ -590,12 +590,12 @@ public class Amf
 
             if (_type == AmfType.True)
             {
-                return (double)(1);
+                return 1;
             }
 
             if (_type == AmfType.False)
             {
-                return (double)(0);
+                return 0;
             }
         }
         catch(Exception e)
