@@ -259,7 +259,7 @@ namespace UI
                 bool isLastFightBaseDefenceTest = !IsFirstLoading && IsLastFightBaseDefenceTest(lastFightInfo);
                 BottomConroller.BaseSceneType sceneType = isLastFightBaseDefenceTest ? BottomConroller.BaseSceneType.TestModeMission : BottomConroller.BaseSceneType.Default;
 
-                CommandsStreams.Main.OnNext<BottomConroller.BaseSceneType, Action>("BottomConroller.LoadSyncWithCallback", sceneType, (Action) null);
+                CommandsStreams.Main.OnNext<BottomConroller.BaseSceneType, Action>("BottomConroller.LoadSyncWithCallback", sceneType, null);
             }
 
             UpgradeRecommendationScreenController.Clear ();
