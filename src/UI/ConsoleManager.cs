@@ -893,7 +893,7 @@ namespace UI
                 string code = data.Code.ToString();
                 UpdatableConsoleField field = Instantiate(ItemPrefab, ItemsRoot, false);
 
-                MoneyType stData = Storage.GetStorage().MoneyTypes.FirstOrDefaultValue(x => (int)x.Code == int.Parse(code));
+                MoneyType stData = Storage.GetStorage().MoneyTypes.FirstOrDefaultValue(x => x.Code == int.Parse(code));
                 _updatableMoneyFields[data.Code] = field;
                 field.SetLabel(string.Empty);
                 _icons.Add(new ItemIcon() { Code = code, Icon = StorageAtlasExt.LoadSmallIconSprite(stData) });
