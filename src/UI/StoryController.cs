@@ -171,7 +171,7 @@ namespace UI
                     // Value 0 is treated as unset, so it is filled from the obsolete Identifier
                     // string and cached in the field. An item whose real value is 0 is always
                     // taken from Identifier. Enum.Parse throws on a null or unknown name.
-                    if (_unlockableItem == (InterfaceLockersState.UnlockableItems)0)
+                    if (_unlockableItem == InterfaceLockersState.UnlockableItems.None)
                     {
                         _unlockableItem = (InterfaceLockersState.UnlockableItems) Enum.Parse(typeof(InterfaceLockersState.UnlockableItems), Identifier);
                     }
@@ -196,7 +196,7 @@ namespace UI
                 {
                     // Same fallback as StoryItemMarkInterfaceAsUnlocked: 0 means unset, and the
                     // value is parsed from Identifier.
-                    if (_unlockableItem == (InterfaceLockersState.UnlockableItems)0)
+                    if (_unlockableItem == InterfaceLockersState.UnlockableItems.None)
                     {
                         _unlockableItem = (InterfaceLockersState.UnlockableItems)Enum.Parse(typeof(InterfaceLockersState.UnlockableItems), Identifier);
                     }
@@ -238,7 +238,7 @@ namespace UI
                 {
                     // Same fallback as StoryItemMarkInterfaceAsUnlocked: 0 means unset, and the
                     // value is parsed from Identifier.
-                    if (_unlockableItem == (InterfaceLockersState.UnlockableItems)0)
+                    if (_unlockableItem == InterfaceLockersState.UnlockableItems.None)
                     {
                         _unlockableItem = (InterfaceLockersState.UnlockableItems)Enum.Parse(typeof(InterfaceLockersState.UnlockableItems), Identifier);
                     }
