@@ -195,7 +195,7 @@ namespace UI.Tournament
                     int pos = tournamentPlayers.IndexOf(data => data.Id == _userInfo.UserId.CurrentValue);
                     // Two rows above the player. If the player is missing, IndexOf yields -1 and
                     // the window starts at 0. Example: pos 10 gives start 8.
-                    int startIndex = Math.Max(0, Mathf.CeilToInt((float) (pos - 2)));
+                    int startIndex = Math.Max(0, Mathf.CeilToInt(pos - 2));
                     var maxStartIndex = tournamentPlayers.Count - ROWS_LIMIT;
                     // Near the bottom, the window is shifted up so it still holds ROWS_LIMIT rows.
                     // Example: 12 players, pos 11 gives start 9, then 7.
