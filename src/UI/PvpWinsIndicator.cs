@@ -29,7 +29,7 @@ namespace UI
             this._winIndicator = winIndicator;
             this._winIndicatorAnimator = winIndicator.GetComponent<Animator>();
             // Every indicator starts in the Default state.
-            this._winIndicatorAnimator.SetInteger(STATE_ANIMATOR_INT, 0);
+            this._winIndicatorAnimator.SetInteger(STATE_ANIMATOR_INT, (int)State.Default);
         }
 
         // watch 'PvpIndicatorsShown' event
