@@ -134,82 +134,82 @@ public class Connector : MonoBehaviour
 		// Every message type goes through OnHandleMessage, which reads the payload as
 		// CustomMessage of the given data type. A number paired with the wrong type would read the
 		// stream as the wrong layout.
-		_networkClient.RegisterHandler(1002, OnHandleMessage<Network.AcceptData>);
-		_networkClient.RegisterHandler(1004, OnHandleMessage<Network.StartGameData>);
-		_networkClient.RegisterHandler(1010, OnHandleMessage<Network.ShootData>);
-		_networkClient.RegisterHandler(1012, OnHandleMessage<Network.HpData>);
-		_networkClient.RegisterHandler(1063, OnHandleMessage<Network.MovementStateData>);
-		_networkClient.RegisterHandler(1013, OnHandleMessage<Network.DeathData>);
-		_networkClient.RegisterHandler(1014, OnHandleMessage<Network.SpawnNextWaveData>);
-		_networkClient.RegisterHandler(1016, OnHandleMessage<Network.WeaponChangeData>);
-		_networkClient.RegisterHandler(1017, OnHandleMessage<Network.GameOverData>);
-		_networkClient.RegisterHandler(1018, OnHandleMessage<Network.ReloadData>);
-		_networkClient.RegisterHandler(1022, OnHandleMessage<Network.ConsumableData>);
-		_networkClient.RegisterHandler(1025, OnHandleMessage<Network.ReloadedData>);
-		_networkClient.RegisterHandler(1030, OnHandleMessage<Network.ClickReloadData>);
-		_networkClient.RegisterHandler(1038, OnHandleMessage<Network.DestroyDestructibleData>);
-		_networkClient.RegisterHandler(1073, OnHandleMessage<Network.DamageDestructibleData>);
-		_networkClient.RegisterHandler(1043, OnHandleMessage<Network.PointsStateData>);
-		_networkClient.RegisterHandler(1046, OnHandleMessage<Network.HealthData>);
-		_networkClient.RegisterHandler(1048, OnHandleMessage<Network.AmmoCountData>);
-		_networkClient.RegisterHandler(1049, OnHandleMessage<Network.StateData>);
-		_networkClient.RegisterHandler(1050, OnHandleMessage<Network.RespawnData>);
-		_networkClient.RegisterHandler(1052, OnHandleMessage<Network.TimerData>);
-		_networkClient.RegisterHandler(1055, OnHandleMessage<Network.ActivateSubscene>);
-		_networkClient.RegisterHandler(1056, OnHandleMessage<Network.ExplosionData>);
-		_networkClient.RegisterHandler(1058, OnHandleMessage<Network.HudStateData>);
-		_networkClient.RegisterHandler(1059, OnHandleMessage<Network.GameEventData>);
-		_networkClient.RegisterHandler(1060, OnHandleMessage<Network.SendTargetRayData>);
-		_networkClient.RegisterHandler(1061, OnHandleMessage<Network.LaserData>);
-		_networkClient.RegisterHandler(1085, OnHandleMessage<Network.LockConsumablesData>);
-		_networkClient.RegisterHandler(1093, OnHandleMessage<Network.ChainAttackData>);
-		_networkClient.RegisterHandler(1092, OnHandleMessage<Network.LockAiming>);
-		_networkClient.RegisterHandler(1090, OnHandleMessage<Network.ChosenAbilityData>);
-		_networkClient.RegisterHandler(1065, OnHandleMessage<Network.GrenadeAimingData>);
-		_networkClient.RegisterHandler(1066, OnHandleMessage<Network.UnitData>);
-		_networkClient.RegisterHandler(1067, OnHandleMessage<Network.DotDamageData>);
-		_networkClient.RegisterHandler(1069, OnHandleMessage<Network.AnimatorParameterData>);
-		_networkClient.RegisterHandler(1071, OnHandleMessage<Network.AssetBundlesData>);
-		_networkClient.RegisterHandler(1074, OnHandleMessage<Network.TargetCaptureData>);
-		_networkClient.RegisterHandler(1077, OnHandleMessage<Network.ChatMessageData>);
-		_networkClient.RegisterHandler(1078, OnHandleMessage<Network.ChatStickerData>);
-		_networkClient.RegisterHandler(1076, OnHandleMessage<Network.OfferResurrectData>);
-		_networkClient.RegisterHandler(1079, OnHandleMessage<Network.CameraZoomTargetData>);
-		_networkClient.RegisterHandler(1080, OnHandleMessage<Network.ErrorData>);
-		_networkClient.RegisterHandler(1082, OnHandleMessage<Network.GroupDamageBonusData>);
-		_networkClient.RegisterHandler(1084, OnHandleMessage<Network.PsiPowerData>);
-		_networkClient.RegisterHandler(1051, OnHandleMessage<Network.Client.Scores.PvpScoreUpdateData>);
-		_networkClient.RegisterHandler(1089, OnHandleMessage<Network.AnimatorStateData>);
-		_networkClient.RegisterHandler(1097, OnHandleMessage<Network.AimingNotificationData>);
+		_networkClient.RegisterHandler(Network.AcceptData.MsgType, OnHandleMessage<Network.AcceptData>);
+		_networkClient.RegisterHandler(Network.StartGameData.MsgType, OnHandleMessage<Network.StartGameData>);
+		_networkClient.RegisterHandler(Network.ShootData.MsgType, OnHandleMessage<Network.ShootData>);
+		_networkClient.RegisterHandler(Network.HpData.MsgType, OnHandleMessage<Network.HpData>);
+		_networkClient.RegisterHandler(Network.MovementStateData.MsgType, OnHandleMessage<Network.MovementStateData>);
+		_networkClient.RegisterHandler(Network.DeathData.MsgType, OnHandleMessage<Network.DeathData>);
+		_networkClient.RegisterHandler(Network.SpawnNextWaveData.MsgType, OnHandleMessage<Network.SpawnNextWaveData>);
+		_networkClient.RegisterHandler(Network.WeaponChangeData.MsgType, OnHandleMessage<Network.WeaponChangeData>);
+		_networkClient.RegisterHandler(Network.GameOverData.MsgType, OnHandleMessage<Network.GameOverData>);
+		_networkClient.RegisterHandler(Network.ReloadData.MsgType, OnHandleMessage<Network.ReloadData>);
+		_networkClient.RegisterHandler(Network.ConsumableData.MsgType, OnHandleMessage<Network.ConsumableData>);
+		_networkClient.RegisterHandler(Network.ReloadedData.MsgType, OnHandleMessage<Network.ReloadedData>);
+		_networkClient.RegisterHandler(Network.ClickReloadData.MsgType, OnHandleMessage<Network.ClickReloadData>);
+		_networkClient.RegisterHandler(Network.DestroyDestructibleData.MsgType, OnHandleMessage<Network.DestroyDestructibleData>);
+		_networkClient.RegisterHandler(Network.DamageDestructibleData.MsgType, OnHandleMessage<Network.DamageDestructibleData>);
+		_networkClient.RegisterHandler(Network.PointsStateData.MsgType, OnHandleMessage<Network.PointsStateData>);
+		_networkClient.RegisterHandler(Network.HealthData.MsgType, OnHandleMessage<Network.HealthData>);
+		_networkClient.RegisterHandler(Network.AmmoCountData.MsgType, OnHandleMessage<Network.AmmoCountData>);
+		_networkClient.RegisterHandler(Network.StateData.MsgType, OnHandleMessage<Network.StateData>);
+		_networkClient.RegisterHandler(Network.RespawnData.MsgType, OnHandleMessage<Network.RespawnData>);
+		_networkClient.RegisterHandler(Network.TimerData.MsgType, OnHandleMessage<Network.TimerData>);
+		_networkClient.RegisterHandler(Network.ActivateSubscene.MsgType, OnHandleMessage<Network.ActivateSubscene>);
+		_networkClient.RegisterHandler(Network.ExplosionData.MsgType, OnHandleMessage<Network.ExplosionData>);
+		_networkClient.RegisterHandler(Network.HudStateData.MsgType, OnHandleMessage<Network.HudStateData>);
+		_networkClient.RegisterHandler(Network.GameEventData.MsgType, OnHandleMessage<Network.GameEventData>);
+		_networkClient.RegisterHandler(Network.SendTargetRayData.MsgType, OnHandleMessage<Network.SendTargetRayData>);
+		_networkClient.RegisterHandler(Network.LaserData.MsgType, OnHandleMessage<Network.LaserData>);
+		_networkClient.RegisterHandler(Network.LockConsumablesData.MsgType, OnHandleMessage<Network.LockConsumablesData>);
+		_networkClient.RegisterHandler(Network.ChainAttackData.MsgType, OnHandleMessage<Network.ChainAttackData>);
+		_networkClient.RegisterHandler(Network.LockAiming.MsgType, OnHandleMessage<Network.LockAiming>);
+		_networkClient.RegisterHandler(Network.ChosenAbilityData.MsgType, OnHandleMessage<Network.ChosenAbilityData>);
+		_networkClient.RegisterHandler(Network.GrenadeAimingData.MsgType, OnHandleMessage<Network.GrenadeAimingData>);
+		_networkClient.RegisterHandler(Network.UnitData.MsgType, OnHandleMessage<Network.UnitData>);
+		_networkClient.RegisterHandler(Network.DotDamageData.MsgType, OnHandleMessage<Network.DotDamageData>);
+		_networkClient.RegisterHandler(Network.AnimatorParameterData.MsgType, OnHandleMessage<Network.AnimatorParameterData>);
+		_networkClient.RegisterHandler(Network.AssetBundlesData.MsgType, OnHandleMessage<Network.AssetBundlesData>);
+		_networkClient.RegisterHandler(Network.TargetCaptureData.MsgType, OnHandleMessage<Network.TargetCaptureData>);
+		_networkClient.RegisterHandler(Network.ChatMessageData.MsgType, OnHandleMessage<Network.ChatMessageData>);
+		_networkClient.RegisterHandler(Network.ChatStickerData.MsgType, OnHandleMessage<Network.ChatStickerData>);
+		_networkClient.RegisterHandler(Network.OfferResurrectData.MsgType, OnHandleMessage<Network.OfferResurrectData>);
+		_networkClient.RegisterHandler(Network.CameraZoomTargetData.MsgType, OnHandleMessage<Network.CameraZoomTargetData>);
+		_networkClient.RegisterHandler(Network.ErrorData.MsgType, OnHandleMessage<Network.ErrorData>);
+		_networkClient.RegisterHandler(Network.GroupDamageBonusData.MsgType, OnHandleMessage<Network.GroupDamageBonusData>);
+		_networkClient.RegisterHandler(Network.PsiPowerData.MsgType, OnHandleMessage<Network.PsiPowerData>);
+		_networkClient.RegisterHandler(Network.Client.Scores.PvpScoreUpdateData.MsgType, OnHandleMessage<Network.Client.Scores.PvpScoreUpdateData>);
+		_networkClient.RegisterHandler(Network.AnimatorStateData.MsgType, OnHandleMessage<Network.AnimatorStateData>);
+		_networkClient.RegisterHandler(Network.AimingNotificationData.MsgType, OnHandleMessage<Network.AimingNotificationData>);
 		
-		_networkClient.RegisterHandler(2002, OnHandleMessage<Network.UnitStateData>);
-		_networkClient.RegisterHandler(2003, OnHandleMessage<Network.UnitPlayWeaponSoundData>);
-		_networkClient.RegisterHandler(2004, OnHandleMessage<Network.UnitRunOutData>);
-		_networkClient.RegisterHandler(2005, OnHandleMessage<Network.UnitShowExplosionData>);
-		_networkClient.RegisterHandler(2006, OnHandleMessage<Network.UnitShowLauncherEffectData>);
-		_networkClient.RegisterHandler(2007, OnHandleMessage<Network.UnitShowMuzzleData>);
-		_networkClient.RegisterHandler(2008, OnHandleMessage<Network.UnitShowStasisEffectData>);
-		_networkClient.RegisterHandler(2009, OnHandleMessage<Network.UnitSpawnMedicFxData>);
-		_networkClient.RegisterHandler(2010, OnHandleMessage<Network.UnitShowPsiRayData>);
-		_networkClient.RegisterHandler(1095, OnHandleMessage<Network.FightConsumableData>);
+		_networkClient.RegisterHandler(Network.UnitStateData.MsgType, OnHandleMessage<Network.UnitStateData>);
+		_networkClient.RegisterHandler(Network.UnitPlayWeaponSoundData.MsgType, OnHandleMessage<Network.UnitPlayWeaponSoundData>);
+		_networkClient.RegisterHandler(Network.UnitRunOutData.MsgType, OnHandleMessage<Network.UnitRunOutData>);
+		_networkClient.RegisterHandler(Network.UnitShowExplosionData.MsgType, OnHandleMessage<Network.UnitShowExplosionData>);
+		_networkClient.RegisterHandler(Network.UnitShowLauncherEffectData.MsgType, OnHandleMessage<Network.UnitShowLauncherEffectData>);
+		_networkClient.RegisterHandler(Network.UnitShowMuzzleData.MsgType, OnHandleMessage<Network.UnitShowMuzzleData>);
+		_networkClient.RegisterHandler(Network.UnitShowStasisEffectData.MsgType, OnHandleMessage<Network.UnitShowStasisEffectData>);
+		_networkClient.RegisterHandler(Network.UnitSpawnMedicFxData.MsgType, OnHandleMessage<Network.UnitSpawnMedicFxData>);
+		_networkClient.RegisterHandler(Network.UnitShowPsiRayData.MsgType, OnHandleMessage<Network.UnitShowPsiRayData>);
+		_networkClient.RegisterHandler(Network.FightConsumableData.MsgType, OnHandleMessage<Network.FightConsumableData>);
 		
-		_networkClient.RegisterHandler(2011, OnHandleMessage<Network.GrenadeShowAreaData>);
-		_networkClient.RegisterHandler(2012, OnHandleMessage<Network.GrenadeShowExplosionData>);
-		_networkClient.RegisterHandler(2013, OnHandleMessage<Network.GrenadeFreezeTrailData>);
-		_networkClient.RegisterHandler(2014, OnHandleMessage<Network.SpawnData>);
-		_networkClient.RegisterHandler(2015, OnHandleMessage<Network.UnspawnData>);
-		_networkClient.RegisterHandler(1102, OnHandleMessage<Network.BotSpawnData>);
+		_networkClient.RegisterHandler(Network.GrenadeShowAreaData.MsgType, OnHandleMessage<Network.GrenadeShowAreaData>);
+		_networkClient.RegisterHandler(Network.GrenadeShowExplosionData.MsgType, OnHandleMessage<Network.GrenadeShowExplosionData>);
+		_networkClient.RegisterHandler(Network.GrenadeFreezeTrailData.MsgType, OnHandleMessage<Network.GrenadeFreezeTrailData>);
+		_networkClient.RegisterHandler(Network.SpawnData.MsgType, OnHandleMessage<Network.SpawnData>);
+		_networkClient.RegisterHandler(Network.UnspawnData.MsgType, OnHandleMessage<Network.UnspawnData>);
+		_networkClient.RegisterHandler(Network.BotSpawnData.MsgType, OnHandleMessage<Network.BotSpawnData>);
 		
 		// Destructable.MsgType and 2018 both decode as SyncStateData, so both arrive on the same
 		// event path through the payload's EventName.
 		_networkClient.RegisterHandler(Destructable.MsgType, OnHandleMessage<Network.SyncStateData>);
-		_networkClient.RegisterHandler(2018, OnHandleMessage<Network.SyncStateData>);
-		_networkClient.RegisterHandler(2019, OnHandleMessage<Network.BulletSpawnFxData>);
-		_networkClient.RegisterHandler(1096, OnHandleMessage<Network.SelectActiveConsumableData>);
+		_networkClient.RegisterHandler(Network.SyncStateData.MsgType, OnHandleMessage<Network.SyncStateData>);
+		_networkClient.RegisterHandler(Network.BulletSpawnFxData.MsgType, OnHandleMessage<Network.BulletSpawnFxData>);
+		_networkClient.RegisterHandler(Network.SelectActiveConsumableData.MsgType, OnHandleMessage<Network.SelectActiveConsumableData>);
 		
-		_networkClient.RegisterHandler(1105, OnHandleMessage<Network.AcceptMoveData>);
-		_networkClient.RegisterHandler(1106, OnHandleMessage<Network.DeclineMoveData>);
-		_networkClient.RegisterHandler(1108, OnHandleMessage<Network.ResetMoveData>);
+		_networkClient.RegisterHandler(Network.AcceptMoveData.MsgType, OnHandleMessage<Network.AcceptMoveData>);
+		_networkClient.RegisterHandler(Network.DeclineMoveData.MsgType, OnHandleMessage<Network.DeclineMoveData>);
+		_networkClient.RegisterHandler(Network.ResetMoveData.MsgType, OnHandleMessage<Network.ResetMoveData>);
 	}
 	
 	private void OnHandleMessage<T>(NetworkMessage netMsg) where T : BaseData, new()
@@ -220,7 +220,7 @@ public class Connector : MonoBehaviour
 		
 		// 1017 carries GameOverData. Once any game over has been seen, a repeat from the server is
 		// logged and dropped. The byte count below is still reported.
-		if (netMsg.msgType == 1017 && _receivedGameOverData)
+		if (netMsg.msgType == GameOverData.MsgType && _receivedGameOverData)
 		{
 			Debug.Log("Skip game over data");
 		}
