@@ -1811,7 +1811,7 @@ public class Unit : AbstractSpawnable<SpawnUnitData>, IAimingTarget, IMecanimEve
     public void ShowStasisActivationEffect(Game game)
     {
         var data = UnitShowStasisEffectData.Create(GetSpawnNetId());
-        game.Broadcast(2008, data);
+        game.Broadcast(UnitShowStasisEffectData.MsgType, data);
     }
 
     private void OnShowStasisActivationEffect(UnitShowStasisEffectData data)
@@ -2038,7 +2038,7 @@ public class Unit : AbstractSpawnable<SpawnUnitData>, IAimingTarget, IMecanimEve
         }
 
         var data = UnitShowExplosionData.Create(GetSpawnNetId(), position);
-        game.Broadcast(2005, data);
+        game.Broadcast(UnitShowExplosionData.MsgType, data);
     }
 
     private void OnShowExplosion(UnitShowExplosionData data)
@@ -2087,7 +2087,7 @@ public class Unit : AbstractSpawnable<SpawnUnitData>, IAimingTarget, IMecanimEve
     public void RunOut(Game game)
     {
         IsAlive = true;
-        game.Broadcast(2004, UnitRunOutData.Create(Id));
+        game.Broadcast(UnitRunOutData.MsgType, UnitRunOutData.Create(Id));
     }
 
     private void OnRunOut(UnitRunOutData data)
@@ -2507,7 +2507,7 @@ public class Unit : AbstractSpawnable<SpawnUnitData>, IAimingTarget, IMecanimEve
 
     public void ShowMuzzle(Game game)
     {
-        game.Broadcast(2007, UnitShowMuzzleData.Create(GetSpawnNetId()));
+        game.Broadcast(UnitShowMuzzleData.MsgType, UnitShowMuzzleData.Create(GetSpawnNetId()));
     }
 
     public void OnShowMuzzle(UnitShowMuzzleData data)
@@ -2578,7 +2578,7 @@ public class Unit : AbstractSpawnable<SpawnUnitData>, IAimingTarget, IMecanimEve
 
     public void PlayWeaponSound(Game game, WeaponSounds sound)
     {
-        game.Broadcast(2003, UnitPlayWeaponSoundData.Create(GetSpawnNetId(), sound));
+        game.Broadcast(UnitPlayWeaponSoundData.MsgType, UnitPlayWeaponSoundData.Create(GetSpawnNetId(), sound));
     }
 
     private void OnPlayWeaponSound(UnitPlayWeaponSoundData data)
@@ -2591,7 +2591,7 @@ public class Unit : AbstractSpawnable<SpawnUnitData>, IAimingTarget, IMecanimEve
 
     public void ShowLauncherEffect(Game game)
     {
-        game.Broadcast(2006, UnitShowLauncherEffectData.Create(GetSpawnNetId()));
+        game.Broadcast(UnitShowLauncherEffectData.MsgType, UnitShowLauncherEffectData.Create(GetSpawnNetId()));
     }
 
     private void OnShowLauncherEffect(UnitShowLauncherEffectData data)
@@ -2660,7 +2660,7 @@ public class Unit : AbstractSpawnable<SpawnUnitData>, IAimingTarget, IMecanimEve
 
     public void SpawnMedicFx(Game game, string effectPath)
     {
-        game.Broadcast(2009, UnitSpawnMedicFxData.Create(GetSpawnNetId(), effectPath));
+        game.Broadcast(UnitSpawnMedicFxData.MsgType, UnitSpawnMedicFxData.Create(GetSpawnNetId(), effectPath));
     }
 
     private void OnSpawnMedicFx(UnitSpawnMedicFxData data)
