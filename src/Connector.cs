@@ -312,7 +312,7 @@ public class Connector : MonoBehaviour
 		// listeners are ready when the server's replies arrive.
 		CommandsStreams.Main.OnNext("StateManager.reset");
 		CommandsStreams.Main.OnNext(EVENT_CONNECT, mode);
-		Send<BaseData>(1001, ConnectData.Create(fightId, authKey, connectState));
+		Send<BaseData>(ConnectData.MsgType, ConnectData.Create(fightId, authKey, connectState));
 	}
 
 	private void OnReconnectToGame(string fightId, string authKey, ConnectState connectState)
@@ -321,21 +321,21 @@ public class Connector : MonoBehaviour
 		
 		// A reconnect skips the state reset and EVENT_CONNECT that a fresh connect does. After the
 		// connect request, it resends whichever step the fight was waiting on.
-		Send<BaseData>(1001, ConnectData.Create(fightId, authKey, connectState));
+		Send<BaseData>(ConnectData.MsgType, ConnectData.Create(fightId, authKey, connectState));
 		
 		Debug.Log("Reconnect state: " + connectState);
 
 		if (connectState == ConnectState.ReadyWaiting)
 		{
 			// In ReadyWaiting the client tells the server its bundles are loaded.
-			CommandsStreams.Main.OnNext<short, BaseData>(EVENT_SEND_MESSAGE, 1072, AssetBundlesLoadedData.Create(@"loaded"));
+			CommandsStreams.Main.OnNext<short, BaseData>(EVENT_SEND_MESSAGE, AssetBundlesLoadedData.MsgType, AssetBundlesLoadedData.Create(@"loaded"));
 		}
 		else if (connectState == ConnectState.Play)
 		{
 			// In Play the client records the scene load time and then sends ready. Other states
 			// send only the connect request.
 			ProxySceneLoader.Instance.SceneLoadedTime = Time.realtimeSinceStartup;
-			CommandsStreams.Main.OnNext<short, BaseData>(EVENT_SEND_MESSAGE, 1003, ReadyData.Create());
+			CommandsStreams.Main.OnNext<short, BaseData>(EVENT_SEND_MESSAGE, ReadyData.MsgType, ReadyData.Create());
 		}
 	}
 
@@ -364,7 +364,7 @@ public class Connector : MonoBehaviour
 		// therefore reaches the local game, not the network, and that game is then closed.
 		CommandsStreams.Main.OnNext(@"SoundManager.FadeAllOut");
 		CommandsStreams.Main.OnNext(EVENT_CLOSE_GAME);
-		Send<BaseData>(1005, ExitData.Create());
+		Send<BaseData>(ExitData.MsgType, ExitData.Create());
 		CommandsStreams.Network.OnNext(EVENT_LOCAL_GAME_CLOSE);
 		
 		_isLocalGame = false;
