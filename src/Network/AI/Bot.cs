@@ -281,21 +281,21 @@ namespace Network.AI
 			List<Player> opponents = this.GetOpponents(false);
 			// Picks uniformly among priority targets. The index counts down across priority
 			// opponents only, so the pick is the one reaching zero.
-			int num = opponents.Count((Player player) => player.IsPriorityTarget);
-			if (num == 0)
+			int priorityTargetsCount = opponents.Count((Player player) => player.IsPriorityTarget);
+			if (priorityTargetsCount == 0)
 			{
 				return;
 			}
-			int num2 = Random.Range(0, num);
+			int targetIndex = Random.Range(0, priorityTargetsCount);
 			foreach (Player current in opponents)
 			{
 				if (!current.IsPriorityTarget)
 				{
 					continue;
 				}
-				int num3 = num2;
-				num2 = num3 - 1;
-				if (num3 > 0)
+				int currentIndex = targetIndex;
+				targetIndex = currentIndex - 1;
+				if (currentIndex > 0)
 				{
 					continue;
 				}
@@ -337,8 +337,8 @@ namespace Network.AI
 			{
 				return false;
 			}
-			Quaternion quaternion = Quaternion.identity;
-			if (!this.LookAt(target, ref quaternion))
+			Quaternion rotation = Quaternion.identity;
+			if (!this.LookAt(target, ref rotation))
 			{
 				return false;
 			}
@@ -355,9 +355,9 @@ namespace Network.AI
 			float maxRadians = dt * angleVelocity;
 			// Starts from the previous root rotation (from LookAt) and steps toward the freshly
 			// set look rotation. This smooths the turn instead of snapping.
-			quaternion = Quaternion.RotateTowards(quaternion, rootRotation, maxRadians);
-			this.UpdateRotation(quaternion);
-			this.UpdateChestBehindCover(quaternion);
+			rotation = Quaternion.RotateTowards(rotation, rootRotation, maxRadians);
+			this.UpdateRotation(rotation);
+			this.UpdateChestBehindCover(rotation);
 			return true;
 		}
 		/// <summary>
@@ -399,21 +399,21 @@ namespace Network.AI
 		}
 		private void UpdateChestBehindCover(Quaternion rotation)
 		{
-			bool flag = false;
+			bool needUpdateChest = false;
 			// Behind angled cover, the body stays aligned to the cover point. While firing, only
 			// the chest turns, by the difference between the aim and the body.
 			if (CurrentUnit.IsBehindCover() && this.CurrentSlot.GetOrientation() != 0)
 			{
-				Quaternion quaternion = this._baseRotation * this.CurrentSlot.Point.transform.rotation;
-				CurrentUnit.transform.rotation = quaternion;
+				Quaternion coverRotation = this._baseRotation * this.CurrentSlot.Point.transform.rotation;
+				CurrentUnit.transform.rotation = coverRotation;
 				if (CurrentUnit.IsFiring)
 				{
-					Quaternion inverseRotation = rotation * Quaternion.Inverse(quaternion);
+					Quaternion inverseRotation = rotation * Quaternion.Inverse(coverRotation);
 					CurrentUnit.AimingController.SetChestRotation(inverseRotation);
-					flag = true;
+					needUpdateChest = true;
 				}
 			}
-			CurrentUnit.AimingController.NeedUpdateChest = flag;
+			CurrentUnit.AimingController.NeedUpdateChest = needUpdateChest;
 		}
 		public void UpdateRotation(Quaternion rotation)
 		{
@@ -450,8 +450,8 @@ namespace Network.AI
 				Vector3 aimingBonePosition = CurrentUnit.GetAimingBonePosition();
 				// The cover offset is applied on top of the look rotation; UpdateRotation strips
 				// it again for the ray.
-				Quaternion quaternion = Quaternion.LookRotation(target.position - aimingBonePosition) * this._baseRotation;
-				aimingController.SetRotation(quaternion);
+				Quaternion lookRotation = Quaternion.LookRotation(target.position - aimingBonePosition) * this._baseRotation;
+				aimingController.SetRotation(lookRotation);
 				this.UpdateTargetRay(target);
 				return true;
 			}
@@ -460,27 +460,27 @@ namespace Network.AI
 		{
 			AimingController aimingController = CurrentUnit.AimingController;
 			Quaternion rootRotation = aimingController.GetRootRotation();
-			Quaternion quaternion = Quaternion.identity;
+			Quaternion baseRotation = Quaternion.identity;
 			if (CurrentUnit.IsBehindCover())
 			{
 				// Each cover orientation step is a quarter turn. For example, orientation 1 gives
 				// a yaw of -90.
 				float y = -this.CurrentSlot.GetOrientation() * 90f;
-				quaternion = Quaternion.Euler(0f, y, 0f);
+				baseRotation = Quaternion.Euler(0f, y, 0f);
 			}
 			// A tolerance of 1 degree avoids re-applying the offset for float noise. On change,
 			// the current aim is rotated by the delta so it keeps pointing the same way.
-			if (Quaternion.Angle(this._baseRotation, quaternion) > 1f)
+			if (Quaternion.Angle(this._baseRotation, baseRotation) > 1f)
 			{
-				Quaternion rhs = quaternion * Quaternion.Inverse(this._baseRotation);
-				this._baseRotation = quaternion;
+				Quaternion rhs = baseRotation * Quaternion.Inverse(this._baseRotation);
+				this._baseRotation = baseRotation;
 				aimingController.SetRotation(rhs * rootRotation);
 			}
 			// Forced after a stop: the aim snaps to the slot facing unless the controller uses an
 			// internal root.
 			if (force && !aimingController.IsInternalRoot())
 			{
-				aimingController.SetRotation(quaternion * this.CurrentSlot.Point.transform.rotation);
+				aimingController.SetRotation(baseRotation * this.CurrentSlot.Point.transform.rotation);
 			}
 		}
 		public void UpdateTargetRay()
@@ -594,7 +594,7 @@ namespace Network.AI
 			// Builds a chain of up to maxTargetsCount opponents. Each hop is a random non-immortal
 			// enemy within maxChainDistance of the previous link, and never one already chained.
 			// The chain stops early when none qualifies.
-			for (int num = maxTargetsCount; player != null && num > 0; num--)
+			for (int remainingTargets = maxTargetsCount; player != null && remainingTargets > 0; remainingTargets--)
 			{
 				opponents.Add(player);
 				Vector3 pos = player.CurrentUnit.transform.position;
@@ -607,11 +607,11 @@ namespace Network.AI
 			}
 			// Damage is floored per target. For example, weapon damage 25 with modifier 0.5 gives
 			// 12.
-			int num2 = Mathf.FloorToInt((float)this.Weapon.Damage * baseDamageModifier);
-			int num3 = Mathf.FloorToInt((float)this.Weapon.Damage * otherTargetsDamageModifier);
+			int initialDamage = Mathf.FloorToInt(this.Weapon.Damage * baseDamageModifier);
+			int otherDamage = Mathf.FloorToInt(this.Weapon.Damage * otherTargetsDamageModifier);
 			var damageTypeCode = this.Weapon.DamageType.GetDamageTypeCode();
-			Damage initial = new Damage(damageTypeCode, Grenade.TypeE.None, BodyParts.general, num2, 0);
-			Damage other = new Damage(damageTypeCode, Grenade.TypeE.None, BodyParts.general, num3, 0);
+			Damage initial = new Damage(damageTypeCode, Grenade.TypeE.None, BodyParts.general, initialDamage, 0);
+			Damage other = new Damage(damageTypeCode, Grenade.TypeE.None, BodyParts.general, otherDamage, 0);
 			this.ChainAttack(opponents, initial, other);
 		}
 		public void EnqueueGrenade(GrenadeData grenade)
@@ -664,8 +664,8 @@ namespace Network.AI
 			this.Hit(HpData.CreateExplosion(-1, forcePosition, FullHealth, Health, damage, ownerId, Id, this, default(Vector3), DamageTypeCode.Explosive, Grenade.TypeE.None, false));
 			// Allies are hit only with friendlyFire. The bot itself is excluded here because it
 			// was already hit above.
-			List<Player> list = CurrentGame.Players.FindAll((Player player) => player.Alive && (player.Group != this.Group || friendlyFire) && this != player);
-			foreach (Player current in list)
+			List<Player> candidates = CurrentGame.Players.FindAll((Player player) => player.Alive && (player.Group != this.Group || friendlyFire) && this != player);
+			foreach (Player current in candidates)
 			{
 				Unit currentUnit = current.CurrentUnit;
 				if (currentUnit == null || Vector3.Distance(position, currentUnit.transform.position) > radius)
@@ -727,7 +727,7 @@ namespace Network.AI
 		}
 		protected override MapPoint.SlotData GetPveResurrectionSlot()
 		{
-			List<MapPoint> list = new List<MapPoint>();
+			List<MapPoint> points = new List<MapPoint>();
 			foreach (MapPoint current in CurrentGame.Points)
 			{
 				if (current.HasFreeSlot())
@@ -738,19 +738,19 @@ namespace Network.AI
 					{
 						if (current.BotsList.Contains(this.Description.Info.Code))
 						{
-							list.Add(current);
+							points.Add(current);
 						}
 					}
 				}
 			}
-			return (list.Count <= 0) ? null : list.GetRandom().TakeFreeSlot();
+			return (points.Count <= 0) ? null : points.GetRandom().TakeFreeSlot();
 		}
 		public override int GetHealthAfterResurrection()
 		{
 			// HealthAfterNonPsiDeath is a percentage. For example, 50 on FullHealth 300 gives 150;
 			// without a storage unit the full health is used.
-			float num = this.StorageUnit != null ? ((float)this.StorageUnit.HealthAfterNonPsiDeath / 100f) : 1f;
-			return (int)((float)base.FullHealth * num);
+			float healthFactor = this.StorageUnit != null ? (this.StorageUnit.HealthAfterNonPsiDeath / 100f) : 1f;
+			return (int)(base.FullHealth * healthFactor);
 		}
 		protected override void Die(HpData data, Player killer, PlayerStatistics killerStats)
 		{
