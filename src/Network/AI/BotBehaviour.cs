@@ -25,8 +25,8 @@ namespace Network.AI
 				{
 					// The setting is read from storage once and cached for the behaviour's
 					// lifetime.
-					float? num = this._nearDistance = new float?((float)ServerData.Storage.GetStorage().FightSettings.BotSearchEnemiesGroupRadius);
-					return num.Value;
+					this._nearDistance = ServerData.Storage.GetStorage().FightSettings.BotSearchEnemiesGroupRadius;
+					return this._nearDistance.Value;
 				}
 				return nearDistance.GetValueOrDefault();
 			}
@@ -38,10 +38,8 @@ namespace Network.AI
 				float? rotationRange = this._rotationRange;
 				if (!rotationRange.HasValue)
 				{
-					float? num2;
-					float? num = num2 = new float?(PlayerRotationRange.GetRange());
-					this._rotationRange = num2;
-					return num.Value;
+					this._rotationRange = PlayerRotationRange.GetRange();
+					return this._rotationRange.Value;
 				}
 				return rotationRange.GetValueOrDefault();
 			}
@@ -59,10 +57,10 @@ namespace Network.AI
 				return this._opponent;
 			}
 			List<Player> opponents = this.GetOpponents(bot, isValid);
-			List<Player> opponents2 = opponents.FindAll((Player player) => player.IsPriorityTarget);
+			List<Player> priorityOpponents = opponents.FindAll((Player player) => player.IsPriorityTarget);
 			// Priority targets are preferred only if the chance roll passes and at least one
 			// exists.
-			this._opponent = this.SelectOpponent(bot, (bot.CanSelectPriorityTarget() && opponents2.Count > 0) ? opponents2 : opponents);
+			this._opponent = this.SelectOpponent(bot, (bot.CanSelectPriorityTarget() && priorityOpponents.Count > 0) ? priorityOpponents : opponents);
 			return this._opponent;
 		}
 		public void SetOpponent(Bot bot, Player opponent)
@@ -89,26 +87,26 @@ namespace Network.AI
 		private Player SelectOpponent(Bot bot, List<Player> opponents)
 		{
 			Player result = null;
-			int num = 0;
+			int maxNearEnemiesCount = 0;
 			using (List<Player>.Enumerator enumerator = opponents.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					Player opponent = enumerator.Current;
-					int num2 = opponents.Count((Player nearEnemy) => {
+					int nearEnemiesCount = opponents.Count((Player nearEnemy) => {
 						if (nearEnemy == opponent)
 						{
 							return false;
 						}
-						float num3 = Vector3.Distance(opponent.CurrentUnit.transform.position, nearEnemy.CurrentUnit.transform.position);
-						return num3 < this.NearDistance;
+						float distance = Vector3.Distance(opponent.CurrentUnit.transform.position, nearEnemy.CurrentUnit.transform.position);
+						return distance < this.NearDistance;
 					});
 					// Picks the opponent with the most enemies within NearDistance, which suits
 					// area attacks. With >=, the last opponent on a tie wins, and a single
 					// opponent is always chosen.
-					if (num2 >= num)
+					if (nearEnemiesCount >= maxNearEnemiesCount)
 					{
-						num = num2;
+						maxNearEnemiesCount = nearEnemiesCount;
 						result = opponent;
 					}
 				}
@@ -120,17 +118,17 @@ namespace Network.AI
 			MapPoint point = bot.CurrentSlot.Point;
 			Quaternion rotation = point.transform.rotation;
 			Vector3 position = bot.CurrentUnit.transform.position;
-			Vector3 position2 = opponent.CurrentUnit.FirstChest.position;
+			Vector3 opponentPosition = opponent.CurrentUnit.FirstChest.position;
 			float maxDistance = bot.CurrentUnit.CurrentWeapon.GetMaxDistance();
-			if (Vector3.Distance(position, position2) > maxDistance)
+			if (Vector3.Distance(position, opponentPosition) > maxDistance)
 			{
 				return false;
 			}
-			Quaternion quaternion = Quaternion.LookRotation(position2 - position);
+			Quaternion lookRotation = Quaternion.LookRotation(opponentPosition - position);
 			// Only yaw is compared, against the slot's facing. A RotationRange of 120 allows 60
 			// degrees either side.
-			quaternion = Quaternion.Euler(quaternion.eulerAngles.ChangeX(0f).ChangeZ(0f));
-			return Quaternion.Angle(quaternion, rotation) <= this.RotationRange / 2f;
+			lookRotation = Quaternion.Euler(lookRotation.eulerAngles.ChangeX(0f).ChangeZ(0f));
+			return Quaternion.Angle(lookRotation, rotation) <= this.RotationRange / 2f;
 		}
 	}
 }
