@@ -18,28 +18,28 @@ namespace Network.AI.PVP
 
 		public override float BeginInvoke(Bot bot)
 		{
-			float num = GamePlay.PlayerMovementManager.Get().AmountByAngle(bot.CurrentAngle);
+			float currentAmount = GamePlay.PlayerMovementManager.Get().AmountByAngle(bot.CurrentAngle);
 			// Random.Range accepts the bounds in either order, so MaxAmount below MinAmount still
 			// works.
 			float min = Random.Range(MaxAmount, MinAmount);
-			float num2 = num - min;
-			float num3 = num + min;
+			float rightTarget = currentAmount - min;
+			float leftTarget = currentAmount + min;
 			// A side is allowed only if the target stays in [-1, 1]; when both are, a coin flip
 			// decides, and when neither is, it goes left.
-			bool flag = num2 >= -1f;
-			bool flag2 = num3 <= 1f;
-			if (flag && flag2 && Random.value > 0.5f)
+			bool moveRight = rightTarget >= -1f;
+			bool canMoveLeft = leftTarget <= 1f;
+			if (moveRight && canMoveLeft && Random.value > 0.5f)
 			{
-				flag = false;
+				moveRight = false;
 			}
-			if (flag)
+			if (moveRight)
 			{
-				_target = num2;
+				_target = rightTarget;
 				_direction = MoveData.Direction.Right;
 			}
 			else
 			{
-				_target = num3;
+				_target = leftTarget;
 				_direction = MoveData.Direction.Left;
 			}
 			return float.PositiveInfinity;
@@ -49,9 +49,9 @@ namespace Network.AI.PVP
 		{
 			bot.MoveByDirection(_direction);
 			GamePlay.PlayerMovementManager playerMovementManager = GamePlay.PlayerMovementManager.Get();
-			float num = playerMovementManager.AmountByAngle(bot.CurrentAngle);
+			float currentAmount = playerMovementManager.AmountByAngle(bot.CurrentAngle);
 			// Stops once the amount passes the target in the chosen direction.
-			if ((_direction == MoveData.Direction.Left && num >= _target) || (_direction == MoveData.Direction.Right && num <= _target))
+			if ((_direction == MoveData.Direction.Left && currentAmount >= _target) || (_direction == MoveData.Direction.Right && currentAmount <= _target))
 			{
 				bot.StopAction();
 			}
