@@ -45,12 +45,12 @@ namespace Network
             // Whole hundredths come back as seconds: 150 read gives 1.5.
             Cooldown = (int)reader.ReadPackedUInt32()/100f;
             Time = (int)reader.ReadPackedUInt32()/100f;
-            byte val = reader.ReadByte();
+            byte packed = reader.ReadByte();
             // Low six bits hold the type, so only types 0 to 63 decode; bit 6 is AutoUsing and bit
             // 7 IsActive.
-            Type = (ConsumableType)(val & 0x3f);
-            AutoUsing = (val & (1 << 6)) != 0;
-            IsActive = (val & (1 << 7)) != 0;
+            Type = (ConsumableType)(packed & 0x3f);
+            AutoUsing = (packed & (1 << 6)) != 0;
+            IsActive = (packed & (1 << 7)) != 0;
         }
 
         public override void Serialize(NetworkWriter writer)
@@ -62,12 +62,12 @@ namespace Network
             writer.WritePackedUInt32((uint)(Cooldown * 100));
             writer.WritePackedUInt32((uint)(Time * 100));
             // A type above 63 would spill into the flag bits.
-            byte val = (byte)Type;
+            byte packed = (byte)Type;
             if (AutoUsing)
-                val |= (1 << 6);
+                packed |= (1 << 6);
             if (IsActive)
-                val |= (1 << 7);
-            writer.Write(val);
+                packed |= (1 << 7);
+            writer.Write(packed);
         }
 
         public override string EventName
