@@ -267,9 +267,9 @@ namespace Network.AI {
 
                 // Looks the field up on the runtime type, so the stored field may belong to a
                 // subclass.
-                var field1 = GetType().GetField(fieldName);
-                if (field1 != null) {
-                    field1.SetValue(this, value);
+                var fieldInfo = GetType().GetField(fieldName);
+                if (fieldInfo != null) {
+                    fieldInfo.SetValue(this, value);
                 }
             }
         }

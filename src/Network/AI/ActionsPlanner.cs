@@ -275,14 +275,14 @@ namespace Network.AI {
                 weight += action.Action.GetWeight(_bot);
             }
 
-            var temp = 0f;
+            var cumulativeWeight = 0f;
             // Weighted pick over the candidates' cumulative weights. For example, weights 1 and 3
             // give the first action a roll of 0 to 1, which is about a 25% chance. GetWeight is
             // called again here, so modifiers must return the same value within one tick.
             var randomWeight = UnityEngine.Random.value * weight;
             foreach (var action in _activeActions) {
-                temp += action.Action.GetWeight(_bot);
-                if (randomWeight <= temp) {
+                cumulativeWeight += action.Action.GetWeight(_bot);
+                if (randomWeight <= cumulativeWeight) {
                     return action;
                 }
             }

@@ -33,12 +33,12 @@ namespace Network.AI
 		{
 			Vector3 position = bot.CurrentUnit.transform.position;
 			Groups group = bot.Group;
-			float num = bot.CurrentGame.Info.BotHpMultiplier * bot.Description.Info.HpMultiplier;
+			float hpMultiplier = bot.CurrentGame.Info.BotHpMultiplier * bot.Description.Info.HpMultiplier;
 			foreach (Player currentPlayer in bot.CurrentGame.Players)
 			{
 				if (CanHeal(currentPlayer, group, position))
 				{
-					currentPlayer.AddHealth(Mathf.RoundToInt((float)AddHealth * num), false);
+					currentPlayer.AddHealth(Mathf.RoundToInt(AddHealth * hpMultiplier), false);
 					currentPlayer.CurrentUnit.SpawnMedicFx(currentPlayer.CurrentGame, TargetEffect);
 				}
 			}

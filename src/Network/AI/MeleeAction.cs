@@ -301,13 +301,13 @@ namespace Network.AI
 					MapPoint point = bot.CurrentSlot.Point;
 					// Candidates are related points with a free slot whose own related points,
 					// apart from the current one, have no busy slot.
-					List<MapPoint> list = point.Related.FindAll((MapPoint p) => p.Related.Find((MapPoint item) => item != point && item.HasBusySlot()) == null && p.HasFreeSlot());
-					if (list.Count != 0)
+					List<MapPoint> candidates = point.Related.FindAll((MapPoint p) => p.Related.Find((MapPoint item) => item != point && item.HasBusySlot()) == null && p.HasFreeSlot());
+					if (candidates.Count != 0)
 					{
 						Vector3 position = opponent.CurrentUnit.transform.position;
 						// FindMax on the inverse distance picks the candidate closest to the
 						// opponent.
-						MapPoint mapPoint = Assets.Scripts.Common.Utils.FindMax(list, (MapPoint p) => 1f / Vector3.Distance(position, p.transform.position));
+						MapPoint mapPoint = Assets.Scripts.Common.Utils.FindMax(candidates, (MapPoint p) => 1f / Vector3.Distance(position, p.transform.position));
 						if (!(mapPoint == null))
 						{
 							StopAttack(bot);
@@ -353,12 +353,12 @@ namespace Network.AI
 		/// </summary>
 		public static bool IsInDamageZone(Vector3 origin, Vector3 target, Vector3 position, float additional, float angle)
 		{
-			Vector3 vector = target - origin;
-			if (Vector3.Distance(position, origin) > vector.magnitude + additional)
+			Vector3 toTarget = target - origin;
+			if (Vector3.Distance(position, origin) > toTarget.magnitude + additional)
 			{
 				return false;
 			}
-			if (Vector3.Angle(vector, position - origin) > angle)
+			if (Vector3.Angle(toTarget, position - origin) > angle)
 			{
 				return false;
 			}

@@ -42,8 +42,8 @@ namespace Network.AI
 			_point = null;
 			foreach (MapPoint item in nearPoints)
 			{
-				float num = Vector3.Distance(position, item.transform.position);
-				if (item.RadiusMeleeAttack > 0f && num < item.RadiusMeleeAttack)
+				float distance = Vector3.Distance(position, item.transform.position);
+				if (item.RadiusMeleeAttack > 0f && distance < item.RadiusMeleeAttack)
 				{
 					_point = item;
 					break;

@@ -58,13 +58,13 @@ namespace Network.AI
 
 		public override void Invoke(Bot bot)
 		{
-			bool flag = Shooting || IsAiming;
+			bool shouldShoot = Shooting || IsAiming;
 			if (_shouldRestoreIsFiring)
 			{
 				_shouldRestoreIsFiring = false;
 				bot.CurrentUnit.IsFiring = true;
 			}
-			if (flag && bot.AimAtOpponent() && bot.Weapon.CanShoot)
+			if (shouldShoot && bot.AimAtOpponent() && bot.Weapon.CanShoot)
 			{
 				bot.Shoot();
 			}
