@@ -46,7 +46,7 @@ namespace Network.AI.PVP
 			List<Destructable> destructibles = bot.CurrentGame.World.Destructibles;
 			List<Player> opponents = bot.GetOpponents();
 			Destructable result = null;
-			int num = 0;
+			int maxCount = 0;
 			foreach (Destructable item in destructibles)
 			{
 				// Only living destructibles that deal some damage or explosion damage qualify.
@@ -57,10 +57,10 @@ namespace Network.AI.PVP
 				int count = GetCount(item, opponents);
 				// Strict comparison keeps the first item on ties, and an item with no opponents in
 				// its radius is never chosen.
-				if (count > num)
+				if (count > maxCount)
 				{
 					result = item;
-					num = count;
+					maxCount = count;
 				}
 			}
 			return result;
@@ -68,15 +68,15 @@ namespace Network.AI.PVP
 
 		private int GetCount(Destructable target, List<Player> opponents)
 		{
-			int num = 0;
+			int count = 0;
 			foreach (Player opponent in opponents)
 			{
 				if (Distance(opponent, target) < target.Radius)
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 
 		private float Distance(Player player, Destructable destructible)

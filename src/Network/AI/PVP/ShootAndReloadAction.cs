@@ -31,13 +31,13 @@ namespace Network.AI.PVP
 			ServerData.Bot storageBot = bot.Description.StorageBot;
 			_opponent = bot.GetOpponent();
 			_startFireOffset = Random.Range(info.StartFireMinOffset, info.StartFireMaxOffset);
-			float num = Vector3.Angle(GetTarget(bot).position - bot.CurrentUnit.transform.position, bot.CurrentUnit.transform.forward);
+			float angleToTarget = Vector3.Angle(GetTarget(bot).position - bot.CurrentUnit.transform.position, bot.CurrentUnit.transform.forward);
 			// Extra time to turn toward the target: angle over aiming speed, e.g. 90 degrees at 45
 			// per second adds 2 seconds; zero speed adds nothing.
-			float num2 = ((!(storageBot.AimingVelocity > 0f)) ? 0f : (num / storageBot.AimingVelocity));
+			float turnTime = ((!(storageBot.AimingVelocity > 0f)) ? 0f : (angleToTarget / storageBot.AimingVelocity));
 			StartTime = 0f;
 			_isShootStarted = false;
-			return base.BeginInvoke(bot) + num2;
+			return base.BeginInvoke(bot) + turnTime;
 		}
 
 		public override void Invoke(Bot bot)
@@ -85,12 +85,12 @@ namespace Network.AI.PVP
 				return false;
 			}
 			Vector3 position = target.position;
-			Vector3 vector = position - aimingBonePosition;
+			Vector3 toTarget = position - aimingBonePosition;
 			// Projecting onto the aim ray gives the nearest point on it, so the distance below is
 			// how far the aim misses the target.
-			Vector3 point = Vector3.Project(vector, bot.CurrentUnit.TargetRay.direction) + aimingBonePosition;
-			float num = Vector3.Distance(point, position);
-			if (num < _startFireOffset)
+			Vector3 point = Vector3.Project(toTarget, bot.CurrentUnit.TargetRay.direction) + aimingBonePosition;
+			float missDistance = Vector3.Distance(point, position);
+			if (missDistance < _startFireOffset)
 			{
 				_isShootStarted = true;
 				OnCompleteWaitTime(bot);
