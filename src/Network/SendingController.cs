@@ -19,7 +19,7 @@ namespace Network
             };
         }
 
-        private void OnBaseLoaded(bool arg1)
+        private void OnBaseLoaded(bool isFirstLoad)
         {
             HandleBaseDefenceLoss();
         }
