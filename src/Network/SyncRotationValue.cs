@@ -28,9 +28,9 @@ namespace Network
 		public override void Deserialize(NetworkReader reader)
 		{
 			// Identity is only a starting value. Deserialize fills it in by reference.
-			var quaternion = Quaternion.identity;
-			CompressedQuaternion.Deserialize(reader, ref quaternion);
-			Value = quaternion;
+			var rotation = Quaternion.identity;
+			CompressedQuaternion.Deserialize(reader, ref rotation);
+			Value = rotation;
 		}
 	}
 }
