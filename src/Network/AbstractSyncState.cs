@@ -388,7 +388,7 @@ namespace Network
             offset = bytes.Read(offset, ref marker);
             if (marker < 0xf1)
             {
-                value = (uint) marker;
+                value = marker;
                 return offset;
             }
             byte byte1 = 0;
