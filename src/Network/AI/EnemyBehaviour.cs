@@ -48,7 +48,7 @@ namespace Network.AI
             }
 
             if (_opponent != null)
-                _opponent.Opponents.AddUnique((Client.Player)bot);
+                _opponent.Opponents.AddUnique(bot);
             return _opponent;
         }
 

@@ -35,7 +35,7 @@ namespace Network.AI.PVP
 				Weapon weapon = bot.Weapon;
 				// Fraction of remaining health one second of fire removes, capped at 1; e.g. 30
 				// DPS against 60 health gives 0.5.
-				value = Mathf.Clamp01(weapon.DamagePerSecond() / (float)_target.CurrentHealth);
+				value = Mathf.Clamp01(weapon.DamagePerSecond() / _target.CurrentHealth);
 				return true;
 			}
 			return false;
