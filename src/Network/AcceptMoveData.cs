@@ -48,7 +48,7 @@ namespace Network
 
         private static float Dequantization(uint value)
         {
-            return ((float)value / PRECITION) * 2f - 1f;
+            return (value / PRECITION) * 2f - 1f;
         }
 
         public override string EventName

@@ -132,7 +132,7 @@ namespace Network
 
             for (int i = 0; i < count; i++)
             {
-                Bundles.Add(reader.ReadString(), (int)reader.ReadByte());
+                Bundles.Add(reader.ReadString(), reader.ReadByte());
             }
         }
 

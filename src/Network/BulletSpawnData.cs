@@ -13,7 +13,7 @@ namespace Network
 
         public float Modifier
         {
-            get { return ((float)_modifier) / 100.0f; }
+            get { return _modifier / 100.0f; }
             set { _modifier = (uint)(value * 100); }
         }
 

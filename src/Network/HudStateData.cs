@@ -47,7 +47,7 @@ namespace Network
         {
             writer.Write(Interactable);
             writer.Write((int) State);
-            writer.Write((int) CamPointId);
+            writer.Write(CamPointId);
         }
 
         public override string EventName

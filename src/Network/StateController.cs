@@ -33,7 +33,7 @@ namespace Network
 			_currentFrame.Index = _frameIndex;
 			_currentFrame.Timestamp = time;
 
-			var realLast = _currentFrame as Frame;
+			var realLast = _currentFrame;
 			var lastIndex = sender.LastFrameIndex;
 			if (0 <= lastIndex)
 			{

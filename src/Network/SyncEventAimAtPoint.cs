@@ -42,7 +42,7 @@ namespace Network
             
             // Angular velocity travels as five-hundredths, so 1.5 is sent as 750. Negative values
             // do not survive the unsigned cast.
-            AngleVelocity = (float)reader.ReadPackedUInt32() / 500.0f;
+            AngleVelocity = reader.ReadPackedUInt32() / 500.0f;
         }
 
         public override void Serialize(NetworkWriter writer)

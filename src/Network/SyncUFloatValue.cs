@@ -33,7 +33,7 @@ namespace Network
 
 		public override void Deserialize(NetworkReader reader)
 		{
-			Value = (float)(reader.ReadPackedUInt64()) / _scale;
+			Value = reader.ReadPackedUInt64() / _scale;
 		}
 	}
 }

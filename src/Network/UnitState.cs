@@ -359,7 +359,7 @@ namespace Network
             {
                 if (IsDirty())
                 {
-                    game.Broadcast<UnitStateData>((short)MsgType.UnitState, UnitStateData.Create(NetId, this, 0));
+                    game.Broadcast<UnitStateData>(MsgType.UnitState, UnitStateData.Create(NetId, this, 0));
                     UnsetDirty();
                 }
             }
@@ -375,7 +375,7 @@ namespace Network
             uint notDefaultFlag = GetNotDefaultFlag();
             if (NetworkServer.active == true && notDefaultFlag != 0)
             {
-                player.Send((short)MsgType.UnitState, UnitStateData.Create(NetId, this, notDefaultFlag));
+                player.Send(MsgType.UnitState, UnitStateData.Create(NetId, this, notDefaultFlag));
             }
         }
 
@@ -482,7 +482,7 @@ namespace Network
             var builder = new StringBuilder();
             foreach (KeyValuePair<uint, int> keyValuePair in _stats)
             {
-                builder.AppendFormat("Unit field order : {0} flag : {1} count: {2}", (uint)keyValuePair.Key,
+                builder.AppendFormat("Unit field order : {0} flag : {1} count: {2}", keyValuePair.Key,
                     keyValuePair.Key.ToString(), keyValuePair.Value);
                 builder.AppendLine();
 
