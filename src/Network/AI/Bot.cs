@@ -636,7 +636,7 @@ namespace Network.AI
 			Player opponent = this.GetOpponent(null);
 			if (opponent != null)
 			{
-				CurrentGame.Broadcast<LaserData>(1061, LaserData.Create(this.Id, opponent.Id, true, duration));
+				CurrentGame.Broadcast<LaserData>(LaserData.MsgType, LaserData.Create(this.Id, opponent.Id, true, duration));
 			}
 			// The aiming flag is set even with no opponent, so a later Stop still broadcasts the
 			// clear.
@@ -648,7 +648,7 @@ namespace Network.AI
 			{
 				return;
 			}
-			CurrentGame.Broadcast<LaserData>(1061, LaserData.Create(this.Id, string.Empty, false, 0f));
+			CurrentGame.Broadcast<LaserData>(LaserData.MsgType, LaserData.Create(this.Id, string.Empty, false, 0f));
 			this._aiming = false;
 		}
 		public void Explosion(Vector3 forcePosition, float radius, int damage, bool friendlyFire, int stun)
@@ -794,7 +794,7 @@ namespace Network.AI
 			Player opponent = this.GetOpponent(null);
 			if (opponent != null)
 			{
-				CurrentGame.Broadcast<AimingNotificationData>(1097, AimingNotificationData.Create(this.Id, opponent.Id, true));
+				CurrentGame.Broadcast<AimingNotificationData>(AimingNotificationData.MsgType, AimingNotificationData.Create(this.Id, opponent.Id, true));
 			}
 		}
 		public void StopAimingNotification()
@@ -803,7 +803,7 @@ namespace Network.AI
 			{
 				return;
 			}
-			CurrentGame.Broadcast<AimingNotificationData>(1097, AimingNotificationData.Create(this.Id, string.Empty, false));
+			CurrentGame.Broadcast<AimingNotificationData>(AimingNotificationData.MsgType, AimingNotificationData.Create(this.Id, string.Empty, false));
 		}
 	}
 }

@@ -22,7 +22,7 @@ namespace Network.AI
             if (cameraTarget != null)
             {
                 bot.CurrentGame.Broadcast(
-                    (short)1113,
+                    CameraTargetData.MsgType,
                     CameraTargetData.Create(unit.Id, EnableCurrent));
             }
 
