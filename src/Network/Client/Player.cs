@@ -614,7 +614,7 @@ namespace Network.Client
             if (this.CurrentUnit == player.CurrentUnit && this.PsiPower < _storage.PsiSettings.Spells.Count)
             {
                 PsiPower++;
-                CurrentGame.Broadcast(1084, PsiPowerData.Create(this.Id, PsiPower));
+                CurrentGame.Broadcast(PsiPowerData.MsgType, PsiPowerData.Create(this.Id, PsiPower));
             }
         }
 
@@ -625,33 +625,33 @@ namespace Network.Client
         {
             _messageHandlers.Clear();
 
-            _messageHandlers.Add(1003, OnReadyMessage);
-            _messageHandlers.Add(1005, OnExitMessage);
-            _messageHandlers.Add(1103, OnSurrenderingMessage);
-            _messageHandlers.Add(1072, OnAssetBundlesLoaded);
-            _messageHandlers.Add(1049, OnConfirmState);
-            _messageHandlers.Add(1016, OnWeaponChangeMessage);
-            _messageHandlers.Add(1018, OnReloadMessage);
-            _messageHandlers.Add(1088, OnUseConsumableMessage);
-            _messageHandlers.Add(1028, OnTargetRayMessage);
-            _messageHandlers.Add(1039, OnFireMessage);
-            _messageHandlers.Add(1040, OnHideMessage);
-            _messageHandlers.Add(1091, OnSetPsiBallTarget);
-            _messageHandlers.Add(1041, OnMoveMessage);
-            _messageHandlers.Add(1104, OnStopMoveMessage);
-            _messageHandlers.Add(1050, OnRespawnMessage);
-            _messageHandlers.Add(1059, OnGameEventMessage);
-            _messageHandlers.Add(1065, OnGrenadeAimingMessage);
-            _messageHandlers.Add(1081, OnCancelGrenadeAimingDataMessage);
-            _messageHandlers.Add(1077, OnChatMessage);
-            _messageHandlers.Add(1078, OnChatSticker);
-            _messageHandlers.Add(1086, CheatsController.OnCheatCommand);
-            _messageHandlers.Add(1087, OnGrenadeTarget);
-            _messageHandlers.Add(1096, OnSelectActiveConsumableData);
-            _messageHandlers.Add(1098, OnLockTarget);
-            _messageHandlers.Add(1099, OnUnlockTarget);
-            _messageHandlers.Add(1106, OnEnableExhausted);
-            _messageHandlers.Add(1107, OnDisableExhausted);
+            _messageHandlers.Add(MsgType.Ready, OnReadyMessage);
+            _messageHandlers.Add(MsgType.Exit, OnExitMessage);
+            _messageHandlers.Add(MsgType.Surrendering, OnSurrenderingMessage);
+            _messageHandlers.Add(MsgType.AssetBundlesLoaded, OnAssetBundlesLoaded);
+            _messageHandlers.Add(MsgType.ConfirmState, OnConfirmState);
+            _messageHandlers.Add(MsgType.WeaponChange, OnWeaponChangeMessage);
+            _messageHandlers.Add(MsgType.Reload, OnReloadMessage);
+            _messageHandlers.Add(MsgType.UseConsumable, OnUseConsumableMessage);
+            _messageHandlers.Add(MsgType.TargetRay, OnTargetRayMessage);
+            _messageHandlers.Add(MsgType.Fire, OnFireMessage);
+            _messageHandlers.Add(MsgType.Hide, OnHideMessage);
+            _messageHandlers.Add(MsgType.PsiBallTarget, OnSetPsiBallTarget);
+            _messageHandlers.Add(MsgType.Move, OnMoveMessage);
+            _messageHandlers.Add(MsgType.StopMove, OnStopMoveMessage);
+            _messageHandlers.Add(MsgType.Respawn, OnRespawnMessage);
+            _messageHandlers.Add(MsgType.GameEvent, OnGameEventMessage);
+            _messageHandlers.Add(MsgType.GrenadeAiming, OnGrenadeAimingMessage);
+            _messageHandlers.Add(MsgType.CancelGrenadeAiming, OnCancelGrenadeAimingDataMessage);
+            _messageHandlers.Add(MsgType.ChatMessage, OnChatMessage);
+            _messageHandlers.Add(MsgType.ChatSticker, OnChatSticker);
+            _messageHandlers.Add(MsgType.Cheat, CheatsController.OnCheatCommand);
+            _messageHandlers.Add(MsgType.GrenadeTarget, OnGrenadeTarget);
+            _messageHandlers.Add(MsgType.SelectActiveConsumable, OnSelectActiveConsumableData);
+            _messageHandlers.Add(MsgType.LockTarget, OnLockTarget);
+            _messageHandlers.Add(MsgType.UnlockTarget, OnUnlockTarget);
+            _messageHandlers.Add(MsgType.EnableExhausted, OnEnableExhausted);
+            _messageHandlers.Add(MsgType.DisableExhausted, OnDisableExhausted);
         }
 
         public ConsumableWrapper MedpacksWrapper
@@ -889,13 +889,13 @@ namespace Network.Client
 
         public void SendStartGame(int fightIndex)
         {
-            Send(1004, StartGameData.Create(CurrentGame.Mode, CurrentGame.GameType, CurrentGame.BaseFightId, Weapon.Type, fightIndex));
+            Send(StartGameData.MsgType, StartGameData.Create(CurrentGame.Mode, CurrentGame.GameType, CurrentGame.BaseFightId, Weapon.Type, fightIndex));
 
-            Send(1016, WeaponChangeData.Create(Weapons.IndexOf(Weapon), Weapon.Type));
+            Send(MsgType.WeaponChange, WeaponChangeData.Create(Weapons.IndexOf(Weapon), Weapon.Type));
 
             for (int i = 0; i < Weapons.Count; i++)
             {
-                Send(1048, AmmoCountData.Create(i, Weapons[i]));
+                Send(AmmoCountData.MsgType, AmmoCountData.Create(i, Weapons[i]));
             }
         }
 
@@ -904,7 +904,7 @@ namespace Network.Client
             foreach (var consumable in FindAllConsumables())
             {
                 consumable.Reset();
-                Send(1022, ConsumableData.Create(consumable.Id, consumable.Type, consumable.Count));
+                Send(MsgType.SetConsumable, ConsumableData.Create(consumable.Id, consumable.Type, consumable.Count));
             }
         }
 
@@ -949,7 +949,7 @@ namespace Network.Client
 
             CurrentUnit.SetAfk(false);
 
-            Send(1046, HealthData.Create(Id, Health, NormalizedHealth, false));
+            Send(MsgType.Health, HealthData.Create(Id, Health, NormalizedHealth, false));
 
             if (CurrentGame.Mode != GameMode.PVP)
             {
@@ -967,17 +967,17 @@ namespace Network.Client
                     }
                     else
                     {
-                        Send(1013, DeathData.Create(player.Id, 0));
+                        Send(DeathData.MsgType, DeathData.Create(player.Id, 0));
                     }
                 }
             }
 
-            Send(1051, PvpScoreUpdateData.Create(aliveHeroes));
+            Send(PvpScoreUpdateData.MsgType, PvpScoreUpdateData.Create(aliveHeroes));
         }
     
         private void SendUnitInit()
         {
-            Send(1066, UnitData.Create(Id, Quaternion.identity, (int)Group, CurrentGame.Mode));
+            Send(UnitData.MsgType, UnitData.Create(Id, Quaternion.identity, (int)Group, CurrentGame.Mode));
         }
 
         public void StartRunAnimation()
@@ -1107,7 +1107,7 @@ namespace Network.Client
             if (CurrentSlot != null)
             {
                 var orientation = CurrentSlot.Point.transform.rotation;
-                Send(1060, SendTargetRayData.Create(true, orientation, false));
+                Send(SendTargetRayData.MsgType, SendTargetRayData.Create(true, orientation, false));
             }
             _state.StopMove(this);
           
@@ -1878,7 +1878,7 @@ namespace Network.Client
         {
             CreateFightConsumables(info, storage);
 
-            Send(1095, FightConsumableData.Create(this));
+            Send(FightConsumableData.MsgType, FightConsumableData.Create(this));
 
             UpdateSelectedMedpack();
         }
@@ -1894,7 +1894,7 @@ namespace Network.Client
             var newSelected = MedpacksWrapper.InnerConsumables.FirstOrDefault(consumable => consumable.Count > 0);
             if (newSelected != MedpacksWrapper.SelectedConsumable && newSelected != null)
             {
-                Send(1096, SelectActiveConsumableData.Create(newSelected.Id, ConsumableType.FirstAidKit));
+                Send(MsgType.SelectActiveConsumable, SelectActiveConsumableData.Create(newSelected.Id, ConsumableType.FirstAidKit));
             }
             MedpacksWrapper.SelectedConsumable = newSelected;
         }
@@ -2126,7 +2126,7 @@ namespace Network.Client
 
             if (data.NeedToSend || data.Health <= 0)
             {
-                CurrentGame.Broadcast(1012, data);
+                CurrentGame.Broadcast(MsgType.Hp, data);
             }
         }
 
@@ -2157,9 +2157,9 @@ namespace Network.Client
                 CurrentUnit.IsFiring = true;
             }
 
-            Send(1010, ShootData.Create(weapon.Type));
+            Send(ShootData.MsgType, ShootData.Create(weapon.Type));
 
-            Send(1048, AmmoCountData.Create(Weapons.IndexOf(weapon), weapon));
+            Send(AmmoCountData.MsgType, AmmoCountData.Create(Weapons.IndexOf(weapon), weapon));
             UnitShoot(weapon, Timestamp);
             return true;
         }
@@ -2182,7 +2182,7 @@ namespace Network.Client
                     Attack(i == 0 ? damage : secondaryDamage, opponents[i], false, null);
                 }
 
-                CurrentGame.Broadcast(1093, ChainAttackData.Create(this, opponents));
+                CurrentGame.Broadcast(ChainAttackData.MsgType, ChainAttackData.Create(this, opponents));
                 CurrentUnit.SetAnimatorTrigger("Fire");
             }
         }
@@ -2194,14 +2194,14 @@ namespace Network.Client
 
         public bool ChangeWeaponImpl()
         {
-            Send(1025, ReloadedData.Create());
+            Send(ReloadedData.MsgType, ReloadedData.Create());
             CurrentUnit.SetConsumableActive(ConsumableType.None);
             StopConsumables(false);
             ChangeWeapon();
             CurrentUnit.Zoom(false);
             CurrentUnit.WeaponChange(_weaponIndex);
             CurrentUnit.UpdateAnimatorWeaponType();
-            Send(1016, WeaponChangeData.Create(_weaponIndex, Weapon.Type));
+            Send(MsgType.WeaponChange, WeaponChangeData.Create(_weaponIndex, Weapon.Type));
             return true;
         }
 
@@ -2371,7 +2371,7 @@ namespace Network.Client
             // Killing the last enemy tells clients to zoom the camera on it.
             if (Type == PlayerType.Enemy && CurrentGame.IsLastEnemy())
             {
-                CurrentGame.Broadcast(1079, CameraZoomTargetData.Create(Id, CurrentGame.Mode));
+                CurrentGame.Broadcast(CameraZoomTargetData.MsgType, CameraZoomTargetData.Create(Id, CurrentGame.Mode));
             }
 
             if (Type == PlayerType.Player)
@@ -2472,7 +2472,7 @@ namespace Network.Client
                                              || CurrentGame.Mode == GameMode.COOP
                                              || CurrentGame.Mode == GameMode.PVP;
             
-            CurrentGame.Broadcast(1050, RespawnData.Create(Id, reviver.Id, willShowResurrectAnimation));
+            CurrentGame.Broadcast(MsgType.Respawn, RespawnData.Create(Id, reviver.Id, willShowResurrectAnimation));
             
             ChangeState(SitState);
 
@@ -2482,21 +2482,21 @@ namespace Network.Client
 
             // Revived health is at least 1, so the player is Alive even with a zero setting.
             Health = Mathf.Clamp(resurrectHp, 1, FullHealth);
-            CurrentGame.Broadcast(1046, HealthData.Create(Id, Health, NormalizedHealth, false));
+            CurrentGame.Broadcast(MsgType.Health, HealthData.Create(Id, Health, NormalizedHealth, false));
 
             // Every weapon is refilled, then ammo and the active weapon are resent to the client.
             Weapons.ForEach(weapon => weapon.Reload());
-            Send(1016, WeaponChangeData.Create(_weaponIndex, Weapon.Type));
+            Send(MsgType.WeaponChange, WeaponChangeData.Create(_weaponIndex, Weapon.Type));
             for (var i = 0; i < Weapons.Count; i++)
             {
-                Send(1048, AmmoCountData.Create(i, Weapons[i]));
+                Send(AmmoCountData.MsgType, AmmoCountData.Create(i, Weapons[i]));
             }
 
             if (resurrectSlot != null)
             {
                 var orientation = resurrectSlot.Point.transform.rotation;
                 
-                Send(1060, SendTargetRayData.Create(true, orientation, true));
+                Send(SendTargetRayData.MsgType, SendTargetRayData.Create(true, orientation, true));
             }
 
             RunOut();
@@ -2646,7 +2646,7 @@ namespace Network.Client
             var total = damage.Init(id, this, duration, ticks, weaponId);
             if (total > 0)
             {
-                CurrentGame.Broadcast(1067, DotDamageData.Create(total, FullHealth, Id));
+                CurrentGame.Broadcast(DotDamageData.MsgType, DotDamageData.Create(total, FullHealth, Id));
             }
 
             _damages.Add(damage);
@@ -2757,7 +2757,7 @@ namespace Network.Client
                         var resurrectPrice = storage.GetResurrectPrice(stats.ResurrectsCount);
                         var hasEnaughMoney = HasEnoughMoney(resurrectPrice);
                         var hasFreeRes = HasFreeResurrections();
-                        Send(1076, OfferResurrectData.Create(Id, stats.ResurrectsCount, hasEnaughMoney, hasFreeRes));
+                        Send(OfferResurrectData.MsgType, OfferResurrectData.Create(Id, stats.ResurrectsCount, hasEnaughMoney, hasFreeRes));
                     }
                     break;
 
@@ -2868,7 +2868,7 @@ namespace Network.Client
             var resultHealth = Math.Min(Health + restoreHealth, FullHealth);
             var healAmount = resultHealth - Health;
             Health = resultHealth;
-            CurrentGame.Broadcast(1046, HealthData.Create(Id, Health, NormalizedHealth, showEffect));
+            CurrentGame.Broadcast(MsgType.Health, HealthData.Create(Id, Health, NormalizedHealth, showEffect));
             this.GetStatistics().TotalHeal += healAmount;
         }
 
@@ -2899,7 +2899,7 @@ namespace Network.Client
                 }
 
                 var deathMessage = DeathData.Create(Id, GetStatistics().DeathCount);
-                CurrentGame.Broadcast(1013, deathMessage);
+                CurrentGame.Broadcast(DeathData.MsgType, deathMessage);
             }
         }
 
@@ -2958,14 +2958,14 @@ namespace Network.Client
             if (PsiPower < maxPsiPowerLevel)
             {
                 PsiPower = Mathf.Min(PsiPower + psiCharges, maxPsiPowerLevel);
-                CurrentGame.Broadcast(1084, PsiPowerData.Create(Id, PsiPower));
+                CurrentGame.Broadcast(PsiPowerData.MsgType, PsiPowerData.Create(Id, PsiPower));
             }
         }
 
         public void ResetPsiPower()
         {
             PsiPower = 0;
-            CurrentGame.Broadcast(1084, PsiPowerData.Create(Id, PsiPower));
+            CurrentGame.Broadcast(PsiPowerData.MsgType, PsiPowerData.Create(Id, PsiPower));
         }
 
         /// <summary>
@@ -2974,7 +2974,7 @@ namespace Network.Client
         /// </summary>
         public void Freeze()
         {
-            Send(1085, LockConsumablesData.Create(true, false, true));
+            Send(LockConsumablesData.MsgType, LockConsumablesData.Create(true, false, true));
 
             CurrentUnit.Freeze();
 
@@ -2990,7 +2990,7 @@ namespace Network.Client
 
         public void UnFreeze()
         {
-            Send(1085, LockConsumablesData.Create(false, false, true));
+            Send(LockConsumablesData.MsgType, LockConsumablesData.Create(false, false, true));
 
             if (CurrentUnit != null)
             {

@@ -129,7 +129,7 @@ namespace Network.Client.Consumable
         public virtual void SetCount(Player player, int count)
         {
             Count = count;
-            player.Send(1022, ConsumableData.Create(Id, Type, false, Timer, Cooldown, Count));
+            player.Send(MsgType.SetConsumable, ConsumableData.Create(Id, Type, false, Timer, Cooldown, Count));
         }
 
         public virtual void UpdateLogic(Player player) { }

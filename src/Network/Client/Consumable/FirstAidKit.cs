@@ -48,7 +48,7 @@ namespace Network.Client.Consumable
             }
             base.Consume(player, false);
             Timer = Cooldown;
-            player.Send(1022, ConsumableData.Create(Id, Type, false, Timer, Cooldown, Count, autoUsing));
+            player.Send(MsgType.SetConsumable, ConsumableData.Create(Id, Type, false, Timer, Cooldown, Count, autoUsing));
             player.AddHealth((int)GetImpactAmount(player), true);
             AutoUsingTimer = AUTO_USING_COOLDOWN;
             // Copies the cooldown to the shared wrapper so that other kits are blocked as well.

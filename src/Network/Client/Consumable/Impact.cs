@@ -82,7 +82,7 @@ namespace Network.Client.Consumable
         public override void Consume(Player player, bool autoUsing = false)
         {
             BaseConsume(player.CurrentUnit);
-            player.Send(1022, ConsumableData.Create(Id, Type, true, Timer, _duration, Count));
+            player.Send(MsgType.SetConsumable, ConsumableData.Create(Id, Type, true, Timer, _duration, Count));
         }
 
         public override void ConsumeClient(Unit unit, bool autoUsing = false, int count = 0)
@@ -135,7 +135,7 @@ namespace Network.Client.Consumable
             {
                 Timer = Cooldown;
             }
-            player.Send(1022, ConsumableData.Create(Id, Type, false, Timer, Cooldown, Count));
+            player.Send(MsgType.SetConsumable, ConsumableData.Create(Id, Type, false, Timer, Cooldown, Count));
             // Done last, after the state message is sent, so the unit drops the consumable.
             player.CurrentUnit.SetConsumableActive(ConsumableType.None);
         }
@@ -184,7 +184,7 @@ namespace Network.Client.Consumable
             base.Consume(player, false);
             OnShoot(player);
             Timer = Cooldown;
-            player.Send(1022, ConsumableData.Create(Id, Type, false, Timer, Cooldown, Count));
+            player.Send(MsgType.SetConsumable, ConsumableData.Create(Id, Type, false, Timer, Cooldown, Count));
             IsActive = false;
         }
 

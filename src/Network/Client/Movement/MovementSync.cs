@@ -147,7 +147,7 @@ namespace Network.Client.Movement
         /// </summary>
         private void OnSendMessage(short msgType, BaseData baseData)
         {
-            if (msgType == 1028)
+            if (msgType == MsgType.TargetRay)
             {
                 TargetRayData data = baseData as TargetRayData;
                 _controller.UpdateOrientation(data.Rotation);

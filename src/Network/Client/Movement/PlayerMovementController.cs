@@ -259,7 +259,7 @@ namespace Network.Client.Movement
                 AddInput(new InputState() {Value = _currentValue, Timestamp = timestamp - delta, Sign = -Mathf.Sign(moveDelta)});
                 // Returns the client's own index, so the client knows where to start replaying
                 // from.
-                player.Send<AcceptMoveData>(1105, AcceptMoveData.Create(data.Index, newAmount));
+                player.Send<AcceptMoveData>(AcceptMoveData.MsgType, AcceptMoveData.Create(data.Index, newAmount));
 
                 RemoveOldInputs(timestamp);
             }
@@ -356,7 +356,7 @@ namespace Network.Client.Movement
 
             if (Move(ref deltaAngle))
             {
-                CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", (short)1041, MoveData.Create(_currentValue, deltaAngle, _index));
+                CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", MsgType.Move, MoveData.Create(_currentValue, deltaAngle, _index));
                 CommandsStreams.Main.OnNext("StoryController.EventMove");
 
                 // Recorded under the same index that was sent, so the acceptance for it can replay
@@ -416,7 +416,7 @@ namespace Network.Client.Movement
             // Notifies the server only on a transition from running to stopped, not on every idle
             // frame.
             if (_isRunning && !isRunning) {
-                CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", (short) 1104, StopMoveData.Create());
+                CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", MsgType.StopMove, StopMoveData.Create());
             }
             
             _isRunning = isRunning;
@@ -476,10 +476,10 @@ namespace Network.Client.Movement
 
             _unit.SetExhausted(hasStamina);
             if (hasStamina) {
-                CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", (short)1106, EnableExhaustedData.Create());
+                CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", MsgType.EnableExhausted, EnableExhaustedData.Create());
             }
             else {
-                CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", (short)1107, DisableExhaustedData.Create());
+                CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendMessage", MsgType.DisableExhausted, DisableExhaustedData.Create());
             }
         }
     }

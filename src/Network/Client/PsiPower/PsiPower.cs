@@ -91,7 +91,7 @@ namespace Network.Client.PsiPower
 			bool isPrepared = base.PrepareFinish(player);
 			if (isPrepared && !_psiPower.ShouldStartThroughAnimation)
 			{
-				player.Send(1085, LockConsumablesData.Create(true, false, false));
+				player.Send(LockConsumablesData.MsgType, LockConsumablesData.Create(true, false, false));
 				Used++;
 				player.GetStatistics().SetUsedItems(Id, Used);
 				OnShoot(player);
@@ -121,11 +121,11 @@ namespace Network.Client.PsiPower
 			}
 
 			_activatedBy = null;
-			player.Send(1085, LockConsumablesData.Create(false, false, true));
+			player.Send(LockConsumablesData.MsgType, LockConsumablesData.Create(false, false, true));
 
 			IsActive = false;
 			player.CurrentUnit.SetAnimatorTrigger("PrepareBreak");
-			player.Send(1022, ConsumableData.Create(Id, Type, false, Timer, Cooldown, Count, false, false));
+			player.Send(MsgType.SetConsumable, ConsumableData.Create(Id, Type, false, Timer, Cooldown, Count, false, false));
 			player.CurrentUnit.SetConsumableActive(ConsumableType.None);
 		}
 
