@@ -153,7 +153,7 @@ namespace Network
 		{
 			Debug.Log("Remove player " + player.Id + " connection " + player.Connection);
 			// The timeout error is sent before the connection is removed and dropped.
-			player.Send(1080, ErrorData.Create("errorTimeout"));
+			player.Send(MsgType.Error, ErrorData.Create("errorTimeout"));
 			if (player.Connection != null)
 			{
 				_game.Server.RemovePlayer(player.Connection);

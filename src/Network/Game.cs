@@ -574,7 +574,7 @@ namespace Network
             foreach (var pair in _units)
             {
                 var unit = pair.Value;
-                player.Send(2014, SpawnData.Create(unit));
+                player.Send(SpawnData.MsgType, SpawnData.Create(unit));
                 unit.State.SendState(player);
                 unit.PutAnimatorState(writer);
             }
@@ -585,7 +585,7 @@ namespace Network
             int bufferSize = buffer.Length;
             writer.ToBytes(ref buffer, ref bufferSize);
 
-            player.SendPriorityReliable(1089, AnimatorStateData.Create(buffer, bufferSize, NetworkTransport.GetNetworkTimestamp()));
+            player.SendPriorityReliable(AnimatorStateData.MsgType, AnimatorStateData.Create(buffer, bufferSize, NetworkTransport.GetNetworkTimestamp()));
         }
 
         /// <summary>
@@ -635,7 +635,7 @@ namespace Network
                 
                 foreach (var player in players)
                 {
-                    player.Send(2014, data);
+                    player.Send(SpawnData.MsgType, data);
                 }
                 
             }
@@ -658,7 +658,7 @@ namespace Network
                 
                 spawnable.OnSpawnOnServer(this, data, spawnable);
                 
-                this.Broadcast(2014, data);
+                this.Broadcast(SpawnData.MsgType, data);
             }
         }
 
@@ -676,7 +676,7 @@ namespace Network
             {
                 var data = UnspawnData.Create(spawnable);
                 spawnable.OnUnspawnOnServer(this, data);
-                this.Broadcast(2015, data);
+                this.Broadcast(UnspawnData.MsgType, data);
             }
 
             spawnable.GetGameObject().SetActive(false);
@@ -977,7 +977,7 @@ namespace Network
 
             GameOverData gameOverData = GetLeaveGameOverData(player);
 
-            player.Send(1017, gameOverData);
+            player.Send(MsgType.GameOver, gameOverData);
         }
 
         /// <summary>
@@ -1110,7 +1110,7 @@ namespace Network
 
                 _gameOverData.SetStatus(GetPlayerStatus(player));
                 _gameOverData.SetBotKillerId(player);
-                player.Send(1017, _gameOverData);
+                player.Send(MsgType.GameOver, _gameOverData);
             }
 
             float gameDuration = GameTime.Time - _realStartTime;
@@ -1310,7 +1310,7 @@ namespace Network
             var gameOverData = Mode == GameMode.Single ? GameOverData.Create(status, _localGame.GetId()) : GameOverData.Create(status, _localGame.GetId(), GetPlayersDamagePercent());
             gameOverData = gameOverData.SetBotKillerId(player);
 
-            player.Send(1017, gameOverData);
+            player.Send(MsgType.GameOver, gameOverData);
 
             if (isVictory)
             {
@@ -1550,7 +1550,7 @@ namespace Network
             {
                 if (_pvpScoreController.HasUpdate())
                 {
-                    this.Broadcast(1051, _pvpScoreController.GetScoreUpdate());
+                    this.Broadcast(PvpScoreUpdateData.MsgType, _pvpScoreController.GetScoreUpdate());
                 }
             }
         }
@@ -1745,7 +1745,7 @@ namespace Network
                 if (player.Type == Player.PlayerType.Player && !Info.IsAutotestGame)
                 {
                     Quaternion rotation = player.CurrentSlot.Transform.rotation;
-                    player.Send(1060, SendTargetRayData.Create(true, rotation));
+                    player.Send(SendTargetRayData.MsgType, SendTargetRayData.Create(true, rotation));
                 }
             }
 
@@ -1762,7 +1762,7 @@ namespace Network
             _connectController.SetState(ConnectState.LoadingAssets, 80);
 
             AssetBundlesData assetBundlesData = GetAssetBundlesData(true);
-            this.Broadcast(1071, assetBundlesData);
+            this.Broadcast(MsgType.AssetBundles, assetBundlesData);
         }
 
         /// <summary>
@@ -1844,7 +1844,7 @@ namespace Network
 
                     if (!(player is Bot))
                     {
-                        player.Send(1108, ResetMoveData.Create(0, player));
+                        player.Send(ResetMoveData.MsgType, ResetMoveData.Create(0, player));
                     }
                 });
             }
@@ -1870,7 +1870,7 @@ namespace Network
             foreach (Player player in _players)
             {
                 acceptData.PlayerId = player.Id;
-                player.Send(1002, acceptData);
+                player.Send(MsgType.Accept, acceptData);
             }
 
             // Accepted is set before RunOut, so that code running inside RunOut sees the game as
@@ -2032,7 +2032,7 @@ namespace Network
                 groupDamageBonus.AddBonus(bot);
             }
 
-            this.Broadcast(1082, GroupDamageBonusData.Create(group, groupDamageBonus));
+            this.Broadcast(GroupDamageBonusData.MsgType, GroupDamageBonusData.Create(group, groupDamageBonus));
         }
 
         public Player GetCoopInitiator()

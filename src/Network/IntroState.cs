@@ -49,7 +49,7 @@ namespace Network
         {
             Player.CurrentUnit.SetAnimatorBool("Runout", false);
 
-            Player.Send(1058, HudStateData.Create(
+            Player.Send(MsgType.HudState, HudStateData.Create(
                          true,
                          HudStateData.HudState.Game,
                          -1));
@@ -99,7 +99,7 @@ namespace Network
 
             var camPoint = GetCameraFocusPoint(Player);
 
-            Player.Send(1058, HudStateData.Create(
+            Player.Send(MsgType.HudState, HudStateData.Create(
                    false,
                    HudStateData.HudState.Intro,
                    camPoint));

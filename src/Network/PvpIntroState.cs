@@ -42,7 +42,7 @@ namespace Network
             Player.CurrentUnit.SetAnimatorFloat("PVPStartOffset", 0);
             Player.CurrentUnit.SetAnimatorBool("PVPStart", false);
 
-            Player.Send(1058, HudStateData.Create(
+            Player.Send(MsgType.HudState, HudStateData.Create(
                                   true,
                                   HudStateData.HudState.Game,
                                   -1));
@@ -73,7 +73,7 @@ namespace Network
 
             var camPoint = IntroState.GetCameraFocusPoint(Player);
 
-            Player.Send(1058, HudStateData.Create(
+            Player.Send(MsgType.HudState, HudStateData.Create(
                          false,
                          HudStateData.HudState.Intro,
                          camPoint));

@@ -59,7 +59,7 @@ namespace Network
 			// This goes out unreliably; the client has to send back a confirmation before later
 			// diffs can be based on this frame.
 			sender.SendUnreliable(
-				1049,
+				StateData.MsgType,
 				StateData.Create(dataBuffer, index, lastIndex, timestamp));
 		}
 

@@ -161,7 +161,7 @@ namespace Network
 				stateController.SendState(player, _dataBuffer, NetworkTime, timestamp);
 				if (null != animatorState)
 				{
-					player.SendPriorityReliable(1089, animatorState);
+					player.SendPriorityReliable(AnimatorStateData.MsgType, animatorState);
 				}
 
 				
@@ -298,7 +298,7 @@ namespace Network
 			frame.Apply(frame.Timestamp);
 			var confirm = ConfirmStateData.Create(frame.Index, frame.ServerTimestamp);
 
-			CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendUnreliableMessage", 1049, confirm);
+			CommandsStreams.Main.OnNext<short, BaseData>("Connector.sendUnreliableMessage", MsgType.ConfirmState, confirm);
 
 			// The applied frame is kept as a future diff base. The frame returned in exchange
 			// takes its buffer slot, or becomes the new _compute.

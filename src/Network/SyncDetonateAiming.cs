@@ -29,7 +29,7 @@ namespace Network
         /// <summary>
         /// The default value is not aiming. 2048 is bit 11 (1 &lt;&lt; 11).
         /// </summary>
-        public SyncDetonateAiming() : base(new DetonateAiming { IsAiming = false }, 2048) { }
+        public SyncDetonateAiming() : base(new DetonateAiming { IsAiming = false }, UnitStateFlags.DetonateAiming) { }
 
         /// <summary>
         /// Values are compared at wire precision, so differences below 0.01 in radius or time do

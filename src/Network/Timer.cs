@@ -45,7 +45,7 @@ namespace Network {
             // Rounded up and clamped at zero so clients never see a negative time.
             var intTimer = Mathf.Max((int)Mathf.Ceil(_timer), 0);
             var showWarning = _warningTime > 0 && _timer < _warningTime;
-            game.Broadcast(1052, TimerData.Create(intTimer, overtimeFlag, showWarning, _isAdditionalTime));
+            game.Broadcast(TimerData.MsgType, TimerData.Create(intTimer, overtimeFlag, showWarning, _isAdditionalTime));
         }
 
         /// <summary>
