@@ -67,9 +67,9 @@ namespace Network.AI
 			SelectOpponent(player, _slot.Point, _slot.Transform.position);
 			Player opponent = player.GetOpponent();
 			Vector3 position = _slot.Transform.position;
-			Vector3 position2 = opponent.CurrentUnit.transform.position;
+			Vector3 opponentPosition = opponent.CurrentUnit.transform.position;
 			player.CurrentUnit.ShowDetonateAiming(true, position);
-			player.CurrentUnit.SetMeleeAiming(position, position2, DamageZoneAngle, DamageZoneAdditionalLength);
+			player.CurrentUnit.SetMeleeAiming(position, opponentPosition, DamageZoneAngle, DamageZoneAdditionalLength);
 			// With a zero PrepareTime the dash starts at once instead of waiting for
 			// PrepareBehaviour.
 			if (_timer <= 0f)

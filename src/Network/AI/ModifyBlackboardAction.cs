@@ -29,10 +29,10 @@ namespace Network.AI
 			{
 				foreach (Player opponent in bot.GetOpponents())
 				{
-					Bot bot2 = opponent as Bot;
-					if (bot2 != null && Vector3.Distance(bot2.CurrentUnit.transform.position, position) <= MaxRadius)
+					Bot opponentBot = opponent as Bot;
+					if (opponentBot != null && Vector3.Distance(opponentBot.CurrentUnit.transform.position, position) <= MaxRadius)
 					{
-						ChangeValue(bot2);
+						ChangeValue(opponentBot);
 					}
 				}
 				return;
