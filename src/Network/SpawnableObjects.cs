@@ -49,8 +49,8 @@ namespace Network
         /// </summary>
         public int GetIndexByAssetId(NetworkHash128 assetId)
         {
-            var text = assetId.ToString();
-            return Objects.FindIndex(item => item.AssetId.ToString() == text);
+            var assetIdText = assetId.ToString();
+            return Objects.FindIndex(item => item.AssetId.ToString() == assetIdText);
         }
 
         public string GetResourcePathByIndex(int index)
