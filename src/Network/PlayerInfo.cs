@@ -126,7 +126,7 @@ namespace Network
                 }
             }
 
-            var udditionalFreeGrenades = playerInfo.GetSkillValue("ADDITIONAL_FREE_FIGHT_ITEMS");
+            var additionalFreeGrenades = playerInfo.GetSkillValue("ADDITIONAL_FREE_FIGHT_ITEMS");
 
             foreach (var item in userInfo.Items)
             {
@@ -141,7 +141,7 @@ namespace Network
                 // is truncated.
                 if (item.Item.Infinite && item.Item.IsGrenade())
                 {
-                    count += (int) udditionalFreeGrenades;
+                    count += (int) additionalFreeGrenades;
                 }
                 playerInfo.ItemsData[item.Id] = new Dictionary<string, object> {{"count", count}};
             }
@@ -181,7 +181,7 @@ namespace Network
                 playerInfo.ConsumableIds.Add(s.Value.CastToInt());
             }
             var storage = Storage.GetStorage();
-            var udditionalFreeGrenades = playerInfo.GetSkillValue("ADDITIONAL_FREE_FIGHT_ITEMS");
+            var additionalFreeGrenades = playerInfo.GetSkillValue("ADDITIONAL_FREE_FIGHT_ITEMS");
 
             var items = userData.JsonGetDict("items");
             if (items != null)
@@ -197,7 +197,7 @@ namespace Network
                         var count = dict.JsonGetInt("count");
                         // The sum is float because the skill value is float, so this entry stores
                         // a float rather than an int.
-                        dict["count"] = udditionalFreeGrenades + count;
+                        dict["count"] = additionalFreeGrenades + count;
                     }
                     playerInfo.ItemsData.Add(id, dict);
                 }
