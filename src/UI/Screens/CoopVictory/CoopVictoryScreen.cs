@@ -115,12 +115,12 @@ namespace UI.Screens.CoopVictory
 			// The first lookup uses the accepted player id to find the team; the second finds the
 			// ally's damage.
 			GameOverData.DamagePercentInfo playerDamageInfo = gameOverData.DamageInfo.Find((GameOverData.DamagePercentInfo info) => info.PlayerId == playerId);
-			GameOverData.DamagePercentInfo allyDamageInfo = gameOverData.DamageInfo.Find((GameOverData.DamagePercentInfo info) => info.PlayerId == userInfo.CoopInformation.UserId);
+			GameOverData.DamagePercentInfo hostDamageInfo = gameOverData.DamageInfo.Find((GameOverData.DamagePercentInfo info) => info.PlayerId == userInfo.CoopInformation.UserId);
 			_allyProfileButton.Initialize(userInfo.CoopInformation.UserId, false);
 			bool hasDominationBonus = false;
-			if (playerDamageInfo != null && allyDamageInfo != null)
+			if (playerDamageInfo != null && hostDamageInfo != null)
 			{
-				int damage = allyDamageInfo.Damage;
+				int damage = hostDamageInfo.Damage;
 				Groups playerGroup = playerDamageInfo.Group;
 				// Share is taken against the whole team's damage. Example: ally 300 of 1000 gives
 				// 30%. A team total of 0 would divide by zero.
