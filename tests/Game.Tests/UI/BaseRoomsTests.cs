@@ -264,5 +264,28 @@ namespace Game.Tests.UI
                 seen => seen.Contains(ScreenType.Helicopters) && ++frames > 10, new List<object>(), data);
             Directory.Delete(data, true);
         }
+
+        // A user without a companion (the data's, 16, gone from the copy's user) whose task is a companion's upgrade (the
+        // copy's task 1, its template sent anew): the task's GoToGoal opens the companions' profile in the Hangar, which
+        // shows no companion, with no exception.
+        [Fact]
+        public void CompanionsProfileOpensForAUserWithoutACompanion()
+        {
+            string data = StandInServer.DataCopy();
+            Action<string, Action<System.Text.Json.Nodes.JsonObject>> edit = (file, change) =>
+            {
+                var json = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(data, file))).AsObject();
+                change(json);
+                File.WriteAllText(Path.Combine(data, file), json.ToJsonString());
+            };
+            edit("user.json", json => json["items"].AsObject().Remove("16"));
+            edit("templates/tasks.json", json => json["tasks"]["1"]["targets"][0] = System.Text.Json.Nodes.JsonNode.Parse(
+                "{\"statisticId\": \"companionUpgrade\", \"objectId\": 16, \"value\": 1}"));
+            edit("config.json", json => json["settings"]["templates"]["shr/je/templates/tasks.json?1"]["md5"] = "2");
+            int frames = 0;
+            LocalFightStartTests.Run(storage => { }, new[] { "TaskPanel", "GoToGoal" }, false,
+                seen => seen.Contains(ScreenType.CompanionsProfile) && ++frames > 10, new List<object>(), data);
+            Directory.Delete(data, true);
+        }
     }
 }

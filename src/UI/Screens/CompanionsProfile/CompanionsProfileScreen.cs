@@ -96,14 +96,15 @@ namespace UI.Screens.CompanionsProfile
             if (_userInfo == null)
                 _userInfo = UserInfo.GetUserInfo();
 
-            // The companion selected in the upgrade list is used as the start companion, so it
-            // must not be null: it is dereferenced just below.
+            // The companion selected in the upgrade list is used as the start companion; it is
+            // null while the user has no companion.
             SetSelectedCompanion(_upgradeVirtualList.SelectedCompanion);
 
             CommandsStreams.Main.OnNext<RawImage, ScreenType>("FightPrepareCharacterView.eventSetCameraTarget", _rawImage, ScreenType.CompanionsProfile);
             CommandsStreams.Main.OnNext<CompanionInfo>("CompanionModelLoader.loadCompanionModel", _selectedCompanion);
             CommandsStreams.Main.OnNext<RectTransform>("BotModelLoader.SetModelPlaceholder", _modelPlaceholder);
-            CommandsStreams.Main.OnNext<int>("SoundManager.EventAllyUpgradeScreenEnterSound", _selectedCompanion.Id);
+            if (_selectedCompanion != null)
+                CommandsStreams.Main.OnNext<int>("SoundManager.EventAllyUpgradeScreenEnterSound", _selectedCompanion.Id);
 
             UpdateView();
         }
@@ -120,7 +121,8 @@ namespace UI.Screens.CompanionsProfile
             // Both tabs ask for the interface map refresh, so a full UpdateView sends it twice and
             // leaves the tutorial button hidden.
             CommandsStreams.Main.OnNext("StoryController.EventRefreshInterfaceMap");
-            UpdateCommonInfo();
+            if (_selectedCompanion != null)
+                UpdateCommonInfo();
         }
 
         private void UpdateUpgradeTab()
@@ -253,7 +255,7 @@ namespace UI.Screens.CompanionsProfile
             Utils.Dispose(this._companionUpgradeSubscription);
             // Only the selected companion's upgrades redraw the screen; the old subscription is
             // disposed first.
-            this._companionUpgradeSubscription = this._selectedCompanion.SkillsUpgradesData.Subscribe(this.OnCompanionUpgraded);
+            this._companionUpgradeSubscription = this._selectedCompanion != null ? this._selectedCompanion.SkillsUpgradesData.Subscribe(this.OnCompanionUpgraded) : null;
         }
 
         private void OnCompanionUpgraded(SkillsUpgradesData skillsUpgradesData)
