@@ -287,5 +287,30 @@ namespace Game.Tests.UI
                 seen => seen.Contains(ScreenType.CompanionsProfile) && ++frames > 10, new List<object>(), data);
             Directory.Delete(data, true);
         }
+
+        // The helicopters' screen compares the user's helicopter with the next one (the data's Scout and Transport), each
+        // row's bar scaled to the next one's value: the attack's and the speed's show the Scout's 1 at half of the
+        // Transport's 2.
+        [Fact]
+        public void HelicoptersScreenScalesAttackAndSpeedToTheNextHelicopter()
+        {
+            float[] bars = null;
+            LocalFightStartTests.Run(storage => { }, new[] { "HangarButton", "Helicopters" }, false, seen =>
+            {
+                var screen = UnityEngine.Object.FindObjectOfType<global::UI.Screens.Helicopters.HelicoptersScreen>();
+                if (!seen.Contains(ScreenType.Helicopters) || screen == null)
+                {
+                    return false;
+                }
+                bars = Array.ConvertAll(new[] { "_attackStatRow", "_speedStatRow" }, name =>
+                {
+                    object row = typeof(global::UI.Screens.Helicopters.HelicopterScreenBase).GetField(name, Private).GetValue(screen);
+                    object bar = row.GetType().GetField("_progressbar", Private).GetValue(row);
+                    return (float)bar.GetType().GetField("_currentValue", Private).GetValue(bar);
+                });
+                return bars[0] > 0 && bars[1] > 0;
+            }, new List<object>());
+            Assert.Equal(new[] { 0.5f, 0.5f }, bars);
+        }
     }
 }

@@ -49,8 +49,9 @@ namespace UI.Screens.Helicopters
             _rangeStatRow.UpdateView(leftCompared?.GetModifiedDistance() ?? 0, rightCompared.GetModifiedDistance());
             _capacityStatRow.MaxValue = rightCompared.GetModifiedCapacity();
             _capacityStatRow.UpdateView(leftCompared?.GetModifiedCapacity() ?? 0, rightCompared.GetModifiedCapacity());
-            // Attack and speed rows keep whatever MaxValue was set before.
+            _attackStatRow.MaxValue = rightCompared.Attack;
             _attackStatRow.UpdateView(leftCompared?.Attack ?? 0, rightCompared.Attack);
+            _speedStatRow.MaxValue = rightCompared.Speed;
             _speedStatRow.UpdateView(leftCompared?.Speed ?? 0, rightCompared.Speed);
         }
     }
