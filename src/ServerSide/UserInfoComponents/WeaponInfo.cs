@@ -271,6 +271,8 @@ namespace ServerSide.UserInfoComponents
                     return GetReloadTime();
                 case "WEAPON_CRIT_CHANCE":
                     return GetCritChancePercent();
+                case "WEAPON_LIFESTEAL":
+                    return ItemExt.GetSkillValue(Item, ItemExt.WEAPON_LIFESTEAL, Data.SkillsUpgradesData.CurrentValue.SkillsUpgrades);
                 case "WEAPON_AIM_SENSITIVITY":
                     return GetAimSensitivity();
                 case "WEAPON_ENEMIES_COUNT":

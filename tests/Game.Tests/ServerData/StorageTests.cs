@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using ServerData;
+using ServerSide.UserInfoComponents;
 using Xunit;
 
 namespace Game.Tests.ServerData
@@ -55,6 +57,19 @@ namespace Game.Tests.ServerData
 
             Assert.Equal(Bonuses.TypeE.store, storage.Bonuses[1].Type);
             Assert.Equal(Bonuses.BehaviourE.None, storage.Bonuses[1].Behaviour);
+        }
+
+        [Fact]
+        public void WeaponLifestealStatReadsItsUpgradedValue()
+        {
+            var storage = new Storage();
+            storage.AddFileText("skills", "{\"skills\": {\"1\": {\"id\": 1, \"code\": \"WEAPON_LIFESTEAL\"}}}");
+            storage.AddFileText("items", "{\"items\": {\"11\": {\"id\": 11, \"title\": \"Rifle\", \"type\": {\"choice\": \"weapon\", \"kind\": \"rifle\"}," +
+                                         " \"skills\": [{\"skill\": \"WEAPON_LIFESTEAL\", \"value\": 2, \"valueMax\": 8, \"levelMax\": 3}]}}}");
+            var upgrades = new Dictionary<string, int> { { "WEAPON_LIFESTEAL", 2 } };
+            var weapon = new WeaponInfo(storage.Items[11], new WeaponInfo.WeaponData(new List<int>(), upgrades));
+
+            Assert.Equal(6f, weapon.GetStatValue("WEAPON_LIFESTEAL"));
         }
     }
 }
