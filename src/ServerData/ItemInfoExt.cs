@@ -212,7 +212,7 @@ namespace ServerData
 			bool first = false;
 			foreach (var wpnClass in orderdClasses)
 			{
-				if (current.Order < wpnClass.Order)
+				if (current.Order <= wpnClass.Order)
 				{
 					if (!first)
 					{
@@ -235,7 +235,7 @@ namespace ServerData
 			bool first = false;
 			foreach (var wpnClass in orderdClasses)
 			{
-				if (current.Order < wpnClass.Order)
+				if (current.Order <= wpnClass.Order)
 				{
 				    if (!first)
 				    {

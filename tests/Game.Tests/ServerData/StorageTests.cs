@@ -71,5 +71,22 @@ namespace Game.Tests.ServerData
 
             Assert.Equal(6f, weapon.GetStatValue("WEAPON_LIFESTEAL"));
         }
+
+        // Each grade evolves into the one that follows it in order; the last grade has none.
+        [Fact]
+        public void NextGradeIsTheFollowingOne()
+        {
+            CommandsStreams.ResetChans();
+            var storage = new Storage();
+            storage.AddFileText("weaponsClass", "{\"weaponsClass\": {\"1\": {\"id\": 1, \"letter\": \"C\", \"order\": 1}," +
+                                                " \"2\": {\"id\": 2, \"letter\": \"B\", \"order\": 2}, \"3\": {\"id\": 3, \"letter\": \"A\", \"order\": 3}}}");
+            CommandsStreams.Main.Subscribe<System.Action<Storage>>(global::Network.Server.EVENT_GET_STORAGE, answer => answer(storage));
+            var rifle = new global::ServerSide.UserInfoComponents.WeaponInfo(null);
+            rifle.SetCurrentClass(storage.WeaponsClass[1]);
+
+            Assert.Same(storage.WeaponsClass[2], rifle.GetNextClass());
+            Assert.Same(storage.WeaponsClass[3], storage.WeaponsClass[2].GetNextClass());
+            Assert.Null(storage.WeaponsClass[3].GetNextClass());
+        }
     }
 }
