@@ -90,10 +90,11 @@ namespace ServerSide.UserInfoComponents
 
         public void ForceUpgrade(int contentId)
         {
+            // Carried output is counted with the old settings, before the id changes them; the
+            // clock then restarts so it is not counted twice.
+            var collected = GetCollectedCount();
             ContentId.OnNext(contentId);
-            // Id is set first so carried output uses the new settings' capacity, then the clock
-            // restarts so it is not counted twice.
-            Collected.OnNext(GetCollectedCount());
+            Collected.OnNext(collected);
             StartCollectTime.OnNext(TimeManager.Get().Now);
         }
 

@@ -1,7 +1,10 @@
+using System;
 using System.IO;
 using AmfData;
 using Assets.Scripts.ServerSide.Commands;
+using ServerData;
 using ServerSide.Commands;
+using ServerSide.UserInfoComponents;
 using Xunit;
 
 namespace Game.Tests.ServerSide
@@ -50,6 +53,28 @@ namespace Game.Tests.ServerSide
             var rebuilt = (SetValueCommand) GameCommandBase.CreateWithAmf(SetValueCommand.EVENT, amf);
             Assert.Equal("TUTORIAL", rebuilt.Key);
             Assert.Equal("done", rebuilt.Value);
+        }
+
+        // The data's reactor upgraded after two hours at 10 an hour keeps the 20 it made, not what the next level's 20 an hour
+        // would have made.
+        [Fact]
+        public void UpgradedReactorKeepsWhatItMadeAtItsOldRate()
+        {
+            CommandsStreams.ResetChans();
+            var storage = new Storage();
+            storage.AddFileText("buildings", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "templates", "buildings.json")));
+            CommandsStreams.Main.Subscribe<Action<Storage>>(global::Network.Server.EVENT_GET_STORAGE, answer => answer(storage));
+            var timeManager = new TimeManager();
+            timeManager.SetServerTime(1700000000);
+            CommandsStreams.Main.Subscribe<Action<TimeManager>>(AuthServerBehaviour.EVENT_GET_TIME_MANAGER, answer => answer(timeManager));
+            var reactor = new ReactorInfo();
+            reactor.ContentId.OnNext(1);
+            reactor.StartCollectTime.OnNext(timeManager.Now.AddHours(-2));
+
+            reactor.ForceUpgrade(3);
+
+            Assert.Equal(20, reactor.Collected.CurrentValue);
+            Assert.Equal(2, reactor.Level.CurrentValue);
         }
     }
 }
