@@ -380,12 +380,13 @@ namespace ServerData
         {
             foreach (var itemSkill in item.Skills)
             {
-                // Returns after checking only the first skill; an item with no skills returns
-                // true.
                 var foundSkillUpgrade = itemSkill.Upgrades.Find(upgrades => upgrades.Skill.Code == skillId);
-                return foundSkillUpgrade != null;
+                if (foundSkillUpgrade != null)
+                {
+                    return true;
+                }
             }
-            return true;
+            return false;
         }
 
         public static Item.SkillsSkill GetMainSkill(this Item item, string upgradableSkillId)

@@ -88,5 +88,21 @@ namespace Game.Tests.ServerData
             Assert.Same(storage.WeaponsClass[3], storage.WeaponsClass[2].GetNextClass());
             Assert.Null(storage.WeaponsClass[3].GetNextClass());
         }
+
+        // A skill is upgraded through an item's skill when any of its skills lists it, not only the first; an item
+        // without skills upgrades none.
+        [Fact]
+        public void SkillUpgradedThroughAnyOfTheItemsSkills()
+        {
+            var storage = new Storage();
+            storage.AddFileText("skills", "{\"skills\": {\"1\": {\"id\": 1, \"code\": \"HP\"}, \"2\": {\"id\": 2, \"code\": \"LEVEL\"}}}");
+            storage.AddFileText("items", "{\"items\": {\"10\": {\"id\": 10, \"title\": \"Armor\", \"skills\": [{\"skill\": \"HP\", \"value\": 100}," +
+                                         " {\"skill\": \"LEVEL\", \"levelMax\": 5, \"upgrades\": [{\"skill\": \"HP\", \"min\": 100, \"max\": 200}]}]}," +
+                                         " \"1\": {\"id\": 1, \"title\": \"Psi\"}}}");
+
+            Assert.True(storage.Items[10].IsSkillReceivedByUpgrade("HP"));
+            Assert.False(storage.Items[10].IsSkillReceivedByUpgrade("LEVEL"));
+            Assert.False(storage.Items[1].IsSkillReceivedByUpgrade("HP"));
+        }
     }
 }
