@@ -166,13 +166,13 @@ namespace GameServer
                     if (row != null && Spend(List(row, "price"), update))
                     {
                         var building = Dict(Dict(_user, "buildings"), Str(command, "type"));
-                        building["id"] = row["id"];
                         if (Str(command, "type") == "reactor")
                         {
-                            // The reactor keeps what it has made so far (up to the new capacity) and starts again from now.
+                            // The reactor keeps what it has made so far (at the old building's rate, up to its capacity) and starts again from now.
                             building["collected"] = (long)Collected(building);
                             building["start"] = Now();
                         }
+                        building["id"] = row["id"];
                         update["buildings"] = _user["buildings"];
                     }
                     break;
