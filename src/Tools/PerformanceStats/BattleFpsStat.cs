@@ -185,6 +185,15 @@ namespace Tools.PerformanceStats
 
 				CommandsStreams.Main.OnNext<GameCommandBase>("AuthServerBehaviour.sendCommand", command);
 			}
+
+			// The next fight is measured from zero.
+			_fpsLess20 = _fpsFrom20To25 = _fpsGreater25 = 0;
+			_minFps = float.MaxValue;
+			_maxFps = float.MinValue;
+			_averageFps = _duration = _timer = 0;
+			_updatesCount = _framesCount = 0;
+			_bytesSent = _bytesReceived = 0;
+			_averagePing = _pingLess100 = _ping101_500 = _pingGreater500 = 0;
 		}
 
 		/// <summary>

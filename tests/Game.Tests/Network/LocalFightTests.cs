@@ -176,5 +176,32 @@ namespace Game.Tests.Network
             Assert.False(player.FirePressed);
             Assert.Equal(player.Weapons[0].Capacity, player.Weapons[0].Ammo);
         }
+
+        // A fight's statistics after an earlier fight in the same scene: they count this fight's frames only.
+        [Fact]
+        public void SecondFightStatisticsCountOnlyThatFight()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            new GameObject("BattleFpsStat").AddComponent<global::Tools.PerformanceStats.BattleFpsStat>();
+
+            // The first fight plays at 10 frames a second for 6 s, the second at 60 for half a second.
+            CommandsStreams.Main.OnNext("Connector.hudStateChanged", HudStateData.Create(true, HudStateData.HudState.Game));
+            for (var frame = 0; frame < 60; frame++)
+            {
+                EngineLoop.RunFrame(0.1f);
+            }
+            CommandsStreams.Main.OnNext("Connector.gameOver", GameOverData.Create(GameOverData.Status.Victory, 1, GameMode.Pvp, new List<GameOverData.DamagePercentInfo>(), new List<string>()));
+            CommandsStreams.Main.OnNext("Connector.hudStateChanged", HudStateData.Create(true, HudStateData.HudState.Game));
+            for (var frame = 0; frame < 30; frame++)
+            {
+                EngineLoop.RunFrame();
+            }
+            var stats = new Dictionary<string, object>();
+            CommandsStreams.Main.OnNext(global::Tools.PerformanceStats.BattleFpsStat.EVENT_FILL_FPS_STATS_DATA, stats);
+
+            Assert.InRange((float)stats["gameSessionDuration"], 0.4f, 0.6f);
+            Assert.InRange((float)stats["fpsMin"], 50f, 70f);
+        }
     }
 }
