@@ -306,8 +306,6 @@ namespace GamePlay
                 return;
             }
 
-            SetColliderEnabled(false);
-
             _pointerId = pointerEventData.pointerId;
 
             var hit = new RaycastHit();
@@ -318,6 +316,8 @@ namespace GamePlay
             _grenadeDragMode = hit.collider != null && hit.collider.gameObject == _activeGrenadeHelper
                                   ? GrenadeDragMode.Absolute
                                   : GrenadeDragMode.Relative;
+
+            SetColliderEnabled(false);
             
             // Press time on the game clock; OnEventUp compares against it to detect a tap.
             _pointerTime = GameTime.Time;

@@ -203,5 +203,40 @@ namespace Game.Tests.Network
             Assert.InRange((float)stats["gameSessionDuration"], 0.4f, 0.6f);
             Assert.InRange((float)stats["fpsMin"], 50f, 70f);
         }
+
+        // A press right on the shown grenade marker makes it follow the finger: the throw reports the centre drag.
+        [Fact]
+        public void PressOnTheGrenadeMarkerDragsItByTheFinger()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            var battleSettings = ScriptableObject.CreateInstance<GamePlay.BattleSettings>();
+            battleSettings.GrenadeSettings = new GamePlay.BattleSettings.GrenadeSetting();
+            CommandsStreams.Main.Subscribe<Action<GamePlay.BattleSettings>>(BattleManager.EVENT_GET_BATTLE_SETTINGS, answer => answer(battleSettings));
+            GrenadeTargetData sent = null;
+            CommandsStreams.Main.Subscribe<short, BaseData>("Connector.sendMessage", (type, data) => sent = data as GrenadeTargetData ?? sent);
+            var camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+            var aiming = new GameObject("GrenadeAiming").AddComponent<GamePlay.GrenadeAiming>();
+            // The marker, with its collider, in the middle of the screen.
+            var marker = new GameObject("GrenadeAimingHelper");
+            marker.transform.position = new Vector3(0f, 0f, 10f);
+            marker.AddComponent<SphereCollider>();
+            SetField(aiming, "_activeGrenadeHelper", marker);
+            EngineLoop.RunFrame();
+            aiming.ChangeGrenadeHelper(true);
+
+            var finger = new PointerEventData(EventSystem.current) { position = new Vector2(Screen.width / 2f, Screen.height / 2f) };
+            CommandsStreams.Main.OnNext("battleEventTrigger.down", finger);
+            for (var frame = 0; frame < 30; frame++)
+            {
+                EngineLoop.RunFrame();
+            }
+            CommandsStreams.Main.OnNext("battleEventTrigger.up", finger);
+
+            Assert.NotNull(sent);
+            Assert.Equal(GrenadeStatistics.AimingType.center_drag, sent.AimingType);
+        }
     }
 }
