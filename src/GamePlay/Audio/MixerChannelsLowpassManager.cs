@@ -29,8 +29,9 @@ namespace GamePlay.Audio
             if (_channelsCutoffStorage.TryGetValue(cutoff.LowpassParameterName, out var lastCutoff))
             {
                 // A request with a lower enum value than the running one is ignored, so Reanim
-                // beats Stun beats SlowMotion; equal types replace each other.
-                if (cutoff.CutoffType < lastCutoff.CutoffType)
+                // beats Stun beats SlowMotion; equal types replace each other. A finished fade
+                // blocks nothing.
+                if (cutoff.CutoffType < lastCutoff.CutoffType && lastCutoff.CutoffCoroutine != null)
                 {
                     return;
                 }
@@ -85,6 +86,8 @@ namespace GamePlay.Audio
             {
                 _audioMixer.SetFloat(parameterName, cutoff.DropValue);
             }
+
+            cutoff.CutoffCoroutine = null;
         }
 
         /// <summary>

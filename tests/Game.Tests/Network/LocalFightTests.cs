@@ -238,5 +238,42 @@ namespace Game.Tests.Network
             Assert.NotNull(sent);
             Assert.Equal(GrenadeStatistics.AimingType.center_drag, sent.AimingType);
         }
+
+        // A higher cutoff's fade on a mixer parameter ends; a lower one asked for later then fades that parameter.
+        [Fact]
+        public void LowerCutoffFadesAfterAHigherOneHasEnded()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            var mixer = new UnityEngine.Audio.AudioMixer();
+            mixer.SetFloat("Lowpass", 22000f);
+            var manager = new GameObject("Lowpass").AddComponent<GamePlay.Audio.MixerChannelsLowpassManager>();
+            manager.Init(new global::Tools.SoundSettingsStorage(), mixer);
+
+            manager.StartFrequencyCutoff(new GamePlay.Audio.MixerChannelsLowpassManager.ChannelCutoff
+            {
+                LowpassParameterName = "Lowpass",
+                CutoffType = GamePlay.Audio.MixerChannelsLowpassManager.FrequencyCutoffType.Stun,
+                FadeCurve = AnimationCurve.Linear(0f, 22000f, 0.5f, 500f),
+            });
+            for (var frame = 0; frame < 60; frame++)
+            {
+                EngineLoop.RunFrame();
+            }
+            manager.StartFrequencyCutoff(new GamePlay.Audio.MixerChannelsLowpassManager.ChannelCutoff
+            {
+                LowpassParameterName = "Lowpass",
+                CutoffType = GamePlay.Audio.MixerChannelsLowpassManager.FrequencyCutoffType.SlowMotion,
+                FadeCurve = AnimationCurve.Linear(0f, 500f, 1f, 22000f),
+            });
+            for (var frame = 0; frame < 30; frame++)
+            {
+                EngineLoop.RunFrame();
+            }
+
+            float value;
+            mixer.GetFloat("Lowpass", out value);
+            Assert.InRange(value, 5000f, 20000f);
+        }
     }
 }
