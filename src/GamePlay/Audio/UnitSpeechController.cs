@@ -37,6 +37,7 @@ namespace GamePlay.Audio
         protected Unit _unit;
         private GlobalSoundSetting _soundSettings;
         private bool _critLevelPlayed;
+        private int _lastPlayNumber;
         
         public GlobalSoundSetting SoundSettings => _soundSettings ?? (_soundSettings = BattleSettings.Get().GlobalSoundSettings);
 
@@ -243,9 +244,15 @@ namespace GamePlay.Audio
 
         private IEnumerator PlayWithCallback(AudioSource audioSource, Action callback)
         {
+            var playNumber = ++_lastPlayNumber;
             audioSource.PlayRestricted();
             yield return new WaitForSeconds(audioSource.clip.length);
-            audioSource.Stop();
+            // Only the latest line's wait stops the source, so an earlier line's wait does not cut
+            // off a later one.
+            if (playNumber == _lastPlayNumber)
+            {
+                audioSource.Stop();
+            }
             callback();
         }
         

@@ -275,5 +275,50 @@ namespace Game.Tests.Network
             mixer.GetFloat("Lowpass", out value);
             Assert.InRange(value, 5000f, 20000f);
         }
+
+        // A unit's second voice line starts on its source while the first one's clip still plays: the second
+        // plays to its own end.
+        [Fact]
+        public void SecondSpeechLinePlaysToItsEnd()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            var battleSettings = ScriptableObject.CreateInstance<GamePlay.BattleSettings>();
+            battleSettings.GlobalSoundSettings = new GamePlay.BattleSettings.GlobalSoundSetting
+            {
+                TotalSpeechLimit = 2,
+                AnimationSpeechCooldowns = new List<GamePlay.BattleSettings.AnimationSpeechCooldown>(),
+            };
+            CommandsStreams.Main.Subscribe<Action<GamePlay.BattleSettings>>(BattleManager.EVENT_GET_BATTLE_SETTINGS, answer => answer(battleSettings));
+            var unit = new GameObject("Unit");
+            unit.SetActive(false);
+            var source = unit.AddComponent<AudioSource>();
+            var speech = unit.AddComponent<GamePlay.Audio.UnitSpeechController>();
+            typeof(GamePlay.Audio.SpeechControllerBase).GetField("_audioSource", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(speech, source);
+            SetField(speech, "_animationSpeechList", new List<GamePlay.Audio.UnitSpeechController.AnimationSpeech>
+            {
+                new GamePlay.Audio.UnitSpeechController.AnimationSpeech
+                {
+                    Identifier = "Reload", Chance = 100, Clips = new[] { AudioClip.Create("Reload", 44100, 1, 44100, false) },
+                },
+            });
+            SetField(speech, "_specialEventSpeechList", new List<GamePlay.Audio.UnitSpeechController.SpecialEventSpeech>());
+            SetField(speech, "_intervalSpeechList", new List<GamePlay.Audio.UnitSpeechController.IntervalSpeech>());
+            unit.SetActive(true);
+
+            // Lines of 1 s, the second half a second after the first.
+            speech.PlaySpeechWithId("Reload");
+            for (var frame = 0; frame < 30; frame++)
+            {
+                EngineLoop.RunFrame();
+            }
+            speech.PlaySpeechWithId("Reload");
+            for (var frame = 0; frame < 42; frame++)
+            {
+                EngineLoop.RunFrame();
+            }
+
+            Assert.True(source.isPlaying);
+        }
     }
 }
