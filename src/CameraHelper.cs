@@ -71,8 +71,8 @@ public class CameraHelper : MonoBehaviour
 
 		// The pivot's pose is changed temporarily to sample where the camera holder would end up;
 		// every change is undone at the end of this method.
-		_manager.transform.localRotation = Quaternion.identity;
 		var childrenLocalRotation = _manager.transform.localRotation;
+		_manager.transform.localRotation = Quaternion.identity;
 
 		var childrenLocalPosition = _manager.transform.localPosition;
 		var originalPos = _manager.CameraHolder.transform.position;
@@ -96,9 +96,11 @@ public class CameraHelper : MonoBehaviour
 		_helperCamera.transform.position = _manager.CameraHolder.transform.position;
 		_helperCamera.transform.rotation = _manager.CameraHolder.transform.rotation;
 
-		// Restores the pivot and holder so only the helper camera keeps the previewed pose.
-		_manager.transform.localRotation = childrenLocalRotation;
+		// Restores the pivot and holder so only the helper camera keeps the previewed pose; the
+		// holder is put back while the pivot is unrotated, as its position was read then.
+		_manager.transform.localRotation = Quaternion.identity;
 		_manager.transform.localPosition = childrenLocalPosition;
 		_manager.CameraHolder.transform.position = originalPos;
+		_manager.transform.localRotation = childrenLocalRotation;
 	}
 }

@@ -320,5 +320,38 @@ namespace Game.Tests.Network
 
             Assert.True(source.isPlaying);
         }
+
+        // The camera helper's preview samples the rig's pose and puts it back: the rig keeps the rotation and the
+        // holder the place they had.
+        [Fact]
+        public void CameraHelperPreviewLeavesTheRigAsItWas()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            var container = new GameObject("TopDownCameraManagerContainer");
+            container.AddComponent<GamePlay.TopDownCameraManagerContainer>();
+            var rig = new GameObject("TopDownCameraManager");
+            // Inactive, so that only the helper moves it.
+            rig.SetActive(false);
+            rig.transform.SetParent(container.transform, false);
+            var holder = new GameObject("CameraHolder");
+            holder.transform.SetParent(rig.transform, false);
+            holder.transform.localPosition = new Vector3(0f, 2f, -5f);
+            SetField(rig.AddComponent<GamePlay.TopDownCameraManager>(), "_cameraHolder", holder.transform);
+            rig.transform.localRotation = Quaternion.Euler(0f, 30f, 0f);
+            var anchor = new GameObject("Anchor");
+            anchor.transform.position = new Vector3(1f, 0f, 3f);
+            SetField(new GameObject("PlayerMovementManager").AddComponent<GamePlay.PlayerMovementManager>(), "_anchor", anchor.transform);
+            var helper = new GameObject("CameraHelper");
+            helper.SetActive(false);
+            SetField(helper.AddComponent<CameraHelper>(), "_helperCamera", new GameObject("HelperCamera").AddComponent<Camera>());
+            helper.SetActive(true);
+            var holderPosition = holder.transform.position;
+
+            EngineLoop.RunFrame();
+
+            Assert.True(Quaternion.Angle(Quaternion.Euler(0f, 30f, 0f), rig.transform.localRotation) < 0.01f, rig.transform.localRotation.eulerAngles.ToString());
+            Assert.True(Vector3.Distance(holderPosition, holder.transform.position) < 0.001f, holder.transform.position.ToString());
+        }
     }
 }
