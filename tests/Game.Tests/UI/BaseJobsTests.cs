@@ -397,5 +397,20 @@ namespace Game.Tests.UI
                 Directory.Delete(data, true);
             }
         }
+
+        // The globe's built mine (1000 held, 100 mined, within its capacity skill) shows its round bar's fill as a share of
+        // its capacity from the frame its point comes on the globe, at Base's load.
+        [Fact]
+        public void GlobeMineBarShowsItsShareOfTheCapacity()
+        {
+            float? fullness = null;
+            LocalFightStartTests.Run(storage => { }, new string[0], false, seen =>
+            {
+                var mine = Shown<global::UI.Screens.BaseMission.GlobeMinePoint>();
+                fullness = fullness ?? (mine == null ? (float?)null : Field<MeshRenderer>(mine, "_roundBar").material.GetFloat("_BarFullness"));
+                return fullness != null;
+            }, new List<object>());
+            Assert.InRange(fullness.Value, 0f, 1f);
+        }
     }
 }

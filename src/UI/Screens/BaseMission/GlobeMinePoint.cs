@@ -29,14 +29,14 @@ namespace UI.Screens.BaseMission
         private bool _needSubscribeOnEnable;
 
         /// <summary>
-        /// If the object is inactive, subscribing is postponed to OnEnable. Capacity is read after
-        /// that branch, so a view update done inside it divides by a capacity that has not been
-        /// read yet.
+        /// If the object is inactive, subscribing is postponed to OnEnable. Capacity is read before
+        /// that branch, as the view update done inside it divides by it.
         /// </summary>
         public void Initialize(MineInfo mineInfo)
         {
             _userInfo = AuthServer.Get().UserInfo.CurrentValue;
             _mineInfo = mineInfo;
+            _mineCapacity = _userInfo.UserDepthSkills.GetMineCapacity(_mineInfo.MoneyCode);
             if (gameObject.activeInHierarchy)
             {
                 SubscribeAndUpdateView();
@@ -45,7 +45,6 @@ namespace UI.Screens.BaseMission
             {
                 _needSubscribeOnEnable = true;
             }
-            _mineCapacity = _userInfo.UserDepthSkills.GetMineCapacity(_mineInfo.MoneyCode);
         }
 
         /// <summary>
