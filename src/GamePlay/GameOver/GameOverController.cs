@@ -256,15 +256,14 @@ namespace GamePlay.GameOver
             var player = Unit.GetPlayerUnit();
             var target = Unit.GetUnit(data.Id);
 
-            // These flags are set before the player check, so StartGameOver treats the zoom as
-            // pending even when the player is missing.
-            _isCameraTransitionActive = true;
-            _isZoomToUnit = true;
-
             if (player == null)
             {
                 return;
             }
+
+            // These flags are set only when the zoom runs, as only its transition clears them.
+            _isCameraTransitionActive = true;
+            _isZoomToUnit = true;
 
             CommandsStreams.Main.OnNext("ScreenManager.EventHudSetVisible", false);
             StoryController.BreakStories();

@@ -353,5 +353,28 @@ namespace Game.Tests.Network
             Assert.True(Quaternion.Angle(Quaternion.Euler(0f, 30f, 0f), rig.transform.localRotation) < 0.01f, rig.transform.localRotation.eulerAngles.ToString());
             Assert.True(Vector3.Distance(holderPosition, holder.transform.position) < 0.001f, holder.transform.position.ToString());
         }
+
+        // The last bot's zoom that comes while the player's unit is not there (none is found) runs no zoom, so it does not
+        // hold back the reward screen that the game over waits for.
+        [Fact]
+        public void ZoomWithoutThePlayersUnitLetsTheRewardScreenShow()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            try
+            {
+                var gameOver = new GameObject("GameOver");
+                var controller = gameOver.AddComponent<GamePlay.GameOver.GameOverController>();
+                SetField(controller, "_pvpGameOverController", gameOver.AddComponent<GamePlay.GameOver.PvpGameOverController>());
+                EngineLoop.RunFrame();
+                CommandsStreams.Main.OnNext(CameraZoomTargetData.EVENT_CAMERA_ZOOM_TARGET, CameraZoomTargetData.Create("1", GameMode.PVE));
+                EngineLoop.RunFrame();
+                Assert.True(GamePlay.GameOver.GameOverController.CanShowRewardScreen());
+            }
+            finally
+            {
+                EngineLoop.Reset();
+            }
+        }
     }
 }
