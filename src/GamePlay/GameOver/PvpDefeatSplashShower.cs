@@ -42,10 +42,10 @@ namespace GamePlay.GameOver
                 LocalGameId = localGame.GetId(),
                 GameType = localGame.GetPveType()
             };
+            ClearPreviousSharedBotImage();
             var splashContext = UserInfo.GetUserInfo().CachedSplashScreenContext;
             splashContext.ScreenType = ScreenType.PveDefeatLoading;
             splashContext.SharedDefeatContext = sharedDefeatContext;
-            ClearPreviousSharedBotImage();
             UIManager.OpenScreen(ScreenType.PveDefeatLoading, new Assets.Scripts.Common.Utils.Wrapper<bool>(true));
         }
     }

@@ -506,5 +506,19 @@ namespace Game.Tests.Network
             Assert.Equal("1", count);
             Directory.Delete(data, true);
         }
+
+        // A mission lost after an earlier defeat, whose killer's image the splash context still holds: the new defeat's
+        // splash releases that image's render texture.
+        [Fact]
+        public void DefeatReleasesTheEarlierDefeatsKillerImage()
+        {
+            var image = new RenderTexture(256, 128, 24);
+            Run(storage =>
+                {
+                    image.Create();
+                    UserInfo.GetUserInfo().CachedSplashScreenContext.SharedDefeatContext = new global::UI.Screens.MissionRewards.SharedDefeatContext { BotImage = image };
+                }, new[] { "Arena 1", "Ready" }, false, s => s.Contains(ScreenType.PveDefeatLoading), new List<object>());
+            Assert.False(image.IsCreated());
+        }
     }
 }
