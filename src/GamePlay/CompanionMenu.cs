@@ -81,6 +81,7 @@ namespace GamePlay
 		{
 			GameObject item = Instantiate(CompaninonPrefab);
 			item.transform.SetParent(Content.transform, false);
+			item.GetComponent<CompanionItem>().Init(info != null ? info.Item.Title : string.Empty, info, selected);
 			RectTransform rectTransform = item.GetComponent<RectTransform>();
 			rectTransform.localPosition = rectTransform.localPosition.ChangeX(size);
 			return size + rectTransform.rect.width;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Game.Tests.Network;
 using ServerSide.Commands;
+using ServerSide.UserInfoComponents;
 using UI.Screens.Dialog;
 using UnityEngine;
 using UnityEngine.UI;
@@ -83,6 +84,54 @@ namespace Game.Tests.UI
                     }
                     return UnityEngine.Application.targetFrameRate == 30;
                 }, seen);
+        }
+
+        // The companions' strip (CompanionMenu) made from a context with the user's companions and the current one: each
+        // row shows its companion's name, the current one's row is selected, and a row's tap hands on its companion.
+        [Fact]
+        public void CompanionMenuRowsShowTheirCompanions()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            try
+            {
+                var storage = new global::ServerData.Storage();
+                storage.AddFileText("items", "{\"items\": {\"16\": {\"id\": 16, \"title\": \"Rex\"}, \"17\": {\"id\": 17, \"title\": \"Max\"}}}");
+                var companions = new List<CompanionInfo> { new CompanionInfo(storage.Items[16]), new CompanionInfo(storage.Items[17]) };
+                // The row's prefab, an asset out of the scene.
+                var prefabs = new GameObject("Prefabs");
+                prefabs.SetActive(false);
+                var prefab = new GameObject("CompanionItem", typeof(RectTransform));
+                prefab.transform.SetParent(prefabs.transform, false);
+                var item = prefab.AddComponent<GamePlay.CompanionItem>();
+                System.Func<string, GameObject> child = name =>
+                {
+                    var part = new GameObject(name);
+                    part.transform.SetParent(prefab.transform, false);
+                    return part;
+                };
+                item.Name = child("Name").AddComponent<Text>();
+                item.WeaponIcon = child("WeaponIcon").AddComponent<Image>();
+                item.Selected = child("Selected");
+                item.Avatar = child("Avatar");
+                item.None = child("None");
+                var menu = new GameObject("CompanionMenu").AddComponent<GamePlay.CompanionMenu>();
+                menu.CompaninonPrefab = prefab;
+                menu.Content = new GameObject("Content", typeof(RectTransform));
+                EngineLoop.RunFrame();
+                menu.InitWithContext(Assets.Scripts.Common.Utils.WrapToContext(companions, companions[1]));
+                var rows = menu.Content.GetComponentsInChildren<GamePlay.CompanionItem>();
+                Assert.Equal(new[] { "Rex", "Max" }, rows.Select(row => row.Name.text));
+                Assert.Equal(new[] { false, true }, rows.Select(row => row.Selected.activeSelf));
+                CompanionInfo tapped = null;
+                CommandsStreams.Main.Subscribe<CompanionInfo>(GamePlay.CompanionItem.EVENT_CLICK, info => tapped = info);
+                rows[0].OnClick();
+                Assert.Same(companions[0], tapped);
+            }
+            finally
+            {
+                EngineLoop.Reset();
+            }
         }
     }
 }
