@@ -59,6 +59,7 @@ namespace Game.Tests.ServerData
             Assert.Equal(Bonuses.BehaviourE.None, storage.Bonuses[1].Behaviour);
         }
 
+        // A weapon's lifesteal reads its skill's value at the weapon's upgrade level, as its other stats do.
         [Fact]
         public void WeaponLifestealStatReadsItsUpgradedValue()
         {
@@ -81,7 +82,7 @@ namespace Game.Tests.ServerData
             storage.AddFileText("weaponsClass", "{\"weaponsClass\": {\"1\": {\"id\": 1, \"letter\": \"C\", \"order\": 1}," +
                                                 " \"2\": {\"id\": 2, \"letter\": \"B\", \"order\": 2}, \"3\": {\"id\": 3, \"letter\": \"A\", \"order\": 3}}}");
             CommandsStreams.Main.Subscribe<System.Action<Storage>>(global::Network.Server.EVENT_GET_STORAGE, answer => answer(storage));
-            var rifle = new global::ServerSide.UserInfoComponents.WeaponInfo(null);
+            var rifle = new WeaponInfo(null);
             rifle.SetCurrentClass(storage.WeaponsClass[1]);
 
             Assert.Same(storage.WeaponsClass[2], rifle.GetNextClass());
