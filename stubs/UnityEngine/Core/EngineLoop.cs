@@ -73,15 +73,18 @@ namespace UnityEngine
         // placeholder, and starts Time again (for test isolation).
         public static void Reset()
         {
-            foreach (GameObject go in s_gameObjects)
+            lock (s_gameObjects)
             {
-                foreach (Component component in go._components)
+                foreach (GameObject go in s_gameObjects)
                 {
-                    component._destroyed = true;
+                    foreach (Component component in go._components)
+                    {
+                        component._destroyed = true;
+                    }
+                    go._destroyed = true;
                 }
-                go._destroyed = true;
+                s_gameObjects.Clear();
             }
-            s_gameObjects.Clear();
             s_coroutines.Clear();
             s_invokes.Clear();
             s_destroys.Clear();
@@ -200,9 +203,13 @@ namespace UnityEngine
             }
         }
 
+        // A socket's thread may create an object (a singleton's first Instance after a test's Reset) while Reset clears them.
         internal static void Register(GameObject go)
         {
-            s_gameObjects.Add(go);
+            lock (s_gameObjects)
+            {
+                s_gameObjects.Add(go);
+            }
         }
 
         internal static void Unregister(GameObject go)
