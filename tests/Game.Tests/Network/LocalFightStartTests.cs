@@ -125,10 +125,11 @@ namespace Game.Tests.Network
         }
 
         // The old Base scene's frame after a restart (the channels reset, so no time manager answers) logs the letters'
-        // expiry's NullReferenceException, as README (Start) says.
+        // expiry's NullReferenceException, and at times the ping's or a room's HUD's, as README (Start) says.
         internal static bool LastFrameAfterRestart(string log)
         {
-            return log.Contains("LettersExpireController.Update()") && global::ServerSide.UserInfoComponents.TimeManager.Get() == null;
+            return new[] { "LettersExpireController.Update()", "AuthServer.Update()", "ProductionHudController.Update()", "LabResearchHudController.UpdateTimer()" }
+                .Any(log.Contains) && global::ServerSide.UserInfoComponents.TimeManager.Get() == null;
         }
 
         // A screen's button is tapped while its screen (its outermost) is the top one, as the user sees it (a banner over it,
