@@ -76,8 +76,11 @@ namespace Game.Tests
             return port;
         }
 
+        // The game's connection to it ends too, as the auth server's OnDestroy closes it when the app ends: its threads would
+        // run on into the next tests.
         public void Dispose()
         {
+            AuthServerBehaviour.GetAuthServer()?.CurrentValue?.Close();
             _http.Stop();
             _socket.Stop();
         }
