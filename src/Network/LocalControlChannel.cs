@@ -18,7 +18,8 @@ namespace Network
             _listener = new TcpListener(IPAddress.Loopback, port);
             _listener.Start();
 
-            var thread = new Thread(Listen);
+            var listener = _listener;
+            var thread = new Thread(() => Listen(listener));
             thread.IsBackground = true;
             thread.Start();
         }
@@ -27,19 +28,23 @@ namespace Network
         {
         }
 
-        private void Listen()
+        private void Listen(TcpListener listener)
         {
             try
             {
                 while (true)
                 {
-                    var client = _listener.AcceptTcpClient();
+                    var client = listener.AcceptTcpClient();
                     new LocalClient(client);
                 }
             }
             catch (SocketException)
             {
                 // The listener was stopped.
+            }
+            catch (System.InvalidOperationException)
+            {
+                // The listener was stopped between two accepts.
             }
         }
 
