@@ -102,7 +102,11 @@ namespace DataManager {
     StorageDataManager LoadRemote()
     {
       ConfigFile remoteConfig = GetRemoteConfig();
-      Storage = CreateStorageRemote(remoteConfig);
+      // A null remote config from an empty download leaves Storage unset.
+      if (null != remoteConfig)
+      {
+        Storage = CreateStorageRemote(remoteConfig);
+      }
 
       return this;
     }
