@@ -25,8 +25,7 @@ namespace Network.Client
             _isImmortal = bot.Description.Info.Immortal;
             _blackboard = bot.Blackboard.ToString();
 
-            // With no planner, _actionStats stays null and ActionStats throws in ToJson, so ToJson
-            // is only usable for bots that have a planner.
+            // With no planner, _actionStats stays null and ToJson lists the actions as null.
             if (bot.Planner == null)
             {
                 return;
@@ -47,7 +46,7 @@ namespace Network.Client
             }
         }
 
-        public object ActionStats { get { return _actionStats.ToDictionary(p => p.Key, p => p.Value.ToJson() as object); } }
+        public object ActionStats { get { return _actionStats?.ToDictionary(p => p.Key, p => p.Value.ToJson() as object); } }
         
         public Dictionary<string, object> ToJson()
         {
