@@ -93,6 +93,7 @@ namespace Network
                 _throwableGrenadeInHand,
                 _isAfk,
                 _isImmortal,
+                _disableAutoAimWithImmortal,
                 _isLaserActive,
                 _zoomed,
                 _freezed,

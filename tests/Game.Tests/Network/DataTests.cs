@@ -93,12 +93,14 @@ namespace Game.Tests.Network
             var client = new UnitState();
             server.PointId.UpdateValue(7);
             server.IsImmortal.UpdateValue(true);
+            server.DisableAutoAimWithImmortal.UpdateValue(true);
             server.AimingTarget.UpdateValue(new Vector3(1.5f, -2f, 30f));
 
             client.Deserialize(RoundTrip<UnitStateData>(UnitStateData.Create(5, server, 0)).Reader);
 
             Assert.Equal(7, client.PointId.Value);
             Assert.True(client.IsImmortal.Value);
+            Assert.True(client.DisableAutoAimWithImmortal.Value);
             Assert.True(Vector3.Distance(new Vector3(1.5f, -2f, 30f), client.AimingTarget.Value) < 0.01f, client.AimingTarget.Value.ToString());
             Assert.False(client.Zoomed.Value);
 
