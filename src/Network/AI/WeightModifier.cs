@@ -116,7 +116,7 @@ namespace Network.AI
 			return target != null ? target.NormalizedHealth : 0;
 		}
 
-		private float CoveredModify(Bot bot)
+		private float CoveredModify(Player bot)
 		{
 			if (bot.IsMoving)
 			{
@@ -139,9 +139,7 @@ namespace Network.AI
 		private float TargetCoveredModify(Bot bot)
 		{
 			var target = bot.GetOpponent();
-			// This reads the bot's own cover, not the target's; the target is checked only for
-			// null.
-			return target == null ? 0f : CoveredModify(bot);
+			return target == null ? 0f : CoveredModify(target);
 		}
 
 		private float CountModify(Bot bot, ActionBase action)
