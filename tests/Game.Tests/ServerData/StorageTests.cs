@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using ServerData;
 using ServerSide.UserInfoComponents;
 using Xunit;
@@ -104,6 +105,25 @@ namespace Game.Tests.ServerData
             Assert.True(storage.Items[10].IsSkillReceivedByUpgrade("HP"));
             Assert.False(storage.Items[10].IsSkillReceivedByUpgrade("LEVEL"));
             Assert.False(storage.Items[1].IsSkillReceivedByUpgrade("HP"));
+        }
+
+        // A template's flags field is read from its data and taken over by the copy, as its other fields are.
+        [Fact]
+        public void GeneratedFlagsFieldIsReadAndCopied()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "generator-" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "__settings__.txt"), "DefaultNamespace = ServerData");
+            File.WriteAllText(Path.Combine(dir, "moneyTypes.txt"), "{\"template\": {\"id\": 1, \"label\": \"moneyTypes\", \"title\": \"Money\"}, \"params\": {\"1\": {\"id\": 1," +
+                                                               " \"label\": \"access\", \"title\": \"Access\", \"datatype\": \"flags\", \"data\": {\"1\": \"read\", \"2\": \"write\"}}}}");
+            var generator = new global::Assets.Scripts.ServerData.ServerDataGenerator();
+            generator.ProcessDirectory(dir);
+            generator.Generate(Path.Combine(dir, "out"));
+
+            var text = File.ReadAllText(Path.Combine(dir, "out", "MoneyTypes.cs"));
+            Assert.Contains("this.Access = other.Access;", text);
+            Assert.Contains("this.Access = (AccessE)JsonUtils.JsonGetIntAlways(\"access\", data, 0);", text);
+            Directory.Delete(dir, true);
         }
     }
 }

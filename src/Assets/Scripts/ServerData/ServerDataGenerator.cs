@@ -1947,7 +1947,9 @@ namespace Assets.Scripts.ServerData
             }
             sb.AppendLine("};");
 
-            GenParam(param.AdminLabel, enumName, sb);
+            var varName = GenParam(param.AdminLabel, enumName, sb);
+            templateEntry.sbCopyConstructor.AppendLine(Utils.F("this.{0} = other.{0};", varName));
+            templateEntry.sbConstructor.AppendLine(Utils.F("this.{0} = ({2})JsonUtils.JsonGetIntAlways(\"{1}\", data, 0);", varName, param.AdminLabel, enumName));
             param.TypeName = enumName;
             param.VariableTypeName = enumName;
         }
