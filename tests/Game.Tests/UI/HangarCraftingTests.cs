@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using ServerSide;
 using Xunit;
@@ -23,6 +24,32 @@ namespace Game.Tests.UI
                 When(seen => seen.Contains("buyItemMerge answered") && UIManager.GetTopScreen() == ScreenType.GetResourcePopup
                     && user().Items.Find(item => item.Id == 21).Count.CurrentValue == 1 && user().Items.Find(item => item.Id == 20).Count.CurrentValue == 0
                     && user().GetMoneyCount("1") == 900, "GetResourcePopup"));
+        }
+
+        // The same craft by a user who owns no helicopter mod of the row's skill yet (the copy's lower rotor, its parts,
+        // has no common skill): the row still sends the merge and its reward popup opens.
+        [Fact]
+        public void CraftRowSendsTheMergeWithNoModOfItsSkillOwned()
+        {
+            string data = StandInServer.DataCopy();
+            string items = Path.Combine(data, "templates", "items.json");
+            File.WriteAllText(items, File.ReadAllText(items).Replace("\"HELICOPTER_DISTANCE\": 10", ""));
+            string config = Path.Combine(data, "config.json");
+            var json = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(config));
+            json["settings"]["templates"]["shr/je/templates/items.json?1"]["md5"] = "2";
+            File.WriteAllText(config, json.ToJsonString());
+            try
+            {
+                TapsOn(data,
+                    First("HangarButton"),
+                    When(seen => true, "Craft"),
+                    OnTop(ScreenType.CraftScreen, "TryCraft"),
+                    When(seen => seen.Contains("buyItemMerge answered") && UIManager.GetTopScreen() == ScreenType.GetResourcePopup, "GetResourcePopup"));
+            }
+            finally
+            {
+                Directory.Delete(data, true);
+            }
         }
     }
 }

@@ -201,8 +201,8 @@ namespace UI.Screens.Helicopters
 			
 			var currentBestItem			= CraftHelper.GetBestCraftedItem(SkillCode);
 			// Decided before the command is sent, while the best item still reflects the state
-			// before the craft.
-			_shouldCloseScreenAfterCraft= currentBestItem.GetActualClass().Order < Recipe.GetShowedGrade().Order;
+			// before the craft; with no such item yet, any craft raises the best grade.
+			_shouldCloseScreenAfterCraft= currentBestItem == null || currentBestItem.GetActualClass().Order < Recipe.GetShowedGrade().Order;
 			var cmd						= new BuyItemMerge(Recipe.Id);
 			
 			cmd.OnSuccess 				+= _ => 
