@@ -104,8 +104,8 @@ namespace UI.Screens.Helicopters
 				}
 				else
 				{
-					// Below the requirement, the first currentCount slots show as empty
-					// placeholders and the rest stay hidden, e.g. 2 owned fills slots 0 and 1.
+					// Below the requirement, the first currentCount slots show as active and the
+					// rest as inactive, e.g. 2 owned fills slots 0 and 1.
 					_parts[i].SetState(i < currentCount ? CraftItemPart.State.Active : CraftItemPart.State.Inactive);
 				}
 			}
