@@ -38,6 +38,7 @@ namespace GamePlay.Audio
         private GlobalSoundSetting _soundSettings;
         private bool _critLevelPlayed;
         private int _lastPlayNumber;
+        private int _heldSpeechSlots;
         
         public GlobalSoundSetting SoundSettings => _soundSettings ?? (_soundSettings = BattleSettings.Get().GlobalSoundSettings);
 
@@ -63,7 +64,10 @@ namespace GamePlay.Audio
         /// </summary>
         private void OnEnable()
         {
-            _totalSpeechCount = 0;
+            // Only this unit's slots are released: lines stopped by a deactivation while this
+            // was disabled, which no OnDisable released (a line still playing gives its slot up
+            // early).
+            ReleaseSpeechSlots(_heldSpeechSlots);
             _unit = GetComponent<Unit>();
             _critLevelPlayed = false;
             SubscribeOnEvents();
@@ -76,6 +80,13 @@ namespace GamePlay.Audio
         private void OnDisable()
         {
             Utils.DisposeAndSetNull(ref _subscriptions);
+            // Deactivating the object stops the play coroutines, so the slots they hold are
+            // released here.
+            if (!gameObject.activeInHierarchy)
+            {
+                StopPlayingCurrentSpeech();
+                ReleaseSpeechSlots(_heldSpeechSlots);
+            }
         }
 
         protected virtual void Awake()
@@ -112,6 +123,7 @@ namespace GamePlay.Audio
         protected void OnDestroy()
         {
             StopPlayingCurrentSpeech();
+            ReleaseSpeechSlots(_heldSpeechSlots);
             Utils.DisposeAndSetNull(ref _subscriptions);
         }
 
@@ -236,10 +248,21 @@ namespace GamePlay.Audio
                 
             _audioSource.clip = speech.Clips.GetRandom();
             _totalSpeechCount++;
-            // The slot is released when the clip length has elapsed. If the object is disabled
-            // first, the coroutine stops and the slot stays taken until some OnEnable resets the
-            // counter.
-            StartCoroutine(PlayWithCallback(_audioSource, () => { _totalSpeechCount--; }));
+            _heldSpeechSlots++;
+            // The slot is released when the clip length has elapsed, or in OnDisable or OnDestroy
+            // when deactivating or destroying the object stops the coroutine first.
+            StartCoroutine(PlayWithCallback(_audioSource, () => ReleaseSpeechSlots(1)));
+        }
+
+        /// <summary>
+        /// Only slots this unit still holds are released, so a slot released at a stop is not
+        /// released again.
+        /// </summary>
+        private void ReleaseSpeechSlots(int count)
+        {
+            count = Mathf.Min(count, _heldSpeechSlots);
+            _heldSpeechSlots -= count;
+            _totalSpeechCount -= count;
         }
 
         private IEnumerator PlayWithCallback(AudioSource audioSource, Action callback)

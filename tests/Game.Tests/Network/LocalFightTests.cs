@@ -319,6 +319,61 @@ namespace Game.Tests.Network
             }
 
             Assert.True(source.isPlaying);
+            // Its line's slot goes with it, so a later case starts with no slot taken.
+            UnityEngine.Object.DestroyImmediate(unit);
+        }
+
+        // With room for one voice at a time, a unit deactivated (as a dead unit goes back to its pool) or destroyed while
+        // its line plays leaves the room to the next unit's line.
+        [Fact]
+        public void StoppedSpeechLineLeavesItsSlot()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            var battleSettings = ScriptableObject.CreateInstance<GamePlay.BattleSettings>();
+            battleSettings.GlobalSoundSettings = new GamePlay.BattleSettings.GlobalSoundSetting
+            {
+                TotalSpeechLimit = 1,
+                AnimationSpeechCooldowns = new List<GamePlay.BattleSettings.AnimationSpeechCooldown>(),
+            };
+            CommandsStreams.Main.Subscribe<Action<GamePlay.BattleSettings>>(BattleManager.EVENT_GET_BATTLE_SETTINGS, answer => answer(battleSettings));
+            Func<string, GamePlay.Audio.UnitSpeechController> speaker = name =>
+            {
+                var unit = new GameObject(name);
+                unit.SetActive(false);
+                var speech = unit.AddComponent<GamePlay.Audio.UnitSpeechController>();
+                typeof(GamePlay.Audio.SpeechControllerBase).GetField("_audioSource", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(speech, unit.AddComponent<AudioSource>());
+                SetField(speech, "_animationSpeechList", new List<GamePlay.Audio.UnitSpeechController.AnimationSpeech>
+                {
+                    new GamePlay.Audio.UnitSpeechController.AnimationSpeech
+                    {
+                        Identifier = "Reload", Chance = 100, Clips = new[] { AudioClip.Create("Reload", 44100, 1, 44100, false) },
+                    },
+                });
+                SetField(speech, "_specialEventSpeechList", new List<GamePlay.Audio.UnitSpeechController.SpecialEventSpeech>());
+                SetField(speech, "_intervalSpeechList", new List<GamePlay.Audio.UnitSpeechController.IntervalSpeech>());
+                unit.SetActive(true);
+                return speech;
+            };
+            var first = speaker("First");
+            var second = speaker("Second");
+            var third = speaker("Third");
+
+            first.PlaySpeechWithId("Reload");
+            first.gameObject.SetActive(false);
+            second.PlaySpeechWithId("Reload");
+            Assert.True(second.GetComponent<AudioSource>().isPlaying);
+
+            // The second's line of 1 s ends, it speaks again and is destroyed.
+            for (var frame = 0; frame < 70; frame++)
+            {
+                EngineLoop.RunFrame();
+            }
+            second.PlaySpeechWithId("Reload");
+            UnityEngine.Object.DestroyImmediate(second.gameObject);
+            third.PlaySpeechWithId("Reload");
+            Assert.True(third.GetComponent<AudioSource>().isPlaying);
+            UnityEngine.Object.DestroyImmediate(third.gameObject);
         }
 
         // The camera helper's preview samples the rig's pose and puts it back: the rig keeps the rotation and the
