@@ -89,6 +89,13 @@ namespace GamePlay
                     continue;
 
                 Material[] meshMaterials = item.MeshMaterials;
+                // The copies of an earlier run, as a pooled object plays it again, are let go
+                // before new ones replace them.
+                if (item.Materials != null)
+                {
+                    CommandsStreams.Main.OnNext("SendMaterialsToLight.removeMaterials", item.Materials);
+                    item.Materials.ForEach(Destroy);
+                }
                 item.Materials = new List<Material>();
                 for (int i = 0; i < meshMaterials.Length; i++)
                 {

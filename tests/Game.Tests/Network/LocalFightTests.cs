@@ -376,6 +376,36 @@ namespace Game.Tests.Network
             UnityEngine.Object.DestroyImmediate(third.gameObject);
         }
 
+        // A pooled body plays its death effect, is put away and taken again, and plays it again: the first run's copies
+        // of the materials are destroyed, not left to pile up.
+        [Fact]
+        public void DeathEffectPlayedAgainDestroysItsEarlierCopies()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            var body = new GameObject("Body");
+            body.SetActive(false);
+            var renderer = body.AddComponent<MeshRenderer>();
+            renderer.sharedMaterials = new[] { new Material(Shader.Find("Unit")) };
+            var effect = body.AddComponent<GamePlay.DeathEffect>();
+            SetField(effect, "_items", new List<GamePlay.DeathEffect.Item>
+            {
+                new GamePlay.DeathEffect.Item { Target = renderer, MeshMaterials = new[] { new Material(Shader.Find("Dissolve")) } },
+            });
+            SetField(effect, "_particales", new ParticleSystem[0]);
+            SetField(effect, "_duration", 1f);
+            body.SetActive(true);
+
+            effect.EventHandler(GamePlay.DeathEffect.DEATH_ANIMATOR_EVENT);
+            var firstCopy = renderer.sharedMaterials[0];
+            body.SetActive(false);
+            body.SetActive(true);
+            effect.EventHandler(GamePlay.DeathEffect.DEATH_ANIMATOR_EVENT);
+            EngineLoop.RunFrame();
+
+            Assert.True(firstCopy == null);
+        }
+
         // The camera helper's preview samples the rig's pose and puts it back: the rig keeps the rotation and the
         // holder the place they had.
         [Fact]
