@@ -76,6 +76,13 @@ namespace UIExtension.Mono
 		{
 			Utils.DisposeAndSetNull(ref _subscriptions);
 
+			// A movement cut short leaves its items at their targets, not offset, where a later
+			// run takes its targets from.
+			if (_isRunning)
+			{
+				_elements.ForEach(element => element.MoveToTarget());
+			}
+
 			// Clearing both flags lets the next enable animate again and makes
 			// ItemsAlphaInitializer treat the items as not yet moved.
 			_isRunning = false;
@@ -103,6 +110,11 @@ namespace UIExtension.Mono
 				// A reset list abandons any running animation and clears the flags, so the next
 				// initialization animates from the start.
 				StopAllCoroutines();
+
+				if (_isRunning)
+				{
+					_elements.ForEach(element => element.MoveToTarget());
+				}
 
 				_isRunning = false;
 				_initialized = false;
@@ -339,6 +351,14 @@ namespace UIExtension.Mono
 				SetAlpha(1 + value * (_initialAlpha - 1));
 
 				OnUpdate(value);
+			}
+
+			/// <summary>
+			/// Places the item where the animation ends, as a parameter of 0 does.
+			/// </summary>
+			public void MoveToTarget()
+			{
+				OnUpdate(0);
 			}
 
 			private void SetAlpha(float alpha)

@@ -406,6 +406,38 @@ namespace Game.Tests.Network
             Assert.True(firstCopy == null);
         }
 
+        // A list whose items slide in as it shows is put away mid-slide and shown again: its item ends where it stood.
+        [Fact]
+        public void ListItemsMovementCutShortEndsItsItemsInPlace()
+        {
+            EngineLoop.Reset();
+            CommandsStreams.ResetChans();
+            var list = new GameObject("List");
+            list.SetActive(false);
+            var movement = list.AddComponent<UIExtension.Mono.ListItemsMovement>();
+            SetField(movement, "_elasticMovementCurve", AnimationCurve.Linear(0f, 1f, 1f, 0f));
+            SetField(movement, "_movementTime", 1f);
+            SetField(movement, "_initialOffset", 100f);
+            SetField(movement, "_animateOnEnable", true);
+            var row = new GameObject("Row");
+            row.transform.SetParent(list.transform, false);
+            row.transform.localPosition = new Vector3(10f, -50f, 0f);
+            list.SetActive(true);
+
+            for (var frame = 0; frame < 20; frame++)
+            {
+                EngineLoop.RunFrame();
+            }
+            list.SetActive(false);
+            list.SetActive(true);
+            for (var frame = 0; frame < 90; frame++)
+            {
+                EngineLoop.RunFrame();
+            }
+
+            Assert.True(Vector3.Distance(new Vector3(10f, -50f, 0f), row.transform.localPosition) < 0.01f, row.transform.localPosition.ToString());
+        }
+
         // The camera helper's preview samples the rig's pose and puts it back: the rig keeps the rotation and the
         // holder the place they had.
         [Fact]
