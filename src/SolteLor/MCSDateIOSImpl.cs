@@ -14,6 +14,13 @@ namespace SolteLor {
             _year = (long) date["year"];
         }
 
+        // The JSON carries all three parts, so a part the date lacks is 0 there.
+        public override bool IsComplete {
+            get{
+                return _day != 0 && _month != 0 && _year != 0;
+            }
+        }
+
         private long _day;
         public override int Day {
             get{
