@@ -276,25 +276,27 @@ namespace Game.Tests.Network
             Assert.InRange(value, 5000f, 20000f);
         }
 
-        // A unit's second voice line starts on its source while the first one's clip still plays: the second
-        // plays to its own end.
-        [Fact]
-        public void SecondSpeechLinePlaysToItsEnd()
+        // A fight whose speech settings leave room for the given number of voices at a time.
+        private static void SpeechLimit(int limit)
         {
             EngineLoop.Reset();
             CommandsStreams.ResetChans();
             var battleSettings = ScriptableObject.CreateInstance<GamePlay.BattleSettings>();
             battleSettings.GlobalSoundSettings = new GamePlay.BattleSettings.GlobalSoundSetting
             {
-                TotalSpeechLimit = 2,
+                TotalSpeechLimit = limit,
                 AnimationSpeechCooldowns = new List<GamePlay.BattleSettings.AnimationSpeechCooldown>(),
             };
             CommandsStreams.Main.Subscribe<Action<GamePlay.BattleSettings>>(BattleManager.EVENT_GET_BATTLE_SETTINGS, answer => answer(battleSettings));
-            var unit = new GameObject("Unit");
+        }
+
+        // A unit whose reload line is a clip of 1 s.
+        private static GamePlay.Audio.UnitSpeechController Speaker(string name)
+        {
+            var unit = new GameObject(name);
             unit.SetActive(false);
-            var source = unit.AddComponent<AudioSource>();
             var speech = unit.AddComponent<GamePlay.Audio.UnitSpeechController>();
-            typeof(GamePlay.Audio.SpeechControllerBase).GetField("_audioSource", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(speech, source);
+            typeof(GamePlay.Audio.SpeechControllerBase).GetField("_audioSource", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(speech, unit.AddComponent<AudioSource>());
             SetField(speech, "_animationSpeechList", new List<GamePlay.Audio.UnitSpeechController.AnimationSpeech>
             {
                 new GamePlay.Audio.UnitSpeechController.AnimationSpeech
@@ -305,6 +307,18 @@ namespace Game.Tests.Network
             SetField(speech, "_specialEventSpeechList", new List<GamePlay.Audio.UnitSpeechController.SpecialEventSpeech>());
             SetField(speech, "_intervalSpeechList", new List<GamePlay.Audio.UnitSpeechController.IntervalSpeech>());
             unit.SetActive(true);
+            return speech;
+        }
+
+        // A unit's second voice line starts on its source while the first one's clip still plays: the second
+        // plays to its own end.
+        [Fact]
+        public void SecondSpeechLinePlaysToItsEnd()
+        {
+            SpeechLimit(2);
+            var speech = Speaker("Unit");
+            var unit = speech.gameObject;
+            var source = unit.GetComponent<AudioSource>();
 
             // Lines of 1 s, the second half a second after the first.
             speech.PlaySpeechWithId("Reload");
@@ -328,36 +342,10 @@ namespace Game.Tests.Network
         [Fact]
         public void StoppedSpeechLineLeavesItsSlot()
         {
-            EngineLoop.Reset();
-            CommandsStreams.ResetChans();
-            var battleSettings = ScriptableObject.CreateInstance<GamePlay.BattleSettings>();
-            battleSettings.GlobalSoundSettings = new GamePlay.BattleSettings.GlobalSoundSetting
-            {
-                TotalSpeechLimit = 1,
-                AnimationSpeechCooldowns = new List<GamePlay.BattleSettings.AnimationSpeechCooldown>(),
-            };
-            CommandsStreams.Main.Subscribe<Action<GamePlay.BattleSettings>>(BattleManager.EVENT_GET_BATTLE_SETTINGS, answer => answer(battleSettings));
-            Func<string, GamePlay.Audio.UnitSpeechController> speaker = name =>
-            {
-                var unit = new GameObject(name);
-                unit.SetActive(false);
-                var speech = unit.AddComponent<GamePlay.Audio.UnitSpeechController>();
-                typeof(GamePlay.Audio.SpeechControllerBase).GetField("_audioSource", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(speech, unit.AddComponent<AudioSource>());
-                SetField(speech, "_animationSpeechList", new List<GamePlay.Audio.UnitSpeechController.AnimationSpeech>
-                {
-                    new GamePlay.Audio.UnitSpeechController.AnimationSpeech
-                    {
-                        Identifier = "Reload", Chance = 100, Clips = new[] { AudioClip.Create("Reload", 44100, 1, 44100, false) },
-                    },
-                });
-                SetField(speech, "_specialEventSpeechList", new List<GamePlay.Audio.UnitSpeechController.SpecialEventSpeech>());
-                SetField(speech, "_intervalSpeechList", new List<GamePlay.Audio.UnitSpeechController.IntervalSpeech>());
-                unit.SetActive(true);
-                return speech;
-            };
-            var first = speaker("First");
-            var second = speaker("Second");
-            var third = speaker("Third");
+            SpeechLimit(1);
+            var first = Speaker("First");
+            var second = Speaker("Second");
+            var third = Speaker("Third");
 
             first.PlaySpeechWithId("Reload");
             first.gameObject.SetActive(false);
